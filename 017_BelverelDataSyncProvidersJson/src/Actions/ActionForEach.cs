@@ -1,0 +1,83 @@
+using Newtonsoft.Json.Linq;
+using Belverel.DataSync.Config;
+using System;
+
+namespace Belverel.DataSync.Providers.Json.Actions
+{
+    /// <summary>
+    /// Runs the child steps once for each token selected from the current element, making each one
+    /// the current element in turn.
+    /// </summary>
+    internal class ActionForEach : ActionBase
+    {
+        public string ElementPath { get; set; }
+
+        public string Prefix { get; set; }
+
+        public ActionForEach(string xml) : base(xml)
+        {
+            ReadXml(xml, reader =>
+            {
+                if (reader.Name == "ForEach")
+                {
+                    ElementPath = reader.GetAnyAttribute("path");
+                    Prefix = reader.GetAnyAttribute("name","prefix");
+                    return true;
+                }
+
+                return false;
+            });
+        }
+
+        public override void Process(JsonDataContext context, Action next)
+        {
+            var e = context.Elements.Count > 0 ? context.Elements.Pop() : null;
+
+            try
+            {
+                if (e != null)
+                {
+                    var results = string.IsNullOrEmpty(ElementPath) ? e : e.SelectToken(ElementPath);
+
+                    foreach (var element in results)
+                    {
+                        context.Elements.Push(element as JToken);
+
+                        try
+                        {
+                            if (!string.IsNullOrEmpty(Prefix))
+                            {
+                                // The prefix tells fetch steps to name parameters taken from this
+                                // item as "$prefix.name".
+                                context.Parameters["ForEach.Prefix"] = Prefix;
+                            }
+
+                            InternalProcess(context, 0);
+                        }
+                        finally
+                        {
+                            if (context.Elements.Count > 0)
+                                context.Elements.Pop();
+                        }
+
+                        // Checked after each item so a stop request ends the loop without running
+                        // further items.
+                        if (context.StopRequested)
+                            break;
+
+                    }
+                }
+            }
+            finally
+            {
+                if (e != null)
+                    context.Elements.Push(e);
+            }
+
+            // Runs after all items, so later steps see the original element again.
+            next();
+        }
+
+
+    }
+}

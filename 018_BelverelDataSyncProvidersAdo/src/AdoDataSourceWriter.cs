@@ -1,0 +1,568 @@
+using Belverel.DataSync.Engine;
+using Belverel.DataSync.Interfaces;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using System.Text;
+
+namespace Belverel.DataSync.Providers.Ado
+{
+    public class AdoDataSourceWriter : DataWriterProviderBase, IDataSourceWriter
+    {
+        private AdoDbProviderFactory ProviderFactory { get; set; }
+
+        /// <summary>
+        /// Treated as a format string with {0} standing for the parameter name; it is replaced from
+        /// the reader in Execute.
+        /// </summary>
+        private string ParameterMarker { get; set; } = "?";
+
+        private string StartQuoteChar { get; set; } = "\"";
+
+        private string EndQuoteChar { get; set; } = "\"";
+
+        private int CommandTimeout { get; set; } = 90;
+
+        public string TableName { get; set; }
+
+        public DbConnection Connection { get; set; }
+
+        public DbTransaction Transaction { get; set; }
+
+        private DataSchemaMapping Mapping;
+
+        /// <summary>
+        /// Number of rows per committed batch; zero or less disables transactions.
+        /// </summary>
+        private int TransactionSize;
+
+        public AdoDataSourceWriter(string tableName)
+        {
+            TableName = tableName;
+        }
+
+        public override void AddItems(List<DataCompareItem> items, IDataSynchronizationStatus status)
+        {
+            if (items?.Count > 0)
+            {
+                var c = 0;
+                var sqlCommand = GetInsertSqlCommandText();
+
+                // A transaction is opened only when TransactionSize is positive; with zero or
+                // less, every statement commits on its own.
+                Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
+
+                try
+                {
+                    // Each item is wrapped in DataCompareItemInvariant; ClearSyncStatus later
+                    // receives a converted copy from ToDataCompareItem, not the list element
+                    // itself.
+                    foreach (var item in items.Select(p => new DataCompareItemInvariant(p)))
+                    {
+                        if (!status.ContinueProcessing)
+                            return;
+
+                        try
+                        {
+                            Automation?.BeforeAddItem(this, item, null);
+
+                            if (item.Sync)
+                            {
+                                var n = 0;
+
+                                using (var cmd = ProviderFactory.CreateCommand(sqlCommand, Connection, Transaction))
+                                {
+                                    cmd.CommandTimeout = CommandTimeout;
+
+                                    foreach (var dct in SchemaMap.GetIncludedColumns())
+                                    {
+                                        n += 1;
+                                        // Parameter numbering follows the same GetIncludedColumns
+                                        // order used to build the statement text in
+                                        // GetInsertSqlCommandText. Both loops must walk the
+                                        // columns in the same order, or values land in the wrong
+                                        // columns.
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(dct.DataType), GetValue(dct.DataType, item.SourceRow[dct.ColumnName].BeforeColumnValue)));
+                                    }
+
+                                    cmd.ExecuteNonQuery();
+
+                                    // The batch commits after every TransactionSize-th item
+                                    // counted by c, which also counts items skipped for Sync being
+                                    // false or failing. With a size of 100, the commit fires after
+                                    // the 100th item in the list, even if fewer rows were written.
+                                    if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
+                                    {
+                                        Transaction?.Commit();
+                                        Transaction?.Dispose();
+                                        Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
+                                    }
+
+                                    Automation?.AfterAddItem(this, item, null);
+
+                                    ClearSyncStatus(item.ToDataCompareItem());
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // Rollback and dispose when a command fails.
+                            try
+                            {
+                                // A failure rolls back every uncommitted row in the current batch,
+                                // including rows already reported through AfterAddItem and cleared
+                                // by ClearSyncStatus. Transaction is then left null, so later
+                                // items in this call run without a transaction and are committed
+                                // one by one.
+                                Transaction?.Rollback();
+                            }
+                            catch (DbException)
+                            {
+                            }
+                            finally
+                            {
+                                Transaction?.Dispose();
+                                Transaction = null;
+                            }
+
+                            Automation?.ErrorItem(this, item, null, ex);
+
+                            HandleError(status, ex, item);
+                        }
+                        finally
+                        {
+                            // Progress is reported for every item, including skipped and failed
+                            // ones, so the reported count always reaches items.Count unless
+                            // processing stops early.
+                            status.Progress(items.Count, ++c);
+                        }
+                    }
+                }
+                finally
+                {
+                    // Runs on normal completion, on an early return when ContinueProcessing turns
+                    // false, and when HandleError rethrows. In each case whatever batch is still
+                    // open is committed, so rows written before the stop are kept.
+                    Transaction?.Commit();
+                    Transaction?.Dispose();
+                }
+            }
+        }
+
+        public override void UpdateItems(List<DataCompareItem> items, IDataSynchronizationStatus status)
+        {
+            if (items?.Count > 0)
+            {
+                var c = 0;
+
+                Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
+
+                try
+                {
+                    foreach (var item in items.Select(p => new DataCompareItemInvariant(p)))
+                    {
+                        if (!status.ContinueProcessing)
+                            return;
+
+                        try
+                        {
+                            Automation?.BeforeUpdateItem(this, item, null);
+
+                            if (item.Sync)
+                            {
+                                using (var cmd = ProviderFactory.CreateCommand())
+                                {
+                                    // The dictionary is keyed by destination column name and
+                                    // ignores case, so two source columns that map to names
+                                    // differing only by case collapse into one entry, and the
+                                    // later one wins.
+                                    var dict = ToUpdateColumnItemDictionary(item, Mapping);
+                                    var sb = new StringBuilder();
+                                    var n = 0;
+                                    var fs = false;
+
+                                    sb.AppendFormat("UPDATE {0} SET ", TableName);
+
+                                    foreach (var key in dict.Keys)
+                                    {
+                                        var fItem = dict[key];
+
+                                        // Key columns are left out of SET and matched in WHERE
+                                        // using their before-values, so the row is found by its
+                                        // old key even if the key changed.
+                                        if (fItem.IsKey)
+                                            continue;
+
+                                        n += 1;
+
+                                        if (fs) sb.Append(", ");
+
+                                        // ParameterMarker is used as a composite format string,
+                                        // with {0} replaced by the parameter name. The default "?"
+                                        // has no placeholder, so every parameter becomes a
+                                        // positional "?" and only the order in which parameters
+                                        // are added matters.
+                                        sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, key, EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(n)));
+
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(fItem.ColumnDataType), GetValue(fItem.ColumnDataType, fItem.AfterColumnValue)));
+
+                                        fs = true;
+                                    }
+
+                                    var s = item.SourceRow;
+
+                                    // If the source row has no key columns, the statement ends in
+                                    // a bare WHERE and execution fails, which is then handled like
+                                    // any other per-row error.
+                                    sb.Append(" WHERE ");
+
+                                    var sc = false;
+
+                                    foreach (var sItem in s.Where(p => p.IsKey))
+                                    {
+                                        // n carries on from the SET loop, so WHERE parameters keep
+                                        // counting upward. With three SET columns, the first key
+                                        // becomes p4.
+                                        n += 1;
+
+                                        if (sc) sb.Append(" AND ");
+
+                                        sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, Mapping.MapColumnToDestination(sItem), EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(n)));
+
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(sItem.ColumnDataType), GetValue(sItem.ColumnDataType, sItem.BeforeColumnValue)));
+
+                                        sc = true;
+                                    }
+
+                                    cmd.Connection = Connection;
+                                    cmd.Transaction = Transaction;
+                                    cmd.CommandText = sb.ToString();
+                                    cmd.CommandType = CommandType.Text;
+                                    cmd.CommandTimeout = CommandTimeout;
+
+                                    cmd.ExecuteNonQuery();
+
+                                    if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
+                                    {
+                                        Transaction?.Commit();
+                                        Transaction?.Dispose();
+                                        Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
+                                    }
+
+                                    Automation?.AfterUpdateItem(this, item, null);
+
+                                    ClearSyncStatus(item.ToDataCompareItem());
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // Rollback and dispose when a command fails.
+                            try
+                            {
+                                Transaction?.Rollback();
+                            }
+                            catch (DbException)
+                            {
+                            }
+                            finally
+                            {
+                                Transaction?.Dispose();
+                                Transaction = null;
+                            }
+
+                            Automation?.ErrorItem(this, item, null, ex);
+
+                            HandleError(status, ex, item);
+                        }
+                        finally
+                        {
+                            status.Progress(items.Count, ++c);
+                        }
+                    }
+                }
+                finally
+                {
+                    Transaction?.Commit();
+                    Transaction?.Dispose();
+                }
+            }
+        }
+
+        public override void DeleteItems(List<DataCompareItem> items, IDataSynchronizationStatus status)
+        {
+            if (items?.Count > 0)
+            {
+                var c = 0;
+                // The statement text is built once and reused for every row. Its parameter order
+                // comes from GetUniqueColumns, which the per-row binding below must follow.
+                var sqlCommand = GetDeleteSqlCommandText();
+
+                Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
+
+                try
+                {
+                    foreach (var item in items.Select(p => new DataCompareItemInvariant(p)))
+                    {
+                        if (!status.ContinueProcessing)
+                            return;
+
+                        try
+                        {
+                            Automation?.BeforeDeleteItem(this, item, null);
+
+                            if (item.Sync)
+                            {
+                                using (var cmd = ProviderFactory.CreateCommand(sqlCommand, Connection, Transaction))
+                                {
+                                    cmd.CommandTimeout = CommandTimeout;
+                                    var n = 0;
+
+                                    foreach (var dct in SchemaMap.GetUniqueColumns())
+                                    {
+                                        n += 1;
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(dct.DataType), GetValue(dct.DataType, item.SourceRow[dct.ColumnName].BeforeColumnValue)));
+                                    }
+
+                                    cmd.ExecuteNonQuery();
+
+                                    if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
+                                    {
+                                        Transaction?.Commit();
+                                        Transaction?.Dispose();
+                                        Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
+                                    }
+
+                                    Automation?.AfterDeleteItem(this, item, null);
+
+                                    ClearSyncStatus(item.ToDataCompareItem());
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // Rollback and dispose when a command fails.
+                            try
+                            {
+                                Transaction?.Rollback();
+                            }
+                            catch (DbException)
+                            {
+                            }
+                            finally
+                            {
+                                Transaction?.Dispose();
+                                Transaction = null;
+                            }
+
+                            Automation?.ErrorItem(this, item, null, ex);
+
+                            HandleError(status, ex, item);
+                        }
+                        finally
+                        {
+                            status.Progress(items.Count, ++c);
+                        }
+                    }
+                }
+                finally
+                {
+                    Transaction?.Commit();
+                    Transaction?.Dispose();
+                }
+            }
+        }
+
+        private string GetInsertSqlCommandText()
+        {
+            var sb = new StringBuilder();
+            var mappedColumns = SchemaMap.GetIncludedColumns();
+
+            sb.AppendFormat("INSERT INTO {0} (", TableName);
+
+            var fs = false;
+            var n = 0;
+
+            foreach (var dct in mappedColumns)
+            {
+                if (fs)
+                    sb.Append(", ");
+
+                sb.AppendFormat("{0}{1}{2}", StartQuoteChar, Mapping.MapColumnToDestination(dct), EndQuoteChar);
+
+                fs = true;
+            }
+
+            sb.Append(") VALUES (");
+
+            fs = false;
+
+            foreach (var dct in mappedColumns)
+            {
+                n++;
+
+                if (fs)
+                    sb.Append(", ");
+
+                sb.AppendFormat(ParameterMarker, SqlParameterName(n));
+
+                fs = true;
+            }
+
+            sb.Append(")");
+
+            return sb.ToString();
+        }
+
+        private string GetDeleteSqlCommandText()
+        {
+            var fs = false;
+            var n = 0;
+
+            var sb = new StringBuilder();
+
+            sb.AppendFormat("DELETE FROM {0} WHERE ", TableName);
+
+            // With no unique columns, the text ends in "WHERE " and every DELETE fails when it is
+            // executed.
+            foreach (var dct in SchemaMap.GetUniqueColumns())
+            {
+                n++;
+
+                if (fs)
+                    sb.Append(" AND ");
+
+                sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, Mapping.MapColumnToDestination(dct), EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(n)));
+
+                fs = true;
+            }
+
+            return sb.ToString();
+        }
+
+        public override void Execute(List<DataCompareItem> addItems, List<DataCompareItem> updateItems, List<DataCompareItem> deleteItems, IDataSourceReader reader, IDataSynchronizationStatus status)
+        {
+            var r = reader as AdoDataSourceReader;
+
+            // Only reader is checked for null, while r is what gets used. A reader of a different
+            // type makes r null.
+            if (reader != null)
+            {
+                // Connection settings, quoting, timeout and batch size all come from the reader.
+                // These properties must be set before AddItems, UpdateItems or DeleteItems run,
+                // because those methods read them directly.
+                ProviderFactory = r.GetProviderFactory(r.ProviderName);
+                StartQuoteChar = r.StartQuoteChar;
+                EndQuoteChar = r.EndQuoteChar;
+                CommandTimeout = r.CommandTimeout;
+                ParameterMarker = r.ParameterMarker;
+                TransactionSize = r.Transaction;
+
+                Mapping = new DataSchemaMapping(SchemaMap, DataCompare);
+
+                // The connection is disposed when this block ends, so the add, update and delete
+                // passes all share one open connection.
+                using (Connection = ProviderFactory.GetConnection(r.ConnectionString.GetConnectionString()))
+                {
+                    if (Connection.State != ConnectionState.Open)
+                        Connection.Open();
+
+                    // The passes run in a fixed order: add, then update, then delete. Each pass
+                    // starts only if an earlier pass has not cleared ContinueProcessing.
+                    if (addItems != null && status.ContinueProcessing)
+                        AddItems(addItems, status);
+
+                    if (updateItems != null && status.ContinueProcessing)
+                        UpdateItems(updateItems, status);
+
+                    if (deleteItems != null && status.ContinueProcessing)
+                        DeleteItems(deleteItems, status);
+                }
+            }
+        }
+
+        private static void HandleError(IDataSynchronizationStatus status, Exception e, DataCompareItemInvariant item)
+        {
+            // When FailOnError is false, a row failure is only logged, with the item key as a
+            // prefix, and processing continues.
+            if (!status.FailOnError)
+                status.LogMessage(string.Format("[{0}] {1}", item.Key, e.Message));
+
+            // Rethrowing with "throw e" resets the stack trace to this point. The exception then
+            // passes through the caller's finally, which commits the open batch.
+            if (status.FailOnError)
+                throw e;
+        }
+
+        private static string SqlParameterName(int index)
+        {
+            return string.Format("p{0}", index);
+        }
+
+        private static object GetValue(Type type, object value)
+        {
+            // A null value is sent as DBNull.Value because providers reject plain null as a
+            // parameter value.
+            if (value == null)
+                return DBNull.Value;
+
+            if (type == typeof(DateTime))
+            {
+                var d1 = DataSchemaTypeConverter.ConvertTo<System.DateTime>(value);
+                // Fractional seconds are dropped: 10:15:30.750 is sent as 10:15:30, with the
+                // original Kind kept, so the destination only ever receives whole-second
+                // timestamps.
+                return new DateTime(d1.Year, d1.Month, d1.Day, d1.Hour, d1.Minute, d1.Second, d1.Kind);
+            }
+
+            if (type == typeof(DateTimeOffset))
+            {
+                // Only the local DateTime part of the offset value is used and the offset itself
+                // is discarded; 2020-01-01T10:00+02:00 is written as 10:00 with Unspecified kind
+                // and is not converted to UTC.
+                var d2 = DataSchemaTypeConverter.ConvertTo<DateTimeOffset>(value).DateTime;
+                return new DateTime(d2.Year, d2.Month, d2.Day, d2.Hour, d2.Minute, d2.Second, d2.Kind);
+            }
+
+            if (type == typeof(Date))
+            {
+                // Date values are sent as round-trip "o" formatted strings rather than as typed
+                // dates.
+                return DataSchemaTypeConverter.ConvertTo<Date>(value).ToString("o");
+            }
+
+            if (DataTypeConverter.IsJsonOrXmlType(type))
+            {
+                return DataSchemaTypeConverter.ConvertTo<string>(value);
+            }
+
+            // Integer and string arrays are flattened to text, so the destination column must
+            // accept a string.
+            if (type == typeof(int[]) || type == typeof(long[]) || type == typeof(string[]))
+            {
+                return DataSchemaTypeConverter.ConvertTo<string>(value); // Unsupported type convert to a string
+            }
+
+            // Return the object
+            return value;
+        }
+
+        private static Dictionary<string, DataCompareColumnItem> ToUpdateColumnItemDictionary(DataCompareItemInvariant item, DataSchemaMapping mapping)
+        {
+            var dict = new Dictionary<string, DataCompareColumnItem>(StringComparer.OrdinalIgnoreCase);
+
+            foreach (var col in item.Row)
+            {
+                if (mapping.ColumnMapsToDestination(col))
+                {
+                    var key = mapping.MapColumnToDestination(col);
+                    dict[key] = col;
+                }
+            }
+
+            return dict;
+        }
+    }
+}

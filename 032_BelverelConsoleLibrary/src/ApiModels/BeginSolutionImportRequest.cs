@@ -1,0 +1,10 @@
+namespace Belverel.Console.Library.ApiModels
+{
+	public class BeginSolutionImportRequest
+	{
+		/// <summary>
+		/// The whole payload travels as one byte array.
+		/// </summary>
+		public byte[] Data { get; set; }
+	}
+}

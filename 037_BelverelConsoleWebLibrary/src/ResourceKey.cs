@@ -1,0 +1,10 @@
+namespace Belverel.Console.Web.Library
+{
+    /// <summary>
+    /// Resource lookup keys; ApplicationName is currently the only member.
+    /// </summary>
+    public enum ResourceKey
+    {
+        ApplicationName
+    }
+}

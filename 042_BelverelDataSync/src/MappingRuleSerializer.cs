@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Xml;
+
+namespace Belverel.DataSync
+{
+	/// <summary>
+	/// Reads and writes mapping rules as XML; FromXml accepts the layout that ToXml writes.
+	/// </summary>
+	public static class MappingRuleSerializer
+	{
+		public static ICollection<MappingRule> FromXml(XmlReader reader)
+		{
+			ICollection<MappingRule> rules = new Collection<MappingRule>();
+
+			try
+			{
+				// Only elements named Rule are collected; every other node is skipped, so an empty
+				// document yields an empty collection.
+				while (reader.Read())
+				{
+					if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals("Rule"))
+					{
+						// ReadOuterXml moves the reader past the whole Rule element, so the loop
+						// continues at the next sibling without reading the rule's children again.
+						rules.Add(ReadRule(reader.ReadOuterXml()));
+					}
+				}
+			}
+			finally
+			{
+				// The caller's reader is always closed here, even when a rule fails to parse.
+				reader.Close();
+			}
+
+			return rules;
+		}
+
+		/// <summary>
+		/// Builds one rule from the outer XML of a single Rule element, using its own reader so
+		/// nested elements are parsed in isolation.
+		/// </summary>
+		private static MappingRule ReadRule(string xml)
+		{
+			MappingRule rule = new MappingRule();
+
+			XmlReader r = new XmlTextReader(new StringReader(xml));
+			try
+			{
+				while (r.Read())
+				{
+					if (r.NodeType == XmlNodeType.Element)
+					{
+						if (r.Name.Equals("Rule"))
+						{
+							rule.Name = r.GetAttribute("Name");
+							rule.Description = r.GetAttribute("Description");
+						}
+
+						// Condition, Action and Map elements are each read whole with
+						// ReadOuterXml, which moves this reader past their content.
+						if (r.Name.Equals("Condition"))
+						{
+							rule.Conditions.Add(ReadRuleCondition(r.ReadOuterXml()));
+						}
+
+						if (r.Name.Equals("Action"))
+						{
+							rule.Actions.Add(ReadRuleAction(r.ReadOuterXml()));
+						}
+
+						// The container element written by ToXml is also named Map; its outer XML
+						// holds every item, and ReadRuleSchemaMapItem keeps reading until the last
+						// nested Map sets the fields.
+						if (r.Name.Equals("Map"))
+						{
+							rule.DataSourceMap.Map.Add(ReadRuleSchemaMapItem(r.ReadOuterXml()));
+						}
+					}
+				}
+			}
+			finally
+			{
+				r.Close();
+			}
+
+			return rule;
+		}
+
+		private static MappingCondition ReadRuleCondition(string xml)
+		{
+			MappingCondition s = new MappingCondition();
+
+			XmlReader r = new XmlTextReader(new StringReader(xml));
+			try
+			{
+				while (r.Read())
+				{
+					if (r.NodeType == XmlNodeType.Element && r.Name.Equals("Condition"))
+					{
+						// Enum.Parse ignores case here, but it throws when Target or Operator is
+						// missing or holds a name the enum does not define.
+						s.Target = (MappingTarget)Enum.Parse(typeof(MappingTarget), r.GetAttribute("Target"), true);
+						s.Operation = (MappingOperator)Enum.Parse(typeof(MappingOperator), r.GetAttribute("Operator"), true);
+						s.Property = r.GetAttribute("Property");
+						// ReadElementContentAsString takes the element's text as the value and
+						// moves the reader past the element.
+						s.Value = r.ReadElementContentAsString();
+					}
+				}
+			}
+			finally
+			{
+				r.Close();
+			}
+
+			return s;
+		}
+
+		private static DataSchemaItem ReadRuleSchemaMapItem(string xml)
+		{
+			DataSchemaItem i = new DataSchemaItem();
+
+			XmlReader r = new XmlTextReader(new StringReader(xml));
+			try
+			{
+				while (r.Read())
+				{
+					if (r.NodeType == XmlNodeType.Element && r.Name.Equals("Map"))
+					{
+						i.ColumnName = r.GetAttribute("ColumnName");
+						i.ColumnNameA = r.GetAttribute("ColumnNameA");
+						i.ColumnNameB = r.GetAttribute("ColumnNameB");
+						i.ColumnDisplayNameA = r.GetAttribute("DisplayNameA");
+						i.ColumnDisplayNameB = r.GetAttribute("DisplayNameB");
+						// Convert.ToBoolean and Convert.ToInt32 return false and 0 for a missing
+						// attribute, so older files without these attributes still load.
+						i.AllowNull = Convert.ToBoolean(r.GetAttribute("AllowNull"));
+						i.DataType = DataTypeConverter.GetType(r.GetAttribute("DataType"));
+						i.Ignore = Convert.ToBoolean(r.GetAttribute("Ignore"));
+						i.Unique = Convert.ToBoolean(r.GetAttribute("Unique"));
+						i.Length = Convert.ToInt32(r.GetAttribute("MaxLength"));
+						i.ReadOnly = Convert.ToBoolean(r.GetAttribute("ReadOnly"));
+						i.Dynamic = Convert.ToBoolean(r.GetAttribute("Dynamic"));
+						i.Lookup = Convert.ToBoolean(r.GetAttribute("Lookup"));
+						i.LookupName = r.GetAttribute("LookupName");
+						i.LookupColumnName = r.GetAttribute("LookupColumnName");
+					}
+				}
+			}
+			finally
+			{
+				r.Close();
+			}
+
+			return i;
+		}
+
+		private static MappingAction ReadRuleAction(string xml)
+		{
+			MappingAction v = new MappingAction();
+
+			XmlReader r = new XmlTextReader(new StringReader(xml));
+			try
+			{
+				while (r.Read())
+				{
+					if (r.NodeType == XmlNodeType.Element && r.Name.Equals("Action"))
+					{
+						v.Target = (MappingTarget)Enum.Parse(typeof(MappingTarget), r.GetAttribute("Target"), true);
+						v.Operation = (MappingActionOperator)Enum.Parse(typeof(MappingActionOperator), r.GetAttribute("Operator"), true);
+						v.DataType = r.GetAttribute("DataType");
+						v.Property = r.GetAttribute("Property");
+						v.Value = r.ReadElementContentAsString();
+					}
+				}
+			}
+			finally
+			{
+				r.Close();
+			}
+
+			return v;
+		}
+
+		/// <summary>
+		/// Writes Rules/RuleList/Rule elements. Each Rule holds Conditions, Actions and a Map
+		/// container, and the reader relies on those element names.
+		/// </summary>
+		public static void ToXml(ICollection<MappingRule> rules, XmlWriter writer)
+		{
+			writer.WriteStartDocument();
+			writer.WriteStartElement("Rules");
+
+			writer.WriteStartElement("RuleList");
+
+			foreach (MappingRule rule in rules)
+			{
+				writer.WriteStartElement("Rule");
+				writer.WriteAttributeString("Name", rule.Name);
+				writer.WriteAttributeString("Description", rule.Description);
+				writer.WriteStartElement("Conditions");
+				foreach (MappingCondition condition in rule.Conditions)
+				{
+					writer.WriteStartElement("Condition");
+					writer.WriteAttributeString("Target", condition.Target.ToString());
+					writer.WriteAttributeString("Operator", condition.Operation.ToString());
+					writer.WriteAttributeString("Property", condition.Property);
+					writer.WriteValue(condition.Value);
+					writer.WriteEndElement();
+				}
+
+				writer.WriteEndElement();
+				writer.WriteStartElement("Actions");
+
+				foreach (MappingAction action in rule.Actions)
+				{
+					writer.WriteStartElement("Action");
+					// A null DataType is written as an empty attribute so that the Action element
+					// always carries it.
+					writer.WriteAttributeString("DataType", action.DataType ?? String.Empty);
+					writer.WriteAttributeString("Target", action.Target.ToString());
+					writer.WriteAttributeString("Operator", action.Operation.ToString());
+					writer.WriteAttributeString("Property", action.Property);
+					writer.WriteValue(action.Value);
+					writer.WriteEndElement();
+				}
+				writer.WriteEndElement();
+
+				writer.WriteStartElement("Map");
+
+				foreach (DataSchemaItem item in rule.DataSourceMap.Map)
+				{
+					writer.WriteStartElement("Map");
+					writer.WriteAttributeString("ColumnName", item.ColumnName);
+					writer.WriteAttributeString("ColumnNameA", item.ColumnNameA);
+					writer.WriteAttributeString("ColumnNameB", item.ColumnNameB);
+					writer.WriteAttributeString("DisplayNameA", item.ColumnDisplayNameA);
+					writer.WriteAttributeString("DisplayNameB", item.ColumnDisplayNameB);
+					// Invariant culture keeps these values in a form that Convert can parse back
+					// whatever the machine's culture.
+					writer.WriteAttributeString("AllowNull", item.AllowNull.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("DataType", item.DataType.ToString());
+					writer.WriteAttributeString("Ignore", item.Ignore.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("Unique", item.Unique.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("MaxLength", item.Length.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("ReadOnly", item.ReadOnly.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("Dynamic", item.Dynamic.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("Lookup", item.Lookup.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("LookupName", item.LookupName);
+					writer.WriteAttributeString("LookupColumnName", item.LookupColumnName);
+					writer.WriteEndElement();
+				}
+
+				// Closes the Map container and then the Rule element.
+				writer.WriteEndElement();
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+			writer.WriteEndElement();
+			writer.WriteEndDocument();
+		}
+	}
+}

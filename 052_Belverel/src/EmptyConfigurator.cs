@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+/// <summary>
+/// Holds no state; its only member is a parameterless constructor.
+/// </summary>
+internal sealed class EmptyConfigurator
+{
+    public EmptyConfigurator()
+    {
+    }
+}

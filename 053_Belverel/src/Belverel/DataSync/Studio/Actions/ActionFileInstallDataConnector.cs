@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Windows.Forms;
+using Belverel.DataSync.Studio.Properties;
+
+namespace Belverel.DataSync.Studio.Actions
+{
+    internal class ActionFileInstallDataConnector : UIAction
+    {
+        public override UIActionResult ExecuteAppAction(IUIContext state)
+        {
+            using (FInstallDataConnector fInstallDataConnector = new FInstallDataConnector(this.GetConnectorList()))
+            {
+                if (fInstallDataConnector.ShowDialog((IWin32Window) state.MainForm) == DialogResult.OK && Uri.TryCreate(fInstallDataConnector.ConnectorURL, UriKind.Absolute, out Uri result))
+                {
+                    if (result.IsFile)
+                    {
+                        this.InstallConnector(result.LocalPath);
+                    } 
+                    else
+                    {
+                        string str = Path.Combine(Path.GetTempPath(), Path.GetFileName(result.LocalPath));
+                        bool flag = false;
+
+                        try
+                        {
+                            new WebClient().DownloadFile(result.AbsoluteUri, str);
+                            this.InstallConnector(str);
+                        }
+                        finally
+                        {
+                            if (flag && File.Exists(str))
+                            {
+                                File.Delete(str);
+                            }
+                        }
+                    }
+                    
+                    MessageBox.Show((IWin32Window) state.MainForm, "Connector installed successfully. Please re-start Data Synchronisation Studio for changes to take effect.", Resources.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    return UIActionResult.Success;
+                }
+            }
+
+            return UIActionResult.Failure;
+        }
+
+        private void InstallConnector(string path)
+        {
+            string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
+            string connectorPath = Path.Combine(ProductInfo.ConnectorPath, fileNameWithoutExtension);
+
+            if (Directory.Exists(connectorPath))
+            {
+                Directory.Move(connectorPath, Path.Combine(ProductInfo.ConnectorPath, "__" + fileNameWithoutExtension));
+            }
+            
+            ZipFile.ExtractToDirectory(path, ProductInfo.ConnectorPath);
+        }
+
+        private List<Tuple<string, string>> GetConnectorList()
+        {
+            List<Tuple<string, string>> list = new List<Tuple<string, string>>();
+            HttpWebRequestHelper webRequestHelper = new HttpWebRequestHelper();
+
+            try
+            {
+                using (StringReader stringReader = new StringReader(webRequestHelper.GetRequestAsString("https://downloads.example/datasync-connector-list.txt")))
+                {
+                    string str;
+
+                    while ((str = stringReader.ReadLine()) != null)
+                    {
+                        StringSplit stringSplit = new StringSplit(str, '|');
+                        list.Add(new Tuple<string, string>(stringSplit.Value1, stringSplit.Value2));
+                    }
+                }
+            }
+            catch (WebException)
+            {
+            }
+
+            return list;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Sets the progress text once, at construction.
+/// </summary>
+internal sealed class DefaultSourceAction : TextValueBase
+{
+	public DefaultSourceAction()
+	{
+		this.SetText("Reconciling schema...");
+	}
+}

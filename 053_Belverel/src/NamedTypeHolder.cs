@@ -1,0 +1,9 @@
+/// <summary>
+/// Project tree node that only carries its text.
+/// </summary>
+internal sealed class NamedTypeHolder : ProjectNode
+{
+    public NamedTypeHolder(string text) : base(text)
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Belverel.SQLTools.Explorer {
+
+    internal class Security {
+        internal Security() : base() {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Belverel.SQLTools.Common;
+using DataExplorer = Belverel.SQLTools.Explorer.SQLDataExplorer;
+
+namespace Belverel.SQLTools.QueryDesigner
+{
+    /// <summary>
+    /// Returns a SqlServer. With several subscribers, only the last handler's result is returned.
+    /// </summary>
+    public delegate SqlServer ServerEventHandler(object sender);
+}

@@ -1,0 +1,293 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Belverel.SQLTools.Common;
+
+namespace Belverel.SQLTools.Tasks
+{
+    /// <summary>
+    /// Orders database objects so that each object comes after the objects it depends on. Tables
+    /// and non-table objects are sorted separately.
+    /// </summary>
+    internal class DependsHelper
+    {
+        private delegate void ProccessTablesDelegate<T>(T[] objects);
+
+        public class DependsIndex
+        {
+            public string Name;
+            public List<string> Indexes = new List<string>();
+
+            public DependsIndex(string name)
+            {
+                Name = name;
+            }
+
+        }
+
+        /// <summary>
+        /// Tables always precede the other objects in the result, whatever their dependencies.
+        /// </summary>
+        public SqlObjectCollection GetOrderedCollection(SqlObjectCollection objects)
+        {
+            return GetOrderedCollection(GetArray(objects));
+        }
+
+        public SqlObjectCollection GetOrderedCollection(SqlObject[] objects)
+        {
+            int count = 0;
+            int count2 = 0;
+
+            foreach (SqlObject o in objects)
+            {
+                if (o is SqlTable)
+                    count++;
+                else
+                    count2++;
+            }
+
+            SqlTable[] tableObjects = new SqlTable[count];
+            SqlObject[] otherObjects = new SqlObject[count2];
+
+            int l = 0;
+            int m = 0;
+
+            foreach (SqlObject o in objects)
+            {
+                if (o is SqlTable)
+                {
+                    tableObjects[l] = (SqlTable) o;
+                    l++;
+                }
+                else
+                {
+                    otherObjects[m] = o;
+                    m++;
+                }
+            }
+
+            // The two groups are sorted in parallel on delegate threads. Each sort works on its
+            // own array in place, and both are awaited before the arrays are read.
+            IAsyncResult x = new ProccessTablesDelegate<SqlTable>(ProccessTables).BeginInvoke(tableObjects, null, null);
+            IAsyncResult y = new ProccessTablesDelegate<SqlObject>(ProccessOther).BeginInvoke(otherObjects, null, null);
+
+            x.AsyncWaitHandle.WaitOne();
+            y.AsyncWaitHandle.WaitOne();
+
+            SqlObjectCollection col = new SqlObjectCollection();
+
+            foreach (SqlTable t in tableObjects)
+            {
+                col.Add(t);
+            }
+
+            foreach (SqlObject o in otherObjects)
+            {
+                col.Add(o);
+            }
+                
+            return col;
+        }
+        
+        /// <summary>
+        /// Repeated pass sort: when table i has a foreign key to a later table x of the same Type,
+        /// the two are swapped. The number of passes is capped at 100, so cycles cannot loop
+        /// forever, but the order may still be unresolved when the cap is reached.
+        /// </summary>
+        private void ProccessTables(SqlTable[] objects)
+        {
+            bool swapAgain = false;
+            int v = 100;
+
+            do
+            {
+                v--;
+                swapAgain = false;
+
+                for (int i = 0; i < (objects.Length - 1); i++)
+                {    
+                    if (DatabaseDifference.ObjectValidForDepends(objects[i]))
+                    {  
+                        for (int x = i + 1; x < objects.Length; x++)
+                        {
+                            if (objects[i].Type == objects[x].Type)
+                            {
+                                foreach (SqlForeignKey f in objects[i].Relationships)
+                                {
+                                    // Self-references are skipped, since a table cannot be ordered
+                                    // after itself.
+                                    if (f.ForeignKeyTable == objects[x].Name && f.ForeignKeyTable != objects[i].Name)
+                                    {
+                                        SqlTable s = objects[i];
+                                        objects[i] = objects[x];
+                                        objects[x] = s;
+                                        swapAgain = true;
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            } while (swapAgain && v > 0);
+        }
+
+        /// <summary>
+        /// Finds dependencies by whole-word search for every other object's name in each object's
+        /// create script. A name that appears only in a comment or a string literal still counts as
+        /// a dependency.
+        /// </summary>
+        private void ProccessOther(SqlObject[] objects)
+        {
+            List<string> names = new List<string>();
+            Hashtable regx = new Hashtable();
+
+            foreach (SqlObject o in objects)
+            {
+                if (DatabaseDifference.ObjectValidForDepends(o))
+                {
+                    names.Add(o.Name);
+                    // The name is inserted into the regex unescaped, and Hashtable.Add throws if
+                    // two objects share a name.
+                    regx.Add(o.Name, new Regex(string.Format(@"\b{0}\b", o.Name)));
+                }
+            }
+
+            Hashtable conv = new Hashtable();
+
+            foreach (SqlObject o in objects)
+            {
+                if (DatabaseDifference.ObjectValidForDepends(o))
+                {
+                    if (DatabaseDifference.ObjectValidForDepends(o))
+                    {
+                        DependsIndex obj = new DependsIndex(o.Name);
+
+                        string s = o.ScriptCreate();
+
+                        foreach (string n in names)
+                        {
+                            if (n != o.Name)
+                            {
+                                Regex r = (Regex) regx[n];
+
+                                if (r.IsMatch(s))
+                                {
+                                    obj.Indexes.Add(n);
+                                }
+                            }
+                        }
+
+                        conv.Add(o.Name, obj);
+                    }
+                }
+            }
+
+            bool swapAgain = false;
+            int count = 100;
+
+            do
+            {
+                count--;
+                swapAgain = false;
+
+                // Each pass moves the first object that has a dependency later in the array to the
+                // place of its furthest dependency, then starts the pass again. The number of
+                // passes is capped at 100, so cyclic references end unresolved rather than
+                // hanging.
+                for (int i = 0; i < (objects.Length - 1); i++)
+                {
+                    if (DatabaseDifference.ObjectValidForDepends(objects[i]))
+                    {
+                        DependsIndex obj = (DependsIndex)conv[objects[i].Name];
+
+                        if (obj != null && obj.Indexes.Count > 0)
+                        {
+                            int highestIndex = -1;
+
+                            foreach (string s in obj.Indexes)
+                            {
+                                int t = GetIndexOfObject(objects, s);
+
+                                if (t > highestIndex)
+                                    highestIndex = t;
+                            }
+
+                            if (highestIndex > -1 && highestIndex > i)
+                            {
+                                swapAgain = true;
+
+                                SqlObject s = objects[i];
+                                objects[i] = objects[highestIndex];
+                                objects[highestIndex] = s;
+
+                                break;
+                            }
+                        }
+
+                    }
+                }
+            } while (swapAgain && count > 0);
+
+        }
+
+        /// <summary>
+        /// Returns the first position of a dependency-eligible object with this name, or -1 if
+        /// there is none.
+        /// </summary>
+        private int GetIndexOfObject(SqlObject[] objects, string name)
+        {
+            for (int i = 0; i < objects.Length; i++)
+            {
+                if(DatabaseDifference.ObjectValidForDepends(objects[i]))
+                    if (objects[i].Name == name)
+                    {
+                        return i;
+                    }
+            }
+
+            return -1;
+        }
+
+        private int GetLastIndexOfObject(SqlObject[] objects, string name)
+        {
+            int lastIndex = -1;
+
+            for (int i = 0; i < objects.Length; i++)
+            {
+                if(DatabaseDifference.ObjectValidForDepends(objects[i]))
+                    if (objects[i].Name == name)
+                    {
+                        lastIndex = i;
+                    }
+            }
+
+            return lastIndex;
+        }
+
+        private SqlObjectCollection GetCollection(SqlObject[] objects)
+        {
+            SqlObjectCollection items = new SqlObjectCollection();
+
+            foreach (SqlObject o in objects)
+            {
+                items.Add(o);
+            }
+
+            return items;
+        }
+
+        private SqlObject[] GetArray(SqlObjectCollection collection)
+        {
+            SqlObject[] items = new SqlObject[collection.Count];
+
+            for (int i = 0; i < collection.Count; i++)
+            {
+                items[i] = collection[i];
+            }
+
+            return items;
+        }
+    }
+}

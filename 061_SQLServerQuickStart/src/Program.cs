@@ -1,0 +1,43 @@
+using System;
+using System.Windows.Forms;
+using System.Threading;
+
+namespace SQLServerQuickStart
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            // Subscribed before Application.Run so that exceptions thrown on the UI thread reach
+            // this handler.
+            Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new FMain());
+        }
+
+        private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
+        {
+            var excep = e.Exception;
+
+            if(excep != null)
+            {
+                var msg = excep.Message;
+
+                // Appends each inner exception's message on its own line, outermost first, so
+                // nested causes stay visible.
+                for(var i = excep.InnerException; i != null; i = i.InnerException)
+                    msg = string.Format("{0}\r\n{1}", msg, i.Message);
+
+                // The box is shown only in an interactive session; otherwise the error is dropped
+                // without notice.
+                if(Environment.UserInteractive)
+                    MessageBox.Show(msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+    }
+}
