@@ -47,7 +47,7 @@ namespace DynamicsCRMmarketingList
             this.label4 = new System.Windows.Forms.Label();
             this.txtMarketingListName = new System.Windows.Forms.TextBox();
             this.groupBox2 = new System.Windows.Forms.GroupBox();
-            this.crmServerControl = new DynamicsCRMtoSQLAccelerator.CRMServerControl();
+            this.crmServerControl = new DynamicsCRMtoSQLQuickStart.CRMServerControl();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.groupBox1.SuspendLayout();
             this.groupBox3.SuspendLayout();
@@ -285,6 +285,6 @@ namespace DynamicsCRMmarketingList
         /// <summary>
         /// The CRM server control.
         /// </summary>
-        private DynamicsCRMtoSQLAccelerator.CRMServerControl crmServerControl;
+        private DynamicsCRMtoSQLQuickStart.CRMServerControl crmServerControl;
     }
 }

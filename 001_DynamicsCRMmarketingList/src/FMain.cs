@@ -7,7 +7,7 @@ namespace DynamicsCRMmarketingList
     using System.Text;
     using System.Windows.Forms;
     using System.Xml;
-    using DynamicsCRMtoSQLAccelerator;
+    using DynamicsCRMtoSQLQuickStart;
 
     /// <summary>
     /// Dynamics CRM Marketing List Loader.

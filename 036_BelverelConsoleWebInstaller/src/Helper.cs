@@ -23,9 +23,9 @@ namespace Belverel.Console.Web.Installer
             // assembly is treated as the install root.
             environment.DataSyncPath = System.Environment.GetEnvironmentVariable(environment.DataSyncEnvironmentVariable) ?? Path.GetDirectoryName(typeof(Helper).Assembly.Location);
             environment.DataSyncCachePath = System.Environment.GetEnvironmentVariable("DATASYNCCACHEPATH");
-            // Substring(0, 3) keeps the drive root of the system folder, so "C:\Windows\system32"
-            // gives "C:\" and the default becomes "C:\OuvviTenants".
-            environment.DefaultOuvviTenantPath = System.Environment.GetEnvironmentVariable("OUVVITENANTPATH") ?? Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System).Substring(0, 3), "OuvviTenants");
+            // The drive root of the common data folder, so "C:\ProgramData" gives "C:\" and the
+            // default becomes "C:\OuvviTenants" ("/OuvviTenants" where there are no drives).
+            environment.DefaultOuvviTenantPath = System.Environment.GetEnvironmentVariable("OUVVITENANTPATH") ?? Path.Combine(Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData)), "OuvviTenants");
 
             // If the install root is missing, both versions stay unset and callers get a
             // configuration with only the paths filled in.

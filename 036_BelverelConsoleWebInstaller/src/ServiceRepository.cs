@@ -172,11 +172,9 @@ namespace Belverel.Console.Web.Installer
                                             }
                                         }
                                     }
-
-                                    // This runs on every node of the subtree, not once per tenant,
-                                    // so the same tenant object can be added more than once.
-                                    tenantConfigurations.Add(tenant);
                                 }
+
+                                tenantConfigurations.Add(tenant);
                             }
 
                         }

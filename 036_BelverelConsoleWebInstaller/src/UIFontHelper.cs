@@ -6,17 +6,17 @@ namespace Belverel.Console.Web.Installer
     public static class UIFontHelper
     {
         /// <summary>
-        /// Uses the system menu font at the form's own DPI so the text matches the OS font on
-        /// high-DPI displays.
+        /// Uses the system menu font so the text matches the OS font. (GetMenuFontForDpi and
+        /// DeviceDpi are missing from Mono's WinForms, so the plain menu font is taken.)
         /// </summary>
         public static void SetFont(Form form)
         {
-            form.Font = SystemInformation.GetMenuFontForDpi(form.DeviceDpi);
+            form.Font = SystemInformation.MenuFont;
         }
 
         public static void SetFont(Control control)
         {
-            control.Font = SystemInformation.GetMenuFontForDpi(control.DeviceDpi);
+            control.Font = SystemInformation.MenuFont;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using Belverel.DataSync.Addin.Installer.Pages;
 using Belverel.DataSync.Wizard;
+using Belverel.Console.Web.Installer;
 using System;
 
 namespace Belverel.DataSync.Addin.Installer

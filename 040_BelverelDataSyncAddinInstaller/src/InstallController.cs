@@ -106,7 +106,7 @@ namespace Belverel.DataSync.Addin.Installer
             {
                 // Portable runs keep the add-in list beside the executable instead of in the
                 // machine-wide data folder, so it travels with the removable drive.
-                var directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Belverel\\DataSyncStudio30");
+                var directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Belverel", "DataSyncStudio30");
 
                 if (UsbInstall)
                 {

@@ -47,7 +47,7 @@ namespace Belverel.Console.Web.Installer.Install {
             } else {
                 // Only reached when appSettings has no AppID entry; appSettings itself must exist
                 // or AppendChild throws on null.
-                XmlNode newNode = xmlDoc.CreateElement("Add");
+                XmlNode newNode = xmlDoc.CreateElement("add");
 
                 XmlAttribute key = xmlDoc.CreateAttribute("key");
                 key.Value = "AppID";

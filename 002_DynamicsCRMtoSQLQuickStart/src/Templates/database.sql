@@ -1,0 +1,10 @@
+CREATE TABLE [account] (
+    [accountid] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+    [name] NVARCHAR(160) NULL
+)
+GO
+CREATE TABLE [contact] (
+    [contactid] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+    [fullname] NVARCHAR(160) NULL
+)
+GO
