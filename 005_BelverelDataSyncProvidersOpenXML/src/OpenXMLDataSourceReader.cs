@@ -684,7 +684,7 @@ namespace Belverel.DataSync.Providers.OpenXML
 
         public void DisplayConfigurationUI(IntPtr parent)
         {
-            Control wrapControl = Control.FromHandle(parent);
+            System.Windows.Forms.Control wrapControl = System.Windows.Forms.Control.FromHandle(parent);
 
             // The panel is created once and reused, so later calls only re-parent and resize it.
             if (_connectionIf == null)

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace Belverel.DataSync
 {
-    internal class DynamicAssemblyResolver
+    internal partial class DynamicAssemblyResolver
     {
         private static readonly object lockObject = new object();
         /// <summary>

@@ -8,6 +8,8 @@ namespace Belverel.DataSync.Providers.Json
         Default,
         AllKeys,
         AllColumns,
-        AllIdentifiers
+        AllIdentifiers,
+        DirtyColumns,
+        Comparison
     }
 }

@@ -28,7 +28,7 @@ namespace Belverel.DataSync.Providers.Json
         /// <summary>
         /// Re-indents the XML; throws XmlException if the text is not well formed.
         /// </summary>
-        public static string FormatXmlDocument(string xml, Encoding encoding)
+        public static string FormatXmlDocument(this string xml, Encoding encoding)
         {
             var doc = new XmlDocument();
             doc.LoadXml(xml);

@@ -104,7 +104,7 @@ namespace Belverel.DataSync.Providers.Ado
                             {
                                 // The hook runs before the Sync check, so automation can exclude
                                 // an item by clearing Sync.
-                                Automation?.BeforeAddItem(this, item);
+                                Automation?.BeforeAddItem(this, item, null);
 
                                 if (!item.Sync)
                                     continue;
@@ -149,7 +149,7 @@ namespace Belverel.DataSync.Providers.Ado
                             foreach (var item in includedItems)
                             {
                                 if (item.Sync)
-                                    Automation?.AfterAddItem(this, item);
+                                    Automation?.AfterAddItem(this, item, null);
                             }
 
                             // Clearing runs only after the command succeeded, so failed batches
@@ -230,7 +230,7 @@ namespace Belverel.DataSync.Providers.Ado
 
                             foreach (var item in includedItems)
                             {
-                                Automation?.BeforeUpdateItem(this, item);
+                                Automation?.BeforeUpdateItem(this, item, null);
 
                                 if (!item.Sync)
                                     continue;
@@ -327,7 +327,7 @@ namespace Belverel.DataSync.Providers.Ado
                             foreach (var item in includedItems)
                             {
                                 if (item.Sync)
-                                    Automation?.AfterUpdateItem(this, item);
+                                    Automation?.AfterUpdateItem(this, item, null);
                             }
 
                             // Runs only after a successful execute.
@@ -406,7 +406,7 @@ namespace Belverel.DataSync.Providers.Ado
                                 if (!status.ContinueProcessing)
                                     break;
 
-                                Automation?.BeforeDeleteItem(this, item);
+                                Automation?.BeforeDeleteItem(this, item, null);
 
                                 if (!item.Sync)
                                     continue;
@@ -443,7 +443,7 @@ namespace Belverel.DataSync.Providers.Ado
                             foreach (var item in includedItems)
                             {
                                 if (item.Sync)
-                                    Automation?.AfterDeleteItem(this, item);
+                                    Automation?.AfterDeleteItem(this, item, null);
                             }
 
                             // Runs only after a successful execute.

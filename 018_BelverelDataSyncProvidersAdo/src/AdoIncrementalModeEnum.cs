@@ -12,6 +12,10 @@ namespace Belverel.DataSync.Providers.Ado
         /// <summary>
         /// Or
         /// </summary>
-        Or
+        Or,
+        /// <summary>
+        /// The name the reader uses for In: one "key IN (...)" clause per key batch
+        /// </summary>
+        SqlInClause = In
     }
 }

@@ -654,7 +654,7 @@ namespace Belverel.DataSync.Engine
 							if (options.ReaderA != null)
 							{
 								transformInstance.Properties = options.Properties.ToDictionary(k => k.Name, v => v.Value);
-								foreach (var p in options.ReaderA.GetInitializationParameters())
+								foreach (var p in options.ReaderA.GetInitializationParameters() ?? Enumerable.Empty<Providers.ProviderParameter>())
 								{
 									transformInstance.DataSourceA.Settings[p.Name] = p.Value;
 								}
@@ -663,7 +663,7 @@ namespace Belverel.DataSync.Engine
 							transformInstance.DataSourceB = new DataTransformSource { Reader = options.ReaderB, Settings = new Dictionary<string, string>() };
 							if (options.ReaderB != null)
 							{
-								foreach (var p in options.ReaderB.GetInitializationParameters())
+								foreach (var p in options.ReaderB.GetInitializationParameters() ?? Enumerable.Empty<Providers.ProviderParameter>())
 								{
 									transformInstance.DataSourceB.Settings[p.Name] = p.Value;
 								}

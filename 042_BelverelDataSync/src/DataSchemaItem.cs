@@ -6,7 +6,7 @@ namespace Belverel.DataSync
     /// Describes one column of a sync schema: a shared name, the column name on each side (A and
     /// B), type, key and null rules, and how it is compared and looked up.
     /// </summary>
-    public class DataSchemaItem
+    public partial class DataSchemaItem
     {
         private string _ColumnDisplayNameA;
         private string _ColumnDisplayNameB;

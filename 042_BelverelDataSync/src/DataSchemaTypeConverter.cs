@@ -145,13 +145,13 @@ namespace Belverel.DataSync
             return null;
         }
 
-        public static T ConvertTo<T>(object value) => 
+        public static T ConvertTo<T>(this object value) => 
             ((T) ConvertTo(value, typeof(T), CultureInfo.CurrentCulture));
 
-        public static T ConvertTo<T>(object value, CultureInfo culture) => 
+        public static T ConvertTo<T>(this object value, CultureInfo culture) => 
             ((T) ConvertTo(value, typeof(T), culture));
 
-        public static object ConvertTo(object value, Type dataType) => 
+        public static object ConvertTo(this object value, Type dataType) => 
             ConvertTo(value, dataType, CultureInfo.CurrentCulture);
 
         /// <summary>

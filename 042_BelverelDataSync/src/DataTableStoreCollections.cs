@@ -9,7 +9,7 @@ namespace Belverel.DataSync
     /// Data Table Store Column Info.
     /// </summary>
     [DebuggerDisplay("ColumnName = {this.ColumnName}, DisplayName = {this.DisplayName}, DataType = {this.DataType.Name}")]
-    public class DataTableStoreColumn
+    public partial class DataTableStoreColumn
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="DataTableStoreColumn"/> class.
@@ -264,6 +264,7 @@ namespace Belverel.DataSync
         public DataTableStoreColumn Add(DataTableStoreColumn column)
         {
             base.Add(column);
+            column.Index = this.Count - 1;
 
             // A repeated name overwrites the lookup entry, so the name then points at the newer
             // column while both stay in the list.
@@ -319,6 +320,7 @@ namespace Belverel.DataSync
             for (int i = 0; i < this.Count; i++)
             {
                 this._dictionary[this[i].ColumnName] = i;
+                this[i].Index = i;
             }
 
             // View columns and file store columns are left as they were; only key columns are

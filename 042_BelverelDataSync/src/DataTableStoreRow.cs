@@ -9,7 +9,7 @@ namespace Belverel.DataSync
     /// DataTableStoreRow Class.
     /// </summary>
     [DebuggerDisplay("Columns = {this.ItemArray.Length}")]
-    public class DataTableStoreRow
+    public partial class DataTableStoreRow
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="DataTableStoreRow"/> class.

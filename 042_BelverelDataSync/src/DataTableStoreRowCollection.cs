@@ -8,7 +8,7 @@ namespace Belverel.DataSync
     using System.Reflection;
     using System.Threading;
 
-    using static Resources.Resources;
+    using static Resources;
 
     /// <summary>
     /// Data Store View Rows Collection

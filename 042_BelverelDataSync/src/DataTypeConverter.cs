@@ -8,7 +8,7 @@ namespace Belverel.DataSync
     /// DataTypeConverter converts known data types if we are using binary serialization we cant save the types as assembly qualified,
     /// so we use this helper to covert them to their manual types.
     /// </summary>
-    public class DataTypeConverter
+    public static class DataTypeConverter
     {
         /// <summary>
         /// Converts a datatype to a known object type.
@@ -95,7 +95,7 @@ namespace Belverel.DataSync
         /// </summary>
         /// <param name="type">The data type.</param>
         /// <returns><c>true</c> if Json OR Xml <c>false</c> otherwise</returns>
-        public static bool IsJsonOrXmlType(System.Type type)
+        public static bool IsJsonOrXmlType(this System.Type type)
         {
             return IsJsonType(type) || IsXmlType(type);
         }

@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using Belverel.DataSync.JsonConverters;
 
 namespace Belverel.DataSync
 {

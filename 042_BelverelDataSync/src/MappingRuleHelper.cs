@@ -58,7 +58,7 @@ namespace Belverel.DataSync
                     break;
                 case MappingActionOperator.SetFilter:
                     // Filters apply only to a reader on the left side.
-                    if (datasource.Side == SyncBlockType.LeftSide)
+                    if (datasource.Side == DataSchemaSide.Left)
                         datasource.FilterExpression = action.Value;
                     break;
                 case MappingActionOperator.CreateCalculatedColumn:

@@ -12,10 +12,9 @@ namespace Belverel.DataSync
         public static int[] BlackList = new int[] { };
 
         /// <summary>
-        /// Parsed when the class is first used; if the parse fails, every member of ProductInfo
-        /// becomes unusable.
+        /// Parsed on each read; if the parse fails, only the code that reads it fails.
         /// </summary>
-        public static DateTime RELEASE_DAY = DateTime.ParseExact("4356dad5-9a45-46c3-ae42-360552e8b0ce",
+        public static DateTime RELEASE_DAY => DateTime.ParseExact("4356dad5-9a45-46c3-ae42-360552e8b0ce",
             "00000000-0000-0000-0000-000000000000", CultureInfo.InvariantCulture);
 
         /// <summary>

@@ -427,7 +427,7 @@ namespace Belverel.DataSync
 
                         // The value column is always requested. A key column is added only when
                         // the side A map has no property with that display name.
-                        columns.AddRange(keyValues.Where(x => _dataSourceA.Map.Properties.IndexOfDisplayName((string)x.Key) == -1)
+                        columns.AddRange(keyValues.Where(x => _dataSourceA.SchemaMap.Map.FindIndex(m => m.ColumnDisplayNameA == (string)x.Key) == -1)
                             .Select(x => (string)x.Key));
 
                         var l = new DataLookupSource() { Name = from.Name };
@@ -531,7 +531,7 @@ namespace Belverel.DataSync
                     {
                         var columns = new List<string>() {columnName};
 
-                        columns.AddRange(keyValues.Where(x => _dataSourceB.Map.Properties.IndexOfDisplayName((string)x.Key) == -1)
+                        columns.AddRange(keyValues.Where(x => _dataSourceB.SchemaMap.Map.FindIndex(m => m.ColumnDisplayNameB == (string)x.Key) == -1)
                             .Select(x => (string)x.Key));
 
                         var l = new DataLookupSource() { Name = from.Name };

@@ -8,7 +8,7 @@ namespace Belverel.DataSync
         private readonly IList<RegistryFolder> _folders = new List<RegistryFolder>();
         private RegistryFolderType _folderObjectType;
 
-        public RegistryViewContainer(RegistryFolderType folderObjectType, RegistryFolder[] folders)
+        public RegistryViewContainer(RegistryFolderType folderObjectType, params RegistryFolder[] folders)
         {
             FolderObjectType = folderObjectType;
 

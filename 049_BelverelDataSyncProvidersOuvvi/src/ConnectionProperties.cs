@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
+using Belverel.DataSync.Providers.UI.TypeEditors;
 
 
 namespace Belverel.DataSync.Providers.Ouvvi

@@ -10,6 +10,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
+using Belverel.DataSync.Providers.UI.TypeEditors;
 
 namespace Belverel.DataSync.Providers.Ouvvi
 {
@@ -250,8 +251,10 @@ namespace Belverel.DataSync.Providers.Ouvvi
         /// <summary>
         /// Show the User Interface.
         /// </summary>
-		public void DisplayConfigurationUI(Control parent)
+		public void DisplayConfigurationUI(IntPtr parentHandle)
 		{
+            var parent = Control.FromHandle(parentHandle);
+
             // The control is built once and reused; later calls only resize it and attach it to
             // the new parent.
             if (_connectionIf == null)

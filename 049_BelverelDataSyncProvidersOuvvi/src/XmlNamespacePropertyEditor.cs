@@ -1,4 +1,5 @@
 using System;
+using Belverel.DataSync.Providers.UI;
 
 namespace Belverel.DataSync.Providers.Ouvvi
 {

@@ -1,6 +1,10 @@
 using Belverel.DataSync.Interfaces;
 using Belverel.DataSync.Engine;
-using System.Data.SQLite;
+// Mono.Data.Sqlite (Mono's GAC, over the system libsqlite3) is this fork of System.Data.SQLite under its own names.
+using SQLiteConnection = Mono.Data.Sqlite.SqliteConnection;
+using SQLiteTransaction = Mono.Data.Sqlite.SqliteTransaction;
+using SQLiteCommand = Mono.Data.Sqlite.SqliteCommand;
+using SQLiteParameter = Mono.Data.Sqlite.SqliteParameter;
 using System;
 using System.Collections.Generic;
 using System.Text;

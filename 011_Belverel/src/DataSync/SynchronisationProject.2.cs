@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Interfaces;
-using Belverel.DataSync.Serializer;
 
 namespace Belverel.DataSync
 {

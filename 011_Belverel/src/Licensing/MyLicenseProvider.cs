@@ -176,7 +176,7 @@ namespace Belverel.Licensing
             Claims = new System.Collections.Generic.List<LicenseValidatorRequestClaim>();
         }
 
-        public virtual bool DoesExceedLicenseLimits(SynchronisationOption syncMode, Engine.DataCompare dataCompare)
+        public virtual bool DoesExceedLicenseLimits(SynchronisationOption syncMode, Belverel.DataSync.Engine.DataCompare dataCompare)
         {
             return false;
         }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using Belverel.DataSync;
-using Belverel.DataSync.Config;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Belverel.DataSync;
-using Belverel.DataSync.Config;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

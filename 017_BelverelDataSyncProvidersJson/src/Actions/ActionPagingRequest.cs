@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using Belverel.DataSync.Config;
 using System;
 using System.Linq;
 

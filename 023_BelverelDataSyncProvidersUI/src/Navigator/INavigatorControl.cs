@@ -8,7 +8,7 @@ namespace Belverel.DataSync.Providers.UI.Navigator
     /// than picking an object, and SelectedObjectValid reports whether the current selection can be
     /// accepted.
     /// </summary>
-    interface INavigatorControl
+    public interface INavigatorControl
     {
         event EventHandler SelectionChanged;
         event EventHandler SelectionDoubleClick;

@@ -12,13 +12,13 @@ using System.Text;
 using System.Windows.Forms;
 using DatabaseSchema.SqlSchemaNavigator;
 using Belverel.DataSync.Interfaces;
-using Belverel.DataSync.Providers.Navigator;
-using Belverel.DataSync.Providers.Sql;
+using Belverel.DataSync.Providers.UI.Navigator;
+using Belverel.DataSync.Providers.UI.TypeEditors;
 
 namespace Belverel.DataSync.Providers.Access
 {
     [ProviderInfo(Name = "Microsoft Access Database", Description = "Connects to a Microsoft Access Database via OleDB", Group = "SQL", SortKey = 1200)]
-    public class AccessDataSourceReader : ReaderProviderBase, IDataSourceSetup, IDataSourceRegistry, IDataSourceLookup
+    public class AccessDataSourceReader : DataReaderProviderBase, IDataSourceSetup, IDataSourceRegistry, IDataSourceLookup
     {
         private ConnectionInterface _connectionIf;
         /// <summary>
@@ -599,8 +599,10 @@ namespace Belverel.DataSync.Providers.Access
         /// Display the Connection Setup UI.
         /// </summary>
         /// <param name="parent"></param>
-        public void DisplayConfigurationUI(Control parent)
+        public void DisplayConfigurationUI(IntPtr parentHandle)
         {
+            var parent = Control.FromHandle(parentHandle);
+
             // The control is built once and reused. Adding it to a new parent moves it out of the
             // previous one.
             if (_connectionIf == null)

@@ -5,7 +5,7 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using DatabaseSchema.SqlSchemaNavigator;
 using Belverel.DataSync.Interfaces;
-using Belverel.DataSync.Providers.Sql;
+using Belverel.DataSync.Providers.UI.TypeEditors;
 
 namespace Belverel.DataSync.Providers.Access
 {
@@ -13,7 +13,7 @@ namespace Belverel.DataSync.Providers.Access
     /// Property-grid view used when the reader has a library key. Every property reads and writes
     /// straight through to the wrapped reader, so edits here change that reader.
     /// </summary>
-    public class AccessDataSourceReaderWithRegistry : ReaderRegistryView<AccessDataSourceReader>
+    public class AccessDataSourceReaderWithRegistry : DataReaderRegistryView<AccessDataSourceReader>
     {
         [Category("Connection.Library")]
         [Description("Key Name of the Item in the Connection Library")]

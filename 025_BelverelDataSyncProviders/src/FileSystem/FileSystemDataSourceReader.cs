@@ -10,8 +10,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Belverel.DataSync.Audit;
-using Belverel.DataSync.Audit.Json;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Interfaces;
 

@@ -11,7 +11,7 @@ namespace Belverel.DataSync.Providers.Oracle
     /// Writes add, update and delete batches into TableName over one connection opened per Execute
     /// call. Column names are translated to destination names through Mapping.
     /// </summary>
-    public class OracleDataSourceWriter : WriterProviderBase, IDataSourceWriter
+    public class OracleDataSourceWriter : DataWriterProviderBase, IDataSourceWriter
     {
         /// <summary>
         /// Assigned in Execute before any write. The command builders dereference it, so they can

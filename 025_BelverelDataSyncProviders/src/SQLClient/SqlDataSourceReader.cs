@@ -9,12 +9,14 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
+using Belverel.DataSync.Core;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Interfaces;
 using Belverel.DataSync.Providers.UI.Navigator;
 using DatabaseSchema.SqlSchemaNavigator;
 using Microsoft.CSharp.RuntimeBinder;
 using Belverel.DataSync.Providers.UI.TypeEditors;
+using Belverel.DataSync.Providers.SQL;
 
 namespace Belverel.DataSync.Providers.SQLClient
 {

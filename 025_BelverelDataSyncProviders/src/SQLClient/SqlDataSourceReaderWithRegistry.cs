@@ -1,5 +1,6 @@
 using Belverel.DataSync;
 using Belverel.DataSync.Providers.UI.TypeEditors;
+using Belverel.DataSync.Providers.SQL;
 using System.ComponentModel;
 using System.Drawing.Design;
 

@@ -1,5 +1,4 @@
 using System;
-using Belverel.DataSync.Interface;
 
 namespace Belverel.DataSync.Providers.SharePoint
 {

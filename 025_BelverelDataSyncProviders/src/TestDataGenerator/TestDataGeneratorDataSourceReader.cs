@@ -5,6 +5,7 @@ using System.Drawing.Design;
 using System.Globalization;
 using System.Windows.Forms;
 using Belverel.DataSync.Interfaces;
+using Belverel.DataSync.Providers.Static;
 
 namespace Belverel.DataSync.Providers.TestDataGenerator
 {

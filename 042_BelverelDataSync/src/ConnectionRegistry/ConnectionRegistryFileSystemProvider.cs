@@ -132,7 +132,7 @@ namespace Belverel.DataSync.ConnectionRegistry
         {
             if (!string.IsNullOrEmpty(path))
             {
-                var filename = string.Format("{0}\\{1}.xml", path, key);
+                var filename = Path.Combine(path, key + ".xml");
 
                 if (File.Exists(filename))
                 {
@@ -145,7 +145,7 @@ namespace Belverel.DataSync.ConnectionRegistry
                 }
             }
 
-            var fullname = string.Format("{0}\\{1}.xml", RegistryPath, key);
+            var fullname = Path.Combine(RegistryPath, key + ".xml");
 
             if (File.Exists(fullname))
             {
@@ -176,7 +176,7 @@ namespace Belverel.DataSync.ConnectionRegistry
         {
             lock (SyncLock)
             {
-                var filename = string.Format("{0}\\{1}.xml", RegistryPath, item.Key);
+                var filename = Path.Combine(RegistryPath, item.Key + ".xml");
 
                 if (File.Exists(filename))
                 {

@@ -66,8 +66,8 @@ namespace Belverel.DataSync.Engine
             Added = new List<DataCompareItem>();
 
             // Filtered Columns
-            IncludedColumns = schema.Map.FindAll(c => c.Action != DataSchemaItemAction.Ignore);
-            IgnoredColumns = schema.Map.FindAll(c => c.Action == DataSchemaItemAction.Ignore);
+            IncludedColumns = schema.Map.FindAll(c => !c.Ignore);
+            IgnoredColumns = schema.Map.FindAll(c => c.Ignore);
 
             if (TableA.ViewColumns == null)
                 throw new ArgumentException(string.Intern("TableA does not contain any View Columns."));

@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Belverel.DataSync.Helpers;
+using Belverel.DataSync.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

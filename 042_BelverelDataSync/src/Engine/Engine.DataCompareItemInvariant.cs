@@ -16,7 +16,7 @@ namespace Belverel.DataSync.Engine
         public DataCompareItemInvariant(DataCompareItem item)
         {
             if (item == null)
-                throw new ArgumentNullException(p.dz(471337529));
+                throw new ArgumentNullException();
 
             Sync = item.Sync;
             Key = item.Key;

@@ -198,13 +198,13 @@ namespace Belverel.DataSync
             {
                 if (input.StartsWith("^^:", StringComparison.OrdinalIgnoreCase))
                 {
-                    value = input.Substring(6); // Remove prefix
+                    value = input.Substring(3); // Remove prefix
                     return true;
                 }
 
                 if (input.StartsWith("#", StringComparison.OrdinalIgnoreCase) && input.EndsWith("#", StringComparison.OrdinalIgnoreCase))
                 { 
-                    value = input.Substring(2, input.Length - 4); // Remove prefix and postfix
+                    value = input.Substring(1, input.Length - 2); // Remove prefix and postfix
                     return true;
                 }
             }

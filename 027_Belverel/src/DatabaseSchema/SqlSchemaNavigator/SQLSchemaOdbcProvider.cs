@@ -28,7 +28,7 @@ namespace DatabaseSchema.SqlSchemaNavigator
             using (OdbcConnection Connection = new OdbcConnection(ConnectionString))
             {
                 Connection.Open();
-                DataTable schemaTable = Connection.GetSchema();
+                DataTable schemaTable = GetSchema(Connection, "MetaDataCollections", null);
                 foreach (DataRow row in schemaTable.Rows)
                 {
                     ProviderCollection.Add(row[0].ToString());
@@ -44,7 +44,23 @@ namespace DatabaseSchema.SqlSchemaNavigator
             using (OdbcConnection Connection = new OdbcConnection(ConnectionString))
             {
                 Connection.Open();
-                return Connection.GetSchema(collectionName, restriction);
+                return GetSchema(Connection, collectionName, restriction);
+            }
+        }
+
+        /// <summary>
+        /// Mono's OdbcConnection.GetSchema throws (its ODBC metadata is missing); the collections
+        /// are then read from INFORMATION_SCHEMA.
+        /// </summary>
+        private static DataTable GetSchema(OdbcConnection connection, string collectionName, string[] restriction)
+        {
+            try
+            {
+                return restriction == null ? connection.GetSchema(collectionName) : connection.GetSchema(collectionName, restriction);
+            }
+            catch (Exception ex) when (ex is ArgumentNullException || ex is NotImplementedException || ex is NotSupportedException)
+            {
+                return OdbcInformationSchema.GetSchema(connection, collectionName, restriction);
             }
         }
 

@@ -12,7 +12,8 @@ namespace Belverel.BDC.Common
         public enum EntitySystemType : int
         {
             Database = 0,
-            WebService = 1
+            WebService = 1,
+            Unknown = 2
         }
 
         private string _name;

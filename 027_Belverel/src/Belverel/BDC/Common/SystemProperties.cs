@@ -54,7 +54,7 @@ namespace Belverel.BDC.Common
 
         public SystemProperties(Entity entity)
         {
-            if (entity.SystemType == Enums.SystemType.SQLAsync)
+            if (entity.SystemType == Entity.EntitySystemType.Database)
             {
                 Name = entity.DatasourceName + "Instance";
                 SchemaTemplate = "BDC_SQLServer_Template.txt";

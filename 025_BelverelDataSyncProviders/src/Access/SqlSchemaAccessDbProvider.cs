@@ -1,0 +1,18 @@
+namespace DatabaseSchema.SqlSchemaNavigator
+{
+    /// <summary>
+    /// Schema provider for an Access database: the OLE DB provider over the ACE/Jet connection
+    /// string of the Access reader.
+    /// </summary>
+    public class SqlSchemaAccessDbProvider : SqlSchemaOleDbProvider
+    {
+        public SqlSchemaAccessDbProvider(string connectionString) : base(connectionString, null)
+        {
+        }
+
+        public override ISqlSchemaProvider Copy(string connectionString, string schema)
+        {
+            return new SqlSchemaAccessDbProvider(connectionString);
+        }
+    }
+}

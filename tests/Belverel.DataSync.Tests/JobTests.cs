@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Belverel.DataSync.ConnectionRegistry;
+using Belverel.DataSync.Engine;
+using Belverel.DataSync.Providers;
+using Xunit;
+
+namespace Belverel.DataSync.Tests
+{
+    /// <summary>One test per job of the core engine (issue 2), each started where the program starts it.</summary>
+    public class JobTests
+    {
+        public JobTests()
+        {
+            TestEnvironment.Init();
+        }
+
+        internal static (DataTableStore a, DataTableStore b, DataCompare compare) Compare(SynchronisationProject project, DataCompareSettings settings = null)
+        {
+            project.SourceData.Initialize(project.Map.Copy(), DataSchemaSide.A);
+            project.DestData.Initialize(project.Map.Copy(), DataSchemaSide.B);
+            var a = project.SourceData.GetDataTable();
+            var b = project.DestData.GetDataTable();
+            var compare = new DataCompare(project.SourceData, project.DestData);
+            compare.Compare(a, b, project.Map.Copy(), settings ?? DataCompareSettings.Default);
+            return (a, b, compare);
+        }
+
+        [Fact]
+        public void Job1_OpenProject_CreatesDataSourcesAndInitialisesThemInOrder()
+        {
+            var project = Projects.Open(Projects.Project(Projects.Rows((1, "Alice")), Projects.Rows()));
+
+            var source = Assert.IsType<MemoryReader>(project.SourceData);
+            var target = Assert.IsType<MemoryReader>(project.DestData);
+            Assert.Equal(new[] { "TokenStore", "Security", "ValueStore", "Properties", "Parameters:ProjectFileName,Table", "Xml" }, source.Calls);
+            Assert.Equal(DataSchemaSide.Source, source.Side);
+            Assert.Equal(DataSchemaSide.Destination, target.Side);
+            Assert.True(target.EnableDelete);
+            Assert.Equal(new[] { "ID", "Name" }, project.Map.Map.Select(m => m.ColumnName));
+            Assert.Equal("Acme", project.GetProjectProperty("Customer"));
+        }
+
+        [Fact]
+        public void Job2_Compare_FindsRowsToAddUpdateAndDeleteByKey()
+        {
+            var project = Projects.Open(Projects.Project(
+                Projects.Rows((1, "Alice"), (2, "Bob"), (3, "Carol")),
+                Projects.Rows((2, "Robert"), (3, "Carol"), (4, "Dave"))));
+
+            var (_, _, compare) = Compare(project);
+
+            Assert.Equal(new object[] { 1 }, compare.Missing.Select(i => i.Key));
+            Assert.Equal(new object[] { 2 }, compare.Changed.Select(i => i.Key));
+            Assert.Equal(new object[] { 4 }, compare.Added.Select(i => i.Key));
+            var change = Assert.Single(compare.Changed[0].Row);
+            Assert.Equal("Name", change.ColumnName);
+            Assert.Equal("Robert", change.BeforeColumnValue);
+            Assert.Equal("Bob", change.AfterColumnValue);
+        }
+
+        [Fact]
+        public void Job3_Apply_LicenceCheckRefusesTheWriteOnThisMachine()
+        {
+            var project = Projects.Open(Projects.Project(Projects.Rows((1, "Alice")), Projects.Rows()));
+            var log = new TestLog();
+            var operation = new SynchronisationOperation { Log = log, SyncStaus = log };
+
+            var ex = Assert.Throws<ApplicationException>(() => operation.Execute(project));
+
+            Assert.StartsWith("Synchronisation Terminated", ex.Message);
+            Assert.Empty(((MemoryReader)project.DestData).Writer.Added);
+        }
+
+        [Fact]
+        public void Job3_Apply_WriterReceivesTheCompareResult()
+        {
+            var project = Projects.Open(Projects.Project(
+                Projects.Rows((1, "Alice"), (2, "Bob")),
+                Projects.Rows((2, "Robert"), (4, "Dave"))));
+            var (_, _, compare) = Compare(project);
+
+            var writer = (MemoryWriter)project.DestData.GetWriter();
+            writer.DataCompare = compare;
+            writer.Execute(compare.Missing, compare.Changed, compare.Added, project.DestData, new TestLog());
+
+            var added = Assert.Single(writer.Added);
+            Assert.Equal(1, added["ID"]);
+            Assert.Equal("Alice", added["Name"]);
+            var updated = Assert.Single(writer.Updated);
+            Assert.Equal("Bob", updated["Name"]);
+            Assert.Equal(new object[] { 4 }, writer.Deleted);
+        }
+
+        [Fact]
+        public void Job4_DynamicColumns_CalculatedColumnFilterAndLookupAreApplied()
+        {
+            var lookup = @"<Lookups><Lookup Name=""Dept"" FromColumn=""ID"" FromColumnDisplayName=""ID"" ToColumn=""ID"" ToColumnDisplayName=""ID"" DataType=""System.Int32"">
+                <DataSource Type=""" + Projects.ReaderType + @"""><InitializationData>" + Projects.Rows((2, "Sales"), (3, "Support")) + @"</InitializationData></DataSource></Lookup></Lookups>
+                <CalculatedColumns><CalculatedColumn Name=""Upper"" DataType=""System.String"">Name.ToUpper()</CalculatedColumn></CalculatedColumns>
+                <FilterExpression>ID &gt; 1</FilterExpression>";
+            var xml = Projects.Project(Projects.Rows((1, "Alice"), (2, "Bob"), (3, "Carol")), Projects.Rows(), sourceExtra: lookup)
+                .Replace("</DataSourceMap>",
+                    @"<Map ColumnName=""Upper"" ColumnNameA=""Upper"" ColumnNameB=""Name2"" ColumnDisplayNameA=""Upper"" ColumnDisplayNameB=""Name2"" DataType=""System.String"" AllowNull=""true"" Dynamic=""true"" />
+                      <Map ColumnName=""Dept.Name"" ColumnNameA=""Dept.Name"" ColumnNameB=""Dept"" ColumnDisplayNameA=""Dept.Name"" ColumnDisplayNameB=""Dept"" DataType=""System.String"" AllowNull=""true"" Lookup=""true"" LookupName=""Dept"" LookupColumnName=""Name"" />
+                    </DataSourceMap>");
+            var project = Projects.Open(xml);
+            project.SourceData.Initialize(project.Map.Copy(), DataSchemaSide.A);
+            project.DestData.Initialize(project.Map.Copy(), DataSchemaSide.B);
+
+            var table = DataTransform.Transform(new DataTransform.TransformOptions
+            {
+                Properties = project.Properties,
+                TargetSchema = project.Map,
+                CalculatedColumns = project.CalculatedColumns,
+                Lookups = project.Lookups,
+                ReaderA = project.SourceData,
+                ReaderB = project.DestData,
+                TransformCode = project.SourceTransform,
+                ContinueLoad = i => true,
+                Runtime = true,
+                ValueStoreService = project.ValueStoreService
+            }, DataSchemaSide.A);
+
+            var rows = table.Rows.Select(r => (r["ID"], r["Upper"], r["Dept.Name"])).OrderBy(r => (int)r.Item1).ToList();
+            Assert.Equal(new[] { ((object)2, (object)"BOB", (object)"Sales"), (3, "CAROL", "Support") }, rows);
+        }
+
+        [Fact]
+        public void Job5_ProjectAutomation_IsCompiledAndItsHooksAreCalled()
+        {
+            var key = "hooks-" + Guid.NewGuid().ToString("N");
+            var code = @"using Belverel.DataSync;
+public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAutomationShared
+{
+    void Add(string hook) { ValueStoreService.SetValue(""KEY"", ValueStoreService.GetValue<string>(""KEY"", """") + hook + "";""); }
+    public override void Start() { Add(""Start:"" + DataSourceA.GetType().Name); }
+    public override void BeforeCompare(ProjectAutomationLoadResult r) { Add(""BeforeCompare""); }
+    public override void AfterCompare(ProjectAutomationCompareResult r) { Add(""AfterCompare:"" + r.HasChanges); }
+    public override void End(ProjectAutomationResult r) { Add(""End:"" + r.Success); }
+}".Replace("KEY", key);
+            var project = Projects.Open(Projects.Project(Projects.Rows((1, "Alice")), Projects.Rows((1, "Alice")),
+                projectExtra: "<AutomationSource><![CDATA[" + code + "]]></AutomationSource>"));
+            var log = new TestLog();
+
+            new SynchronisationOperation { Log = log, SyncStaus = log }.Execute(project);
+
+            Assert.Equal("Start:MemoryReader;BeforeCompare;AfterCompare:False;End:True;", project.ValueStoreService.GetValue<string>(key));
+        }
+
+        [Fact]
+        public void Job6_HeadlessRun_PrintsJsonLinesAndDeletesTheProject()
+        {
+            var folder = TestEnvironment.NewFolder();
+            var projectFile = Path.Combine(folder, "run.dsprj");
+            File.WriteAllText(projectFile, @"<Project Name=""NullRun"" SyncOption=""SyncAtoB"">
+  <DataSource Direction=""Source"" Type=""Belverel.DataSync.NullReaderDataSourceProvider, Belverel.DataSync"" />
+  <DataSource Direction=""Destination"" Type=""Belverel.DataSync.NullReaderDataSourceProvider, Belverel.DataSync"" EnableDelete=""true"" />
+  <DataSourceMap><Map ColumnName=""Id"" ColumnNameA=""Id"" ColumnNameB=""Id"" DataType=""System.Int32"" Unique=""true"" /></DataSourceMap>
+</Project>");
+
+            var (exit, output, errors) = RunExecute(folder, projectFile, "42");
+
+            Assert.Equal(0, exit);
+            Assert.Equal("", errors);
+            Assert.False(File.Exists(projectFile));
+            Assert.Contains("{\"severity\":0,\"source\":\"NullRun\",\"message\":\"SynchronizationAgent1Way.Synchronise [No Change]\"", output);
+
+            var usage = RunExecute("only-one-argument");
+            Assert.Equal(255, usage.exit); // -1 as a process exit code
+            Assert.Contains("USAGE: SnapshotPath ProjectFileName StepID", usage.output);
+        }
+
+        private static (int exit, string output, string errors) RunExecute(params string[] args)
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Belverel.DataSync.Execute.exe");
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (var process = Process.Start(start))
+            {
+                var errorTask = process.StandardError.ReadToEndAsync();
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output, errorTask.Result);
+            }
+        }
+
+        [Fact]
+        public void Job7_ConnectionLibrary_SavesListsReadsAndDeletesConnections()
+        {
+            var registry = new ConnectionRegistryFileSystemProvider();
+            var item = new ConnectionRegistryItem
+            {
+                Key = "Crm-" + Guid.NewGuid().ToString("N"),
+                Description = "CRM",
+                DataType = Projects.ReaderType,
+                Parameters = new List<ProviderParameter> { new ProviderParameter("Url", "http://127.0.0.1/crm") }
+            };
+
+            registry.Save(item);
+            Assert.True(File.Exists(Path.Combine(registry.RegistryPath, item.Key + ".xml")));
+            Assert.Contains(item.Key, new ConnectionRegistryFileSystemProvider().Items.Keys);
+            var read = new ConnectionRegistryProvider(new ConnectionRegistryFileSystemProvider()).Get(item.Key);
+            Assert.Equal("http://127.0.0.1/crm", read.Parameters.Single(p => p.Name == "Url").Value);
+
+            registry.Delete(item);
+            Assert.DoesNotContain(item.Key, new ConnectionRegistryFileSystemProvider().Items.Keys);
+        }
+
+        [Fact]
+        public void Job8_CredentialEncryption_DecryptGivesTheValueBack()
+        {
+            var security = new DefaultSecurityService();
+
+            var cipher = security.EncryptValue("p@ssw0rd");
+
+            Assert.NotEqual("p@ssw0rd", cipher);
+            Assert.Equal("p@ssw0rd", security.DecyptValue(cipher));
+            Assert.Equal("p@ssw0rd", new DefaultSecurityService().DecyptValue(security.EncryptValue(cipher)));
+            // A key-file (certificate) service still reads values made with the built-in key.
+            Assert.Equal("p@ssw0rd", new DefaultSecurityService(new AesDataSyncPassword("0123456789ABCDEF", "AAAA")).DecyptValue(cipher));
+        }
+    }
+}
