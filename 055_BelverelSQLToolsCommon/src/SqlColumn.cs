@@ -277,7 +277,12 @@ namespace Belverel.SQLTools.Common
 		public enum SortOrder
 		{
 			Ascending = 0,
-			Descending = 1
+			Descending = 1,
+			// Names the newer callers use for the same two orders.
+			ASC = Ascending,
+			Asending = Ascending,
+			DESC = Descending,
+			Desc = Descending
 		}
 
 		protected SortOrder _sortOrder = SortOrder.Ascending;

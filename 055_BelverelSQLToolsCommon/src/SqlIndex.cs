@@ -8,7 +8,13 @@ namespace Belverel.SQLTools.Common
         public enum SqlKeyType
         {
             Constraint = 0,
-            Index = 1
+            Index = 1,
+            // Names the newer callers use: a key (primary or not) is added as a constraint, a
+            // plain index with CREATE INDEX.
+            Key = Constraint,
+            Primary = Constraint,
+            PrimaryKey = Constraint,
+            IndexKey = Index
         }
 
         /// <summary>

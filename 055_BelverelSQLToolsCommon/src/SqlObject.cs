@@ -33,7 +33,16 @@ namespace Belverel.SQLTools.Common
             User = 17,
             Role = 18,
             Synonym = 19,
-            Log = 20
+            Log = 20,
+            ExtendedProcedure,
+            InlineTableFunction,
+            Procedure,
+            ScalarFunction,
+            StoredProcedure,
+            TableFunction,
+            TemporayTable,
+            UserTablesInDirectory,
+            ViewText,
         }
 
         /// <summary>
@@ -140,6 +149,61 @@ namespace Belverel.SQLTools.Common
 			set { _typeName = value; }
 		}
 
+
+		/// <summary>
+		/// For a type object (an entry of SqlDatabase.Types): true when the type takes a length.
+		/// </summary>
+		public bool Variable
+		{
+			get
+			{
+				SqlType type = this as SqlType;
+				return type != null && type.Variable;
+			}
+		}
+
+		/// <summary>
+		/// For a column (an entry of a table's Columns): its data type name; empty otherwise.
+		/// </summary>
+		public string DataTypeName
+		{
+			get
+			{
+				SqlColumn column = this as SqlColumn;
+				return column != null ? column.DataTypeName : string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// For an owned object: its owner (schema); empty otherwise.
+		/// </summary>
+		public string Owner
+		{
+			get
+			{
+				SqlOwnerObject owned = this as SqlOwnerObject;
+				return owned != null ? owned.Owner : string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// The escaped name as the provider writes it in SQL: qualified with the owner for owned
+		/// objects, else just quoted.
+		/// </summary>
+		public string GetQualifiedName(string name)
+		{
+			SqlOwnerObject owned = this as SqlOwnerObject;
+			return owned != null ? owned.GetQualifiedName(name) : string.Format("{0}{1}{2}", PREFIX, name, POSTFIX);
+		}
+
+		// For a column (an entry of a table's Columns) these give the column's settings; for other
+		// objects they read as unset.
+		public bool Identity { get { SqlColumn c = this as SqlColumn; return c != null && c.Identity; } }
+		public long Seed { get { SqlColumn c = this as SqlColumn; return c != null ? c.Seed : 0; } }
+		public long Increment { get { SqlColumn c = this as SqlColumn; return c != null ? c.Increment : 0; } }
+		public SqlDefault Default { get { SqlColumn c = this as SqlColumn; return c != null ? c.Default : null; } }
+		public bool IsGuidColumn { get { SqlColumn c = this as SqlColumn; return c != null && c.IsGuidColumn; } }
+		public bool Nullable { get { SqlColumn c = this as SqlColumn; return c != null && c.Nullable; } }
 
 		internal SqlObject()
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections;
+using System.Collections.Generic;
 using System.Xml;
 using System.IO;
 using System.Data.SqlTypes;
@@ -78,6 +79,17 @@ namespace Belverel.SQLTools.Common
 
         public SqlObjectCollection()
         {
+        }
+
+        /// <summary>
+        /// Enumerates the objects typed, so "foreach (var o in collection)" gives SqlObject.
+        /// </summary>
+        public new IEnumerator<SqlObject> GetEnumerator()
+        {
+            foreach (SqlObject obj in List)
+            {
+                yield return obj;
+            }
         }
 
         /// <summary>

@@ -42,6 +42,18 @@ namespace Belverel.SQLTools.Common
 		{
 			Trusted,
 			Sql,
+			// Names the newer callers use for the same two kinds of login.
+			Default = Trusted,
+			Integrated = Trusted,
+			IntegratedSecurity = Trusted,
+			WindowsLogon = Trusted,
+			Login = Sql,
+			SqlLogon = Sql,
+			SqlPassword = Sql,
+			Standard = Sql,
+			UserName = Sql,
+			DatabaseServer = Sql,
+			UserLoginDialog = Sql,
 		}
 		#endregion
 

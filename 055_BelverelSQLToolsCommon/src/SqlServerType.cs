@@ -34,6 +34,13 @@ namespace Belverel.SQLTools.Common
         /// <summary>
         /// The type of database is PostgreSQL.
         /// </summary>
-        Postgres = 6
+        Postgres = 6,
+        /// <summary>
+        /// Names the newer callers use for the SQL Server and Azure types.
+        /// </summary>
+        Standard = MsSqlServer,
+        SqlServer2005 = MsSqlServer,
+        SqlAzure = MsAzure,
+        SQLAzure = MsAzure
     }
 }

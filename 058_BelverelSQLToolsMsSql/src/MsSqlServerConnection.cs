@@ -13,6 +13,24 @@ namespace Belverel.SQLTools.MsSql
     {
         public bool ConnectionPooling { get; set; }
 
+        /// <summary>
+        /// Client network library named in OLE DB connection strings (e.g. DBNMPNTW); empty for the default.
+        /// </summary>
+        public string NetworkLibrary
+        {
+            get { return _networkLibrary ?? string.Empty; }
+            set { _networkLibrary = value; }
+        }
+        private string _networkLibrary = string.Empty;
+
+        /// <summary>
+        /// The OLE DB connection-string part that turns session pooling off when ConnectionPooling is false.
+        /// </summary>
+        protected string GetPoolingStatus()
+        {
+            return ConnectionPooling ? string.Empty : ";OLE DB Services=-2";
+        }
+
         private SqlServerType _sqlServerType;
         private MsSqlServer _sqlServer;
         AutoResetEvent signal_event;

@@ -255,10 +255,10 @@ namespace Belverel.SQLTools.MySql
                     // The result of Read is not checked. If there is no row, the index access
                     // below throws.
                     likemodules.Read();
-                    // Column 1 of SHOW CREATE VIEW holds the CREATE statement. It is read as raw
-                    // bytes and decoded as UTF-8.
-                    byte[] data = (byte[])likemodules[1];
-                    sqlCode = Encoding.UTF8.GetString(data);
+                    // Column 1 of SHOW CREATE VIEW holds the CREATE statement, as text or as
+                    // raw bytes (decoded as UTF-8), depending on the server.
+                    object data = likemodules[1];
+                    sqlCode = data as string ?? Encoding.UTF8.GetString((byte[])data);
                 }
 
                 conn.Close();
@@ -281,8 +281,8 @@ namespace Belverel.SQLTools.MySql
                 using (MySqlDataReader sqlprocedure = cmd.ExecuteReader())
                 {
                     sqlprocedure.Read();
-                    byte[] data = (byte[])sqlprocedure[2];
-                    sqlCode = Encoding.UTF8.GetString(data); 
+                    object data = sqlprocedure[2];
+                    sqlCode = data as string ?? Encoding.UTF8.GetString((byte[])data);
                 }
 
                 conn.Close();
@@ -360,8 +360,9 @@ namespace Belverel.SQLTools.MySql
                                         {
                                             // Defaults for string and date types are wrapped in
                                             // single quotes. For example, abc becomes 'abc', while
-                                            // a numeric 0 stays 0.
-                                            switch (column.DataTypeName.ToLower())
+                                            // a numeric 0 stays 0. Servers that report the default
+                                            // already quoted ('abc') keep it as it is.
+                                            switch (@default.StartsWith("'") ? string.Empty : column.DataTypeName.ToLower())
                                             {
                                                 case "character":
                                                 case "char":

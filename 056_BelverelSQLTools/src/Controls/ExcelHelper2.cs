@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Text;
 using Belverel.SQLTools.Explorer;
-using Belverel.SQLTools.Explorer.Global;
 
 namespace Belverel.SQLTools.Controls
 {
@@ -152,7 +151,7 @@ namespace Belverel.SQLTools.Controls
                             // application setting, and the outer one applies it, so dates are
                             // quoted in that configured format.
                             builder.AppendFormat("'{0}'",
-                                                 String.Format(string.Format("{{0:{0}}}", ApplicationSettings.DateTimeFormat),
+                                                 String.Format(string.Format("{{0:{0}}}", Global.ApplicationSettings.DateTimeFormat),
                                                                row[i]));
                             break;
                         default:

@@ -427,6 +427,8 @@ namespace Belverel.SQLTools.Controls
             // imageList
             // 
             this.imageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList.ImageStream")));
+            // The export icons are not part of the source: blank images stand in for them.
+            while (this.imageList.Images.Count < 4) this.imageList.Images.Add(new System.Drawing.Bitmap(16, 16));
             this.imageList.TransparentColor = System.Drawing.Color.Transparent;
             this.imageList.Images.SetKeyName(0, "");
             this.imageList.Images.SetKeyName(1, "");

@@ -232,7 +232,7 @@ namespace Belverel.SQLTools.Controls
                 TemplateNodeInfo nodeInfo = tmpNode.Tag as TemplateNodeInfo;
 
                 if(nodeInfo != null && nodeInfo.ObjectType != TemplateNodeType.Root && nodeInfo.ObjectType != TemplateNodeType.Template)
-                    path = nodeInfo.Path + "\\" + path;
+                    path = System.IO.Path.Combine(nodeInfo.Path, path);
 
                 tmpNode = tmpNode.Parent;
             }
@@ -261,7 +261,7 @@ namespace Belverel.SQLTools.Controls
                 TemplateNodeInfo nodeInfo = tmpNode.Tag as TemplateNodeInfo;
 
                 if (nodeInfo != null && nodeInfo.ObjectType != TemplateNodeType.Root)
-                    path = nodeInfo.Path + "\\" + path;
+                    path = System.IO.Path.Combine(nodeInfo.Path, path);
 
                 tmpNode = tmpNode.Parent;
             }

@@ -507,7 +507,7 @@ namespace Belverel.SQLTools.Explorer
                     {
                         using (OleDbConnection oConnection = (OleDbConnection)IMPORT_DATABASE.Connection.GetConnection(IMPORT_DATABASE.Name))
                         {
-                            using (IDbConnection connection = database.Connection.GetConnection(database.Name))
+                            using (IDbConnection connection = (IDbConnection)database.Connection.GetConnection(database.Name))
                             {
                                 OleDbTransaction t = null;
 

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Data;
 using System.Text;
 using System.Windows.Forms;
+using Belverel.SQLTools.QueryDesigner;
 using Belverel.SQLTools.Common;
 
 namespace Belverel.SQLTools.Explorer
@@ -394,7 +395,7 @@ namespace Belverel.SQLTools.Explorer
 
 						foreach( SqlColumn sqlColumn in _sqlTable.Columns )
 						{
-							dgCbCol.comboBox.Items.Add( sqlColumn.Name );
+							dgCbCol.ComboBox.Items.Add( sqlColumn.Name );
 						}
 						
 						ts.GridColumnStyles.Add( dgCbCol );
@@ -407,8 +408,8 @@ namespace Belverel.SQLTools.Explorer
 						dgCbCol.Alignment = HorizontalAlignment.Left;
 						dgCbCol.ReadOnly = readOnly;
 
-						dgCbCol.comboBox.Items.Add( "Ascending" );
-						dgCbCol.comboBox.Items.Add( "Descending" );
+						dgCbCol.ComboBox.Items.Add( "Ascending" );
+						dgCbCol.ComboBox.Items.Add( "Descending" );
 						ts.GridColumnStyles.Add( dgCbCol );
 						break;
 				}

@@ -2,10 +2,9 @@ using System.Collections.Generic;
 
 namespace Belverel.SQLTools.Explorer {
     using ActiproSoftware.SyntaxEditor;
-    using Controls;
+    using Belverel.SQLTools.Controls;
     using Crownwood.DotNetMagic.Controls;
     using Crownwood.DotNetMagic.Docking;
-    using Belverel.SQLTools.Collections;
     using Belverel.SQLTools.Common;
     using Belverel.SQLTools.MsSql;
     using Belverel.SQLTools.QueryDesigner;

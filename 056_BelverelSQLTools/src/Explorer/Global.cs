@@ -16,7 +16,7 @@ namespace Belverel.SQLTools.Explorer
 	/// Static holder for application-wide state; the lazily built members have no locking, so they
 	/// are meant to be first touched from one thread.
 	/// </summary>
-	public sealed class Global
+	public sealed partial class Global
 	{
 		private static WebProxySettings _webProxySettings;
 		private static ApplicationSettings _applicationSettings;
@@ -149,7 +149,7 @@ namespace Belverel.SQLTools.Explorer
 			{
 				if (!UsbInstall)
 				{
-					string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Belverel\SQLAdminStudio");
+					string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Belverel", "SQLAdminStudio");
 
 					if (!Directory.Exists(filePath))
 						Directory.CreateDirectory(filePath);
@@ -220,7 +220,7 @@ namespace Belverel.SQLTools.Explorer
 		{
 			get
 			{
-				string result = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Belverel\SQLToolsExplorer");
+				string result = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Belverel", "SQLToolsExplorer");
 
 				if (UsbInstall)
 					result = Path.Combine(CommonApplicationDirectory, @"Settings");
@@ -311,7 +311,8 @@ namespace Belverel.SQLTools.Explorer
 					theTemplates = new TemplateCollection(typeof(MsAccess.MsAccessServer));
 					break;
 				case "SqLiteSqlServer":
-					theTemplates = new TemplateCollection(typeof(SqLite.SqLiteSqlServer));
+					// No SQLite provider is built; the type passed in names the template folder just the same.
+					theTemplates = new TemplateCollection(t);
 					break;
                 default:
 					theTemplates = new TemplateCollection(typeof(MsSql.MsSqlServer));

@@ -764,10 +764,13 @@ namespace Belverel.SQLTools.Explorer
         {
             try
             {
-                using (OdbcConnection conn = (OdbcConnection)_sqlDatabase.Connection.GetConnection(_sqlDatabase.Name))
+                // The MySQL provider's own connection (MySqlConnector) takes the same positional "?"
+                // parameters as ODBC, so the command is made through the common interfaces.
+                using (IDbConnection conn = (IDbConnection)_sqlDatabase.Connection.GetConnection(_sqlDatabase.Name))
                 {
-                    using (OdbcCommand cmd = new OdbcCommand(insertCommandText, conn))
+                    using (IDbCommand cmd = conn.CreateCommand())
                     {
+                        cmd.CommandText = insertCommandText;
                         cmd.CommandType = CommandType.Text;
                         int i;
 
@@ -777,7 +780,9 @@ namespace Belverel.SQLTools.Explorer
                             if (!Append || !Identity)
                             {
 
-                                cmd.Parameters.AddWithValue(string.Format("@p{0}", i), null);
+                                IDbDataParameter parameter = cmd.CreateParameter();
+                                parameter.ParameterName = string.Format("@p{0}", i);
+                                cmd.Parameters.Add(parameter);
                             }
 
                             i++;
@@ -794,15 +799,15 @@ namespace Belverel.SQLTools.Explorer
                                     {
                                         if (r[i] != System.DBNull.Value)
                                         {
-                                            cmd.Parameters[string.Format("@p{0}", i)].Value = ((Guid)r[col.ColumnName]).ToString("B");
+                                            ((IDbDataParameter)cmd.Parameters[string.Format("@p{0}", i)]).Value = ((Guid)r[col.ColumnName]).ToString("B");
                                         }
                                         else
                                         {
-                                            cmd.Parameters[string.Format("@p{0}", i)].Value = System.DBNull.Value;
+                                            ((IDbDataParameter)cmd.Parameters[string.Format("@p{0}", i)]).Value = System.DBNull.Value;
                                         }
                                     }
                                     else
-                                        cmd.Parameters[string.Format("@p{0}", i)].Value = GetColumnValue(r[col.ColumnName]);
+                                        ((IDbDataParameter)cmd.Parameters[string.Format("@p{0}", i)]).Value = GetColumnValue(r[col.ColumnName]);
                                 }
 
                                 i++;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Belverel.SQLTools.Common;
-using Belverel.SQLTools.Common.SqlObject;
+using static Belverel.SQLTools.Common.SqlObject;
 using Belverel.SQLTools.Common.TemplateEngine;
 using Belverel.SQLTools.Controls;
 using Belverel.SQLTools.MsSql;
@@ -25,6 +25,15 @@ namespace Belverel.SQLTools.Explorer
 
                 switch (state.Action)
                 {
+                    case MenuActionCommand.ToolbarOpen:
+                    case MenuActionCommand.ToolbarDesign:
+                    case MenuActionCommand.ToolbarAlter:
+                    case MenuActionCommand.ToolbarScript:
+                    case MenuActionCommand.ToolbarDrop:
+                    case MenuActionCommand.ToolbarSelectTops:
+                    case MenuActionCommand.ToolbarCreate:
+                        ToolbarCommand(state, nInfo);
+                        return;
                     case MenuActionCommand.RefreshServerLog:
                         RefreshServerLog(state);
                         break;
@@ -295,6 +304,65 @@ namespace Belverel.SQLTools.Explorer
                 // threw still leaves the default cursor.
                 state.MainForm.Cursor = Cursors.Default;
             }
+        }
+
+        /// <summary>
+        /// The object buttons of the main toolbar run the command of the same kind for the type of
+        /// the selected object, e.g. Design on a view runs ViewDesign.
+        /// </summary>
+        private void ToolbarCommand(UIState state, NodeInfo nInfo)
+        {
+            if (nInfo == null)
+                return;
+
+            MenuActionCommand? command = null;
+            switch (nInfo.ObjectType)
+            {
+                case SqlObjectType.Table:
+                    switch (state.Action)
+                    {
+                        case MenuActionCommand.ToolbarOpen: command = MenuActionCommand.TableExecuteRows; break;
+                        case MenuActionCommand.ToolbarSelectTops: command = MenuActionCommand.TableExecuteRowsTop100; break;
+                        case MenuActionCommand.ToolbarDesign: command = MenuActionCommand.TableDesign; break;
+                        case MenuActionCommand.ToolbarScript: command = MenuActionCommand.TableScript; break;
+                        case MenuActionCommand.ToolbarDrop: command = MenuActionCommand.TableDrop; break;
+                        case MenuActionCommand.ToolbarCreate: command = MenuActionCommand.TableNew; break;
+                    }
+                    break;
+                case SqlObjectType.View:
+                    switch (state.Action)
+                    {
+                        case MenuActionCommand.ToolbarOpen: command = MenuActionCommand.ViewExecuteRows; break;
+                        case MenuActionCommand.ToolbarDesign:
+                        case MenuActionCommand.ToolbarAlter: command = MenuActionCommand.ViewDesign; break;
+                        case MenuActionCommand.ToolbarScript: command = MenuActionCommand.ViewScript; break;
+                        case MenuActionCommand.ToolbarDrop: command = MenuActionCommand.ViewDrop; break;
+                    }
+                    break;
+                case SqlObjectType.Procedure:
+                    switch (state.Action)
+                    {
+                        case MenuActionCommand.ToolbarOpen:
+                        case MenuActionCommand.ToolbarDesign:
+                        case MenuActionCommand.ToolbarAlter: command = MenuActionCommand.ProcedureDesign; break;
+                        case MenuActionCommand.ToolbarScript: command = MenuActionCommand.ProcedureScript; break;
+                        case MenuActionCommand.ToolbarDrop: command = MenuActionCommand.ProcedureDrop; break;
+                    }
+                    break;
+                case SqlObjectType.Trigger:
+                    switch (state.Action)
+                    {
+                        case MenuActionCommand.ToolbarOpen:
+                        case MenuActionCommand.ToolbarDesign:
+                        case MenuActionCommand.ToolbarAlter: command = MenuActionCommand.TriggerDesign; break;
+                        case MenuActionCommand.ToolbarScript: command = MenuActionCommand.TriggerScript; break;
+                        case MenuActionCommand.ToolbarDrop: command = MenuActionCommand.TriggerDrop; break;
+                    }
+                    break;
+            }
+
+            if (command.HasValue)
+                ExecuteAppAction(state.Copy(command.Value));
         }
 
         private static void TableDrops(UIState state)

@@ -72,6 +72,10 @@ namespace Belverel.SQLTools.Explorer
         /// <summary>
         /// Leaves action, name and node info null; use this form when only the windows are needed.
         /// </summary>
+        public UIState(FMain mainForm) : this(mainForm, null, null)
+        {
+        }
+
         public UIState(FMain mainForm, Belverel.SQLTools.Controls.SchemaWindow schemaWindow, Belverel.SQLTools.Controls.TemplateExplorer templateWindow)
         {
             _mainForm = mainForm;

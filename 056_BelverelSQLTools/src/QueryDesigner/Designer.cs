@@ -4,7 +4,6 @@ namespace Belverel.SQLTools.QueryDesigner
     using Belverel.SQLTools.Common;
     using Belverel.SQLTools.Controls;
     using Belverel.SQLTools.Explorer;
-    using Belverel.SQLTools.Explorer.Global;
     using System;
     using System.ComponentModel;
     using System.Data;
@@ -67,7 +66,7 @@ namespace Belverel.SQLTools.QueryDesigner
             this.Grid.ColumnsMoved += new EventHandler(this.Grid_ColumnsMoved);
             this.Load += new EventHandler(this.Designer_Load);
             // Must follow InitializeComponent, which sets Courier New 10 first.
-            this.syntaxEditor.Font = new Font(ApplicationSettings.EditorFontFamily, (float) ApplicationSettings.EditorFontSize);
+            this.syntaxEditor.Font = new Font(Global.ApplicationSettings.EditorFontFamily, (float) Global.ApplicationSettings.EditorFontSize);
             // Builds the grid's first table style before the window is shown.
             this.Canvas_OnCanvasObjectsChanged(this, EventArgs.Empty);
         }
@@ -401,7 +400,7 @@ namespace Belverel.SQLTools.QueryDesigner
                 SqlServer server = this.OnSqlServer(this);
                 if (server != null)
                 {
-                    SqlObject obj2 = ApplicationGlobal.GetSqlObjectFromName(server.Databases[nInfo.Database], nInfo);
+                    SqlObject obj2 = Global.GetSqlObjectFromName(server.Databases[nInfo.Database], nInfo);
                     if (obj2 != null)
                     {
                         Table item = new Table(obj2.Database.Name, obj2.Name);

@@ -1,5 +1,4 @@
 using Belverel.SQLTools.Common;
-using DataExplorer = Belverel.SQLTools.Explorer.SQLDataExplorer;
 
 namespace Belverel.SQLTools.QueryDesigner
 {

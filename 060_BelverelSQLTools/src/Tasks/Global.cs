@@ -65,7 +65,7 @@ namespace Belverel.SQLTools.Tasks
             {
                 if (!UsbInstall)
                 {
-                    string commonAppPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Belverel\SQLAdminStudio");
+                    string commonAppPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Belverel", "SQLAdminStudio");
 
                     if (!Directory.Exists(commonAppPath))
                         Directory.CreateDirectory(commonAppPath);
@@ -94,7 +94,7 @@ namespace Belverel.SQLTools.Tasks
         {
             get
             {
-                string settingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Belverel\SQLToolsExplorer");
+                string settingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Belverel", "SQLToolsExplorer");
 
                 if (UsbInstall)
                     settingsPath = Path.Combine(CommonApplicationDirectory, @"Settings");

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Belverel.SQLTools.Common;
+using Belverel.SQLTools.Controls;
+using Belverel.SQLTools.Explorer;
+using Xunit;
+
+namespace Belverel.SQLTools.Tests
+{
+    /// <summary>
+    /// The explorer window's jobs, through the code its windows call: the schema tree, running SQL
+    /// and editing rows, and comparing table data.
+    /// </summary>
+    public class ExplorerJobTests
+    {
+        private static List<TreeNode> Expand(TreeNode node)
+        {
+            ((NodeInfo)node.Tag).LoadChildren(node);
+            return node.Nodes.Cast<TreeNode>().ToList();
+        }
+
+        private static TreeNode Child(TreeNode node, string text)
+        {
+            TreeNode child = Expand(node).FirstOrDefault(n => n.Text == text);
+            Assert.True(child != null, string.Format("'{0}' not under '{1}': {2}", text, node.Text, string.Join(", ", node.Nodes.Cast<TreeNode>().Select(n => n.Text))));
+            return child;
+        }
+
+        [Fact]
+        public void SchemaTree_BrowsesDatabasesTablesViewsProceduresAndIndexes()
+        {
+            string db = MariaDb.NewDatabase("sqlt_tree");
+            try
+            {
+                MariaDb.CreateSample(db);
+                MariaDb.Execute(db, "CREATE PROCEDURE p_count() SELECT COUNT(*) FROM customers;");
+                SqlServerConnection connection = MariaDb.Connection("maria");
+                TreeNode server = new TreeNode("maria") { Tag = new NodeInfo(connection) };
+
+                TreeNode database = Child(server, db);
+                TreeNode customers = Child(Child(database, "Tables"), "customers");
+                Assert.Contains("orders", Expand(Child(database, "Tables")).Select(n => n.Text));
+                Assert.Equal(SqlObject.SqlObjectType.Table, ((NodeInfo)customers.Tag).ObjectType);
+                Assert.Equal("`customers`", ((NodeInfo)customers.Tag).FullName);
+
+                List<string> columns = Expand(Child(customers, "Columns")).Select(n => n.Text).ToList();
+                Assert.Equal(3, columns.Count);
+                Assert.StartsWith("id [PK, int", columns[0]);
+
+                TreeNode orders = Child(Child(database, "Tables"), "orders");
+                Assert.Contains("ix_cust", Expand(Child(orders, "Indexes")).Select(n => n.Text));
+                Assert.Contains("v_orders", Expand(Child(database, "Views")).Select(n => n.Text));
+                TreeNode procedure = Child(Child(database, "Stored Procedures"), "p_count");
+                Assert.Equal(SqlObject.SqlObjectType.Procedure, ((NodeInfo)procedure.Tag).ObjectType);
+                Assert.Equal(db, ((NodeInfo)procedure.Tag).WalkForDatabase(procedure).Name);
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
+        public void ExecuteSql_ReturnsResultPerBatch_AndEditedRowIsSaved()
+        {
+            string db = MariaDb.NewDatabase("sqlt_exec");
+            try
+            {
+                MariaDb.CreateSample(db);
+                SqlDatabase database = MariaDb.Connection("maria").GetServer().Databases[db];
+                List<DataTable> results = new List<DataTable>();
+                List<bool> readOnly = new List<bool>();
+
+                int count = database.ExecuteSql(60, "select id, name, city from customers order by id\nGO\nselect count(*) from orders", (text, table, ro) => { results.Add(table); readOnly.Add(ro); }, (message, severity) => { });
+
+                Assert.Equal(2, count);
+                Assert.Equal(new[] { "Ann", "Bob" }, results[0].Rows.Cast<DataRow>().Select(r => (string)r["name"]));
+                Assert.False(readOnly[0]);
+                Assert.Equal(0L, Convert.ToInt64(results[1].Rows[0][0]));
+
+                // Editing a cell of an editable result updates the row in the table.
+                results[0].Rows[1]["city"] = "Lyon";
+                Assert.Equal("Lyon", MariaDb.Scalar(db, "select city from customers where name = 'Bob'"));
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
+        public void ExecuteSql_ReportsFailedBatchAndRunsTheRest()
+        {
+            string db = MariaDb.NewDatabase("sqlt_err");
+            try
+            {
+                MariaDb.CreateSample(db);
+                SqlDatabase database = MariaDb.Connection("maria").GetServer().Databases[db];
+                List<string> errors = new List<string>();
+                int results = 0;
+
+                database.ExecuteSql(60, "select * from missing_table\nGO\nselect 1", (text, table, ro) => results++, (message, severity) => { if (severity == 2) errors.Add(message); });
+
+                Assert.Equal(1, results);
+                Assert.Contains(errors, e => e.Contains("*** ERROR") && e.Contains("missing_table"));
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
+        public void DataCompare_FindsMissingAddedAndChangedRows_AndScriptsThem()
+        {
+            string source = MariaDb.NewDatabase("sqlt_dsrc");
+            string target = MariaDb.NewDatabase("sqlt_ddst");
+            try
+            {
+                MariaDb.Execute(source, "CREATE TABLE items (id INT PRIMARY KEY, name VARCHAR(20), price INT); INSERT INTO items VALUES (1,'a',10),(2,'b',20),(3,'c',30);");
+                MariaDb.Execute(target, "CREATE TABLE items (id INT PRIMARY KEY, name VARCHAR(20), price INT); INSERT INTO items VALUES (1,'a',10),(2,'b',25),(4,'d',40);");
+                SqlServer server = MariaDb.Connection("maria").GetServer();
+                SqlTable targetTable = (SqlTable)server.Databases[target].UserTables["items"];
+
+                DataCompare compare = new DataCompare(targetTable);
+                compare.Compare(Table(source), Table(target), new List<string> { "id" }, new List<string>());
+
+                Assert.Single(compare.Missing);
+                Assert.Single(compare.Added);
+                Assert.Single(compare.Changed);
+                using (StringWriter sw = new StringWriter())
+                {
+                    new DataCompareScriptResults(compare).ScriptChanges(sw, (dc, items) => true);
+                    string script = sw.ToString();
+                    Assert.Contains("UPDATE `items` SET [name] = N'b', [price] = 20 WHERE [id] = 2", script);
+                    Assert.Contains("DELETE FROM `items` WHERE [id] = 4", script);
+                    Assert.Contains("INSERT INTO `items` ([id], [name], [price]) VALUES (3, N'c', 30)", script);
+                }
+            }
+            finally
+            {
+                MariaDb.Drop(source);
+                MariaDb.Drop(target);
+            }
+        }
+
+        [Fact]
+        public void DataCompare_IgnoredColumnsAreNotCompared()
+        {
+            string source = MariaDb.NewDatabase("sqlt_isrc");
+            try
+            {
+                MariaDb.Execute(source, "CREATE TABLE items (id INT PRIMARY KEY, name VARCHAR(20), stamp VARCHAR(20)); INSERT INTO items VALUES (1,'a','x');");
+                SqlTable table = (SqlTable)MariaDb.Connection("maria").GetServer().Databases[source].UserTables["items"];
+                DataTable a = Table(source);
+                DataTable b = Table(source);
+                b.Rows[0]["stamp"] = "y";
+
+                DataCompare compare = new DataCompare(table);
+                compare.Compare(a, b, new List<string> { "id" }, new List<string> { "stamp" });
+
+                Assert.False(compare.HasChanges());
+            }
+            finally
+            {
+                MariaDb.Drop(source);
+            }
+        }
+
+        private static DataTable Table(string database)
+        {
+            SqlServerConnection connection = MariaDb.Connection("maria");
+            using (IDbConnection c = (IDbConnection)connection.GetConnection(database))
+            {
+                DataSet ds = new DataSet();
+                connection.CreateDataAdapter(c, "SELECT * FROM items ORDER BY id").Fill(ds);
+                return ds.Tables[0];
+            }
+        }
+    }
+}
