@@ -5,6 +5,8 @@ using System.Xml;
 using System.Reflection;
 using DatabaseSchema.SqlSchemaNavigator;
 using Belverel.SQLTools.Compiler;
+using Belverel.BDC.Core;
+using Encryption = Belverel.SQLTools.Common.Encryption;
 
 namespace Belverel.BDC.Studio
 {

@@ -335,9 +335,9 @@ namespace Belverel.BDC.Studio
             if (!MUST_ABORT)
             {
                 UIAction action = ActionFactory.GetAction("File.Close");
-                // Any result other than DialogResult.None keeps the form open; the window settings
-                // below are saved in both cases.
-                if (action.ExecuteAppAction(this) != System.Windows.Forms.DialogResult.None)
+                // Any result other than Success keeps the form open; the window settings below are
+                // saved in both cases.
+                if (action.ExecuteAppAction(this) != UIActionResult.Success)
                 {
                     e.Cancel = true;
                 }

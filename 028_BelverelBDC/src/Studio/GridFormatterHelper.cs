@@ -29,14 +29,16 @@ namespace Belverel.BDC.Studio
                             // replaces, so header and width must be set again after the swap.
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
                             l.HeaderText = "Name";
                             // Replacing at the same index keeps ColumnCount unchanged, so the loop
                             // neither skips nor repeats a column.
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             // Width and read-only are set on the inserted column; values set on
                             // the removed one before the swap are lost.
                             dg.Columns[i].Width = 140;
@@ -91,12 +93,14 @@ namespace Belverel.BDC.Studio
                         {
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
                             l.HeaderText = "Original Name";
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             dg.Columns[i].Width = 140;
                             dg.Columns[i].ReadOnly = true;
                             break;
@@ -142,12 +146,14 @@ namespace Belverel.BDC.Studio
                         {
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
                             l.HeaderText = "Original Name";
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             dg.Columns[i].Width = 140;
                             dg.Columns[i].ReadOnly = true;
                             break;
@@ -179,12 +185,14 @@ namespace Belverel.BDC.Studio
                         {
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
                             l.HeaderText = "Name";
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             dg.Columns[i].Width = 150;
                             dg.Columns[i].ReadOnly = true;
                             break;
@@ -257,12 +265,14 @@ namespace Belverel.BDC.Studio
                         {
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
                             l.HeaderText = "Name";
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             dg.Columns[i].Width = 150;
                             dg.Columns[i].ReadOnly = true;
                             break;
@@ -320,12 +330,14 @@ namespace Belverel.BDC.Studio
                         {
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
                             l.HeaderText = "Name";
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             dg.Columns[i].Width = 120;
                             dg.Columns[i].ReadOnly = true;
                             break;
@@ -353,12 +365,14 @@ namespace Belverel.BDC.Studio
                         {
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
                             l.HeaderText = "Name";
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             dg.Columns[i].Width = 150;
                             dg.Columns[i].ReadOnly = true;
                             dg.Columns[i].Width = 150;
@@ -391,6 +405,10 @@ namespace Belverel.BDC.Studio
                         {
                             DataGridViewLinkColumn l = new DataGridViewLinkColumn();
                             l.DataPropertyName = dg.Columns[i].DataPropertyName;
+                            // Swapped in before the link settings: under Mono the link column setters need
+                            // the column to be in a grid already.
+                            dg.Columns.RemoveAt(i);
+                            dg.Columns.Insert(i, l);
                             l.UseColumnTextForLinkValue = false;
                             l.LinkBehavior = LinkBehavior.AlwaysUnderline;
                             l.VisitedLinkColor = l.LinkColor;
@@ -398,8 +416,6 @@ namespace Belverel.BDC.Studio
                             // Only this grid gives the link column a Name, so later lookups of
                             // Columns["Name"] still find it after the swap.
                             l.Name = "Name";
-                            dg.Columns.RemoveAt(i);
-                            dg.Columns.Insert(i, l);
                             dg.Columns[i].Width = 150;
                             dg.Columns[i].ReadOnly = true;
                             dg.Columns[i].Width = 150;

@@ -1,4 +1,4 @@
-using Belverel.BDC.DatabaseSchema.SqlSchemaNavigator;
+using DatabaseSchema.SqlSchemaNavigator;
 
 namespace Belverel.BDC.Studio
 {

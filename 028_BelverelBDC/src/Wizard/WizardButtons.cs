@@ -14,6 +14,7 @@ namespace Belverel.BDC.Wizard
         DisabledNext = 4,
         Finish = 8,
         DisabledFinish = 16,
-        DisabledBack = 32
+        DisabledBack = 32,
+        Commit = 64
     }
 }

@@ -170,21 +170,19 @@ namespace Crownwood.DotNetMagic.Controls
         private void Next()
         {
             CancelEventArgs e = new CancelEventArgs();
-            int before = _selectedIndex;
             CancelEventHandler h = NextClick;
             if (h != null) h(this, e);
-            // A handler may have moved the wizard itself; only step on when it did not.
-            if (!e.Cancel && _selectedIndex == before && _selectedIndex + 1 < _pages.Count)
+            // Steps on from wherever the handler left the wizard (it may have moved it itself).
+            if (!e.Cancel && _selectedIndex + 1 < _pages.Count)
                 MoveTo(_selectedIndex + 1);
         }
 
         private void Back()
         {
             CancelEventArgs e = new CancelEventArgs();
-            int before = _selectedIndex;
             CancelEventHandler h = BackClick;
             if (h != null) h(this, e);
-            if (!e.Cancel && _selectedIndex == before && _selectedIndex > 0)
+            if (!e.Cancel && _selectedIndex > 0)
                 MoveTo(_selectedIndex - 1);
         }
 

@@ -283,8 +283,8 @@ namespace Crownwood.DotNetMagic.Docking
             private readonly DockingManager _manager;
             private readonly State _state;
             private readonly List<Content> _shown = new List<Content>();
-            private readonly Label _caption;
-            private readonly Button _close;
+            private readonly ToolStripLabel _caption;
+            private readonly ToolStripButton _close;
             private readonly Panel _body;
             private readonly ToolStrip _tabs;
             private Content _selected;
@@ -312,25 +312,21 @@ namespace Crownwood.DotNetMagic.Docking
                 _tabs.RenderMode = ToolStripRenderMode.System;
                 _tabs.LayoutStyle = ToolStripLayoutStyle.Flow;
 
-                Panel top = new Panel();
+                // Caption bar: the content's title and, at the right, its close button.
+                ToolStrip top = new ToolStrip();
                 top.Dock = DockStyle.Top;
-                top.Height = 20;
+                top.GripStyle = ToolStripGripStyle.Hidden;
+                top.RenderMode = ToolStripRenderMode.System;
                 top.BackColor = SystemColors.ActiveCaption;
-                _caption = new Label();
-                _caption.Dock = DockStyle.Fill;
-                _caption.TextAlign = ContentAlignment.MiddleLeft;
+                _caption = new ToolStripLabel();
                 _caption.ForeColor = SystemColors.ActiveCaptionText;
-                _close = new Button();
-                _close.Text = "x";
-                _close.FlatStyle = FlatStyle.Flat;
-                _close.FlatAppearance.BorderSize = 0;
+                _close = new ToolStripButton("x");
+                _close.Alignment = ToolStripItemAlignment.Right;
                 _close.ForeColor = SystemColors.ActiveCaptionText;
-                _close.BackColor = SystemColors.ActiveCaption;
-                _close.Dock = DockStyle.Right;
-                _close.Width = 20;
+                _close.ToolTipText = "Close";
                 _close.Click += delegate { if (_selected != null) _manager.HideContent(_selected); };
-                top.Controls.Add(_caption);
-                top.Controls.Add(_close);
+                top.Items.Add(_caption);
+                top.Items.Add(_close);
 
                 Panel.Controls.Add(_body);
                 Panel.Controls.Add(_tabs);

@@ -4,7 +4,7 @@ using ActiproSoftware.SyntaxEditor;
 using ActiproSoftware.UIStudio.Bar;
 using ActiproSoftware.UIStudio.Dock;
 using Belverel.BDC.Studio.Controls;
-using Belverel.BDC.Studio.DatabaseSchema.SqlSchemaNavigator;
+using DatabaseSchema.SqlSchemaNavigator;
 
 namespace Belverel.BDC.Studio.Actions
 {

@@ -4,7 +4,7 @@ using Belverel.BDC.Studio.Connection;
 using Belverel.BDC.Common;
 using LobConnectionType = Belverel.BDC.Common.LobConnection.LobConnectionType;
 using DbAccessProviderType = Belverel.BDC.Common.LobConnection.DbAccessProviderType;
-using Belverel.BDC.DatabaseSchema.SqlSchemaNavigator;
+using DatabaseSchema.SqlSchemaNavigator;
 using System.Data.OleDb;
 
 namespace Belverel.BDC.Studio.Connection

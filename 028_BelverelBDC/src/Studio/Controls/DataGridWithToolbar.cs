@@ -161,14 +161,14 @@ using System.Windows.Forms;
 				
 			buttonUp = 
 				new ToolStripButton("Move Up",
-				ImageHelper.DefaultImageList.Images[(int) ImageIndex.MoveUp], 
+				ImageHelper.DefaultImageList.Images[(int) ImageIndex.ArrowUp], 
 				new EventHandler(buttonMoveUp));
 
 			Toolbar.Items.Add(buttonUp);
 
 			buttonDown = 
 				new ToolStripButton("Move Down", 
-				ImageHelper.DefaultImageList.Images[(int) ImageIndex.MoveDown], 
+				ImageHelper.DefaultImageList.Images[(int) ImageIndex.ArrowDown], 
 				new EventHandler(buttonMoveDown));
 
 			Toolbar.Items.Add(buttonDown);
@@ -198,7 +198,7 @@ using System.Windows.Forms;
 		{
 			buttonUp = 
 				new ToolStripButton("Move Up",
-				ImageHelper.DefaultImageList.Images[(int) ImageIndex.MoveUp], 
+				ImageHelper.DefaultImageList.Images[(int) ImageIndex.ArrowUp], 
 				new EventHandler(buttonMoveUp));
 
 			Toolbar.Items.Add(buttonUp);
@@ -208,7 +208,7 @@ using System.Windows.Forms;
 		{
 			buttonDown = 
 				new ToolStripButton("Move Down", 
-				ImageHelper.DefaultImageList.Images[(int) ImageIndex.MoveDown], 
+				ImageHelper.DefaultImageList.Images[(int) ImageIndex.ArrowDown], 
 				new EventHandler(buttonMoveDown));
 
 			Toolbar.Items.Add(buttonDown);

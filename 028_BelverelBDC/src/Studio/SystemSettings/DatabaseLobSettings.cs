@@ -58,9 +58,9 @@ namespace Belverel.BDC.Studio.SystemSettings
                     groupDatabaseCredentials.Visible = true;
                     break;
 
-                case LobConnectionType.WindowsSso:
-                case LobConnectionType.CredentialsSso:
-                case LobConnectionType.WindowsEncryptedSso:
+                case LobConnectionType.WindowsCredentials:
+                case LobConnectionType.Credentials:
+                case LobConnectionType.RdbCredentials:
                     groupSSO.Visible = true;
                     break;
 
