@@ -12,7 +12,7 @@ namespace Belverel.DataSync
     /// </summary>
     public static partial class DataSchemaTypeConverter
     {
-        public static object ConvertTo(object value, Type dataType, CultureInfo culture)
+        public static object ConvertTo(this object value, Type dataType, CultureInfo culture)
         {
             if (dataType == null)
                 return value;

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Belverel.DataSync
 {
-    public static class ProductInfo
+    public static partial class ProductInfo
     {
         /// <summary>
         /// The List of Prohibited Versions - Versions that will throw an Exception.

@@ -9,7 +9,7 @@ namespace Belverel.DataSync
     /// </summary>
     public static class Utility
     {
-        public static string StripEndSlash(string value)
+        public static string StripEndSlash(this string value)
         {
             return string.IsNullOrEmpty(value) ? value : value.TrimEnd('/', '\\');
         }

@@ -241,10 +241,13 @@ namespace ActiproSoftware.UIStudio.Bar
 
         internal void UnregisterDockArea(BarDockArea area) => dockAreas.Remove(area);
 
+        /// <summary>The dock area of the bar's side that sits in the host (an area never added to a form is passed over).</summary>
         private Control ContainerFor(DockableToolBar bar)
         {
             foreach (var a in dockAreas)
-                if (a.Dock == bar.DockStyle && !a.IsDisposed) return a;
+                if (a.Dock == bar.DockStyle && !a.IsDisposed && a.Parent == hostContainerControl) return a;
+            foreach (var a in dockAreas)
+                if (a.Dock == bar.DockStyle && !a.IsDisposed && a.Parent != null) return a;
             return hostContainerControl;
         }
 
@@ -478,6 +481,13 @@ namespace ActiproSoftware.UIStudio.Bar
             base.OnControlAdded(e);
             e.Control.VisibleChanged += (s, a) => UpdateExtent();
             UpdateExtent();
+        }
+
+        /// <summary>An area put into (or taken out of) the host after the bars were built makes the manager place them again.</summary>
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            barManager?.RebuildAll();
         }
 
         protected override void OnPaintBackground(PaintEventArgs pevent)

@@ -205,7 +205,7 @@ namespace ActiproSoftware.UIStudio.Bar
     public class BarComboBoxCommand : BarCommand
     {
         private int selectedIndex = -1;
-        private object controlValue;
+        private string controlValue = string.Empty;
 
         public BarComboBoxCommand(string category, string name, string text, int imageIndex) : base(category, name, text, imageIndex) { }
         public BarComboBoxCommand(string category, string name, string text, Image image) : base(category, name, text, image) { }
@@ -220,27 +220,29 @@ namespace ActiproSoftware.UIStudio.Bar
             set
             {
                 selectedIndex = value;
-                controlValue = value >= 0 && value < Items.Count ? Items[value] : null;
+                controlValue = value >= 0 && value < Items.Count ? Convert.ToString(Items[value]) : string.Empty;
                 OnChanged();
             }
         }
 
-        /// <summary>The value shown in the box: the selected item, or the typed text.</summary>
-        public object ControlValue
+        /// <summary>The text shown in the box; setting it selects the item with that text, if any.</summary>
+        public string ControlValue
         {
             get { return controlValue; }
             set
             {
-                controlValue = value;
-                selectedIndex = value == null ? -1 : Items.IndexOf(value);
+                controlValue = value ?? string.Empty;
+                selectedIndex = -1;
+                for (int i = 0; i < Items.Count; i++)
+                    if (string.Equals(Convert.ToString(Items[i]), controlValue, StringComparison.Ordinal)) { selectedIndex = i; break; }
                 OnChanged();
             }
         }
 
-        internal void SetFromControl(int index, object value)
+        internal void SetFromControl(int index, string value)
         {
             selectedIndex = index;
-            controlValue = value;
+            controlValue = value ?? string.Empty;
         }
     }
 

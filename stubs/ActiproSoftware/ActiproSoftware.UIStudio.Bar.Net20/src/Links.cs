@@ -97,6 +97,8 @@ namespace ActiproSoftware.UIStudio.Bar
             item.Visible = EffectiveVisible;
             item.ToolTipText = ToolTipText ?? command?.ToolTipText ?? StripMnemonic(Text);
             var image = command?.EffectiveImage;
+            // An image with no visible pixel (a blank placeholder) would leave an empty button: show the text instead.
+            if (image != null && BlankImages.IsBlank(image)) image = null;
             item.Image = image;
             switch (DisplayStyle)
             {
@@ -271,7 +273,7 @@ namespace ActiproSoftware.UIStudio.Bar
             box.SelectedIndexChanged += (s, e) =>
             {
                 if (updating) return;
-                command.SetFromControl(box.SelectedIndex, box.SelectedItem);
+                command.SetFromControl(box.SelectedIndex, Convert.ToString(box.SelectedItem));
                 Click(manager, owner);
             };
             box.KeyDown += (s, e) =>
@@ -299,10 +301,13 @@ namespace ActiproSoftware.UIStudio.Bar
                 box.Width = Width > 0 ? Width : command.Width;
                 box.Items.Clear();
                 foreach (var o in command.Items) box.Items.Add(o);
-                if (command.SelectedIndex >= 0 && command.SelectedIndex < box.Items.Count)
-                    box.SelectedIndex = command.SelectedIndex;
+                int index = command.SelectedIndex;
+                if (index < 0 || index >= box.Items.Count)
+                    index = box.FindStringExact(command.ControlValue);
+                if (index >= 0)
+                    box.SelectedIndex = index;
                 else if (box.DropDownStyle != ComboBoxStyle.DropDownList)
-                    box.Text = command.ControlValue?.ToString() ?? string.Empty;
+                    box.Text = command.ControlValue;
             }
             finally { updating = false; }
         }
@@ -415,6 +420,31 @@ namespace ActiproSoftware.UIStudio.Bar
 
         public IEnumerator<BarCommandLink> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+    }
+
+    /// <summary>Tells whether an image has no visible pixel; the answer is kept per image.</summary>
+    internal static class BlankImages
+    {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Image, object> blank =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<Image, object>();
+        private static readonly object Yes = new object(), No = new object();
+
+        internal static bool IsBlank(Image image)
+        {
+            return blank.GetValue(image, img =>
+            {
+                var bmp = img as Bitmap;
+                if (bmp == null) return No;
+                try
+                {
+                    for (int y = 0; y < bmp.Height; y++)
+                        for (int x = 0; x < bmp.Width; x++)
+                            if (bmp.GetPixel(x, y).A != 0) return No;
+                    return Yes;
+                }
+                catch (Exception) { return No; }
+            }) == Yes;
+        }
     }
 
     internal static class BarLinkBuilder

@@ -285,7 +285,17 @@ namespace ActiproSoftware.UIStudio.Dock
         public TabbedMdiWindowList ActiveDocuments { get; } = new TabbedMdiWindowList();
 
         public DocumentMdiStyle DocumentMdiStyle { get; set; } = DocumentMdiStyle.Tabbed;
-        public bool ToolWindowsCanClose { get; set; } = true;
+        private bool toolWindowsCanClose = true;
+
+        public bool ToolWindowsCanClose
+        {
+            get { return toolWindowsCanClose; }
+            set
+            {
+                toolWindowsCanClose = value;
+                foreach (var tool in ToolWindows) tool.HostContainer?.RefreshTitles();
+            }
+        }
         public bool DocumentWindowsCanClose { get; set; } = true;
         public ImageList ImageList { get; set; }
         public TabStripRenderer TabbedMdiContainerTabStripRenderer { get; set; }
@@ -297,7 +307,7 @@ namespace ActiproSoftware.UIStudio.Dock
             set
             {
                 dockRenderer = value;
-                foreach (var c in sideContainers.Values) c.Invalidate(true);
+                foreach (var tool in ToolWindows) tool.HostContainer?.RefreshTitles();
             }
         }
 
@@ -650,7 +660,19 @@ namespace ActiproSoftware.UIStudio.Dock
             Padding = new Padding(2);
         }
 
-        public DockManager DockManager { get; set; }
+        private DockManager dockManager;
+
+        public DockManager DockManager
+        {
+            get { return dockManager; }
+            set { dockManager = value; RefreshTitles(); }
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            RefreshTitles();
+        }
 
         internal Splitter Splitter { get; set; }
         internal DockStyle Side => Dock;
@@ -736,9 +758,10 @@ namespace ActiproSoftware.UIStudio.Dock
             foreach (TabPage p in tabs.TabPages)
                 if (p.Controls.Count > 0 && p.Controls[0] is ToolWindow w) p.Text = w.Title;
             var current = Current;
+            var manager = DockManager ?? current?.DockManager;
             titleBar.Text = current?.TitleBarText ?? string.Empty;
-            closeButton.Visible = current != null && current.EffectiveCanClose(DockManager == null || DockManager.ToolWindowsCanClose);
-            var r = DockManager?.DockRenderer;
+            closeButton.Visible = current != null && current.EffectiveCanClose(manager == null || manager.ToolWindowsCanClose);
+            var r = manager?.DockRenderer;
             if (r != null)
             {
                 titleBar.BackColor = DockRenderer.ColorOf(r.DockContainerTitleBarInactiveBackgroundFill, SystemColors.InactiveCaption);

@@ -10,7 +10,7 @@ namespace Belverel.DataSync.Run
     /// <summary>
     /// Window placement and mail settings, kept in two separate XML files.
     /// </summary>
-    public class ApplicationSettings
+    public class ApplicationSettings : Interfaces.IApplicationSettings
     {
         public FormWindowState FormWindowState { get; set; }
         public int Top { get; set; }

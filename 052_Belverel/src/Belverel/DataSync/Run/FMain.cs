@@ -1,3 +1,4 @@
+using Belverel.DataSync.Run.Models;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -9,6 +10,8 @@ using Belverel.DataSync.Run.Handlers;
 using Belverel.DataSync.Run.Actions;
 using Belverel.DataSync.Run.Controls;
 using Belverel.Licensing;
+using Belverel.DataSync.Interfaces;
+using Belverel.DataSync.Run.Factories;
 
 namespace Belverel.DataSync.Run
 {
@@ -169,7 +172,7 @@ namespace Belverel.DataSync.Run
         {
             UIAction Action = ActionFactory.GetAction("File.Close");
 
-            if (ActionFileClose.File_Close_Result.Success == Action.ExecuteAppAction(this))
+            if (UIActionResult.Success == Action.ExecuteAppAction(this))
             {
                 try
                 {
@@ -271,12 +274,12 @@ namespace Belverel.DataSync.Run
 
         private void UpdateTitleText()
         {
-            if (!string.IsNullOrEmpty(Solution.FileName))
+            if (!string.IsNullOrEmpty(Solution.SolutionFileName))
             {
                 if (Dirty)
-                    Text = string.Format("{0} [{1}]*", Global.Instance.ApplicationName, Path.GetFileName(Solution.FileName));
+                    Text = string.Format("{0} [{1}]*", Global.Instance.ApplicationName, Path.GetFileName(Solution.SolutionFileName));
                 else
-                    Text = string.Format("{0} [{1}]",  Global.Instance.ApplicationName, Path.GetFileName(Solution.FileName));
+                    Text = string.Format("{0} [{1}]",  Global.Instance.ApplicationName, Path.GetFileName(Solution.SolutionFileName));
             }
             else
             {
@@ -345,7 +348,7 @@ namespace Belverel.DataSync.Run
 
         public void OpenProject(string fileName)
         {
-            DataSyncStepHandler projectHandler = ProjectAdapter.GetProject(fileName);
+            DataSyncStepHandler projectHandler = ProjectFactory.GetProject(this.Solution, fileName, ApplicationSettings, SecurityService);
 
             // Same rule as AddStep: a project added after other steps runs only on Success.
             if (this.Solution.Steps.Count > 0)
@@ -358,9 +361,12 @@ namespace Belverel.DataSync.Run
             Dirty = true;
         }
 
-        public void OpenSolution(string fileName)
+        public void OpenSolution(string fileName, string configuration)
         {
-            solution = SolutionAdapter.GetSolution(fileName);
+            solution = SolutionFactory.GetSolution(fileName, ApplicationSettings, SecurityService);
+
+            if (configuration != null)
+                SolutionFactory.MergeSolution(solution, configuration);
 
             UpdateTitleText();
 
@@ -379,14 +385,7 @@ namespace Belverel.DataSync.Run
         public void SolutionSaved(string fileName)
         {
             Dirty = false;
-            this.Solution.FileName = fileName;
-
-            foreach (IStepHandler project in this.Solution.Steps)
-            {
-                // Each step receives the directory and file name of the saved solution.
-                project.SolutionPath = Path.GetDirectoryName(fileName);
-                project.SolutionName = Path.GetFileName(fileName);
-            }
+            this.Solution.SolutionFileName = fileName;
 
             // The Dirty setter above redrew the title with the old file name, so it is redrawn now
             // that FileName is set.
@@ -421,7 +420,7 @@ namespace Belverel.DataSync.Run
                 // step.Image is used as an index into imageList1, set in Setup.
                 item.ImageIndex = (int)project.Image;
                 item.SubItems.Add(project.RunCondition.ToString());
-                item.SubItems.Add(project.Path);
+                item.SubItems.Add(project.ConfigurationData);
                 item.Tag = project;
                 projectView.ProjectList.Items.Add(item);
             }
@@ -448,7 +447,7 @@ namespace Belverel.DataSync.Run
                     item.ImageIndex = (int)step.Image;
                     item.Text = step.Name;
                     item.SubItems[1].Text = step.RunCondition.ToString();
-                    item.SubItems[2].Text = step.Path;
+                    item.SubItems[2].Text = step.ConfigurationData;
                     break;
                 }
             }
@@ -537,7 +536,7 @@ namespace Belverel.DataSync.Run
 
             if (Global.Instance.ApplicationSettings.LogEventsToWindowsApplicationLog)
             {
-                this.Solution.LogEvent(severity, stepIndex, time, message);
+                this.Solution.LogEvent(severity, stepIndex, message);
             }
         }
 
@@ -584,11 +583,11 @@ namespace Belverel.DataSync.Run
 
         private bool quitOnComplete = false;
 
-        public void ExecuteComplete(RunCondition condition)
+        public void ExecuteComplete(RunCondition condition, TimeSpan elapsed)
         {
             if (InvokeRequired)
             {
-                this.BeginInvoke(new Action<RunCondition>(ExecuteComplete), condition);
+                this.BeginInvoke(new Action<RunCondition, TimeSpan>(ExecuteComplete), condition, elapsed);
                 return;
             }
 
@@ -613,6 +612,67 @@ namespace Belverel.DataSync.Run
         }
 
         #region IUIContext Members
+
+        private IDataSourceSecurityService securityService;
+
+        public IApplicationSettings ApplicationSettings
+        {
+            get { return Global.Instance.ApplicationSettings; }
+        }
+
+        public IDataSourceSecurityService SecurityService
+        {
+            get { return securityService ?? (securityService = SecurityServiceFactory.GetService()); }
+        }
+
+        public int StepIndex
+        {
+            get { return projectView.ProjectList.SelectedIndices.Count > 0 ? projectView.ProjectList.SelectedIndices[0] : -1; }
+        }
+
+        public void AddStep(IStepHandler step, int index)
+        {
+            if (this.Solution.Steps.Count > 0)
+                step.RunCondition = RunCondition.Success;
+
+            step.Changed += new EventHandler(step_Changed);
+            step.StatusChanged += new EventHandler(step_StatusChanged);
+            this.Solution.AddStep(step, index);
+            Dirty = true;
+            UpdateProjectView();
+        }
+
+        public void LogEvent(LogSeverity severity, int stepIndex, string title, DateTime time, string message, string trace)
+        {
+            LogEvent(severity, stepIndex, time, string.IsNullOrEmpty(title) ? message : string.Format("{0}: {1}", title, message));
+        }
+
+        public void ExecuteStep(IStepHandler step)
+        {
+            UpdateStepStatus(step);
+        }
+
+        public void UpdateTime(TimeSpan elapsed)
+        {
+            if (InvokeRequired)
+            {
+                this.BeginInvoke(new Action<TimeSpan>(UpdateTime), elapsed);
+                return;
+            }
+
+            toolStripProjectCountLabel.Text = String.Format("{0} Steps {1:hh\\:mm\\:ss}", this.Solution.Steps.Count, elapsed);
+        }
+
+        public void UpdateSettingView()
+        {
+            // The solution settings show in the property grid of the selected step.
+            projectView.PropertyGrid.Refresh();
+        }
+
+        public void UpdateRegistryPath(string path)
+        {
+            // FMain shows no connection registry path.
+        }
 
         void IUIContext.Close()
         {

@@ -15,5 +15,27 @@ namespace Belverel.DataSync.Run
         {
             Retry<T>(action, RETRY_COUNT);
         }
+
+        /// <summary>
+        /// Runs the action, trying again after a short pause while it throws T, at most count
+        /// times; the last failure is thrown.
+        /// </summary>
+        public static void Retry<T>(Action action, int count) where T : Exception
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    action();
+                    return;
+                }
+                catch (T)
+                {
+                    if (attempt >= count)
+                        throw;
+                    System.Threading.Thread.Sleep(100 * attempt);
+                }
+            }
+        }
     }
 }

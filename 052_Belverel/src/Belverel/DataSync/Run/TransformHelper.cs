@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using Belverel.DataSync.Run.Interfaces;
+using Belverel.DataSync.Run.Handlers;
 
 namespace Belverel.DataSync.Run
 {

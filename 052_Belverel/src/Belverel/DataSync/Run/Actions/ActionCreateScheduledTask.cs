@@ -12,7 +12,7 @@ namespace Belverel.DataSync.Run.Actions
         {
             using (var f = new FCreateScheduledTask())
             {
-                f.ProjectFileName = state.Solution.FileName;
+                f.ProjectFileName = state.Solution.SolutionFileName;
 
                 if (f.ShowDialog(state.MainForm) == DialogResult.OK)
                 {

@@ -23,8 +23,8 @@ namespace Belverel.DataSync.Run.Actions
 				case "Insert.RunProgram":
 				case "Insert.CmdStep":
 					return new ActionInsertExecuteCmdStep();
-				case "Insert.DownloadFile":					
-					return new ActionInsertHttpDownloadFileStep();
+				// Insert.DownloadFile (ActionInsertHttpDownloadFileStep) is out of the build: its handler stores the
+				// password through DelimitedText, whose delimiters are hidden strings. It falls to ActionUnknown.
 				case "Insert.UploadFile":
 					return new ActionInsertHttpUploadFileStep();
                 case "Insert.DeleteFile":
@@ -57,8 +57,8 @@ namespace Belverel.DataSync.Run.Actions
                     return new ActionCreateScheduledTask();
                 case "Tools.Options":
                     return new ActionToolsOptions();
-                case "Tools.CreateSQLDatabaseSyncWizard":
-                    return new ActionToolsSyncSQLDatabaseWizard();
+                // Tools.CreateSQLDatabaseSyncWizard (ActionToolsSyncSQLDatabaseWizard) is out of the build: its
+                // wizard, controller and OLE DB schema provider are missing. It falls to ActionUnknown.
                 case "Project.Delete":
                     return new ActionProjectDelete();
                 case "Project.Run":

@@ -1,4 +1,3 @@
-using Belverel.DataSync.Run.ProjectFiles;
 using System.Windows.Forms;
 using System.IO;
 
@@ -11,8 +10,8 @@ namespace Belverel.DataSync.Run.Actions
             // Shown in the prompt when the project has never been saved.
             string fileName = "Untitled.dsrun";
 
-            if (!string.IsNullOrEmpty(state.Solution.FileName))
-                fileName = Path.GetFileName(state.Solution.FileName);
+            if (!string.IsNullOrEmpty(state.Solution.SolutionFileName))
+                fileName = Path.GetFileName(state.Solution.SolutionFileName);
 
             // A clean project closes at once without prompting.
             if (state.Dirty)

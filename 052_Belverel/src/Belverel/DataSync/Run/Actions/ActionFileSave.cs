@@ -10,7 +10,7 @@ namespace Belverel.DataSync.Run.Actions
     {
         public override UIActionResult ExecuteAppAction(IUIContext state)
         {
-            if (string.IsNullOrEmpty(state.Solution.FileName))
+            if (string.IsNullOrEmpty(state.Solution.SolutionFileName))
             {
                 using (var dialog = new SaveFileDialog())
                 {
@@ -27,7 +27,7 @@ namespace Belverel.DataSync.Run.Actions
             }
             else
             {
-                SaveProject(state, state.Solution.FileName);
+                SaveProject(state, state.Solution.SolutionFileName);
                 return UIActionResult.Success;
             }
 

@@ -1,5 +1,3 @@
-using Belverel.DataSync.Run.ProjectFiles;
-using Belverel.DataSync.Run.Forms;
 using System.Windows.Forms;
 
 namespace Belverel.DataSync.Run.Actions

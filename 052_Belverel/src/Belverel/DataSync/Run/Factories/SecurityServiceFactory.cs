@@ -1,7 +1,7 @@
 using System.IO;
 using System.Xml;
 using Belverel.DataSync.Interfaces;
-using Belverel.DataEngine.Security.Crypto;
+
 
 namespace Belverel.DataSync.Run.Factories
 {

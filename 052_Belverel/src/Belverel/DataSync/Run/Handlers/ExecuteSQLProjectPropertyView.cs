@@ -1,3 +1,5 @@
+using Belverel.DataSync.Providers.UI.TypeEditors;
+using Belverel.DataSync.Run.Models;
 using System;
 using Belverel.DataSync.Providers;
 using System.ComponentModel;

@@ -1,3 +1,4 @@
+using Belverel.DataSync.Run.Models;
 using System;
 using Belverel.DataSync.Providers;
 using System.ComponentModel;

@@ -47,7 +47,7 @@ namespace Belverel.DataSync.Run.Handlers
             }
 
             // Count is zero when the source file does not exist; the step still reports success.
-            ExecutionContext.LogEvent(LogSeverity.Information, "FileSystem Copy", $"Files Copied: {count}");
+            ExecutionContext.LogEvent(LogSeverity.Information, "FileSystem Copy", $"Files Copied: {count}", null);
             return StepExecuteResult.Success;
         }
 

@@ -1,3 +1,4 @@
+using Belverel.DataSync.Run.Models;
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;

@@ -46,7 +46,7 @@ namespace Belverel.DataSync.Run.Handlers
             }
 
             // A missing file or no matches gives a count of zero and still returns success.
-            ExecutionContext.LogEvent(LogSeverity.Information, "FileSystem Delete", $"Files Deleted: {deleteCount}");
+            ExecutionContext.LogEvent(LogSeverity.Information, "FileSystem Delete", $"Files Deleted: {deleteCount}", null);
 
             return StepExecuteResult.Success;
         }

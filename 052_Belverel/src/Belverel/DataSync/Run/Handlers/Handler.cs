@@ -71,6 +71,8 @@ namespace Belverel.DataSync.Run.Handlers
 
         public string ConfigurationData => _configuration;
 
+        public virtual bool IsParentHandler => false;
+
         /// <summary>
         /// Throws if read before ExecutionContext has been set.
         /// </summary>

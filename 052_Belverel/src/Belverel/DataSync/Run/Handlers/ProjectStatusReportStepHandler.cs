@@ -59,7 +59,9 @@ namespace Belverel.DataSync.Run.Handlers
                 // the configured username and password are sent.
                 if (String.IsNullOrEmpty(applicationSettings.SMTPUsername))
                 {
-                    smtp.UseDefaultCredentials = true;
+                    // Windows default credentials; Mono's SmtpClient does not implement them.
+                    if (Type.GetType("Mono.Runtime") == null)
+                        smtp.UseDefaultCredentials = true;
                 }
                 else
                 {

@@ -1,7 +1,5 @@
 using System;
 using System.Data.SqlTypes;
-using Belverel.DataSync.Controls;
-using Belverel.DataSync.Controls.Configuration;
 using Belverel.DataSync.Providers;
 using Belverel.DataSync.Run.Models;
 using Belverel.DataSync.Run.Handlers;
@@ -35,6 +33,7 @@ namespace Belverel.DataSync.Run.Interfaces
         string Name { get; set; }
 
         string ConfigurationData { get;  }
+        bool IsParentHandler { get; }
         DateTime LastSuccessfulRun { get; }
         ProjectPropertyView PropertyView { get; }
 

@@ -15,6 +15,12 @@ namespace Belverel.DataSync.Run.Models
 
         public string TypeName { get; set; }
 
+        public int StepIndex { get; set; }
+
+        public Interfaces.IStepHandler Handler { get; set; }
+
+        public Interfaces.IStepParentHandler Parent { get; set; }
+
         /// <summary>
         /// True only when TypeName equals the data-sync handler's full name exactly;
         /// assembly-qualified names do not match.

@@ -9,7 +9,6 @@ using System.Security;
 using System.Text;
 using System.Xml;
 using Belverel.DataSync.Run.Interfaces;
-using Belverel.DataSync.Run.Properties;
 using Belverel.DataSync.Run.Services;
 
 namespace Belverel.DataSync.Run.Models
