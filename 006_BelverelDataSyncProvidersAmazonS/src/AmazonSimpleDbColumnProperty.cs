@@ -1,6 +1,6 @@
 namespace Belverel.DataSync.Providers.AmazonS3
 {
-    using Belverel.DataSync.Providers.Azure.TypeConverters;
+    using Belverel.DataSync.Providers.AmazonS3.TypeConverters;
     using System.ComponentModel;
 
     /// <summary>

@@ -5,7 +5,6 @@ namespace Belverel.DataSync.Providers.AmazonS3
     using Amazon.SimpleDB.Model;
     using Belverel.DataSync.Interfaces;
     using Belverel.DataSync.Providers;
-    using Belverel.DataSync.Providers.Azure.TypeConverters;
     using Belverel.DataSync.Providers.AmazonS3.TypeEditors;
     using Belverel.DataSync.Providers.AmazonS3.TypeConverters;
     using System;
@@ -20,7 +19,7 @@ namespace Belverel.DataSync.Providers.AmazonS3
     [ProviderInfo(Name ="Amazon SimpleDB", Description ="Sync with Amazon SimpleDB.", Group ="Amazon")]
     [DataTransformAssemblyReference(AssemblyReference = "AWSSDK.Core.dll")]
     [DataTransformAssemblyReference(AssemblyReference = "AWSSDK.SimpleDB.dll")]
-    public class AmazonSimpleDbDataSourceReader : ReaderProviderBase, IDataSourceSetup, IDataSourceRegistry, IDataSourceLookup
+    public class AmazonSimpleDbDataSourceReader : DataReaderProviderBase, IDataSourceSetup, IDataSourceRegistry, IDataSourceLookup
     {
         /// <summary>
         /// The Amazon SimpleDB AccessKeyID
@@ -396,8 +395,10 @@ namespace Belverel.DataSync.Providers.AmazonS3
         /// The settings panel is created once and reused; each call resizes it to fill the given
         /// parent and adds it there.
         /// </summary>
-        public void DisplayConfigurationUI(Control parent)
+        public void DisplayConfigurationUI(IntPtr parentHandle)
         {
+            var parent = Control.FromHandle(parentHandle);
+
             if (_connectionIf == null)
             {
                 _connectionIf = new ConnectionInterface();

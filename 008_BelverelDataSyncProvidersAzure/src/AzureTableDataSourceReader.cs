@@ -595,7 +595,7 @@ namespace Belverel.DataSync.Providers.Azure
 
             // The key arrives encrypted and is decrypted only to build the credential.
             var service = new TableServiceClient(
-                new Uri($"https://{accountName}.table.core.windows.net"),
+                AzureStorageEndpoint.Table(accountName),
                 new TableSharedKeyCredential(accountName, securityService.DecyptValue(accessKey)));
 
             foreach (TableItem item in service.Query())
@@ -616,7 +616,7 @@ namespace Belverel.DataSync.Providers.Azure
             List<string> result = new List<string>();
 
             var client = new BlobServiceClient(
-                new Uri($"https://{accountName}.blob.core.windows.net"),
+                AzureStorageEndpoint.Blob(accountName),
                 new StorageSharedKeyCredential(accountName, securityService.DecyptValue(accessKey)));
 
             foreach (BlobContainerItem item in client.GetBlobContainers())
@@ -646,7 +646,7 @@ namespace Belverel.DataSync.Providers.Azure
         {
             // A new client is built on every call; AccessKey must hold an encrypted value.
             return new TableServiceClient(
-                new Uri($"https://{AccountName}.table.core.windows.net"),
+                AzureStorageEndpoint.Table(AccountName),
                 new TableSharedKeyCredential(AccountName, SecurityService.DecyptValue(AccessKey)));
         }
 

@@ -6,6 +6,7 @@ using System.Net;
 using System.Web;
 using System.Xml;
 using Independentsoft.Exchange;
+using Service = Independentsoft.Exchange.Service;
 using Belverel.Console.Library;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;

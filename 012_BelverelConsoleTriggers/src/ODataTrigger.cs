@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using Belverel.Console.Library;
+using Utility = Belverel.DataSync.Utility;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Handlers;

@@ -15,6 +15,8 @@ using Belverel.Console.Library.Interfaces;
 using Belverel.DataSync;
 using Belverel.DataSync.Interfaces;
 using Belverel.DataSync.Providers;
+using ProviderParameter = Belverel.DataSync.Providers.ProviderParameter;
+using LogSeverity = Belverel.Console.Library.Entities.LogSeverity;
 
 namespace Belverel.Console.Triggers
 {

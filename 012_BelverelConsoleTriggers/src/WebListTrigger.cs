@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Web;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using Belverel.Console.Library;
+using Utility = Belverel.DataSync.Utility;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Handlers;

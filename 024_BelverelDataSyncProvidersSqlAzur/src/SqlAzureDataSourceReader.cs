@@ -648,15 +648,15 @@ namespace Belverel.DataSync.Providers.SqlAzure
         }
 
         /// <summary>
-        /// The token is refreshed first, because the schema browser gets the decrypted access token
-        /// through a callback. Choosing a free SQL statement sets Command; choosing an object sets
-        /// SourceTable. Either way, the connection string is rebuilt for the chosen database.
+        /// The token is refreshed first. The schema browser (027 SqlSchemaSqlClientProvider) takes only a
+        /// connection string, so it connects without the access token. Choosing a free SQL statement sets Command;
+        /// choosing an object sets SourceTable. Either way, the connection string is rebuilt for the chosen database.
         /// </summary>
         public IDataSourceReader GetReader()
         {
             base.BeginOAuthAuthorize(this);
 
-            using (var dlg = new FConnectBrowse(new SqlSchemaNavigatorControl(new DatabaseSchema.SqlSchemaNavigator.SqlSchemaSqlClientProvider(this._connectionIf.GetConnectionString(""), null, () => this.SecurityService.DecyptValue(this.Credentials.AccessToken)))))
+            using (var dlg = new FConnectBrowse(new SqlSchemaNavigatorControl(new DatabaseSchema.SqlSchemaNavigator.SqlSchemaSqlClientProvider(this._connectionIf.GetConnectionString(""), null))))
             {
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {

@@ -1,5 +1,3 @@
-using Microsoft.SharePoint.Client;
-
 namespace Belverel.DataSync.Providers.MSSharePoint2010
 {
     /// <summary>

@@ -94,7 +94,8 @@ namespace Belverel.Console.Handlers
             var overwrite = BooleanHelper.GetBoolValue(data.Overwrite);
             var recursive = BooleanHelper.GetBoolValue(data.Recursive);
 
-            var blobServiceClient = new BlobServiceClient(new Uri("https://" + data.AzureAccountName + ".blob.core.windows.net"), new StorageSharedKeyCredential(data.AzureAccountName, data.AzureAccountAccessKey));
+            // the AzureBlobServiceUrl setting (e.g. a local emulator) replaces the public blob host; the account follows as path
+            var blobServiceClient = new BlobServiceClient(new Uri(string.IsNullOrEmpty(Settings.GetSetting<string>("AzureBlobServiceUrl")) ? "https://" + data.AzureAccountName + ".blob.core.windows.net" : Settings.GetSetting<string>("AzureBlobServiceUrl").TrimEnd('/') + "/" + data.AzureAccountName), new StorageSharedKeyCredential(data.AzureAccountName, data.AzureAccountAccessKey));
             // The container name is lower-cased before use, so "Imports" and "imports" address the
             // same container.
             var containerName = data.AzureContainerName.ToLower();

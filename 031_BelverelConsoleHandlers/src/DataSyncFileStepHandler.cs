@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Belverel.Console.Library;
+using DataSchemaTypeConverter = Belverel.Console.Library.DataSchemaTypeConverter;
 using Belverel.Console.Library.Configuration;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;

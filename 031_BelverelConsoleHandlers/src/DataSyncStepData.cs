@@ -6,6 +6,7 @@ using Belverel.Console.Library;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Interfaces;
 using Belverel.DataSync;
+using ProviderParameter = Belverel.DataSync.Providers.ProviderParameter;
 
 namespace Belverel.Console.Handlers
 {

@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Belverel.Console.Library;
+using DataSchemaTypeConverter = Belverel.Console.Library.DataSchemaTypeConverter;
 using Belverel.Console.Library.Configuration;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;
@@ -929,7 +930,7 @@ namespace Belverel.Console.Handlers
 			}
 
 			// Returns null for names it cannot resolve, and the schema item then has no data type.
-			return Type.GetType(typeName);
+			return System.Type.GetType(typeName);
 		}
 
 		private static bool ContextIsXmlDocument(string context)

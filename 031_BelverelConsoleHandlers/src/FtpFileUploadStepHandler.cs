@@ -1,4 +1,5 @@
 using Belverel.Console.Library;
+using Utility = Belverel.DataSync.Utility;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Handlers;

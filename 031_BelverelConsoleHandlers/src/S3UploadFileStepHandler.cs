@@ -5,6 +5,7 @@ using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using Amazon.S3.Util;
 using Belverel.Console.Library;
+using Utility = Belverel.DataSync.Utility;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Handlers;

@@ -1,5 +1,5 @@
 using System;
-using System.ComponentModel;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
@@ -38,7 +38,7 @@ namespace Belverel.Console.Handlers
 			message.To = Tokeniser.Expand(message.To, Tokens);
 			message.Message = Tokeniser.Expand(message.Message, Tokens);
 
-			var sendsms = new SMSProxy
+			var sendsms = new SMSProxy(Settings.GetSetting<string>("ConsoleSmsServiceGateway"))
 			{
 				AccountName = Settings.GetSetting<string>(SettingKey.ConsoleSmsServiceUsername),
 				AccountPIN = Settings.GetSetting<string>(SettingKey.ConsoleSmsServicePassword)
@@ -115,10 +115,11 @@ namespace Belverel.Console.Handlers
 
 			private readonly string[] Gateways = new string[2];
 
-			public SMSProxy()
+			// the ConsoleSmsServiceGateway setting (host/path) replaces both gateways, e.g. to reach a local server
+			public SMSProxy(string gateway)
 			{
-				Gateways[0] = "www.csoft.co.uk/sendsms";
-				Gateways[1] = "www2.csoft.co.uk/sendsms";
+				Gateways[0] = string.IsNullOrEmpty(gateway) ? "www.csoft.co.uk/sendsms" : gateway;
+				Gateways[1] = string.IsNullOrEmpty(gateway) ? "www2.csoft.co.uk/sendsms" : gateway;
 			}
 
 			public void sendSMS(string msg, string sendTo, DeliveryServiceOption deliveryServiceOption, bool sendForReal)

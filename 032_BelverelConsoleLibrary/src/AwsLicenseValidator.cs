@@ -9,7 +9,6 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using Belverel.Console.Library.Entities;
 using Belverel.DataSync;
-using Belverel.DataSync.Utility;
 
 namespace Belverel.Console.Library
 {

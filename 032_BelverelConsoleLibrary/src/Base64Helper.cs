@@ -5,7 +5,7 @@ using System.Text;
 
 #endregion
 
-namespace Belverel.Console.Library
+namespace Belverel.Console.Library.Helpers
 {
     /// <summary>
     /// Base 64 Helper

@@ -57,6 +57,11 @@ namespace Belverel.Console.Library
             return new StepExecuteResult() { Type = StepExecuteResultType.Failure, Message = ew.FormattedMessage, Trace = ew.ExceptionXml };
         }
 
+        public static StepExecuteResult ErrorResult(string message)
+        {
+            return ErrorResult(message, null);
+        }
+
         public static StepExecuteResult ErrorResult(string message, string trace)
         {
             return new StepExecuteResult() { Type = StepExecuteResultType.Failure, Message = message, Trace = trace };

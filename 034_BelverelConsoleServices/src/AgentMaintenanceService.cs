@@ -1,7 +1,5 @@
 using System;
 using Belverel.Console.Library.Entities;
-using Belverel.Console.Library.Extensions;
-using Belverel.Console.Library.Messages;
 using Belverel.Console.Library.ApiModels;
 using Belverel.Console.Library;
 using Belverel.Console.Library.Services;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Belverel.Console.Library.Entities;
-using Belverel.Console.Library.Extensions;
-using Belverel.Console.Library.Messages;
 using Belverel.Console.Library.ApiModels;
 using Belverel.Console.Library;
 using Belverel.Console.Library.Services;
@@ -483,7 +481,7 @@ namespace Belverel.Console.Services
             }
             
             // Without usable credentials the handler runs under the service's own identity.
-            return (handler.InitializeAndExecute());
+            return (handler.InitializeAndExecute(CancellationToken.None));
         }
 
         private const int LOGON32_PROVIDER_DEFAULT = 0;
@@ -512,7 +510,7 @@ namespace Belverel.Console.Services
                     // throws or is aborted.
                     using (identity.Impersonate())
                     {
-                        return (handler.InitializeAndExecute());
+                        return (handler.InitializeAndExecute(CancellationToken.None));
                     }
                 }
             }

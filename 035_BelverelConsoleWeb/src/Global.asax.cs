@@ -17,6 +17,8 @@ namespace Belverel.Console.Web
         {
             // Services are initialised before filters, routes and bundles are registered, since
             // these may depend on them.
+            DependencyResolver.SetResolver(new ServiceContainerDependencyResolver());
+
             Initialization.DefaultInitialization(DependencyResolver.Current.GetService<IServiceContainer>());
 
             FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);

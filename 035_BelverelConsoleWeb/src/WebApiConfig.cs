@@ -10,6 +10,7 @@ namespace Belverel.Console.Web
         public static void Register(HttpConfiguration config)
         {
 			// Web API routes
+			config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new WebApiAssembliesResolver());
 			config.MapHttpAttributeRoutes();
         }
     }

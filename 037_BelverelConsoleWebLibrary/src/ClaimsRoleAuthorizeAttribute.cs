@@ -3,6 +3,7 @@ using System.Linq;
 using System.Security.Claims;
 using System.Web;
 using System.Web.Mvc;
+using AuthorizationContext = System.Web.Mvc.AuthorizationContext;
 
 namespace Belverel.Console.Web.Library
 {

@@ -7,6 +7,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 
 using Belverel.Console.Library;
+using Belverel.DataSync;
 using Belverel.Console.Library.Entities;
 
 namespace Belverel.Console.Web.Library

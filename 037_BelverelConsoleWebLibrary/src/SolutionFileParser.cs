@@ -1,5 +1,3 @@
-using Belverel.Data;
-using Belverel.Utility;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -14,6 +14,9 @@ namespace Belverel.Console.Web.Library
         Settings,
         Help,
         Dashboards,
-        Apps
+        Apps,
+        ProjectsTab,
+        SystemServices,
+        UserProfiles
     }
 }

@@ -19,7 +19,7 @@ namespace Belverel.Console.Web.Library
 
             // A null cache item means no license was found. A found license is represented by the
             // value "OK" for up to 30 minutes.
-            var cacheitem = Cache.GetCacheItem("OuvviLicense", () => LicenseValidator.GetLicense(DependencyResolver.Current.GetService<IServiceContainer>().SettingsService) == null ? null : "OK", (l) => l != null, DateTime.Now.AddMinutes(30));
+            var cacheitem = Cache.GetCacheItem("OuvviLicense", () => LicenseValidator.GetLicense(DependencyResolver.Current.GetService<IServiceContainer>().ConnectionStringService, DependencyResolver.Current.GetService<IServiceContainer>().DataService) == null ? null : "OK", (l) => l != null, DateTime.Now.AddMinutes(30));
             
             if (cacheitem != null)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Data.EffiProz;
 
 namespace Belverel.DataSync.Providers.EffiProz
 {

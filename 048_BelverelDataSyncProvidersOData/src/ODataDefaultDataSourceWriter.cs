@@ -346,7 +346,7 @@ namespace Belverel.DataSync.Providers.OData
                             RequestHelper.RemoveRequestHeader(ETAG_IF_MATCH);
                         }
 
-                        RequestHelper.DeleteRequestAsString(null, "application/json", targetUrl);
+                        RequestHelper.DeleteRequestAsString((string)null, "application/json", targetUrl);
 
                         Automation?.AfterDeleteItem(this, current, null);
                         ClearSyncStatus(item);
@@ -389,7 +389,7 @@ namespace Belverel.DataSync.Providers.OData
                                                             "$ref"
                                                        });
 
-            RequestHelper.DeleteRequestAsString(null, "application/json", targetUrl);
+            RequestHelper.DeleteRequestAsString((string)null, "application/json", targetUrl);
         }
 
         public string ApplyODataBind(string name)

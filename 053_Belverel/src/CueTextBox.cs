@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Extended Text Box with Cue Text
 /// </summary>
-internal sealed class CueTextBox : TextBox
+internal class CueTextBox : TextBox
 {
 	[DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Unicode)]
 	private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wp, string lp);
@@ -45,7 +45,8 @@ internal sealed class CueTextBox : TextBox
 		{
 			// This sends EM_SETCUEBANNER. A wParam of 1 keeps the hint visible while the box has
 			// focus, and only ends once text is typed.
-			SendMessage(this.Handle, 0x1501, (IntPtr)1, this.mCue);
+			try { SendMessage(this.Handle, 0x1501, (IntPtr)1, this.mCue); }
+			catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException) { } // no user32 under Mono: the box shows no cue
 		}
 	}
 

@@ -4,16 +4,16 @@ using System.IO;
 using System.Linq;
 
 /// <summary>
-/// Mirrors a recent-files text file, one path per line, and reports the list through onChanged when
+/// The program's RecentFileManager (joined from the other version's RecentFileList). Mirrors a recent-files text file, one path per line, and reports the list through onChanged when
 /// it is reloaded.
 /// </summary>
-internal sealed class RecentFileList : IDisposable
+internal sealed class RecentFileManager : IDisposable
 {
     private FileSystemWatcher watcher;
     private string filePath;
     private readonly Action<IList<string>> onChanged;
 
-    public RecentFileList(string path, Action<IList<string>> onChanged)
+    public RecentFileManager(string path, Action<IList<string>> onChanged)
     {
         this.SetFilePath(path);
         this.onChanged = onChanged;
@@ -62,9 +62,9 @@ internal sealed class RecentFileList : IDisposable
     /// Rewrites the file without the given path, dropping duplicates and entries whose file no
     /// longer exists, keeping at most 20 lines.
     /// </summary>
-    public void RemoveEntry(string path)
+    public void RemoveProjectFile(string path)
     {
-        lock (RecentFileList.syncRoot)
+        lock (RecentFileManager.syncRoot)
         {
             List<string> entries = new List<string>();
             try
@@ -129,9 +129,9 @@ internal sealed class RecentFileList : IDisposable
     /// Puts path on the first line, then up to 20 older existing entries, so the file holds at most
     /// 21 lines.
     /// </summary>
-    public void AddEntry(string path)
+    public void AddProjectFile(string path)
     {
-        lock (RecentFileList.syncRoot)
+        lock (RecentFileManager.syncRoot)
         {
             List<string> entries = new List<string>();
             try
@@ -188,7 +188,7 @@ internal sealed class RecentFileList : IDisposable
 
     public void EnsureFileExists()
     {
-        lock (RecentFileList.syncRoot)
+        lock (RecentFileManager.syncRoot)
         {
             try
             {
@@ -209,7 +209,7 @@ internal sealed class RecentFileList : IDisposable
     /// </summary>
     public void Reload()
     {
-        lock (RecentFileList.syncRoot)
+        lock (RecentFileManager.syncRoot)
         {
             List<string> entries = new List<string>();
             try

@@ -8,8 +8,12 @@ using System.Windows.Forms;
 using Belverel.DataSync;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Interfaces;
+using Belverel.DataSync.Studio.Properties;
 
-public sealed partial class SynchronisationForm : Form, IDataSynchronizationStatus
+/// <summary>
+/// The program's FCopyData (joined from the other version's SynchronisationForm): the copy loop; the dialog half is Belverel/DataSync/Studio/FCopyData.cs.
+/// </summary>
+internal sealed partial class FCopyData : Form, IDataSynchronizationStatus
 {
     /// <summary>
     /// Shows a message.
@@ -41,13 +45,11 @@ public sealed partial class SynchronisationForm : Form, IDataSynchronizationStat
 
     private void RunProject()
     {
-        Project.ResetPersistenceModifiedTimes();
-
         try
         {
             if (_currentPlan.Automation != null)
             {
-                var automationInfo = new ProjectAutomationCompareResult(_currentPlan.Automation);
+                var automationInfo = new ProjectAutomationCompareResult(_currentPlan.DataCompare);
 
                 _currentPlan.Automation.BeforeSynchronisation(automationInfo);
 
@@ -193,7 +195,7 @@ public sealed partial class SynchronisationForm : Form, IDataSynchronizationStat
                             Success = AutomationSynchronizationSuccessful,
                             TotalErrors = _totalErrors,
                             HasChanges = _currentPlan.DataCompare.HasChanges(),
-                            CompareResult = new ProjectAutomationCompareResult(_currentPlan.Automation)
+                            CompareResult = new ProjectAutomationCompareResult(_currentPlan.DataCompare)
                         });
                 }
                 catch (Exception ex)

@@ -20,6 +20,13 @@ namespace Belverel.DataSync.Run.Tests
         public readonly ManualResetEventSlim Completed = new ManualResetEventSlim();
         public RunCondition? Outcome;
 
+        // The test host names its config file by a relative path and a run changes the current directory
+        // (as the program does), so the registered ADO.NET providers are read once before any run.
+        static TestHost()
+        {
+            System.Data.Common.DbProviderFactories.GetFactoryClasses();
+        }
+
         public TestHost(Solution solution = null)
         {
             Solution = solution ?? new Solution();

@@ -36,7 +36,7 @@ namespace Belverel.Console.Library.Designer
 		/// <summary>
 		/// Each string becomes both text and value; a null array throws.
 		/// </summary>
-		public static DesignerListCollection FromString(string[] values)
+		public static DesignerListCollection FromString(params string[] values)
 		{
 			DesignerListCollection retVal = new DesignerListCollection();
 

@@ -52,6 +52,10 @@ namespace Belverel.Console.Library.Designer
 		{
 		}
 
+		public DynamicLayoutControl(string name) : this(name, (string)null)
+		{
+		}
+
 		public DynamicLayoutControl(string name, string value)
 		{
 			// A name is mandatory because validation and CopyValuesTo match controls by it.

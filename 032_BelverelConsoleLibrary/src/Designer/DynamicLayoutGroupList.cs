@@ -21,6 +21,10 @@ namespace Belverel.Console.Library.Designer
 		/// <summary>
 		/// Copies the group references, so later changes to the source list do not show here.
 		/// </summary>
+		public DynamicLayoutGroupList(params DynamicLayoutGroup[] groups) : this((IList<DynamicLayoutGroup>)groups)
+		{
+		}
+
 		public DynamicLayoutGroupList(IList<DynamicLayoutGroup> groups)
 		{
 			this.AddRange(groups);

@@ -5,7 +5,6 @@ using Belverel.DataSync.Interfaces;
 using Belverel.DataSync.TokenStore;
 using System;
 using System.Collections.Generic;
-using DataSetOperationConstants = Belverel.DataSync.DataSetOperationConstants;
 using ConnectionRegistryItem = Belverel.DataSync.ConnectionRegistryItem;
 
 namespace Belverel.Console.Library.Handlers

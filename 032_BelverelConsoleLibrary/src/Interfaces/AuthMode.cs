@@ -9,5 +9,9 @@ namespace Belverel.Console.Library.Interfaces
         WindowsForms,
         AzureAD,
         Windows,
+        Local,
+        HMAC,
+        Internal,
+        WindowsIntegrated,
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Belverel.Console.Library.Entities;
-using Belverel.Console.Library.Infrastructure;
 using Belverel.Console.Library.Interfaces;
 
 namespace Belverel.Console.Library.Queue

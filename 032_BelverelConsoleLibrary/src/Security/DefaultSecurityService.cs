@@ -52,8 +52,45 @@ namespace Belverel.Console.Library.Security
 
             _FallbackSecurityService = fallbackSecurityService ?? throw new ArgumentNullException("fallbackSecurityService");
             // Values from the connection string come before the system settings of the same name.
-            _CertificateThumbprint = Helpers.StringHelper.ThisOrThat(connectionStringService.CertificateThumbprint, dataService.GetSystemSetting<string>(SystemSettingKey.EncryptionCertificate, null));
-            _EncryptionKey = Helpers.StringHelper.ThisOrThat(connectionStringService.EncryptionKey, dataService.GetSystemSetting<string>(SystemSettingKey.EncryptionKey, null));
+            _CertificateThumbprint = StringHelper.ThisOrThat(connectionStringService.CertificateThumbprint, dataService.GetSystemSetting<string>(SystemSettingKey.EncryptionCertificate, null));
+            _EncryptionKey = StringHelper.ThisOrThat(connectionStringService.EncryptionKey, dataService.GetSystemSetting<string>(SystemSettingKey.EncryptionKey, null));
+        }
+
+        /// <summary>
+        /// The agent's form: the AES key comes from the key service; while it has no key, the fallback
+        /// service encrypts.
+        /// </summary>
+        public DefaultSecurityService(ISecurityKey securityKey, ISecurityService fallbackSecurityService)
+        {
+            _FallbackSecurityService = fallbackSecurityService ?? throw new ArgumentNullException("fallbackSecurityService");
+            _SecurityKey = securityKey ?? throw new ArgumentNullException("securityKey");
+        }
+
+        private readonly ISecurityKey _SecurityKey;
+
+        private byte[] _SecurityKeyValue;
+
+        private bool UseFallback
+        {
+            get
+            {
+                if (_SecurityKey == null)
+                    return string.IsNullOrEmpty(_EncryptionKey) || string.IsNullOrEmpty(_CertificateThumbprint);
+
+                if (_SecurityKeyValue == null)
+                {
+                    try
+                    {
+                        _SecurityKeyValue = _SecurityKey.GetKey();
+                    }
+                    catch (Exception)
+                    {
+                        // no key file or certificate on this machine
+                        return true;
+                    }
+                }
+                return _SecurityKeyValue == null;
+            }
         }
 
         public DefaultSecurityService(string certificateThumbprint, string encryptionKey, ISecurityService fallbackSecurityService)
@@ -68,6 +105,9 @@ namespace Belverel.Console.Library.Security
         {         
             // The decrypted AES key is cached with no expiry, so a changed certificate or key
             // setting takes effect only after the process restarts.
+            if (_SecurityKey != null)
+                return _SecurityKeyValue;
+
             return Cache.GetCacheItem("DefaultSecurityService.EncryptionKey", () => {
                 using (var certificate = GetCertificate(_CertificateThumbprint)) {
                     var privateKey = GetPrivateKey(certificate);
@@ -88,7 +128,7 @@ namespace Belverel.Console.Library.Security
         {
             // When the key or the thumbprint is not configured, all encryption goes to the
             // fallback service.
-            if (string.IsNullOrEmpty(_EncryptionKey) || string.IsNullOrEmpty(_CertificateThumbprint)) {
+            if (UseFallback) {
                 return _FallbackSecurityService.EncryptString(plainText);
             }
 
@@ -119,7 +159,7 @@ namespace Belverel.Console.Library.Security
         /// <returns></returns>
         public string GetEncryptedString(string cipherText)
         {
-            if (string.IsNullOrEmpty(_EncryptionKey) || string.IsNullOrEmpty(_CertificateThumbprint)) {
+            if (UseFallback) {
                 return _FallbackSecurityService.GetEncryptedString(cipherText);
             }                
             

@@ -47,7 +47,7 @@ namespace Belverel.Console.Library.Services
                         if (element.Value1.Equals("MultiTenant", StringComparison.OrdinalIgnoreCase))
                         {
                             // When a name repeats, the last occurrence wins for every setting.
-                            MultiTenant = element.Value2.GetBoolValue();
+                            MultiTenant = BooleanHelper.GetBoolValue(element.Value2);
                         }
                         else if (element.Value1.Equals("AuthMode", StringComparison.OrdinalIgnoreCase))
                         {

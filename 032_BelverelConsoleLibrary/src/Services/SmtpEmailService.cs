@@ -34,7 +34,7 @@ namespace Belverel.Console.Library.Services
                 // otherwise the stored password is read through the security service and paired
                 // with that user name.
                 if (string.IsNullOrEmpty(smtpUser))
-                    smtp.UseDefaultCredentials = true;
+                    smtp.Credentials = CredentialCache.DefaultNetworkCredentials; // same as UseDefaultCredentials, whose setter throws under Mono
                 else
                 {
                     string smtpPassword = _securityService.GetEncryptedString(_settingsService.GetSetting<string>(SettingKey.SMTPPassword));

@@ -745,7 +745,7 @@ namespace Belverel.Console.Library.Services
 							Index = columns.Count(c => c.System == false) + 1,
 							Name = column.Name,
 							DataType = column.DataType,
-							MaxLength = column.MaxLength,
+							Length = column.MaxLength,
 							AllowNull = column.AllowNull,
 							Unique = column.Unique,
 						},

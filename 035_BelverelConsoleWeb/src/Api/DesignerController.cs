@@ -214,7 +214,7 @@ namespace Belverel.Console.Web.Api
 
             writer.WriteStartDocument();
             writer.WriteStartElement("SystemInfo");
-            writer.WriteAttributeString("Version", Resources.GetResource("Version"));
+            writer.WriteAttributeString("Version", Library.Resources.GetResource("Version"));
 
             writer.WriteStartElement("UserInfo");
             // The same login name fills both Name and LogonName, and the email attribute is

@@ -73,7 +73,7 @@ namespace Belverel.Console.Web.Controllers
 
                 var result = await Container.UserAuthenticationService.SignInUserAsync(user, model.Password);
 
-                if (result == SignInResult.Ok)
+                if (result == SignInResult.OK)
                 {
                     // The persistent auth cookie holds the user's SignInToken, not the logon name.
                     FormsAuthentication.SetAuthCookie(user.SignInToken, true);
@@ -91,7 +91,7 @@ namespace Belverel.Console.Web.Controllers
 
                 // A lockout sets a specific message, but the generic username/password errors
                 // below are still added.
-                if (result == SignInResult.LockedOut)
+                if (result == SignInResult.Locked)
                 {
                     model.ErrorMessage = "Too many login attempts your account has been temporarily locked";
                 }

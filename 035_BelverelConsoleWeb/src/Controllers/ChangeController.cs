@@ -121,7 +121,7 @@ namespace Belverel.Console.Web.Controllers
 
             // The three addresses share one base, so they always end in "get/", "update/" and
             // "podio/" under "change/".
-            ViewBag.ChangeUrl = HttpContext.GetBaseUrlString().CombineWebPath("change/");
+            ViewBag.ChangeUrl = WebRequestHelper.CombineWebPath(HttpContext.GetBaseUrlString(), "change/");
             ViewBag.ChangeGetUrl = ViewBag.ChangeUrl + "get/";
             ViewBag.ChangeUpdateUrl = ViewBag.ChangeUrl + "update/";
             ViewBag.ChangePodioUrl = ViewBag.ChangeUrl + "podio/";

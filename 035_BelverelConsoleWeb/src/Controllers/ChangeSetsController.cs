@@ -53,9 +53,9 @@ namespace Belverel.Console.Web.Controllers
             {
                 var model = new ErrorViewModel()
                 {
-                    Administrator = Container.SettingsService.GetSetting<string>(Library.Configuration.SettingKey.AdministratorContactName),
-                    SupportPhone = Container.SettingsService.GetSetting<string>(Library.Configuration.SettingKey.SupportPhone),
-                    SupportEmail = Container.SettingsService.GetSetting<string>(Library.Configuration.SettingKey.SupportEmail)
+                    Administrator = Container.SettingsService.GetSetting<string>(Belverel.Console.Library.Configuration.SettingKey.AdministratorContactName),
+                    SupportPhone = Container.SettingsService.GetSetting<string>(Belverel.Console.Library.Configuration.SettingKey.SupportPhone),
+                    SupportEmail = Container.SettingsService.GetSetting<string>(Belverel.Console.Library.Configuration.SettingKey.SupportEmail)
                 };
 
                 return View(model);

@@ -76,7 +76,7 @@ namespace Belverel.Console.Web.Controllers
                 var userData = await Container.DataService.UsersGetAsync(user);
                 var auth = await Container.UserAuthenticationService.SignInUserAsync(userData, pwd);
 
-                if (auth == SignInResult.Success)
+                if (auth == SignInResult.OK)
                 {
                     int expires = 60;
                     var issuer = HttpContext.GetBaseUrlString();

@@ -220,7 +220,7 @@ namespace Belverel.Console.Web.Controllers
                     if (model.CurrentSchemaLevel == "2.19")
                     {
                         SystemAdd(SystemSettingKey.InstanceId, Guid.NewGuid().ToString());
-                        SystemAdd(SystemSettingKey.AuthenticationMode, (HttpContextHelper.AuthenticationMode() == AuthenticationMode.Forms) ? AuthMode.Forms.ToString() : AuthMode.Windows.ToString());
+                        SystemAdd(SystemSettingKey.AuthMode, (HttpContextHelper.AuthenticationMode() == AuthenticationMode.Forms) ? AuthMode.Forms.ToString() : AuthMode.Windows.ToString());
                         SystemAdd(SystemSettingKey.SharedKey, Convert.ToBase64String(new HMACSHA256().Key));
                     }
 
@@ -248,7 +248,7 @@ namespace Belverel.Console.Web.Controllers
             {
                 var viewModel = new SetupConfigViewModel
                 {
-                    AuthMode = Container.DataService.GetSystemSetting(SystemSettingKey.AuthenticationMode, AuthMode.Windows),
+                    AuthMode = Container.DataService.GetSystemSetting(SystemSettingKey.AuthMode, AuthMode.Windows),
                     Hostname = hostname,
                     RedirectUrl = redirectUrl,
                     Username = username,
@@ -407,9 +407,9 @@ namespace Belverel.Console.Web.Controllers
                     {
                         if (license.IsValid(model.ClientID))
                         {
-                            Container.DataService.SetSystemSetting(SystemSettingKey.CoreLicenseKey, license.LicenseKey);
-                            Container.DataService.SetSystemSetting(SystemSettingKey.CoreClienid, license.ClientID);
-                            Container.DataService.SetSystemSetting(SystemSettingKey.CoreLicenseDocument, license.Document);
+                            Container.DataService.SetSystemSetting(SystemSettingKey.LicenseKey, license.LicenseKey);
+                            Container.DataService.SetSystemSetting(SystemSettingKey.LicenseClientId, license.ClientID);
+                            Container.DataService.SetSystemSetting(SystemSettingKey.LicenseDocument, license.Document);
                         }
                     }
                 }
@@ -497,7 +497,7 @@ namespace Belverel.Console.Web.Controllers
 
         private void Setup(SetupViewModel model, string instanceid)
         {
-            foreach (var cmd in Regex.Split(System.IO.File.ReadAllText(Server.MapPath("~/views/setup/setup.sql")), @"\nGO\s*?\r|\nGO\s*?\n|\nGO\s*?\z", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+            foreach (var cmd in Regex.Split(System.IO.File.ReadAllText(Server.MapPath("~/Views/Setup/setup.sql")), @"\nGO\s*?\r|\nGO\s*?\n|\nGO\s*?\z", RegexOptions.Multiline | RegexOptions.IgnoreCase))
             {
                 if (!string.IsNullOrWhiteSpace(cmd))
                 {
@@ -506,7 +506,7 @@ namespace Belverel.Console.Web.Controllers
             }
 
             SystemAdd(SystemSettingKey.InstanceId, instanceid);
-            SystemAdd(SystemSettingKey.AuthenticationMode, model.AuthMode.ToString());
+            SystemAdd(SystemSettingKey.AuthMode, model.AuthMode.ToString());
             SystemAdd(SystemSettingKey.SharedKey, Convert.ToBase64String(new HMACSHA256().Key));
 
             ConfigAdd(1, "InstanceId", "The unique Ouvvi Instance ID.", instanceid);

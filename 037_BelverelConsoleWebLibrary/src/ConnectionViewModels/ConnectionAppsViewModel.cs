@@ -1,4 +1,5 @@
 using Belverel.Console.Library;
+using Utility = Belverel.DataSync.Utility;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Interfaces;
 using Belverel.Console.Web.Library.ViewModels;

@@ -7,6 +7,7 @@ using System.Web.Configuration;
 using System.Web.Mvc;
 using Microsoft.Data.SqlClient;
 using Belverel.Console.Library;
+using Utility = Belverel.DataSync.Utility;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Interfaces;
 using Belverel.Console.Web.Library.ViewModels;

@@ -36,7 +36,7 @@ namespace Belverel.Console.Web.Library.Middleware
             {
                 // Rules are semicolon-separated CIDR entries; a missing or empty setting turns
                 // filtering off.
-                var rules = Container.DataService.GetSystemSetting<string>(SystemSettingKey.AllowedIps)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                var rules = Container.DataService.GetSystemSetting<string>(SystemSettingKey.WebACLList, null)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (rules != null && rules.Any())
                 {

@@ -351,6 +351,10 @@ namespace Belverel.Console.Web.Library.ViewModels
         /// <param name="timeZoneManager"></param>
         /// <param name="project"></param>
         /// <param name="executionContext"></param>
+        public ProjectViewModel(TimeZoneManager timeZoneManager, Project project) : this(timeZoneManager, project, null)
+        {
+        }
+
         public ProjectViewModel(TimeZoneManager timeZoneManager, Project project, string executionContext)
         {
             _TimeZoneManager = timeZoneManager;

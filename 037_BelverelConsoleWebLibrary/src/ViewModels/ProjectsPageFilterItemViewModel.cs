@@ -31,10 +31,10 @@ namespace Belverel.Console.Web.Library.ViewModels
                     i.Add(Value);
                 }
 
-                return NavigateHelper.ToProjectsFilter(layout, string.Join("|", i));
+                return NavigateHelper.ToProjectsFilter(null, string.Join("|", i), layout);
             }
 
-            return NavigateHelper.ToProjectsFilter(layout, Value);
+            return NavigateHelper.ToProjectsFilter(null, Value, layout);
         }
     }
 }

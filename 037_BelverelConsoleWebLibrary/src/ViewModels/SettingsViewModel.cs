@@ -70,7 +70,7 @@ namespace Belverel.Console.Web.Library.ViewModels {
         /// Checkbox view of SMTPUseSSL; the setter stores the bool as "True" or "False".
         /// </summary>
         [Display(Name = "Use SSL", Description = "SMTP Server uses SSL.")]
-        public bool SMTPUseSSLValue { get { return SMTPUseSSL.AsBool(); } set { SMTPUseSSL = value.ToString(); } }
+        public bool SMTPUseSSLValue { get { return StringHelper.AsBool(SMTPUseSSL); } set { SMTPUseSSL = value.ToString(); } }
 
         /// <summary>
         /// Each leading part is optional, so "5", "05:30" and "23:59:59" all match, while hours
@@ -162,10 +162,10 @@ namespace Belverel.Console.Web.Library.ViewModels {
         public string EnableDataSyncProjectXmlEditor { get; set; }
 
         [Display(Name = "Enable Data Sync Project Xml Editor", Description = "Enable the Data Sync Project Xml Editor for editing raw *.dsprj files.")]
-        public bool EnableDataSyncProjectXmlEditorValue { get { return EnableDataSyncProjectXmlEditor.AsBool(); } set { EnableDataSyncProjectXmlEditor = value.ToString(); } }
+        public bool EnableDataSyncProjectXmlEditorValue { get { return StringHelper.AsBool(EnableDataSyncProjectXmlEditor); } set { EnableDataSyncProjectXmlEditor = value.ToString(); } }
 
         [Display(Name = "Default Save Changeset Option", Description = "Save Data Sync Changeset in Ouvvi Database")]
-        public bool SaveChangesetsValue { get { return SaveChangesets.AsBool(); } set { SaveChangesets = value.ToString(); } }
+        public bool SaveChangesetsValue { get { return StringHelper.AsBool(SaveChangesets); } set { SaveChangesets = value.ToString(); } }
 
         [StringLength(10)]
         [Display(Name = "Locale", Description = "Select a locale from the list to specify the way the site displays numbers, dates, and time.")]

@@ -1,3 +1,4 @@
+using Belverel.Console.Library.Interfaces;
 using System.ComponentModel.DataAnnotations;
 using Belverel.Console.Library.Entities;
 

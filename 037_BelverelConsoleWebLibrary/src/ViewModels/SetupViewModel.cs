@@ -1,3 +1,4 @@
+using Belverel.Console.Library.Interfaces;
 using Belverel.Console.Library.Entities;
 using System.Web.Mvc;
 

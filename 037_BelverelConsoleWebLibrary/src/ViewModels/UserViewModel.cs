@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Web.Mvc;
@@ -157,6 +158,11 @@ namespace Belverel.Console.Web.Library.ViewModels
         /// Each type value maps to a fixed numeric option value; types not listed in the switch get
         /// no entry.
         /// </summary>
+        /// <summary>
+        /// Every user type.
+        /// </summary>
+        public static SelectList GetUserTypeList() => GetUserTypeList(Enum.GetValues(typeof(UserType)).Cast<UserType>().Distinct());
+
         public static SelectList GetUserTypeList(IEnumerable<UserType> userTypes)
         {
             var items = new List<SelectListItem>();

@@ -162,15 +162,6 @@ namespace Belverel.DataSync.Interfaces
         LicenseValidatorResponse Validate(LicenseValidatorRequest request);
     }
 
-    public interface IRegistryConnectionUpdate
-    {
-        void UpdateRegistry();
-    }
-
-    public interface IUIConnection
-    {
-        void UpdateRegistry();
-    }
 
     /// <summary>Kinds of log entries (the same levels as <see cref="LogSeverity"/>).</summary>
     public enum LogEntryType

@@ -40,7 +40,7 @@ namespace Belverel.Licensing
         /// the license itself is still valid.
         /// </summary>
         public bool LicenseExpired { get { return DateTime.UtcNow > Expires || DataSync.ProductInfo.RELEASE_DAY > MaintenanceExpires; } }
-        public bool MaintenanceExpired { get { return DateTime.UtcNow > MaintenanceExpires; } }
+        public virtual bool MaintenanceExpired { get { return DateTime.UtcNow > MaintenanceExpires; } }
 
         /// <summary>
         /// Defaults to a single user with the plain product title.
@@ -61,5 +61,16 @@ namespace Belverel.Licensing
         public bool IsServerPlus { get; internal set; }
 
         public IList<DataSync.LicenseValidatorRequestClaim> Claims { get; set; }
+
+        // The licence limits NoLicense (011) overrides; a licence as such sets none (as 011's StdEditionLicense).
+        public virtual bool DoesExceedLicenseLimits(DataSync.SynchronisationOption syncMode, DataSync.Engine.DataCompare dataCompare)
+        {
+            return false;
+        }
+
+        public virtual bool DoesExceedLicenseInstallPeriod()
+        {
+            return false;
+        }
     }
 }

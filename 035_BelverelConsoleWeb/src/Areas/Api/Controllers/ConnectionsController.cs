@@ -142,7 +142,7 @@ namespace Belverel.Console.Web.Areas.Api.Controllers
                     Key = connectionItem.Key,
                     Description = connectionItem.Description,
                     DataType = connectionItem.DataType,
-                    Configuration = xml.FormatXmlDocument(Encoding.UTF8)
+                    Configuration = XmlHelper.FormatXmlDocument(xml, Encoding.UTF8)
                 };
 
                 var eItem = string.IsNullOrEmpty(connectionItem.Key) ? null : Container.DataService.RegistryGet(connectionItem.Key);

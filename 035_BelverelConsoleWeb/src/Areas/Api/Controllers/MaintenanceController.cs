@@ -184,7 +184,7 @@ namespace Belverel.Console.Web.Areas.Api.Controllers
 
                 foreach (var p in projects)
                 {
-                    var queueMessages = await Container.QueueService.PeekMessagesAsync(QueueKey.Queue);
+                    var queueMessages = await Container.QueueService.PeekMessagesAsync(QueueKey.ProjectQueue);
                     foreach (var q in queueMessages)
                     {
                         if (q.ProjectID == p.ID)

@@ -5,7 +5,6 @@ using Belverel.Console.Library.Security;
 using Belverel.Console.Web.Controllers;
 using Belverel.Console.Web.Library;
 using Belverel.Console.Web.Library.ViewModels;
-using Belverel.Console.Web.Library.ViewModels.Extensions;
 using System;
 using System.Linq;
 using System.Reflection;

@@ -21,6 +21,23 @@ namespace Belverel.Console.Web.Areas.Settings.Controllers
         /// The redirect URL is always rebuilt from the current request, so any value posted in the
         /// form is overwritten.
         /// </summary>
+        /// <summary>
+        /// Shows the stored Azure AD settings.
+        /// </summary>
+        [AdminAuthorize]
+        public ActionResult Index()
+        {
+            var config = Container.DataService.GetSystemSetting(new[] { SystemSettingKey.AAD, SystemSettingKey.AADClientID, SystemSettingKey.AADTenantID, SystemSettingKey.AADRedirectUrl });
+
+            return View(new AzureADConfigurationViewModel
+            {
+                AAD = config.GetSetting<string>(SystemSettingKey.AAD),
+                ClientID = config.GetSetting<string>(SystemSettingKey.AADClientID),
+                TenantID = config.GetSetting<string>(SystemSettingKey.AADTenantID),
+                RedirectUrl = config.GetSetting<string>(SystemSettingKey.AADRedirectUrl) ?? HttpContext.GetBaseUrlString() + "/account/callback"
+            });
+        }
+
         [HttpPost, ValidateAntiForgeryToken, AdminAuthorize]
         public ActionResult Index(AzureADConfigurationViewModel model)
         {

@@ -1,12 +1,10 @@
 using Belverel.Console.Library;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Interfaces;
-using Belverel.Console.Library.Management;
 using Belverel.Console.Web.Controllers;
 using Belverel.Console.Web.Library;
 using Belverel.Console.Web.Library.ConnectionViewModels;
 using Belverel.Console.Web.Library.ViewModels;
-using Belverel.Console.Web.Library.ViewModels.Extensions;
 using System;
 using System.IO;
 using System.Linq;
@@ -81,7 +79,7 @@ namespace Belverel.Console.Web.Areas.Settings.Controllers
             ViewData["MenuItem"] = TabPage.Settings.ToString();
 
             // Settings are refreshed on every visit so the list reflects current configuration.
-            Container.SettingsService.Update(forceUpdate: true);
+            Container.SettingsService.Update(true);
 
             var result = Container.DataService.RegistryListGet().OrderBy(o => o.Name).Select(s => new RegistryItemViewModel(TimeZoneManager, s));
 

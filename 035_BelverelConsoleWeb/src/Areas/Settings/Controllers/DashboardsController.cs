@@ -3,7 +3,6 @@ using Belverel.Console.Library.Interfaces;
 using Belverel.Console.Web.Controllers;
 using Belverel.Console.Web.Library;
 using Belverel.Console.Web.Library.ViewModels;
-using Belverel.Console.Web.Library.ViewModels.Extensions;
 using System.Linq;
 using System.Web.Mvc;
 

@@ -24,7 +24,7 @@ namespace Belverel.Console.Web.Areas.Settings.Controllers
             ViewData["MenuItem"] = TabPage.Settings.ToString();
             // The setting holds entries joined by ';'. A null setting gives an empty list, and
             // empty segments are skipped.
-            var values = Container.DataService.GetSystemSetting<string>(SystemSettingKey.WebACLList)?.Split(new[] {';'}, System.StringSplitOptions.RemoveEmptyEntries) ?? new string[] { };
+            var values = Container.DataService.GetSystemSetting<string>(SystemSettingKey.WebACLList, null)?.Split(new[] {';'}, System.StringSplitOptions.RemoveEmptyEntries) ?? new string[] { };
             var model = new List<string>(values);
 
             return View(model);
@@ -33,7 +33,7 @@ namespace Belverel.Console.Web.Areas.Settings.Controllers
         public ActionResult Edit()
         {
             ViewData["MenuItem"] = TabPage.Settings.ToString();
-            var values = Container.DataService.GetSystemSetting<string>(SystemSettingKey.WebACLList)?.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries) ?? new string[] { };
+            var values = Container.DataService.GetSystemSetting<string>(SystemSettingKey.WebACLList, null)?.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries) ?? new string[] { };
             var model = new List<string>(values);
 
             // An empty list seeds the form with the caller's own address as a single-host /32

@@ -16,6 +16,18 @@ namespace Belverel.Console.Web.Areas.Settings.Controllers
         {
         }
 
+        /// <summary>
+        /// Shows the stored licence, if any, with the key form.
+        /// </summary>
+        public ActionResult Index()
+        {
+            ViewData["MenuItem"] = TabPage.Settings.ToString();
+
+            var license = LicenseValidator.GetLicense(Container.ConnectionStringService, Container.DataService);
+
+            return View(new LicenseViewModel { LicenseKey = license?.LicenseKey, ClientID = license?.ClientID, License = license });
+        }
+
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult Index(LicenseViewModel model, bool upload)

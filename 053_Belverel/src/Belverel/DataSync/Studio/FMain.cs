@@ -542,7 +542,7 @@ namespace Belverel.DataSync.Studio
                             // stops the transform once 1000 rows are reached.
                             ds.SchemaMap = ds.GetDefaultDataSchema();
 
-                            var dt = Engine.DataTransform.Transform(Project.Current.Properties, null, ds.SchemaMap, null, null, ds, null, null, new ProjectTraceWriter(), Project.Current.ValueStoreService, null, (count) => count < 1000, false);
+                            var dt = Engine.DataTransform.Transform(new Engine.DataTransform.TransformOptions { Properties = Project.Current.Properties, SourceSchema = null, TargetSchema = ds.SchemaMap, CalculatedColumns = null, Lookups = null, ReaderA = ds, ReaderB = null, TransformCode = null, Trace = new ProjectTraceWriter(), ValueStoreService = Project.Current.ValueStoreService, RowCountUpdate = null, ContinueLoad = (count) => count < 1000, Runtime = false }, DataSchemaSide.Source);
 
                             var previewCtrl = new DataPreview { DataSource = dt };
                             previewCtrl.FormatGrid();
@@ -648,15 +648,7 @@ namespace Belverel.DataSync.Studio
             // calculated columns and lookups. Side B just reloads its default schema.
             if (sender.Equals(dataSourceSource))
             {
-                var defaultSchema = Engine.DataTransform.TransformSchema(
-                    Project.Current.Properties,
-                    dataSourceSource.DataSource.GetDefaultDataSchema(),
-                    Project.Current.CalculatedColumns,
-                    Project.Current.Lookups,
-                    Project.Current.SourceData,
-                    Project.Current.DestData,
-                    GetSourceTransformCode(),
-                    new ProjectTraceWriter());
+                var defaultSchema = Engine.DataTransform.TransformSchema(new Engine.DataTransform.TransformSchemaOptions { Properties = Project.Current.Properties, SourceSchema = dataSourceSource.DataSource.GetDefaultDataSchema(), CalculatedColumns = Project.Current.CalculatedColumns, Lookups = Project.Current.Lookups, ReaderA = Project.Current.SourceData, ReaderB = Project.Current.DestData, TransformCode = GetSourceTransformCode(), Trace = new ProjectTraceWriter() });
 
                 dataSourceSource.OpenDataSource(dataSourceSource.DataSource, Project.Current.CalculatedColumns, Project.Current.Lookups, defaultSchema, defaultSchema, true);
                 dataSourceSource.SynchroniseMap(mapCtrl.GetDataSchema(true));
@@ -1225,7 +1217,7 @@ namespace Belverel.DataSync.Studio
             Project.Current.ConnectionLibrary = null;
 
             Project.Current.ValueStoreService = new ValueStoreService();
-            Project.Current.SecurityService = SecurityServiceFactory.GetService();
+            Project.Current.SecurityService = SecurityServiceFactory.GetService(null);
 
             // The certificate mode follows the new project's OverrideSSLCheck, which is false
             // here.
@@ -1233,7 +1225,7 @@ namespace Belverel.DataSync.Studio
 
             if (string.IsNullOrEmpty(syncOption))
             {
-                Project.Current.SyncOption = SynchronisationOption.Normal;
+                Project.Current.SyncOption = SynchronisationOption.SyncAtoB;
             }
             else
             {
@@ -1245,7 +1237,7 @@ namespace Belverel.DataSync.Studio
             Project.Current.SourceData = null;
             Project.Current.DestData = null;
 
-            Project.Current.ExecutionMode = SynchronisationProjectExecutionMode.Normal;
+            Project.Current.ExecutionMode = SynchronisationProjectExecutionMode.InProc;
        
             //Clear Tracked Documents
             if (dockManager1.ActiveDocuments["DataCompare"] != null)
@@ -1409,7 +1401,7 @@ namespace Belverel.DataSync.Studio
         {
             // Returns null when the command is missing.
             var cmdSyncMode = barManager1.Commands["File.SyncMode"] as ActiproSoftware.UIStudio.Bar.BarComboBoxCommand;
-            return cmdSyncMode?.ControlValue;
+            return cmdSyncMode?.ControlValue as string;
         }
 
         void IUIContext.SetApplicationStatus(string status)
@@ -1446,8 +1438,8 @@ namespace Belverel.DataSync.Studio
             {
                 // Both incremental sync options show as "Incremental". Every other option shows as
                 // "Normal".
-                if (Project.Current.SyncOption == SynchronisationOption.Incremental ||
-                    Project.Current.SyncOption == SynchronisationOption.IncrementalDestFailOnDup)
+                if (Project.Current.SyncOption == SynchronisationOption.SyncAtoBIncremental ||
+                    Project.Current.SyncOption == SynchronisationOption.SyncBtoAIncremental)
                 {
                     cmdSyncMode.ControlValue = "Incremental";
                 }
@@ -1789,8 +1781,8 @@ namespace Belverel.DataSync.Studio
                 // A missing sync option means Normal. Enum.Parse is case-insensitive and throws on
                 // an unknown name, which skips the rest of this block. The finally below still
                 // restores the cursor and the status.
-                Project.Current.SyncOption = string.IsNullOrEmpty(loader.ProjectSyncOption) ? SynchronisationOption.Normal : (SynchronisationOption)Enum.Parse(typeof(SynchronisationOption), loader.ProjectSyncOption, true);
-                Project.Current.ExecutionMode = string.IsNullOrEmpty(loader.ProjectExecutionMode) ? SynchronisationProjectExecutionMode.Normal : (SynchronisationProjectExecutionMode)Enum.Parse(typeof(SynchronisationProjectExecutionMode), loader.ProjectExecutionMode, true);
+                Project.Current.SyncOption = string.IsNullOrEmpty(loader.ProjectSyncOption) ? SynchronisationOption.SyncAtoB : (SynchronisationOption)Enum.Parse(typeof(SynchronisationOption), loader.ProjectSyncOption, true);
+                Project.Current.ExecutionMode = string.IsNullOrEmpty(loader.ProjectExecutionMode) ? SynchronisationProjectExecutionMode.InProc : (SynchronisationProjectExecutionMode)Enum.Parse(typeof(SynchronisationProjectExecutionMode), loader.ProjectExecutionMode, true);
 
                 if ((Project.Current.SourceData == null) && (Project.Current.DestData == null))
                 {

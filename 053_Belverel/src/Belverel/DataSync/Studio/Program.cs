@@ -121,6 +121,10 @@ namespace Belverel.DataSync.Studio
 
         private static void ShowSplashScreen(EventWaitHandle handle)
         {
+            // Mono's WinForms drives X11 and Pango from one UI thread only: a splash on a second UI
+            // thread garbles or crashes the main window's text there, so no splash is shown under Mono.
+            if (Type.GetType("Mono.Runtime") != null) return;
+
             using (FSplash splash = new FSplash(handle))
             {
                 splash.ShowDialog();

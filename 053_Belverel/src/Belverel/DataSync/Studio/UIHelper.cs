@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
 using Belverel.DataSync.Studio.Controls;
-using Belverel.DataSync.Studio.Forms;
 
 namespace Belverel.DataSync.Studio
 {
@@ -22,12 +21,12 @@ namespace Belverel.DataSync.Studio
 
         public static void SetFont(Form form)
         {
-            Belverel.DataSync.UI.WinForms.UIFontHelper.SetFont(form);
+            Belverel.DataSync.UIFontHelper.SetFont(form);
         }
 
         public static void SetMenuFont(Control control)
         {
-            Belverel.DataSync.UI.WinForms.UIFontHelper.SetMenuFont(control);
+            Belverel.DataSync.UIFontHelper.SetFont(control);
         }
 
         /// <summary>

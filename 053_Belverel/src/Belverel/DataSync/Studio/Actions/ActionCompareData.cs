@@ -212,9 +212,9 @@ namespace Belverel.DataSync.Studio.Actions
                 }
                 else
                 {
-                    // In Update or UpdateDelete mode a target that supports it loads only the rows
+                    // In an incremental mode a target that supports it loads only the rows
                     // whose keys appear in side A.
-                    if ((Project.Current.SyncOption == SynchronisationOption.Update || Project.Current.SyncOption == SynchronisationOption.UpdateDelete) && state.DataTarget.SupportsIncrementalReconciliation)
+                    if ((Project.Current.SyncOption == SynchronisationOption.SyncAtoBIncremental || Project.Current.SyncOption == SynchronisationOption.SyncBtoAIncremental) && state.DataTarget.SupportsIncrementalReconciliation)
                     {
                         tSourceB.Start();
                         var dtdest = state.Schema.GetDataTable(state.DataSource.Side == DataSchemaSide.A);
@@ -398,7 +398,7 @@ namespace Belverel.DataSync.Studio.Actions
 			{
 				fCompare.UpdateStatus("Loading Data");
 				
-				return DataTransform.Transform(Project.Current.Properties, null, schema, calculatedColumns, lookups, readerA, readerB, code, trace, Project.Current.ValueStoreService, rowCountUpdate, (count) => fCompare.Continue, false);
+				return DataTransform.Transform(new DataTransform.TransformOptions { Properties = Project.Current.Properties, SourceSchema = null, TargetSchema = schema, CalculatedColumns = calculatedColumns, Lookups = lookups, ReaderA = readerA, ReaderB = readerB, TransformCode = code, Trace = trace, ValueStoreService = Project.Current.ValueStoreService, RowCountUpdate = rowCountUpdate, ContinueLoad = (count) => fCompare.Continue, Runtime = false }, DataSchemaSide.Source);
 			}
 			finally
 			{

@@ -1,3 +1,4 @@
+using Belverel.DataSync.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

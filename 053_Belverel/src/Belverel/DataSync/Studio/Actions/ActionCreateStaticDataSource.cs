@@ -1,6 +1,5 @@
 using System;
 using Belverel.DataSync.Studio.Properties;
-using Belverel.DataSync.SyntaxProvider;
 using System.Windows.Forms;
 
 namespace Belverel.DataSync.Studio.Actions

@@ -37,10 +37,8 @@ namespace Belverel.DataSync.Studio.Actions
                     return new ActionViewProjectAutomation();
                 case "View.ConnectionLibrary":
                     return new ActionViewConnectionLibrary();
-                case "Tools.CreateSharePointList":
-                    return new ActionCreateSharePointList();
-                case "Tools.CreateSharePointColumn":
-                    return new ActionCreateSharePointColumn();
+                // Tools.CreateSharePointList / Tools.CreateSharePointColumn (ActionCreateSharePointList / Column) are not built:
+                // their wizards need a SharePoint schema navigator (SharePointSchemaNavigator) that no part of the tree holds.
                 case "Tools.CreateExcelSheet":
                     return new ActionCreateExcelSheet();
                 case "Tools.CreateOpenXmlExcelSheet":

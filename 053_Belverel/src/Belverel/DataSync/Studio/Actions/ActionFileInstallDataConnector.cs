@@ -67,7 +67,7 @@ namespace Belverel.DataSync.Studio.Actions
 
             try
             {
-                using (StringReader stringReader = new StringReader(webRequestHelper.GetRequestAsString("https://downloads.example/datasync-connector-list.txt")))
+                using (StringReader stringReader = new StringReader(webRequestHelper.GetRequestAsString(Global.Instance.ApplicationSettings.ConnectorListUrl)))
                 {
                     string str;
 

@@ -1,5 +1,4 @@
 using Belverel.DataSync.Interfaces;
-using Belverel.DataSync.Studio.Windows;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -134,20 +134,7 @@ namespace Belverel.DataSync.Studio.Actions
                     map = automation.GetDataSchema(map).Copy();
                 }
 
-                Results = Belverel.DataSync.Engine.DataTransform.Transform(
-                    Project.Current.Properties,
-                    null,
-                    map,
-                    CalculatedColumns,
-                    Lookups,
-                    ReaderA,
-                    ReaderB,
-                    state.GetSourceTransformCode(),
-                    trace,
-                    valueStoreService,
-                    UpdateRowCountA,
-                    count => fCompare.Continue,
-                    false);
+                Results = Belverel.DataSync.Engine.DataTransform.Transform(new Belverel.DataSync.Engine.DataTransform.TransformOptions { Properties = Project.Current.Properties, SourceSchema = null, TargetSchema = map, CalculatedColumns = CalculatedColumns, Lookups = Lookups, ReaderA = ReaderA, ReaderB = ReaderB, TransformCode = state.GetSourceTransformCode(), Trace = trace, ValueStoreService = valueStoreService, RowCountUpdate = UpdateRowCountA, ContinueLoad = count => fCompare.Continue, Runtime = false }, DataSchemaSide.Source);
             }
             catch (Exception ex)
             {

@@ -159,7 +159,7 @@ namespace Belverel.DataSync.Studio.Controls
                 c.Enabled = true;
             }
 
-            SetCode(ResourceResolver.GetResourceAsString(Global.Instance.CSharpDefaultAutomationCodeFile));
+            SetCode(InternalResourceResolver.GetResourceAsString(Global.Instance.CSharpDefaultAutomationCodeFile));
         }
 
         private void ExecuteCommandAction(String name)

@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using ActiproSoftware.UIStudio.Bar;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Helpers;
-using Belverel.DataSync.Studio.Automation;
-using Belverel.DataSync.Studio.Helpers;
 using Belverel.DataSync.Studio.Interfaces;
 
 namespace Belverel.DataSync.Studio.Controls

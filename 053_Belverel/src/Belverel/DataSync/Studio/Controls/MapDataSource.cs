@@ -521,9 +521,9 @@ namespace Belverel.DataSync.Studio.Controls
                         if (source != null)
                         {
                             var ddl = new DataGridViewComboBoxColumn();
-                            // The data binding takes its name from the table column at the same
-                            // index, so grid and table columns must be in the same order.
-                            ddl.DataPropertyName = dt.Columns[i].ColumnName;
+                            // The combo binds to the same table column as the generated column it
+                            // replaces (Mono's grid does not keep the table's column order).
+                            ddl.DataPropertyName = dg.Columns[i].DataPropertyName;
                             ddl.HeaderText = "Source Column";
                             ddl.Name = "Source Column";
                             ddl.Items.Clear();
@@ -549,7 +549,7 @@ namespace Belverel.DataSync.Studio.Controls
                         if (dest != null)
                         {
                             var ddl = new DataGridViewComboBoxColumn();
-                            ddl.DataPropertyName = dt.Columns[i].ColumnName;
+                            ddl.DataPropertyName = dg.Columns[i].DataPropertyName;
                             ddl.HeaderText = "Target Column";
                             ddl.Name = "Dest Column";
                             ddl.Items.Clear();
@@ -566,7 +566,7 @@ namespace Belverel.DataSync.Studio.Controls
 
                     case "Data Type":
                         var dt_ddl = new DataGridViewComboBoxColumn();
-                        dt_ddl.DataPropertyName = dt.Columns[i].ColumnName;
+                        dt_ddl.DataPropertyName = dg.Columns[i].DataPropertyName;
                         dt_ddl.HeaderText = "Data Type";
                         dt_ddl.Name = "Data Type";
                         dt_ddl.Items.Clear();

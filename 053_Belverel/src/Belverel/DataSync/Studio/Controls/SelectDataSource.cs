@@ -5,7 +5,6 @@ using ActiproSoftware.SyntaxEditor;
 using ActiproSoftware.UIStudio.Bar;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Interfaces;
-using Belverel.DataSync.Ioc;
 using Belverel.DataSync.Providers;
 using Belverel.DataSync.Studio.Properties;
 using Belverel.DataSync.Studio.ServerExplorer;
@@ -29,6 +28,19 @@ namespace Belverel.DataSync.Studio.Controls
 
         [DllImport("user32.dll")]
         private static extern int SetScrollPos(IntPtr hWnd, int nBar, int nPos, bool bRedraw);
+
+        // user32 is missing under Mono on Linux: the scroll position is then neither read nor restored.
+        private static int TryGetScrollPos(IntPtr hWnd, int nBar)
+        {
+            try { return GetScrollPos((int)hWnd, nBar); }
+            catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException) { return 0; }
+        }
+
+        private static void TrySetScrollPos(IntPtr hWnd, int nBar, int nPos, bool bRedraw)
+        {
+            try { SetScrollPos(hWnd, nBar, nPos, bRedraw); }
+            catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException) { }
+        }
 
         private const int SB_HORZ = 0x0;
         private const int SB_VERT = 0x1;
@@ -1662,7 +1674,7 @@ namespace Belverel.DataSync.Studio.Controls
         {
             // The scroll position is read before the nodes are cleared. Only the vertical part is
             // restored in the finally block.
-            Point itemPosition = new Point(GetScrollPos((int)treeWithMenu1.TreeView.Handle, SB_HORZ), GetScrollPos((int)treeWithMenu1.TreeView.Handle, SB_VERT));
+            Point itemPosition = new Point(TryGetScrollPos(treeWithMenu1.TreeView.Handle, SB_HORZ), TryGetScrollPos(treeWithMenu1.TreeView.Handle, SB_VERT));
 
             try
             {
@@ -1711,7 +1723,7 @@ namespace Belverel.DataSync.Studio.Controls
                                 // from the reader's default schema.
                                 var defaultDataSchema = Schema ?? DataSource.GetDefaultDataSchema(fromCache);
 
-                                Schema = DataTransform.TransformSchema(Project.Current.Properties, defaultDataSchema.ToNonLookupDynamicMap(), CalculatedColumns, Lookups, Project.Current.SourceData, Project.Current.DestData, GetDynamicSource.Invoke(), new ProjectTraceWriter());
+                                Schema = DataTransform.TransformSchema(new DataTransform.TransformSchemaOptions { Properties = Project.Current.Properties, SourceSchema = defaultDataSchema.ToNonLookupDynamicMap(), CalculatedColumns = CalculatedColumns, Lookups = Lookups, ReaderA = Project.Current.SourceData, ReaderB = Project.Current.DestData, TransformCode = GetDynamicSource.Invoke(), Trace = new ProjectTraceWriter() });
                             }
                         }
                         else
@@ -1839,7 +1851,7 @@ namespace Belverel.DataSync.Studio.Controls
             finally
             {
                 // Restore the scroll position
-                SetScrollPos(treeWithMenu1.TreeView.Handle, SB_VERT, itemPosition.Y, true);
+                TrySetScrollPos(treeWithMenu1.TreeView.Handle, SB_VERT, itemPosition.Y, true);
 
                 var mainForm = FindForm();
                 if (mainForm != null)

@@ -5,11 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using Belverel.DataSync.Providers.Ado.MySql;
-using Belverel.DataSync.Providers.Ado.PostgreSql;
-using Belverel.DataSync.Providers.Ado.SqlServer;
 using Belverel.DataSync.Studio.Controls;
-using Belverel.DataSync.Studio.Forms;
 using Belverel.Licensing;
 
 namespace Belverel.DataSync.Studio.Controls

@@ -147,7 +147,7 @@ namespace Belverel.DataSync.Studio.Controls
                 c.Enabled = true;
             // Commands are re-enabled before the default code is loaded. If that resource came
             // back blank, SetCode would disable them again and bring the overlay back.
-            SetCode(ResourceResolver.GetResourceAsString(Global.Instance.CSharpDefaultCodeFile));
+            SetCode(InternalResourceResolver.GetResourceAsString(Global.Instance.CSharpDefaultCodeFile));
         }
 
         private void ExecuteCommandAction(string name)
@@ -202,14 +202,7 @@ namespace Belverel.DataSync.Studio.Controls
                     if (UIState != null)
                         sourceSchema = UIState.GetDataSchema(false);
 
-                    var compileResult = Engine.DataTransform.ValidateTransformCode(
-                        Project.Current.Properties,
-                        UIState.SourceSchema,
-                        sourceSchema, calculatedColumns, lookups,
-                        Project.Current.SourceData,
-                        Project.Current.DestData,
-                        sourceEditor.Document.Text,
-                        new ProjectTraceWriter());
+                    var compileResult = Engine.DataTransform.ValidateTransformCode(new Engine.DataTransform.ValidateTransformCodeOptions { Properties = Project.Current.Properties, SourceSchema = UIState.SourceSchema, TargetSchema = sourceSchema, CalculatedColumns = calculatedColumns, Lookups = lookups, ReaderA = Project.Current.SourceData, ReaderB = Project.Current.DestData, TransformCode = sourceEditor.Document.Text, Trace = new ProjectTraceWriter() });
 
                     // The generated source is shown whether or not the build is valid, so it can
                     // be inspected next to the errors.

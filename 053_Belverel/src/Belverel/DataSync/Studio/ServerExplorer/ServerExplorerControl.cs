@@ -6,6 +6,7 @@ using Belverel.DataSync.Providers;
 using Belverel.DataSync.Studio.Actions;
 using Belverel.DataSync.Studio.Controls;
 using System;
+using Belverel.DataSync.Core;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.OleDb;
@@ -1005,7 +1006,7 @@ namespace Belverel.DataSync.Studio.ServerExplorer
 
             try
             {
-                var schema = new SqlSchemaSqlClientProvider(connStr.GetConnectionString());
+                var schema = new SqlSchemaSqlClientProvider(connStr.GetConnectionString(), null);
                 var info = await Task.Run(() => { return GetDbSchemaInformation(schema); });
 
                 node.Nodes["Tables"].Nodes.Clear();
@@ -1042,7 +1043,7 @@ namespace Belverel.DataSync.Studio.ServerExplorer
 
             try
             {
-                var schema = new SqlSchemaOdbcProvider(connStr.GetConnectionString());
+                var schema = new SqlSchemaOdbcProvider(connStr.GetConnectionString(), null);
                 var info = await Task.Run(() => { return GetDbSchemaInformation(schema); });
 
                 node.Nodes["Tables"].Nodes.Clear();
@@ -1401,6 +1402,7 @@ namespace Belverel.DataSync.Studio.ServerExplorer
 
         private async Task LoadSharePointSchema(TreeNode node, ConnectionRegistryItem item)
         {
+#if SHAREPOINT_SCHEMA_NAVIGATOR // WebSession and SharePointSchemaNavigator exist nowhere in the tree
             var nodeTitle = node.Text;
             var securityService = this._UIContext.GetSecurityService();
 
@@ -1480,6 +1482,10 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                 // whatever was added.
                 node.Expand();
             }
+#else
+            throw new NotSupportedException("Browsing SharePoint lists needs the SharePoint schema navigator (WebSession, SharePointSchemaNavigator), which no part of this tree holds.");
+            await Task.CompletedTask;
+#endif
         }
 
         private async Task LoadPodioSchema(TreeNode node, ConnectionRegistryItem item)

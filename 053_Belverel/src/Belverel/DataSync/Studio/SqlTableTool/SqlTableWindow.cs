@@ -308,7 +308,7 @@ namespace Belverel.DataSync.Studio.SqlTableTool
                 Name = TableName
             };
 
-            var hash = new HashHelper(HashHelper.HashType.MDF5);
+            var hash = new HashHelper(HashHelper.HashType.MD5);
 
             foreach (DataRow r in DataTable.Rows)
             {
@@ -368,15 +368,15 @@ namespace Belverel.DataSync.Studio.SqlTableTool
                         col.Type = DbSchemaColumnDataType.Blob;
                         break;
                     default:
-                        // Strings, "<NONE>" and unknown types become NText when Length is -1 or
-                        // over 1000, and NVarChar otherwise.
+                        // Strings, "<NONE>" and unknown types become Text when Length is -1 or
+                        // over 1000, and VarString otherwise.
                         if (col.Length == -1 || col.Length > 1000)
                         {
-                            col.Type = DbSchemaColumnDataType.NText;
+                            col.Type = DbSchemaColumnDataType.Text;
                         }
                         else
                         {
-                            col.Type = DbSchemaColumnDataType.NVarChar;
+                            col.Type = DbSchemaColumnDataType.VarString;
                         }
                         break;
                 }

@@ -1,7 +1,8 @@
 using System;
 using System.ComponentModel;
 
-using Belverel.DataSync.Studio.Wizards.CreateSqlTable.DatabaseSchema.SqlSchemaNavigator;
+using DatabaseSchema.SqlSchemaNavigator;
+using Belverel.DataSync.Wizard;
 
 namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
 {
@@ -51,11 +52,11 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
         {
             if (listDatabases.SelectedIndex != -1 && !string.IsNullOrEmpty(textTableName.Text))
             {
-                SetWizardButtons(Wizard.WizardButtons.Back | Wizard.WizardButtons.DisabledFinish);   
+                SetWizardButtons(WizardButtons.Back | WizardButtons.DisabledFinish);   
             }
             else
             {
-                SetWizardButtons(Wizard.WizardButtons.Back | Wizard.WizardButtons.Finish);
+                SetWizardButtons(WizardButtons.Back | WizardButtons.Finish);
             }
         }
 

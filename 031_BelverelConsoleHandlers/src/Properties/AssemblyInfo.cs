@@ -1,0 +1,3 @@
+using Belverel.Console.Library;
+
+[assembly: StepHandlerAssembly]

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Belverel.Console.Web.Global" Language="C#" %>
