@@ -128,8 +128,8 @@ namespace Belverel.DataSync
         private static object ConvertToArray(object value, Type elementType, CultureInfo culture)
         {
             IEnumerable<object> items;
-            if (value is string s)
-                items = s.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => (object)x.Trim());
+            if (value is string)
+                items = new[] { value };
             else if (value is System.Collections.IEnumerable e)
                 items = e.Cast<object>();
             else

@@ -71,10 +71,9 @@ namespace Belverel.DataSync
 							rule.Actions.Add(ReadRuleAction(r.ReadOuterXml()));
 						}
 
-						// The container element written by ToXml is also named Map; its outer XML
-						// holds every item, and ReadRuleSchemaMapItem keeps reading until the last
-						// nested Map sets the fields.
-						if (r.Name.Equals("Map"))
+						// The container element written by ToXml is also named Map but has no
+						// ColumnName; it is stepped into, and each nested Map item is read whole.
+						if (r.Name.Equals("Map") && r.GetAttribute("ColumnName") != null)
 						{
 							rule.DataSourceMap.Map.Add(ReadRuleSchemaMapItem(r.ReadOuterXml()));
 						}

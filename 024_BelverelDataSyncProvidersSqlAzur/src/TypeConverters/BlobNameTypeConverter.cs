@@ -1,67 +1,9 @@
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Linq;
-using System.Windows.Forms;
-
 namespace Belverel.DataSync.Providers.SqlAzure.TypeConverters
 {
     /// <summary>
-    /// Exclusive dropdown listing the string-typed column names of the edited object's default
-    /// schema.
+    /// The SQL provider's pick list of string column names (025 SQLClient/BlobNameTypeConverter.cs, compiled in here).
     /// </summary>
-    class BlobNameTypeConverter : StringConverter
+    class BlobNameTypeConverter : SQLClient.BlobNameTypeConverter
     {
-        public override bool GetStandardValuesSupported(ITypeDescriptorContext context)
-        {
-            return true;
-        }
-
-        public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
-        {
-            return true;
-        }
-
-        public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
-        {
-            // Null when the context's OwnerGrid is not a PropertyGrid; the cursor changes are then
-            // skipped.
-            PropertyGrid propertyGrid = context.GetType().InvokeMember("OwnerGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, context, null) as PropertyGrid;
-            List<string> values = new List<string>();
-
-            // An ArgumentException is swallowed, returning whatever was gathered so far, often
-            // nothing.
-            try
-            {
-                if (propertyGrid != null)
-                {
-                    propertyGrid.Cursor = Cursors.WaitCursor;
-                }
-
-                // Dynamic dispatch: the owner only needs a GetDefaultDataSchema(bool) method.
-                dynamic owner = context.Instance;
-
-                if (owner != null)
-                {
-                    var schema = (DataSchema)owner.GetDefaultDataSchema(true);
-                    // Sorted together with the column names, so it is not guaranteed to stay
-                    // first.
-                    values.Add("[NotSet]");
-                    values.AddRange(schema.Map.Where(p => p.DataType == typeof(string)).Select(p => p.ColumnName));
-                    values.Sort();
-                }
-            }
-            catch (System.ArgumentException)
-            {
-            }
-            finally
-            {
-                if (propertyGrid != null)
-                {
-                    propertyGrid.Cursor = Cursors.Default;
-                }
-            }
-
-            return new StandardValuesCollection(values);
-        }
     }
 }

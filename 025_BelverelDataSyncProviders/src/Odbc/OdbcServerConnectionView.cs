@@ -1,48 +1,19 @@
 using System.ComponentModel;
-using System.Data.Common;
-using System.Drawing;
-using System.Windows.Forms;
 
 namespace Belverel.DataSync.Providers.Odbc
 {
     /// <summary>
     /// ODBC connection string in a property grid, as the Oracle connection view does it.
     /// </summary>
-    internal class OdbcServerConnectionView : UserControl
+    internal class OdbcServerConnectionView : DbConnectionStringView
     {
-        private readonly PropertyGrid propertyGrid1;
-
-        public PropertyGrid PropertyGrid => propertyGrid1;
-
         public ConnectionProperties ConnectionProperties => PropertyGrid.SelectedObject as ConnectionProperties;
 
-        public OdbcServerConnectionView()
+        public OdbcServerConnectionView() : base("OdbcServerConnectionView", "Database", new ConnectionProperties())
         {
-            propertyGrid1 = new PropertyGrid { Dock = DockStyle.Fill, Name = "propertyGrid1", LineColor = Color.WhiteSmoke };
-            Controls.Add(propertyGrid1);
-            Name = "OdbcServerConnectionView";
-            Size = new Size(366, 380);
-            PropertyGrid.SelectedObject = new ConnectionProperties();
         }
 
-        public string GetConnectionString() => ConnectionProperties?.ConnectionString;
-
-        /// <summary>
-        /// The connection string with its Database set; null or empty leaves it as it is.
-        /// </summary>
-        public string GetConnectionString(string database)
-        {
-            var connectionString = GetConnectionString();
-
-            if (string.IsNullOrEmpty(database))
-            {
-                return connectionString;
-            }
-
-            var builder = new DbConnectionStringBuilder(true) { ConnectionString = connectionString };
-            builder["Database"] = database;
-            return builder.ToString();
-        }
+        public override string GetConnectionString() => ConnectionProperties?.ConnectionString;
     }
 
     /// <summary>

@@ -24,7 +24,16 @@ namespace Belverel.DataSync.Providers.SQLClient
 
         protected DataSchemaMapping Mapping { get; set; }
 
-        protected SqlDataSourceReader Reader { get; set; }
+        /// <summary>
+        /// The reader's writer settings, taken when Execute starts.
+        /// </summary>
+        protected string BlobColumn { get; set; }
+
+        protected int Transaction { get; set; }
+
+        protected int CommandTimeout { get; set; }
+
+        protected int SqlBulkCopyBatchSize { get; set; }
 
         protected IDataSourceReader SourceReader => ((DataCompareBase)DataCompare).SourceObject;
 
@@ -53,10 +62,10 @@ namespace Belverel.DataSync.Providers.SQLClient
                     cmd.Parameters.AddWithValue("@p" + n, value.Value ?? DBNull.Value);
                 }
 
-                if (!string.IsNullOrWhiteSpace(Reader.BlobColumn))
+                if (!string.IsNullOrWhiteSpace(BlobColumn))
                 {
                     n++;
-                    columns.AppendFormat(", [{0}]", Reader.BlobColumn);
+                    columns.AppendFormat(", [{0}]", BlobColumn);
                     markers.AppendFormat(", @p{0}", n);
                     cmd.Parameters.Add("@p" + n, SqlDbType.VarBinary, -1).Value = (object)SourceReader.GetBlobData(item.ToDataCompareItem(), 0) ?? DBNull.Value;
                 }
@@ -87,11 +96,11 @@ namespace Belverel.DataSync.Providers.SQLClient
                     cmd.Parameters.AddWithValue("@p" + n, value.Value ?? DBNull.Value);
                 }
 
-                if (!string.IsNullOrWhiteSpace(Reader.BlobColumn))
+                if (!string.IsNullOrWhiteSpace(BlobColumn))
                 {
                     if (n > 0) sb.Append(", ");
                     n++;
-                    sb.AppendFormat("[{0}] = @p{1}", Reader.BlobColumn, n);
+                    sb.AppendFormat("[{0}] = @p{1}", BlobColumn, n);
                     cmd.Parameters.Add("@p" + n, SqlDbType.VarBinary, -1).Value = (object)SourceReader.GetBlobData(item.ToDataCompareItem(), 0) ?? DBNull.Value;
                 }
 
@@ -130,7 +139,7 @@ namespace Belverel.DataSync.Providers.SQLClient
             if (items == null || items.Count == 0) return;
 
             var done = 0;
-            CurrentTransaction = Reader.Transaction > 0 ? Connection.BeginTransaction() : null;
+            CurrentTransaction = Transaction > 0 ? Connection.BeginTransaction() : null;
 
             try
             {
@@ -140,7 +149,7 @@ namespace Belverel.DataSync.Providers.SQLClient
 
                     try
                     {
-                        using (var cmd = new SqlCommand { Connection = Connection, Transaction = CurrentTransaction, CommandType = CommandType.Text, CommandTimeout = Reader.CommandTimeout })
+                        using (var cmd = new SqlCommand { Connection = Connection, Transaction = CurrentTransaction, CommandType = CommandType.Text, CommandTimeout = CommandTimeout })
                         {
                             if (execute(item, cmd))
                             {
@@ -148,7 +157,7 @@ namespace Belverel.DataSync.Providers.SQLClient
                             }
                         }
 
-                        if (CurrentTransaction != null && ((done + 1) % Reader.Transaction) == 0)
+                        if (CurrentTransaction != null && ((done + 1) % Transaction) == 0)
                         {
                             CurrentTransaction.Commit();
                             CurrentTransaction.Dispose();
@@ -197,16 +206,29 @@ namespace Belverel.DataSync.Providers.SQLClient
 
         public override void Execute(List<DataCompareItem> addItems, List<DataCompareItem> updateItems, List<DataCompareItem> deleteItems, IDataSourceReader reader, IDataSynchronizationStatus status)
         {
-            Reader = reader as SqlDataSourceReader;
+            var r = reader as SqlDataSourceReader;
 
-            if (Reader == null)
+            if (r == null)
             {
                 return;
             }
 
+            Execute(r.BlobColumn, r.Transaction, r.CommandTimeout, r.SqlBulkCopyBatchSize, () => new SqlConnection(r.ConnectionString.GetConnectionString()), addItems, updateItems, deleteItems, status);
+        }
+
+        /// <summary>
+        /// Takes the reader's writer settings, opens the connection and applies the added, changed and deleted rows.
+        /// </summary>
+        protected void Execute(string blobColumn, int transaction, int commandTimeout, int sqlBulkCopyBatchSize, Func<SqlConnection> newConnection, List<DataCompareItem> addItems, List<DataCompareItem> updateItems, List<DataCompareItem> deleteItems, IDataSynchronizationStatus status)
+        {
+            BlobColumn = blobColumn;
+            Transaction = transaction;
+            CommandTimeout = commandTimeout;
+            SqlBulkCopyBatchSize = sqlBulkCopyBatchSize;
+
             Mapping = new DataSchemaMapping(SchemaMap, DataCompare);
 
-            using (Connection = new SqlConnection(Reader.ConnectionString.GetConnectionString()))
+            using (Connection = newConnection())
             {
                 Connection.Open();
 
@@ -267,7 +289,7 @@ namespace Belverel.DataSync.Providers.SQLClient
                     table.Rows.Add(row);
                 }
 
-                using (var bulk = new SqlBulkCopy(Connection) { DestinationTableName = TableName, BatchSize = Reader.SqlBulkCopyBatchSize, BulkCopyTimeout = Reader.CommandTimeout })
+                using (var bulk = new SqlBulkCopy(Connection) { DestinationTableName = TableName, BatchSize = SqlBulkCopyBatchSize, BulkCopyTimeout = CommandTimeout })
                 {
                     foreach (DataColumn column in table.Columns)
                     {

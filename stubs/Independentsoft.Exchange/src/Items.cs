@@ -416,6 +416,8 @@ namespace Independentsoft.Exchange
     {
         public ServiceRequestException(string faultCode, string faultString) : base(faultString)
         {
+            // A fault the service answered (COR_E_SYSTEM), not a failure to reach or process the request.
+            HResult = -2146233087;
             FaultCode = faultCode;
             FaultString = faultString;
         }

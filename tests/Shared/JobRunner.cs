@@ -6,7 +6,7 @@ using System.Text;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Interfaces;
 
-namespace Belverel.DataSync.Providers.Tests
+namespace Belverel.DataSync.TestJobs
 {
     /// <summary>One map column of a test project.</summary>
     internal class MapColumn
@@ -34,19 +34,19 @@ namespace Belverel.DataSync.Providers.Tests
     /// Runs a .dsprj the way SynchronisationOperation joins it: SynchronisationProject.Open, each
     /// reader initialised with the map, GetDataTable of both sides, DataCompare, then the destination
     /// writer. The writer is called directly, behind the licence check, which stays in force in
-    /// SynchronisationOperation.
+    /// SynchronisationOperation. Compiled into each test project that runs jobs this way.
     /// </summary>
     internal static class JobRunner
     {
         static JobRunner()
         {
             // The product's settings folder (connection library) goes to a temp folder.
-            Environment.SetEnvironmentVariable(DataSyncConstants.REGISTRY_PATH, Path.Combine(Path.GetTempPath(), "dsprov-settings-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable(DataSyncConstants.REGISTRY_PATH, Path.Combine(Path.GetTempPath(), "dsjob-settings-" + Guid.NewGuid().ToString("N")));
         }
 
         public static string TempFolder()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "dsprov-" + Guid.NewGuid().ToString("N"));
+            var dir = Path.Combine(Path.GetTempPath(), "dsjob-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
@@ -90,7 +90,7 @@ namespace Belverel.DataSync.Providers.Tests
             sb.AppendLine("</DataSource>");
         }
 
-        public static JobResult Run(string projectFile)
+        public static JobResult Run(string projectFile, Action beforeWrite = null)
         {
             var project = SynchronisationProject.Open(File.ReadAllText(projectFile), projectFile);
             var a = project.SourceData;
@@ -108,6 +108,8 @@ namespace Belverel.DataSync.Providers.Tests
                 result.Added = compare.Missing.Count;
                 result.Updated = compare.Changed.Count;
                 result.Deleted = compare.Added.Count;
+
+                beforeWrite?.Invoke();
 
                 var writer = b.GetWriter();
                 writer.DataCompare = compare;
