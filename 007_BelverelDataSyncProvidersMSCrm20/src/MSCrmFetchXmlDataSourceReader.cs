@@ -1170,7 +1170,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
             if (properties == null) throw new ArgumentNullException("properties");   // check for empty values
             if (!properties.Any()) throw new ArgumentException("properties");   // check for empty values
             
-            var attributeCollection = new AttributeCollection();
+            var attributeCollection = new Microsoft.Xrm.Sdk.AttributeCollection();
             foreach (var properterName in properties.Keys)
             {
                 attributeCollection.Add(properterName, properties[properterName]);
@@ -1184,7 +1184,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
         /// <param name="properties">Collection of Dataverse Columns/Values to be Updated, e.g. firstname to String or Ticks for DateTime.</param>
         /// <param name="entity">Entity Name e.g. Contact.</param>
         /// <param name="id">GUID of the Contact to Update.</param>
-        public void UpdateSourceRow(AttributeCollection properties, string entity, Guid id)
+        public void UpdateSourceRow(Microsoft.Xrm.Sdk.AttributeCollection properties, string entity, Guid id)
         {
             // Nothing is sent when there is nothing to update. Values must already be the types
             // the service expects for each column.

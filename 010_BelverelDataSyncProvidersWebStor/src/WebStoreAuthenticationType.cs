@@ -7,6 +7,8 @@ namespace Belverel.DataSync.Providers.WebStore
     {
         Windows,
         BasicAuth,
-        Oauth
+        Oauth,
+        // The reader names the Windows (default credentials) mode Default.
+        Default = Windows
     }
 }

@@ -15,6 +15,7 @@ using Belverel.DataSync.OAuth;
 using Belverel.DataSync.Providers.UI.TypeEditors;
 using Belverel.DataSync.Providers.WebStore.TypeConverters;
 using Belverel.DataSync.Providers.WebStore.TypeEditors;
+using CredentialsTypeEditor = Belverel.DataSync.Providers.WebStore.TypeEditors.CredentialsTypeEditor;
 
 namespace Belverel.DataSync.Providers.WebStore
 {
@@ -22,6 +23,7 @@ namespace Belverel.DataSync.Providers.WebStore
     public class WebStoreDataSourceReader : DataReaderOAuth2ProviderBase, IDataSourceSetup, IDataSourceRegistry, IDataSourceLookup, IOAuthWebConnection, IDataSourceRegistryView
     {
         private ConnectionInterface _connectionIf;
+        private Belverel.DataSync.Providers.UI.OAuth.OAuthWebConnection _dialog;
 
         IDataSourceRegistryProvider _registryProvider;
 
@@ -839,6 +841,27 @@ namespace Belverel.DataSync.Providers.WebStore
         /// Creates a cloned HttpWebRequestHelper for external usage.
         /// </summary>
         /// <returns></returns>
+        public bool ShowDialog(string url)
+        {
+            bool result;
+            using (_dialog = new Belverel.DataSync.Providers.UI.OAuth.OAuthWebConnection(url))
+            {
+                result = _dialog.ShowDialog() == DialogResult.OK;
+            }
+            _dialog = null;
+            return result;
+        }
+
+        public void CloseMe()
+        {
+            _dialog?.CloseMe();
+        }
+
+        public void CancelMe()
+        {
+            _dialog?.CancelMe();
+        }
+
         public HttpWebRequestHelper GetWebRequestHelper()
         {
             // Credentials are set on the copy, so changes made by the caller do not reach this

@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Belverel.DataSync.ActiveDirectory.Interfaces;
 using Belverel.DataSync.ActiveDirectory.TypeEditors;
+using CredentialsTypeEditor = Belverel.DataSync.ActiveDirectory.TypeEditors.CredentialsTypeEditor;
 using Belverel.DataSync.Interfaces;
 using Belverel.DataSync.Core;
 using Belverel.DataSync.Providers;

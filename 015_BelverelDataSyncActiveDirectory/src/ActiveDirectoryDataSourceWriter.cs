@@ -38,7 +38,7 @@ namespace Belverel.DataSync.ActiveDirectory
                 {
                     var dataCompareItem = new DataCompareItemInvariant(item);
 
-                    Automation?.BeforeAddItem(this, dataCompareItem);
+                    Automation?.BeforeAddItem(this, dataCompareItem, null);
 
                     if (dataCompareItem.Sync)
                     {
@@ -58,6 +58,9 @@ namespace Belverel.DataSync.ActiveDirectory
                         {
                             using (var child = container.Children.Add(uid, DataSourceReader.SchemaClassName))
                             {
+                                // Mono's LDAP-based DirectoryEntries.Add does not give the new entry its class.
+                                child.Properties["objectClass"].Value = DataSourceReader.SchemaClassName;
+
                                 IReadOnlyDictionary<string, object> rec = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
                                 var context = new ParserContext {Properties = rec, Reader = DataSourceReader};
@@ -97,7 +100,7 @@ namespace Belverel.DataSync.ActiveDirectory
                                         // Attributes the converter allows on create go into the
                                         // first commit; update-only ones wait until the entry can
                                         // be read back.
-                                        child.InvokeSet(attribInfo.AttributeName, converter.ConvertValue(context, properties[key]));
+                                        child.Properties[attribInfo.AttributeName].Value = converter.ConvertValue(context, properties[key]);
                                     }
                                     else if (converter.IsValidForUpdate)
                                     {
@@ -186,7 +189,7 @@ namespace Belverel.DataSync.ActiveDirectory
                             container.CommitChanges();
                         }
 
-                        Automation?.AfterAddItem(this, dataCompareItem);
+                        Automation?.AfterAddItem(this, dataCompareItem, null);
                     }
 
 					ClearSyncStatus(item);

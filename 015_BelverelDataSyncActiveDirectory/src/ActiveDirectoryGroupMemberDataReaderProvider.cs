@@ -1,6 +1,7 @@
 using Belverel.DataSync.ActiveDirectory.Interfaces;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.ActiveDirectory.TypeEditors;
+using CredentialsTypeEditor = Belverel.DataSync.ActiveDirectory.TypeEditors.CredentialsTypeEditor;
 using Belverel.DataSync.Interfaces;
 using Belverel.DataSync.Providers;
 using Belverel.DataSync.Providers.UI.TypeEditors;

@@ -13,7 +13,7 @@ namespace Belverel.DataSync.ADProvider
     /// Property-grid view over a saved reader: every property except UseSecureSocketsLayer reads
     /// and writes straight through to _reader, so edits here change the reader itself.
     /// </summary>
-    public class ActiveDirectoryUsersReaderWithRegistry : ReaderRegistryView<ActiveDirectoryUsersDataSourceReader>
+    public class ActiveDirectoryUsersReaderWithRegistry : DataReaderRegistryView<ActiveDirectoryUsersDataSourceReader>
     {
         [Category("Connection.Library"),
         Description("Key Name of the Item in the Connection Library"),

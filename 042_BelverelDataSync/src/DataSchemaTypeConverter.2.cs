@@ -42,6 +42,8 @@ namespace Belverel.DataSync
             if (target == typeof(string))
             {
                 if (value is byte[] bytes) return Convert.ToBase64String(bytes);
+                if (value is Array list)
+                    return string.Join(";", list.Cast<object>().Where(x => x != null).Select(x => (string)ConvertTo(x, typeof(string), culture)));
                 if (value is DateTime dt) return dt.ToString("o", CultureInfo.InvariantCulture);
                 if (value is IFormattable f) return f.ToString(null, culture);
                 return value.ToString();

@@ -14,7 +14,7 @@ using Belverel.DataSync.TokenStore;
 namespace Belverel.DataSync.Providers.ExchangeWebServices
 {
     [ProviderIgnore]
-    public class ExchangeDataSourceReader : ReadOnlyReaderProviderBase, IDataSourceSetup, ITokenValueService
+    public abstract class ExchangeDataSourceReader : DataReadOnlyReaderProviderBase, IDataSourceSetup, ITokenValueService
     {
         private ConnectionInterface _connectionIf;
 
@@ -325,6 +325,11 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
         protected string ToString(byte[] bytes)
         {
             return String.Concat(Array.ConvertAll(bytes, x => x.ToString("X2")));
+        }
+
+        public void DisplayConfigurationUI(IntPtr parent)
+        {
+            DisplayConfigurationUI(Control.FromHandle(parent));
         }
 
         public void DisplayConfigurationUI(Control parent)

@@ -132,6 +132,18 @@ namespace Belverel.Console.Web.Tests
         }
 
         [Fact]
+        public void SetupPageShowsThatNoDatabaseIsConfigured()
+        {
+            // Where the sign-in flow ends without a database: setup renders the database state
+            // instead of probing an empty connection string, and offers no install form.
+            var setup = Get("/setup");
+            Assert.Equal(HttpStatusCode.OK, setup.Status);
+            Assert.Contains("<dt>Connection string set</dt><dd>False</dd>", setup.Body);
+            Assert.Contains("No database is configured", setup.Body);
+            Assert.DoesNotContain("name=\"setup\"", setup.Body);
+        }
+
+        [Fact]
         public void AgentOperationApiRefusesACallerWithoutAgentRole()
         {
             var begin = Get(_baseUrl, "/api/operation/beginoperation", "POST");

@@ -470,6 +470,9 @@ namespace Belverel.Console.Web.Controllers
                 }
             }
 
+            // As in Upgrade, the database is only probed once a connection string is set: SqlConnection.Open
+            // throws InvalidOperationException, not a DbException, on an empty one.
+            if (model.DatabaseConnectionStringIsSet)
             try
             {
                 var db = DynamicModels.Any(Container.ConnectionStringService).Query("SELECT @@SERVERNAME AS ServerName, SYSTEM_USER AS UserName, DB_NAME() AS DatabaseName");
