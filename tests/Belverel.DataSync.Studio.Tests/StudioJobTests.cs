@@ -111,7 +111,7 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
-        // Jobs 8 and 9: compare A->B, then the checked results are written to B by FCopyData's copy loop.
+        // Jobs 8 and 9: compare A->B, export the change set, then the checked results are written to B by FCopyData's copy loop.
         [Fact]
         public void CompareThenSync_WritesCheckedChangesToTarget()
         {
@@ -131,6 +131,16 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Single(dc.Missing);   // 3 only in A: add
             Assert.Single(dc.Changed);   // 2 differs: update
             Assert.Single(dc.Added);     // 4 only in B: delete
+
+            // Sync > Export Results (change-set XML): a DataSet file holding the three changes.
+            var changeSet = Path.Combine(dir, "Results.xml");
+            new DataCompareChangeSetXmlSerializer(dc).WriteXml(changeSet);
+            var xml = new System.Xml.XmlDocument();
+            xml.Load(changeSet);
+            var changes = xml.DocumentElement.ChildNodes.OfType<System.Xml.XmlElement>().Where(e => e.LocalName != "schema").Select(e => e.LocalName).ToList();
+            Assert.Equal(4, changes.Count);   // the add, the update (DataChangedKey + DataSourceChanged) and the delete
+            Assert.Single(changes, "DataSourceChanged");
+            Assert.Single(changes, "DataTargetChanged");
 
             Belverel.DataSync.Studio.Project.Current.SyncFailOnError = false;
             using (var copy = new FCopyData(new Changes { DataCompare = dc, SyncChanged = true, SyncMissing = true, SyncAdded = true }))
@@ -160,6 +170,113 @@ namespace Belverel.DataSync.Studio.Tests
 
             Assert.Contains("\"Name\" varchar(50) NULL", g.ScriptTable(DbSchemaGenerator.DbEngineType.Npgsql, table));
             Assert.Contains("CREATE TABLE `Orders`", g.ScriptTable(DbSchemaGenerator.DbEngineType.MySql, table));
+        }
+
+        // Issue 7 job 4: a user mapping rule, saved and read back as the Studio does, matches the A/B pair and its action sets B's property.
+        [Fact]
+        public void MappingRule_SavedRuleMatchesAndApplies()
+        {
+            var a = CsvReader(Csv("a.csv", "ID,Name", "1,Ann"), DataSchemaSide.A);
+            var b = CsvReader(Csv("b.csv", "ID,Name"), DataSchemaSide.B);
+            var rule = new MappingRule { Name = "csv to csv" };
+            rule.Conditions.Add(new MappingCondition { Target = MappingTarget.DataSourceA, Operation = MappingOperator.Equal, Value = typeof(CSVFileReader).FullName });
+            rule.Conditions.Add(new MappingCondition { Target = MappingTarget.DataSourceB, Operation = MappingOperator.DatasourceProperty, Property = "CsvSeperator", Value = "," });
+            rule.Actions.Add(new MappingAction { Target = MappingTarget.DataSourceB, Operation = MappingActionOperator.DatasourceProperty, Property = "CsvSeperator", Value = ";" });
+            foreach (var item in a.GetDefaultDataSchema().Map) rule.DataSourceMap.Map.Add(item);
+
+            var file = Path.Combine(dir, "MappingRules.User.xml");
+            using (var w = new System.Xml.XmlTextWriter(file, System.Text.Encoding.UTF8) { Formatting = System.Xml.Formatting.Indented }) MappingRuleSerializer.ToXml(new List<MappingRule> { rule }, w);
+            ICollection<MappingRule> rules;
+            using (var r = System.Xml.XmlReader.Create(file)) rules = MappingRuleSerializer.FromXml(r);
+
+            var loaded = rules.Single();
+            Assert.Equal(2, loaded.DataSourceMap.Map.Count);
+            Assert.True(loaded.IsMatch(a, b));
+            Assert.False(loaded.IsMatch(new Belverel.DataSync.Providers.Static.StaticDataSourceReader(), b));
+            foreach (MappingAction action in loaded.Actions)
+                MappingRuleHelper.ApplyAction(action, a, b, new List<DataCalculatedColumn>(), (n, v) => { });
+            Assert.Equal(";", ((CSVFileReader)b).CsvSeperator);
+        }
+
+        // Issue 7 job 5: Dynamic Columns > Build compiles the Studio's default code against the providers; a slip is reported as an error.
+        [Fact]
+        public void DynamicColumns_BuildReportsErrors()
+        {
+            var a = CsvReader(Csv("a.csv", "ID,Name", "1,Ann"), DataSchemaSide.A);
+            var schema = a.GetDefaultDataSchema();
+            string code;
+            using (var s = typeof(Project).Assembly.GetManifestResourceStream("Belverel.DataSync.Studio.DefaultCode-cs.resource"))
+            using (var r = new StreamReader(s)) code = r.ReadToEnd();
+            Engine.DataTransform.ValidateTransformCodeOptions Options(string c) => new Engine.DataTransform.ValidateTransformCodeOptions { Properties = new List<ProjectProperty>(), SourceSchema = schema, TargetSchema = schema, CalculatedColumns = new List<DataCalculatedColumn>(), Lookups = new List<DataLookup>(), ReaderA = a, TransformCode = c };
+
+            var ok = Engine.DataTransform.ValidateTransformCode(Options(code.Replace("// public string FullName", "public string Upper => Name.ToUpper(); // ")));
+            Assert.True(ok.Valid, string.Join("; ", ok.Errors.Select(e => e.ToString())));
+            var bad = Engine.DataTransform.ValidateTransformCode(Options(code.Replace("// public string FullName", "public string Broken => NoSuchColumn; // ")));
+            Assert.False(bad.Valid);
+            Assert.NotEmpty(bad.Errors);
+        }
+
+        // Issue 8 job 1: Tools > Create Sqlite Database Table makes B from A's schema (the calls ActionCreateSqliteDatabase makes), and B then reads that schema.
+        [Fact]
+        public void CreateTarget_SqliteTableFromSourceSchema()
+        {
+            var a = CsvReader(Csv("a.csv", "ID,Name", "1,Ann"), DataSchemaSide.A);
+            var schema = a.GetDefaultDataSchema();
+            schema.Map.First(m => m.ColumnName == "ID").Unique = true;
+            var b = new Belverel.DataSync.Providers.SQLite.SqliteDataSourceReader { ConnectionString = $"Data Source=\"{Path.Combine(dir, "b.sqlite")}\"" };
+            b.ExecuteNonQuery(b.GetTableScript(schema, "People"));
+            b.SourceTable = "People";
+            Assert.Equal(new[] { "ID", "Name" }, b.GetDefaultDataSchema().Map.Select(m => m.ColumnNameB ?? m.ColumnName).ToArray());
+        }
+
+        // Issue 8 job 3: the MySQL table script runs on MariaDB (127.0.0.1:3306, root over the local socket; own database, dropped after).
+        [Fact]
+        public void TableScript_RunsOnMariaDb()
+        {
+            var table = new DbSchemaTable { Name = "Orders" };
+            table.Columns.Add(new DbSchemaTableColumn { Name = "ID", Type = DbSchemaColumnDataType.Integer, NotNull = true, Identity = true });
+            table.Columns.Add(new DbSchemaTableColumn { Name = "Name", Type = DbSchemaColumnDataType.VarString, Length = 50 });
+            table.Indexes.Add(new DbSchemaTableColumnIndex { PrimaryKey = true, Type = DbSchemaTableColumnIndexType.Constraint, Columns = { "ID" } });
+            var db = "studio_tests_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var cn = new MySqlConnector.MySqlConnection("Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root"))
+            {
+                cn.Open();
+                void Run(string sql) { using (var cmd = new MySqlConnector.MySqlCommand(sql, cn)) cmd.ExecuteNonQuery(); }
+                Run($"CREATE DATABASE `{db}`");
+                try
+                {
+                    cn.ChangeDatabase(db);
+                    Run(new DbSchemaGenerator().ScriptTable(DbSchemaGenerator.DbEngineType.MySql, table));
+                    Run("INSERT INTO `Orders` (`Name`) VALUES ('Ann'), ('Bob')");
+                    using (var cmd = new MySqlConnector.MySqlCommand("SELECT MAX(`ID`) FROM `Orders`", cn))
+                        Assert.Equal(2, Convert.ToInt32(cmd.ExecuteScalar()));
+                }
+                finally { Run($"DROP DATABASE `{db}`"); }
+            }
+        }
+
+        // Issue 8 job 7: File > Install Data Connector unzips a local connector into the connector folder; a reinstall moves the old one aside.
+        [Fact]
+        public void InstallConnector_FromLocalZip()
+        {
+            var src = Path.Combine(dir, "src", "Acme");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "Acme.Provider.dll.txt"), "x");
+            var zip = Path.Combine(dir, "Acme.zip");
+            System.IO.Compression.ZipFile.CreateFromDirectory(src, zip, System.IO.Compression.CompressionLevel.Fastest, true);
+            var connectors = Path.Combine(dir, "Connectors");
+            var old = Environment.GetEnvironmentVariable("Connectors");
+            Environment.SetEnvironmentVariable("Connectors", connectors);
+            try
+            {
+                var install = typeof(ActionFileInstallDataConnector).GetMethod("InstallConnector", BindingFlags.NonPublic | BindingFlags.Instance);
+                install.Invoke(new ActionFileInstallDataConnector(), new object[] { zip });
+                Assert.True(File.Exists(Path.Combine(connectors, "Acme", "Acme.Provider.dll.txt")));
+                install.Invoke(new ActionFileInstallDataConnector(), new object[] { zip });
+                Assert.True(File.Exists(Path.Combine(connectors, "__Acme", "Acme.Provider.dll.txt")));
+                Assert.True(File.Exists(Path.Combine(connectors, "Acme", "Acme.Provider.dll.txt")));
+            }
+            finally { Environment.SetEnvironmentVariable("Connectors", old); }
         }
 
         private class Changes : ISyncChanges

@@ -552,7 +552,7 @@ namespace Independentsoft.Exchange
             if (!Directory.Exists(folder))
                 throw new ServiceRequestException("ErrorFolderNotFound", $"The folder {folder} does not exist.");
 
-            return new FindItemResponse(LoadItems(folder).Where(i => view == null || view.IsMatch(i)).ToList());
+            return new FindItemResponse(Directory.GetFiles(folder, "*.eml").Select(Message.Load).Cast<Item>().Concat(LoadItems(folder)).Where(i => view == null || view.IsMatch(i)).ToList());
         }
 
         public Appointment GetAppointment(ItemId itemId, IList<PropertyPath> propertyPaths) => (Appointment)GetItem(itemId);
@@ -565,6 +565,8 @@ namespace Independentsoft.Exchange
             var fileName = Encoding.UTF8.GetString(Convert.FromBase64String(itemId.Id));
             if (!File.Exists(fileName))
                 throw new ServiceRequestException("ErrorItemNotFound", "The specified object was not found in the store.");
+            if (fileName.EndsWith(".eml", StringComparison.OrdinalIgnoreCase))
+                return Message.Load(fileName);
             return LoadItem(fileName);
         }
 

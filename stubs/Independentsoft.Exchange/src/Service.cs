@@ -86,7 +86,7 @@ namespace Independentsoft.Exchange
         internal virtual object GetValue(PropertyPath path) => GetPropertyValue(path);
     }
 
-    public class Message : Item
+    public partial class Message : Item
     {
         public DateTime ReceivedTime { get; set; }
 
@@ -111,6 +111,7 @@ namespace Independentsoft.Exchange
                 if (name.Equals("Date", StringComparison.OrdinalIgnoreCase) && DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                     message.ReceivedTime = date;
             }
+            message.LoadContent(fileName);
             return message;
         }
     }
@@ -125,7 +126,7 @@ namespace Independentsoft.Exchange
         public string Name { get; private set; }
     }
 
-    public static class MessagePropertyPath
+    public static partial class MessagePropertyPath
     {
         public static readonly PropertyPath ReceivedTime = new PropertyPath("message:ReceivedTime");
     }

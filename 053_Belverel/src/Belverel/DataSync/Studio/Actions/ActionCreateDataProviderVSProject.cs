@@ -46,8 +46,8 @@ namespace Belverel.DataSync.Studio.Actions
                         //Create User File with Debugging Search Paths Setup
                         CreateProjectUserFile(outputPath, assemblyName);
 
-                        // Open explorer window with the VS Project containing the Datasync Provider
-                        Process.Start("explorer.exe", String.Format("/select,\"{0}", Path.Combine(outputPath, String.Format("{0}.csproj", assemblyName))));
+                        // Open the folder with the VS Project containing the Datasync Provider (the desktop's file manager; explorer.exe is Windows only)
+                        ShellOpen.Open(state, outputPath);
                     }
                     finally
                     {

@@ -18,7 +18,7 @@ namespace Belverel.DataSync.Studio.Actions
             {
                 if (!target.StartsWith("http", StringComparison.OrdinalIgnoreCase) && !Directory.Exists(target))
                     Directory.CreateDirectory(target);
-                Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
+                Start(target);
                 return UIActionResult.Success;
             }
             catch (Exception ex) when (ex is System.ComponentModel.Win32Exception || ex is IOException || ex is InvalidOperationException || ex is UnauthorizedAccessException)
@@ -26,6 +26,18 @@ namespace Belverel.DataSync.Studio.Actions
                 MessageBox.Show(state.MainForm, $"{target}\r\n\r\n{ex.Message}", Properties.Resources.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return UIActionResult.Failure;
             }
+        }
+
+        /// <summary>
+        /// Opens a folder in the file manager (explorer.exe on Windows; xdg-open on Linux, where Mono's shell
+        /// execute would try to run the folder itself) or anything else with its default handler.
+        /// </summary>
+        public static void Start(string target)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix && Directory.Exists(target))
+                Process.Start(new ProcessStartInfo("xdg-open", $"\"{target}\"") { UseShellExecute = false });
+            else
+                Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
         }
     }
 

@@ -139,9 +139,8 @@ namespace Belverel.DataSync.Studio.Controls
                         Clipboard.SetText(SelectedProject);
                     }),
                     new ToolStripMenuItem("Show in Windows Explorer", null, (o,args) => {
-                        // The "/select," argument opens the containing folder with the file
-                        // highlighted.
-                        Process.Start("explorer.exe", string.Format("/select,\"{0}\"",SelectedProject));
+                        // Opens the containing folder with the desktop's file manager (explorer.exe is Windows only).
+                        Actions.ShellOpen.Start(Path.GetDirectoryName(SelectedProject));
                     }),
                     new ToolStripSeparator(),
                     new ToolStripMenuItem("Remove from List", null, (o,args) => {

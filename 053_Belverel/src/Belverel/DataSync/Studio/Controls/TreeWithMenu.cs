@@ -26,6 +26,11 @@ namespace Belverel.DataSync.Studio.Controls
             barManager = new BarManager(toolHost);
             toolBar = new DockableToolBar("ToolBar") { Text = "ToolBar" };
             barManager.BeginInit();
+            // The tree's own commands (SelectDataSource handles them; the Connection Library removes Preview and Connect).
+            var commands = new BarCommand[] { new BarButtonCommand("Data", "Connect", "Connect"), new BarButtonCommand("Data", "Refresh", "Refresh"), new BarButtonCommand("Data", "Preview", "Preview") };
+            barManager.Commands.AddRange(commands);
+            foreach (var command in commands)
+                toolBar.CommandLinks.Add(new BarButtonLink(command) { DisplayStyle = BarCommandLinkDisplayStyle.TextOnlyInMenus });
             barManager.DockableToolBars.Add(toolBar);
             barManager.EndInit();
             barManager.CommandClick += (s, e) => CommandBarCommand?.Invoke(this, e);

@@ -125,7 +125,7 @@ namespace Belverel.DataSync.Studio
         public FCreateSQLScript(IEnumerable<ConnectionRegistryItem> connections) : base("Create SQL Table", connections, null)
         {
             comboType = AddRow("Database Type:", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            comboType.Items.AddRange(Enum.GetNames(typeof(SqlTableTool.DbSchemaGenerator.DbEngineType)));
+            comboType.Items.AddRange(new object[] { "SQL Server", "PostgreSQL", "MySQL" }); // the values SqlTableWindow's Database Type combo holds and reads
             comboType.SelectedIndex = 0;
             textSchema = AddRow("Schema:", new TextBox { Text = "dbo" });
             textTable = AddRow("Table Name:", new TextBox());

@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Belverel.DataSync.Engine;
+using Belverel.DataSync.Interfaces;
+
+namespace Belverel.DataSync.Providers.MSSharePointOnline
+{
+    /// <summary>
+    /// Writes the compare results to the SharePoint Online list item by item through the REST API:
+    /// POST items to add, MERGE items(id) to update, and DELETE or recycle() items(id) to delete,
+    /// as DeleteOperationBehaviour says.
+    /// </summary>
+    public class SharePointDataSourceWriter : DataWriterProviderBase
+    {
+        private SharePointDataSourceReader DataSourceReader { get; set; }
+        private DataSchemaMapping Mapping { get; set; }
+        private HttpWebRequestHelper WebRequestHelper { get; set; }
+
+        private string ItemsUrl => $"{DataSourceReader.ListApiUrl(DataSourceReader.ListName)}/items";
+
+        private object ToTargetValue(DataCompareColumnItem dcci, object value)
+        {
+            if (value != null && dcci.ColumnDataType == typeof(DateTime))
+            {
+                var datetime = DataSchemaTypeConverter.ConvertTo<DateTime?>(value);
+
+                if (!datetime.HasValue)
+                    return null;
+
+                return DataSourceReader.DateTimeHandling == DateTimeKind.Utc ? DateTime.SpecifyKind(datetime.Value, DateTimeKind.Utc) : datetime.Value;
+            }
+
+            return value;
+        }
+
+        private Dictionary<string, object> NewItem()
+        {
+            return new Dictionary<string, object>
+            {
+                { "__metadata", new Dictionary<string, object> { { "type", DataSourceReader.ListItemEntityTypeFullName } } }
+            };
+        }
+
+        /// <summary>Posts to an item URL, with X-HTTP-Method standing for MERGE or DELETE.</summary>
+        private string PostItem(string url, string httpMethod, Dictionary<string, object> item)
+        {
+            var webHelper = WebRequestHelper.Copy();
+            if (httpMethod != null)
+            {
+                webHelper.AddRequestHeader("X-HTTP-Method", httpMethod);
+                webHelper.AddRequestHeader("IF-MATCH", "*");
+            }
+
+            return webHelper.PostRequest(item == null ? null : webHelper.ToJsonString(item), SharePointDataSourceReader.ODataVerbose, SharePointDataSourceReader.ODataVerbose, url);
+        }
+
+        public override void AddItems(List<DataCompareItem> items, IDataSynchronizationStatus status)
+        {
+            if (items == null || items.Count == 0)
+                return;
+
+            var progress = 0;
+            foreach (var compareItem in items)
+            {
+                if (!status.ContinueProcessing)
+                    return;
+
+                var compareItemInvariant = new DataCompareItemInvariant(compareItem);
+
+                try
+                {
+                    Automation?.BeforeAddItem(this, compareItemInvariant, null);
+
+                    if (compareItemInvariant.Sync)
+                    {
+                        var targetItemToSend = NewItem();
+
+                        ProcessAddItem(Mapping, compareItemInvariant, (dcci, columnName, value) =>
+                        {
+                            var targetValue = ToTargetValue(dcci, value);
+                            if (targetValue != null)
+                                targetItemToSend[columnName] = targetValue;
+                        });
+
+                        var response = HttpWebRequestHelper.FromJson(PostItem(ItemsUrl, null, targetItemToSend));
+
+                        Automation?.AfterAddItem(this, compareItemInvariant, response["d"]?["ID"]?.ToObject<int>());
+                    }
+
+                    ClearSyncStatus(compareItem);
+                }
+                catch (WebException e)
+                {
+                    Automation?.ErrorItem(this, compareItemInvariant, null, e);
+                    HandleError(status, e);
+                }
+                catch (SystemException e)
+                {
+                    Automation?.ErrorItem(this, compareItemInvariant, null, e);
+                    HandleError(status, e);
+                }
+                finally
+                {
+                    status.Progress(items.Count, ++progress);
+                }
+            }
+        }
+
+        public override void UpdateItems(List<DataCompareItem> items, IDataSynchronizationStatus status)
+        {
+            if (items == null || items.Count == 0)
+                return;
+
+            var progress = 0;
+            foreach (var compareItem in items)
+            {
+                if (!status.ContinueProcessing)
+                    return;
+
+                var compareItemInvariant = new DataCompareItemInvariant(compareItem);
+                var id = compareItemInvariant.GetTargetIdentifier<int>();
+
+                try
+                {
+                    Automation?.BeforeUpdateItem(this, compareItemInvariant, id);
+
+                    if (compareItemInvariant.Sync)
+                    {
+                        var targetItemToSend = NewItem();
+
+                        ProcessUpdateItem(Mapping, compareItemInvariant, (dcci, columnName, value) =>
+                        {
+                            if (columnName.Equals("ID", StringComparison.OrdinalIgnoreCase))
+                                return;
+
+                            // Nulls are sent on update, so a mapped column can be cleared.
+                            targetItemToSend[columnName] = ToTargetValue(dcci, value);
+                        });
+
+                        PostItem($"{ItemsUrl}({id})", "MERGE", targetItemToSend);
+
+                        Automation?.AfterUpdateItem(this, compareItemInvariant, id);
+                    }
+
+                    ClearSyncStatus(compareItem);
+                }
+                catch (WebException e)
+                {
+                    Automation?.ErrorItem(this, compareItemInvariant, id, e);
+                    HandleError(status, e);
+                }
+                catch (SystemException e)
+                {
+                    Automation?.ErrorItem(this, compareItemInvariant, id, e);
+                    HandleError(status, e);
+                }
+                finally
+                {
+                    status.Progress(items.Count, ++progress);
+                }
+            }
+        }
+
+        public override void DeleteItems(List<DataCompareItem> items, IDataSynchronizationStatus status)
+        {
+            if (items == null || items.Count == 0)
+                return;
+
+            var progress = 0;
+            foreach (var compareItem in items)
+            {
+                if (!status.ContinueProcessing)
+                    return;
+
+                var compareItemInvariant = new DataCompareItemInvariant(compareItem);
+                var id = compareItemInvariant.GetTargetIdentifier<int>();
+
+                try
+                {
+                    Automation?.BeforeDeleteItem(this, compareItemInvariant, id);
+
+                    if (compareItemInvariant.Sync)
+                    {
+                        if (DataSourceReader.DeleteOperationBehaviour == SharePointDeleteOperationBehaviour.Recycle)
+                            PostItem($"{ItemsUrl}({id})/recycle()", null, null);
+                        else
+                            PostItem($"{ItemsUrl}({id})", "DELETE", null);
+
+                        Automation?.AfterDeleteItem(this, compareItemInvariant, id);
+                    }
+
+                    ClearSyncStatus(compareItem);
+                }
+                catch (WebException e)
+                {
+                    Automation?.ErrorItem(this, compareItemInvariant, id, e);
+                    HandleError(status, e);
+                }
+                catch (SystemException e)
+                {
+                    Automation?.ErrorItem(this, compareItemInvariant, id, e);
+                    HandleError(status, e);
+                }
+                finally
+                {
+                    status.Progress(items.Count, ++progress);
+                }
+            }
+        }
+
+        public override void Execute(List<DataCompareItem> addItems, List<DataCompareItem> updateItems, List<DataCompareItem> deleteItems, IDataSourceReader reader, IDataSynchronizationStatus status)
+        {
+            DataSourceReader = reader as SharePointDataSourceReader;
+
+            if (DataSourceReader != null)
+            {
+                Mapping = new DataSchemaMapping(SchemaMap, DataCompare);
+                WebRequestHelper = DataSourceReader.GetWebRequestHelper();
+
+                // Items are written as the list's entity type, read with the list.
+                if (string.IsNullOrEmpty(DataSourceReader.ListItemEntityTypeFullName))
+                    DataSourceReader.LoadListInfo(WebRequestHelper);
+
+                if (addItems != null && status.ContinueProcessing)
+                    AddItems(addItems, status);
+
+                if (updateItems != null && status.ContinueProcessing)
+                    UpdateItems(updateItems, status);
+
+                if (deleteItems != null && status.ContinueProcessing)
+                    DeleteItems(deleteItems, status);
+            }
+        }
+
+        private static void HandleError(IDataSynchronizationStatus status, Exception e)
+        {
+            if (status.FailOnError)
+                throw e;
+
+            status.LogMessage(e.Message);
+        }
+
+        private static void HandleError(IDataSynchronizationStatus status, WebException e)
+        {
+            if (status.FailOnError)
+                throw e;
+
+            if (e.Response != null)
+            {
+                using (var dataStream = e.Response.GetResponseStream())
+                using (var reader = new StreamReader(dataStream))
+                {
+                    status.LogMessage(e.Message + Environment.NewLine + reader.ReadToEnd());
+                }
+            }
+            else
+            {
+                status.LogMessage(e.Message);
+            }
+        }
+    }
+}
