@@ -206,11 +206,12 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
 
             foreach (var field in fields["d"]["results"])
             {
-                var name = field["InternalName"].ToObject<string>();
+                // Columns go by the fields' display names; requests use their internal names.
+                var name = field["Title"].ToObject<string>();
                 var readOnly = field["ReadOnlyField"]?.ToObject<bool>() ?? false;
 
                 // Read-only fields other than the item ID are listed only when ShowAllColumns is set.
-                if (readOnly && !ShowAllColumns && name != "ID")
+                if (readOnly && !ShowAllColumns && field["InternalName"].ToObject<string>() != "ID")
                     continue;
 
                 schema.Map.Add(new DataSchemaItem(name, name, GetFieldType(field["TypeAsString"]?.ToObject<string>()), name == "ID", false, !(field["Required"]?.ToObject<bool>() ?? false), field["MaxLength"]?.ToObject<int?>() ?? -1)
@@ -220,6 +221,96 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
             }
 
             return schema;
+        }
+
+        /// <summary>The list's field internal names by display name.</summary>
+        internal Dictionary<string, string> GetFieldInternalNames(HttpWebRequestHelper webHelper)
+        {
+            var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var fields = GetJson(webHelper, $"{ListApiUrl(ListName)}/fields?$select=Title,InternalName");
+
+            foreach (var field in fields["d"]["results"])
+            {
+                var title = field["Title"].ToObject<string>();
+                if (!result.ContainsKey(title))
+                    result[title] = field["InternalName"].ToObject<string>();
+            }
+
+            return result;
+        }
+
+        /// <summary>A column named by a field's display name goes by its internal name; any other name is taken as it is.</summary>
+        internal static string GetInternalName(Dictionary<string, string> fieldNames, string columnName)
+        {
+            return fieldNames.TryGetValue(columnName, out var internalName) ? internalName : columnName;
+        }
+
+        /// <summary>Creates a list (GenericList or DocumentLibrary) with a field for each column of the schema; the title column becomes the list's Title field.</summary>
+        public void CreateList(DataSchema schema, string listName, string titleColumn, string listType)
+        {
+            var webHelper = GetWebRequestHelper();
+
+            webHelper.PostRequest(webHelper.ToJsonString(new Dictionary<string, object>
+            {
+                { "__metadata", new Dictionary<string, object> { { "type", "SP.List" } } },
+                { "Title", listName },
+                { "BaseTemplate", listType == "DocumentLibrary" ? 101 : 100 }
+            }), ODataVerbose, ODataVerbose, $"{WebApiUrl}/lists");
+
+            if (!string.IsNullOrEmpty(titleColumn))
+            {
+                var mergeHelper = webHelper.Copy();
+                mergeHelper.AddRequestHeader("X-HTTP-Method", "MERGE");
+                mergeHelper.AddRequestHeader("IF-MATCH", "*");
+                mergeHelper.PostRequest(mergeHelper.ToJsonString(new Dictionary<string, object>
+                {
+                    { "__metadata", new Dictionary<string, object> { { "type", "SP.Field" } } },
+                    { "Title", titleColumn }
+                }), ODataVerbose, ODataVerbose, $"{ListApiUrl(listName)}/fields/getbyinternalnameortitle('Title')");
+            }
+
+            foreach (var column in schema.Map)
+            {
+                if (!string.Equals(column.ColumnName, titleColumn, StringComparison.OrdinalIgnoreCase))
+                    CreateColumn(listName, column, false);
+            }
+        }
+
+        /// <summary>Adds a field for the column to the list.</summary>
+        public void CreateColumn(string listName, DataSchemaItem column, bool hidden)
+        {
+            var webHelper = GetWebRequestHelper();
+
+            webHelper.PostRequest(webHelper.ToJsonString(new Dictionary<string, object>
+            {
+                { "__metadata", new Dictionary<string, object> { { "type", "SP.Field" } } },
+                { "Title", column.ColumnName },
+                { "FieldTypeKind", GetFieldTypeKind(column) },
+                { "Required", !column.AllowNull },
+                { "Hidden", hidden }
+            }), ODataVerbose, ODataVerbose, $"{ListApiUrl(listName)}/fields");
+        }
+
+        /// <summary>SP.FieldType of a column's type: Integer 1, Text 2, Note 3, DateTime 4, Boolean 8, Number 9, Currency 10, Guid 14.</summary>
+        private static int GetFieldTypeKind(DataSchemaItem column)
+        {
+            var type = column.DataType;
+
+            if (type == typeof(int) || type == typeof(short))
+                return 1;
+            if (type == typeof(DateTime) || type.Name == "Date")
+                return 4;
+            if (type == typeof(bool))
+                return 8;
+            if (type == typeof(long) || type == typeof(float) || type == typeof(double))
+                return 9;
+            if (type == typeof(decimal))
+                return 10;
+            if (type == typeof(Guid))
+                return 14;
+
+            // Text holds up to 255 characters; longer or unbounded text is a Note.
+            return column.Length > 0 && column.Length <= 255 ? 2 : 3;
         }
 
         private static Type GetFieldType(string typeAsString)
@@ -251,14 +342,20 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
             var webHelper = GetWebRequestHelper();
             var schema_map = new DataSchemaMapping(SchemaMap, Side);
             var columns = SchemaMap.GetIncludedColumns();
+            var fieldNames = GetFieldInternalNames(webHelper);
 
             var select = new List<string> { "ID" };
             foreach (var item in columns)
             {
-                var columnName = schema_map.MapColumnToDestination(item);
-                if (!select.Contains(columnName, StringComparer.OrdinalIgnoreCase))
-                    select.Add(columnName);
+                var fieldName = GetInternalName(fieldNames, schema_map.MapColumnToDestination(item));
+                if (!select.Contains(fieldName, StringComparer.OrdinalIgnoreCase))
+                    select.Add(fieldName);
             }
+
+            var viewQuery = GetViewQuery(webHelper);
+
+            if (viewQuery != null)
+                return GetDataTable(dt, webHelper, schema_map, columns, fieldNames, select, viewQuery);
 
             var url = $"{ListApiUrl(ListName)}/items?$top={QueryLimit}&$select={Uri.EscapeDataString(string.Join(",", select))}";
 
@@ -269,12 +366,59 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
 
                 foreach (var item_row in result["results"])
                 {
-                    if (dt.Rows.AddWithIdentifier(schema_map, columns, (item, columnName) => GetValue(item, item_row[columnName]), item_row["ID"].ToObject<int>()) == DataTableStore.ABORT)
+                    if (dt.Rows.AddWithIdentifier(schema_map, columns, (item, columnName) => GetValue(item, item_row[GetInternalName(fieldNames, columnName)]), item_row["ID"].ToObject<int>()) == DataTableStore.ABORT)
                         return dt;
                 }
 
                 url = result["__next"]?.ToObject<string>();
             }
+
+            return dt;
+        }
+
+        /// <summary>
+        /// The CAML query that filters the read: ListViewCamlQuery when set, else the query of the
+        /// view named in ListView; null reads every item.
+        /// </summary>
+        private string GetViewQuery(HttpWebRequestHelper webHelper)
+        {
+            if (!string.IsNullOrEmpty(ListViewCamlQuery))
+                return ListViewCamlQuery;
+
+            if (string.IsNullOrEmpty(ListView))
+                return null;
+
+            return GetJson(webHelper, $"{ListApiUrl(ListName)}/views/GetByTitle('{EscapeODataString(ListView)}')?$select=ViewQuery")["d"]["ViewQuery"]?.ToObject<string>();
+        }
+
+        /// <summary>Reads the items a CAML query selects through GetItems, QueryLimit items a page, paged by item ID.</summary>
+        private DataTableStore GetDataTable(DataTableStore dt, HttpWebRequestHelper webHelper, DataSchemaMapping schema_map, IList<DataSchemaItem> columns, Dictionary<string, string> fieldNames, List<string> select, string viewQuery)
+        {
+            var viewXml = "<View><Query>" + viewQuery + "</Query><ViewFields>" + string.Concat(select.Select(f => $"<FieldRef Name='{System.Security.SecurityElement.Escape(f)}' />")) + $"</ViewFields><RowLimit Paged='TRUE'>{QueryLimit}</RowLimit></View>";
+            string pagingInfo = null;
+
+            do
+            {
+                var query = new Dictionary<string, object>
+                {
+                    { "__metadata", new Dictionary<string, object> { { "type", "SP.CamlQuery" } } },
+                    { "ViewXml", viewXml }
+                };
+
+                if (pagingInfo != null)
+                    query["ListItemCollectionPosition"] = new Dictionary<string, object> { { "__metadata", new Dictionary<string, object> { { "type", "SP.ListItemCollectionPosition" } } }, { "PagingInfo", pagingInfo } };
+
+                var results = HttpWebRequestHelper.FromJson(webHelper.PostRequest(webHelper.ToJsonString(new Dictionary<string, object> { { "query", query } }), ODataVerbose, ODataVerbose, $"{ListApiUrl(ListName)}/GetItems"))["d"]["results"].ToList();
+
+                foreach (var item_row in results)
+                {
+                    if (dt.Rows.AddWithIdentifier(schema_map, columns, (item, columnName) => GetValue(item, item_row[GetInternalName(fieldNames, columnName)]), item_row["ID"].ToObject<int>()) == DataTableStore.ABORT)
+                        return dt;
+                }
+
+                // A full page may have more after it; the next page starts after its last item.
+                pagingInfo = results.Count == QueryLimit ? "Paged=TRUE&p_ID=" + results.Last()["ID"].ToObject<int>() : null;
+            } while (pagingInfo != null);
 
             return dt;
         }
@@ -508,7 +652,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
             if (OAuth2 == null)
             {
                 parameters.Add(new ProviderParameter("Username", Username, GetConfigKey("Username")));
-                parameters.Add(new ProviderParameter("Password", Password, GetConfigKey("Password")));
+                parameters.Add(new ProviderParameter("Password", SecurityService.EncryptValue(Password), GetConfigKey("Password")));
             }
             else
             {
@@ -517,13 +661,13 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                 parameters.Add(new ProviderParameter("OAuth_TokenUrl", OAuth2.TokenUrl));
                 parameters.Add(new ProviderParameter("OAuth_Realm", OAuth2.Realm));
                 parameters.Add(new ProviderParameter("OAuth_ClientId", OAuth2.ClientId));
-                parameters.Add(new ProviderParameter("OAuth_ClientSecret", OAuth2.ClientSecret));
+                parameters.Add(new ProviderParameter("OAuth_ClientSecret", SecurityService.EncryptValue(OAuth2.ClientSecret)));
                 parameters.Add(new ProviderParameter("OAuth_CertificateThumbprint", OAuth2.CertificateThumbprint));
                 parameters.Add(new ProviderParameter("OAuth_Scope", OAuth2.Scope));
                 parameters.Add(new ProviderParameter("OAuth_GrantType", OAuth2.GrantType));
                 parameters.Add(new ProviderParameter("OAuth_Prompt", OAuth2.Prompt));
-                parameters.Add(new ProviderParameter("OAuth_AccessToken", OAuth2.AccessToken));
-                parameters.Add(new ProviderParameter("OAuth_RefreshToken", OAuth2.RefreshToken));
+                parameters.Add(new ProviderParameter("OAuth_AccessToken", SecurityService.EncryptValue(OAuth2.AccessToken)));
+                parameters.Add(new ProviderParameter("OAuth_RefreshToken", SecurityService.EncryptValue(OAuth2.RefreshToken)));
                 parameters.Add(new ProviderParameter("OAuth_TokenExpires", OAuth2.TokenExpires.ToString("o")));
             }
 

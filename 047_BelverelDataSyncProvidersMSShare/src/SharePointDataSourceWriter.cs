@@ -18,6 +18,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
         private SharePointDataSourceReader DataSourceReader { get; set; }
         private DataSchemaMapping Mapping { get; set; }
         private HttpWebRequestHelper WebRequestHelper { get; set; }
+        private Dictionary<string, string> FieldNames { get; set; }
 
         private string ItemsUrl => $"{DataSourceReader.ListApiUrl(DataSourceReader.ListName)}/items";
 
@@ -82,7 +83,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                         {
                             var targetValue = ToTargetValue(dcci, value);
                             if (targetValue != null)
-                                targetItemToSend[columnName] = targetValue;
+                                targetItemToSend[SharePointDataSourceReader.GetInternalName(FieldNames, columnName)] = targetValue;
                         });
 
                         var response = HttpWebRequestHelper.FromJson(PostItem(ItemsUrl, null, targetItemToSend));
@@ -137,7 +138,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                                 return;
 
                             // Nulls are sent on update, so a mapped column can be cleared.
-                            targetItemToSend[columnName] = ToTargetValue(dcci, value);
+                            targetItemToSend[SharePointDataSourceReader.GetInternalName(FieldNames, columnName)] = ToTargetValue(dcci, value);
                         });
 
                         PostItem($"{ItemsUrl}({id})", "MERGE", targetItemToSend);
@@ -223,6 +224,9 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                 // Items are written as the list's entity type, read with the list.
                 if (string.IsNullOrEmpty(DataSourceReader.ListItemEntityTypeFullName))
                     DataSourceReader.LoadListInfo(WebRequestHelper);
+
+                // Columns go by the fields' display names; items are written by internal names.
+                FieldNames = DataSourceReader.GetFieldInternalNames(WebRequestHelper);
 
                 if (addItems != null && status.ContinueProcessing)
                     AddItems(addItems, status);

@@ -1,9 +1,11 @@
 // Stand-in for a SharePoint Online site's list REST API (an outside service no test may call). It keeps each
 // list's fields and items in memory and answers, in verbose OData JSON, the calls the SharePoint Online list
 // provider (047) makes under {site}/_api/web: lists (titles), lists/GetByTitle('t') (id, template, item type,
-// root folder, last change), .../views, .../fields, .../items ($top, $select, paged by __next), POST .../items
-// (add), POST .../items(id) with X-HTTP-Method MERGE or DELETE, and POST .../items(id)/recycle(). Every call
-// needs the bearer token given to the constructor.
+// root folder, last change), .../views (titles, a view's CAML query), POST .../GetItems (a CAML query: its Where
+// filter, ViewFields, RowLimit, paged by ListItemCollectionPosition), .../fields, .../items ($top, $select, paged by __next), POST .../items
+// (add), POST .../items(id) with X-HTTP-Method MERGE or DELETE, POST .../items(id)/recycle(), and for the
+// Studio's list and column creation POST lists, POST .../fields and MERGE .../fields/getbyinternalnameortitle('t').
+// Every call needs the bearer token given to the constructor.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +24,7 @@ namespace Belverel.ServiceStandIns
             public string Site;
             public int BaseTemplate = 100;
             public readonly List<JObject> Fields = new List<JObject>();
-            public readonly List<string> Views = new List<string> { "All Items" };
+            public readonly Dictionary<string, string> Views = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "All Items", string.Empty } };
             public readonly List<JObject> Items = new List<JObject>();
             public readonly List<JObject> Recycled = new List<JObject>();
             public int NextId = 1;
@@ -42,27 +44,52 @@ namespace Belverel.ServiceStandIns
         /// <summary>The site URL: {BaseUrl}/sites/{site}.</summary>
         public string SiteUrl(string site) => $"{BaseUrl}/sites/{site}";
 
-        /// <summary>Creates a list with the system fields ID, Modified and Title and the given (InternalName, TypeAsString) fields.</summary>
+        /// <summary>Creates a list with the system fields ID, Modified and Title and the given (Title, TypeAsString) fields;
+        /// a field's internal name is its title with spaces as _x0020_, as SharePoint makes it.</summary>
         public void CreateList(string site, string title, params string[][] fields)
         {
-            var list = new SpList { Title = title, Site = site };
+            lock (this)
+            {
+                NewList(site, title, 100, fields);
+            }
+        }
+
+        private SpList NewList(string site, string title, int baseTemplate, params string[][] fields)
+        {
+            var list = new SpList { Title = title, Site = site, BaseTemplate = baseTemplate };
             list.Fields.Add(Field("ID", "Counter", true));
             list.Fields.Add(Field("Modified", "DateTime", true));
             list.Fields.Add(Field("Title", "Text", false));
             foreach (var f in fields)
                 list.Fields.Add(Field(f[0], f[1], false));
 
+            _lists[site + "/" + title] = list;
+            return list;
+        }
+
+        /// <summary>The titles and internal names of a list's fields.</summary>
+        public Dictionary<string, string> Fields(string site, string title)
+        {
             lock (this)
             {
-                _lists[site + "/" + title] = list;
+                return _lists[site + "/" + title].Fields.ToDictionary(f => (string)f["Title"], f => (string)f["InternalName"]);
             }
         }
 
         private static JObject Field(string name, string type, bool readOnly) => new JObject
         {
-            ["InternalName"] = name, ["Title"] = name, ["TypeAsString"] = type, ["ReadOnlyField"] = readOnly,
+            ["InternalName"] = name.Replace(" ", "_x0020_"), ["Title"] = name, ["TypeAsString"] = type, ["ReadOnlyField"] = readOnly,
             ["Required"] = false, ["Hidden"] = false, ["MaxLength"] = type == "Text" ? 255 : (JToken)null
         };
+
+        /// <summary>Adds a view to a list; viewQuery is its CAML query (Where, OrderBy).</summary>
+        public void AddView(string site, string title, string viewTitle, string viewQuery)
+        {
+            lock (this)
+            {
+                _lists[site + "/" + title].Views[viewTitle] = viewQuery;
+            }
+        }
 
         /// <summary>Adds an item as the site would, giving it the next ID.</summary>
         public int Add(string site, string title, JObject values)
@@ -118,6 +145,12 @@ namespace Belverel.ServiceStandIns
         }
 
         private static readonly Regex ApiExpression = new Regex(@"^/sites/(?<site>[^/]+)/_api/web/lists(/GetByTitle\('(?<title>(?:[^']|'')*)'\)(?<rest>.*))?$", RegexOptions.IgnoreCase);
+        private static readonly Regex FieldExpression = new Regex(@"^/fields/getbyinternalnameortitle\('(?<name>(?:[^']|'')*)'\)$", RegexOptions.IgnoreCase);
+        private static readonly Dictionary<int, string> FieldTypes = new Dictionary<int, string>
+        {
+            { 1, "Integer" }, { 2, "Text" }, { 3, "Note" }, { 4, "DateTime" }, { 8, "Boolean" }, { 9, "Number" }, { 10, "Currency" }, { 14, "Guid" }
+        };
+        private static readonly Regex ViewExpression = new Regex(@"^/views/GetByTitle\('(?<title>(?:[^']|'')*)'\)$", RegexOptions.IgnoreCase);
         private static readonly Regex ItemExpression = new Regex(@"^/items\((?<id>\d+)\)(?<recycle>/recycle\(\))?$", RegexOptions.IgnoreCase);
 
         protected override void Handle(HttpListenerContext context, string body)
@@ -136,6 +169,19 @@ namespace Belverel.ServiceStandIns
 
             if (!api.Groups["title"].Success)
             {
+                if (method == "POST")
+                {
+                    var values = JObject.Parse(body);
+                    if ((string)values["__metadata"]?["type"] != "SP.List")
+                        throw new StandInException(400, "Microsoft.SharePoint.Client.InvalidClientQueryException", "A type named '" + (string)values["__metadata"]?["type"] + "' could not be resolved by the model.");
+                    if (_lists.ContainsKey(site + "/" + (string)values["Title"]))
+                        throw new StandInException(500, "Microsoft.SharePoint.SPException", $"A list, survey, discussion board, or document library with the specified title already exists in this Web site.");
+
+                    var created = NewList(site, (string)values["Title"], (int?)values["BaseTemplate"] ?? 100);
+                    Reply(context, 201, new JObject { ["d"] = new JObject { ["Id"] = created.Id, ["Title"] = created.Title, ["BaseTemplate"] = created.BaseTemplate } });
+                    return;
+                }
+
                 if (method != "GET")
                     throw new StandInException(405, "NotSupported", "Method not allowed.");
 
@@ -166,13 +212,74 @@ namespace Belverel.ServiceStandIns
 
             if (rest.Equals("/views", StringComparison.OrdinalIgnoreCase) && method == "GET")
             {
-                Reply(context, 200, Results(list.Views.Select(v => new JObject { ["Title"] = v })));
+                Reply(context, 200, Results(list.Views.Keys.Select(v => new JObject { ["Title"] = v })));
+                return;
+            }
+
+            var viewMatch = ViewExpression.Match(rest);
+            if (viewMatch.Success && method == "GET")
+            {
+                if (!list.Views.TryGetValue(viewMatch.Groups["title"].Value.Replace("''", "'"), out var viewQuery))
+                    throw new StandInException(404, "System.ArgumentException", "The specified view is invalid.");
+
+                Reply(context, 200, new JObject { ["d"] = new JObject { ["Title"] = viewMatch.Groups["title"].Value, ["ViewQuery"] = viewQuery } });
+                return;
+            }
+
+            if (rest.Equals("/GetItems", StringComparison.OrdinalIgnoreCase) && method == "POST")
+            {
+                var camlQuery = JObject.Parse(body)["query"];
+                var view = System.Xml.Linq.XElement.Parse((string)camlQuery["ViewXml"]);
+                var where = view.Element("Query")?.Element("Where")?.Elements().FirstOrDefault();
+                var viewFields = view.Element("ViewFields")?.Elements("FieldRef").Select(f => (string)f.Attribute("Name")).ToArray();
+                var rowLimit = (int?)view.Element("RowLimit") ?? int.MaxValue;
+                var pagingInfo = (string)camlQuery["ListItemCollectionPosition"]?["PagingInfo"];
+                var after = pagingInfo != null && int.TryParse(pagingInfo.Replace("Paged=TRUE&p_ID=", string.Empty), out var a) ? a : 0;
+
+                var page = list.Items.Where(i => (int)i["ID"] > after && (where == null || Matches(i, where))).OrderBy(i => (int)i["ID"]).Take(rowLimit);
+                Reply(context, 200, Results(page.Select(i => Select(i, viewFields == null || viewFields.Length == 0 ? null : viewFields))));
                 return;
             }
 
             if (rest.Equals("/fields", StringComparison.OrdinalIgnoreCase) && method == "GET")
             {
-                Reply(context, 200, Results(list.Fields.Where(f => !(bool)f["Hidden"])));
+                // "$filter=Hidden eq false" when asked; "$select=Title,InternalName" is answered with every property.
+                var hiddenToo = query["$filter"] == null;
+                Reply(context, 200, Results(list.Fields.Where(f => hiddenToo || !(bool)f["Hidden"])));
+                return;
+            }
+
+            if (rest.Equals("/fields", StringComparison.OrdinalIgnoreCase) && method == "POST")
+            {
+                var values = JObject.Parse(body);
+                if ((string)values["__metadata"]?["type"] != "SP.Field")
+                    throw new StandInException(400, "Microsoft.SharePoint.Client.InvalidClientQueryException", "A type named '" + (string)values["__metadata"]?["type"] + "' could not be resolved by the model.");
+                if (!FieldTypes.TryGetValue((int?)values["FieldTypeKind"] ?? 0, out var typeAsString))
+                    throw new StandInException(400, "Microsoft.SharePoint.Client.InvalidClientQueryException", "Invalid FieldTypeKind.");
+
+                var field = Field((string)values["Title"], typeAsString, false);
+                if (list.Fields.Any(f => (string)f["InternalName"] == (string)field["InternalName"]))
+                    throw new StandInException(500, "Microsoft.SharePoint.SPException", "A duplicate field name was found.");
+
+                field["Required"] = (bool?)values["Required"] ?? false;
+                field["Hidden"] = (bool?)values["Hidden"] ?? false;
+                list.Fields.Add(field);
+                Reply(context, 201, new JObject { ["d"] = field.DeepClone() });
+                return;
+            }
+
+            var fieldMatch = FieldExpression.Match(rest);
+            if (fieldMatch.Success && method == "MERGE")
+            {
+                var name = fieldMatch.Groups["name"].Value.Replace("''", "'");
+                var field = list.Fields.FirstOrDefault(f => (string)f["InternalName"] == name) ?? list.Fields.FirstOrDefault(f => (string)f["Title"] == name);
+                if (field == null)
+                    throw new StandInException(404, "System.ArgumentException", $"Column '{name}' does not exist.");
+
+                var values = JObject.Parse(body);
+                if (values["Title"] != null)
+                    field["Title"] = values["Title"];
+                Reply(context, 204, null);
                 return;
             }
 
@@ -249,6 +356,54 @@ namespace Belverel.ServiceStandIns
             }
 
             throw new StandInException(404, "NotFound", "Not Found");
+        }
+
+        /// <summary>Evaluates a CAML Where condition (And, Or, Eq, Neq, Gt, Geq, Lt, Leq, Contains, BeginsWith, IsNull, IsNotNull) on an item.</summary>
+        private static bool Matches(JObject item, System.Xml.Linq.XElement condition)
+        {
+            var children = condition.Elements().ToList();
+            switch (condition.Name.LocalName)
+            {
+                case "And":
+                    return Matches(item, children[0]) && Matches(item, children[1]);
+                case "Or":
+                    return Matches(item, children[0]) || Matches(item, children[1]);
+            }
+
+            var value = item[(string)condition.Element("FieldRef")?.Attribute("Name") ?? string.Empty];
+            var text = value == null || value.Type == JTokenType.Null ? null : value.ToString();
+            var expected = (string)condition.Element("Value");
+
+            switch (condition.Name.LocalName)
+            {
+                case "IsNull":
+                    return string.IsNullOrEmpty(text);
+                case "IsNotNull":
+                    return !string.IsNullOrEmpty(text);
+                case "Contains":
+                    return text != null && text.IndexOf(expected, StringComparison.OrdinalIgnoreCase) >= 0;
+                case "BeginsWith":
+                    return text != null && text.StartsWith(expected, StringComparison.OrdinalIgnoreCase);
+            }
+
+            if (text == null)
+                return condition.Name.LocalName == "Neq";
+
+            var compare = double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x) && double.TryParse(expected, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y)
+                ? x.CompareTo(y)
+                : string.Compare(text, expected, StringComparison.OrdinalIgnoreCase);
+
+            switch (condition.Name.LocalName)
+            {
+                case "Eq": return compare == 0;
+                case "Neq": return compare != 0;
+                case "Gt": return compare > 0;
+                case "Geq": return compare >= 0;
+                case "Lt": return compare < 0;
+                case "Leq": return compare <= 0;
+            }
+
+            throw new StandInException(400, "Microsoft.SharePoint.SPException", $"Unsupported CAML element {condition.Name.LocalName}.");
         }
 
         private static JObject Select(JObject item, string[] select)

@@ -233,6 +233,33 @@ namespace ActiproSoftware.UIStudio.Bar
             OnCommandClick(new BarCommandLinkEventArgs(this, link.CommandCore, link));
         }
 
+        /// <summary>Drops the links to a command from every bar and submenu of this manager.</summary>
+        internal void RemoveLinksOf(BarCommand command)
+        {
+            foreach (var bar in DockableToolBars)
+            {
+                RemoveLinksOf(bar.CommandLinks, command);
+                RemoveLinksOf(bar.DefaultCommandLinks, command);
+            }
+            foreach (var other in Commands)
+                if (other is BarPopupButtonCommand popup)
+                    RemoveLinksOf(popup.DefaultCommandLinks, command);
+        }
+
+        private static void RemoveLinksOf(BarCommandLinkCollection links, BarCommand command)
+        {
+            foreach (var link in new List<BarCommandLink>(links))
+            {
+                if (link.CommandCore == command)
+                {
+                    links.Remove(link);
+                    link.Dispose();
+                }
+                else if (link is BarPopupButtonLink popupLink)
+                    RemoveLinksOf(popupLink.CommandLinks, command);
+            }
+        }
+
         internal void RegisterDockArea(BarDockArea area)
         {
             if (!dockAreas.Contains(area)) dockAreas.Add(area);

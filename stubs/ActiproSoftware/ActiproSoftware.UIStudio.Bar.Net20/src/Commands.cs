@@ -307,10 +307,13 @@ namespace ActiproSoftware.UIStudio.Bar
         public bool Contains(string fullName) => this[fullName] != null;
         public bool Contains(BarCommand command) => items.Contains(command);
 
+        /// <summary>Removes the command and every link to it from the manager's bars and menus.</summary>
         public void Remove(BarCommand command)
         {
-            if (items.Remove(command) && command.BarManager == owner)
+            if (!items.Remove(command)) return;
+            if (command.BarManager == owner)
                 command.BarManager = null;
+            owner.RemoveLinksOf(command);
         }
 
         public void Remove(string fullName)
