@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-namespace Belverel.DataSync.ServiceProviders2.Tests
+namespace Belverel.DataSync.ActiveDirectory.Tests
 {
     /// <summary>
     /// A private OpenLDAP server (Debian's slapd, with ldap-utils) on 127.0.0.1 standing in for Active Directory:

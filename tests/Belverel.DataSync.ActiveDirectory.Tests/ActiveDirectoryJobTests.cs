@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-namespace Belverel.DataSync.ServiceProviders2.Tests
+namespace Belverel.DataSync.ActiveDirectory.Tests
 {
     /// <summary>
     /// The directory providers (041 and 015) through Mono's System.DirectoryServices against slapd on 127.0.0.1.
