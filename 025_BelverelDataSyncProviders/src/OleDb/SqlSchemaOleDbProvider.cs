@@ -32,12 +32,20 @@ namespace DatabaseSchema.SqlSchemaNavigator
             using (OleDbConnection Connection = new OleDbConnection(ConnectionString))
             {
                 Connection.Open();
-                DataTable schemaTable = Connection.GetSchema();
+                DataTable schemaTable = GetMetaDataCollections(Connection);
                 foreach (DataRow row in schemaTable.Rows)
                 {
                     ProviderCollection.Add(row[0].ToString());
                 }
             }
+        }
+
+        /// <summary>
+        /// The provider's MetaDataCollections, read on the connection the constructor opens.
+        /// </summary>
+        protected virtual DataTable GetMetaDataCollections(OleDbConnection connection)
+        {
+            return connection.GetSchema();
         }
 
         /// <summary>

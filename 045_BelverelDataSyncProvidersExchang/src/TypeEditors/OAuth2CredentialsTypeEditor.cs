@@ -4,7 +4,13 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
 
+// Also compiled into 044 (Email provider), which defines EMAIL_PROVIDER so that the editor stands in its namespace
+// and edits its own OAuth2ConnectionProperties.
+#if EMAIL_PROVIDER
+namespace Belverel.DataSync.Providers.Email.TypeEditors
+#else
 namespace Belverel.DataSync.Providers.ExchangeWebServices.TypeEditors
+#endif
 {
     /// <summary>
     /// Edits the OAuth2 app registration (tenant, client id and secret) in a dialog. Clearing the

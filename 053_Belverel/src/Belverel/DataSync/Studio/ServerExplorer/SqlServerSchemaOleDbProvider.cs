@@ -10,35 +10,23 @@ using System.Globalization;
 namespace DatabaseSchema.SqlSchemaNavigator
 {
     /// <summary>
-    /// Schema provider over System.Data.OleDb. The constructor opens a connection, so an unreachable
+    /// Schema provider over System.Data.OleDb (025's SqlSchemaOleDbProvider), reading schemas through the wrapper below
+    /// and columns and indexes as the ODBC one does. The constructor opens a connection, so an unreachable
     /// data source fails at construction.
     /// </summary>
-    public class SqlServerSchemaOleDbProvider : SqlSchemaProvider, ISqlSchemaProvider
+    public class SqlServerSchemaOleDbProvider : SqlSchemaOleDbProvider
     {
         public SqlServerSchemaOleDbProvider(string connectionString) : this(connectionString, null)
         {
         }
 
-        public SqlServerSchemaOleDbProvider(string connectionString, string schema)
+        public SqlServerSchemaOleDbProvider(string connectionString, string schema) : base(connectionString, schema)
         {
-            ConnectionString = connectionString;
-            Schema = schema;
-            LoadProviderCollections();
         }
 
-        private void LoadProviderCollections()
+        protected override DataTable GetMetaDataCollections(OleDbConnection connection)
         {
-            ProviderCollection = new List<string>();
-
-            using (OleDbConnection Connection = new OleDbConnection(ConnectionString))
-            {
-                Connection.Open();
-                DataTable schemaTable = GetSchema(Connection, "MetaDataCollections", null);
-                foreach (DataRow row in schemaTable.Rows)
-                {
-                    ProviderCollection.Add(row[0].ToString());
-                }
-            }
+            return GetSchema(connection, "MetaDataCollections", null);
         }
 
         /// <summary>
@@ -69,70 +57,9 @@ namespace DatabaseSchema.SqlSchemaNavigator
             }
         }
 
-        /// <summary>
-        /// Returns "Database" when the driver reports an empty database name.
-        /// </summary>
-        public override string GetDatabaseName()
-        {
-            using (OleDbConnection connection = new OleDbConnection(ConnectionString))
-            {
-                connection.Open();
-                if (!String.IsNullOrEmpty(connection.Database))
-                {
-                    return connection.Database;
-                }
-            }
-
-            return "Database";
-        }
-
         public override ISqlSchemaProvider Copy(string connectionString, string schema)
         {
             return new SqlServerSchemaOleDbProvider(connectionString, schema);
-        }
-
-        /// <summary>
-        /// Same caching and UNKNOWN fallback entry as the Oracle provider. Unlike it, rows with no
-        /// ProviderDbType are skipped and Length is never set.
-        /// </summary>
-        protected override void LoadDataTypes()
-        {
-            if( _dataTypes == null )
-            {
-                _dataTypes = new List<SqlDataType>();
-
-                SqlDataType objectType = new SqlDataType();
-                objectType.Id = 0;
-                objectType.BaseName = "UNKNOWN";
-                objectType.Name = "UNKNOWN";
-                objectType.ClrType = Type.GetType("System.String");
-                objectType.VariableLength = false;
-                _dataTypes.Add(objectType);
-
-                if (ProviderSupports("DataTypes"))
-                {
-                    DataTable dataTypes = GetSchema("DataTypes");
-                    SqlDataType dataType;
-
-                    foreach (DataRow row in dataTypes.Rows)
-                    {
-                        // Without a ProviderDbType there is no Id or OleDbType name, so the row is
-                        // left out.
-                        if (row["ProviderDbType"] != DBNull.Value)
-                        {
-                            dataType = new SqlDataType();
-                            dataType.Id = Convert.ToInt32(row["ProviderDbType"], CultureInfo.InvariantCulture);
-                            dataType.BaseName = row["TypeName"].ToString();
-                            // An OleDbType value with no enum member prints as its number.
-                            dataType.Name = ((OleDbType)Convert.ToInt32(row["ProviderDbType"], CultureInfo.InvariantCulture)).ToString();
-                            dataType.ClrType = Type.GetType(row["DataType"].ToString());
-                            dataType.VariableLength = !Convert.ToBoolean(row["IsFixedLength"], CultureInfo.InvariantCulture);
-
-                            _dataTypes.Add(dataType);
-                        }
-                    }
-                }
-            }
         }
 
         public override List<SqlColumn> LoadColumns(SqlTable table)
@@ -245,27 +172,5 @@ namespace DatabaseSchema.SqlSchemaNavigator
             }
             return _list;
         }
-        
-        /// <summary>
-        /// Reads column metadata for the command through FillSchema. No rows are loaded.
-        /// </summary>
-        public override DataTable GetSchemaDataTable(string sqlCmd)
-        {
-            DataTable schemaTable = new DataTable();
-            using (OleDbConnection conn = new OleDbConnection(ConnectionString))
-            {
-                if (conn.State != ConnectionState.Open)
-                    conn.Open();
-
-                using (OleDbDataAdapter adapter = new OleDbDataAdapter(sqlCmd, conn))
-                {
-                    adapter.FillSchema(schemaTable, SchemaType.Source);
-
-                }
-            }
-            return schemaTable;
-        }
-
-
     }
 }
