@@ -255,6 +255,16 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
+        // Issue 7 job 3: the Connect dialog lists the readers found beside the Studio by their ProviderInfo, grouped.
+        [Fact]
+        public void Connect_ListsProvidersByGroup()
+        {
+            var fileSystem = ProviderRepository.ProviderList["FileSystem"].Select(p => p.Name).ToList();
+            Assert.Contains("Files", fileSystem);
+            Assert.Contains("CSV File", fileSystem);
+            Assert.Contains(ProviderRepository.ProviderList["Xml"], p => p.TypeName.StartsWith(typeof(Belverel.DataSync.Providers.XmlDataSet.XmlDataSetSourceReader).FullName + ", "));
+        }
+
         // Issue 8 job 7: File > Install Data Connector unzips a local connector into the connector folder; a reinstall moves the old one aside.
         [Fact]
         public void InstallConnector_FromLocalZip()

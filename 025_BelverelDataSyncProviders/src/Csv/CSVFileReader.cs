@@ -16,6 +16,7 @@ namespace Belverel.DataSync.Providers.Csv
     /// Reads a delimited text file. Column names come from the header row, or from the Columns
     /// list when AutoGenerateColumnNamesFromHeaderRow is off; the writer rewrites the whole file.
     /// </summary>
+    [ProviderInfo(Name = "CSV File", Description = "Reads and writes a delimited text file", Group = "FileSystem")]
     public class CSVFileReader : DataReaderProviderBase, IDataSourceReader, IDataSourceSetup
     {
         private ConnectionInterface _connectionIf;

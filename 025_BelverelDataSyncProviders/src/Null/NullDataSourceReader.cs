@@ -13,6 +13,7 @@ namespace Belverel.DataSync.Providers.Null
     /// An empty destination with the columns given to it: it returns no rows and its writer
     /// discards every change, so a project can be previewed without a real target.
     /// </summary>
+    [ProviderInfo(Name = "Null Data Source", Description = "Returns no rows and writes nothing", Group = "Other")]
     public class NullDataSourceReader : DataReaderProviderBase, IDataSourceReader, IDataSourceSetup
     {
         private ConnectionInterface _connectionIf;

@@ -16,6 +16,7 @@ namespace Belverel.DataSync.Providers.Static
     /// A table held inside the project itself: the columns are parameters ("name;type") and the
     /// rows are the provider's initialization XML, which the static writer rebuilds.
     /// </summary>
+    [ProviderInfo(Name = "Static Data", Description = "Rows held in the project file", Group = "Other")]
     public class StaticDataSourceReader : DataReaderProviderBase, IDataSourceReader, IDataSourceSetup
     {
         private ConnectionInterface _connectionIf;

@@ -14,6 +14,7 @@ namespace Belverel.DataSync.Providers.XmlDataSet
     /// Reads an XML DataSet file with its schema inline (as DataTable.WriteXml with
     /// XmlWriteMode.WriteSchema makes it); the schema gives the columns, their types and the key.
     /// </summary>
+    [ProviderInfo(Name = "Xml DataSet", Description = "Reads and writes an ADO.NET DataSet Xml file", Group = "Xml")]
     public class XmlDataSetSourceReader : DataReaderProviderBase, IDataSourceReader, IDataSourceSetup
     {
         private ConnectionInterface _connectionIf;
