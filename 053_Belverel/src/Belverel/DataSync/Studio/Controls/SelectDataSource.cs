@@ -1674,7 +1674,9 @@ namespace Belverel.DataSync.Studio.Controls
         {
             // The scroll position is read before the nodes are cleared. Only the vertical part is
             // restored in the finally block.
-            Point itemPosition = new Point(TryGetScrollPos(treeWithMenu1.TreeView.Handle, SB_HORZ), TryGetScrollPos(treeWithMenu1.TreeView.Handle, SB_VERT));
+            // Reading Handle would create the tree's window before its parents' (Mono then leaves it
+            // outside the form, unpainted), so the position is read only from an existing window.
+            Point itemPosition = treeWithMenu1.TreeView.IsHandleCreated ? new Point(TryGetScrollPos(treeWithMenu1.TreeView.Handle, SB_HORZ), TryGetScrollPos(treeWithMenu1.TreeView.Handle, SB_VERT)) : Point.Empty;
 
             try
             {
@@ -1851,7 +1853,8 @@ namespace Belverel.DataSync.Studio.Controls
             finally
             {
                 // Restore the scroll position
-                TrySetScrollPos(treeWithMenu1.TreeView.Handle, SB_VERT, itemPosition.Y, true);
+                if (treeWithMenu1.TreeView.IsHandleCreated)
+                    TrySetScrollPos(treeWithMenu1.TreeView.Handle, SB_VERT, itemPosition.Y, true);
 
                 var mainForm = FindForm();
                 if (mainForm != null)
