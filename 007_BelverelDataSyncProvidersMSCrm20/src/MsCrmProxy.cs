@@ -78,7 +78,29 @@ namespace Belverel.DataSync.Providers.MSCrm2011
             _oauthOperation = new OAuthAuthoriseOperation(this, this);
 
             _webProxy = proxy ?? throw new ArgumentNullException(nameof(proxy));
+
+            // Mono's WCF client builds its serializers without the SDK's KnownTypesResolver, so
+            // the Microsoft.Crm.Sdk.Proxy messages (e.g. RetrieveVersionRequest) are unknown there.
+            foreach (var operation in _webProxy.Endpoint.Contract.Operations)
+            {
+                operation.Behaviors.Remove<System.ServiceModel.Description.DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new KnownTypesOperationBehavior(operation));
+            }
+
             _webProxy.HeaderToken = _oauthOperation.AuthorizeOrRefreshToken().AccessToken;
+        }
+
+        private sealed class KnownTypesOperationBehavior : System.ServiceModel.Description.DataContractSerializerOperationBehavior
+        {
+            public KnownTypesOperationBehavior(System.ServiceModel.Description.OperationDescription operation) : base(operation)
+            {
+                MaxItemsInObjectGraph = int.MaxValue;
+            }
+
+            public override System.Runtime.Serialization.XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+            {
+                return new System.Runtime.Serialization.DataContractSerializer(type, name, ns, knownTypes, MaxItemsInObjectGraph, IgnoreExtensionDataObject, false, null, new KnownTypesResolver());
+            }
         }
 
         #region Authorized Organization Service Methods

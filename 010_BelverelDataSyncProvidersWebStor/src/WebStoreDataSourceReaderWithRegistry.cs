@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
 using Belverel.DataSync.Providers.UI.TypeEditors;
@@ -42,6 +43,9 @@ namespace Belverel.DataSync.Providers.WebStore
             get => _reader.ListName;
             set => _reader.ListName = value;
         }
+
+        // The list names ListName's ListTypeConverter offers, as ConnectionProperties gives them.
+        internal List<string> GetSchemaTables() => _reader.GetSchemaTables();
 
         [Description("Include System Columns in Schema")]
         [Category("Options")]

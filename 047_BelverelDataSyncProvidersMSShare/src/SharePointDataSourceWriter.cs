@@ -11,7 +11,8 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
     /// <summary>
     /// Writes the compare results to the SharePoint Online list item by item through the REST API:
     /// POST items to add, MERGE items(id) to update, and DELETE or recycle() items(id) to delete,
-    /// as DeleteOperationBehaviour says.
+    /// as DeleteOperationBehaviour says. In a document library an item is a file: it is added by posting the source
+    /// row's file, then its fields are set; updates post the file again only when DocumentLibraryUpdateBehaviour is FileAndMetadata.
     /// </summary>
     public class SharePointDataSourceWriter : DataWriterProviderBase
     {
@@ -19,6 +20,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
         private DataSchemaMapping Mapping { get; set; }
         private HttpWebRequestHelper WebRequestHelper { get; set; }
         private Dictionary<string, string> FieldNames { get; set; }
+        private ISharePointFileUpload FileUpload { get; set; }
 
         private string ItemsUrl => $"{DataSourceReader.ListApiUrl(DataSourceReader.ListName)}/items";
 
@@ -86,9 +88,9 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                                 targetItemToSend[SharePointDataSourceReader.GetInternalName(FieldNames, columnName)] = targetValue;
                         });
 
-                        var response = HttpWebRequestHelper.FromJson(PostItem(ItemsUrl, null, targetItemToSend));
+                        var id = DataSourceReader.IsDocumentLibrary ? AddDocument(compareItem, targetItemToSend) : HttpWebRequestHelper.FromJson(PostItem(ItemsUrl, null, targetItemToSend))["d"]?["ID"]?.ToObject<int>();
 
-                        Automation?.AfterAddItem(this, compareItemInvariant, response["d"]?["ID"]?.ToObject<int>());
+                        Automation?.AfterAddItem(this, compareItemInvariant, id);
                     }
 
                     ClearSyncStatus(compareItem);
@@ -107,6 +109,35 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                 {
                     status.Progress(items.Count, ++progress);
                 }
+            }
+        }
+
+        /// <summary>Posts the source row's file into the library folder, then sets the fields on the item the file made.</summary>
+        private int AddDocument(DataCompareItem item, Dictionary<string, object> fields)
+        {
+            var itemUrl = Utility.CombineWebPath(Utility.CombineWebPath(DataSourceReader.RootFolder, DataSourceReader.ListFolder), DataCompare.SourceObject.GetFileName(item, 0));
+            UploadFile(item, itemUrl);
+
+            var id = SharePointDataSourceReader.GetJson(WebRequestHelper, $"{DataSourceReader.WebApiUrl}/GetFileByServerRelativeUrl('{SharePointDataSourceReader.EscapeODataString(itemUrl)}')/ListItemAllFields?$select=ID")["d"]["ID"].ToObject<int>();
+            PostItem($"{ItemsUrl}({id})", "MERGE", fields);
+            return id;
+        }
+
+        /// <summary>Uploads the source row's file (its blob data, as a temp file) to the document at itemUrl.</summary>
+        private void UploadFile(DataCompareItem item, string itemUrl)
+        {
+            var sourceFile = DataCompare.SourceObject.GetBlobTempFile(item, 0);
+
+            try
+            {
+                if (!FileUpload.CanUploadFile(sourceFile))
+                    throw new FileNotFoundException("The source file cannot be uploaded.", sourceFile);
+
+                FileUpload.UploadFile(WebRequestHelper.Copy(), itemUrl, sourceFile);
+            }
+            finally
+            {
+                File.Delete(sourceFile);
             }
         }
 
@@ -140,6 +171,9 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                             // Nulls are sent on update, so a mapped column can be cleared.
                             targetItemToSend[SharePointDataSourceReader.GetInternalName(FieldNames, columnName)] = ToTargetValue(dcci, value);
                         });
+
+                        if (DataSourceReader.IsDocumentLibrary && DataSourceReader.DocumentLibraryUpdateBehaviour == LibraryUpdateBehaviour.FileAndMetadata)
+                            UploadFile(compareItem, SharePointDataSourceReader.GetJson(WebRequestHelper, $"{ItemsUrl}({id})?$select=FileRef")["d"]["FileRef"].ToObject<string>());
 
                         PostItem($"{ItemsUrl}({id})", "MERGE", targetItemToSend);
 
@@ -220,6 +254,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
             {
                 Mapping = new DataSchemaMapping(SchemaMap, DataCompare);
                 WebRequestHelper = DataSourceReader.GetWebRequestHelper();
+                FileUpload = new SharePointFileUpload(DataSourceReader.WebApiUrl);
 
                 // Items are written as the list's entity type, read with the list.
                 if (string.IsNullOrEmpty(DataSourceReader.ListItemEntityTypeFullName))

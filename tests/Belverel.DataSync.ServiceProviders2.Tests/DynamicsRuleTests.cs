@@ -6,8 +6,8 @@ using Xunit;
 namespace Belverel.DataSync.ServiceProviders2.Tests
 {
     /// <summary>
-    /// Dynamics 365 (007): no Organization Service can run here, so only the load of a saved connection and the
-    /// licence rule in front of every run are checked.
+    /// Dynamics 365 (007): the load of a saved connection and the licence rule in front of every run (the jobs
+    /// themselves are in DynamicsJobTests).
     /// </summary>
     public class DynamicsRuleTests
     {

@@ -16,6 +16,7 @@ namespace Belverel.DataSync.ServiceProviders2.Tests
     public class SharePointOnlineJobTests
     {
         private const string Csv = "Belverel.DataSync.Providers.Csv.CSVFileReader, Belverel.DataSync.Providers";
+        private const string Files = "Belverel.DataSync.Providers.FileSystem.FileSystemDataSourceReader, Belverel.DataSync.Providers";
         private const string SharePointList = "Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline";
 
         private static readonly MapColumn[] Map = { new MapColumn("Email", typeof(string), true), new MapColumn("Title", typeof(string)), new MapColumn("Amount Due", typeof(double)) };
@@ -62,6 +63,41 @@ namespace Belverel.DataSync.ServiceProviders2.Tests
 
                 Assert.Equal(3, result.Added);
                 Assert.Contains("\"bob@example.test\",\"Bob\",2", File.ReadAllLines(outCsv));
+            }
+        }
+
+        [Fact]
+        public void LibraryJob_PostsFilesWithTheirFields_AndMetadataOnlyUpdatesLeaveTheFile()
+        {
+            using (var standIn = new SharePointListStandIn("token-1"))
+            {
+                standIn.CreateLibrary("team", "Documents", new[] { "Size", "Number" });
+
+                var root = JobRunner.TempFolder();
+                var files = Directory.CreateDirectory(Path.Combine(root, "files")).FullName;
+                File.WriteAllText(Path.Combine(files, "a.txt"), "alpha");
+                File.WriteAllBytes(Path.Combine(files, "b.bin"), new byte[] { 0, 1, 2 });
+
+                var parameters = Parameters(standIn);
+                parameters["ListName"] = "Documents";
+                var map = new[] { new MapColumn("FileName", typeof(string), true, "Name"), new MapColumn("Length", typeof(long), false, "Size") };
+                var result = JobRunner.Run(JobRunner.WriteProject(root, Files, new Dictionary<string, string> { { "Path", files } }, SharePointList, parameters, map));
+
+                Assert.Equal(2, result.Added);
+                Assert.Equal("alpha", System.Text.Encoding.UTF8.GetString(standIn.FileContent("team", "Documents", "a.txt")));
+                Assert.Equal(new byte[] { 0, 1, 2 }, standIn.FileContent("team", "Documents", "b.bin"));
+                var item = standIn.Items("team", "Documents").Single(i => (string)i["FileLeafRef"] == "b.bin");
+                Assert.Equal("/sites/team/Documents/b.bin", (string)item["FileRef"]);
+                Assert.Equal(3, (long)item["Size"]);
+
+                // MetadataOnly: the changed file's fields are updated, its content is not posted again.
+                File.WriteAllText(Path.Combine(files, "a.txt"), "alpha beta");
+                parameters["DocumentLibraryUpdateBehaviour"] = "MetadataOnly";
+                result = JobRunner.Run(JobRunner.WriteProject(root, Files, new Dictionary<string, string> { { "Path", files } }, SharePointList, parameters, map));
+
+                Assert.Equal(1, result.Updated);
+                Assert.Equal(10, (long)standIn.Items("team", "Documents").Single(i => (string)i["FileLeafRef"] == "a.txt")["Size"]);
+                Assert.Equal("alpha", System.Text.Encoding.UTF8.GetString(standIn.FileContent("team", "Documents", "a.txt")));
             }
         }
 

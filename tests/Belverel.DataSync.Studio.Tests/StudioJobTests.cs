@@ -9,7 +9,9 @@ using Belverel.DataSync;
 using Belverel.DataSync.Engine;
 using Belverel.DataSync.Interfaces;
 using Belverel.DataSync.Providers;
+using Belverel.DataSync.Providers.Ado;
 using Belverel.DataSync.Providers.Csv;
+using Belverel.DataSync.Studio.SqlQueryTool;
 using Belverel.DataSync.Studio;
 using Belverel.DataSync.Studio.Actions;
 using Belverel.DataSync.Studio.Interfaces;
@@ -287,6 +289,166 @@ namespace Belverel.DataSync.Studio.Tests
                 Assert.True(File.Exists(Path.Combine(connectors, "Acme", "Acme.Provider.dll.txt")));
             }
             finally { Environment.SetEnvironmentVariable("Connectors", old); }
+        }
+
+        // Tools > Create SharePoint List: ActionCreateSharePointList, its dialog given the library connection and a list name, makes a
+        // SharePoint Online list (stand-in on 127.0.0.1) from A's schema, loads it as B and maps each column to its own name.
+        [Fact]
+        public void CreateTarget_SharePointListFromSourceSchema()
+        {
+            using (var standIn = new Belverel.ServiceStandIns.SharePointListStandIn("token-1"))
+            using (var host = new UiThread())
+            {
+                var registry = Directory.CreateDirectory(Path.Combine(dir, "registry")).FullName;
+                File.WriteAllText(Path.Combine(registry, "SPO.xml"), "<dataSource key=\"SPO\" type=\"Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline\">" +
+                    $"<parameter name=\"SharePointUrl\" value=\"{standIn.SiteUrl("team")}\" /><parameter name=\"OAuth_Mode\" value=\"CustomOAuth\" />" +
+                    $"<parameter name=\"OAuth_AccessToken\" value=\"token-1\" /><parameter name=\"OAuth_TokenExpires\" value=\"{DateTime.UtcNow.AddHours(1):o}\" /></dataSource>");
+                var old = Environment.GetEnvironmentVariable("ConnectionRegistry");
+                Environment.SetEnvironmentVariable("ConnectionRegistry", registry);
+                try
+                {
+                    Project.Current.ConnectionRegistry = new Belverel.DataSync.ConnectionRegistry.ConnectionRegistryProvider(new Belverel.DataSync.ConnectionRegistry.ConnectionRegistryFileSystemProvider());
+                    Project.Current.SourceData = CsvReader(Csv("a.csv", "Code"), DataSchemaSide.A);
+                    var schema = new DataSchema();
+                    schema.Map.Add(new DataSchemaItem("Code", "Code", null, typeof(string), true, false, false, 50));
+                    schema.Map.Add(new DataSchemaItem("Order Total", "Order Total", null, typeof(decimal), false, false, true, -1));
+                    var ui = new UiAnswers();
+                    ui.Answers["get_MainForm"] = host.Control;
+                    ui.Answers["GetDataSchema"] = schema;
+                    ui.Answers["GetSecurityService"] = new DefaultSecurityService();
+                    host.Control.Invoke(new Action(() =>
+                    {
+                        // Fills the modal dialog once it is open, as a user would: the connection (which sets the site), the list name, OK.
+                        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                        timer.Tick += (s, e) =>
+                        {
+                            var frm = Application.OpenForms.OfType<FCreateSharePointList>().FirstOrDefault();
+                            if (frm == null) return;
+                            timer.Stop();
+                            ((ComboBox)typeof(FCreateSharePointList).GetField("listConnections", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frm)).SelectedIndex = 1;
+                            ((TextBox)typeof(FCreateSharePointList).GetField("textListName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frm)).Text = "Orders";
+                            frm.DialogResult = DialogResult.OK;
+                        };
+                        timer.Start();
+                        new ActionCreateSharePointList().ExecuteAppAction((IUIContext)ui.GetTransparentProxy());
+                        timer.Dispose();
+                    }));
+
+                    var fields = standIn.Fields("team", "Orders");
+                    Assert.Equal("Title", fields["Code"]);
+                    Assert.Equal("Order_x0020_Total", fields["Order Total"]);
+                    var b = ui.Calls["LoadDataDestination"][0];
+                    Assert.Equal("Orders", b.GetType().GetProperty("ListName").GetValue(b));
+                    Assert.Equal(new[] { "Code", "Order Total" }, ((DataSchema)ui.Calls["LoadMap"][0]).Map.Select(m => m.ColumnNameB));
+                }
+                finally { Environment.SetEnvironmentVariable("ConnectionRegistry", old); }
+            }
+        }
+
+        // Connection Library on a MariaDB (MySqlConnector) connection: MySqlConnector refuses restrictions on "Views", and the
+        // Tables / Views nodes still list the database's own table and view.
+        [Fact]
+        public void ConnectionLibrary_MariaDbListsTablesAndViews()
+        {
+            WithMariaDb("CREATE TABLE Orders (ID int PRIMARY KEY, Name varchar(20)); CREATE VIEW OrderNames AS SELECT Name FROM Orders", cs =>
+            {
+                var schema = new AdoDbSqlSchemaProvider("MySqlConnector", MySqlConnector.MySqlConnectorFactory.Instance, cs, null);
+                var database = schema.LoadDatabases().Single();
+                Assert.Contains(schema.LoadTables(database), t => t.Name == "Orders");
+                Assert.Contains(schema.LoadViews(database), v => v.Name == "OrderNames");
+            });
+        }
+
+        // SQL Query Tool opened from a MariaDB library connection (saved quotes " and marker ?): a grid edit is written with the provider's ` quotes.
+        [Fact]
+        public void SqlQueryTool_RowEditOnMariaDb()
+        {
+            WithMariaDb("CREATE TABLE Orders (ID int PRIMARY KEY, Name varchar(20)); INSERT INTO Orders VALUES (1, 'Ann')", cs =>
+            {
+                var ui = new UiCapture();
+                new ActionToolsSqlQueryTool { ConnectorDataType = typeof(MariaDbReader).AssemblyQualifiedName, ProviderName = "MySqlConnector", ConnectionString = cs, StartQuoteChar = "\"", EndQuoteChar = "\"", ParameterMarker = "?" }
+                    .ExecuteAppAction((IUIContext)ui.GetTransparentProxy());
+                var factory = (AdoDbProviderFactory)ui.Args[0];
+                var set = new GenericClientDataSet(factory, cs, (string)ui.Args[2], (string)ui.Args[3], (string)ui.Args[4]);
+                using (var cn = factory.GetConnection(cs)) { cn.Open(); set.Execute(cn, "SELECT * FROM Orders"); }
+                set.Table.Rows[0]["Name"] = "Bob";
+                using (var cn = factory.GetConnection(cs))
+                using (var cmd = factory.CreateCommand("SELECT Name FROM Orders WHERE ID = 1", cn)) { cn.Open(); Assert.Equal("Bob", cmd.ExecuteScalar()); }
+            });
+        }
+
+        // Tools > Create Data Provider VS Project: the Template folder beside the exe becomes a project named after the assembly.
+        [Fact]
+        public void CreateDataProviderProject_FromTemplate()
+        {
+            var copy = typeof(ActionCreateDataProviderVSProject).GetMethod("CopySourceFiles", BindingFlags.NonPublic | BindingFlags.Instance);
+            copy.Invoke(new ActionCreateDataProviderVSProject(), new object[] { Path.Combine(Global.Instance.ApplicationDirectory, "Template"), dir, "Acme.Sync" });
+            var reader = File.ReadAllText(Path.Combine(dir, "SyncDataSourceReader.cs"));
+            Assert.Contains("namespace Acme.Sync", reader);
+            Assert.Contains("class SyncDataSourceReader : DataReaderProviderBase", reader);
+            var project = File.ReadAllText(Path.Combine(dir, "Acme.Sync.csproj"));
+            Assert.Contains("<AssemblyName>Acme.Sync</AssemblyName>", project);
+            Assert.Contains("<HintPath>" + Path.Combine(Global.Instance.ApplicationDirectory, "Belverel.DataSync.dll") + "</HintPath>", project);
+        }
+
+        /// <summary>
+        /// Runs body with the connection string of a new MariaDB database (root over the local socket) holding the given SQL; dropped after.
+        /// </summary>
+        private static void WithMariaDb(string sql, Action<string> body)
+        {
+            var db = "studio_tests_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var cs = "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root";
+            using (var cn = new MySqlConnector.MySqlConnection(cs))
+            {
+                cn.Open();
+                void Run(string text) { using (var cmd = new MySqlConnector.MySqlCommand(text, cn)) cmd.ExecuteNonQuery(); }
+                Run($"CREATE DATABASE `{db}`");
+                try
+                {
+                    cn.ChangeDatabase(db);
+                    Run(sql);
+                    body(cs + ";Database=" + db);
+                }
+                finally { Run($"DROP DATABASE `{db}`"); }
+            }
+        }
+
+        /// <summary>The library's ADO.NET reader with MySqlConnector's factory (the Studio registers it in its App.config).</summary>
+        public class MariaDbReader : AdoDataSourceReader
+        {
+            public override AdoDbProviderFactory GetProviderFactory(string providerInvariantName) => new AdoDbProviderFactory(providerInvariantName, MySqlConnector.MySqlConnectorFactory.Instance);
+        }
+
+        /// <summary>The window side of the actions: records the SQL Query Tool it is asked to show.</summary>
+        private class UiCapture : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public object[] Args;
+
+            public UiCapture() : base(typeof(IUIContext)) { }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                if (call.MethodName == "DisplaySqlQueryTool") Args = call.Args;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>The window side of an action: answers calls by member name from Answers, and records each call's arguments.</summary>
+        private class UiAnswers : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
+            public readonly Dictionary<string, object[]> Calls = new Dictionary<string, object[]>();
+
+            public UiAnswers() : base(typeof(IUIContext)) { }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                Calls[call.MethodName] = call.Args;
+                Answers.TryGetValue(call.MethodName, out var result);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
         }
 
         private class Changes : ISyncChanges

@@ -174,6 +174,28 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
             Assert.Contains("USAGE: SnapshotPath ProjectFileName StepID", usage.output);
         }
 
+        [Fact]
+        public void Job6_HeadlessRun_LoadsAProviderFromBesideTheExe()
+        {
+            // The Connectors folder under the test's settings folder is empty: the CSV provider must come with the exe.
+            var folder = TestEnvironment.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "a.csv"), "Id,Name\r\n1,A\r\n");
+            File.WriteAllText(Path.Combine(folder, "b.csv"), "Id,Name\r\n1,A\r\n");
+            var projectFile = Path.Combine(folder, "csv.dsprj");
+            const string csv = "Belverel.DataSync.Providers.Csv.CSVFileReader, Belverel.DataSync.Providers";
+            File.WriteAllText(projectFile, $@"<Project Name=""CsvRun"" SyncOption=""SyncAtoB"">
+  <DataSource Direction=""Source"" Type=""{csv}""><Initialization><Parameter Name=""FileName"" Value=""{Path.Combine(folder, "a.csv")}"" /></Initialization></DataSource>
+  <DataSource Direction=""Destination"" Type=""{csv}""><Initialization><Parameter Name=""FileName"" Value=""{Path.Combine(folder, "b.csv")}"" /></Initialization></DataSource>
+  <DataSourceMap><Map ColumnName=""Id"" ColumnNameA=""Id"" ColumnNameB=""Id"" DataType=""System.Int32"" Unique=""true"" /><Map ColumnName=""Name"" ColumnNameA=""Name"" ColumnNameB=""Name"" DataType=""System.String"" /></DataSourceMap>
+</Project>");
+
+            var (exit, output, errors) = RunExecute(folder, projectFile, "7");
+
+            Assert.Equal("", errors);
+            Assert.Equal(0, exit);
+            Assert.Contains("\"source\":\"CsvRun\",\"message\":\"SynchronizationAgent1Way.Synchronise [No Change]\"", output);
+        }
+
         private static (int exit, string output, string errors) RunExecute(params string[] args)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Belverel.DataSync.Execute.exe");

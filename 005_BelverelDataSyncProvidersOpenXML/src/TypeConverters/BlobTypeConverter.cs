@@ -23,9 +23,7 @@ namespace Belverel.DataSync.Providers.OpenXML.TypeConverters
         {
             // OwnerGrid is read by reflection so the grid's cursor can show progress; when the
             // context has no such grid this is null and the cursor is left alone.
-            var propertyGrid = context.GetType().InvokeMember("OwnerGrid",
-                                                       BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty,
-                                                       null, context, null) as PropertyGrid;
+            var propertyGrid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             var arrayList = new List<string>();
 

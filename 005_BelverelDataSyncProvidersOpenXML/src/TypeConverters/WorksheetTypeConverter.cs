@@ -23,9 +23,7 @@ namespace Belverel.DataSync.Providers.OpenXML.TypeConverters
         {
             // OwnerGrid is fetched by reflection only to show a wait cursor while the workbook is
             // opened; null simply skips that.
-            var propertyGrid = context.GetType().InvokeMember("OwnerGrid",
-                                                       BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty,
-                                                       null, context, null) as PropertyGrid;
+            var propertyGrid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             var arrayList = new List<string>();
 

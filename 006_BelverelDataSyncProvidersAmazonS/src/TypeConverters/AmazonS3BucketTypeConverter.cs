@@ -23,9 +23,7 @@ namespace Belverel.DataSync.Providers.AmazonS3.TypeConverters
 
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            var propertyGrid = context.GetType().InvokeMember("OwnerGrid",
-                                                       BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty,
-                                                       null, context, null) as PropertyGrid;
+            var propertyGrid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             var list = new List<string>();
 

@@ -24,7 +24,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011.TypeConverters
             // This is outside the try. If the context's runtime type has no public OwnerGrid
             // property, InvokeMember throws and nothing catches it. A value that is not a
             // PropertyGrid gives null, and the cursor is left alone.
-            var grid = context.GetType().InvokeMember("OwnerGrid", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, context, null) as PropertyGrid;
+            var grid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             var entityList = new List<string>();
 

@@ -26,7 +26,7 @@ namespace Belverel.DataSync.Providers.WebStore.TypeConverters
         {
             // OwnerGrid is read by reflection; if the context lacks it or it is not a
             // PropertyGrid, grid is null and the cursor is left alone.
-            PropertyGrid grid = context.GetType().InvokeMember("OwnerGrid", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.Instance, null, context, null) as PropertyGrid;
+            PropertyGrid grid = context.GetType().GetProperty("OwnerGrid", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)?.GetValue(context, null) as PropertyGrid;
             List<string> list = new List<string>();
             try
             {

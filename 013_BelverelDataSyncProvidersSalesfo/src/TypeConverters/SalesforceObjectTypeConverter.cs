@@ -26,8 +26,7 @@ namespace Belverel.DataSync.Providers.Salesforce.TypeConverters
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
             //get the grid control that owns this propery
-            PropertyGrid gridControl = context.GetType().InvokeMember("OwnerGrid",
-                BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty, null, context, null) as
+            PropertyGrid gridControl = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as
                                        PropertyGrid;
 
             var get_objectnames = new List<string>();

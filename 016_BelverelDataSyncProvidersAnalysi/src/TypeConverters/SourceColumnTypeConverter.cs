@@ -25,7 +25,7 @@ namespace Belverel.DataSync.Providers.Analysis.TypeConverters
         /// </summary>
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            PropertyGrid propertyGrid = context.GetType().InvokeMember("OwnerGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, context, null) as PropertyGrid;
+            PropertyGrid propertyGrid = context.GetType().GetProperty("OwnerGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             List<string> cols = new List<string>();
             // An ArgumentException while reading columns returns whatever was collected, possibly

@@ -28,9 +28,7 @@ namespace Belverel.DataSync.Providers.Json.TypeConverters
         /// </summary>
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            var ownerGrid = context.GetType().InvokeMember("OwnerGrid",
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty,
-                null, context, null) as PropertyGrid;
+            var ownerGrid = context.GetType().GetProperty("OwnerGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             var values = new List<string>();
             try

@@ -24,7 +24,7 @@ namespace Belverel.DataSync.Providers.OData
         {
             // OwnerGrid is read by reflection because the context does not expose it publicly; a
             // non-PropertyGrid result becomes null and the cursor steps are skipped.
-            PropertyGrid grid = context.GetType().InvokeMember("OwnerGrid", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, context, null) as PropertyGrid;
+            PropertyGrid grid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             List<string> list = new List<string>();
 

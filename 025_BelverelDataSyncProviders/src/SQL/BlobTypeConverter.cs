@@ -24,7 +24,7 @@ namespace Belverel.DataSync.Providers.SQL
         {
             // The grid is read by reflection, so any context without a public OwnerGrid gives null
             // and the cursor is left alone.
-            var grid = context.GetType().InvokeMember("OwnerGrid", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, context, null) as PropertyGrid;
+            var grid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
             var list = new System.Collections.Generic.List<string>();
 
             try 

@@ -25,7 +25,7 @@ namespace Belverel.DataSync.Providers.SQLClient
         {
             // Null when the context's OwnerGrid is not a PropertyGrid; the cursor changes are then
             // skipped.
-            PropertyGrid propertyGrid = context.GetType().InvokeMember("OwnerGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, context, null) as PropertyGrid;
+            PropertyGrid propertyGrid = context.GetType().GetProperty("OwnerGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
             List<string> values = new List<string>();
 
             // An ArgumentException is swallowed, returning whatever was gathered so far, often

@@ -128,7 +128,7 @@ namespace Belverel.Console.Web.Controllers
 
             if (stepHistoryItem != null)
             {
-                var project = Container.DataService.ProjectGet(id);
+                var project = Container.DataService.ProjectGet(stepHistoryItem.ProjectID);
                 var step = Container.DataService.StepGet(stepHistoryItem.StepID);
 
                 var model = new StepVersionViewModel(

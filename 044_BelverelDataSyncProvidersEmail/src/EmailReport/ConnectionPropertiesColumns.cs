@@ -1,4 +1,5 @@
 using Belverel.DataSync.Providers.Email.EmailReport.TypeEditors;
+using Belverel.DataSync.Providers.FileTable.Handlers.Csv.TypeConverters;
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;

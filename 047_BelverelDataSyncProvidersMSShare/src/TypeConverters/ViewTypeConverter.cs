@@ -22,7 +22,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline.TypeConverters
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            PropertyGrid grid = context.GetType().InvokeMember("OwnerGrid", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.Instance, null, context, null) as PropertyGrid;
+            PropertyGrid grid = context.GetType().GetProperty("OwnerGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
             List<string> list = new List<string>();
             try
             {

@@ -24,7 +24,7 @@ namespace Belverel.DataSync.Providers.OData.TypeConverters
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            var propertyGrid = context.GetType().InvokeMember("OwnerGrid", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, context, null) as PropertyGrid;
+            var propertyGrid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
             var values = new List<string>();
 
             try

@@ -5,6 +5,9 @@
 // filter, ViewFields, RowLimit, paged by ListItemCollectionPosition), .../fields, .../items ($top, $select, paged by __next), POST .../items
 // (add), POST .../items(id) with X-HTTP-Method MERGE or DELETE, POST .../items(id)/recycle(), and for the
 // Studio's list and column creation POST lists, POST .../fields and MERGE .../fields/getbyinternalnameortitle('t').
+// A document library (template 101) keeps each item's file: POST GetFolderByServerRelativeUrl('folder')/Files/add(url='name',
+// overwrite=...) stores the bytes and makes the item (FileLeafRef, FileRef), GET GetFileByServerRelativeUrl('path')/ListItemAllFields
+// and GET .../items(id) answer an item, and MERGE sets its fields.
 // Every call needs the bearer token given to the constructor.
 using System;
 using System.Collections.Generic;
@@ -27,10 +30,12 @@ namespace Belverel.ServiceStandIns
             public readonly Dictionary<string, string> Views = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "All Items", string.Empty } };
             public readonly List<JObject> Items = new List<JObject>();
             public readonly List<JObject> Recycled = new List<JObject>();
+            public readonly Dictionary<int, byte[]> Files = new Dictionary<int, byte[]>();
             public int NextId = 1;
             public DateTime LastItemModifiedDate = DateTime.UtcNow;
 
-            public string EntityType => "SP.Data." + Title.Replace(" ", "_x0020_") + "ListItem";
+            public string EntityType => "SP.Data." + Title.Replace(" ", "_x0020_") + (BaseTemplate == 101 ? "Item" : "ListItem");
+            public string RootFolder => BaseTemplate == 101 ? $"/sites/{Site}/{Title}" : $"/sites/{Site}/Lists/{Title}";
         }
 
         private readonly string _accessToken;
@@ -54,12 +59,39 @@ namespace Belverel.ServiceStandIns
             }
         }
 
+        /// <summary>Creates a document library: a list whose items are files, with the fields FileLeafRef ("Name") and FileRef.</summary>
+        public void CreateLibrary(string site, string title, params string[][] fields)
+        {
+            lock (this)
+            {
+                NewList(site, title, 101, fields);
+            }
+        }
+
+        /// <summary>The bytes of a library's file by its name (FileLeafRef), or null.</summary>
+        public byte[] FileContent(string site, string title, string fileLeafRef)
+        {
+            lock (this)
+            {
+                var list = _lists[site + "/" + title];
+                var item = list.Items.FirstOrDefault(i => (string)i["FileLeafRef"] == fileLeafRef);
+                return item == null ? null : list.Files[(int)item["ID"]];
+            }
+        }
+
         private SpList NewList(string site, string title, int baseTemplate, params string[][] fields)
         {
             var list = new SpList { Title = title, Site = site, BaseTemplate = baseTemplate };
             list.Fields.Add(Field("ID", "Counter", true));
             list.Fields.Add(Field("Modified", "DateTime", true));
             list.Fields.Add(Field("Title", "Text", false));
+            if (baseTemplate == 101)
+            {
+                list.Fields.Add(Field("Name", "File", false));
+                list.Fields.Last()["InternalName"] = "FileLeafRef";
+                list.Fields.Add(Field("URL Path", "Lookup", true));
+                list.Fields.Last()["InternalName"] = "FileRef";
+            }
             foreach (var f in fields)
                 list.Fields.Add(Field(f[0], f[1], false));
 
@@ -138,6 +170,9 @@ namespace Belverel.ServiceStandIns
                     throw new StandInException(400, "Microsoft.SharePoint.Client.InvalidClientQueryException", $"The property '{p.Name}' is read only.");
 
                 item[p.Name] = p.Value;
+                // Renaming a document moves its URL.
+                if (p.Name == "FileLeafRef" && item["FileRef"] != null)
+                    item["FileRef"] = ((string)item["FileRef"]).Substring(0, ((string)item["FileRef"]).LastIndexOf('/') + 1) + (string)p.Value;
             }
 
             list.LastItemModifiedDate = DateTime.UtcNow;
@@ -145,6 +180,7 @@ namespace Belverel.ServiceStandIns
         }
 
         private static readonly Regex ApiExpression = new Regex(@"^/sites/(?<site>[^/]+)/_api/web/lists(/GetByTitle\('(?<title>(?:[^']|'')*)'\)(?<rest>.*))?$", RegexOptions.IgnoreCase);
+        private static readonly Regex FileApiExpression = new Regex(@"^/sites/(?<site>[^/]+)/_api/web/(GetFolderByServerRelativeUrl\('(?<folder>(?:[^']|'')*)'\)/Files/add\(url='(?<name>(?:[^']|'')*)',overwrite=(?<overwrite>true|false)\)|GetFileByServerRelativeUrl\('(?<path>(?:[^']|'')*)'\)/ListItemAllFields)$", RegexOptions.IgnoreCase);
         private static readonly Regex FieldExpression = new Regex(@"^/fields/getbyinternalnameortitle\('(?<name>(?:[^']|'')*)'\)$", RegexOptions.IgnoreCase);
         private static readonly Dictionary<int, string> FieldTypes = new Dictionary<int, string>
         {
@@ -160,12 +196,19 @@ namespace Belverel.ServiceStandIns
 
             var parts = context.Request.RawUrl.Split(new[] { '?' }, 2);
             var api = ApiExpression.Match(Uri.UnescapeDataString(parts[0]));
-            if (!api.Success)
+            var file = FileApiExpression.Match(Uri.UnescapeDataString(parts[0]));
+            if (!api.Success && !file.Success)
                 throw new StandInException(404, "NotFound", "Not Found");
 
             var query = System.Web.HttpUtility.ParseQueryString(parts.Length > 1 ? parts[1] : string.Empty);
             var method = context.Request.HttpMethod == "POST" ? context.Request.Headers["X-HTTP-Method"] ?? "POST" : context.Request.HttpMethod;
-            var site = api.Groups["site"].Value;
+            var site = (api.Success ? api : file).Groups["site"].Value;
+
+            if (file.Success)
+            {
+                HandleFile(context, file, method, site, query["$select"]?.Split(','));
+                return;
+            }
 
             if (!api.Groups["title"].Success)
             {
@@ -204,7 +247,7 @@ namespace Belverel.ServiceStandIns
                     {
                         ["Id"] = list.Id, ["Title"] = list.Title, ["BaseTemplate"] = list.BaseTemplate,
                         ["ListItemEntityTypeFullName"] = list.EntityType, ["LastItemModifiedDate"] = list.LastItemModifiedDate.ToString("yyyy-MM-ddTHH:mm:ssZ"),
-                        ["RootFolder"] = new JObject { ["ServerRelativeUrl"] = $"/sites/{list.Site}/Lists/{list.Title}" }
+                        ["RootFolder"] = new JObject { ["ServerRelativeUrl"] = list.RootFolder }
                     }
                 });
                 return;
@@ -332,6 +375,12 @@ namespace Belverel.ServiceStandIns
                     return;
                 }
 
+                if (!itemMatch.Groups["recycle"].Success && method == "GET")
+                {
+                    Reply(context, 200, new JObject { ["d"] = Select(item, query["$select"]?.Split(',')) });
+                    return;
+                }
+
                 if (!itemMatch.Groups["recycle"].Success && context.Request.Headers["IF-MATCH"] == null && (method == "MERGE" || method == "DELETE"))
                     throw new StandInException(428, "Microsoft.SharePoint.Client.ClientServiceException", "The request must contain an If-Match header.");
 
@@ -353,6 +402,47 @@ namespace Belverel.ServiceStandIns
                     Reply(context, 200, null);
                     return;
                 }
+            }
+
+            throw new StandInException(404, "NotFound", "Not Found");
+        }
+
+        /// <summary>Files/add stores a file in a library's root folder, making its item or (overwrite=true) refreshing it;
+        /// GetFileByServerRelativeUrl('path')/ListItemAllFields answers the item of a file.</summary>
+        private void HandleFile(HttpListenerContext context, Match file, string method, string site, string[] select)
+        {
+            var path = file.Groups["folder"].Success
+                ? file.Groups["folder"].Value.Replace("''", "'").TrimEnd('/') + "/" + file.Groups["name"].Value.Replace("''", "'")
+                : file.Groups["path"].Value.Replace("''", "'");
+            var list = _lists.Values.FirstOrDefault(l => l.BaseTemplate == 101 && l.Site.Equals(site, StringComparison.OrdinalIgnoreCase) && l.RootFolder.Equals(path.Substring(0, path.LastIndexOf('/') + 1).TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+            var item = list?.Items.FirstOrDefault(i => string.Equals((string)i["FileRef"], path, StringComparison.OrdinalIgnoreCase));
+
+            if (file.Groups["folder"].Success && method == "POST")
+            {
+                if (list == null)
+                    throw new StandInException(404, "System.IO.FileNotFoundException", "File Not Found.");
+                if (item != null && file.Groups["overwrite"].Value.Equals("false", StringComparison.OrdinalIgnoreCase))
+                    throw new StandInException(400, "Microsoft.SharePoint.SPFileExistsException", $"A file with the name {path} already exists.");
+
+                if (item == null)
+                {
+                    item = new JObject { ["ID"] = list.NextId++, ["FileLeafRef"] = path.Substring(path.LastIndexOf('/') + 1), ["FileRef"] = path };
+                    list.Items.Add(item);
+                }
+
+                list.Files[(int)item["ID"]] = RequestBody;
+                Merge(list, item, new JObject());
+                Reply(context, 200, new JObject { ["d"] = new JObject { ["ServerRelativeUrl"] = path, ["Name"] = item["FileLeafRef"], ["Length"] = RequestBody.Length } });
+                return;
+            }
+
+            if (file.Groups["path"].Success && method == "GET")
+            {
+                if (item == null)
+                    throw new StandInException(404, "System.IO.FileNotFoundException", "File Not Found.");
+
+                Reply(context, 200, new JObject { ["d"] = Select(item, select) });
+                return;
             }
 
             throw new StandInException(404, "NotFound", "Not Found");

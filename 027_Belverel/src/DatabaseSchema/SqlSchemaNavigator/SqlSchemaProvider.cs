@@ -283,7 +283,9 @@ namespace DatabaseSchema.SqlSchemaNavigator
             // Get the list of views in the current database
             if (this.ProviderSupports("Views"))
             {
-                DataTable dt = GetSchema("Views", new string[] { null, Schema });
+                // With no Schema the restriction filters nothing, so the unfiltered collection is
+                // asked for: MySqlConnector refuses any restriction on "Views".
+                DataTable dt = Schema == null ? GetSchema("Views") : GetSchema("Views", new string[] { null, Schema });
                 SqlColumnHelper dtColumns = new SqlColumnHelper(dt.Columns);
 
                 // Sort the views case-insensitive

@@ -138,6 +138,14 @@ namespace ActiproSoftware.UIStudio.Bar
     internal class BarStrip : ToolStrip
     {
         internal BarManager Manager;
+
+        // Mono's ToolStrip leaves an item that comes back from the overflow at its overflow-menu bounds until the
+        // next layout (its label then overlaps the first one): each layout runs twice.
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            base.OnLayout(e);
+            base.OnLayout(e);
+        }
     }
 
     internal class BarMenuStrip : MenuStrip

@@ -24,7 +24,7 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel.TypeConverters
         /// </summary>
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            PropertyGrid grid = context.GetType().InvokeMember("OwnerGrid", BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public, null, context, null) as PropertyGrid;
+            PropertyGrid grid = context.GetType().GetProperty("OwnerGrid", BindingFlags.Instance | BindingFlags.Public)?.GetValue(context, null) as PropertyGrid;
 
             var sheets = new List<string>();
 

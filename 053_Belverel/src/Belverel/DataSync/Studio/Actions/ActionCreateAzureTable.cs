@@ -48,6 +48,7 @@ namespace Belverel.DataSync.Studio.Actions
                         var input = shell.InvokeMember(shell.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
                         
                         // Required Initialization
+                        input.Initialize(state.GetSecurityService());
                         input.Initialize(provider);
 
                         var regInput = input as IDataSourceRegistry;

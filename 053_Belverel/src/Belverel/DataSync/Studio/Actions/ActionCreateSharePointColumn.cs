@@ -47,6 +47,7 @@ namespace Belverel.DataSync.Studio.Actions
                     var sharepointDataReader = t2.InvokeMember(t2.Name, BindingFlags.CreateInstance |
                                                     BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
 
+                    sharepointDataReader.Initialize(state.GetSecurityService());
                     sharepointDataReader.Initialize(sharepointreaderParameters);
 
                     // Registry settings are only pulled in when Initialize left a registry key on
@@ -64,7 +65,7 @@ namespace Belverel.DataSync.Studio.Actions
                     if (!createSharePointDataSourceControl.SharePointSite.Equals(url, StringComparison.OrdinalIgnoreCase))
                     {
                         t2.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
-                        t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { createSharePointDataSourceControl.Site });
+                        t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { createSharePointDataSourceControl.SharePointSite });
                     }
 
                     // The new column is never a key or read-only, always has length 255, and takes
@@ -104,6 +105,7 @@ namespace Belverel.DataSync.Studio.Actions
             var sharepointDataReader = t2.InvokeMember(t2.Name, BindingFlags.CreateInstance |
                                              BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
 
+            sharepointDataReader.Initialize(Project.Current.SecurityService);
             sharepointDataReader.Initialize(sharepointreaderParameters);
 
             if (sharepointDataReader is IDataSourceRegistry regDataSource && !String.IsNullOrEmpty(regDataSource.RegistryKey))
@@ -117,7 +119,7 @@ namespace Belverel.DataSync.Studio.Actions
             if (!fCreateSharePointColumn.SharePointSite.Equals(url, StringComparison.OrdinalIgnoreCase))
             {
                 t2.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
-                t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { fCreateSharePointColumn.Site });
+                t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { fCreateSharePointColumn.SharePointSite });
             }
 
             return t2.InvokeMember("GetLists", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, sharepointDataReader, null) as IList<string>;

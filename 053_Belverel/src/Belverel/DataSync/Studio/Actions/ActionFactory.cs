@@ -37,8 +37,10 @@ namespace Belverel.DataSync.Studio.Actions
                     return new ActionViewProjectAutomation();
                 case "View.ConnectionLibrary":
                     return new ActionViewConnectionLibrary();
-                // Tools.CreateSharePointList / Tools.CreateSharePointColumn (ActionCreateSharePointList / Column) are not built:
-                // their wizards need a SharePoint schema navigator (SharePointSchemaNavigator) that no part of the tree holds.
+                case "Tools.CreateSharePointList":
+                    return new ActionCreateSharePointList();
+                case "Tools.CreateSharePointColumn":
+                    return new ActionCreateSharePointColumn();
                 case "Tools.CreateExcelSheet":
                     return new ActionCreateExcelSheet();
                 case "Tools.CreateOpenXmlExcelSheet":

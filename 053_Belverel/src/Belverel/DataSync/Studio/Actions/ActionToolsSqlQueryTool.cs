@@ -33,6 +33,14 @@ namespace Belverel.DataSync.Studio.Actions
                 // called by reflection.
                 var dbProviderFactory = dataType.InvokeMember("GetProviderFactory", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod, null, obj, new object[] { ProviderName }, CultureInfo.CurrentCulture) as AdoDbProviderFactory;
 
+                // Identifier quotes as the provider's command builder reports them (` for
+                // MySqlConnector); the given ones stay where it reports none (OLE DB, ODBC).
+                if (!string.IsNullOrEmpty(dbProviderFactory?.QuotePrefix()))
+                {
+                    StartQuoteChar = dbProviderFactory.QuotePrefix();
+                    EndQuoteChar = dbProviderFactory.QuoteSuffix();
+                }
+
                 state.DisplaySqlQueryTool(dbProviderFactory, ConnectionString, StartQuoteChar, EndQuoteChar, ParameterMarker);
             }
             catch (SystemException)

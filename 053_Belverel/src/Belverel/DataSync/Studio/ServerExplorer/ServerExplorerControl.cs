@@ -2215,9 +2215,9 @@ namespace Belverel.DataSync.Studio.ServerExplorer
         }
 
         /// <summary>
-        /// Builds the query tool settings from the saved connection alone. The quote characters and
-        /// marker found by the schema loaders live on wrappers, not here, so these come from saved
-        /// parameters or the defaults " and ?.
+        /// Builds the query tool settings from the saved connection alone: saved parameters or the
+        /// defaults " and ?. The tool's action takes the quote characters from the provider's
+        /// command builder where it reports them.
         /// </summary>
         private void OpenSQLQueryTool(NodeContainer nc)
         {

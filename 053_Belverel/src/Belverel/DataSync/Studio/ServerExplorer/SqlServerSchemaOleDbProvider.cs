@@ -70,9 +70,9 @@ namespace DatabaseSchema.SqlSchemaNavigator
 
             if (ProviderSupports("Indexes"))
             {
-                // ODBC restrictions are catalog, schema, table and then index name. The null
-                // entries leave catalog and index unrestricted.
-                indexColumns = GetSchema("Indexes", new[] {null, table.Schema, table.Name, null });
+                // OLE DB index restrictions are catalog, schema, index name, type and then table
+                // name.
+                indexColumns = GetSchema("Indexes", new[] {null, table.Schema, null, null, table.Name });
             }
             
             if (ProviderSupports("Columns"))
@@ -114,7 +114,7 @@ namespace DatabaseSchema.SqlSchemaNavigator
                         {
                             // Any column in a unique index is flagged as primary key, not only
                             // columns of a primary-key constraint.
-                            if (!ToBoolean(indexRow["NON_UNIQUE"].ToString()))
+                            if (ToBoolean(indexRow["UNIQUE"].ToString()))
                             {
                                 if (indexRow[columnHelper.ColumnName].ToString() == column.Name)
                                 {
