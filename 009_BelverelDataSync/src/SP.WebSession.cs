@@ -143,7 +143,7 @@ namespace Belverel.DataSync
                             this.session.IsAuthenticated = true;
                         }
                     }
-                    else if (response.IsMutuallyAuthenticated) {
+                    else if (IsMutuallyAuthenticated(response)) {
                         this.session.AuthenticationScheme = WebSession.AuthenticationMode.Windows;
                         this.session.IsAuthenticated = true;
                     }
@@ -185,6 +185,19 @@ namespace Belverel.DataSync
             // returns false. Any other exception, including a WebException from GetResponse,
             // propagates.
             return this.session.IsAuthenticated;
+        }
+
+        /// <summary>
+        /// Mono does not implement HttpWebResponse.IsMutuallyAuthenticated (it throws); there it counts as false.
+        /// </summary>
+        private static bool IsMutuallyAuthenticated(HttpWebResponse response)
+        {
+            try {
+                return response.IsMutuallyAuthenticated;
+            }
+            catch (NotImplementedException) {
+                return false;
+            }
         }
 
         public Belverel.DataSync.ListWS.Lists GetListService(string listUrl)

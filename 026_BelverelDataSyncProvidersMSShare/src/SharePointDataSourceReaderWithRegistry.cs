@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using Belverel.DataSync.Providers.MSSharePoint2010.TypeConverters;
 using Belverel.DataSync.Providers.UI.TypeEditors;
-using Belverel.DataSync.WebSession;
+using static Belverel.DataSync.WebSession;
 
 namespace Belverel.DataSync.Providers.MSSharePoint2010
 {

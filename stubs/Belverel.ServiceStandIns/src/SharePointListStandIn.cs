@@ -449,7 +449,7 @@ namespace Belverel.ServiceStandIns
         }
 
         /// <summary>Evaluates a CAML Where condition (And, Or, Eq, Neq, Gt, Geq, Lt, Leq, Contains, BeginsWith, IsNull, IsNotNull) on an item.</summary>
-        private static bool Matches(JObject item, System.Xml.Linq.XElement condition)
+        internal static bool Matches(JObject item, System.Xml.Linq.XElement condition)
         {
             var children = condition.Elements().ToList();
             switch (condition.Name.LocalName)

@@ -622,7 +622,7 @@ namespace Belverel.DataSync.Studio
             var declair = typeName.Split(',');
             if ((declair.Length == 2))
             {
-                var i = (IDataSourceReader)Activator.CreateInstance(declair[1], declair[0]).Unwrap();
+                var i = (IDataSourceReader)Activator.CreateInstance(declair[1].Trim(), declair[0].Trim()).Unwrap(); // Mono keeps the space after the comma in the assembly name
                 i.Initialize(tokenStoreService);
                 i.Initialize(securityService);
                 i.Initialize(valueStoreService);
