@@ -1402,7 +1402,6 @@ namespace Belverel.DataSync.Studio.ServerExplorer
 
         private async Task LoadSharePointSchema(TreeNode node, ConnectionRegistryItem item)
         {
-#if SHAREPOINT_SCHEMA_NAVIGATOR // WebSession and SharePointSchemaNavigator exist nowhere in the tree
             var nodeTitle = node.Text;
             var securityService = this._UIContext.GetSecurityService();
 
@@ -1482,10 +1481,6 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                 // whatever was added.
                 node.Expand();
             }
-#else
-            throw new NotSupportedException("Browsing SharePoint lists needs the SharePoint schema navigator (WebSession, SharePointSchemaNavigator), which no part of this tree holds.");
-            await Task.CompletedTask;
-#endif
         }
 
         private async Task LoadPodioSchema(TreeNode node, ConnectionRegistryItem item)
