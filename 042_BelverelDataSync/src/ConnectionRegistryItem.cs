@@ -43,8 +43,8 @@ namespace Belverel.DataSync
             {
                 Key = key,
                 Description = description,
-                DataType = String.Format("{0},{1}", provider.GetType().FullName, provider.GetType().Assembly.GetName().Name),
-                BaseType = IsValid(provider.GetType().BaseType) ? String.Format("{0},{1}", provider.GetType().BaseType.FullName, provider.GetType().BaseType.Assembly.GetName().Name) : null,
+                DataType = String.Format("{0}, {1}", provider.GetType().FullName, provider.GetType().Assembly.GetName().Name),
+                BaseType = IsValid(provider.GetType().BaseType) ? String.Format("{0}, {1}", provider.GetType().BaseType.FullName, provider.GetType().BaseType.Assembly.GetName().Name) : null,
                 Parameters = provider.GetRegistryInitializationParameters()
             };
         }

@@ -96,9 +96,7 @@ namespace Belverel.DataSync
 						Map.Add(new DataSchemaItem(col.ColumnName, col.DataType, unique, false, col.AllowDBNull, col.MaxLength));
 						break;
 					case "Single":
-						// Single columns are mapped to Int16 and not to a floating type, so
-						// fractional values do not keep their form.
-						Map.Add(new DataSchemaItem(col.ColumnName, typeof(Int16), unique, false, col.AllowDBNull, col.MaxLength));
+						Map.Add(new DataSchemaItem(col.ColumnName, typeof(Single), unique, false, col.AllowDBNull, col.MaxLength));
 						break;
 					default:
 						// Any type not listed, such as byte[] or TimeSpan, is described as string.

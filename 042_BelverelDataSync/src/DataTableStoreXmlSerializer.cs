@@ -77,8 +77,7 @@ namespace Belverel.DataSync
                 // element.
                 textWriter.WriteStartElement("xs:schema");
                 textWriter.WriteAttributeString("id", tempRoot);
-                // The msdata prefix is bound to an empty namespace value.
-                textWriter.WriteAttributeString("xmlns:msdata", String.Empty);
+                textWriter.WriteAttributeString("xmlns:msdata", "urn:schemas-microsoft-com:xml-msdata");
                 textWriter.WriteAttributeString("xmlns:xs", "http://www.w3.org/2001/XMLSchema");
 
                 textWriter.WriteAttributeString("attributeFormDefault", "qualified");
@@ -112,14 +111,14 @@ namespace Belverel.DataSync
                     textWriter.WriteAttributeString("name", XmlConvert.EncodeName(column.ColumnName));
                     var dataTypePair = ColumnTypeToMsDataTypeMap(store.Columns[column.Index].DataType);
 
-                    // Only array and Guid columns get a type attribute; for other types the map
+                    // Only array and Guid columns get an msdata:DataType attribute; for other types the map
                     // returns null and the attribute is left out.
                     if(dataTypePair != null)
-                        textWriter.WriteAttributeString("type", dataTypePair);
+                        textWriter.WriteAttributeString("msdata:DataType", dataTypePair);
 
                     // Unlisted types fall back to the string type constant, so this attribute is
                     // always written.
-                    textWriter.WriteAttributeString("msdata:DataType", ColumnTypeToXsDataTypeMap(store.Columns[column.Index].DataType));
+                    textWriter.WriteAttributeString("type", ColumnTypeToXsDataTypeMap(store.Columns[column.Index].DataType));
                     textWriter.WriteAttributeString("minOccurs", "0");
 
                     textWriter.WriteEndElement(); // xs:element

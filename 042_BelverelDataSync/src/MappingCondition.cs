@@ -2,7 +2,7 @@ namespace Belverel.DataSync
 {
     /// <summary>
     /// A test on one data source: Operation decides how Property and Value are read, and for
-    /// SchemaContains Value is a column ordinal.
+    /// SchemaContains Value is a column name.
     /// </summary>
     public class MappingCondition
     {

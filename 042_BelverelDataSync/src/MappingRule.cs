@@ -179,10 +179,9 @@ namespace Belverel.DataSync
 
                     break;
                 case MappingOperator.SchemaContains:
-                    // Value is read as a column ordinal, so "3" passes only if the schema has a
-                    // column at ordinal 3.
+                    // Value is a column name, as Create Mapping Rule lists them.
                     var schema = result.GetDefaultDataSchema(true);
-                    if(!schema.Map.Exists(x => x.Ordinal == Convert.ToInt32(condition.Value)))
+                    if(!schema.Map.Exists(x => x.ColumnName == condition.Value))
                         return false;
                     break;
                 default:

@@ -16,7 +16,7 @@ namespace Belverel.DataSync.Providers.SQLite
     /// Runs on Mono.Data.Sqlite over the system libsqlite3.
     /// </summary>
     [ProviderInfo(Name = "SQLite Database", Description = "Connects to a table in an SQLite Database file", Group = "SQL")]
-    public class SqliteDataSourceReader : DataReaderProviderBase, IDataSourceRegistry
+    public class SqliteDataSourceReader : DataReaderProviderBase, IDataSourceRegistry, IDataSourceSetup
     {
         [Category("Connection")]
         [Description("The SQLite Connection String, e.g. Data Source=\"c:\\data\\db.sqlite\"")]
@@ -294,6 +294,23 @@ namespace Belverel.DataSync.Providers.SQLite
             }
 
             return new SqliteDataSourceReaderWithRegistry(this);
+        }
+
+        // The Studio's Connect dialog hosts the setup in its panel: the reader's own properties in a grid.
+        public void DisplayConfigurationUI(IntPtr parent)
+        {
+            var parentControl = System.Windows.Forms.Control.FromHandle(parent);
+            parentControl.Controls.Add(new System.Windows.Forms.PropertyGrid { SelectedObject = this, Dock = System.Windows.Forms.DockStyle.Fill, Font = parentControl.Font });
+        }
+
+        public bool Validate()
+        {
+            return !string.IsNullOrEmpty(ConnectionString) && !string.IsNullOrEmpty(SourceTable);
+        }
+
+        public IDataSourceReader GetReader()
+        {
+            return this;
         }
     }
 

@@ -93,7 +93,9 @@ namespace Belverel.DataSync.Studio.Tests
             var map = p.SourceData.GetDefaultDataSchema();
 
             var file = Path.Combine(dir, "p.dsprj");
-            ProjectWriter.Write(file, map, p.SourceData.GetDefaultDataSchema(), p.DestData.GetDefaultDataSchema(), null, null);
+            var sourceColumns = p.SourceData.GetDefaultDataSchema();
+            sourceColumns.Map.Add(new DataSchemaItem("Upper", typeof(string), false, false, true, -1) { Dynamic = true });   // the calculated column as the A pane holds it
+            ProjectWriter.Write(file, map, sourceColumns, p.DestData.GetDefaultDataSchema(), null, null);
 
             var loading = new Loading();
             using (var host = new UiThread())
@@ -109,6 +111,7 @@ namespace Belverel.DataSync.Studio.Tests
                 Assert.Equal(fileB, ((CSVFileReader)loader.SourceB).FileName);
                 Assert.Equal(map.Map.Select(m => m.ColumnName), loader.Schema.Map.Select(m => m.ColumnName));
                 Assert.Equal("Name.ToUpper()", loader.CalculatedColumns.Single().Expression);
+                Assert.DoesNotContain(loading.SchemaA.Map, m => m.ColumnName == "Upper");   // not saved twice, so not listed twice
                 Assert.Equal("Test", loader.Properties.Single(x => x.Name == "Env").Value);
             }
         }
@@ -183,6 +186,7 @@ namespace Belverel.DataSync.Studio.Tests
             var rule = new MappingRule { Name = "csv to csv" };
             rule.Conditions.Add(new MappingCondition { Target = MappingTarget.DataSourceA, Operation = MappingOperator.Equal, Value = typeof(CSVFileReader).FullName });
             rule.Conditions.Add(new MappingCondition { Target = MappingTarget.DataSourceB, Operation = MappingOperator.DatasourceProperty, Property = "CsvSeperator", Value = "," });
+            rule.Conditions.Add(new MappingCondition { Target = MappingTarget.DataSourceA, Operation = MappingOperator.SchemaContains, Value = "Name" });   // a column condition as Create Mapping Rule writes it
             rule.Actions.Add(new MappingAction { Target = MappingTarget.DataSourceB, Operation = MappingActionOperator.DatasourceProperty, Property = "CsvSeperator", Value = ";" });
             foreach (var item in a.GetDefaultDataSchema().Map) rule.DataSourceMap.Map.Add(item);
 
@@ -391,6 +395,30 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Contains("<HintPath>" + Path.Combine(Global.Instance.ApplicationDirectory, "Belverel.DataSync.dll") + "</HintPath>", project);
         }
 
+        // Job 7: Preview > Export Xml DataSet writes a file that a DataSet (and so the Xml DataSet reader) reads back.
+        [Fact]
+        public void ExportXmlDataSet_ReadsBack()
+        {
+            var a = CsvReader(Csv("a.csv", "ID,Name", "1,Ann", "2,Bob"), DataSchemaSide.A);
+            var schema = a.GetDefaultDataSchema();
+            a.Initialize(schema, DataSchemaSide.A);
+            var file = Path.Combine(dir, "export.xml");
+            a.GetDataTable().WriteXml(file);
+            var ds = new System.Data.DataSet();
+            ds.ReadXml(file, System.Data.XmlReadMode.ReadSchema);
+            Assert.Equal(2, ds.Tables[0].Rows.Count);
+            Assert.Equal("Bob", ds.Tables[0].Rows[1]["Name"]);
+        }
+
+        // Job 3: an SQLite REAL column (a Single in the schema table) keeps its fractions in the schema the Studio maps.
+        [Fact]
+        public void SqliteSource_RealColumnKeepsFractions()
+        {
+            var r = new Belverel.DataSync.Providers.SQLite.SqliteDataSourceReader { ConnectionString = $"Data Source=\"{Path.Combine(dir, "s.sqlite")}\"", SourceTable = "T" };
+            r.ExecuteNonQuery("CREATE TABLE T(ID integer primary key, Price real)");
+            Assert.Equal(typeof(float), r.GetDefaultDataSchema().Map.First(m => m.ColumnName == "Price").DataType);
+        }
+
         /// <summary>
         /// Runs body with the connection string of a new MariaDB database (root over the local socket) holding the given SQL; dropped after.
         /// </summary>
@@ -464,11 +492,12 @@ namespace Belverel.DataSync.Studio.Tests
         {
             public readonly ManualResetEvent Complete = new ManualResetEvent(false);
             public Exception Error;
+            public DataSchema SchemaA;
             public void DoOuvviSignIn(ProjectLoader loader, string source, Control callback) { }
             public void ProjectLoadStart(ProjectLoader loader) { }
             public void ProjectDatasourceALoading(ProjectLoader loader) { }
             public void ProjectDatasourceBLoading(ProjectLoader loader) { }
-            public void ProjectDatasourceALoaded(ProjectLoader loader, IDataSourceReader reader, DataSchema defaultSchema, Exception e) { Error = Error ?? e; }
+            public void ProjectDatasourceALoaded(ProjectLoader loader, IDataSourceReader reader, DataSchema defaultSchema, Exception e) { Error = Error ?? e; SchemaA = defaultSchema; }
             public void ProjectDatasourceBLoaded(ProjectLoader loader, IDataSourceReader reader, DataSchema defaultSchema, Exception e) { Error = Error ?? e; }
             public void ProjectLoadMap(ProjectLoader loader) { }
             public void ProjectLoadComplete(ProjectLoader loader) { Complete.Set(); }

@@ -15,6 +15,8 @@ namespace Belverel.DataSync.Providers.UI.Navigator
         private readonly ISqlSchemaProvider _provider;
         private readonly TreeView treeSchema;
         private readonly TextBox textSql;
+        // Mono clears TreeView.SelectedNode when the dialog around it closes, so the pick is kept here.
+        private TreeNode selectedNode;
 
         public event EventHandler SelectionChanged;
         public event EventHandler SelectionDoubleClick;
@@ -33,7 +35,7 @@ namespace Belverel.DataSync.Providers.UI.Navigator
             Controls.Add(split);
             Size = new Size(500, 500);
 
-            treeSchema.AfterSelect += (s, e) => SelectionChanged?.Invoke(this, EventArgs.Empty);
+            treeSchema.AfterSelect += (s, e) => { selectedNode = e.Node; SelectionChanged?.Invoke(this, EventArgs.Empty); };
             treeSchema.NodeMouseDoubleClick += (s, e) => SelectionDoubleClick?.Invoke(this, EventArgs.Empty);
             textSql.TextChanged += (s, e) => SelectionChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -82,7 +84,7 @@ namespace Belverel.DataSync.Providers.UI.Navigator
         /// <summary>
         /// The table or view picked in the tree; null while a statement is written in the box.
         /// </summary>
-        public SqlObject SelectedSqlObject => string.IsNullOrWhiteSpace(textSql.Text) ? treeSchema.SelectedNode?.Tag as SqlObject : null;
+        public SqlObject SelectedSqlObject => string.IsNullOrWhiteSpace(textSql.Text) ? selectedNode?.Tag as SqlObject : null;
 
         public string SelectedSqlStatement => textSql.Text;
 
@@ -93,7 +95,7 @@ namespace Belverel.DataSync.Providers.UI.Navigator
         {
             get
             {
-                var node = treeSchema.SelectedNode;
+                var node = selectedNode;
                 while (node != null)
                 {
                     if (node.Tag is SqlDatabase database) return database.Name;

@@ -2,7 +2,7 @@
 // serves it and IIS cannot run on this machine, so ServerManager keeps the sites and application
 // pools the callers create in an XML file shaped like IIS's applicationHost.config
 // (APPLICATIONHOST_CONFIG names the file; default <temp>/inetsrv/applicationHost.config).
-// Only the members the Ouvvi installer calls are here; no web server is started.
+// Only the members the Ouvvi installer and the IIS app install step call are here; no web server is started.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -120,6 +120,10 @@ namespace Microsoft.Web.Administration
 
     public class VirtualDirectoryCollection : ConfigurationElementCollectionBase<VirtualDirectory>
     {
+        /// <summary>
+        /// The virtual directory with this path, or null.
+        /// </summary>
+        public VirtualDirectory this[string path] => Items.FirstOrDefault(d => string.Equals(d.Path, path, StringComparison.OrdinalIgnoreCase));
     }
 
     public class Application : ConfigurationElement
@@ -133,6 +137,10 @@ namespace Microsoft.Web.Administration
 
     public class ApplicationCollection : ConfigurationElementCollectionBase<Application>
     {
+        /// <summary>
+        /// The application with this path, or null.
+        /// </summary>
+        public Application this[string path] => Items.FirstOrDefault(a => string.Equals(a.Path, path, StringComparison.OrdinalIgnoreCase));
     }
 
     public class Binding : ConfigurationElement
@@ -145,6 +153,25 @@ namespace Microsoft.Web.Administration
         public string BindingInformation { get { return GetString("bindingInformation"); } set { this["bindingInformation"] = value; } }
 
         public string Host => (BindingInformation ?? "::").Split(':')[2];
+
+        /// <summary>
+        /// The hash of the server certificate of an https binding; kept as hex in the
+        /// certificateHash attribute.
+        /// </summary>
+        public byte[] CertificateHash
+        {
+            get
+            {
+                var hex = GetString("certificateHash");
+                if (string.IsNullOrEmpty(hex))
+                    return null;
+                var hash = new byte[hex.Length / 2];
+                for (var i = 0; i < hash.Length; i++)
+                    hash[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+                return hash;
+            }
+            set { this["certificateHash"] = value == null ? null : BitConverter.ToString(value).Replace("-", ""); }
+        }
 
         public IPEndPoint EndPoint
         {
@@ -176,6 +203,10 @@ namespace Microsoft.Web.Administration
 
     public class SiteCollection : ConfigurationElementCollectionBase<Site>
     {
+        /// <summary>
+        /// The site with this name, or null.
+        /// </summary>
+        public Site this[string name] => Items.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
     }
 
     public class ApplicationPoolProcessModel : ConfigurationElement
@@ -198,6 +229,10 @@ namespace Microsoft.Web.Administration
         public string Name { get { return GetString("name"); } set { this["name"] = value; } }
 
         public string ManagedRuntimeVersion { get { return GetString("managedRuntimeVersion"); } set { this["managedRuntimeVersion"] = value; } }
+
+        public bool Enable32BitAppOnWin64 { get { return Convert.ToBoolean(GetAttributeValue("enable32BitAppOnWin64") ?? false); } set { this["enable32BitAppOnWin64"] = value; } }
+
+        public bool AutoStart { get { return Convert.ToBoolean(GetAttributeValue("autoStart") ?? true); } set { this["autoStart"] = value; } }
 
         public ApplicationPoolProcessModel ProcessModel { get; } = new ApplicationPoolProcessModel();
 
@@ -226,6 +261,11 @@ namespace Microsoft.Web.Administration
 
     public class ApplicationPoolCollection : ConfigurationElementCollectionBase<ApplicationPool>
     {
+        /// <summary>
+        /// The pool with this name, or null.
+        /// </summary>
+        public ApplicationPool this[string name] => Items.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+
         public ApplicationPool Add(string name)
         {
             return Add(new ApplicationPool { Name = name });

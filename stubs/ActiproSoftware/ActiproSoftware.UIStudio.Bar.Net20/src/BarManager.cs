@@ -139,6 +139,9 @@ namespace ActiproSoftware.UIStudio.Bar
     {
         internal BarManager Manager;
 
+        // Mono scales a tool strip with its form's auto-scaling and then clips its items; bars keep their own size.
+        protected override void ScaleControl(SizeF factor, BoundsSpecified specified) { }
+
         // Mono's ToolStrip leaves an item that comes back from the overflow at its overflow-menu bounds until the
         // next layout (its label then overlaps the first one): each layout runs twice.
         protected override void OnLayout(LayoutEventArgs e)
@@ -151,6 +154,8 @@ namespace ActiproSoftware.UIStudio.Bar
     internal class BarMenuStrip : MenuStrip
     {
         internal BarManager Manager;
+
+        protected override void ScaleControl(SizeF factor, BoundsSpecified specified) { }
     }
 
     public class BarManager : Component, ISupportInitialize, IBarLinkOwner
@@ -515,6 +520,13 @@ namespace ActiproSoftware.UIStudio.Bar
         {
             base.OnControlAdded(e);
             e.Control.VisibleChanged += (s, a) => UpdateExtent();
+            UpdateExtent();
+        }
+
+        /// <summary>A form's auto-scaling leaves the area at the extent of its bars, as the bars themselves are not scaled.</summary>
+        protected override void ScaleControl(SizeF factor, BoundsSpecified specified)
+        {
+            base.ScaleControl(factor, specified);
             UpdateExtent();
         }
 

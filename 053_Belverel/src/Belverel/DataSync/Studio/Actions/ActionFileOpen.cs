@@ -65,7 +65,7 @@ namespace Belverel.DataSync.Studio.Actions
                     ConnectionRegistryItem connectionRegistryItem = fileSystemProvider.GetConnectionRegistryItem(fileName);
                     if (connectionRegistryItem != null)
                     {
-                        File.Copy(fileName, Path.Combine(registryPath, $"{connectionRegistryItem.Key}.dsconn"), true);
+                        File.Copy(fileName, Path.Combine(registryPath, $"{connectionRegistryItem.Key}.xml"), true);
                         
                         if (DataSyncSession.IsInteractive)
                         {

@@ -241,6 +241,8 @@ namespace Belverel.DataSync.Studio.Actions
                 xw.WriteStartElement("Columns");
                 foreach (var c in columns.Map)
                 {
+                    // Calculated (dynamic) columns are saved under CalculatedColumns and added again on load.
+                    if (c.Dynamic) continue;
                     xw.WriteStartElement("Column");
                     Attr(xw, "Name", c.ColumnName ?? c.ColumnNameA);
                     Attr(xw, "DisplayName", c.ColumnDisplayNameA);

@@ -64,7 +64,7 @@ namespace Belverel.DataSync.Studio
             list.Columns.Add("Error", 480);
             foreach (var e in errors ?? new System.Collections.Generic.List<CompileExceptionErrorItem>())
             {
-                list.Items.Add(new ListViewItem(new[] { e.LineNo.ToString(), e.ColumnNo.ToString(), e.ErrorText }));
+                list.Items.Add(new ListViewItem(new[] { (e.LineNo + 1).ToString(), (e.ColumnNo + 1).ToString(), e.ErrorText }));
             }
             foreach (var m in (messages ?? new System.Collections.Generic.List<string>()).Where(m => !string.IsNullOrEmpty(m)))
             {
