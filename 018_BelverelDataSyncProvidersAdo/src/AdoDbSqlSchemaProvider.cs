@@ -234,7 +234,10 @@ namespace Belverel.DataSync.Providers.Ado
                 if (res.Any())
                 {
                     // An empty result is treated the same as a failure, because some drivers
-                    // return nothing instead of throwing.
+                    // return nothing instead of throwing. As in the information_schema fallback the
+                    // tables belong to the listed database: the driver's catalog need not name it
+                    // (MySQL reports 'def', its database being the schema).
+                    foreach (var table in res) table.DatabaseName = database.Name;
                     return res;
                 }
             }
@@ -320,6 +323,7 @@ namespace Belverel.DataSync.Providers.Ado
                 // If the first check fails do nothing.
                 if (res.Any())
                 {
+                    foreach (var view in res) view.DatabaseName = database.Name;
                     return res;
                 }
             }

@@ -350,7 +350,8 @@ namespace Belverel.DataSync.Studio.Tests
         }
 
         // Connection Library on a MariaDB (MySqlConnector) connection: MySqlConnector refuses restrictions on "Views", and the
-        // Tables / Views nodes still list the database's own table and view.
+        // Tables / Views nodes still list the database's own table and view, in that database (not MySQL's catalog 'def',
+        // which the Connect dialog would put in the connection string).
         [Fact]
         public void ConnectionLibrary_MariaDbListsTablesAndViews()
         {
@@ -358,8 +359,8 @@ namespace Belverel.DataSync.Studio.Tests
             {
                 var schema = new AdoDbSqlSchemaProvider("MySqlConnector", MySqlConnector.MySqlConnectorFactory.Instance, cs, null);
                 var database = schema.LoadDatabases().Single();
-                Assert.Contains(schema.LoadTables(database), t => t.Name == "Orders");
-                Assert.Contains(schema.LoadViews(database), v => v.Name == "OrderNames");
+                Assert.Contains(schema.LoadTables(database), t => t.Name == "Orders" && t.DatabaseName == database.Name);
+                Assert.Contains(schema.LoadViews(database), v => v.Name == "OrderNames" && v.DatabaseName == database.Name);
             });
         }
 
