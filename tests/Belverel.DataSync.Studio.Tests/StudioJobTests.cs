@@ -87,7 +87,7 @@ namespace Belverel.DataSync.Studio.Tests
             p.SourceData = CsvReader(fileA, DataSchemaSide.A);
             p.DestData = CsvReader(fileB, DataSchemaSide.B);
             p.CalculatedColumns = new List<DataCalculatedColumn> { new DataCalculatedColumn { Name = "Upper", DataType = "System.String", Expression = "Name.ToUpper()" } };
-            p.Lookups = new List<DataLookup>();
+            p.Lookups = new List<DataLookup> { new DataLookup { Name = "Lookup1", FromColumn = "ID", ToColumn = "ID", DataType = typeof(string), DataSource = CsvReader(fileB, DataSchemaSide.A) } };
             p.Properties = new List<ProjectProperty> { new ProjectProperty { Name = "Env", Value = "Test" } };
             p.Assembiles = new List<string>();
             var map = p.SourceData.GetDefaultDataSchema();
@@ -95,6 +95,7 @@ namespace Belverel.DataSync.Studio.Tests
             var file = Path.Combine(dir, "p.dsprj");
             var sourceColumns = p.SourceData.GetDefaultDataSchema();
             sourceColumns.Map.Add(new DataSchemaItem("Upper", typeof(string), false, false, true, -1) { Dynamic = true });   // the calculated column as the A pane holds it
+            sourceColumns.Map.Add(new DataLookupColumn("Lookup1", "Name", null, false, true, -1).ToDataSchemaItem());   // and the lookup column
             ProjectWriter.Write(file, map, sourceColumns, p.DestData.GetDefaultDataSchema(), null, null);
 
             var loading = new Loading();
@@ -112,6 +113,8 @@ namespace Belverel.DataSync.Studio.Tests
                 Assert.Equal(map.Map.Select(m => m.ColumnName), loader.Schema.Map.Select(m => m.ColumnName));
                 Assert.Equal("Name.ToUpper()", loader.CalculatedColumns.Single().Expression);
                 Assert.DoesNotContain(loading.SchemaA.Map, m => m.ColumnName == "Upper");   // not saved twice, so not listed twice
+                Assert.Equal(new[] { "Lookup1.ID", "Lookup1.Name" }, loader.Lookups.Single().Columns.Select(c => c.Name));
+                Assert.DoesNotContain(loading.SchemaA.Map, m => m.ColumnName == "Lookup1.Name");
                 Assert.Equal("Test", loader.Properties.Single(x => x.Name == "Env").Value);
             }
         }

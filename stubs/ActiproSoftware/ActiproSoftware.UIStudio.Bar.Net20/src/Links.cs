@@ -175,7 +175,12 @@ namespace ActiproSoftware.UIStudio.Bar
                 item = new ToolStripMenuItem();
             else
                 item = new ToolStripButton();
-            item.Click += (s, e) => Click(manager, owner);
+            item.Click += (s, e) =>
+            {
+                // Mono leaves a toolbar's overflow drop-down open (and stale on top) after one of its buttons is clicked; .NET closes it first.
+                if (item.IsOnOverflow) item.Owner?.OverflowButton.HideDropDown();
+                Click(manager, owner);
+            };
             return item;
         }
     }

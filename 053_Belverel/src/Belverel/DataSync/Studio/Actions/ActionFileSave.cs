@@ -241,8 +241,8 @@ namespace Belverel.DataSync.Studio.Actions
                 xw.WriteStartElement("Columns");
                 foreach (var c in columns.Map)
                 {
-                    // Calculated (dynamic) columns are saved under CalculatedColumns and added again on load.
-                    if (c.Dynamic) continue;
+                    // Calculated (dynamic) columns are saved under CalculatedColumns, lookup columns under Lookups; both are added again on load.
+                    if (c.Dynamic || c.Lookup) continue;
                     xw.WriteStartElement("Column");
                     Attr(xw, "Name", c.ColumnName ?? c.ColumnNameA);
                     Attr(xw, "DisplayName", c.ColumnDisplayNameA);

@@ -583,13 +583,13 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                         var menu = new ContextMenuStrip { Font = UIFontHelper.Font };
 
                         // Only a registry with a path gets this entry. The file opened is
-                        // "<RegistryPath>\<Key>.dsconn", one file per connection, named by its
+                        // "<RegistryPath>\<Key>.xml", one file per connection, named by its
                         // key.
                         if (!String.IsNullOrEmpty(this.registry.RegistryPath))
                         {
                             menu.Items.Add(new ToolStripMenuItem("Open Connection in Notepad", null, (obj, args) =>
                             {
-                                System.Diagnostics.Process.Start(Global.Instance.NotepadPath, $"\"{this.registry.RegistryPath}\\{nc.Item.Key}.dsconn\"");
+                                System.Diagnostics.Process.Start(Global.Instance.NotepadPath, $"\"{this.registry.RegistryPath}\\{nc.Item.Key}.xml\"");
                             }));
                         }
 
