@@ -109,18 +109,6 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
             return service;
         }
 
-        /// <summary>
-        /// The element a SOAP call answered: Lists, List, listitems or Results. A client that hands
-        /// back the ...Result wrapper gives its first element.
-        /// </summary>
-        internal static XmlElement Answer(XmlNode node)
-        {
-            if (node != null && node.LocalName.EndsWith("Result", StringComparison.Ordinal))
-                return node.ChildNodes.OfType<XmlElement>().FirstOrDefault();
-
-            return node as XmlElement;
-        }
-
         private static string Attribute(XmlElement element, string name)
         {
             return element.HasAttribute(name) ? element.GetAttribute(name) : null;
@@ -136,7 +124,7 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
         /// <summary>Returns the titles of the site's lists that are not hidden.</summary>
         public List<string> GetLists()
         {
-            var lists = Answer(GetListService(GetSession()).GetListCollection());
+            var lists = GetListService(GetSession()).GetListCollection() as XmlElement;
 
             return lists.ChildNodes.OfType<XmlElement>().Where(l => !IsTrue(l, "Hidden")).Select(l => l.GetAttribute("Title")).ToList();
         }
@@ -147,13 +135,13 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
             var service = GetSession().GetViewService(SharePointUrl);
             service.Timeout = Convert.ToInt32(Timeout.TotalMilliseconds);
 
-            return Answer(service.GetViewCollection(listName)).ChildNodes.OfType<XmlElement>().Select(v => v.GetAttribute("DisplayName")).ToList();
+            return (service.GetViewCollection(listName) as XmlElement).ChildNodes.OfType<XmlElement>().Select(v => v.GetAttribute("DisplayName")).ToList();
         }
 
         /// <summary>The list's schema (GetList): sets IsDocumentLibrary and RootFolder and returns its Field elements.</summary>
         internal List<XmlElement> LoadListInfo(ListWS.Lists service)
         {
-            var list = Answer(service.GetList(ListName));
+            var list = service.GetList(ListName) as XmlElement;
 
             // BaseType 1 is a Document Library.
             IsDocumentLibrary = list.GetAttribute("BaseType") == "1";
@@ -364,7 +352,7 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
                     queryOptions.AppendChild(paging);
                 }
 
-                var listItems = Answer(service.GetListItems(ListName, viewName, query, viewFields, QueryLimit.ToString(CultureInfo.InvariantCulture), queryOptions, null));
+                var listItems = service.GetListItems(ListName, viewName, query, viewFields, QueryLimit.ToString(CultureInfo.InvariantCulture), queryOptions, null) as XmlElement;
                 var data = listItems.ChildNodes.OfType<XmlElement>().First(e => e.LocalName == "data");
 
                 foreach (var row in data.ChildNodes.OfType<XmlElement>().Where(e => e.LocalName == "row"))
@@ -382,7 +370,7 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
         /// <summary>The name (id) of the list's view with the given display name; a name that matches none is passed as it is.</summary>
         private string GetViewName(SharePointSession session, string displayName)
         {
-            var views = Answer(session.GetViewService(SharePointUrl).GetViewCollection(ListName));
+            var views = session.GetViewService(SharePointUrl).GetViewCollection(ListName) as XmlElement;
             var view = views.ChildNodes.OfType<XmlElement>().FirstOrDefault(v => string.Equals(v.GetAttribute("DisplayName"), displayName, StringComparison.OrdinalIgnoreCase));
 
             return view == null ? displayName : view.GetAttribute("Name");

@@ -122,7 +122,7 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
                 {
                     if (sent.Count > 0)
                     {
-                        var results = SharePointDataSourceReader.Answer(ListService.UpdateListItems(DataSourceReader.ListName, batch));
+                        var results = ListService.UpdateListItems(DataSourceReader.ListName, batch) as XmlElement;
 
                         foreach (var result in results.ChildNodes.OfType<XmlElement>().Where(e => e.LocalName == "Result"))
                         {
@@ -214,7 +214,7 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
             var queryOptions = doc.CreateElement("QueryOptions");
             queryOptions.InnerXml = "<ViewAttributes Scope=\"Recursive\" />";
 
-            var listItems = SharePointDataSourceReader.Answer(ListService.GetListItems(DataSourceReader.ListName, null, query, viewFields, "1", queryOptions, null));
+            var listItems = ListService.GetListItems(DataSourceReader.ListName, null, query, viewFields, "1", queryOptions, null) as XmlElement;
             return listItems.ChildNodes.OfType<XmlElement>().First(e => e.LocalName == "data").ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.LocalName == "row");
         }
 

@@ -25,7 +25,7 @@ namespace Belverel.DataSync.BelverelListWS
         [SoapDocumentMethod(Namespace + "UpdateListItems", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode UpdateListItems(string listName, XmlNode updates)
         {
-            return (XmlNode)this.Invoke("UpdateListItems", new object[] { listName, updates })[0];
+            return SoapAnswer.Of(this.Invoke("UpdateListItems", new object[] { listName, updates }));
         }
     }
 }

@@ -17,37 +17,37 @@ namespace Belverel.DataSync.ListWS
         [SoapDocumentMethod(Namespace + "GetListCollection", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode GetListCollection()
         {
-            return (XmlNode)this.Invoke("GetListCollection", new object[0])[0];
+            return SoapAnswer.Of(this.Invoke("GetListCollection", new object[0]));
         }
 
         [SoapDocumentMethod(Namespace + "GetList", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode GetList(string listName)
         {
-            return (XmlNode)this.Invoke("GetList", new object[] { listName })[0];
+            return SoapAnswer.Of(this.Invoke("GetList", new object[] { listName }));
         }
 
         [SoapDocumentMethod(Namespace + "GetListItems", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode GetListItems(string listName, string viewName, XmlNode query, XmlNode viewFields, string rowLimit, XmlNode queryOptions, string webID)
         {
-            return (XmlNode)this.Invoke("GetListItems", new object[] { listName, viewName, query, viewFields, rowLimit, queryOptions, webID })[0];
+            return SoapAnswer.Of(this.Invoke("GetListItems", new object[] { listName, viewName, query, viewFields, rowLimit, queryOptions, webID }));
         }
 
         [SoapDocumentMethod(Namespace + "UpdateListItems", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode UpdateListItems(string listName, XmlNode updates)
         {
-            return (XmlNode)this.Invoke("UpdateListItems", new object[] { listName, updates })[0];
+            return SoapAnswer.Of(this.Invoke("UpdateListItems", new object[] { listName, updates }));
         }
 
         [SoapDocumentMethod(Namespace + "AddList", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode AddList(string listName, string description, int templateID)
         {
-            return (XmlNode)this.Invoke("AddList", new object[] { listName, description, templateID })[0];
+            return SoapAnswer.Of(this.Invoke("AddList", new object[] { listName, description, templateID }));
         }
 
         [SoapDocumentMethod(Namespace + "UpdateList", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode UpdateList(string listName, XmlNode listProperties, XmlNode newFields, XmlNode updateFields, XmlNode deleteFields, string listVersion)
         {
-            return (XmlNode)this.Invoke("UpdateList", new object[] { listName, listProperties, newFields, updateFields, deleteFields, listVersion })[0];
+            return SoapAnswer.Of(this.Invoke("UpdateList", new object[] { listName, listProperties, newFields, updateFields, deleteFields, listVersion }));
         }
     }
 }

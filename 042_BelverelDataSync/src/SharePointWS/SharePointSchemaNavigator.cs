@@ -34,11 +34,6 @@ namespace Belverel.DataSync
         {
             XmlNode node = this._session.GetListService(url).GetListCollection();
 
-            // The client hands back the GetListCollectionResult wrapper; the Lists element is its first element.
-            if (node != null && node.LocalName.EndsWith("Result", StringComparison.Ordinal)) {
-                node = node.ChildNodes.OfType<XmlElement>().FirstOrDefault();
-            }
-
             return node.ChildNodes.OfType<XmlElement>()
                 .Where(l => !string.Equals(l.GetAttribute("Hidden"), "TRUE", StringComparison.OrdinalIgnoreCase))
                 .Select(l => new SharePointList { Name = l.GetAttribute("Title") })

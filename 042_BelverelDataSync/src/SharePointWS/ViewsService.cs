@@ -15,13 +15,13 @@ namespace Belverel.DataSync.ViewWS
         [SoapDocumentMethod(Namespace + "GetViewCollection", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode GetViewCollection(string listName)
         {
-            return (XmlNode)this.Invoke("GetViewCollection", new object[] { listName })[0];
+            return SoapAnswer.Of(this.Invoke("GetViewCollection", new object[] { listName }));
         }
 
         [SoapDocumentMethod(Namespace + "GetView", RequestNamespace = Namespace, ResponseNamespace = Namespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public XmlNode GetView(string listName, string viewName)
         {
-            return (XmlNode)this.Invoke("GetView", new object[] { listName, viewName })[0];
+            return SoapAnswer.Of(this.Invoke("GetView", new object[] { listName, viewName }));
         }
     }
 }
