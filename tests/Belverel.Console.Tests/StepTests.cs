@@ -92,6 +92,18 @@ namespace Belverel.Console.Tests
         }
 
         [Fact]
+        public void HttpFileDownload_ShortPlainPassword()
+        {
+            using (var agent = new AgentHarness())
+            using (var web = new LocalHttp(r => "file content"))
+            {
+                var file = Path.Combine(agent.TempFolder, "x.txt");
+                Succeeded(agent.RunStep("HttpFileDownloadStepHandler", $"<Command SourceUrl=\"{web.Url}x.txt\" Filename=\"{file}\" Username=\"u\" Password=\"abcd\" />"));
+                Assert.Equal("file content", File.ReadAllText(file));
+            }
+        }
+
+        [Fact]
         public void HttpFileUpload_PutsTheFile()
         {
             using (var agent = new AgentHarness())

@@ -63,7 +63,9 @@ namespace Belverel.Console.Library.Security
             
             // Split out the Encryption Vector
             var encryptionVector = new byte[16];
-            var encryptedData = new byte[rawValueData.Length - encryptionVector.Length];
+            // A value shorter than the vector throws OverflowException here, which the SecurityService
+            // wrapper takes as plain text (Mono throws OutOfMemoryException for a negative array size).
+            var encryptedData = new byte[checked((uint)(rawValueData.Length - encryptionVector.Length))];
             Array.Copy(rawValueData, encryptionVector, encryptionVector.Length);
             Array.Copy(rawValueData, encryptionVector.Length, encryptedData, 0, rawValueData.Length - encryptionVector.Length);
 
