@@ -105,6 +105,10 @@ namespace Belverel.Console.Handlers
                             process.Kill();
                         }
                     }
+
+                    // The parameterless wait also waits for the asynchronous readers to reach the end
+                    // of both streams, so no output line comes after the handlers are removed.
+                    process.WaitForExit();
                 }
                 catch (OperationCanceledException)
                 {

@@ -36,6 +36,22 @@ namespace Belverel.Console.Tests
         }
 
         [Fact]
+        public void ExternalProgram_LogsOutputAndError()
+        {
+            using (var agent = new AgentHarness())
+            {
+                // The output lines arrived in only some runs, so the step runs several times.
+                for (var i = 0; i < 10; i++)
+                {
+                    var failed = agent.RunStep("CmdStepHandler", "<Command Program=\"/bin/sh\" Arguments=\"-c &quot;echo out; echo err 1&gt;&amp;2; exit 1&quot;\" Timeout=\"00:00:30\" />");
+                    Assert.Equal((int)StepStatus.Failure, Result(failed));
+                    Assert.Equal(i + 1, agent.Server.LogEntries.Count(l => (string)l["Message"] == "StandardOutput" && ((string)l["Trace"]).Trim() == "out"));
+                    Assert.Equal(i + 1, agent.Server.LogEntries.Count(l => (string)l["Message"] == "StandardError" && ((string)l["Trace"]).Trim() == "err"));
+                }
+            }
+        }
+
+        [Fact]
         public void CreateAndDeleteDirectory()
         {
             using (var agent = new AgentHarness())
