@@ -65,6 +65,8 @@ namespace Belverel.DataSync.Providers.SQLite
                     {
                         // FillSchema reads only the column metadata, so no data rows are fetched.
                         adapter.FillSchema(dt, SchemaType.Source);
+                        // Mono.Data.Sqlite types REAL as Single, but SQLite keeps an 8-byte float.
+                        foreach (DataColumn c in dt.Columns) if (c.DataType == typeof(float)) c.DataType = typeof(double);
                         return new DataSchema(dt);
                     }
                 }
@@ -112,7 +114,8 @@ namespace Belverel.DataSync.Providers.SQLite
                                 // stored under the schema column name.
                                 var m = mapping.MapColumnToDestination(column);
 
-                                row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(reader[m], column.DataType);
+                                var value = reader[m];
+                                row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(value is float ? reader.GetDouble(reader.GetOrdinal(m)) : value, column.DataType);
                             }
 
                             if (dt.Rows.Add(row) == DataTableStore.ABORT)

@@ -77,6 +77,23 @@ namespace Belverel.DataSync.Providers.Tests
         }
 
         [Fact]
+        public void CsvJob_MissingSourceFileEndsTheRunMissingTargetIsEmpty()
+        {
+            var root = JobRunner.TempFolder();
+            var missing = Path.Combine(root, "missing.csv");
+            var dst = Path.Combine(root, "target.csv");
+            File.WriteAllText(dst, "Id,Name\r\n1,Alice\r\n");
+
+            var error = Assert.Throws<FileNotFoundException>(() => JobRunner.Run(JobRunner.WriteProject(root,
+                Csv, new Dictionary<string, string> { { "FileName", missing } }, Csv, new Dictionary<string, string> { { "FileName", dst } }, PeopleMap)));
+            Assert.Contains(missing, error.Message);
+
+            var result = JobRunner.Run(JobRunner.WriteProject(root,
+                Csv, new Dictionary<string, string> { { "FileName", SourceCsv(root) } }, Csv, new Dictionary<string, string> { { "FileName", missing } }, PeopleMap));
+            Assert.Equal(3, result.Added);
+        }
+
+        [Fact]
         public void XmlDataSetJob_WritesRowsBackWithSchema()
         {
             var root = JobRunner.TempFolder();

@@ -259,8 +259,36 @@ namespace Belverel.DataSync.Studio.Tests
                     Run("INSERT INTO `Orders` (`Name`) VALUES ('Ann'), ('Bob')");
                     using (var cmd = new MySqlConnector.MySqlCommand("SELECT MAX(`ID`) FROM `Orders`", cn))
                         Assert.Equal(2, Convert.ToInt32(cmd.ExecuteScalar()));
+
+                    // A text key, as Script Create Table makes it from a string key column.
+                    var codes = new DbSchemaTable { Name = "Codes" };
+                    codes.Columns.Add(new DbSchemaTableColumn { Name = "Code", Type = DbSchemaColumnDataType.Text, Length = -1, PrimaryKey = true });
+                    codes.Indexes.Add(new DbSchemaTableColumnIndex { PrimaryKey = true, Type = DbSchemaTableColumnIndexType.Constraint, Columns = { "Code" } });
+                    Run(new DbSchemaGenerator().ScriptTable(DbSchemaGenerator.DbEngineType.MySql, codes));
                 }
                 finally { Run($"DROP DATABASE `{db}`"); }
+            }
+        }
+
+        // Schema Map > Delete: the row picked by its header is deleted, not the grid's current row (Mono keeps the two apart).
+        [Fact]
+        public void MapGrid_DeleteRemovesTheRowPickedByItsHeader()
+        {
+            var dt = new System.Data.DataTable();
+            dt.Columns.Add("Name");
+            foreach (var n in new[] { "A", "B", "C" }) dt.Rows.Add(n);
+            using (var form = new Form())
+            {
+                var nav = new Belverel.DataSync.Studio.Controls.NavDataGrid { Dock = DockStyle.Fill };
+                form.Controls.Add(nav);
+                nav.DataGrid.DataSource = dt;
+                form.Show();
+                nav.DataGrid.CurrentCell = nav.DataGrid.Rows[0].Cells[0];
+                nav.DataGrid.ClearSelection();
+                nav.DataGrid.Rows[1].Selected = true;
+                var bar = (ActiproSoftware.UIStudio.Bar.BarManager)nav.GetType().GetField("barManager1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nav);
+                bar.RaiseCommand(bar.Commands["Navigation.Delete"]);
+                Assert.Equal(new[] { "A", "C" }, dt.Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
             }
         }
 
@@ -414,13 +442,17 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal("Bob", ds.Tables[0].Rows[1]["Name"]);
         }
 
-        // Job 3: an SQLite REAL column (a Single in the schema table) keeps its fractions in the schema the Studio maps.
+        // Job 3: an SQLite REAL column (a Single in Mono.Data.Sqlite's schema table) is mapped and read as a Double, without loss.
         [Fact]
         public void SqliteSource_RealColumnKeepsFractions()
         {
             var r = new Belverel.DataSync.Providers.SQLite.SqliteDataSourceReader { ConnectionString = $"Data Source=\"{Path.Combine(dir, "s.sqlite")}\"", SourceTable = "T" };
             r.ExecuteNonQuery("CREATE TABLE T(ID integer primary key, Price real)");
-            Assert.Equal(typeof(float), r.GetDefaultDataSchema().Map.First(m => m.ColumnName == "Price").DataType);
+            r.ExecuteNonQuery("INSERT INTO T VALUES (1, 1.23456789)");
+            var schema = r.GetDefaultDataSchema();
+            Assert.Equal(typeof(double), schema.Map.First(m => m.ColumnName == "Price").DataType);
+            r.Initialize(schema, DataSchemaSide.A);
+            Assert.Equal(1.23456789, r.GetDataTable().Rows[0]["Price"]);
         }
 
         /// <summary>

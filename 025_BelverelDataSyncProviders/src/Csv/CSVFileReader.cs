@@ -128,8 +128,10 @@ namespace Belverel.DataSync.Providers.Csv
         {
             dt.EmptyStringAndNullAreEqual = true;
 
+            // A missing target (side B) is read as empty, since the writer creates it; a missing source is an error.
             if (!File.Exists(FileName))
             {
+                if (Side == DataSchemaSide.DataSourceA) throw new FileNotFoundException($"CSV File not found '{FileName}'.", FileName);
                 return dt;
             }
 

@@ -250,8 +250,9 @@ namespace Belverel.DataSync.Studio.Controls
                         }
                         else
                         {
-                            // This assumes the grid's row index matches the DataTable row index.
-                            dt.Rows.RemoveAt(DataGrid.CurrentRow.Index);
+                            // This assumes the grid's row index matches the DataTable row index. A row picked by
+                            // its header is taken first: Mono's grid doesn't make it the current row.
+                            dt.Rows.RemoveAt((DataGrid.SelectedRows.Count > 0 ? DataGrid.SelectedRows[0] : DataGrid.CurrentRow).Index);
                         }
 
                         // Delete is also forwarded; Up and Down are never forwarded, and none of

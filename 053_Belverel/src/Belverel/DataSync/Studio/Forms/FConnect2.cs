@@ -37,11 +37,13 @@ namespace Belverel.DataSync.Studio
                     MessageBox.Show(this, "Choose a data provider.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
                 }
-                if (setup.Validate())
+                if (!setup.Validate())
                 {
-                    DialogResult = DialogResult.OK;
-                    Close();
+                    MessageBox.Show(this, "Check the data provider's settings.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    return;
                 }
+                DialogResult = DialogResult.OK;
+                Close();
             };
             AcceptButton = ok;
             CancelButton = cancel;

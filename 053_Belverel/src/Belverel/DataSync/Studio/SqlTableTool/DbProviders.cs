@@ -168,7 +168,8 @@ namespace Belverel.DataSync.Studio.SqlTableTool
                 case DbSchemaColumnDataType.UniqueIdentifier: return "char(36)";
                 case DbSchemaColumnDataType.VarString: return $"varchar({c.Length})";
                 case DbSchemaColumnDataType.Blob: return "longblob";
-                default: return "longtext";
+                // MySQL / MariaDB can't key a text column without a prefix length.
+                default: return c.PrimaryKey ? "varchar(255)" : "longtext";
             }
         }
 
