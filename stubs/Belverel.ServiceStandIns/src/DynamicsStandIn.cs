@@ -35,7 +35,7 @@ namespace Belverel.ServiceStandIns
         private readonly Dictionary<string, ManyToManyRelationshipMetadata> _relationships = new Dictionary<string, ManyToManyRelationshipMetadata>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, Dictionary<Guid, Entity>> _records = new Dictionary<string, Dictionary<Guid, Entity>>(StringComparer.OrdinalIgnoreCase);
 
-        public DynamicsStandIn(string token)
+        public DynamicsStandIn(string token, int port = 0) : base(port)
         {
             _token = token;
         }

@@ -21,7 +21,7 @@ namespace Belverel.ServiceStandIns
         private readonly Dictionary<int, HashSet<int>> _tags = new Dictionary<int, HashSet<int>>();
         private int _nextId = 1;
 
-        public HighriseStandIn(string apiKey)
+        public HighriseStandIn(string apiKey, int port = 0) : base(port)
         {
             _apiKey = apiKey;
         }

@@ -1,4 +1,4 @@
-// Base of the HTTP stand-ins for outside services (Salesforce, the Ouvvi list API): an HttpListener on a free
+// Base of the HTTP stand-ins for outside services (Salesforce, the Ouvvi list API): an HttpListener on a given or free
 // 127.0.0.1 port answering JSON. Outside services cannot be called here, so each stand-in keeps its records in
 // memory and answers only the calls the providers make.
 using System;
@@ -17,9 +17,10 @@ namespace Belverel.ServiceStandIns
         private readonly HttpListener _listener = new HttpListener();
         private readonly Thread _thread;
 
-        protected HttpStandIn()
+        /// <summary>Listens on the given port, or on a free one when port is 0.</summary>
+        protected HttpStandIn(int port = 0)
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
+            var socket = new TcpListener(IPAddress.Loopback, port);
             socket.Start();
             Port = ((IPEndPoint)socket.LocalEndpoint).Port;
             socket.Stop();

@@ -21,7 +21,7 @@ namespace Belverel.ServiceStandIns
         private readonly Dictionary<string, List<JObject>> _rows = new Dictionary<string, List<JObject>>(StringComparer.OrdinalIgnoreCase);
         private int _nextId = 1;
 
-        public ListApiStandIn(string username, string password)
+        public ListApiStandIn(string username, string password, int port = 0) : base(port)
         {
             _authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
         }

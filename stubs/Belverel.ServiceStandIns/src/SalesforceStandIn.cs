@@ -23,7 +23,7 @@ namespace Belverel.ServiceStandIns
         private readonly Dictionary<string, List<JObject>> _cursors = new Dictionary<string, List<JObject>>();
         private int _nextId = 1;
 
-        public SalesforceStandIn(string accessToken)
+        public SalesforceStandIn(string accessToken, int port = 0) : base(port)
         {
             _accessToken = accessToken;
         }

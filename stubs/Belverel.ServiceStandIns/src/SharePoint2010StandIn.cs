@@ -50,7 +50,7 @@ namespace Belverel.ServiceStandIns
         private readonly string _formsCookie = Guid.NewGuid().ToString("N");
 
         /// <summary>forms: the site signs in with forms (FBA) instead of Windows.</summary>
-        public SharePoint2010StandIn(string site, string username, string password, bool forms = false)
+        public SharePoint2010StandIn(string site, string username, string password, bool forms = false, int port = 0) : base(port)
         {
             _site = site;
             _authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));

@@ -18,7 +18,7 @@ namespace Belverel.ServiceStandIns
         private readonly string _accessToken;
         private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
 
-        public SharePointFilesStandIn(string accessToken)
+        public SharePointFilesStandIn(string accessToken, int port = 0) : base(port)
         {
             _accessToken = accessToken;
         }

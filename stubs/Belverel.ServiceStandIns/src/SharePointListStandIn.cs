@@ -41,7 +41,7 @@ namespace Belverel.ServiceStandIns
         private readonly string _accessToken;
         private readonly Dictionary<string, SpList> _lists = new Dictionary<string, SpList>(StringComparer.OrdinalIgnoreCase);
 
-        public SharePointListStandIn(string accessToken)
+        public SharePointListStandIn(string accessToken, int port = 0) : base(port)
         {
             _accessToken = accessToken;
         }

@@ -41,7 +41,12 @@ namespace ODataServiceStandIn
         private readonly Thread _thread;
         private int _version;
 
-        public ODataService(int pageSize, params EntitySetDefinition[] sets)
+        public ODataService(int pageSize, params EntitySetDefinition[] sets) : this(0, pageSize, sets)
+        {
+        }
+
+        /// <summary>Serves on the given 127.0.0.1 port, or on a free one when port is 0.</summary>
+        public ODataService(int port, int pageSize, EntitySetDefinition[] sets)
         {
             PageSize = pageSize;
             _sets = sets.ToDictionary(s => s.Name);
@@ -51,9 +56,9 @@ namespace ODataServiceStandIn
                 _links[s.Name] = new Dictionary<int, Dictionary<string, int>>();
             }
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Loopback, port);
             probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
             BaseUrl = $"http://127.0.0.1:{port}/odata/";
