@@ -302,6 +302,30 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Contains(ProviderRepository.ProviderList["Xml"], p => p.TypeName.StartsWith(typeof(Belverel.DataSync.Providers.XmlDataSet.XmlDataSetSourceReader).FullName + ", "));
         }
 
+        // Connect dialog: Connect on a provider whose settings don't validate (CSV File with no file) says so, as with no provider picked.
+        [Fact]
+        public void Connect_SaysWhenTheSettingsDoNotValidate()
+        {
+            using (var frm = new FConnect2())
+            {
+                frm.Show();
+                var tree = frm.Controls.OfType<TreeView>().Single();
+                tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).First(n => n.Text == "CSV File");
+                Form box = null;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != frm && f.Visible && f.Text == frm.Text);
+                    if (box != null) { timer.Stop(); box.Close(); }
+                };
+                timer.Start();
+                frm.Controls.OfType<Button>().First(b => b.Text == "Connect").PerformClick();
+                timer.Stop();
+                Assert.NotNull(box);
+                Assert.True(frm.Visible);
+            }
+        }
+
         // Issue 8 job 7: File > Install Data Connector unzips a local connector into the connector folder; a reinstall moves the old one aside.
         [Fact]
         public void InstallConnector_FromLocalZip()
