@@ -64,8 +64,15 @@ namespace Belverel.SQLTools.QueryDesigner
             try
             {
                 string text = this.myCombo.Text;
+                // Mono's DataGrid is not told by ColumnStartedEditing, so a pick in the new row
+                // finds no row in the list yet: it is added here and ended after the value.
+                bool adding = rowNum == dataSource.Count;
+                if (adding)
+                    dataSource.AddNew();
                 // Stores the combo text, so a DropDownList column saves the item text as a string.
                 base.SetColumnValueAtRow(dataSource, rowNum, text);
+                if (adding)
+                    dataSource.EndCurrentEdit();
             }
             catch (Exception)
             {
