@@ -22,7 +22,7 @@ namespace Belverel.SQLTools.Controls
             treeView.HideSelection = false;
             treeView.Font = Global.DefaultFont;
             treeView.BeforeExpand += new TreeViewCancelEventHandler(treeView_BeforeExpand);
-            treeView.NodeMouseClick += new TreeNodeMouseClickEventHandler(treeView_NodeMouseClick);
+            treeView.MouseDown += new MouseEventHandler(treeView_MouseDown);
             treeView.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(treeView_NodeMouseDoubleClick);
             Controls.Add(treeView);
             RefreshView();
@@ -75,10 +75,12 @@ namespace Belverel.SQLTools.Controls
             }
         }
 
-        private void treeView_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
+        private void treeView_MouseDown(object sender, MouseEventArgs e)
         {
-            // A right click selects the node first, so the context menu acts on it.
-            treeView.SelectedNode = e.Node;
+            // A right click selects the node before the tree opens its menu, so the menu acts on it.
+            TreeNode node = treeView.GetNodeAt(e.X, e.Y);
+            if (node != null)
+                treeView.SelectedNode = node;
         }
 
         private void treeView_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)

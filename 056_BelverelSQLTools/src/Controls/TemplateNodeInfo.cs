@@ -75,7 +75,6 @@ namespace Belverel.SQLTools.Controls
             TreeNode tmpNode = new TreeNode(info.Title);
             tmpNode.SelectedImageIndex = info.GetImageIndex();
             tmpNode.ImageIndex = tmpNode.SelectedImageIndex;
-            tmpNode.ContextMenuStrip = node.TreeView.ContextMenuStrip;
             tmpNode.Tag = info;
 
             if (info.ObjectType != TemplateNodeType.Template)

@@ -409,7 +409,8 @@ namespace Belverel.SQLTools.Explorer
 
         private static void ProcedureDrops(UIState state)
         {
-            using (FObjectDrop fDrop = new FObjectDrop(state.Schema.Database.Objects[SqlObjectType.Procedure]))
+            // Routines load as StoredProcedure objects (as runtemplate reads them); Procedure is only a tree node type.
+            using (FObjectDrop fDrop = new FObjectDrop(state.Schema.Database.Objects[SqlObjectType.StoredProcedure]))
             {
                 if (fDrop.ShowDialog(state.MainForm) == DialogResult.OK)
                 {
@@ -1002,17 +1003,19 @@ namespace Belverel.SQLTools.Explorer
 
         private void ServerRename(UIState state)
         {
+            // The connection of the selected (right-clicked) node is renamed.
+            SqlServer server = state.SqlServer;
             using (FRenameConnection fServer = new FRenameConnection())
             {
                 // Only the connection's display name changes here. The server name is shown but
                 // not written back.
-                fServer.ServerName = state.MainForm.SqlServer.Connection.ServerName;
-                fServer.ConnectionName = state.MainForm.SqlServer.Connection.Name;
+                fServer.ServerName = server.Connection.ServerName;
+                fServer.ConnectionName = server.Connection.Name;
 
                 if (fServer.ShowDialog(state.MainForm) == DialogResult.OK)
                 {
-                    state.MainForm.SqlServer.Connection.Name = fServer.ConnectionName;
-                    state.MainForm.SaveDatabaseCache(state.MainForm.SqlServer);
+                    server.Connection.Name = fServer.ConnectionName;
+                    state.MainForm.SaveDatabaseCache(server);
                     Global.SqlServers.Save();
                     state.Schema.RefreshView();
                 }

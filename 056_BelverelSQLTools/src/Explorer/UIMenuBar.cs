@@ -36,7 +36,7 @@ namespace Belverel.SQLTools.Explorer
         {
             ToolStripMenuItem item = sender as ToolStripMenuItem;
             if (item != null && item.Tag is MenuActionCommand && MenuClick != null)
-                MenuClick((MenuActionCommand)item.Tag, item.Text);
+                MenuClick((MenuActionCommand)item.Tag, string.IsNullOrEmpty(item.Name) ? item.Text : item.Name);
         }
 
         private static bool Supports(SqlServer server, SqlServer.ClientSupports feature)
@@ -242,6 +242,16 @@ namespace Belverel.SQLTools.Explorer
                     AddContext(menu, "Design", MenuActionCommand.FunctionDesign);
                     AddContext(menu, "Drop", MenuActionCommand.FunctionDrop);
                     break;
+                case SqlObject.SqlObjectType.Undefined:
+                    // A database's object folders offer the drop of several objects of their kind.
+                    switch (info.Title)
+                    {
+                        case "Tables": AddContext(menu, "Drop Tables...", MenuActionCommand.TableDrops); break;
+                        case "Views": AddContext(menu, "Drop Views...", MenuActionCommand.ViewDrops); break;
+                        case "Stored Procedures": AddContext(menu, "Drop Procedures...", MenuActionCommand.ProcedureDrops); break;
+                        case "Functions": AddContext(menu, "Drop Functions...", MenuActionCommand.FunctionDrops); break;
+                    }
+                    break;
                 case SqlObject.SqlObjectType.Trigger:
                     AddContext(menu, "Design", MenuActionCommand.TriggerDesign);
                     AddContext(menu, "Script", MenuActionCommand.TriggerScript);
@@ -258,7 +268,10 @@ namespace Belverel.SQLTools.Explorer
             switch (info.ObjectType)
             {
                 case TemplateNodeType.Template:
-                    AddContext(menu, "Run", MenuActionCommand.Templates);
+                    // Run names the template by its title, which the Templates command looks up.
+                    ToolStripMenuItem run = CreateMenuCommand("Run", -1, MenuActionCommand.Templates);
+                    run.Name = info.Title;
+                    menu.Items.Add(run);
                     AddContext(menu, "Edit", MenuActionCommand.QueryEditTemplate);
                     AddContext(menu, "Delete", MenuActionCommand.TemplateDelete);
                     break;
