@@ -171,6 +171,86 @@ namespace Belverel.SQLTools.Tests
             }
         }
 
+        [Fact]
+        public void TemplateMenu_RunNamesTheTemplate_AndNodesOpenTheTreesMenu()
+        {
+            ContextMenuStrip menu = new ContextMenuStrip();
+            TreeView tree = new TreeView { ContextMenuStrip = menu };
+            TreeNode language = tree.Nodes.Add("C#");
+            TemplateNodeInfo info = new TemplateNodeInfo("Columns", "Columns.tpl", TemplateNodeType.Template, true);
+            TreeNode node = info.CreateNode(language, info);
+            // Mono opens a node's own menu without a SourceControl, which the explorer reads.
+            Assert.Null(node.ContextMenuStrip);
+
+            UIMenuBar bar = new UIMenuBar();
+            string name = null;
+            bar.MenuClick += (command, text) => { if (command == MenuActionCommand.Templates) name = text; };
+            bar.PopulateTemplateContextMenu(menu, info);
+            menu.Items.Cast<ToolStripItem>().First(i => i.Text == "Run").PerformClick();
+
+            Assert.Equal("Columns", name);
+        }
+
+        [Fact]
+        public void DatabaseFolders_OfferTheDropOfSeveralObjects()
+        {
+            string db = MariaDb.NewDatabase("sqlt_drops");
+            try
+            {
+                SqlServerConnection connection = MariaDb.Connection("maria");
+                TreeNode database = Child(new TreeNode("maria") { Tag = new NodeInfo(connection) }, db);
+                UIMenuBar bar = new UIMenuBar();
+                var expected = new Dictionary<string, MenuActionCommand>
+                {
+                    { "Tables", MenuActionCommand.TableDrops }, { "Views", MenuActionCommand.ViewDrops },
+                    { "Stored Procedures", MenuActionCommand.ProcedureDrops }, { "Functions", MenuActionCommand.FunctionDrops },
+                };
+                foreach (var folder in expected)
+                {
+                    ContextMenuStrip menu = new ContextMenuStrip();
+                    bar.PopulateContextMenu(menu, (NodeInfo)Child(database, folder.Key).Tag, connection.GetServer());
+                    Assert.Contains(menu.Items.Cast<ToolStripItem>(), i => Equals(i.Tag, folder.Value));
+                }
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        private class ComboColumn : Belverel.SQLTools.QueryDesigner.DataGridComboBoxColumn
+        {
+            public void Pick(CurrencyManager source, int row, string text)
+            {
+                Edit(source, row, new System.Drawing.Rectangle(0, 0, 100, 20), false, null, true);
+                ComboBox.Text = text;
+                Assert.True(Commit(source, row));
+            }
+        }
+
+        [Fact]
+        public void ComboColumn_KeepsAPickInTheGridsNewRow()
+        {
+            DataTable table = new DataTable("t");
+            table.Columns.Add("Column Name", typeof(string));
+            ComboColumn column = new ComboColumn { MappingName = "Column Name" };
+            column.ComboBox.Items.Add("name");
+            DataGridTableStyle style = new DataGridTableStyle { MappingName = "t" };
+            style.GridColumnStyles.Add(column);
+            using (Form form = new Form())
+            {
+                DataGrid grid = new DataGrid();
+                grid.TableStyles.Add(style);
+                form.Controls.Add(grid);
+                grid.DataSource = table;
+                form.Show();
+
+                column.Pick((CurrencyManager)form.BindingContext[table], 0, "name");
+
+                Assert.Equal(new object[] { "name" }, table.Rows.Cast<DataRow>().Select(r => r[0]));
+            }
+        }
+
         private static DataTable Table(string database)
         {
             SqlServerConnection connection = MariaDb.Connection("maria");

@@ -7,7 +7,8 @@ namespace Belverel.SQLTools.Explorer
 {
     /// <summary>
     /// Builds the main menu and the tree context menus. Every item carries its MenuActionCommand
-    /// in Tag; a click raises MenuClick with the command and the item's text.
+    /// in Tag; a click raises MenuClick with the command and the item's name, or its text when it has
+    /// no name.
     /// </summary>
     public class UIMenuBar
     {
