@@ -231,7 +231,7 @@ namespace Belverel.Console.Handlers
                 if (Path.GetDirectoryName(fromFileName) == key || recursive)
                 {
                     // Create Directory if it doesn't Exist.
-                    var localPath = Path.Combine(basePath, key.Replace( "/", @"\"));
+                    var localPath = Path.Combine(basePath, key.Replace('/', Path.DirectorySeparatorChar));
 
                     // Keys such as "../x" could resolve outside the destination; such folders and
                     // files are logged and skipped rather than failing the run.

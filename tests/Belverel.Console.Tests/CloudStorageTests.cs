@@ -12,7 +12,8 @@ namespace Belverel.Console.Tests
 {
     /// <summary>
     /// Azure Blob upload and download against the local emulator azurite (npm), which the
-    /// AzureBlobServiceUrl setting points the steps at.
+    /// AzureBlobServiceUrl setting points the steps at; S3 upload and download against fauxqs (npm),
+    /// which AWS_ENDPOINT_URL_S3 points the SDK at.
     /// </summary>
     public class CloudStorageTests
     {
@@ -84,6 +85,64 @@ namespace Belverel.Console.Tests
                     emulator.WaitForExit(5000);
                 }
             }
+        }
+
+        private static void WithS3(Action<AgentHarness, string> test)
+        {
+            var fauxqs = FindProgram("fauxqs");
+            Assert.True(fauxqs != null, "fauxqs (npm) is needed: npm install fauxqs@1.9.2");
+
+            var port = FreePort();
+            Environment.SetEnvironmentVariable("FAUXQS_PORT", port.ToString());
+            Environment.SetEnvironmentVariable("FAUXQS_LOGGER", "false");
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", $"http://127.0.0.1:{port}");
+            var emulator = StartEmulator(fauxqs, string.Empty, port);
+            try
+            {
+                using (var agent = new AgentHarness())
+                using (var s3 = new Amazon.S3.AmazonS3Client("test", "test", Amazon.RegionEndpoint.USEast1))
+                {
+                    s3.PutBucket("ouvvi");
+                    test(agent, "AWSRegion=\"us-east-1\" AWSAccessKeyID=\"test\" AWSSecretAccessKey=\"test\" BucketName=\"ouvvi\"");
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", null);
+                emulator.Kill();
+                emulator.WaitForExit(5000);
+            }
+        }
+
+        [Fact]
+        public void S3_UploadAndDownload()
+        {
+            WithS3((agent, account) =>
+            {
+                var local = Path.Combine(agent.TempFolder, "s3.txt");
+                File.WriteAllText(local, "to the bucket");
+                Succeeded(agent.RunStep("S3UploadFileStepHandler", $"<Command {account} FromFileName=\"{local}\" ToFileName=\"s3.txt\" Recursive=\"False\" Overwrite=\"True\" />"));
+
+                var target = Path.Combine(agent.TempFolder, "s3down.txt");
+                Succeeded(agent.RunStep("S3DownloadFileStepHandler", $"<Command {account} FromFileName=\"s3.txt\" ToFileName=\"{target}\" Recursive=\"False\" Overwrite=\"True\" />"));
+                Assert.Equal("to the bucket", File.ReadAllText(target));
+            });
+        }
+
+        [Fact]
+        public void S3_WildcardDownload_KeepsSubFolders()
+        {
+            WithS3((agent, account) =>
+            {
+                var local = Path.Combine(agent.TempFolder, "a.txt");
+                File.WriteAllText(local, "nested");
+                Succeeded(agent.RunStep("S3UploadFileStepHandler", $"<Command {account} Prefix=\"multi/sub\" FromFileName=\"{local}\" ToFileName=\"a.txt\" Recursive=\"False\" Overwrite=\"True\" />"));
+
+                var down = Path.Combine(agent.TempFolder, "down");
+                Directory.CreateDirectory(down);
+                Succeeded(agent.RunStep("S3DownloadFileStepHandler", $"<Command {account} Prefix=\"multi\" FromFileName=\"*.txt\" ToFileName=\"{Path.Combine(down, "x")}\" Recursive=\"Yes\" Overwrite=\"True\" />"));
+                Assert.Equal("nested", File.ReadAllText(Path.Combine(down, "multi", "sub", "a.txt")));
+            });
         }
     }
 }

@@ -12,7 +12,7 @@ using Xunit;
 namespace Belverel.DataSync.ServiceProviders.Tests
 {
     /// <summary>
-    /// Amazon S3 (against s3rver) and SimpleDB (against the stand-in store) jobs, each run from a .dsprj.
+    /// Amazon S3 (against fauxqs) and SimpleDB (against the stand-in store) jobs, each run from a .dsprj.
     /// </summary>
     [Collection("StandIns")]
     public class AmazonJobTests

@@ -8,7 +8,7 @@ using System.Threading;
 namespace Belverel.DataSync.ServiceProviders.Tests
 {
     /// <summary>
-    /// The local stand-ins of the cloud services, on 127.0.0.1: s3rver (Amazon S3) and azurite (Azure Blob and Table),
+    /// The local stand-ins of the cloud services, on 127.0.0.1: fauxqs (Amazon S3) and azurite (Azure Blob and Table),
     /// both npm packages, started from STANDIN_NODE_MODULES unless something already listens on their port. The
     /// providers are pointed at them by their settings: AWS_ENDPOINT_URL_S3, AZURE_STORAGE_TABLE_ENDPOINT and
     /// AZURE_STORAGE_BLOB_ENDPOINT.
@@ -31,11 +31,10 @@ namespace Belverel.DataSync.ServiceProviders.Tests
             {
                 if (!_s3)
                 {
-                    var data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dssvc-s3rver")).FullName;
-                    Start(4568, "s3rver", "-a 127.0.0.1 -p 4568 -d \"" + data + "\"");
+                    Environment.SetEnvironmentVariable("FAUXQS_PORT", "4568");
+                    Environment.SetEnvironmentVariable("FAUXQS_LOGGER", "false");
+                    Start(4568, "fauxqs", string.Empty);
                     Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", "http://127.0.0.1:4568");
-                    // s3rver takes no checksum trailers; the SDK then adds checksums only where S3 requires them.
-                    Environment.SetEnvironmentVariable("AWS_REQUEST_CHECKSUM_CALCULATION", "WHEN_REQUIRED");
                     _s3 = true;
                 }
             }
@@ -66,7 +65,7 @@ namespace Belverel.DataSync.ServiceProviders.Tests
             var modules = Environment.GetEnvironmentVariable("STANDIN_NODE_MODULES");
             if (string.IsNullOrEmpty(modules) || !Directory.Exists(modules))
             {
-                throw new InvalidOperationException("Set STANDIN_NODE_MODULES to a node_modules folder holding s3rver and azurite (npm install s3rver@3.7.1 azurite@3.37.0).");
+                throw new InvalidOperationException("Set STANDIN_NODE_MODULES to a node_modules folder holding fauxqs and azurite (npm install fauxqs@1.9.2 azurite@3.37.0).");
             }
 
             var process = Process.Start(new ProcessStartInfo("node", "\"" + Path.Combine(modules, ".bin", tool) + "\" " + arguments)
@@ -129,7 +128,7 @@ namespace Belverel.DataSync.ServiceProviders.Tests
     }
 
     /// <summary>
-    /// The tests that use s3rver or azurite share one collection, which ends the stand-ins when they are done.
+    /// The tests that use fauxqs or azurite share one collection, which ends the stand-ins when they are done.
     /// </summary>
     [Xunit.CollectionDefinition("StandIns")]
     public class StandInsCollection : Xunit.ICollectionFixture<StandInsFixture>
