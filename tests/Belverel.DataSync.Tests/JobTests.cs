@@ -196,6 +196,37 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
             Assert.Contains("\"source\":\"CsvRun\",\"message\":\"SynchronizationAgent1Way.Synchronise [No Change]\"", output);
         }
 
+        [Fact]
+        public void Job6_HeadlessRun_ReadsAnAdoNetProjectOnMariaDbThroughMySqlConnector()
+        {
+            // ProviderName=MySqlConnector is found through the DbProviderFactories entry in the exe's config.
+            const string root = "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root;";
+            var db = "i22_ado_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            void Sql(string text)
+            {
+                using (var cn = new MySqlConnector.MySqlConnection(root)) { cn.Open(); using (var cmd = new MySqlConnector.MySqlCommand(text, cn)) cmd.ExecuteNonQuery(); }
+            }
+            Sql($"CREATE DATABASE `{db}`; CREATE TABLE `{db}`.a (Id INT PRIMARY KEY, Name VARCHAR(20)); CREATE TABLE `{db}`.b LIKE `{db}`.a; INSERT INTO `{db}`.a VALUES (1,'A'); INSERT INTO `{db}`.b VALUES (1,'A');");
+            try
+            {
+                var folder = TestEnvironment.NewFolder();
+                var projectFile = Path.Combine(folder, "ado.dsprj");
+                string Side(string direction, string table) => $@"<DataSource Direction=""{direction}"" Type=""Belverel.DataSync.Providers.Ado.AdoDataSourceReader, Belverel.DataSync.Providers.Ado""><Initialization><Parameter Name=""ProviderName"" Value=""MySqlConnector"" /><Parameter Name=""ConnectionString"" Value=""{root}Database={db}"" /><Parameter Name=""SourceTable"" Value=""{table}"" /><Parameter Name=""StartQuoteChar"" Value=""`"" /><Parameter Name=""EndQuoteChar"" Value=""`"" /></Initialization></DataSource>";
+                File.WriteAllText(projectFile, $@"<Project Name=""AdoRun"" SyncOption=""SyncAtoB"">{Side("Source", "a")}{Side("Destination", "b")}
+  <DataSourceMap><Map ColumnName=""Id"" ColumnNameA=""Id"" ColumnNameB=""Id"" DataType=""System.Int32"" Unique=""true"" /><Map ColumnName=""Name"" ColumnNameA=""Name"" ColumnNameB=""Name"" DataType=""System.String"" /></DataSourceMap>
+</Project>");
+
+                var (exit, output, errors) = RunExecute(folder, projectFile, "9");
+
+                Assert.True(exit == 0, output);
+                Assert.Contains("\"source\":\"AdoRun\",\"message\":\"SynchronizationAgent1Way.Synchronise [No Change]\"", output);
+            }
+            finally
+            {
+                Sql($"DROP DATABASE `{db}`");
+            }
+        }
+
         private static (int exit, string output, string errors) RunExecute(params string[] args)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Belverel.DataSync.Execute.exe");
