@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -79,7 +80,12 @@ namespace Belverel.DataSync.Run.Tests
 
             var host = NewHost(dir);
             host.SMTPPort = port;
-            host.Solution.AddStep(new EmailStepHandler { Name = "mail", From = "run@example.test", To = "ops@example.test", Subject = "Run on #{Machine}#", Message = "done" });
+            // Insert > Send Email adds the step with its default subject, the solution's name.
+            Actions.ActionFactory.GetAction("Insert.SendEmailStep").ExecuteAppAction(host);
+            var mail = (EmailStepHandler)host.Solution.Steps.Last();
+            mail.From = "run@example.test";
+            mail.To = "ops@example.test";
+            mail.Message = "done";
 
             var outcome = host.Run();
             server.Join(5000);
@@ -87,7 +93,7 @@ namespace Belverel.DataSync.Run.Tests
 
             Assert.True(outcome == RunCondition.Success, string.Join("\n", host.Log));
             Assert.Contains(received, l => l.StartsWith("RCPT TO:<ops@example.test>", StringComparison.OrdinalIgnoreCase));
-            Assert.Contains(received, l => l.StartsWith("Subject: Run on " + Environment.MachineName));
+            Assert.Contains("Subject: net", received);
         }
 
         [Fact]
@@ -111,7 +117,7 @@ namespace Belverel.DataSync.Run.Tests
             listener.Stop();
 
             Assert.True(outcome == RunCondition.Success, string.Join("\n", host.Log));
-            Assert.Contains(received, l => l.StartsWith("Subject: Job Completed"));
+            Assert.Contains("Subject: Job Completed: net", received);
             Assert.Contains(received, l => l.Contains("JobReport"));
         }
 

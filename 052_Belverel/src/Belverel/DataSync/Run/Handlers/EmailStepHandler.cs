@@ -25,7 +25,7 @@ namespace Belverel.DataSync.Run.Handlers
         public string Bcc { get; set; }
 
         [HandlerProperty]
-        public string Subject { get; set; } = "{SolutionName}";
+        public string Subject { get; set; } = "#{SolutionName}#";
 
         [HandlerProperty]
         public string Message { get; set; }

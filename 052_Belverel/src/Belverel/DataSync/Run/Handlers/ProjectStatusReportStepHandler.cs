@@ -28,7 +28,7 @@ namespace Belverel.DataSync.Run.Handlers
         public string Bcc { get; set; }
 
         [HandlerProperty]
-        public string Subject { get; set; } = "Job Completed: {SolutionName}";
+        public string Subject { get; set; } = "Job Completed: #{SolutionName}#";
 
         [HandlerProperty]
         public string Message { get; set; }
