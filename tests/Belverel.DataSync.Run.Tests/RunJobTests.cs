@@ -73,6 +73,24 @@ namespace Belverel.DataSync.Run.Tests
         }
 
         [Fact]
+        public void SaveBeforeAnyRunEncryptsTheUploadPasswordAndKeepsEveryStep()
+        {
+            var host = NewHost();
+            var upload = Insert<HttpFileUploadStepHandler>(host, "Insert.UploadFile");
+            upload.DestinationUrl = "http://127.0.0.1/files/";
+            upload.Username = "user";
+            upload.Password = "s3cret";
+            Insert<FileDeleteStepHandler>(host, "Insert.DeleteFile").FileName = "b.txt";
+
+            Assert.Equal(UIActionResult.Success, ActionFactory.GetAction("File.Save").ExecuteAppAction(host));
+            Assert.DoesNotContain("s3cret", File.ReadAllText(Path.Combine(dir, "test.dsrun")));
+
+            new ActionFileOpen().OpenFile(host, Path.Combine(dir, "test.dsrun"));
+            Assert.Equal(2, host.Solution.Steps.Count);
+            Assert.Equal("s3cret", Assert.IsType<HttpFileUploadStepHandler>(host.Solution.Steps[0]).Password);
+        }
+
+        [Fact]
         public void DeleteSelectedSteps()
         {
             var host = NewHost();

@@ -46,6 +46,10 @@ namespace Belverel.DataSync.Run.Actions
 
                 foreach (IStepHandler handler in state.Solution.Steps)
                 {
+                    // A step not yet run has no context; its config encrypts secrets through the context's security service.
+                    if (handler.ExecutionContext == null)
+                        handler.ExecutionContext = new NullExecutionContext(state.Solution, state.ApplicationSettings, state.SecurityService);
+
                     xw.WriteStartElement("Step");
                     xw.WriteAttributeString("Type", string.Format("{0}, {1}", handler.GetType().FullName, handler.GetType().Assembly.GetName().Name));
                     xw.WriteAttributeString("Key", handler.Key);
