@@ -82,6 +82,8 @@ namespace Belverel.OuvviOnline.Installer
 
         private void UpdateConfigurations()
         {
+            // The selected agent stays selected in the rebuilt list.
+            var selected = SelectedTenant;
             listViewTenants.Items.Clear();
             foreach (var config in configurations)
             {
@@ -95,19 +97,23 @@ namespace Belverel.OuvviOnline.Installer
                 }
                 catch (Exception ex)
                 {
-                    // The service control manager is not there to ask.
+                    // The service could not be queried.
                     status = ex.GetType().Name;
                 }
                 var item = new ListViewItem(new[] { config.Name, config.WebConfiguration.Url, config.WebConfiguration.AgentString, status }) { Tag = config };
-                listViewTenants.Items.Add(item);
+                listViewTenants.Items.Add(item).Selected = config == selected;
             }
         }
 
         private void NewTenant()
         {
+            // The next name no agent has yet.
+            var number = configurations.Count + 1;
+            while (configurations.Any(c => string.Equals(c.Name, "Agent" + number, StringComparison.OrdinalIgnoreCase)))
+                number++;
             var config = new TenantConfiguration
             {
-                Name = "Agent" + (configurations.Count + 1),
+                Name = "Agent" + number,
                 WebConfiguration = new WebConfiguration { Url = "https://", Agent = Environment.MachineName }
             };
             configurations.Add(config);

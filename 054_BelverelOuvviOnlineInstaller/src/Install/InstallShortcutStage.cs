@@ -24,6 +24,9 @@ namespace Belverel.OuvviOnline.Installer.Install
 			// This CLSID is the Windows Script Host shell object, which is driven through late
 			// binding so no interop assembly is needed.
 			var t = Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"));
+			// Elsewhere there is no shell object, and creating one aborts Mono's runtime.
+			if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+				throw new PlatformNotSupportedException("Creating a shortcut needs the Windows Script Host shell (WScript.Shell), which is not installed.");
 
 			// Both COM objects are released in finally blocks so the shell object is never left
 			// alive after a failure.
