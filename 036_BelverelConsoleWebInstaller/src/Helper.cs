@@ -114,12 +114,29 @@ namespace Belverel.Console.Web.Installer
         }
 
         /// <summary>
+        /// The registered Windows services; none where there is no service control manager to ask
+        /// (Mono's GetServices throws NotImplementedException), so every service is taken as not
+        /// installed there.
+        /// </summary>
+        public static ServiceController[] GetServices()
+        {
+            try
+            {
+                return ServiceController.GetServices();
+            }
+            catch (NotImplementedException)
+            {
+                return new ServiceController[0];
+            }
+        }
+
+        /// <summary>
         /// Checking the service list first means an unknown name reports Stopped instead of
         /// throwing when Status is read.
         /// </summary>
         public static ServiceControllerStatus QueryService(string name)
         {
-            if (ServiceController.GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            if (GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
                 using (var sc = new ServiceController(name))
                 {
@@ -134,7 +151,7 @@ namespace Belverel.Console.Web.Installer
         /// </summary>
         public static void StartService(string name)
         {
-            if (ServiceController.GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            if (GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
                 using (var sc = new ServiceController(name))
                 {
@@ -154,7 +171,7 @@ namespace Belverel.Console.Web.Installer
         /// </summary>
         public static void StopService(string name)
         {
-            if (ServiceController.GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            if (GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
                 using (var sc = new ServiceController(name))
                 {
@@ -292,7 +309,7 @@ namespace Belverel.Console.Web.Installer
 
             // Every service's registry key is read to find the one whose ImagePath is this
             // tenant's service exe.
-            foreach (var service in ServiceController.GetServices())
+            foreach (var service in GetServices())
             {
                 var path2 = "SYSTEM\\CurrentControlSet\\Services\\" + service.ServiceName;
                 var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2);

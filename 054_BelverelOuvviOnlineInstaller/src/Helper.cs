@@ -57,11 +57,28 @@ namespace Belverel.OuvviOnline.Installer
         }
 
         /// <summary>
+        /// The registered Windows services; none where there is no service control manager to ask
+        /// (Mono's GetServices throws NotImplementedException), so every service is taken as not
+        /// installed there.
+        /// </summary>
+        public static ServiceController[] GetServices()
+        {
+            try
+            {
+                return ServiceController.GetServices();
+            }
+            catch (NotImplementedException)
+            {
+                return new ServiceController[0];
+            }
+        }
+
+        /// <summary>
         /// A service that is not installed is reported as Stopped rather than throwing.
         /// </summary>
         public static ServiceControllerStatus QueryService(String name)
         {
-            if (ServiceController.GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            if (GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
                 using (var sc = new ServiceController(name))
                 {
@@ -74,7 +91,7 @@ namespace Belverel.OuvviOnline.Installer
 
         public static void StartService(String name)
         {
-            if (ServiceController.GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            if (GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
                 using (var sc = new ServiceController(name))
                 {
@@ -91,12 +108,12 @@ namespace Belverel.OuvviOnline.Installer
 
         public static bool QueryServiceInstalled(String name)
         {
-            return ServiceController.GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase));
+            return GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase));
         }
 
         public static void StopService(String name)
         {
-            if (ServiceController.GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            if (GetServices().Any(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
                 using (var sc = new ServiceController(name))
                 {
@@ -130,9 +147,11 @@ namespace Belverel.OuvviOnline.Installer
                 using (var mutexReader = new Mutex(true, mutexName, out gotMutex))
                 {
                     // Owning the mutex at once means no other process had it, so the agent is not
-                    // running.
+                    // running. It is released here: Mono keeps an owned named mutex after Dispose,
+                    // so the next check would take the agent as running.
                     if (gotMutex)
                     {
+                        mutexReader.ReleaseMutex();
                         return false;
                     }
                 }

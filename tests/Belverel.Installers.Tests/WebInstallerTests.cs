@@ -137,6 +137,28 @@ namespace Belverel.Installers.Tests
         }
 
         [Fact]
+        public void InstalledTenantWithAService_IsListedUpdatedAndUnInstalled_WhereNoServiceCanBeQueried()
+        {
+            var tenant = Tenant("T4");
+            tenant.ServiceConfiguration = new ServiceConfiguration { ServiceName = "OuvviT4" };
+            var installer = new Installer();
+            var first = new FirstStage(Log);
+            var files = new InstallFilesStage(first, Log) { SourceFolder = Path.Combine(environment.DataSyncPath, "Ouvvi"), TargetFolder = tenant.TenantPath };
+            var iis = new InstallIISAppStage(files, Log) { Name = tenant.WebConfiguration.Name, TCPPort = 8123, WebFolder = tenant.WebPath, AppPoolUsername = "ApplicationPoolIdentity", AuthMode = AuthMode.Windows };
+            installer.InstallStages.AddRange(new InstallStage[] { first, files, iis });
+            Assert.True(installer.Install());
+
+            var status = Helper.Validate(tenant);
+
+            Assert.True(status.Installed);
+            Assert.False(status.ServiceRunning);
+            Assert.True(UpdateSetup.GetUpdateInstaller(environment, tenant, Log).Install());
+            Assert.True(InstallerSetup.GetInstaller(environment, tenant, Log).UnInstall());
+            Assert.False(Directory.Exists(tenant.TenantPath));
+            Assert.Empty(new ServerManager().Sites);
+        }
+
+        [Fact]
         public void Repository_RoundTripsTenantsOncePerTenant()
         {
             var repository = new ServiceRepository(Path.Combine(root, "repo"));

@@ -28,7 +28,7 @@ namespace Belverel.Console.Web.Installer.Install {
 
         public override bool PreValidate() {
             this.LogMessage("InstallService.PreValidate", "Check Service " + this.ServiceName + " does not exist.");
-            return !ServiceController.GetServices().Any(s => s.ServiceName.Equals(this.ServiceName, StringComparison.OrdinalIgnoreCase));
+            return !Helper.GetServices().Any(s => s.ServiceName.Equals(this.ServiceName, StringComparison.OrdinalIgnoreCase));
         }
 
         public override void Install() {
@@ -43,7 +43,7 @@ namespace Belverel.Console.Web.Installer.Install {
 
         public override bool PostValidate() {
             this.LogMessage("InstallService.PostValidate", "Check Service " + this.ServiceName + " exists.");
-            return ServiceController.GetServices().Any(s => s.ServiceName.Equals(this.ServiceName, StringComparison.OrdinalIgnoreCase));
+            return Helper.GetServices().Any(s => s.ServiceName.Equals(this.ServiceName, StringComparison.OrdinalIgnoreCase));
         }
 
         public override void Rollback() {
@@ -65,7 +65,7 @@ namespace Belverel.Console.Web.Installer.Install {
         }
 
         private void UnInstallService() {
-            if (ServiceController.GetServices().Any(s => s.ServiceName.Equals(this.ServiceName, StringComparison.OrdinalIgnoreCase))) {
+            if (Helper.GetServices().Any(s => s.ServiceName.Equals(this.ServiceName, StringComparison.OrdinalIgnoreCase))) {
                 this.LogMessage("InstallService.UnInstall", "UnInstall Service " + this.ServiceName);
                 Helper.StopService(this.ServiceName);
                 this.StartSC("delete \"" + this.ServiceName + "\"");

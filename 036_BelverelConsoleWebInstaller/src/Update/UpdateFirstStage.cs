@@ -41,9 +41,8 @@ namespace Belverel.Console.Web.Installer.Update
                 return false;
             }
 
-            // An empty ServiceName skips this step. A name with no matching service makes Status
-            // throw.
-            if (!string.IsNullOrEmpty(ServiceName))
+            // An empty ServiceName, or a service that is not installed, skips this step.
+            if (!string.IsNullOrEmpty(ServiceName) && Helper.GetServices().Any(s => s.ServiceName.Equals(ServiceName, StringComparison.OrdinalIgnoreCase)))
             {
                 // Stop the Service as its running.
                 using (var service = new ServiceController(ServiceName))

@@ -1,6 +1,7 @@
 using Microsoft.Web.Administration;
 using Belverel.Console.Web.Installer.Install;
 using System;
+using System.Linq;
 using System.ServiceProcess;
 
 namespace Belverel.Console.Web.Installer.Update
@@ -35,12 +36,11 @@ namespace Belverel.Console.Web.Installer.Update
                 return false;
             }
 
-            // Stop the Service as its running.
+            // Stop the Service as its running; a service that is not installed is skipped.
             using (var service = new ServiceController(ServiceName))
             {
-                // ServiceName is not checked for empty, and an unknown service makes Status throw.
-                // WaitForStatus throws after 30 seconds.
-                if (service.Status == ServiceControllerStatus.Running)
+                // ServiceName is not checked for empty. WaitForStatus throws after 30 seconds.
+                if (Helper.GetServices().Any(s => s.ServiceName.Equals(ServiceName, StringComparison.OrdinalIgnoreCase)) && service.Status == ServiceControllerStatus.Running)
                 {
                     LogMessage("Update.PreValidate", "Stopping Ouvvi Service");
                     service.Stop();
