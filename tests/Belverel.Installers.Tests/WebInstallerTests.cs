@@ -113,16 +113,24 @@ namespace Belverel.Installers.Tests
             Assert.Equal("Windows", webConfig.SelectSingleNode("/configuration/system.web/authentication/@mode").Value);
         }
 
-        [Fact]
-        public void UpdateTenant_CopiesNewFiles_KeepsWebConfig_AndRestartsAppPool()
+        /// <summary>
+        /// An installed tenant without its database: its files and its IIS site.
+        /// </summary>
+        private void InstallFilesAndSite(TenantConfiguration tenant)
         {
-            var tenant = Tenant("T3");
             var installer = new Installer();
             var first = new FirstStage(Log);
             var files = new InstallFilesStage(first, Log) { SourceFolder = Path.Combine(environment.DataSyncPath, "Ouvvi"), TargetFolder = tenant.TenantPath };
             var iis = new InstallIISAppStage(files, Log) { Name = tenant.WebConfiguration.Name, TCPPort = 8123, WebFolder = tenant.WebPath, AppPoolUsername = "ApplicationPoolIdentity", AuthMode = AuthMode.Windows };
             installer.InstallStages.AddRange(new InstallStage[] { first, files, iis });
             Assert.True(installer.Install());
+        }
+
+        [Fact]
+        public void UpdateTenant_CopiesNewFiles_KeepsWebConfig_AndRestartsAppPool()
+        {
+            var tenant = Tenant("T3");
+            InstallFilesAndSite(tenant);
             File.WriteAllText(Path.Combine(tenant.WebPath, "Web.config"), File.ReadAllText(Path.Combine(tenant.WebPath, "Web.config")).Replace("key=\"AppID\" value=\"\"", "key=\"AppID\" value=\"kept\""));
             File.WriteAllText(Path.Combine(environment.DataSyncPath, "Ouvvi", "Web", "new.js"), "new");
 
@@ -141,12 +149,7 @@ namespace Belverel.Installers.Tests
         {
             var tenant = Tenant("T4");
             tenant.ServiceConfiguration = new ServiceConfiguration { ServiceName = "OuvviT4" };
-            var installer = new Installer();
-            var first = new FirstStage(Log);
-            var files = new InstallFilesStage(first, Log) { SourceFolder = Path.Combine(environment.DataSyncPath, "Ouvvi"), TargetFolder = tenant.TenantPath };
-            var iis = new InstallIISAppStage(files, Log) { Name = tenant.WebConfiguration.Name, TCPPort = 8123, WebFolder = tenant.WebPath, AppPoolUsername = "ApplicationPoolIdentity", AuthMode = AuthMode.Windows };
-            installer.InstallStages.AddRange(new InstallStage[] { first, files, iis });
-            Assert.True(installer.Install());
+            InstallFilesAndSite(tenant);
 
             var status = Helper.Validate(tenant);
 
