@@ -32,7 +32,8 @@ namespace Belverel.OuvviOnline.Installer
 				}
 
 				// No dialog is shown when the process has no interactive desktop.
-				if (Environment.UserInteractive)
+				// Mono's UserInteractive is always false: there an X display stands for the desktop.
+				if (Environment.UserInteractive || Environment.GetEnvironmentVariable("DISPLAY") != null)
 				{
 					MessageBox.Show(message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}

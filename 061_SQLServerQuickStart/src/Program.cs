@@ -35,7 +35,8 @@ namespace SQLServerQuickStart
 
                 // The box is shown only in an interactive session; otherwise the error is dropped
                 // without notice.
-                if(Environment.UserInteractive)
+                // Mono's UserInteractive is always false: there an X display stands for the desktop.
+                if (Environment.UserInteractive || Environment.GetEnvironmentVariable("DISPLAY") != null)
                     MessageBox.Show(msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }

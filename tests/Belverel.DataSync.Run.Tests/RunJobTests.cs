@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Belverel.DataSync.Run.Actions;
 using Belverel.DataSync.Run.Handlers;
@@ -41,6 +43,28 @@ namespace Belverel.DataSync.Run.Tests
         public void LicenceCheckRefusesWithoutKey()
         {
             Assert.False(Program.Activation_ValidateLicense());
+        }
+
+        [Fact]
+        public void LicenceRefusalAtStart_ShowsItsBox()
+        {
+            var boxes = new List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal).ToList())
+                    {
+                        boxes.Add(form.Text);
+                        form.Close();
+                    }
+                };
+                timer.Start();
+
+                Assert.Equal(0, typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new string[0] }));
+            }
+
+            Assert.Equal(new[] { Global.Instance.ApplicationName }, boxes);
         }
 
         [Fact]

@@ -25,7 +25,8 @@ namespace Belverel.DataSync.Run
             if (Activation_ValidateLicense() == false)
             {
                 // Unattended scheduled runs are not interactive, so no message box blocks them.
-                if (Environment.UserInteractive)
+                // Mono's UserInteractive is always false: there an X display stands for the desktop.
+                if (Environment.UserInteractive || Environment.GetEnvironmentVariable("DISPLAY") != null)
                 {
                     MessageBox.Show("No Valid License Found! \n\n Please Register Data Synchronisation Studio.", Global.Instance.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -76,7 +77,8 @@ namespace Belverel.DataSync.Run
                     hexException = hexException.InnerException;
                 }
 
-                if (Environment.UserInteractive)
+                // Mono's UserInteractive is always false: there an X display stands for the desktop.
+                if (Environment.UserInteractive || Environment.GetEnvironmentVariable("DISPLAY") != null)
                 {
                     MessageBox.Show(txt, Global.Instance.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
