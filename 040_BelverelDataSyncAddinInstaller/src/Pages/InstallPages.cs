@@ -11,9 +11,9 @@ namespace Belverel.DataSync.Addin.Installer.Pages
     /// </summary>
     public class InstallPageStart : InstallInternalWizardPage
     {
-        private readonly Label labelTitle = new Label { Text = "Select the Add-in package (.zip) to install.", AutoSize = true, Location = new System.Drawing.Point(20, 20) };
-        private readonly TextBox textFileName = new TextBox { Name = "textFileName", Location = new System.Drawing.Point(20, 50), Size = new System.Drawing.Size(380, 23) };
-        private readonly Button buttonBrowse = new Button { Text = "...", Location = new System.Drawing.Point(410, 49), Size = new System.Drawing.Size(40, 25) };
+        private readonly Label labelTitle = new Label { Text = "Select the Add-in package (.zip) to install.", AutoSize = true, Location = new System.Drawing.Point(20, 80) };
+        private readonly TextBox textFileName = new TextBox { Name = "textFileName", Location = new System.Drawing.Point(20, 110), Size = new System.Drawing.Size(380, 23) };
+        private readonly Button buttonBrowse = new Button { Text = "...", Location = new System.Drawing.Point(410, 109), Size = new System.Drawing.Size(40, 25) };
 
         public InstallPageStart()
         {
@@ -53,7 +53,7 @@ namespace Belverel.DataSync.Addin.Installer.Pages
     /// </summary>
     public class InstallFilePage : InstallInternalWizardPage
     {
-        private readonly Label labelStatus = new Label { Name = "labelStatus", AutoSize = true, Location = new System.Drawing.Point(20, 20) };
+        private readonly Label labelStatus = new Label { Name = "labelStatus", AutoSize = true, Location = new System.Drawing.Point(20, 80) };
 
         public InstallFilePage()
         {
@@ -75,8 +75,8 @@ namespace Belverel.DataSync.Addin.Installer.Pages
     /// </summary>
     public class UnInstallPageStart : InstallInternalWizardPage
     {
-        private readonly Label labelTitle = new Label { Text = "Select the Add-in to remove.", AutoSize = true, Location = new System.Drawing.Point(20, 20) };
-        private readonly ListBox listAddins = new ListBox { Name = "listAddins", Location = new System.Drawing.Point(20, 50), Size = new System.Drawing.Size(430, 200), DisplayMember = "Name" };
+        private readonly Label labelTitle = new Label { Text = "Select the Add-in to remove.", AutoSize = true, Location = new System.Drawing.Point(20, 80) };
+        private readonly ListBox listAddins = new ListBox { Name = "listAddins", Location = new System.Drawing.Point(20, 110), Size = new System.Drawing.Size(430, 180), DisplayMember = "Name" };
 
         public UnInstallPageStart()
         {
@@ -112,7 +112,7 @@ namespace Belverel.DataSync.Addin.Installer.Pages
     /// </summary>
     public class UnInstallAddInPage : InstallInternalWizardPage
     {
-        private readonly Label labelStatus = new Label { Name = "labelStatus", AutoSize = true, Location = new System.Drawing.Point(20, 20) };
+        private readonly Label labelStatus = new Label { Name = "labelStatus", AutoSize = true, Location = new System.Drawing.Point(20, 80) };
 
         public UnInstallAddInPage()
         {
