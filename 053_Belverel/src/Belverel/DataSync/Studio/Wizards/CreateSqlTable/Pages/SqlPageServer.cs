@@ -164,6 +164,9 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
 
         private void FindSqlServers2(object o)
         {
+            // Mono has no SQL Server browser query: GetDataSources throws NotImplementedException on
+            // this pool thread, which would end the Studio.
+            if (Type.GetType("Mono.Runtime") != null) return;
             SqlDataSourceEnumerator enumerator = SqlDataSourceEnumerator.Instance;
             // This network query blocks until servers reply or it times out.
             System.Data.DataTable table = enumerator.GetDataSources();
