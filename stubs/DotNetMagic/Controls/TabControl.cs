@@ -323,7 +323,8 @@ namespace Crownwood.DotNetMagic.Controls
 
             public int IndexOf(TabPage page) { return _list.IndexOf(page); }
 
-            public IEnumerator GetEnumerator() { return _list.GetEnumerator(); }
+            /// <summary>Enumerates a copy, so a page can be removed (e.g. by closing its control) while looping.</summary>
+            public IEnumerator GetEnumerator() { return _list.ToArray().GetEnumerator(); }
         }
     }
 }
