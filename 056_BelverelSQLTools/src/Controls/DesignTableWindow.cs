@@ -42,12 +42,15 @@ namespace Belverel.SQLTools.Controls
             rnd = String.Format("{0:X8}", Guid.NewGuid().GetHashCode());
             
             InitializeComponent();
+            // Mono binds a grid again when its handle is made, which would undo the Data Type
+            // drop-down FormatGrid puts in, so the handle is made before the grid is bound.
+            IntPtr handle = dataGrid.Handle;
             
             toolControl1 = new ToolStrip
             {
                 Location = new Point(0, 0),
                 Name = "toolControl1",
-                Size = new Size(808, 4),
+                Size = new Size(808, 25),
                 TabIndex = 9,
                 RenderMode = ToolStripRenderMode.Professional,
                 Font = Global.DefaultFont
@@ -129,10 +132,6 @@ namespace Belverel.SQLTools.Controls
                 dt.Columns.Add(new DataColumn("Scale", typeof (int)));
                 dt.Columns.Add(new DataColumn("Precision", typeof(int)));
 
-                dataGrid.DataSource = dt;
-
-                // The grid columns are generated from dt in the order added above. FormatGrid
-                // relies on that by indexing both with the same i.
                 if (_table != null)
                 {
                     foreach (SqlColumn c in _table.Columns)
@@ -153,6 +152,11 @@ namespace Belverel.SQLTools.Controls
                     }
                 }
 
+                // Bound once filled: Mono's grid loses a row added to its bound table while the
+                // new-row line is shown.
+                dataGrid.DataSource = dt;
+                // The grid columns are generated from dt in the order added above. FormatGrid
+                // relies on that by indexing both with the same i.
                 FormatGrid(dt, dataGrid, false);
                 // Loading the rows is not an edit, so the counter is reset after filling.
                 dirty = 0;

@@ -65,7 +65,7 @@ namespace Belverel.SQLTools.Controls
             this.toolControl1 = new ToolStrip();
             this.toolControl1.Location = new System.Drawing.Point(0, 0);
             this.toolControl1.Name = "toolControl1";
-            this.toolControl1.Size = new System.Drawing.Size(808, 4);
+            this.toolControl1.Size = new System.Drawing.Size(808, 25);
             this.toolControl1.TabIndex = 9;
             this.toolControl1.RenderMode = ToolStripRenderMode.Professional;
             this.toolControl1.Font = Global.DefaultFont;
