@@ -386,11 +386,8 @@ namespace Belverel.SQLTools.Controls
                         DataGridViewLinkColumn cl = new DataGridViewLinkColumn();
                         cl.DataPropertyName = dg.Columns[i].DataPropertyName;
                         cl.UseColumnTextForLinkValue = false;
-                        cl.LinkBehavior = LinkBehavior.AlwaysUnderline;
-                        cl.VisitedLinkColor = cl.LinkColor;
                         cl.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                         cl.HeaderText = dg.Columns[i].HeaderText;
-                        cl.Text = "Edit";
                         cl.Name = dg.Columns[i].Name;
                         // A null cell shows "<None>", which happens for Ignored Columns when
                         // GetIgnoredColumns found no difficult-type columns and returned null.
@@ -401,6 +398,10 @@ namespace Belverel.SQLTools.Controls
                         // switch still match.
                         dg.Columns.RemoveAt(i);
                         dg.Columns.Insert(i, cl);
+                        // Mono sets the link style and text only on a column that is in a grid.
+                        cl.LinkBehavior = LinkBehavior.AlwaysUnderline;
+                        cl.VisitedLinkColor = cl.LinkColor;
+                        cl.Text = "Edit";
 
                         dg.Columns[i].Width = 120;
                         dg.Columns[i].ReadOnly = true;
@@ -410,15 +411,16 @@ namespace Belverel.SQLTools.Controls
                         DataGridViewLinkColumn bl = new DataGridViewLinkColumn();
                         bl.DataPropertyName = dg.Columns[i].DataPropertyName;
                         bl.UseColumnTextForLinkValue = false;
-                        bl.LinkBehavior = LinkBehavior.AlwaysUnderline;
-                        bl.VisitedLinkColor = bl.LinkColor;
                         bl.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                         bl.HeaderText = dg.Columns[i].HeaderText;
-                        bl.Text = "Edit";
                         bl.Name = dg.Columns[i].Name;
                         bl.DefaultCellStyle.NullValue = "<None>";
                         dg.Columns.RemoveAt(i);
                         dg.Columns.Insert(i, bl);
+                        // Mono sets the link style and text only on a column that is in a grid.
+                        bl.LinkBehavior = LinkBehavior.AlwaysUnderline;
+                        bl.VisitedLinkColor = bl.LinkColor;
+                        bl.Text = "Edit";
                         dg.Columns[i].Width = 120;
                         dg.Columns[i].ReadOnly = true;
                         break;
