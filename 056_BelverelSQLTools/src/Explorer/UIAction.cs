@@ -169,6 +169,7 @@ namespace Belverel.SQLTools.Explorer
                     case MenuActionCommand.TemplateNew:
                         TemplateNew(state);
                         break;
+                    case MenuActionCommand.RefreshSchema:
                     case MenuActionCommand.DatabaseRefresh:
                         DatabaseRefresh(state);
                         break;
