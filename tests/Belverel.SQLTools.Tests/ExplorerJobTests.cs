@@ -17,13 +17,13 @@ namespace Belverel.SQLTools.Tests
     /// </summary>
     public class ExplorerJobTests
     {
-        private static List<TreeNode> Expand(TreeNode node)
+        internal static List<TreeNode> Expand(TreeNode node)
         {
             ((NodeInfo)node.Tag).LoadChildren(node);
             return node.Nodes.Cast<TreeNode>().ToList();
         }
 
-        private static TreeNode Child(TreeNode node, string text)
+        internal static TreeNode Child(TreeNode node, string text)
         {
             TreeNode child = Expand(node).FirstOrDefault(n => n.Text == text);
             Assert.True(child != null, string.Format("'{0}' not under '{1}': {2}", text, node.Text, string.Join(", ", node.Nodes.Cast<TreeNode>().Select(n => n.Text))));
