@@ -8,6 +8,7 @@ using System.Drawing.Design;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using DatabaseSchema.SqlSchemaNavigator;
@@ -66,6 +67,8 @@ namespace Belverel.DataSync.Providers.Access
         /// </summary>
         public string ConnectionString()
         {
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                throw new PlatformNotSupportedException();
             var sb = new StringBuilder();
 
             if (Environment.Is64BitProcess || Ace12Installed.IsInstalled)

@@ -11,6 +11,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -134,6 +135,8 @@ namespace Belverel.DataSync.Providers.OleDb
                 selectQuery = Command;
             }
 
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                throw new PlatformNotSupportedException();
             using (var cn = new OleDbConnection(ConnectionString.GetConnectionString()))
             {
                 var dt = new DataTable { TableName = CleanTableName(SourceTable) };

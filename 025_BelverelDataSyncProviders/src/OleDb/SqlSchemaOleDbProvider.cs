@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Data.Common;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using MSOLEDB = System.Data.OleDb;
 
 namespace DatabaseSchema.SqlSchemaNavigator
@@ -29,6 +30,8 @@ namespace DatabaseSchema.SqlSchemaNavigator
         {
             ProviderCollection = new List<string>();
 
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                throw new PlatformNotSupportedException();
             using (OleDbConnection Connection = new OleDbConnection(ConnectionString))
             {
                 Connection.Open();

@@ -2,6 +2,7 @@ using System;
 using System.Data.OleDb;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using Belverel.DataSync.Interfaces;
 
@@ -73,6 +74,8 @@ namespace Belverel.DataSync.Studio.Actions
             /// </summary>
             public void CreateExcelFile(string fileName, DataTableStore dt)
             {
+                if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                    throw new PlatformNotSupportedException();
                 // An existing file is deleted first, so CREATE TABLE does not fail on an Export
                 // sheet that already exists.
                 if (File.Exists(fileName)) File.Delete(fileName);

@@ -941,6 +941,12 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                     }
                 }
             }
+            catch (Exception ex)
+            {
+                // Mono's WinForms drops what an async void handler throws, so a failed load is
+                // handed to the application's error handler, as on Windows.
+                Application.OnThreadException(ex);
+            }
             finally
             {
                 // Runs once the whole chain of awaited loads has finished or failed, not when the
@@ -2324,13 +2330,16 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                     var csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
                     if (!String.IsNullOrEmpty(csParam))
                     {
-                        var builder = new OleDbConnectionStringBuilder(csParam);
+                        // The generic builder reads the same keys (Mono's OleDbConnectionStringBuilder
+                        // throws NotImplementedException).
+                        var builder = new DbConnectionStringBuilder { ConnectionString = csParam };
+                        builder.TryGetValue("Data Source", out var dataSource);
                         // Initial Catalog is tried before Database. For example, "Data
                         // Source=db1;Initial Catalog=Sales" gives "db1/Sales", and with neither
                         // key the result is just "db1".
-                        if (builder.ContainsKey("Initial Catalog")) return string.Format("{0}/{1}", builder.DataSource, builder["Initial Catalog"]);
-                        if (builder.ContainsKey("Database")) return string.Format("{0}/{1}", builder.DataSource, builder["Database"]);
-                        return builder.DataSource ?? "";
+                        if (builder.ContainsKey("Initial Catalog")) return string.Format("{0}/{1}", dataSource, builder["Initial Catalog"]);
+                        if (builder.ContainsKey("Database")) return string.Format("{0}/{1}", dataSource, builder["Database"]);
+                        return dataSource?.ToString() ?? "";
                     }
                     break;
                 case "Belverel.DataSync.Providers.SQLClient.SqlDataSourceReader, Belverel.DataSync.Providers":

@@ -1,6 +1,7 @@
 using System;
 using System.Data.OleDb;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace Belverel.DataSync.Studio.Wizards.CreateAccessDatabase
@@ -57,6 +58,8 @@ namespace Belverel.DataSync.Studio.Wizards.CreateAccessDatabase
 
         public void ExecuteNonQuery(string connectionString, string sql)
         {
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                throw new PlatformNotSupportedException();
             using (var connection = new OleDbConnection(connectionString))
             {
                 connection.Open();
