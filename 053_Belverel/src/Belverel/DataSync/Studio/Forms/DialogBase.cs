@@ -23,7 +23,7 @@ namespace Belverel.DataSync.Studio
             ShowInTaskbar = false;
             ClientSize = new Size(width, 100);
 
-            buttonOK = new Button { Text = "OK", Size = new Size(80, 26), DialogResult = DialogResult.OK };
+            buttonOK = new Button { Text = "OK", Size = new Size(80, 26) };
             buttonCancel = new Button { Text = "Cancel", Size = new Size(80, 26), DialogResult = DialogResult.Cancel };
             AcceptButton = buttonOK;
             CancelButton = buttonCancel;
@@ -35,7 +35,10 @@ namespace Belverel.DataSync.Studio
                 if (error != null)
                 {
                     MessageBox.Show(this, error, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    DialogResult = DialogResult.None;
+                }
+                else
+                {
+                    DialogResult = DialogResult.OK;
                 }
             };
         }
