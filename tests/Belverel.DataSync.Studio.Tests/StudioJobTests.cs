@@ -423,6 +423,60 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal(typeof(float), r.GetDefaultDataSchema().Map.First(m => m.ColumnName == "Price").DataType);
         }
 
+        // Tools > Create Excel Sheet / Create Access Table, the Access and OLE DB readers and the library's OLE DB browse need
+        // Windows' OLE DB: here they stop with PlatformNotSupportedException before an OleDbConnection exists (Mono's throws
+        // NotImplementedException, and again from its finalizer, which ends the Studio).
+        [Fact]
+        public void OleDbJobs_StopWithPlatformNotSupported()
+        {
+            var excel = typeof(ActionCreateExcelSheet).GetNestedType("ExcelHelper", BindingFlags.NonPublic);
+            var e = Assert.Throws<TargetInvocationException>(() => excel.GetMethod("CreateExcelFile").Invoke(Activator.CreateInstance(excel), new object[] { Path.Combine(dir, "x.xlsx"), null }));
+            Assert.IsType<PlatformNotSupportedException>(e.InnerException);
+            var access = new Belverel.DataSync.Studio.Wizards.CreateAccessDatabase.AccessDatabaseHelper();
+            Assert.Throws<PlatformNotSupportedException>(() => access.ExecuteNonQuery(access.GetConnectionString(Path.Combine(dir, "x.accdb")), "CREATE TABLE T (ID INTEGER)"));
+            Assert.Throws<PlatformNotSupportedException>(() => new Belverel.DataSync.Providers.Access.AccessDataSourceReader { FileName = Path.Combine(dir, "x.accdb"), SourceTable = "[T]" }.GetDefaultDataSchema());
+            Assert.Throws<PlatformNotSupportedException>(() => new Belverel.DataSync.Providers.OleDb.OleDbDataSourceReader { ConnectionString = new DataSyncSqlConnectionString(null, "Provider=SQLOLEDB;Data Source=127.0.0.1"), SourceTable = "T" }.GetDefaultDataSchema());
+            Assert.Throws<PlatformNotSupportedException>(() => new DatabaseSchema.SqlSchemaNavigator.SqlServerSchemaOleDbProvider("Provider=SQLOLEDB;Data Source=127.0.0.1"));
+        }
+
+        // Connection Library at start: an OLE DB connection with no description gets its server/catalog tooltip.
+        [Fact]
+        public void ConnectionLibrary_OleDbConnectionTooltip()
+        {
+            var item = new ConnectionRegistryItem { DataType = "Belverel.DataSync.Providers.OleDb.OleDbDataSourceReader, Belverel.DataSync.Providers" };
+            item.Parameters.Add(new ProviderParameter("ConnectionString", "Provider=SQLOLEDB;Data Source=db1;Initial Catalog=Sales"));
+            using (var control = new Belverel.DataSync.Studio.ServerExplorer.ServerExplorerControl())
+                Assert.Equal("db1/Sales", control.GetType().GetMethod("GetProviderToolTip", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { item }));
+        }
+
+        // Add Calculated Column with no name: after "Enter a column name." the dialog is still open with what was typed; OK then closes it.
+        [Fact]
+        public void Dialog_StaysOpenAfterItsWarning()
+        {
+            using (var f = new FCalculatedColumn { CalculatedColumnExpression = "Name.ToUpper()" })
+            using (var steps = new System.Windows.Forms.Timer { Interval = 300 })
+            using (var closer = new System.Windows.Forms.Timer { Interval = 300 })   // Mono's timers do not tick again inside their own tick
+            {
+                var step = 0;
+                var openAfterWarning = false;
+                closer.Tick += (s, e) => { foreach (var box in Application.OpenForms.Cast<Form>().Where(x => x != f && x.Text == f.Text).ToList()) box.Close(); };
+                steps.Tick += (s, e) =>
+                {
+                    switch (++step)
+                    {
+                        case 1: f.AcceptButton.PerformClick(); break;   // returns once the closer has closed the warning
+                        case 2: openAfterWarning = f.Visible && f.CalculatedColumnExpression == "Name.ToUpper()"; f.CalculatedColumnName = "Upper"; f.AcceptButton.PerformClick(); break;
+                        default: f.Close(); break;
+                    }
+                };
+                closer.Start();
+                steps.Start();
+                var result = f.ShowDialog();
+                Assert.True(openAfterWarning);
+                Assert.Equal(DialogResult.OK, result);
+            }
+        }
+
         /// <summary>
         /// Runs body with the connection string of a new MariaDB database (root over the local socket) holding the given SQL; dropped after.
         /// </summary>
