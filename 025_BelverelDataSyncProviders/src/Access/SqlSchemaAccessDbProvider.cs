@@ -6,7 +6,7 @@ namespace DatabaseSchema.SqlSchemaNavigator
     /// </summary>
     public class SqlSchemaAccessDbProvider : SqlSchemaOleDbProvider
     {
-        public SqlSchemaAccessDbProvider(string connectionString) : base(connectionString, null)
+        public SqlSchemaAccessDbProvider(string connectionString, string schema = null) : base(connectionString, schema)
         {
         }
 

@@ -1368,9 +1368,9 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                 }
             }
 
-            // The Access schema provider is loaded by name from the Belverel.DataSync assembly,
+            // The Access schema provider is loaded by name from the providers assembly (025),
             // with the built string and a null second argument.
-            var provider = Type.GetType("DatabaseSchema.SqlSchemaNavigator.SqlSchemaAccessDbProvider, Belverel.DataSync");
+            var provider = Type.GetType("DatabaseSchema.SqlSchemaNavigator.SqlSchemaAccessDbProvider, Belverel.DataSync.Providers");
             var instance = provider.InvokeMember(provider.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.CreateInstance, null, null, new object[] { connStr.ToString(), null }, CultureInfo.CurrentCulture);
 
             node.Text = nodeTitle + " (Loading...)";
