@@ -2,6 +2,7 @@ using System.Data.Common;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
 namespace Belverel.SQLTools.Common
@@ -97,6 +98,8 @@ namespace Belverel.SQLTools.Common
         {
             try
             {
+                if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                    throw new System.PlatformNotSupportedException();
                 _dataAdapter = new OleDbDataAdapter(new OleDbCommand(sqlCommandText, new OleDbConnection(sqlConnection)));
                 if (this._selectStatement != null)
                 {

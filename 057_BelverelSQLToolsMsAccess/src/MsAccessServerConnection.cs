@@ -5,6 +5,7 @@ using System.Xml;
 using System.Data;
 using System.Data.OleDb;
 using System.IO;
+using System.Runtime.InteropServices;
 
 using Belverel.SQLTools.Common;
 
@@ -62,6 +63,8 @@ namespace Belverel.SQLTools.MsAccess
         {
             try
             {
+                if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                    throw new PlatformNotSupportedException();
                 OleDbConnection connection = new OleDbConnection(GetConnectionString());
                 connection.Open();
                 Connected = true;
@@ -78,6 +81,8 @@ namespace Belverel.SQLTools.MsAccess
         {
             try
             {
+                if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                    throw new PlatformNotSupportedException();
                 OleDbConnection connection = new OleDbConnection(GetConnectionString(databaseName));
                 connection.Open();
                 Connected = true;

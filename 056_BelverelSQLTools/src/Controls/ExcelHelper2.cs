@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Runtime.InteropServices;
 using System.Text;
 using Belverel.SQLTools.Explorer;
 
@@ -22,6 +23,8 @@ namespace Belverel.SQLTools.Controls
         {
             bool retVal = false;
 
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                throw new PlatformNotSupportedException();
             using (OleDbConnection connection = new OleDbConnection(GetConnectionString(fileName)))
             {
                 connection.Open();
