@@ -251,6 +251,17 @@ namespace Belverel.SQLTools.Tests
             }
         }
 
+        // Export Excel and connecting to an Access file (the connection the Access browse and the dataset import
+        // into Access open too) need Windows' OLE DB: here they stop before an OleDbConnection exists (Mono's
+        // throws NotImplementedException, and again from its finalizer, which ends the explorer).
+        [Fact]
+        public void OleDbJobs_StopWithPlatformNotSupported()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Assert.Throws<PlatformNotSupportedException>(() => new ExcelHelper2().CreateExcelFile(file + ".xlsx", new DataTable("t"), null));
+            Assert.Throws<PlatformNotSupportedException>(() => new Belverel.SQLTools.MsAccess.MsAccessServerConnection { FileName = file + ".accdb" }.TestConnection());
+        }
+
         private static DataTable Table(string database)
         {
             SqlServerConnection connection = MariaDb.Connection("maria");
