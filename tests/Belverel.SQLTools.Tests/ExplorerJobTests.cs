@@ -234,7 +234,7 @@ namespace Belverel.SQLTools.Tests
             DataTable table = new DataTable("t");
             table.Columns.Add("Column Name", typeof(string));
             ComboColumn column = new ComboColumn { MappingName = "Column Name" };
-            column.ComboBox.Items.Add("name");
+            column.ComboBox.Items.AddRange(new object[] { "name", "city" });
             DataGridTableStyle style = new DataGridTableStyle { MappingName = "t" };
             style.GridColumnStyles.Add(column);
             using (Form form = new Form())
@@ -245,9 +245,14 @@ namespace Belverel.SQLTools.Tests
                 grid.DataSource = table;
                 form.Show();
 
+                // The first pick finds no row in the list; the second is in the row Mono's grid
+                // adds on entry, and a click on another row ends the edit and leaves the row.
                 column.Pick((CurrencyManager)form.BindingContext[table], 0, "name");
+                grid.CurrentCell = new DataGridCell(1, 0);
+                column.ComboBox.Text = "city";
+                grid.CurrentCell = new DataGridCell(0, 0);
 
-                Assert.Equal(new object[] { "name" }, table.Rows.Cast<DataRow>().Select(r => r[0]));
+                Assert.Equal(new object[] { "name", "city" }, table.Rows.Cast<DataRow>().Select(r => r[0]));
             }
         }
 

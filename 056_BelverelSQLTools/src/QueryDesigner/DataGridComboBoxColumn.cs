@@ -1,6 +1,7 @@
 namespace Belverel.SQLTools.QueryDesigner
 {
     using System;
+    using System.Data;
     using System.Drawing;
     using System.Windows.Forms;
 
@@ -65,13 +66,13 @@ namespace Belverel.SQLTools.QueryDesigner
             {
                 string text = this.myCombo.Text;
                 // Mono's DataGrid is not told by ColumnStartedEditing, so a pick in the new row
-                // finds no row in the list yet: it is added here and ended after the value.
-                bool adding = rowNum == dataSource.Count;
-                if (adding)
+                // finds no row in the list yet, or the row the grid added on entry and cancels
+                // when the row is left: it is added here if missing, and ended after the value.
+                if (rowNum == dataSource.Count)
                     dataSource.AddNew();
                 // Stores the combo text, so a DropDownList column saves the item text as a string.
                 base.SetColumnValueAtRow(dataSource, rowNum, text);
-                if (adding)
+                if (((DataRowView)dataSource.List[rowNum]).IsNew)
                     dataSource.EndCurrentEdit();
             }
             catch (Exception)
