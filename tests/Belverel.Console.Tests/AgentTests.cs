@@ -121,5 +121,17 @@ namespace Belverel.Console.Tests
                 Assert.Contains("ExchangeTrigger", discovery.TriggerHandlers.Keys);
             }
         }
+
+        [Fact]
+        public void SecurityService_Takes24CharacterPlainValueAsTyped_AndDecryptsItsOwn()
+        {
+            // 24 base64 characters decode to 18 bytes: past the 16-byte vector, but not whole AES blocks.
+            using (var agent = new AgentHarness())
+            {
+                var security = agent.Container.SecurityService;
+                Assert.Equal("abcdefghijklmnopqrstuvwx", security.GetEncryptedString("abcdefghijklmnopqrstuvwx"));
+                Assert.Equal("abcdefghijklmnopqrstuvwx", security.GetEncryptedString(security.EncryptString("abcdefghijklmnopqrstuvwx")));
+            }
+        }
     }
 }

@@ -106,6 +106,10 @@ namespace Belverel.Console.Library.Security
         /// <returns></returns>
         public string Decrypt(byte[] EncryptedValue)
         {
+            // Data that is not whole blocks throws CryptographicException, as .NET's CryptoStream does
+            // (Mono's throws ArgumentException from FlushFinalBlock and again from Dispose).
+            if (EncryptedValue.Length % DecryptorTransform.InputBlockSize != 0)
+                throw new CryptographicException("Length of the data to decrypt is invalid.");
 
             using (var memoryStream = new MemoryStream()) {
 
