@@ -227,6 +227,29 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
             }
         }
 
+        [Fact]
+        public void Job6_HeadlessRun_CountsAFailedSqlServerConnectionAndIsNotKilledAfterIt()
+        {
+            // Under Mono, Microsoft.Data.SqlClient throws again on another thread after the failed connection.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var folder = TestEnvironment.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "b.csv"), "Id\r\n1\r\n");
+            var projectFile = Path.Combine(folder, "sql.dsprj");
+            File.WriteAllText(projectFile, $@"<Project Name=""SqlRun"" SyncOption=""SyncAtoB"">
+  <DataSource Direction=""Source"" Type=""Belverel.DataSync.Providers.SQLClient.SqlDataSourceReader, Belverel.DataSync.Providers""><Initialization><Parameter Name=""ConnectionString"" Value=""Server=127.0.0.1,{port};User ID=a;Password=b;Database=x;Connect Timeout=2"" /><Parameter Name=""SourceTable"" Value=""dbo.T"" /></Initialization></DataSource>
+  <DataSource Direction=""Destination"" Type=""Belverel.DataSync.Providers.Csv.CSVFileReader, Belverel.DataSync.Providers""><Initialization><Parameter Name=""FileName"" Value=""{Path.Combine(folder, "b.csv")}"" /></Initialization></DataSource>
+  <DataSourceMap><Map ColumnName=""Id"" ColumnNameA=""Id"" ColumnNameB=""Id"" DataType=""System.Int32"" Unique=""true"" /></DataSourceMap>
+</Project>");
+
+            var (exit, _, errors) = RunExecute(folder, projectFile, "3");
+
+            Assert.True(exit == 1, errors);
+            Assert.DoesNotContain("FATAL UNHANDLED EXCEPTION", errors);
+        }
+
         private static (int exit, string output, string errors) RunExecute(params string[] args)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Belverel.DataSync.Execute.exe");
