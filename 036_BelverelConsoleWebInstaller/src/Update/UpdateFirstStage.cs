@@ -41,13 +41,13 @@ namespace Belverel.Console.Web.Installer.Update
                 return false;
             }
 
-            // An empty ServiceName, or a service that is not installed, skips this step.
-            if (!string.IsNullOrEmpty(ServiceName) && Helper.GetServices().Any(s => s.ServiceName.Equals(ServiceName, StringComparison.OrdinalIgnoreCase)))
+            // An empty ServiceName skips this step; a service that is not installed reads as Stopped.
+            if (!string.IsNullOrEmpty(ServiceName))
             {
                 // Stop the Service as its running.
                 using (var service = new ServiceController(ServiceName))
                 {
-                    if (service.Status == ServiceControllerStatus.Running)
+                    if (Helper.QueryService(ServiceName) == ServiceControllerStatus.Running)
                     {
                         LogMessage("Update.PreValidate", "Stopping Ouvvi Service");
                         service.Stop();

@@ -1,7 +1,6 @@
 using Microsoft.Web.Administration;
 using Belverel.Console.Web.Installer.Install;
 using System;
-using System.Linq;
 using System.ServiceProcess;
 
 namespace Belverel.Console.Web.Installer.Update
@@ -40,7 +39,7 @@ namespace Belverel.Console.Web.Installer.Update
             using (var service = new ServiceController(ServiceName))
             {
                 // ServiceName is not checked for empty. WaitForStatus throws after 30 seconds.
-                if (Helper.GetServices().Any(s => s.ServiceName.Equals(ServiceName, StringComparison.OrdinalIgnoreCase)) && service.Status == ServiceControllerStatus.Running)
+                if (Helper.QueryService(ServiceName) == ServiceControllerStatus.Running)
                 {
                     LogMessage("Update.PreValidate", "Stopping Ouvvi Service");
                     service.Stop();

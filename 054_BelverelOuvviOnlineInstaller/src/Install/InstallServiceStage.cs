@@ -65,7 +65,7 @@ namespace Belverel.OuvviOnline.Installer.Install
 
 			// Stopping is only attempted when the service is registered, because ServiceController
 			// would throw for an unknown name.
-			if (Helper.GetServices().Any(s => s.ServiceName.Equals(Configuration.ServiceName, StringComparison.OrdinalIgnoreCase)))
+			if (Helper.QueryServiceInstalled(Configuration.ServiceName))
 			{
 				using (var service = new ServiceController(Configuration.ServiceName))
 				{
