@@ -59,5 +59,24 @@ namespace Belverel.DataSync.Providers.Tests
                 Assert.True(setup.Validate());
             }
         }
+
+        [Fact]
+        public void SqlClientSetupPage_BrowseReachesTheServer()
+        {
+            // The page's string goes to 027's System.Data.SqlClient schema browser: a dead port must give the
+            // client's connection error, not a keyword it does not know.
+            var setup = new Belverel.DataSync.Providers.SQLClient.SqlDataSourceReader().GetSetupInterface();
+
+            using (var host = new Form { Width = 400, Height = 400 })
+            {
+                host.Show();
+                setup.DisplayConfigurationUI(host.Handle);
+
+                var settings = host.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<PropertyGrid>().Single().SelectedObject;
+                settings.GetType().GetProperty("ServerName").SetValue(settings, "127.0.0.1,1");
+
+                Assert.IsType<System.Data.SqlClient.SqlException>(Record.Exception(() => setup.GetReader()));
+            }
+        }
     }
 }

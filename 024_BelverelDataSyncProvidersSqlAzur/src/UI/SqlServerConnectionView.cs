@@ -7,8 +7,9 @@ namespace Belverel.DataSync.Providers.SqlAzure.UI
 {
     /// <summary>
     /// Connection page of the Azure SQL reader: server, database and options in a property grid, with the
-    /// reader's Entra ID settings beside them, turned into a Microsoft.Data.SqlClient connection string (the access
-    /// token is attached to the connection, never put in the string).
+    /// reader's Entra ID settings beside them, turned into a connection string with System.Data.SqlClient's keywords,
+    /// which the schema browser (027) and Microsoft.Data.SqlClient both read (the access token is attached to the
+    /// connection, never put in the string).
     /// </summary>
     internal class SqlServerConnectionView : UserControl
     {
@@ -65,10 +66,10 @@ namespace Belverel.DataSync.Providers.SqlAzure.UI
 
         public string GetConnectionString(string database)
         {
-            var builder = new SqlConnectionStringBuilder
+            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder
             {
                 DataSource = _properties.ServerName ?? string.Empty,
-                Encrypt = SqlConnectionEncryptOption.Mandatory,
+                Encrypt = true,
                 TrustServerCertificate = _properties.TrustServerCertificate
             };
 

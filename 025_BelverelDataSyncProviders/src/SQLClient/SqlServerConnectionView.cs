@@ -7,8 +7,9 @@ namespace Belverel.DataSync.Providers.SQLClient
 {
     /// <summary>
     /// SQL Server connection page of the SQLClient reader: server, authentication and options in a
-    /// property grid, turned into a Microsoft.Data.SqlClient connection string. Servers are typed
-    /// in; nothing is searched for on the network.
+    /// property grid, turned into a connection string with System.Data.SqlClient's keywords, which the
+    /// schema browser (027) and Microsoft.Data.SqlClient both read. Servers are typed in; nothing is
+    /// searched for on the network.
     /// </summary>
     internal class SqlServerConnectionView : UserControl
     {
@@ -61,11 +62,11 @@ namespace Belverel.DataSync.Providers.SQLClient
 
         public string GetConnectionString(string database)
         {
-            var builder = new SqlConnectionStringBuilder
+            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder
             {
                 DataSource = _properties.ServerName ?? string.Empty,
                 IntegratedSecurity = _properties.IntegratedSecurity,
-                Encrypt = _properties.Encrypt ? SqlConnectionEncryptOption.Mandatory : SqlConnectionEncryptOption.Optional,
+                Encrypt = _properties.Encrypt,
                 TrustServerCertificate = _properties.TrustServerCertificate
             };
 
