@@ -172,7 +172,7 @@ namespace DynamicsCRMmarketingList
             // The replacement runs on the serialized text, so every occurrence of
             // "MarketingListName" anywhere in the template becomes the list name, not just one
             // parameter. The template must use that token only where the name belongs.
-            text = text.Replace("MarketingListName", listName);
+            text = text.Replace("MarketingListName", System.Security.SecurityElement.Escape(listName));
 
             return text;
         }

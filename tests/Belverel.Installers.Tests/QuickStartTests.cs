@@ -132,6 +132,20 @@ namespace Belverel.Installers.Tests
         }
 
         [Fact]
+        public void MarketingList_NameWithAmpersand_WritesAWellFormedSourceProject()
+        {
+            var output = Path.Combine(TestUtil.NewTempFolder(), "out");
+            var main = new DynamicsCRMmarketingList.FMain();
+            FillCrm(TestUtil.Field(main, "crmServerControl"));
+            TestUtil.SetText(main, "txtMarketingListName", "Sales & <Events>");
+            TestUtil.SetText(main, "txtSourceFIleName", "/data/list.csv");
+
+            Generate(main, "btnGenerate_Click", output);
+
+            Assert.Equal("Sales & <Events>", Value(Path.Combine(output, "Marketing List File Source.dsprj"), "/Project/@Name"));
+        }
+
+        [Fact]
         public void MarketingList_WithoutCreateList_LeavesThatProjectOut()
         {
             var output = Path.Combine(TestUtil.NewTempFolder(), "out");
