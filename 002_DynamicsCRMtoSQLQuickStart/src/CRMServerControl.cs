@@ -56,7 +56,7 @@ namespace DynamicsCRMtoSQLQuickStart
                     var b = new StringBuilder();
                     b.AppendFormat("{0}://", url.Scheme);
                     var host = url.Host.Split('.');
-                    if (host.Length == 4)
+                    if (url.HostNameType == UriHostNameType.Dns && host.Length == 4)
                         b.AppendFormat("{0}.{1}.{2}", host[1], host[2], host[3]);
                     else
                         b.Append(url.Host);
@@ -79,7 +79,7 @@ namespace DynamicsCRMtoSQLQuickStart
                 {
                     var url = new Uri(textCRMServerName.Text);
                     var host = url.Host.Split('.');
-                    if (host.Length == 4)
+                    if (url.HostNameType == UriHostNameType.Dns && host.Length == 4)
                         return host[0];
                     var path = url.PathAndQuery.Split('/');
                     foreach (var p in path)

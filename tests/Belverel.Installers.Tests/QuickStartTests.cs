@@ -78,6 +78,25 @@ namespace Belverel.Installers.Tests
         }
 
         [Fact]
+        public void CrmToSql_IPv4Server_KeepsTheAddressAndTakesTheOrganisationFromThePath()
+        {
+            var output = Path.Combine(TestUtil.NewTempFolder(), "out");
+            var main = new DynamicsCRMtoSQLQuickStart.FMain();
+            var crm = TestUtil.Field(main, "crmServerControl");
+            FillCrm(crm);
+            TestUtil.SetText(crm, "textCRMServerName", "http://10.1.2.3/contoso/");
+            var sql = TestUtil.Field(main, "sqlServerControl");
+            TestUtil.SetText(sql, "textServerName", "sqlhost");
+            TestUtil.SetText(sql, "textDatabaseName", "crmcopy");
+
+            Generate(main, "ButtonGenerateClick", output);
+
+            var accounts = Path.Combine(output, "Accounts.dsprj");
+            Assert.Equal("http://10.1.2.3", Value(accounts, "/Project/DataSource[@Direction='Source']/Initialization/Parameter[@Name='CrmServerUrl']/@Value"));
+            Assert.Equal("contoso", Value(accounts, "/Project/DataSource[@Direction='Source']/Initialization/Parameter[@Name='Organisation']/@Value"));
+        }
+
+        [Fact]
         public void CrmToSql_CreateTables_OpensTheOleDbConnectionAfterTheFilesAreWritten()
         {
             var output = Path.Combine(TestUtil.NewTempFolder(), "out");
