@@ -107,7 +107,7 @@ namespace Belverel.DataSync.Providers.Rss
         }
 
         /// <summary>
-        /// Adds one DataTable column per configured column, with Type.GetType resolving names such
+        /// Adds one DataTable column per configured column, with DataTypeConverter.GetType resolving names such
         /// as "System.String".
         /// </summary>
         public override DataSchema GetDefaultDataSchema()
@@ -115,7 +115,7 @@ namespace Belverel.DataSync.Providers.Rss
             DataTable dataTable = new DataTable();
 
             foreach (var property in this.Columns)
-                dataTable.Columns.Add(property.Name, Type.GetType(property.DataType));
+                dataTable.Columns.Add(property.Name, DataTypeConverter.GetType(property.DataType));
 
             return new DataSchema(dataTable);
         }
@@ -386,9 +386,9 @@ namespace Belverel.DataSync.Providers.Rss
                 Uri url = new Uri(XmlDocumentUrl);
                 // A missing local file is created as an empty RSS 2.0 channel, so the first sync
                 // has a document to read and replace.
-                if (url.IsFile && !File.Exists(XmlDocumentUrl))
+                if (url.IsFile && !File.Exists(url.LocalPath))
                 {
-                    using (FileStream stream = File.Open(XmlDocumentUrl, FileMode.Create, FileAccess.Write, FileShare.None))
+                    using (FileStream stream = File.Open(url.LocalPath, FileMode.Create, FileAccess.Write, FileShare.None))
                     using (XmlTextWriter writer = new XmlTextWriter(stream, new UTF8Encoding()))
                     {
                         writer.Formatting = Formatting.Indented;

@@ -52,6 +52,14 @@ namespace Belverel.DataSync.LocalProviders.Tests
         }
 
         [Fact]
+        public void Reader_BuildsTheSchemaOfAnXElementColumn()
+        {
+            var reader = new Belverel.DataSync.Providers.Rss.RssDataSourceReader();
+            reader.Columns.Add(new Belverel.DataSync.Providers.Rss.XmlColumnProperty { Name = "Body", DataType = "System.Xml.Linq.XElement", XPathExpression = "description" });
+            Assert.Contains(reader.GetDefaultDataSchema().Map, c => c.ColumnName == "Body");
+        }
+
+        [Fact]
         public void WebFeed_GetsTheNullWriter()
         {
             // Only a file feed can be written; a feed read over http is read-only.
