@@ -62,6 +62,7 @@ namespace Belverel.DataSync.Providers.Rss
 
             // Written beside the target, so the swap below only renames files in the same folder.
             string tempFile = path + ".tmp";
+            bool completed = false;
 
             // Optimization - Don't write record we don't want to..
             try
@@ -267,9 +268,11 @@ namespace Belverel.DataSync.Providers.Rss
                                     if (status != null && !status.ContinueProcessing) return;
                                 }
 
+                                bool itemOpen = false;
                                 try
                                 {
                                     writer.WriteStartElement(NodeElementName(_reader.XmlItemElementXPath));
+                                    itemOpen = true;
 
                                     foreach (DataSchemaItem dci in includedColumns)
                                     {
@@ -311,9 +314,13 @@ namespace Belverel.DataSync.Providers.Rss
                                     }
 
                                     writer.WriteEndElement();
+                                    itemOpen = false;
                                 }
                                 catch (Exception ex)
                                 {
+                                    if (itemOpen && writer.WriteState != WriteState.Error)
+                                        writer.WriteEndElement();
+
                                     if (!status.FailOnError)
                                         status.LogMessage(ex.Message);
 
@@ -335,13 +342,12 @@ namespace Belverel.DataSync.Providers.Rss
                     }
                 }
 
-
+                completed = true;
             }
             finally
             {
-                // Runs after success, after an early return or after an exception, whenever the
-                // temp file was created.
-                if (File.Exists(tempFile))
+                // The swap runs only after a complete write; otherwise the temp file is removed.
+                if (completed && File.Exists(tempFile))
                 {
                     // Swap Files..
                     var tempFile2 = path + ".copy";
@@ -376,6 +382,8 @@ namespace Belverel.DataSync.Providers.Rss
                     if (File.Exists(tempFile))
                         File.Delete(tempFile);
                 }
+                else if (File.Exists(tempFile))
+                    File.Delete(tempFile);
 
                 // A final report, so progress shows the last count even when it is not a batch
                 // multiple.
