@@ -66,7 +66,7 @@ namespace IISInstaller {
                         }
 
                         Console.WriteLine ("Enabling IIS Features");
-                        var processInfo = new ProcessStartInfo ("Powershell.exe", "-ExecutionPolicy Bypass \"" + tempFile + "\"") {
+                        var processInfo = new ProcessStartInfo ("Powershell.exe", "-ExecutionPolicy Bypass -File \"" + tempFile + "\"") {
                             UseShellExecute = true,
                             LoadUserProfile = true,
                         };
