@@ -12,6 +12,7 @@ using System.Drawing.Design;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace Belverel.DataSync.Providers.OpenXML
@@ -104,8 +105,8 @@ namespace Belverel.DataSync.Providers.OpenXML
 
                 // The position in this list equals a cell's StyleIndex. It must stay aligned with
                 // CellFormats for the date detection to work.
-                var styles = GetStyles(workbookPart.WorkbookStylesPart.Stylesheet.CellFormats);
-                var dateTimeFormats = GetDateTimeFormats(workbookPart.WorkbookStylesPart.Stylesheet, styles);
+                var styles = GetStyles(workbookPart.WorkbookStylesPart?.Stylesheet?.CellFormats);
+                var dateTimeFormats = GetDateTimeFormats(workbookPart.WorkbookStylesPart?.Stylesheet, styles);
 
                 // First throws InvalidOperationException when no row carries HeaderRowIndex.
                 // Matching uses the row's RowIndex attribute, not its position.
@@ -231,6 +232,10 @@ namespace Belverel.DataSync.Providers.OpenXML
                     if (stringTable != null)
                         value = stringTable[int.Parse(value)];
                 }
+                else if (cell.DataType.Value == CellValues.InlineString)
+                {
+                    value = cell.InlineString?.InnerText;
+                }
             }
 
             // Empty and whitespace-only cells come back as null, and callers treat null as "no
@@ -296,6 +301,9 @@ namespace Belverel.DataSync.Providers.OpenXML
         {
             var styles = new List<uint>();
 
+            if (cellFormats == null)
+                return styles;
+
             foreach (var c in cellFormats)
             {
                 if (c is CellFormat cf && cf.NumberFormatId != null)
@@ -328,10 +336,12 @@ namespace Belverel.DataSync.Providers.OpenXML
                     if (nf.NumberFormatId == null || nf.NumberFormatId.Value == 0)
                         continue;
 
-                    // Any custom format code containing a date or time letter counts as a date.
+                    // Any custom format code containing a date or time letter outside bracketed
+                    // colour or locale tags counts as a date.
                     // Such codes come back from GetCellValue as DateTime or TimeSpan values.
-                    if (nf.FormatCode.Value.Contains('d') || nf.FormatCode.Value.Contains('m') || nf.FormatCode.Value.Contains('y') ||
-                        nf.FormatCode.Value.Contains('h') || nf.FormatCode.Value.Contains('m') || nf.FormatCode.Value.Contains('s'))
+                    var code = Regex.Replace(nf.FormatCode.Value, @"\[(?![hms]+\])[^\]]*\]", string.Empty, RegexOptions.IgnoreCase);
+                    if (code.Contains('d') || code.Contains('m') || code.Contains('y') ||
+                        code.Contains('h') || code.Contains('m') || code.Contains('s'))
                     {
                         formats.Add(nf.NumberFormatId.Value);
                     }
@@ -434,8 +444,8 @@ namespace Belverel.DataSync.Providers.OpenXML
         }
 
         /// <summary>
-        /// Rows are removed from the end backwards, so earlier list indexes stay valid. The first
-        /// HeaderRowIndex Row elements, counted by position in SheetData, are kept.
+        /// Rows are removed from the end backwards, so earlier list indexes stay valid. Rows whose
+        /// RowIndex attribute is at or above HeaderRowIndex are kept.
         /// </summary>
         public void DeleteAllRows()
         {
@@ -450,8 +460,9 @@ namespace Belverel.DataSync.Providers.OpenXML
                 var sheet = (WorksheetPart)workbookPart.GetPartById(sheetNameIds[Worksheet]);
                 var rows = sheet.Worksheet.Elements<SheetData>().First().Elements<Row>().ToList();
 
-                for (int i = rows.Count - 1; i > (this.HeaderRowIndex - 1); i--)
-                    rows[i].Remove();
+                for (int i = rows.Count - 1; i >= 0; i--)
+                    if (rows[i].RowIndex > this.HeaderRowIndex)
+                        rows[i].Remove();
 
                 sheet.Worksheet.Save();
             }
@@ -504,8 +515,8 @@ namespace Belverel.DataSync.Providers.OpenXML
                 if (shappedPart != null)
                     stringTable = shappedPart.SharedStringTable.Select(p => p.InnerText).ToList();
 
-                var stylesPart = workbookPart.WorkbookStylesPart.Stylesheet;
-                var styles = GetStyles(stylesPart.CellFormats);
+                var stylesPart = workbookPart.WorkbookStylesPart?.Stylesheet;
+                var styles = GetStyles(stylesPart?.CellFormats);
                 var dateTimeFormats = GetDateTimeFormats(stylesPart, styles);
 
                 Dictionary<string, DataSchemaItem> columns = new Dictionary<string, DataSchemaItem>();

@@ -91,6 +91,29 @@ namespace Belverel.DataSync.LocalProviders.Tests
         }
 
         [Fact]
+        public void Reader_ReadsInlineStringsOfAWorkbookWithoutStyles()
+        {
+            var xlsx = Path.Combine(JobRunner.TempFolder(), "inline.xlsx");
+            using (var doc = SpreadsheetDocument.Create(xlsx, SpreadsheetDocumentType.Workbook))
+            {
+                Cell Text(string reference, string text) => new Cell { CellReference = reference, DataType = CellValues.InlineString, InlineString = new InlineString(new Text(text)) };
+                var wb = doc.AddWorkbookPart();
+                wb.Workbook = new Workbook();
+                var ws = wb.AddNewPart<WorksheetPart>();
+                ws.Worksheet = new Worksheet(new SheetData(new Row(Text("A1", "ID"), Text("B1", "Name")) { RowIndex = 1 },
+                    new Row(new Cell { CellReference = "A2", CellValue = new CellValue("1") }, Text("B2", "Ann")) { RowIndex = 2 }));
+                wb.Workbook.AppendChild(new Sheets()).Append(new Sheet { Id = wb.GetIdOfPart(ws), SheetId = 1, Name = "Sheet1" });
+            }
+            var reader = new OpenXMLDataSourceReader { FileName = xlsx, Worksheet = "Sheet1" };
+            var schema = new DataSchema();
+            schema.Map.Add(new DataSchemaItem("ID", typeof(int), true, false, false, -1));
+            schema.Map.Add(new DataSchemaItem("Name", typeof(string), false, false, true, -1));
+            reader.Initialize(schema, DataSchemaSide.A);
+
+            Assert.Equal("Ann", reader.GetDataTable().Rows.Single()["Name"]);
+        }
+
+        [Fact]
         public void Reader_RejectsMissingWorksheet()
         {
             var dir = JobRunner.TempFolder();
