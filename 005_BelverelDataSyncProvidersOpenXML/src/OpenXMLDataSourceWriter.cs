@@ -41,9 +41,9 @@ namespace Belverel.DataSync.Providers.OpenXML
                     column_names.Add(name);
                 }
 
-                // New rows are numbered after the count of existing row elements. This matches the
-                // last row index only when the existing rows are contiguous from 1.
-                var row_index = (uint)Sheet.Elements<Row>().Count();
+                // New rows are numbered after the highest existing row index, so gaps in the
+                // stored row numbers do not cause reuse.
+                var row_index = Sheet.Elements<Row>().Where(r => r.RowIndex != null).Select(r => r.RowIndex.Value).DefaultIfEmpty(0u).Max();
 
                 var last_toc = DateTime.Now;
 
