@@ -60,6 +60,7 @@ namespace Belverel.DataSync.Providers.OpenXML
                 if (val.TimeOfDay.Equals(TimeSpan.Zero))
                 {
                     TotalDate++;
+                    TotalDateTime++;
                 }
                 else
                 {
