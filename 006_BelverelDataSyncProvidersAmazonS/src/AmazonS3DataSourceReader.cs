@@ -231,6 +231,7 @@ namespace Belverel.DataSync.Providers.AmazonS3
                         // when the displayed path drops it.
                         if (dt.Rows.AddWithIdentifier(row, obj.Key) == DataTableStore.ABORT)
                         {
+                            isTruncated = false;
                             break;
                         }
                     }
