@@ -75,8 +75,8 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     // so each batch holds at most BATCH_SIZE items.
                     batch = 0;
                     // ContinueOnError is the inverse of FailOnError, so with FailOnError off the
-                    // server keeps going past failing rows. Responses are not returned here,
-                    // unlike update and delete.
+                    // server keeps going past failing rows. Only faulted responses are returned
+                    // here, unlike update and delete.
                     var execRequest = new ExecuteMultipleRequest()
                     {
                         Requests = new OrganizationRequestCollection(),
@@ -199,7 +199,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     try
                     {
                         // Execute our Batch Request
-                        _serviceProxy.Execute(execRequest);
+                        LogResponseFaults((ExecuteMultipleResponse)_serviceProxy.Execute(execRequest), status);
                     }
                     catch (ApplicationException argEx)
                     {
@@ -345,7 +345,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
 
                     try
                     {
-                        _serviceProxy.Execute(execRequest);
+                        LogResponseFaults((ExecuteMultipleResponse)_serviceProxy.Execute(execRequest), status);
                     }
                     catch (ApplicationException argEx)
                     {
@@ -434,7 +434,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
 
                     try
                     {
-                        _serviceProxy.Execute(execRequest);
+                        LogResponseFaults((ExecuteMultipleResponse)_serviceProxy.Execute(execRequest), status);
                     }
                     catch (ApplicationException argEx)
                     {
@@ -498,6 +498,24 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     if (status.ContinueProcessing)
                         DeleteItems(deleteItems, status);
             }
+        }
+
+        /// <summary>
+        /// Logs each faulted request in a batch response and throws when FailOnError is set.
+        /// </summary>
+        private void LogResponseFaults(ExecuteMultipleResponse response, IDataSynchronizationStatus status)
+        {
+            if (response == null || !response.IsFaulted)
+                return;
+
+            foreach (var responseItem in response.Responses)
+            {
+                if (responseItem.Fault != null)
+                    status.LogMessage(responseItem.Fault.Message + (responseItem.Fault.TraceText ?? String.Empty));
+            }
+
+            if (status.FailOnError)
+                throw new ApplicationException("One or more requests in the batch failed.");
         }
 
         /// <summary>
