@@ -123,7 +123,17 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                         // Empty when BatchSize is 1 or every row lacked ids, so no empty batch is
                         // sent.
                         if (multipleRequest.Requests.Count > 0)
-                            MsCrmRetry.ExecuteQueryWithIncrementalRetry(ServiceProxy, multipleRequest);
+                        {
+                            var response = MsCrmRetry.ExecuteQueryWithIncrementalRetry(ServiceProxy, multipleRequest) as ExecuteMultipleResponse;
+                            if (response != null && response.IsFaulted)
+                            {
+                                foreach (var responseItem in response.Responses)
+                                {
+                                    if (responseItem.Fault != null)
+                                        status.LogMessage(responseItem.Fault.TraceText ?? responseItem.Fault.Message);
+                                }
+                            }
+                        }
                     }
                     catch (ApplicationException ae)
                     {
@@ -262,7 +272,17 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     try
                     {
                         if (multipleRequest.Requests.Count > 0)
-                            MsCrmRetry.ExecuteQueryWithIncrementalRetry(ServiceProxy, multipleRequest);
+                        {
+                            var response = MsCrmRetry.ExecuteQueryWithIncrementalRetry(ServiceProxy, multipleRequest) as ExecuteMultipleResponse;
+                            if (response != null && response.IsFaulted)
+                            {
+                                foreach (var responseItem in response.Responses)
+                                {
+                                    if (responseItem.Fault != null)
+                                        status.LogMessage(responseItem.Fault.TraceText ?? responseItem.Fault.Message);
+                                }
+                            }
+                        }
                     }
                     catch (ApplicationException ae)
                     {
