@@ -45,8 +45,8 @@ namespace Belverel.DataSync.Providers.MSCrm2011
             string targetColumnName = null;
             string sourceColumnName = null;
 
-            // Works out which mapped columns hold the two ends of the link. On side A, the Entity1
-            // intersect attribute gives the target column; otherwise the roles swap. If no mapping
+            // Works out which mapped columns hold the two ends of the link. On either side, the Entity1
+            // intersect attribute gives the target column and the Entity2 one the source column. If no mapping
             // matches, a name stays null and the later Find returns null.
             foreach (DataSchemaItem schema in SchemaMap.Map)
             {
@@ -57,8 +57,8 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                 }
                 else
                 {
-                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity2IntersectAttribute)) targetColumnName = schema.ColumnName;
-                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity1IntersectAttribute)) sourceColumnName = schema.ColumnName;
+                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity1IntersectAttribute)) targetColumnName = schema.ColumnName;
+                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity2IntersectAttribute)) sourceColumnName = schema.ColumnName;
                 }
             }
 
@@ -255,8 +255,8 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                 }
                 else
                 {
-                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity2IntersectAttribute)) targetColumnName = schema.ColumnName;
-                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity1IntersectAttribute)) sourceColumnName = schema.ColumnName;
+                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity1IntersectAttribute)) targetColumnName = schema.ColumnName;
+                    if (schema.ColumnNameB.Equals(RelationshipMetaData.Entity2IntersectAttribute)) sourceColumnName = schema.ColumnName;
                 }
             }
 
