@@ -291,9 +291,12 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     ? new OrganizationServiceProxy(config, authCredentials.SecurityTokenResponse) {Timeout = _configuration.Timeout}
                     : new OrganizationServiceProxy(config, authCredentials.ClientCredentials) {Timeout = _configuration.Timeout};
 
-                // The classic clone does not copy BypassPluginExecution or EnableAffinityCookie,
-                // so they revert to their defaults.
-                return new MsCrmProxy(newProx, _configuration, _securityService);
+                // The classic clone copies BypassPluginExecution and EnableAffinityCookie from this proxy.
+                return new MsCrmProxy(newProx, _configuration, _securityService)
+                {
+                    EnableAffinityCookie = EnableAffinityCookie,
+                    BypassPluginExecution = BypassPluginExecution
+                };
             }
             else
             {
