@@ -44,8 +44,14 @@ namespace Belverel.DataSync.Providers.Azure
                 {
                     // Batches of one partition run concurrently, so they finish in any order and
                     // the shared counter is updated with Interlocked.
-                    System.Threading.Tasks.Parallel.ForEach(item.Chunk(Reader.UpdateBatchSize).Select(p => p.ToList()), batch =>
+                    System.Threading.Tasks.Parallel.ForEach(item.Chunk(Reader.UpdateBatchSize).Select(p => p.ToList()), (batch, loopState) =>
                     {
+                        if (status != null && !status.ContinueProcessing)
+                        {
+                            loopState.Stop();
+                            return;
+                        }
+
                         var actions = new List<TableTransactionAction>();
 
                         try
@@ -104,8 +110,8 @@ namespace Belverel.DataSync.Providers.Azure
                             {
                                 status.Progress(total, current);
 
-                                // Returning ends only this batch; other batches and later
-                                // partition groups still run.
+                                // Returning ends this batch; other batches check the stop
+                                // request before they write.
                                 if (!status.ContinueProcessing)
                                     return;
                             }
@@ -144,8 +150,14 @@ namespace Belverel.DataSync.Providers.Azure
                 // Identifier 0 is the target partition key and identifier 1 the row key.
                 foreach (var item in items.GroupBy(p => p.GetTargetIdentifier<string>(0)))
                 {
-                    System.Threading.Tasks.Parallel.ForEach(item.Chunk(Reader.UpdateBatchSize).Select(p => p.ToList()), batch =>
+                    System.Threading.Tasks.Parallel.ForEach(item.Chunk(Reader.UpdateBatchSize).Select(p => p.ToList()), (batch, loopState) =>
                     {
+                        if (status != null && !status.ContinueProcessing)
+                        {
+                            loopState.Stop();
+                            return;
+                        }
+
                         var actions = new List<TableTransactionAction>();
 
                         try
@@ -230,8 +242,14 @@ namespace Belverel.DataSync.Providers.Azure
 
                 foreach (var item in items.GroupBy(p => p.GetTargetIdentifier<string>(0)))
                 {
-                    System.Threading.Tasks.Parallel.ForEach(item.Chunk(Reader.UpdateBatchSize).Select(p => p.ToList()), batch =>
+                    System.Threading.Tasks.Parallel.ForEach(item.Chunk(Reader.UpdateBatchSize).Select(p => p.ToList()), (batch, loopState) =>
                     {
+                        if (status != null && !status.ContinueProcessing)
+                        {
+                            loopState.Stop();
+                            return;
+                        }
+
                         var actions = new List<TableTransactionAction>();
 
                         try
