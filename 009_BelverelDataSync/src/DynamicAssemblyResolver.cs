@@ -21,7 +21,7 @@ namespace Belverel.DataSync
         }
 
         /// <summary>
-        /// Reads the dictionary without taking the lock, unlike AddAssembly; returns null for an
+        /// Reads the dictionary under the same lock as AddAssembly; returns null for an
         /// empty checksum or a miss.
         /// </summary>
         public static Assembly ResolveAssembly(string checksum)
@@ -29,8 +29,11 @@ namespace Belverel.DataSync
             if (String.IsNullOrEmpty(checksum))
                 return null;
 
-            if (_cache.ContainsKey(checksum))
-                return _cache[checksum];
+            lock (lockObject)
+            {
+                if (_cache.ContainsKey(checksum))
+                    return _cache[checksum];
+            }
 
             return null;
         }
