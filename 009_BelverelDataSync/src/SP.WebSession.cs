@@ -89,9 +89,8 @@ namespace Belverel.DataSync
                             // into the session's cookie container.
                             if (cookie.Name.Equals("rtFa", StringComparison.OrdinalIgnoreCase) || cookie.Name.Equals("FedAuth", StringComparison.OrdinalIgnoreCase)) {
                                 this.session.AddCookie(cookie);
+                                this.session.IsAuthenticated = true;
                             }
-
-                            this.session.IsAuthenticated = true;
                         }
                     }
                 }
@@ -132,7 +131,7 @@ namespace Belverel.DataSync
                     // A Location such as "/_login/default.aspx" is combined with the site URL. If
                     // Location is empty, the scheme becomes Forms but the session stays
                     // unauthenticated.
-                    if (response.StatusCode == HttpStatusCode.Found && response.StatusDescription.Equals("Moved Temporarily", StringComparison.OrdinalIgnoreCase)) {
+                    if (response.StatusCode == HttpStatusCode.Found && (response.StatusDescription.Equals("Moved Temporarily", StringComparison.OrdinalIgnoreCase) || response.StatusDescription.Equals("Found", StringComparison.OrdinalIgnoreCase))) {
                         this.session.AuthenticationScheme = WebSession.AuthenticationMode.Forms;
                         string loginUrl = response.Headers["Location"];
                         if (!String.IsNullOrEmpty(loginUrl)) {
