@@ -58,9 +58,9 @@ namespace Belverel.DataSync
         public StringLineSplit(string data, System.Text.Encoding encoding, StringSplitOptions options)
         {
             // The text is encoded with the given encoding and read back through a StreamReader.
-            // That reader chooses its own decoding from any byte-order mark, otherwise UTF-8. Null
+            // That reader decodes with the same encoding unless a byte-order mark says otherwise. Null
             // data or a null encoding throws before any line is read.
-            using (var sr = new StreamReader(new MemoryStream(encoding.GetBytes(data))))
+            using (var sr = new StreamReader(new MemoryStream(encoding.GetBytes(data)), encoding))
             {
                 string line;
 
@@ -134,7 +134,7 @@ namespace Belverel.DataSync
     {
         public StringLineStringSplit(string data, char[] splitChar, System.Text.Encoding encoding, StringSplitOptions options)
         {
-            using (var sr = new StreamReader(new MemoryStream(encoding.GetBytes(data))))
+            using (var sr = new StreamReader(new MemoryStream(encoding.GetBytes(data)), encoding))
             {
                 string line = string.Empty;
 
