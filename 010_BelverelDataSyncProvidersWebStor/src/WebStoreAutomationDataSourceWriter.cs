@@ -78,7 +78,7 @@ namespace Belverel.DataSync.Providers.WebStore
                             // is skipped, but the sync status is still cleared below.
                             if (targetItemToSend.Any())
                             {
-                                var response = WebRequestHelper.PostRequestAsJson(new {dryRun = true, items = new[] {targetItemToSend}}, WebRequestHelper.CombinePaths(DataSourceReader.Url, "list", DataSourceReader.ListName));
+                                var response = WebRequestHelper.PostRequestAsJson(new {items = new[] {targetItemToSend}}, WebRequestHelper.CombinePaths(DataSourceReader.Url, "list", DataSourceReader.ListName));
                                 // The new key is read from the first returned item. It is null
                                 // when the response has no items or lacks the key column.
                                 int? newUpdateKeyId = response["items"]?.FirstOrDefault()?[DataSourceReader.UpdateKeyColumn]?.ToObject<int>();
