@@ -817,7 +817,7 @@ namespace Belverel.DataSync.Providers.WebStore
             tokens[UpdateKeyColumn] = DataSchemaTypeConverter.ConvertTo<string>(item.GetSourceIdentifier<object>());
 
             // URL Encode File and Folder name segment(s)
-            var format = Utility.CombineWebPath(Url, HttpUtility.UrlEncode(ExpandTokens(BlobUrlFormat, tokens)));
+            var format = Utility.CombineWebPath(Url, string.Join("/", ExpandTokens(BlobUrlFormat, tokens).Split('/').Select(segment => Uri.EscapeDataString(segment))));
 
             try
             {
