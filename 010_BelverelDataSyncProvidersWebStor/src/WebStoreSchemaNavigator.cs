@@ -68,8 +68,7 @@ namespace Belverel.DataSync.Providers.WebStore
                     helper.Credentials = new NetworkCredential(Username, _securityService.DecyptValue(Password));
                 }
             }
-
-            if (AuthenticationType == WebStoreAuthenticationType.Oauth)
+            else if (AuthenticationType == WebStoreAuthenticationType.Oauth)
             {
                 // The cache key holds the host authority and the username, so every path on the
                 // same host shares one token per user. Passing this lets the token store call
