@@ -42,6 +42,9 @@ namespace Belverel.DataSync.Tests
             Assert.True(target.EnableDelete);
             Assert.Equal(new[] { "ID", "Name" }, project.Map.Map.Select(m => m.ColumnName));
             Assert.Equal("Acme", project.GetProjectProperty("Customer"));
+            // no OverrideSSLCheck attribute: server certificates are still checked
+            Assert.False(project.OverrideSSLCheck);
+            Assert.Null(System.Net.ServicePointManager.ServerCertificateValidationCallback);
         }
 
         [Fact]

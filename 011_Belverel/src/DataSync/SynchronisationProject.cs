@@ -309,7 +309,7 @@ namespace Belverel.DataSync
             IDataSourceReader projectDest = null;
             DataSchema projectMap = null;
             string sourceTransform = null;
-            bool overrideSSLCheck = true;
+            bool overrideSSLCheck = false;
             List<DataLookup> lookups = new List<DataLookup>();
             List<DataCalculatedColumn> calculatedColumns = new List<DataCalculatedColumn>();
             // variable for loaded properties from the dsproj
