@@ -112,7 +112,7 @@ namespace Belverel.Console.Triggers
                             result.EntityName = System.Web.HttpUtility.HtmlDecode(XmlHelper.GetAttributeVal<string>(reader, "EntityName"));
                             // ReadElementString consumes the element's text content, which is the
                             // encoded filter, so it must come after the attribute reads.
-                            result.EntityFilter = System.Web.HttpUtility.HtmlDecode(reader.ReadElementString());
+                            result.EntityFilter = reader.ReadElementString();
 
                             break;
                         }
