@@ -34,9 +34,9 @@ namespace Belverel.Console.Triggers
             {
                 var directoryInfo = new DirectoryInfo(message.Directory);
                 
-                // Seeding with LastRun keeps the result from dropping below the last run. An empty
+                // Seeding with the minimum time lets only file times decide the result. An empty
                 // folder still returns 0, because the seed is only used when files exist.
-                var modifiedTimestamp = Trigger.LastRun ?? DateTime.MinValue;
+                var modifiedTimestamp = DateTime.MinValue;
                 // Only files directly in the folder are listed. Subfolders are not scanned, and
                 // deleting every file gives 0 rather than a new time.
                 var files = directoryInfo.GetFiles();
