@@ -71,7 +71,7 @@ namespace Belverel.Console.Triggers
 							// The typed conversion runs first, so values that Newtonsoft already
 							// reads as dates are used directly. The text parse below handles other
 							// strings.
-							global::System.DateTime? tokenDate = token.ToObject<global::System.DateTime?>();
+							global::System.DateTime? tokenDate = token.Type == JTokenType.Date ? token.ToObject<global::System.DateTime?>() : null;
 							if (tokenDate.HasValue)
 							{
 								return tokenDate.Value.ToFileTimeUtc();
