@@ -425,16 +425,15 @@ namespace Belverel.Console.Triggers
                                             }
                                         }
 
-                                        // A duplicate qualified type name, or a duplicate
-                                        // EntitySet type at 387, throws and fails the whole
-                                        // metadata read.
+                                        // A duplicate qualified type name throws and fails
+                                        // the whole metadata read.
                                         Entities.Add(entityType.EntityType, entityType);
 
                                         break;
 
                                     case "EntitySet":
 
-                                        EntitySets.Add(reader.GetAttribute("EntityType"), reader.GetAttribute("Name"));
+                                        EntitySets[reader.GetAttribute("EntityType")] = reader.GetAttribute("Name");
                                         break;
                                 }
                             }
