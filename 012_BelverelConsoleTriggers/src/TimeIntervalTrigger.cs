@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Security;
 using System.Xml;
 using Belverel.Console.Library;
 using Belverel.Console.Library.Configuration;
@@ -85,7 +86,7 @@ namespace Belverel.Console.Triggers
 
                     selectedTime = selectedTime.Add(interval);
                 }
-                while (selectedTime <= end);
+                while (selectedTime <= end && interval > TimeSpan.Zero);
 
                 //Check Times
                 foreach (var s in list)
@@ -103,13 +104,13 @@ namespace Belverel.Console.Triggers
 
         public string TransformMessage(TimeIntervalTriggerData message)
         {
-            // Values are written without escaping.
+            // String values are escaped for use in XML attributes.
             return string.Format(CultureInfo.InvariantCulture,
                 "<Trigger Days=\"{0}\" StartTime=\"{1}\" EndTime=\"{2}\" Interval=\"{3}\"></Trigger>",
                 message.Days,
-                message.StartTime,
-                message.EndTime,
-                message.Interval);
+                SecurityElement.Escape(message.StartTime),
+                SecurityElement.Escape(message.EndTime),
+                SecurityElement.Escape(message.Interval));
         }
 
         public TimeIntervalTriggerData TransformMessage(string message)

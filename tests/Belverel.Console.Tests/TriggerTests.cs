@@ -52,6 +52,21 @@ namespace Belverel.Console.Tests
         }
 
         [Fact]
+        public void TimeIntervalTrigger_ZeroIntervalFiresAtTheStart()
+        {
+            var now = DateTime.UtcNow;
+            if (now.TimeOfDay < TimeSpan.FromMinutes(5))
+                return; // the window would cross midnight
+
+            var at = new TimeSpan(now.Hour, now.Minute, 0) - TimeSpan.FromMinutes(1);
+            using (var agent = new AgentHarness())
+            {
+                var config = $"<Trigger Days=\"127\" StartTime=\"{at}\" EndTime=\"23:59:59\" Interval=\"00:00:00\" />";
+                Assert.Equal(now.Date.Add(at).ToFileTimeUtc(), agent.PulseTrigger("TimeIntervalTrigger", config, now.AddMinutes(-3), now));
+            }
+        }
+
+        [Fact]
         public void TimeAndDateTriggers_FireAtTheirTime()
         {
             var now = DateTime.UtcNow;
