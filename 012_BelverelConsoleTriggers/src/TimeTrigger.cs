@@ -222,14 +222,14 @@ namespace Belverel.Console.Triggers
 
         public string TransformMessage(TimeTriggerData message)
         {
-            // Only Occurrence is HTML-encoded; times and masks are written as they are.
+            // Occurrence and the times are HTML-encoded; masks are written as they are.
             return string.Format(CultureInfo.InvariantCulture,
                 "<Trigger Months=\"{0}\" Occurrence=\"{1}\" Days=\"{2}\" StartTime=\"{3}\" EndTime=\"{4}\"></Trigger>",
                 message.Months,
                 HttpUtility.HtmlEncode(message.Occurrence),
                 message.Days,
-                message.StartTime,
-                message.EndTime);
+                HttpUtility.HtmlEncode(message.StartTime),
+                HttpUtility.HtmlEncode(message.EndTime));
         }
 
         public TimeTriggerData TransformMessage(string message)

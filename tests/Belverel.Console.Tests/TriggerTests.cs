@@ -67,6 +67,16 @@ namespace Belverel.Console.Tests
         }
 
         [Fact]
+        public void TimeTrigger_SavedTimesWithAQuoteReadBack()
+        {
+            var trigger = new Belverel.Console.Triggers.TimeTrigger();
+            var saved = trigger.TransformMessage(new Belverel.Console.Triggers.TimeTriggerData { StartTime = "{{ \"08:00\" }}", EndTime = "{{ 'a' & 'b' }}" });
+            var read = trigger.TransformMessage(saved);
+            Assert.Equal("{{ \"08:00\" }}", read.StartTime);
+            Assert.Equal("{{ 'a' & 'b' }}", read.EndTime);
+        }
+
+        [Fact]
         public void TimeAndDateTriggers_FireAtTheirTime()
         {
             var now = DateTime.UtcNow;
