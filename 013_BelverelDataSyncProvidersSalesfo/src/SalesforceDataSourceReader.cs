@@ -815,7 +815,7 @@ namespace Belverel.DataSync.Providers.Salesforce
             configuration.ServiceUrl = DataSchemaTypeConverter.ConvertTo<string>(response["instance_url"]);
 
             var req = new HttpWebRequestHelper();
-            req.SetAuthorizationHeader(this.AccessToken);
+            req.SetAuthorizationHeader(configuration.AccessToken);
 
             var versions = req.GetRequestAsJson($"{configuration.ServiceUrl}/services/data");
 
