@@ -67,10 +67,11 @@ namespace Belverel.DataSync.Providers.Salesforce
             // Query from Salesforce
             var result = sf.Query(Query);
 
+            var aborted = false;
             foreach (var itemRow in result["records"])
             {
                 // When AddWithIdentifier returns ABORT, the rest of the first batch is skipped,
-                // but the paging loop below still runs.
+                // and the paging loop below does not run.
                 if (dt.Rows.AddWithIdentifier(map, columns, (item, columnName) =>
                 {
                     // A field absent from the record gives null, which is returned unchanged. Only
@@ -92,7 +93,10 @@ namespace Belverel.DataSync.Providers.Salesforce
                     }
                     return value; 
                 }, DataSchemaTypeConverter.ConvertTo<string>(itemRow["Id"])) == DataTableStore.ABORT)
+                {
+                    aborted = true;
                     break;
+                }
             }
             
             // A response without nextRecordsUrl gives null here, and paging is skipped.
@@ -101,7 +105,7 @@ namespace Belverel.DataSync.Providers.Salesforce
             // Salesforce returns one batch per call and sets nextRecordsUrl only when more records
             // remain. The loop stops when that field is missing or empty, so a result that fits in
             // one batch makes no continuation call.
-            while (!string.IsNullOrEmpty(next))
+            while (!aborted && !string.IsNullOrEmpty(next))
             {
                 // The continuation call takes the relative path from nextRecordsUrl as is; the
                 // SOQL text is not sent again.
@@ -127,11 +131,14 @@ namespace Belverel.DataSync.Providers.Salesforce
                             }
                         }
 
-                        // This break leaves only the inner foreach. An ABORT result does not stop
-                        // the outer while loop, so later batches are still fetched.
+                        // On an ABORT result the flag set below also stops the outer while loop,
+                        // so no later batches are fetched.
                         return value;
                     }, DataSchemaTypeConverter.ConvertTo<string>(itemRow["Id"])) == DataTableStore.ABORT)
+                    {
+                        aborted = true;
                         break;
+                    }
                 }
 
                 next = result["nextRecordsUrl"]?.ToObject<string>();
@@ -227,7 +234,7 @@ namespace Belverel.DataSync.Providers.Salesforce
 
         /// <summary>
         /// Secrets and tokens are stored encrypted, and GetOAuthConfiguration decrypts them again.
-        /// IsSandboxUser is not in this list, although Initialize reads it.
+        /// IsSandboxUser is in this list, and Initialize reads it.
         /// </summary>
         public override List<ProviderParameter> GetInitializationParameters()
         {
@@ -241,6 +248,7 @@ namespace Belverel.DataSync.Providers.Salesforce
                 new ProviderParameter("AccessToken", SecurityService.EncryptValue(AccessToken)),
                 new ProviderParameter("RefreshToken", SecurityService.EncryptValue(RefreshToken)),
                 new ProviderParameter("TokenExpires", TokenExpires.ToString("o")),
+                new ProviderParameter("IsSandboxUser", IsSandboxUser.ToString(CultureInfo.InvariantCulture), GetConfigKey("IsSandboxUser")),
                 new ProviderParameter("Query", Query, GetConfigKey("Query")),
                 new ProviderParameter("DateTimeHandling", DateTimeHandling.ToString(), GetConfigKey("DateTimeHandling"))
             };
@@ -504,7 +512,7 @@ namespace Belverel.DataSync.Providers.Salesforce
 
             //Discover API
             var request = new HttpWebRequestHelper();
-            request.SetAuthorizationHeader(AccessToken);
+            request.SetAuthorizationHeader(configuration.AccessToken);
 
             // The services/data listing is taken to be ordered by version, so the last entry is
             // used as the newest. Its url value is stored as ApiVersion.
