@@ -110,7 +110,7 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Csv
         /// </summary>
         public static char GetSeperator(string seperator)
         {
-            if ( SeperatorChars().TryGetValue(seperator, out var value))
+            if (seperator != null && SeperatorChars().TryGetValue(seperator, out var value))
             {
                 if (!string.IsNullOrEmpty(value))
                 {
