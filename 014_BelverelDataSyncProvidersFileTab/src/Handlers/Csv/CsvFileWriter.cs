@@ -84,6 +84,7 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Csv
             // The temporary file sits beside the target, e.g. "data.csv" becomes "data.csv.tmp",
             // so the later move is a rename in the same folder.
             var tempFileName = file + ".tmp";
+            bool completed = false;
             
             try
             {
@@ -127,6 +128,8 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Csv
                             {
                                 try
                                 {
+                                    shouldSeperatorInsert = false;
+
                                     // The delete check runs first, so a key that is in both lists
                                     // is dropped and never rewritten.
                                     if (deleteSourceKeys.ContainsKey(row.Table.GetKey(row.RowIndex)))
@@ -285,6 +288,11 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Csv
                                     if ( status.FailOnError == false)
                                     {
                                         status.LogMessage(ex.Message);
+
+                                        if (shouldSeperatorInsert)
+                                        {
+                                            sw.Write(newLine);
+                                        }
                                     }
 
                                     if (status.FailOnError)
@@ -395,11 +403,18 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Csv
                         }
                     }
                 }
+
+                completed = true;
             }
             finally
             {
-                // Runs on success, on cancel and on error alike. It acts only when a temporary
-                // file was created.
+                // Runs on success, on cancel and on error alike. The temporary file replaces the
+                // original only when every row was written; otherwise it is removed.
+                if (!completed)
+                {
+                    File.Delete(tempFileName);
+                }
+
                 if (File.Exists(tempFileName))
                 {
                     // The original is first moved aside as, e.g., "data.csv.copy", so it can be
