@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Belverel.DataSync.Interfaces;
 
 namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
@@ -283,6 +284,9 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
 			// read here.
 			string str = cell?.CellValue?.Text;
 
+			if (cell.DataType != null && cell.DataType.Value == CellValues.InlineString)
+				str = cell.InlineString?.InnerText;
+
 			if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString && stringTable != null)
 			{
 				// Shared string cells hold an integer index; a non-numeric or out-of-range index
@@ -390,13 +394,14 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
 							// A custom format counts as date or time if its code contains any of
 							// d, m, y, h or s, so any other format whose code holds one of these
 							// letters is treated as a date as well.
+							string code = Regex.Replace(node.FormatCode.Value, "\"[^\"]*\"|\\[(?![hms]+\\])[^\\]]*\\]", string.Empty);
 							bool isDateTimeFormat =
-								node.FormatCode.Value.Contains('d') ||
-								node.FormatCode.Value.Contains('m') ||
-								node.FormatCode.Value.Contains('y') ||
-								node.FormatCode.Value.Contains('h') ||
-								node.FormatCode.Value.Contains('m') ||
-								node.FormatCode.Value.Contains('s');							
+								code.Contains('d') ||
+								code.Contains('m') ||
+								code.Contains('y') ||
+								code.Contains('h') ||
+								code.Contains('m') ||
+								code.Contains('s');							
 
 							if (isDateTimeFormat)
 							{
