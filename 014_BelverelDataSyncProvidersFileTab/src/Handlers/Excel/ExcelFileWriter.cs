@@ -243,6 +243,12 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
                             }
                             else
                             {
+                                // A null value needs no cell, so the column stays blank.
+                                if (dataCompareColumnItem.AfterColumnValue == null)
+                                {
+                                    continue;
+                                }
+
                                 // Cell Not Found lets create it.
                                 cell = new Cell { CellReference = ColumnIndex[dataCompareColumnItem.ColumnName] + row_index };
 
