@@ -15,9 +15,9 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
         //This regex id to clean invalid character XML 1.0
         readonly static Regex _InvalidXmlCharsExpression = new Regex("[^" +
                                                                     @"\x09" + @"\x0A" + @"\x0D" +
-                                                                    @"\x20-\xD7FF" +
-                                                                    @"\xE000-\xFFFD" +
-                                                                    @"\x10000-x10FFFF]", RegexOptions.Compiled | RegexOptions.Multiline);
+                                                                    @"\u0020-\uD7FF" +
+                                                                    @"\uE000-\uFFFD" +
+                                                                    @"\uD800-\uDFFF]", RegexOptions.Compiled | RegexOptions.Multiline);
 
         /// <summary>
         /// Builds a one-sheet workbook that holds only a bold header row, one cell per column in
@@ -312,10 +312,8 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
                     {
                         TotalDate++;
                     }
-                    else
-                    {
-                        TotalDateTime++;
-                    }
+
+                    TotalDateTime++;
 
                     break;
                 }
