@@ -260,9 +260,9 @@ namespace Belverel.DataSync.ActiveDirectory
                                         return parser.ParseValue(context, null);
                                     }, DataSchemaTypeConverter.ConvertTo<string>(searchResult.Path));
 
-                                    // ABORT only stops the current batch's loop. The outer batch
-                                    // loop carries on with the next 10 keys.
-                                    if (result == DataTableStore.ABORT) break;
+                                    // ABORT stops the read entirely. No further batches are
+                                    // searched, and the using blocks still dispose the search.
+                                    if (result == DataTableStore.ABORT) return dt;
                                 }
                             }
                         }
