@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
+using System.Text;
 
 namespace Belverel.DataSync.ActiveDirectory
 {
@@ -50,7 +51,7 @@ namespace Belverel.DataSync.ActiveDirectory
 
                         // The CN comes from DS-CN, or else DS-SAMAccountName; if neither is
                         // present, the item fails with an ArgumentNullException.
-                        var uid = "cn=" + GetCNFromProperties(properties);
+                        var uid = "cn=" + EscapeRdnValue(GetCNFromProperties(properties));
                         
                         // With no DS-OU value, the entry is created under the reader's own
                         // LDAPPath; otherwise the OU is taken relative to the root path.
@@ -220,6 +221,25 @@ namespace Belverel.DataSync.ActiveDirectory
             throw new ArgumentNullException("DS-Account-CN or DS-SAMAccountName required to create new entry.");
         }
 
+        /// <summary>
+        /// Escapes the characters that are special in a relative distinguished name value.
+        /// </summary>
+        private static string EscapeRdnValue(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return value;
+
+            var sb = new StringBuilder();
+            for (var i = 0; i < value.Length; i++)
+            {
+                var c = value[i];
+                if (",+\"\\<>;=".IndexOf(c) >= 0 || (c == '#' && i == 0) || (c == ' ' && (i == 0 || i == value.Length - 1)))
+                    sb.Append('\\');
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
 
         public override void UpdateItems(List<DataCompareItem> items, IDataSynchronizationStatus status)
         {
@@ -322,7 +342,7 @@ namespace Belverel.DataSync.ActiveDirectory
                                 // Renaming comes before moving, so the move carries the new CN.
                                 if (rename != null) //If the CN Value has changed
                                 {
-                                    de.Rename("cn=" + ActiveDirectoryHelper.EscapeLdapFilter(rename));
+                                    de.Rename("cn=" + EscapeRdnValue(DataSchemaTypeConverter.ConvertTo<string>(rename)));
                                     de.CommitChanges();
                                 }
 
