@@ -46,13 +46,12 @@ namespace Belverel.DataSync.ActiveDirectory
             Add(new AttributeInfo() { DisplayName = "DS-CN", AttributeName = "cn", DataType = typeof(String).FullName, MinLength = 0, MaxLength = 64, ValueConverter = typeof(DefaultValueParser).Name });
             // Groups carry their own sAMAccountName, while contacts have no such column.
             Add(new AttributeInfo() { DisplayName = "DS-SAMAccountName", AttributeName = "sAMAccountName", DataType = typeof(String).FullName, MinLength = 0, MaxLength = 256, ValueConverter = typeof(DefaultValueParser).Name });
-            // The managedBy columns mirror the manager columns on contacts. Here, though,
-            // DS-ManagedBy-DN requires at least one character, whereas DS-Manager-DN on contacts
-            // allows an empty value.
+            // The managedBy columns mirror the manager columns on contacts. Like DS-Manager-DN
+            // there, DS-ManagedBy-DN allows an empty value.
             Add(new AttributeInfo() { DisplayName = "DS-ManagedBy-SAMAccountName", AttributeName = "managedBy", DataType = typeof(String).FullName, MinLength = 0, MaxLength = 256, ValueConverter = typeof(ManagerSAMAccountNameParser).Name });
             Add(new AttributeInfo() { DisplayName = "DS-ManagedBy-Email", AttributeName = "managedBy", DataType = typeof(string).FullName, MinLength = 0, MaxLength = 256, ValueConverter = typeof(ManagerEmailParser).Name });
             Add(new AttributeInfo() { DisplayName = "DS-ManagedBy-EmployeeID", AttributeName = "managedBy", DataType = typeof(String).FullName, MinLength = 0, MaxLength = 16 , ValueConverter = typeof(ManagerEmployeeIDParser).Name });
-            Add(new AttributeInfo() { DisplayName = "DS-ManagedBy-DN", AttributeName = "managedBy", DataType = typeof(String).FullName, MinLength = 1, MaxLength = 255, ValueConverter = typeof(DefaultValueParser).Name });
+            Add(new AttributeInfo() { DisplayName = "DS-ManagedBy-DN", AttributeName = "managedBy", DataType = typeof(String).FullName, MinLength = 0, MaxLength = 255, ValueConverter = typeof(DefaultValueParser).Name });
             // DS-MemberNames and Members both read member as a string array. DS-MemberNames goes
             // through MemberParser, while Members keeps the raw values through the default
             // converter.
