@@ -91,6 +91,9 @@ namespace Belverel.DataSync.Providers.Analysis
 				GetDataTable(mapping, dt, grouped, project);
 			}
 
+			// Write the merged groups once, after every project has been read.
+			GetDataTable(mapping, dt, grouped, null);
+
 			return dt;
 		}
 
@@ -133,9 +136,11 @@ namespace Belverel.DataSync.Providers.Analysis
 
 		private void GetDataTable(DataSchemaMapping mapping, DataTableStore dt, Dictionary<string, AnalysisGroupByItem> grouped, SynchronisationProject project)
 		{
-			using (var source = SynchronisationProjectDataTableStore.LoadFrom(project))
+			// A null project loads nothing and writes the groups gathered so far.
+			using (var source = project != null ? SynchronisationProjectDataTableStore.LoadFrom(project) : null)
 			{
 				// Compute
+				if (source != null)
 				foreach (var row in source.Rows)
 				{
 					var key = GetGroupKey(row, GroupByColumns);
@@ -182,6 +187,10 @@ namespace Belverel.DataSync.Providers.Analysis
 						grouped[key] = item;
 					}
 				}
+
+				// Groups are written only once every project has been read.
+				if (project != null)
+					return;
 
 				// Keyed by output name, so two value columns with the same name throw
 				// ArgumentException here.

@@ -39,6 +39,34 @@ namespace Belverel.DataSync.LocalProviders.Tests
             Assert.Equal(new[] { "North|15|2|10", "South|7|1|7" }, SqliteJobTests.Query(summary, "SELECT Region, Total, Orders, Largest FROM Summary ORDER BY Region"));
         }
 
+        [Fact]
+        public void GroupBy_MergesTwoSourceProjectsIntoOneRowPerGroup()
+        {
+            var dir = JobRunner.TempFolder();
+            var sales = SqliteJobTests.CreateDatabase(dir, "sales.sqlite",
+                "CREATE TABLE Sales (ID INTEGER PRIMARY KEY, Region TEXT, Amount REAL)",
+                "INSERT INTO Sales VALUES (1,'North',10),(2,'South',7)");
+            var summary = SqliteJobTests.CreateDatabase(dir, "summary.sqlite", "CREATE TABLE Summary (Region TEXT PRIMARY KEY, Total REAL)");
+            var inner = Path.Combine(dir, "inner");
+            Directory.CreateDirectory(inner);
+            var innerProject = JobRunner.WriteProject(inner,
+                SqliteType, JobRunner.P("ConnectionString", sales, "SourceTable", "Sales"),
+                SqliteType, JobRunner.P("ConnectionString", sales, "SourceTable", "Sales"),
+                new[] { new MapColumn("ID", typeof(int), true), new MapColumn("Region", typeof(string)), new MapColumn("Amount", typeof(double)) });
+
+            // The same project read twice: each group is written once, with both projects' rows.
+            var project = JobRunner.WriteProject(dir,
+                "Belverel.DataSync.Providers.Analysis.AnalysisGroupByDataSourceReader, Belverel.DataSync.Providers.Analysis",
+                JobRunner.P("Source", innerProject, "Source", innerProject, "GroupBy", "Region", "Value", "Total;Amount;Sum;System.Double"),
+                SqliteType, JobRunner.P("ConnectionString", summary, "SourceTable", "Summary"),
+                new[] { new MapColumn("Region", typeof(string), true), new MapColumn("Total", typeof(double)) });
+
+            var result = JobRunner.Run(project);
+
+            Assert.Equal(2, result.Added);
+            Assert.Equal(new[] { "North|20", "South|14" }, SqliteJobTests.Query(summary, "SELECT Region, Total FROM Summary ORDER BY Region"));
+        }
+
         [Theory]
         [InlineData("AllButFirst", "a@x|Ann,b@x|Bob")]
         [InlineData("All", "b@x|Bob")]
