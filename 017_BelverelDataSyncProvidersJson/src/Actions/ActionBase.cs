@@ -41,34 +41,40 @@ namespace Belverel.DataSync.Providers.Json.Actions
             if (!string.IsNullOrEmpty(xml))
             {
                 var reader = CreateXmlReader(xml);
-                while (reader.Read())
+                reader.Read();
+                while (!reader.EOF)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         if (reader.Name == "Fetch")
                             Pipeline.Add(new ActionFetchRequest(reader.ReadOuterXml()).Process);
 
-                        if (reader.Name == "DataTableTransform")
+                        else if (reader.Name == "DataTableTransform")
                             Pipeline.Add(new ActionDataTableTransform(reader.ReadOuterXml()).Process);
 
-                        if (reader.Name == "ForEach") 
+                        else if (reader.Name == "ForEach") 
                             Pipeline.Add(new ActionForEach(reader.ReadOuterXml()).Process);
 
-                        if (reader.Name == "Column") 
+                        else if (reader.Name == "Column") 
                             Pipeline.Add(new ActionColumn(reader.ReadOuterXml()).Process);
 
-                        if (reader.Name == "TraceElement")
+                        else if (reader.Name == "TraceElement")
                             Pipeline.Add(new ActionTraceElement(reader.ReadOuterXml()).Process);
 
-                        if (reader.Name == "PagingRequest") 
+                        else if (reader.Name == "PagingRequest") 
                             Pipeline.Add(new ActionPagingRequest(reader.ReadOuterXml()).Process);
 
-                        if (reader.Name == "Delay") 
+                        else if (reader.Name == "Delay") 
                             Pipeline.Add(new ActionDelay(reader.ReadOuterXml()).Process);
                         
-                        if (reader.Name == "ReadFile") 
+                        else if (reader.Name == "ReadFile") 
                             Pipeline.Add(new ActionReadFile(reader.ReadOuterXml()).Process);
+
+                        else
+                            reader.Read();
                     }
+                    else
+                        reader.Read();
                 }
             }
         }
