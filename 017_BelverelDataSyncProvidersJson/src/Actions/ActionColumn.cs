@@ -92,6 +92,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
         /// </summary>
         private static Type GetType(string dataTypeName)
         {
+            dataTypeName = dataTypeName ?? string.Empty;
             if (dataTypeName.EndsWith("Byte", StringComparison.OrdinalIgnoreCase))
             {
                 return typeof(byte);
