@@ -38,7 +38,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                 {
                     var results = string.IsNullOrEmpty(ElementPath) ? e : e.SelectToken(ElementPath);
 
-                    foreach (var element in results)
+                    foreach (var element in results ?? new JArray())
                     {
                         context.Elements.Push(element as JToken);
 
