@@ -134,7 +134,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                 {
                     // Without a next path, paging continues while the last page returned any
                     // items; an empty page ends the loop.
-                    var resultCount = context.FetchResult == null ? 0 : string.IsNullOrEmpty(ElementPath) ? context.FetchResult.Count() : context.FetchResult.SelectToken(ElementPath).Count();
+                    var resultCount = context.FetchResult == null ? 0 : string.IsNullOrEmpty(ElementPath) ? context.FetchResult.Count() : (context.FetchResult.SelectToken(ElementPath)?.Count() ?? 0);
                     if (resultCount > 0)
                     {
                         TotalPages = CurrentPage + 1;
