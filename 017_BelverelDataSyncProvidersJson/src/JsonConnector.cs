@@ -199,7 +199,10 @@ namespace Belverel.DataSync.Providers.Json
 
         private void ParseAction(string name, XmlReader reader, JsonDatasource datasource)
         {
-            while (reader.Read())
+            // ReadOuterXml already moves to the node after the step, so the reader advances
+            // explicitly only when no step was consumed.
+            reader.Read();
+            while (!reader.EOF)
             {
                 if (reader.NodeType == XmlNodeType.Element)
                 {
@@ -232,7 +235,15 @@ namespace Belverel.DataSync.Providers.Json
                         case "ReadFile":
                             datasource.Use(name, new ActionReadFile(reader.ReadOuterXml()).Process);
                             break;
+
+                        default:
+                            reader.Read();
+                            break;
                     }
+                }
+                else
+                {
+                    reader.Read();
                 }
             }
         }
