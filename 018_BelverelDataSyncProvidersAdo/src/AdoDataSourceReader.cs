@@ -149,10 +149,9 @@ namespace Belverel.DataSync.Providers.Ado
 
             if (IsSqlMode)
             {
-                // The custom Command is passed through AppendFormat, so braces inside it are read
-                // as format items. In this overload CommandWhere is applied only to the generated
-                // SELECT, while ORDER BY is appended in both modes.
-                selectQuery.AppendFormat(Command);
+                // The custom Command is appended as it is written. In this overload CommandWhere
+                // is applied only to the generated SELECT, while ORDER BY is appended in both modes.
+                selectQuery.Append(Command);
             }
             else
             {
@@ -765,7 +764,7 @@ namespace Belverel.DataSync.Providers.Ado
             var tableName = source.Config.ContainsKey("SourceTable") ? source.Config["SourceTable"] : source.Name;
             var timeout = CommandTimeout;
 
-            var sql = $"SELECT {StartQuoteChar}{column}{EndQuoteChar} FROM {StartQuoteChar}{tableName}{EndQuoteChar} WHERE ";
+            var sql = $"SELECT {StartQuoteChar}{column}{EndQuoteChar} FROM {tableName} WHERE ";
 
             // Condition parameters start at p1, because i is incremented before the name is built.
             // The binding loop below repeats the same increment-then-name order so that the names
