@@ -49,6 +49,7 @@ namespace Belverel.DataSync.Providers.Ado
             {
                 var c = 0;
                 var sqlCommand = GetInsertSqlCommandText();
+                var pending = new List<DataCompareItemInvariant>();
 
                 // A transaction is opened only when TransactionSize is positive; with zero or
                 // less, every statement commits on its own.
@@ -89,6 +90,8 @@ namespace Belverel.DataSync.Providers.Ado
 
                                     cmd.ExecuteNonQuery();
 
+                                    pending.Add(item);
+
                                     // The batch commits after every TransactionSize-th item
                                     // counted by c, which also counts items skipped for Sync being
                                     // false or failing. With a size of 100, the commit fires after
@@ -96,13 +99,15 @@ namespace Belverel.DataSync.Providers.Ado
                                     if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
                                     {
                                         Transaction?.Commit();
+                                        ClearPendingSyncStatus(pending);
                                         Transaction?.Dispose();
                                         Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
                                     }
 
                                     Automation?.AfterAddItem(this, item, null);
 
-                                    ClearSyncStatus(item.ToDataCompareItem());
+                                    if (Transaction == null)
+                                        ClearPendingSyncStatus(pending);
                                 }
                             }
                         }
@@ -112,10 +117,10 @@ namespace Belverel.DataSync.Providers.Ado
                             try
                             {
                                 // A failure rolls back every uncommitted row in the current batch,
-                                // including rows already reported through AfterAddItem and cleared
-                                // by ClearSyncStatus. Transaction is then left null, so later
-                                // items in this call run without a transaction and are committed
-                                // one by one.
+                                // including rows already reported through AfterAddItem; their sync
+                                // status is only cleared once committed. Transaction is then left
+                                // null, so later items in this call run without a transaction and
+                                // are committed one by one.
                                 Transaction?.Rollback();
                             }
                             catch (DbException)
@@ -126,6 +131,11 @@ namespace Belverel.DataSync.Providers.Ado
                                 Transaction?.Dispose();
                                 Transaction = null;
                             }
+
+                            foreach (var p in pending)
+                                status.LogMessage(string.Format("[{0}] {1}", p.Key, "Rolled back with the failed batch"));
+
+                            pending.Clear();
 
                             Automation?.ErrorItem(this, item, null, ex);
 
@@ -146,6 +156,7 @@ namespace Belverel.DataSync.Providers.Ado
                     // false, and when HandleError rethrows. In each case whatever batch is still
                     // open is committed, so rows written before the stop are kept.
                     Transaction?.Commit();
+                    ClearPendingSyncStatus(pending);
                     Transaction?.Dispose();
                 }
             }
@@ -494,6 +505,14 @@ namespace Belverel.DataSync.Providers.Ado
             // passes through the caller's finally, which commits the open batch.
             if (status.FailOnError)
                 throw e;
+        }
+
+        private void ClearPendingSyncStatus(List<DataCompareItemInvariant> pending)
+        {
+            foreach (var p in pending)
+                ClearSyncStatus(p.ToDataCompareItem());
+
+            pending.Clear();
         }
 
         private static string SqlParameterName(int index)
