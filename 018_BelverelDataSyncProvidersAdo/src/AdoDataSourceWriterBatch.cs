@@ -66,6 +66,9 @@ namespace Belverel.DataSync.Providers.Ado
             // Counts only items actually written (Sync true), across all batches; it drives both
             // progress reporting and the transaction commit boundary.
             var recordID = 0;
+            // Count and sync status clears of rows that are written but not yet committed.
+            var committedRecordID = 0;
+            var pendingClears = new List<Action>();
 
             // Begin Transaction
             Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
@@ -127,9 +130,13 @@ namespace Belverel.DataSync.Providers.Ado
                             }
 
                             // If every item in the chunk was skipped, the command text is empty
-                            // and is still executed.
+                            // and nothing is executed.
                             cmd.CommandText = sq.ToString();
-                            cmd.ExecuteNonQuery();
+                            if (sq.Length > 0)
+                                cmd.ExecuteNonQuery();
+
+                            if (Transaction != null)
+                                pendingClears.Add(() => ClearSyncStatus(compareItemBatch));
 
                             // The commit happens only when the running count lands exactly on a
                             // multiple of TransactionSize; with batch 100 and transaction 250 the
@@ -139,6 +146,9 @@ namespace Belverel.DataSync.Providers.Ado
                             {
                                 // Commit the Batch
                                 Transaction?.Commit();
+                                committedRecordID = recordID;
+                                pendingClears.ForEach(p => p());
+                                pendingClears.Clear();
                                 Transaction?.Dispose();
 
                                 // Begin a new transaction
@@ -153,12 +163,19 @@ namespace Belverel.DataSync.Providers.Ado
                             }
 
                             // Clearing runs only after the command succeeded, so failed batches
-                            // keep their sync status.
-                            ClearSyncStatus(compareItemBatch);
+                            // keep their sync status; inside a transaction it waits for the commit.
+                            if (Transaction == null)
+                                ClearSyncStatus(compareItemBatch);
                         }
                     }
                     catch (Exception e)
                     {
+                        // Uncommitted rows are rolled back, so they keep their sync status and
+                        // leave the count.
+                        if (Transaction != null)
+                            recordID = committedRecordID;
+                        pendingClears.Clear();
+
                         // Rollback may throw if the provider already ended the transaction; that
                         // DbException is swallowed so the original error is still reported.
                         try
@@ -189,6 +206,7 @@ namespace Belverel.DataSync.Providers.Ado
             {
                 // Ensure final transaction is committed
                 Transaction?.Commit();
+                pendingClears.ForEach(p => p());
                 // Commits whatever the last batches left open, including on an early return or a
                 // rethrown error.
                 Transaction?.Dispose();
