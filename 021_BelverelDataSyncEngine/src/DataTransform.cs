@@ -738,7 +738,7 @@ namespace Belverel.DataSync.Engine
 												currentAction = name;
 												targetType = customColumns[name].SchemaItem.DataType;
 												propertyValue = customColumns[name].Property.GetValue(transformInstance, null);
-												row[name] = DataSchemaTypeConverter.ConvertTo(propertyValue, targetType);
+												row[customColumns[name].SchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(propertyValue, targetType);
 											}
 										}
 									}
@@ -1602,7 +1602,7 @@ namespace Belverel.DataSync.Engine
 							if (lookup != null)
 							{
 								// We need to see if theres a FromColumn to Add
-								if (targetSchema.Map.Find(c => c.ColumnDisplayNameA == lookup.FromColumn) == null)
+								if (targetSchema.Map.Find(c => c.ColumnDisplayNameA == lookup.FromColumnDisplayName) == null)
 								{
 									if (!Dependencies.ContainsKey(lookup.FromColumn))
 									{

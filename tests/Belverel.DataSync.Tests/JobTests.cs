@@ -133,6 +133,33 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
+        public void Job4_DynamicColumns_TargetColumnWithASpaceInItsNameGetsTheValue()
+        {
+            var xml = Projects.Project(Projects.Rows((1, "Alice")), Projects.Rows(),
+                    sourceExtra: @"<CalculatedColumns><CalculatedColumn Name=""UpperName"" DataType=""System.String"">Name.ToUpper()</CalculatedColumn></CalculatedColumns>")
+                .Replace("</DataSourceMap>",
+                    @"<Map ColumnName=""Upper Name"" ColumnNameA=""Upper Name"" ColumnNameB=""Upper"" ColumnDisplayNameA=""Upper Name"" ColumnDisplayNameB=""Upper"" DataType=""System.String"" AllowNull=""true"" Dynamic=""true"" />
+                    </DataSourceMap>");
+            var project = Projects.Open(xml);
+            project.SourceData.Initialize(project.Map.Copy(), DataSchemaSide.A);
+
+            var table = DataTransform.Transform(new DataTransform.TransformOptions
+            {
+                Properties = project.Properties,
+                TargetSchema = project.Map,
+                CalculatedColumns = project.CalculatedColumns,
+                Lookups = project.Lookups,
+                ReaderA = project.SourceData,
+                ReaderB = project.DestData,
+                ContinueLoad = i => true,
+                Runtime = true,
+                ValueStoreService = project.ValueStoreService
+            }, DataSchemaSide.A);
+
+            Assert.Equal("ALICE", Assert.Single(table.Rows)["Upper Name"]);
+        }
+
+        [Fact]
         public void Job5_ProjectAutomation_IsCompiledAndItsHooksAreCalled()
         {
             var key = "hooks-" + Guid.NewGuid().ToString("N");
