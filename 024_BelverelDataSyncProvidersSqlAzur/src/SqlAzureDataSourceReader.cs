@@ -850,7 +850,7 @@ namespace Belverel.DataSync.Providers.SqlAzure
             var sourceTable = source.Config.ContainsKey("SourceTable") ? source.Config["SourceTable"] : source.Name;
             var commandTimeOut = this.CommandTimeout;
 
-            var sql = string.Format("SELECT [{0}] FROM [{1}] WHERE ", column, sourceTable);
+            var sql = string.Format("SELECT [{0}] FROM {1} WHERE ", column, sourceTable);
 
             int p = 0;
 
