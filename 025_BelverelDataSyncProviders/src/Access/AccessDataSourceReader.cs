@@ -83,14 +83,18 @@ namespace Belverel.DataSync.Providers.Access
                     // set.
                     if (!string.IsNullOrEmpty(Username))
                     {
-                        sb.AppendFormat("Jet OLEDB:Database User ID={0};", Username);
-                        sb.AppendFormat("Jet OLEDB:Database Password={0};", Password);
+                        sb.AppendFormat("User ID={0};", Username);
+                        sb.AppendFormat("Password={0};", Password);
                     }
                 }
                 else
                 {
-                    // With ACE and no workgroup file, Password is not put into the string.
+                    // With ACE and no workgroup file, Password is used as the database password.
                     sb.Append("Persist Security Info=False;");
+                    if (!string.IsNullOrEmpty(Password))
+                    {
+                        sb.AppendFormat("Jet OLEDB:Database Password={0};", Password);
+                    }
                 }
             }
             else
