@@ -222,5 +222,26 @@ namespace Belverel.DataSync.Providers.Tests
             Assert.Equal(2, result.Added);
             Assert.Equal(new[] { "Id,Name", "1,\"Alice\"", "2,\"Robert\"" }, File.ReadAllLines(dst));
         }
+
+        [Fact]
+        public void ChangeSetJob_ReadsAFileWrittenWithoutWhitespace()
+        {
+            var root = JobRunner.TempFolder();
+            var changes = Path.Combine(root, "changes.xml");
+            File.WriteAllText(changes, "<ChangeSet><Schema><Column name=\"Id\" type=\"System.Int32\" key=\"true\" /><Column name=\"Name\" type=\"System.String\" /></Schema>"
+                + "<C><V>1</V><V>Alice</V></C><C><V>2</V><V>Bob</V></C></ChangeSet>");
+            var dst = Path.Combine(root, "target.csv");
+            File.WriteAllText(dst, "Id,Name\r\n");
+
+            var project = JobRunner.WriteProject(root,
+                "Belverel.DataSync.Providers.ChangeSet.ChangeSetDataSourceReader, Belverel.DataSync.Providers", new Dictionary<string, string> { { "FileName", changes } },
+                Csv, new Dictionary<string, string> { { "FileName", dst } },
+                PeopleMap);
+
+            var result = JobRunner.Run(project);
+
+            Assert.Equal(2, result.Added);
+            Assert.Equal(new[] { "Id,Name", "1,\"Alice\"", "2,\"Bob\"" }, File.ReadAllLines(dst));
+        }
     }
 }

@@ -65,7 +65,8 @@ namespace Belverel.DataSync.Providers.ChangeSet
                 schemaIndexDictionary[schema[i].ColumnName] = i;
             }
 
-            var reader = new XmlTextReader(FileName);
+            using (var reader = new XmlTextReader(FileName))
+            {
             // Setting the resolver to null stops the reader from fetching external entities or
             // DTDs named in the file.
             reader.XmlResolver = null;
@@ -96,6 +97,7 @@ namespace Belverel.DataSync.Providers.ChangeSet
                         dt.Rows.Add(mapping, included, (item, columnName) => row[schemaIndexDictionary[columnName]]);
                     }
                 }
+            }
             }
 
             return dt;
@@ -151,7 +153,8 @@ namespace Belverel.DataSync.Providers.ChangeSet
         {
             var result = new DataSchema();
 
-            var reader = new XmlTextReader(FileName);
+            using (var reader = new XmlTextReader(FileName))
+            {
             reader.XmlResolver = null;
 
             while (reader.Read())
@@ -161,6 +164,7 @@ namespace Belverel.DataSync.Providers.ChangeSet
                     ReadSchemaElement(reader, result);
                     break;
                 }
+            }
             }
 
             return result;
@@ -231,9 +235,12 @@ namespace Belverel.DataSync.Providers.ChangeSet
             // The loop stops when the reader comes back to the row element's depth, which means
             // its end tag. For an empty row element it would run into the next sibling.
             var depth = reader.Depth;
+            var consumed = false;
 
-            while (reader.Read())
+            while (consumed || reader.Read())
             {
+                consumed = false;
+
                 if (reader.Depth == depth)
                     break;
 
@@ -259,6 +266,7 @@ namespace Belverel.DataSync.Providers.ChangeSet
                             {
                                 case "System.Byte[]":
                                     result[i] = Convert.FromBase64String(reader.ReadElementContentAsString());
+                                    consumed = true;
                                     break;
                                 case "System.Int32[]":
                                     result[i] = ReadIntArray(reader);
@@ -268,6 +276,7 @@ namespace Belverel.DataSync.Providers.ChangeSet
                                     break;
                                 default:
                                     result[i] = DataSchemaTypeConverter.ConvertTo(reader.ReadElementContentAsString(), schema[i].DataType);
+                                    consumed = true;
                                     break;
                             }
                         }
