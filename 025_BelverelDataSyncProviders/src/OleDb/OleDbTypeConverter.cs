@@ -31,7 +31,7 @@ namespace Belverel.DataSync.Providers.OleDb
 
             if (dataType == typeof(byte))
             {
-                return System.Data.OleDb.OleDbType.TinyInt;
+                return System.Data.OleDb.OleDbType.UnsignedTinyInt;
             }
 
             if (dataType == typeof(Int32))
