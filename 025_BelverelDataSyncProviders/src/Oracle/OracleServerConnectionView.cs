@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Data.Common;
 using System.Drawing;
@@ -44,10 +45,18 @@ namespace Belverel.DataSync.Providers.Oracle
         {
             var currentConnectionString = textConnectionString.Text;
 
-            var builder = new DbConnectionStringBuilder(true)
+            DbConnectionStringBuilder builder;
+            try
             {
-                ConnectionString = currentConnectionString
-            };
+                builder = new DbConnectionStringBuilder(true)
+                {
+                    ConnectionString = currentConnectionString
+                };
+            }
+            catch (ArgumentException)
+            {
+                builder = new DbConnectionStringBuilder(true);
+            }
 
             if (builder.ContainsKey("data source"))
                 builder["data source"] = ConnectionProperties.Datasource;
