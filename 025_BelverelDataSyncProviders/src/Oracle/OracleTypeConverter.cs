@@ -28,7 +28,7 @@ namespace Belverel.DataSync.Providers.Oracle
 				return OracleType.Int32;
 
 			if (dataType == typeof(long))
-				return OracleType.Double;
+				return OracleType.Number;
 
 			if (dataType == typeof(DateTime))
 				return OracleType.DateTime;
