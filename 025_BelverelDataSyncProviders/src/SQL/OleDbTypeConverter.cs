@@ -18,7 +18,7 @@ namespace Belverel.DataSync.Providers.SQL
             if (dataType == (typeof(double)))
                 return OleDbType.Double;
             if (dataType == (typeof(byte)))
-                return OleDbType.TinyInt;
+                return OleDbType.UnsignedTinyInt;
             if (dataType == (typeof(int)))
                 return OleDbType.Integer;
             if (dataType == (typeof(long)))
