@@ -461,7 +461,8 @@ namespace Belverel.DataSync.Providers.SQL
                             cmd.CommandText =  sb.ToString();
                             cmd.CommandTimeout = CommandTimeout;
 
-                            cmd.ExecuteNonQuery();
+                            if (sb.Length > 0)
+                                cmd.ExecuteNonQuery();
 
                             if (TRANSACTION_SIZE > 0)
                             {
