@@ -485,11 +485,20 @@ namespace Belverel.DataSync.Providers.SQL
                                         driver,
                                         listServers.Text,
                                         database,
-                                        textUserName.Text,
-                                        textPassword.Text,
+                                        QuoteValue(textUserName.Text),
+                                        QuoteValue(textPassword.Text),
                                         NetworkLibList[listLibraryList.SelectedIndex],
                                         ssl);
             }
+        }
+
+        private static string QuoteValue(string value)
+        {
+            if (string.IsNullOrEmpty(value) || (value.IndexOfAny(new[] { ';', '=', '"', '\'' }) < 0 && value.Trim() == value))
+            {
+                return value;
+            }
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
 
