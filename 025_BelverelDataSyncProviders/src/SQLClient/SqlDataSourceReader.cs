@@ -681,9 +681,9 @@ namespace Belverel.DataSync.Providers.SQLClient
             int commandTimeout = this.CommandTimeout;
 
             // Closing brackets are doubled so that names stay inside the [ ] quoting. For example,
-            // a]b becomes [a]]b]. Unlike SourceTable elsewhere, the table here is bracketed as a
-            // single name.
-            string sql = string.Format("SELECT [{0}] FROM [{1}] WHERE ", column?.Replace("]", "]]"), theTable?.Replace("]", "]]"));
+            // a]b becomes [a]]b]. As with SourceTable elsewhere, the table is inserted verbatim as
+            // a qualified, already-bracketed name.
+            string sql = string.Format("SELECT [{0}] FROM {1} WHERE ", column?.Replace("]", "]]"), theTable);
 
             int i = 0;
             // Keys are read twice, once to build the SQL and once to bind values. Both passes rely
@@ -801,7 +801,7 @@ namespace Belverel.DataSync.Providers.SQLClient
 
                         if (!string.IsNullOrEmpty(CommandWhere))
                         {
-                            threadQuery.AppendFormat(" WHERE {0}", CommandWhere);
+                            threadQuery.AppendFormat(" WHERE ({0})", CommandWhere);
                             threadQuery.AppendFormat(" AND [{0}] IN ({1})", keycolumn, keys);
                         }
                         else
@@ -955,7 +955,7 @@ namespace Belverel.DataSync.Providers.SQLClient
                             // The OR group is wrapped in parentheses so that it binds as a whole
                             // under the AND with the user's filter. Without them, operator
                             // precedence would let rows outside CommandWhere through.
-                            threadquery.Append(" WHERE " + CommandWhere + " AND (" + or_clause + ")");
+                            threadquery.Append(" WHERE (" + CommandWhere + ") AND (" + or_clause + ")");
                         }
                         else
                         {
