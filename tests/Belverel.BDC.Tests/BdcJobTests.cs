@@ -175,6 +175,65 @@ namespace Belverel.BDC.Tests
         }
 
         [Fact]
+        public void MethodsOfACompositeKeyAndASpacedColumnBindEveryMarker()
+        {
+            Entity e = new Entity { Name = "OrderLine", SourceObjectName = "OrderLine", SystemType = Entity.EntitySystemType.Database };
+            e.Columns.Add(new EntityColumn("OrderId", "System.Int32", true));
+            e.Columns.Add(new EntityColumn("Line No", "System.Int32", true));
+            e.Columns.Add(new EntityColumn("Item Name", "System.String", false));
+            e.RecalculateIdentifiers();
+            MethodHelper helper = new MethodHelper { StartQuoteChar = "[", EndQuoteChar = "]", ParameterMarker = "@{0}" };
+
+            Method specificFinder = helper.CreateDefaultSpecificFinderMethod(e);
+            Assert.Equal(new[] { "OrderId", "Line_No" }, new[] { specificFinder.InputParameters[0].Name, specificFinder.InputParameters[1].Name });
+
+            Method finder = helper.CreateDefaultFinderMethod(e, new List<EntityColumn> { e.Columns[2] });
+            Assert.Equal("Item_Name", finder.InputParameters[0].Name);
+            Assert.EndsWith("[Item Name] LIKE @Item_Name", finder.Properties["RdbCommandText"].Value);
+        }
+
+        [Fact]
+        public void DatabaseCredentialsTurnOffIntegratedSecurity()
+        {
+            LobConnection lob = new LobConnection();
+            lob.ConnectionType = LobConnection.LobConnectionType.DatabaseCredentials;
+            lob.DbUserName = "u";
+            lob.DbPassword = "p";
+            string cs = "Data Source=s;Initial Catalog=d;Integrated Security=True;User ID=x";
+
+            Assert.Equal("False", lob.GetConnectionValues(cs)["Integrated Security"]);
+            lob.DbAccessProvider = LobConnection.DbAccessProviderType.OleDb;
+            Assert.Equal("False", lob.GetConnectionValues(cs)["Integrated Security"]);
+        }
+
+        [Fact]
+        public void TemplateWithAWarningAndTwoScriptBlocksIsBuilt()
+        {
+            string template = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(template, "<%@ Language=\"C#\" Inherits=\"Belverel.BDC.Common.StreamWriterTemplateBase\" %>\n" +
+                    "<%@ Reference Assembly=\"Belverel.BDC.Common\" %>\n<%@ Import Namespace=\"System\" %>\n" +
+                    "<script>string A() { return \"a\"; }</script>between<script>string B() { return \"b\"; }</script>\n" +
+                    "<%= A() %>-<%= B() %>");
+                CodeCompiler cc = new CodeCompiler();
+                StringBuilder messages = new StringBuilder();
+                Assembly assembly = cc.CompileClass(cc.GenerateClass(template), messages);
+                Assert.True(assembly != null, messages.ToString());
+
+                StreamWriterTemplateBase t = (StreamWriterTemplateBase)cc.CreateInstance(assembly);
+                SqlDatabase database = db.Open();
+                string text = t.RenderTemplate(database, null, database.Name, null, null, LobConnection.DefaultLobConnection(),
+                    null, new List<Entity>(), new List<Association>());
+                Assert.Equal("between\na-b", text.Trim());
+            }
+            finally
+            {
+                File.Delete(template);
+            }
+        }
+
+        [Fact]
         public void StudioIsNotLicensedWithoutAValidKey()
         {
             Assert.Throws<LicenseException>(() => LicenseManager.Validate(typeof(FMain)));

@@ -108,18 +108,21 @@ namespace Belverel.BDC.Common
                             break;
                         // These spellings are matched literally. Under a Windows-based mode the
                         // value becomes "SSPI"; under any other mode it becomes "False".
+                        // A repeated key, such as the section FixupConnectionString appends,
+                        // replaces the earlier value.
                         case "intergrated security":
                         case "intergrated_security":
+                        case "integrated security":
                             switch (ConnectionType)
                             {
                                 case LobConnectionType.PassThrough:
                                 case LobConnectionType.RevertToSelf:
                                 case LobConnectionType.WindowsCredentials:
-                                    results.Add(ValidateKeyword(key), "SSPI");
+                                    results[ValidateKeyword(key)] = "SSPI";
                                     break;
 
                                 default:
-                                    results.Add(ValidateKeyword(key), "False");
+                                    results[ValidateKeyword(key)] = "False";
                                     break;
                             }
                             break;
