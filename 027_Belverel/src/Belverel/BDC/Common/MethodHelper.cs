@@ -213,21 +213,23 @@ namespace Belverel.BDC.Common
                     break;
             }
 
-            // Only the first identifier gets a filter and an input parameter, even when the WHERE
-            // clause tests several identifiers, and an entity with no identifiers throws at this
-            // index.
-            Filter filter = new Filter();
-            filter.Properties = Filter.GetDefaultProperties();
-            filter.Type = "Comparison";
-            filter.Name = e.Identifiers[0].OriginalName;
-            m.Filters.Add(filter);
+            // Each identifier gets a filter and an input parameter, matching the terms of the
+            // WHERE clause.
+            foreach (EntityColumn id in e.Identifiers)
+            {
+                Filter filter = new Filter();
+                filter.Properties = Filter.GetDefaultProperties();
+                filter.Type = "Comparison";
+                filter.Name = id.OriginalName;
+                m.Filters.Add(filter);
 
-            Parameter inputParameter = new Parameter();
-            inputParameter.Name = QualifyParameterName(e.Identifiers[0].OriginalName);
-            inputParameter.IdentifierName = e.Identifiers[0].OriginalName;
-            inputParameter.SystemTypeName = e.Identifiers[0].SystemTypeName;
-            inputParameter.AssociatedFilter = e.Identifiers[0].OriginalName;
-            m.InputParameters.Add(inputParameter);
+                Parameter inputParameter = new Parameter();
+                inputParameter.Name = QualifyParameterName(id.OriginalName);
+                inputParameter.IdentifierName = id.OriginalName;
+                inputParameter.SystemTypeName = id.SystemTypeName;
+                inputParameter.AssociatedFilter = id.OriginalName;
+                m.InputParameters.Add(inputParameter);
+            }
             return m;
         }
 
@@ -284,18 +286,21 @@ namespace Belverel.BDC.Common
                     break;
             }
 
-            Filter filter = new Filter();
-            filter.Properties = Filter.GetDefaultProperties();
-            filter.Type = "Comparison";
-            filter.Name = e.Identifiers[0].OriginalName;
-            m.Filters.Add(filter);
+            foreach (EntityColumn id in e.Identifiers)
+            {
+                Filter filter = new Filter();
+                filter.Properties = Filter.GetDefaultProperties();
+                filter.Type = "Comparison";
+                filter.Name = id.OriginalName;
+                m.Filters.Add(filter);
 
-            Parameter inputParameter = new Parameter();
-            inputParameter.Name = QualifyParameterName(e.Identifiers[0].OriginalName);
-            inputParameter.IdentifierName = e.Identifiers[0].OriginalName;
-            inputParameter.SystemTypeName = e.Identifiers[0].SystemTypeName;
-            inputParameter.AssociatedFilter = e.Identifiers[0].OriginalName;
-            m.InputParameters.Add(inputParameter);
+                Parameter inputParameter = new Parameter();
+                inputParameter.Name = QualifyParameterName(id.OriginalName);
+                inputParameter.IdentifierName = id.OriginalName;
+                inputParameter.SystemTypeName = id.SystemTypeName;
+                inputParameter.AssociatedFilter = id.OriginalName;
+                m.InputParameters.Add(inputParameter);
+            }
             return m;
         }
 
@@ -356,10 +361,9 @@ namespace Belverel.BDC.Common
                         foreach (EntityColumn c in filterColumns)
                         {
                             if (comma) s.Append(" AND ");
-                            // Spaces are removed from the parameter name here, while
-                            // QualifyParameterName turns them into underscores, so with a named
-                            // marker format the two names differ for columns with spaces.
-                            s.AppendFormat("{0} LIKE {1}", QualifyName(c.OriginalName), QualifyParameter(c.OriginalName.Replace(" ", string.Empty)));
+                            // QualifyParameter turns spaces into underscores, as QualifyParameterName
+                            // does for the input parameter, so the two names match.
+                            s.AppendFormat("{0} LIKE {1}", QualifyName(c.OriginalName), QualifyParameter(c.OriginalName));
                             comma = true;
                         }
                     }
@@ -466,7 +470,7 @@ namespace Belverel.BDC.Common
                         foreach (EntityColumn c in filterColumns)
                         {
                             if (comma) s.Append(" AND ");
-                            s.AppendFormat("{0} LIKE {1}", QualifyName(c.OriginalName), QualifyParameter(c.OriginalName.Replace(" ", string.Empty)));
+                            s.AppendFormat("{0} LIKE {1}", QualifyName(c.OriginalName), QualifyParameter(c.OriginalName));
                             comma = true;
                         }
                     }
@@ -665,8 +669,7 @@ namespace Belverel.BDC.Common
         {
             string clrType = p.SystemTypeName;
             string filterName = string.Empty;
-            // The filter name has spaces removed, matching the marker name used in the LIKE
-            // clause.
+            // The filter name has spaces removed.
             string name = StripProcedureParameterName(p.OriginalName).Replace(" ", string.Empty);
             
             if (clrType == "System.String")
