@@ -107,7 +107,7 @@ namespace Belverel.BDC.Common
             if (oldValue != newValue)
             {
                 OnListChanged(new ListChangedEventArgs(
-                 ListChangedType.ItemAdded, index));
+                 ListChangedType.ItemChanged, index));
             }
         }
 
