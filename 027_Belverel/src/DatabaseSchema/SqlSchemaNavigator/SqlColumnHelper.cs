@@ -215,7 +215,7 @@ namespace DatabaseSchema.SqlSchemaNavigator
                     case "UNIQUE":
                         this.Unique = dc.ColumnName;
                         break;
-                    case "NON_UNIQIUE":
+                    case "NON_UNIQUE":
                         this.NonUnique = dc.ColumnName;
                         break;
                     case "PARAMETER_TYPE":
