@@ -207,10 +207,12 @@ namespace DatabaseSchema.SqlSchemaNavigator
                     string quotedId = dt.Rows[0]["QuotedIdentifierPattern"].ToString();
 
                     // Derive the quote chars from the quotedIdentifierPattern
-                    if (!string.IsNullOrEmpty(quotedId))
+                    if (!string.IsNullOrEmpty(quotedId)
+                        && !(quotedId.StartsWith("(", StringComparison.Ordinal) && quotedId.EndsWith(")", StringComparison.Ordinal)))
                     {
                         // The first and last characters of the pattern are taken as the opening
-                        // and closing quote.
+                        // and closing quote. A pattern wrapped in parentheses is a regular
+                        // expression, so the current quote chars stay.
                         this.StartQuoteChar = quotedId.Substring(0, 1);
                         this.EndQuoteChar = quotedId.Substring(quotedId.Length - 1, 1);
                     }
