@@ -161,8 +161,8 @@ namespace Belverel.SQLTools.Compiler
                     foreach (CompilerError err in compilerResults.Errors)
                         results.AppendFormat("{0} \r\n", err.ErrorText);
 
-                    // Warnings count in Errors too, so any warning also makes this return null.
-                    if (compilerResults.Errors.Count == 0)
+                    // Warnings count in Errors too, so only real errors make this return null.
+                    if (!compilerResults.Errors.HasErrors)
                     {
                         results.Append("Build Completed Sucessfully.\r\n");
                         //Return the generated Assembly
