@@ -23,7 +23,7 @@ namespace Belverel.SQLTools.Compiler
         /// word characters and whitespace, so a block holding any other character is not matched
         /// and stays in the template as literal text.
         /// </summary>
-        private static readonly Regex scriptRegEx = new Regex("<script>([-\\]\\\\!\"£$%^&*()_+=|{}[#';:@~.,<>/?+\\w\\s]+)</script>", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+        private static readonly Regex scriptRegEx = new Regex("<script>([-\\]\\\\!\"£$%^&*()_+=|{}[#';:@~.,<>/?+\\w\\s]+?)</script>", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
         protected abstract void WriteNamespaceEnd(StreamWriter writer);
         protected abstract void WriteClassEnd(StreamWriter writer);
