@@ -122,7 +122,13 @@ namespace Belverel.BDC.Studio
         public ApplicationSettings()
         {
             // Loading in the constructor means a new instance already holds the saved values.
-            Load();
+            try
+            {
+                Load();
+            }
+            catch
+            {
+            }
         }
 
         private int _columnWidth = 120;
@@ -141,6 +147,8 @@ namespace Belverel.BDC.Studio
 
             // Elements are matched by name anywhere in the file, so their order does not matter
             // and unknown ones are skipped.
+            try
+            {
             while (XmlDoc.Read())
             {
                 if (XmlDoc.NodeType != XmlNodeType.Element)
@@ -185,7 +193,11 @@ namespace Belverel.BDC.Studio
                         break;
                 }
             }
-            XmlDoc.Close();
+            }
+            finally
+            {
+                XmlDoc.Close();
+            }
         }
         
         public void Save()
