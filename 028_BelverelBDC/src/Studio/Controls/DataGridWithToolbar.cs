@@ -114,7 +114,7 @@ using System.Windows.Forms;
 			// null checks. Example: 5 rows with row 4 current disables Down; row 0 disables Up.
 			if (DataGrid.CurrentRow != null && DataGrid.CurrentRow.Index>-1)
 			{
-				int count = DataGrid.RowCount;
+				int count = DataGrid.NewRowIndex > -1 ? DataGrid.NewRowIndex : DataGrid.RowCount;
 				if (count > 0)
 				{
 					if (buttonUp!= null)
@@ -124,7 +124,7 @@ using System.Windows.Forms;
 
 					if (buttonDown != null)
 					{
-						buttonDown.Enabled = DataGrid.CurrentRow.Index!=(count-1);	
+						buttonDown.Enabled = DataGrid.CurrentRow.Index<(count-1);	
 					}
 
 					if (buttonDelete!= null)
