@@ -263,9 +263,8 @@ namespace Belverel.BDC.Studio
 
             // Move Up needs an item above the selection; with one item there is nothing to swap.
             buttonMoveUp.Enabled = listParameters.Items.Count > 1 && listParameters.SelectedIndex > 0;
-            // A -1 selection satisfies the upper bound, so the Items.Count > 1 test is what guards
-            // the empty case.
-            buttonMoveDown.Enabled = listParameters.Items.Count > 1 && listParameters.SelectedIndex < (listParameters.Items.Count-1);
+            // A -1 selection satisfies the upper bound, so it is excluded explicitly.
+            buttonMoveDown.Enabled = listParameters.Items.Count > 1 && listParameters.SelectedIndex != -1 && listParameters.SelectedIndex < (listParameters.Items.Count-1);
 
         }
 
