@@ -133,6 +133,10 @@ namespace Belverel.BDC.Studio
                 if (File.Exists(Path.Combine(ApplicationDirectory, "portable.txt")))
                     return true;
 
+                // A network share path has no drive letter and is never a removable device.
+                if (ApplicationDirectory.StartsWith(@"\\"))
+                    return false;
+
                 // See if this install is on a removable device, usually USB if so report back to Main UI
                 System.IO.DriveInfo driveInfo = new System.IO.DriveInfo(ApplicationDirectory.Substring(0, 2));
                 // Uses the first two characters of the path as a drive such as "E:"; a path
