@@ -155,7 +155,7 @@ namespace Belverel.BDC.Studio
             // read.
             settings.DtdProcessing = DtdProcessing.Prohibit;
             settings.XmlResolver = null;
-            using (FileStream strm = File.Open(fileName, FileMode.Open))
+            using (FileStream strm = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (XmlReader reader = XmlReader.Create(strm, settings))
             {
                 return (Project)ser.Deserialize(reader);
