@@ -102,7 +102,8 @@ namespace Belverel.BDC.Studio.Wizards.AddEntity.Pages {
         /// </summary>
         private void UpdateData()
         {
-            SqlDatabase database = Project.Current.Connection.TheSqlServerConnection;
+            SqlDatabase database = Project.Current.Connection.TheSqlServerConnection.Provider.LoadDatabases().Find(d => d.Name == (string)listDatabases.SelectedItem)
+                ?? Project.Current.Connection.TheSqlServerConnection;
             EntityAdapter entityHandler = new EntityAdapter();
             ((AddEntityController)SharedData).Entity = entityHandler.CreateFrom(database, ((AddEntityController)SharedData).EntityName, Editor.Document.Text);
             ((AddEntityController)SharedData).SqlQuery = Editor.Document.Text;
