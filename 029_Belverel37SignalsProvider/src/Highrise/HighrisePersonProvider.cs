@@ -121,15 +121,14 @@ namespace Belverel._37Signals.Provider.Highrise
         }
 
         /// <summary>
-        /// Only the id and name count toward the return value. After the address branch,
-        /// ReadOuterXml has already advanced the reader, yet ret stays 0, so the walker also calls
-        /// Read and skips the node that follows the address.
+        /// Only the id directly under the company is its id. The address branch consumes its
+        /// element with ReadOuterXml and raises ret, so the walker does not skip the next node.
         /// </summary>
         private int ReadCompany(CompanyModel company, string Path, string Name, XmlReader r)
         {
             int ret = 0;
 
-            if (Name.Equals("id"))
+            if (Path.EndsWith("company") && Name.Equals("id"))
             {
                 company.ID = r.ReadElementContentAsInt();
                 ret ++;
@@ -167,6 +166,7 @@ namespace Belverel._37Signals.Provider.Highrise
                         company.Country = address.Country;
                         break;
                 }
+                ret++;
             }
 
             return ret;
@@ -227,15 +227,14 @@ namespace Belverel._37Signals.Provider.Highrise
         }
 
         /// <summary>
-        /// Fills one PersonModel from one person element. The same rule applies as in ReadCompany:
-        /// the phone, email, web and address branches consume their element with ReadOuterXml but
-        /// do not raise ret.
+        /// Fills one PersonModel from one person element. The phone, email, web and address
+        /// branches consume their element with ReadOuterXml and raise ret, as ReadCompanies does.
         /// </summary>
         private int ReadPerson(PersonModel person, string Path, string Name, XmlReader r)
         {
             int ret = 0;
 
-            if (Name.Equals("id"))
+            if (Path.EndsWith("person") && Name.Equals("id"))
             {
                 person.ID = r.ReadElementContentAsInt();
                 ret ++;
@@ -333,6 +332,7 @@ namespace Belverel._37Signals.Provider.Highrise
                         person.PhoneFax = phoneNo.Value;
                         break;
                 }
+                ret++;
             }
 
             if (Path.EndsWith("email-addresses") && Name.Equals("email-address"))
@@ -353,6 +353,7 @@ namespace Belverel._37Signals.Provider.Highrise
                         person.EmailOther = email.Value;
                         break;
                 }
+                ret++;
             }
 
             if (Path.EndsWith("web-addresses") && Name.Equals("web-address"))
@@ -373,6 +374,7 @@ namespace Belverel._37Signals.Provider.Highrise
                         person.WebAddressOther = web.Value;
                         break;
                 }
+                ret++;
             }
 
             // An email-address element ends in "address", but its parent path ends in
@@ -408,6 +410,7 @@ namespace Belverel._37Signals.Provider.Highrise
                         person.AddressOtherCountry = address.Country; 
                         break;
                 }
+                ret++;
             }
 
             return ret;
