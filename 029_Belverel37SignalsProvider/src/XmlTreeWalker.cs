@@ -25,9 +25,9 @@ namespace Belverel._37Signals.Provider
 		{
 			XmlReader r = xmlString.GetXmlReader();
 			WalkXml(data, r, callback);
-			// GetXmlReader returns null for empty XML, so this Close throws in that case even
-			// though the walk itself returns early.
-			r.Close();
+			// GetXmlReader returns null for empty XML; the walk returns early and there is
+			// no reader to close in that case.
+			if (r != null) r.Close();
 		}
 
 		public void WalkXml(T data, string fileName, WalkCallbackWithPath callback)
@@ -41,7 +41,7 @@ namespace Belverel._37Signals.Provider
         {
             XmlReader r = xmlString.GetXmlReader();
             WalkXml(data, r, callback);
-            r.Close();
+            if (r != null) r.Close();
         }
 
         public void WalkXml(T data, string fileName, WalkCallback callback)
