@@ -120,7 +120,7 @@ namespace Belverel.Console.Handlers
                 // only an exact case-insensitive match, which the next line picks out again.
                 var blobItemList = GetContainerBlobs(blobContainerClient, data.FromFileName);
 
-                var findBlob = blobItemList.FirstOrDefault(f => f.Equals(data.FromFileName, StringComparison.OrdinalIgnoreCase));
+                var findBlob = blobItemList.FirstOrDefault(f => f.Equals(GetAzurePath(data.FromFileName), StringComparison.OrdinalIgnoreCase));
 
                 if (BooleanHelper.GetBoolValue(data.CheckFileExists) && findBlob == null)
                     throw new FileNotFoundException(data.FromFileName);
@@ -358,9 +358,9 @@ namespace Belverel.Console.Handlers
                 if (filename.StartsWith(@"/", StringComparison.Ordinal))
                     return FixAzurePath(filename.Substring(1), containerName);
 
-                // This is an ordinal prefix test, not a path-segment test. A blob named
-                // "database.csv" in container "data" is trimmed to "base.csv".
-                if (filename.StartsWith(containerName, StringComparison.Ordinal))
+                // This is an ordinal path-segment test. A blob named "database.csv" in
+                // container "data" keeps its name.
+                if (filename.StartsWith(containerName + "/", StringComparison.Ordinal) || filename.StartsWith(containerName + @"\", StringComparison.Ordinal))
                     return FixAzurePath(filename.Substring(containerName.Length), containerName);
 
                 filename = filename.Replace(@"\", @"/");
