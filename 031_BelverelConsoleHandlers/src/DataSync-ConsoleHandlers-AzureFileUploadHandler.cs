@@ -72,7 +72,9 @@ namespace Belverel.Console.Handlers
             if (IsWildCardMatch(data.FromFileName))
             {
                 // We have wildcard we need to iterate there might be sub folders.
-                RecursiveFileCopy(data.FromFileName, Path.GetDirectoryName(data.FromFileName), container, overwrite, recursive);
+                var directoryName = Path.GetDirectoryName(data.FromFileName);
+                var basePath = Path.GetFullPath(string.IsNullOrEmpty(directoryName) ? "." : directoryName);
+                RecursiveFileCopy(Path.Combine(basePath, Path.GetFileName(data.FromFileName)), basePath, container, overwrite, recursive);
             }
             else
             {
