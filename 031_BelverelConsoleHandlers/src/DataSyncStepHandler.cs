@@ -164,7 +164,16 @@ namespace Belverel.Console.Handlers
 			        // DeserializeXmlNode needs a JSON object that converts to a single root.
 			        if (!string.IsNullOrEmpty(contextData) && !ContextIsXmlDocument(contextData))
 			        {
-				        var xmlDoc = JsonConvert.DeserializeXmlNode(contextData);
+				        XmlDocument xmlDoc;
+				        try
+				        {
+					        xmlDoc = JsonConvert.DeserializeXmlNode(contextData);
+				        }
+				        catch (JsonSerializationException)
+				        {
+					        // JSON with no single root is wrapped in a root element.
+					        xmlDoc = JsonConvert.DeserializeXmlNode(contextData, "Root");
+				        }
 					    if (xmlDoc != null)
 					    {
 						    // If the conversion returns null, the raw JSON text is left in
@@ -494,8 +503,7 @@ namespace Belverel.Console.Handlers
 							if (reader.Name.Equals("Project", StringComparison.OrdinalIgnoreCase))
 							{
 								// The defaults here apply when an attribute is missing. They match
-								// the attributes of GetDefaultProjectXml, except OverrideSSLCheck,
-								// which defaults to false here but is "True" there.
+								// the attributes of GetDefaultProjectXml.
 								result.ChangeSetMode = XmlHelper.GetAttributeVal(reader, "ChangeSetMode", "Default");
 								result.SyncOption = XmlHelper.GetAttributeVal(reader, "SyncOption", "SyncAtoB");
 								result.SyncFailOnError = XmlHelper.GetAttributeVal(reader, "SyncFailOnError", true);
@@ -907,7 +915,7 @@ namespace Belverel.Console.Handlers
 		{
 			var sb = new StringBuilder();
 			// Version is left empty. The other attributes are the values a new step starts with.
-			sb.AppendFormat("<Project Name=\"{0}\" Version=\"\" SyncOption=\"SyncAtoB\" SyncFailOnError=\"True\" IgnoreCase=\"True\" IgnoreWhiteSpace=\"True\" IgnoreInvalidXmlChars=\"False\" OverrideSSLCheck=\"True\" EmptyStringAndNullAreEqual=\"False\">{1}", name, Environment.NewLine);
+			sb.AppendFormat("<Project Name=\"{0}\" Version=\"\" SyncOption=\"SyncAtoB\" SyncFailOnError=\"True\" IgnoreCase=\"True\" IgnoreWhiteSpace=\"True\" IgnoreInvalidXmlChars=\"False\" OverrideSSLCheck=\"False\" EmptyStringAndNullAreEqual=\"False\">{1}", name, Environment.NewLine);
 			sb.AppendLine("<Properties />");
 			sb.AppendLine("</Project>");
 			return sb.ToString();
