@@ -112,9 +112,8 @@ namespace Belverel.Console.Handlers
                     {
                         var fileName = files.First();
 
-                        // A file that has vanished since collection is not skipped to the next
-                        // one: the step falls through to Success and the rest of the list is
-                        // dropped.
+                        // A file that has vanished since collection is skipped and the rest of
+                        // the list is carried to the next pass.
                         if (File.Exists(fileName))
                         {
                             string contextValue = fileName;
@@ -150,6 +149,8 @@ namespace Belverel.Console.Handlers
                             // on the following pass.
                             return StepExecuteResult.ReQueueResult(FileListToXml(files.Skip(1)));
                         }
+
+                        return StepExecuteResult.ReQueueResult(FileListToXml(files.Skip(1)));
                     }
                 }
             }
@@ -190,7 +191,7 @@ namespace Belverel.Console.Handlers
                 {
                     // The same pattern is reapplied inside each subdirectory, depth first,
                     // appending to one shared list.
-                    GetFileList(Path.Combine(dir.FullName, Path.GetFileName(path)), recursive, fileList);
+                    GetFileList(Path.Combine(dir.FullName, fileName), recursive, fileList);
                 }
             }
         }
