@@ -38,7 +38,7 @@ namespace Belverel.Console.Handlers
             // Otherwise the config file and the virtual directory both point at the subfolder.
             if (!string.IsNullOrEmpty(data.WebAppPath) && !string.Equals("/", data.WebAppPath) && !string.Equals("\\", data.WebAppPath))
             {
-                verifyPath = Path.Combine(verifyPath, data.WebAppPath);
+                verifyPath = Path.Combine(verifyPath, data.WebAppPath.TrimStart('/', '\\'));
             }
 
             var webConfigFile = Path.Combine(verifyPath, "Web.config");
@@ -65,9 +65,13 @@ namespace Belverel.Console.Handlers
 
                     if (data.AppSettings.Any())
                     {
-                        // If the config has no appSettings section this node is null, and
-                        // AppendAppSetting will throw.
+                        // If the config has no appSettings section, one is added under
+                        // configuration.
                         var appSettingsNode = doc.SelectSingleNode("/configuration/appSettings");
+                        if (appSettingsNode == null)
+                        {
+                            appSettingsNode = doc.SelectSingleNode("/configuration").AppendChild(doc.CreateElement("appSettings"));
+                        }
 
                         foreach (var appSetting in data.AppSettings)
                         {
@@ -79,9 +83,13 @@ namespace Belverel.Console.Handlers
 
                     if (data.ConnectionStrings.Any())
                     {
-                        // If the config has no connectionStrings section this node is null, and
-                        // AppendConnectionString will throw.
+                        // If the config has no connectionStrings section, one is added under
+                        // configuration.
                         var connectionStringsNode = doc.SelectSingleNode("/configuration/connectionStrings");
+                        if (connectionStringsNode == null)
+                        {
+                            connectionStringsNode = doc.SelectSingleNode("/configuration").AppendChild(doc.CreateElement("connectionStrings"));
+                        }
 
                         foreach (var connectionString in data.ConnectionStrings)
                         {
@@ -108,12 +116,12 @@ namespace Belverel.Console.Handlers
                             doc.SelectSingleNode("/configuration/system.web").AppendChild(machineKeyNode);
                         }
 
-                        // These attributes are assumed to exist on an existing machineKey element.
-                        // A machineKey missing any of them throws.
-                        machineKeyNode.Attributes["decryption"].Value = data.Decryption;
-                        machineKeyNode.Attributes["validation"].Value = data.Validation;
-                        machineKeyNode.Attributes["decryptionKey"].Value = data.DecryptionKey;
-                        machineKeyNode.Attributes["validationKey"].Value = data.ValidationKey;
+                        // Each attribute is set, and added when an existing machineKey element
+                        // lacks it.
+                        ((XmlElement)machineKeyNode).SetAttribute("decryption", data.Decryption);
+                        ((XmlElement)machineKeyNode).SetAttribute("validation", data.Validation);
+                        ((XmlElement)machineKeyNode).SetAttribute("decryptionKey", data.DecryptionKey);
+                        ((XmlElement)machineKeyNode).SetAttribute("validationKey", data.ValidationKey);
                     }
 
                     // The document is saved only after every edit succeeds, so a failure partway

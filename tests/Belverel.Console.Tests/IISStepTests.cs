@@ -59,6 +59,19 @@ namespace Belverel.Console.Tests
         }
 
         [Fact]
+        public void IISAppInstall_AddsAppSettingsToAWebConfigWithoutThatSection()
+        {
+            using (var agent = new AgentHarness())
+            {
+                Prepare(agent);
+                File.WriteAllText(Path.Combine(agent.TempFolder, "source", "Web.config"), "<configuration />");
+                Succeeded(agent.RunStep("IISAppInstallStepHandler", Command(agent, "<Binding Protocol=\"HTTP\" TCPPort=\"8089\" HostHeader=\"ouvvi.test\" />")));
+
+                Assert.Contains("<add key=\"Site\" value=\"Ouvvi\" />", File.ReadAllText(Path.Combine(agent.TempFolder, "site", "Web.config")));
+            }
+        }
+
+        [Fact]
         public void IISAppInstall_UpdatesAnExistingSite()
         {
             using (var agent = new AgentHarness())
