@@ -317,10 +317,10 @@ namespace Belverel.Console.Handlers
 
         /// <summary>
         /// Builds the "address:port:host" binding string. For example, the defaults with TCPPort
-        /// "80" and no HostHeader give "*:80:localhost". A null TCPPort leaves that part empty,
-        /// giving "*::localhost".
+        /// "80" and no HostHeader give "*:80:". A null TCPPort leaves that part empty,
+        /// giving "*::".
         /// </summary>
-        public string BindingInformation => IPAddress + ":" + TCPPort + ":" + (HostHeader ?? "localhost");
+        public string BindingInformation => IPAddress + ":" + TCPPort + ":" + (HostHeader ?? "");
     }
 
     public class IISAppInstallAppSetting
