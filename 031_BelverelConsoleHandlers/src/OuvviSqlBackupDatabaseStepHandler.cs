@@ -39,8 +39,12 @@ namespace Belverel.Console.Handlers
             {
                 backupSize = DataService.BackupDatabase(data.BackupToFileName, iTimeout);
             }
+            else
+            {
+                throw new ArgumentException($"Backup Timeout '{data.BackupTimeOut}' is not a valid time span or number of seconds.");
+            }
 
-            // A size of zero, or an unparsable timeout, still returns Success, and only the log
+            // A size of zero still returns Success, and only the log
             // message is left out.
             if (backupSize > 0)
             {
