@@ -228,7 +228,7 @@ namespace Belverel.Console.Handlers
             foreach (var key in folders.Keys)
             {
                 // If the Directory is the same as the Source Directory - then Copy the Files, otherwise must be Recursive.
-                if (Path.GetDirectoryName(fromFileName) == key || recursive)
+                if (Path.GetDirectoryName(GetS3Path(fromFileName)) == key || recursive)
                 {
                     // Create Directory if it doesn't Exist.
                     var localPath = Path.Combine(basePath, key.Replace('/', Path.DirectorySeparatorChar));
