@@ -154,7 +154,12 @@ namespace Belverel.Console.Handlers
 									var data = stream.ReadToEnd();
 									var match = Regex.Match(data, @"\d+");
 
-									if (!match.Success || (match.Success && match.Result("$0") != "158")) continue;
+									if (!match.Success || (match.Success && match.Result("$0") != "158"))
+									{
+										if (i >= Gateways.Length - 1)
+											throw new InvalidOperationException("SMS gateway did not accept the message: " + data);
+										continue;
+									}
 									break;
 								}
 							}

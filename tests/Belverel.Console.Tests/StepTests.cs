@@ -242,5 +242,15 @@ namespace Belverel.Console.Tests
                 Assert.Contains(gateway.Bodies, b => b.Contains("SendTo=447700900123") && b.Contains("build"));
             }
         }
+
+        [Fact]
+        public void Sms_FailsWhenTheGatewayRefusesTheMessage()
+        {
+            using (var gateway = new LocalHttp(r => "ERROR 102: bad PIN"))
+            using (var agent = new AgentHarness(s => s.Settings["ConsoleSmsServiceGateway"] = gateway.Url.Substring("http://".Length) + "sendsms"))
+            {
+                Assert.Equal((int)StepStatus.Failure, Result(agent.RunStep("SmsStepHandler", "<Command To=\"447700900123\">build done</Command>")));
+            }
+        }
     }
 }
