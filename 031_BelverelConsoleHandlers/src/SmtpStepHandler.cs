@@ -89,8 +89,8 @@ namespace Belverel.Console.Handlers
                 if (!string.IsNullOrEmpty(message.To))
                 {
                     // Addresses are separated by ';'. An empty part, such as one left by a
-                    // trailing ';', makes MailAddress throw.
-                    foreach (string toValue in message.To.Split(';'))
+                    // trailing ';', is skipped.
+                    foreach (string toValue in message.To.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         mmsg.To.Add(new MailAddress(toValue));
                     }
@@ -116,7 +116,7 @@ namespace Belverel.Console.Handlers
                 // folder and not in subfolders, or a plain path.
                 if (!string.IsNullOrWhiteSpace(message.AttachFile))
                 {
-                    foreach (string attach in message.AttachFile.Split(';'))
+                    foreach (string attach in message.AttachFile.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         if(IsWildCardMatch(attach))
                         {

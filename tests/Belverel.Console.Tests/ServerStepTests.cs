@@ -26,6 +26,33 @@ namespace Belverel.Console.Tests
         }
 
         [Fact]
+        public void VersionNumberIncrement_TwoPartSetting()
+        {
+            using (var agent = new AgentHarness(s => s.Settings["BuildVersion"] = "1.2"))
+            {
+                Assert.Equal((int)StepStatus.Success, Result(agent.RunStep("VersionNumberIncrementStepHandler", "<Command SettingName=\"BuildVersion\" Major=\"0\" Minor=\"0\" Build=\"0\" />")));
+                Assert.Equal("1.2.0", agent.Server.Settings["BuildVersion"]);
+            }
+        }
+
+        [Fact]
+        public void Email_SkipsAnEmptyEntryInTheAddressList()
+        {
+            using (var smtp = new LocalSmtp())
+            using (var agent = new AgentHarness(s =>
+            {
+                s.Settings["SMTPServer"] = "127.0.0.1";
+                s.Settings["SMTPPort"] = smtp.Port.ToString();
+                s.Settings["SMTPUseSSL"] = "False";
+            }))
+            {
+                Succeeded(agent.RunStep("SmtpStepHandler", "<Command From=\"agent@example.test\" To=\"ops@example.test;\" Subject=\"Done\" Message=\"finished\" AttachLog=\"False\" />"));
+
+                Assert.Contains("ops@example.test", smtp.Messages.Single().Item1);
+            }
+        }
+
+        [Fact]
         public void ProjectAndTriggerStatusChange_UpdateTheServer()
         {
             using (var agent = new AgentHarness(s =>
