@@ -150,8 +150,10 @@ namespace Belverel.Console.Handlers
 
                         using (FileStream fileToBackupStream = File.Open(data.BackupToFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                         {
-                            // ZipArchiveMode.Create throws if the .zip already exists, so a rerun
-                            // with the same file name fails here.
+                            // ZipArchiveMode.Create throws if the .zip already exists, so an archive
+                            // left by an earlier run with the same file name is replaced.
+                            if (File.Exists(backupZipFile))
+                                File.Delete(backupZipFile);
                             using (ZipArchive zip = ZipFile.Open(backupZipFile, ZipArchiveMode.Create))
                             {
                                 ZipArchiveEntry entry = zip.CreateEntry(entryFileName);
