@@ -81,7 +81,7 @@ namespace Belverel.Console.Handlers
                         LogService.LogEvent(InstanceID, ProjectID, StepID, LogSeverity.Debug, "SqlBatchStepHandler.Execute", "Database Changed", newDatabase);
 
                         // Get rid of the USE statement.
-                        statement = statement.Substring(m.Index + m.Length);
+                        statement = statement.Trim().Substring(m.Index + m.Length);
                     }
 
                     // Make sure there is something to do
