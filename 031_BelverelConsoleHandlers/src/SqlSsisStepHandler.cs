@@ -154,8 +154,17 @@ namespace Belverel.Console.Handlers
         public string TransformMessage(SqlSsisStepData message)
         {
             // Attributes are HTML-encoded and must be HTML-decoded on read; the package goes in
-            // raw, so it has to be well-formed XML to parse back.
-            return $"<Command PackagePath=\"{HttpUtility.HtmlEncode(message.PackagePath)}\" PackageName=\"{HttpUtility.HtmlEncode(message.PackageName)}\" DTExecPath=\"{HttpUtility.HtmlEncode(message.DTExecPath)}\" DTExecArguments=\"{HttpUtility.HtmlEncode(message.DTExecArguments)}\" Timeout=\"{HttpUtility.HtmlEncode(message.Timeout)}\">{message.Package}</Command>";
+            // raw without its XML declaration, so it has to be well-formed XML to parse back.
+            return $"<Command PackagePath=\"{HttpUtility.HtmlEncode(message.PackagePath)}\" PackageName=\"{HttpUtility.HtmlEncode(message.PackageName)}\" DTExecPath=\"{HttpUtility.HtmlEncode(message.DTExecPath)}\" DTExecArguments=\"{HttpUtility.HtmlEncode(message.DTExecArguments)}\" Timeout=\"{HttpUtility.HtmlEncode(message.Timeout)}\">{StripXmlDeclaration(message.Package)}</Command>";
+        }
+
+        private static string StripXmlDeclaration(string package)
+        {
+            if (package == null) return null;
+            var trimmed = package.TrimStart();
+            if (trimmed.Length <= 5 || !trimmed.StartsWith("<?xml", StringComparison.Ordinal) || !char.IsWhiteSpace(trimmed[5])) return package;
+            var end = trimmed.IndexOf("?>", StringComparison.Ordinal);
+            return end < 0 ? package : trimmed.Substring(end + 2);
         }
 
         public SqlSsisStepData TransformMessage(string message)
