@@ -49,14 +49,13 @@ namespace Belverel.Console.Handlers
                 minor += minorIncrement;
             }
 
-            int build = currentSetting.Build;
+            int build = currentSetting.Build < 0 ? 0 : currentSetting.Build;
             if (int.TryParse(data.Build, out var buildIncrement))
             {
                 build += buildIncrement;
             }
 
-            // Throws if any part is negative, including a two-part setting whose build increment
-            // is 0.
+            // Throws if any part is negative. A two-part setting's missing build counts as 0.
             var newValue = new System.Version(major, minor, build);
 
             setting = newValue.ToString(3);
