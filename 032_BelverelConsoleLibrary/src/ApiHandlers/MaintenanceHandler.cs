@@ -79,7 +79,7 @@ namespace Belverel.Console.Library.ApiHandlers
                     // Reset any message queue locks on trigger queue items.
                     DynamicModels.Any(_container.ConnectionStringService).Execute("UPDATE [Queue] SET QID = NULL, PopTime = NULL, RetryCount = RetryCount + 1, Status = 0 WHERE [QueueName] IN ('TriggerStartQueue', 'TriggerQueue', 'TriggerEndQueue') AND PopTime < @0 AND Status <> 0",
 
-                        request.Startup ? DateTime.UtcNow : DateTime.UtcNow.AddMinutes(triggerQueueTimeout));
+                        request.Startup ? DateTime.UtcNow : DateTime.UtcNow.AddMinutes(triggerQueueTimeout > 0 ? -triggerQueueTimeout : triggerQueueTimeout));
 
                     // Fail Safe Check
 
