@@ -27,7 +27,7 @@ namespace Belverel.Console.Web.Library
             if (!string.IsNullOrEmpty(ipaddress))
             {
                 var at = ipaddress.Split(':');
-                if (at.Length > 1)
+                if (at.Length == 2)
                 {
                     return at[0];
                 }
