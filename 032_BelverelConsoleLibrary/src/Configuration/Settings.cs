@@ -9,7 +9,7 @@ namespace Belverel.Console.Library.Configuration
 {
 	/// <summary>
 	/// Marked serializable, but DataService and LastUpdate are not serialized. A deserialized copy
-	/// therefore has no data service and the default DateTime, which makes its first read reload.
+	/// therefore has no data service and the default DateTime, so it reports itself as not configured.
 	/// </summary>
 	[Serializable]
 	public class Settings : ISettings
@@ -38,7 +38,7 @@ namespace Belverel.Console.Library.Configuration
 		/// Each check asks the data service for the schema version. Every read and write therefore
 		/// reaches the database at least once for this check.
 		/// </summary>
-		public bool IsConfigured => !string.IsNullOrEmpty(DBConnectionString) && DataService.GetSchemaVersion() != null;
+		public bool IsConfigured => !string.IsNullOrEmpty(DBConnectionString) && DataService?.GetSchemaVersion() != null;
 
 		public string DependencyName { get; private set; }
 
@@ -116,6 +116,9 @@ namespace Belverel.Console.Library.Configuration
 		/// </summary>
 		public IEnumerable<Setting> GetSettings()
 		{
+			if (List == null)
+				return Enumerable.Empty<Setting>();
+
 			var retVal = List.Values.Select(s =>
 			{
 				return new Setting
