@@ -30,7 +30,9 @@ namespace Belverel.Console.Library {
                 try {
                     reader = new XmlTextReader(new StringReader(registryItem)) { XmlResolver = null };
 
-                    while (reader.Read()) {
+                    var positioned = false;
+                    while (positioned || reader.Read()) {
+                        positioned = false;
                         if (reader.NodeType == XmlNodeType.Element) {
                             switch (reader.Name) {
                                 case "Connection":
@@ -45,6 +47,7 @@ namespace Belverel.Console.Library {
                                     };
 
                                     contextItem.Parameters.Add(param);
+                                    positioned = true;
                                     break;
                             }
                         }
