@@ -14,7 +14,8 @@ namespace Belverel.Console.Library
             {
                 XmlTextReader providerReader = new XmlTextReader(sr) { XmlResolver = null };
 
-                while (providerReader.Read())
+                providerReader.Read();
+                while (!providerReader.EOF)
                 {
                     if (providerReader.NodeType == XmlNodeType.Element && providerReader.Name.Equals("Provider", System.StringComparison.OrdinalIgnoreCase))
                     {
@@ -24,7 +25,11 @@ namespace Belverel.Console.Library
                         {
                             store.Providers.Add(provider.Type, provider);
                         }
+
+                        continue;
                     }
+
+                    providerReader.Read();
                 }
             }
         }
@@ -41,7 +46,8 @@ namespace Belverel.Console.Library
             {
                 XmlTextReader reader = new XmlTextReader(sr) { XmlResolver = null };
 
-                while (reader.Read())
+                reader.Read();
+                while (!reader.EOF)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -57,6 +63,7 @@ namespace Belverel.Console.Library
                                 When = XmlHelper.GetAttributeVal<string>(reader, "When"),
                                 Name = reader.ReadElementContentAsString()
                             });
+                            continue;
                         }
                         else if (reader.Name.Equals("TransformParameter", System.StringComparison.OrdinalIgnoreCase))
                         {
@@ -65,8 +72,11 @@ namespace Belverel.Console.Library
                                 Transform = XmlHelper.GetAttributeVal<string>(reader, "Transform"),
                                 Name = reader.ReadElementContentAsString()
                             });
+                            continue;
                         }
                     }
+
+                    reader.Read();
                 }
             }
 

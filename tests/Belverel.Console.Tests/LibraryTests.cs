@@ -20,5 +20,49 @@ namespace Belverel.Console.Tests
 
             Assert.Equal(new[] { "Server", "Database", "User" }, item.Parameters.Select(p => p.Name));
         }
+
+        [Fact]
+        public void ProjectCredentials_RoundTripADomainWithAnAmpersand()
+        {
+            using (var agent = new AgentHarness())
+            {
+                var xml = ProjectCredentialHelper.GetCredentialXml(agent.Container.SecurityService, new ProjectCredential { UserName = "sync", Domain = "R&D", Password = "secret" });
+                var credentials = ProjectCredentialHelper.GetCredentials(xml);
+
+                Assert.Equal("sync", credentials.UserName);
+                Assert.Equal("R&D", credentials.Domain);
+            }
+        }
+
+        [Fact]
+        public void ProviderMetadata_ReadsEveryProviderAndParameter()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "<Providers><Provider Type=\"A\" Name=\"Alpha\"><Parameter>Password</Parameter><Parameter>Key</Parameter></Provider><Provider Type=\"B\" Name=\"Beta\" /></Providers>");
+                var metadata = new DataSyncProjectMetadata(new DataSyncProjectMetadataRepository { SourceXmlFile = file });
+
+                Assert.Equal("Beta", metadata.GetDisplayName("B"));
+                Assert.False(metadata.ShowParameter("A", "Key", "x"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void DynamicLayout_ReadsCompactControlsAndRows()
+        {
+            var layout = DynamicLayoutSerializer.FromXmlString(
+                "<DynamicLayout><DynamicLayoutGroup Name=\"g\" Style=\"Block\"><DynamicLayoutRow><DynamicLayoutControl><Name>Server</Name><Value>db1</Value><DisplayName>Server name</DisplayName></DynamicLayoutControl></DynamicLayoutRow>" +
+                "<RowData><Row><A>1</A><B>2</B></Row></RowData></DynamicLayoutGroup></DynamicLayout>");
+
+            var control = layout[0].Rows[0].Controls[0];
+            Assert.Equal("db1", control.Value);
+            Assert.Equal("Server name", control.DisplayName);
+            Assert.Equal("2", layout[0].RowData[0]["B"]);
+        }
     }
 }
