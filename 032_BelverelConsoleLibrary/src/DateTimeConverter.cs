@@ -4,7 +4,8 @@ using Newtonsoft.Json;
 namespace Belverel.Console.Library
 {
     /// <summary>
-    /// Reads any JSON value through its string form and writes dates as round-trip "o" text, so a
+    /// Keeps a date the reader already parsed, reads any other JSON value through its string form and
+    /// writes dates as round-trip "o" text, so a
     /// written value reads back as the same instant.
     /// </summary>
     internal class DateTimeConverter : Newtonsoft.Json.Converters.DateTimeConverterBase
@@ -13,6 +14,7 @@ namespace Belverel.Console.Library
         {
             // A JSON null gives null, and text DateTime.Parse cannot read throws a
             // FormatException.
+            if (reader.Value is DateTime parsed) { return parsed; }
             return reader.Value != null ? DateTime.Parse(reader.Value.ToString()) : null;
         }
 
