@@ -239,7 +239,7 @@ namespace Belverel.Console.Library
             }
             else
             {
-                var days = Math.Round(today.Subtract(value).TotalDays);
+                var days = Math.Round(today.Date.Subtract(value.Date).TotalDays);
 
                 if (days < 7)
                 {
