@@ -1402,7 +1402,7 @@ namespace Belverel.Console.Library.DbSchema
                             "ID",
                             "ProjectID",
                             "EndTime",
-                            "Result]"
+                            "Result"
                         }
                     },
                     new DbSchemaTableColumnIndex()
