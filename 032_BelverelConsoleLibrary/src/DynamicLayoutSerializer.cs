@@ -224,7 +224,8 @@ namespace Belverel.Console.Library
             // items, so it differs from a null list before saving.
             control.ListValues = new DesignerListCollection();
 
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 // Matches on the name alone without checking the node type, so end tags with these
                 // names also enter a case. ReadElementContentAsString throws on any node that is
@@ -262,6 +263,7 @@ namespace Belverel.Console.Library
                             Text = reader.GetAttribute("Text"),
                             Value = reader.GetAttribute("Value")
                         });
+                        reader.Read();
                         break;
 
                     case "ListValuesDataSourceAutoPostBack":
@@ -300,6 +302,9 @@ namespace Belverel.Console.Library
                         control.Enabled = BooleanHelper.GetBoolValue(reader.ReadElementContentAsString());
                         break;
 
+                    default:
+                        reader.Read();
+                        break;
                 }
             }
 
@@ -325,13 +330,18 @@ namespace Belverel.Console.Library
         {
             var dict = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 // Each child element becomes one entry. Keys ignore case, so a repeated name keeps
                 // the last value. Values come back as strings because no schema types are present.
                 if (reader.NodeType == XmlNodeType.Element && reader.Name != "Row")
                 {
                     dict[reader.Name] = reader.ReadElementContentAsObject();
+                }
+                else
+                {
+                    reader.Read();
                 }
             }
 
