@@ -322,7 +322,7 @@ namespace Belverel.Console.Library
                             // collection are usually walked as objects even when they are simple
                             // values.
                             if (IsObjectType(propertyType))
-                                GetObjectProperties(ot.Name, o, writer, ++depth);
+                                GetObjectProperties(ot.Name, o, writer, depth + 1);
                             else
                                 writer.WriteElementString(ot.Name, $"{o}");
                         }
@@ -331,10 +331,9 @@ namespace Belverel.Console.Library
                         continue;
                     }
 
-                    // depth is incremented in place, so each nested property raises the depth seen
-                    // by later sibling properties of the same object too.
+                    // Each nested property is walked one level deeper than its parent object.
                     if (IsObjectType(propertyValue.GetType()))
-                        GetObjectProperties(p.Name, propertyValue, writer, ++depth);
+                        GetObjectProperties(p.Name, propertyValue, writer, depth + 1);
                     else
                         writer.WriteElementString(p.Name, $"{propertyValue}");
 
