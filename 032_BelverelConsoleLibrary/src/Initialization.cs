@@ -15,6 +15,12 @@ namespace Belverel.Console.Library
         private static IServiceContainer Container;
 
         /// <summary>
+        /// Set while the core resolver type is being looked up on this thread.
+        /// </summary>
+        [ThreadStatic]
+        private static bool LookingUpCoreResolver;
+
+        /// <summary>
         /// Performs the default initialization of the data providers.
         /// </summary>
         /// <param name="container">The initialization service container.</param>
@@ -73,7 +79,19 @@ namespace Belverel.Console.Library
         private static Assembly GetSatelliteAssembly(string name)
         {
             //Return Explicit Assembly if possible
-            var type = Type.GetType("Belverel.DataSync.AssemblyResolver, Belverel.DataSync.Core");
+            if (LookingUpCoreResolver)
+                return null;
+
+            Type type;
+            LookingUpCoreResolver = true;
+            try
+            {
+                type = Type.GetType("Belverel.DataSync.AssemblyResolver, Belverel.DataSync.Core");
+            }
+            finally
+            {
+                LookingUpCoreResolver = false;
+            }
 
             // Type.GetType returns null rather than throwing when the core assembly is absent, so
             // this fallback is simply skipped.
