@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Interfaces;
 
@@ -59,7 +60,7 @@ namespace Belverel.Console.Library
             if (_cache.ContainsKey(assemblyName))
                 return _cache[assemblyName];
 
-            if (_loadedAssembiles.Contains(assemblyName))
+            if (Monitor.IsEntered(lockObject) && _loadedAssembiles.Contains(assemblyName))
                 return null;
 
             lock (lockObject)
@@ -134,7 +135,10 @@ namespace Belverel.Console.Library
                                     new object[] { name }) as Assembly;
 
                                 if (a != null)
+                                {
+                                    _cache[assemblyName] = a;
                                     return a;
+                                }
                             }
                         }
                     }
