@@ -307,22 +307,19 @@ namespace Belverel.Console.Library.Logging
             }
         }
 
-        public Task LogEventsAsync(IEnumerable<LogEntry> logEntries)
+        public async Task LogEventsAsync(IEnumerable<LogEntry> logEntries)
         {
             try
             {
-                // Only a DbException thrown while the task is being created is caught here; one
-                // raised later inside the returned task reaches whoever awaits it.
-                return _dataService.LoggingLogEventAsync(logEntries.Where(p => (_logLevel & (int)p.Severity) == (int)p.Severity));
+                // A DbException thrown while the task is created or while it runs is caught here.
+                await _dataService.LoggingLogEventAsync(logEntries.Where(p => (_logLevel & (int)p.Severity) == (int)p.Severity))
+                        .ConfigureAwait(false);
             }
             catch (DbException de)
             {
                 //Log Event Errors on the DateBase should not cause us to bomb the step execution.
                 Trace.TraceError(de.ToString());
             }
-
-            // Reached only after a caught failure, so the caller still gets a completed task.
-            return Task.CompletedTask;
         }
     }
 }
