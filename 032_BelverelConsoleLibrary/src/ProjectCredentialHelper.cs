@@ -2,6 +2,7 @@ using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Interfaces;
 using System;
 using System.IO;
+using System.Security;
 using System.Xml;
 
 namespace Belverel.Console.Library
@@ -46,9 +47,9 @@ namespace Belverel.Console.Library
 
         public static string GetCredentialXml(ISecurityService securityService, ProjectCredential credentials)
         {
-            // Values are inserted without XML escaping, so a quote or ampersand in a user name or
-            // domain yields malformed XML.
-            return $"<Credentials username=\"{credentials.UserName}\" domain=\"{credentials.Domain}\" password=\"{securityService.EncryptString(credentials.Password)}\" />";
+            // The user name and domain are XML-escaped so that quotes, ampersands and angle brackets
+            // round-trip through GetCredentials.
+            return $"<Credentials username=\"{SecurityElement.Escape(credentials.UserName)}\" domain=\"{SecurityElement.Escape(credentials.Domain)}\" password=\"{securityService.EncryptString(credentials.Password)}\" />";
         }
     }
 }
