@@ -103,12 +103,12 @@ namespace Belverel.Console.Library.Security
         // Get the Private + Public Key 
         private byte[] GetPrivateKeyInternal()
         {         
-            // The decrypted AES key is cached with no expiry, so a changed certificate or key
-            // setting takes effect only after the process restarts.
+            // The decrypted AES key is cached with no expiry, one entry per certificate and key
+            // setting.
             if (_SecurityKey != null)
                 return _SecurityKeyValue;
 
-            return Cache.GetCacheItem("DefaultSecurityService.EncryptionKey", () => {
+            return Cache.GetCacheItem("DefaultSecurityService.EncryptionKey;" + _CertificateThumbprint + ";" + _EncryptionKey, () => {
                 using (var certificate = GetCertificate(_CertificateThumbprint)) {
                     var privateKey = GetPrivateKey(certificate);
                     // The stored EncryptionKey is Base64 of the AES key encrypted with the
