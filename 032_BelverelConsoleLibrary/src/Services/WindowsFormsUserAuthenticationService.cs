@@ -178,7 +178,7 @@ namespace Belverel.Console.Library.Services
                 if (user.LogonName.Contains(@"\")) {
                     StringSplit value = new StringSplit(user.LogonName, '\\');
                         // DOMAIN\USERNAME
-                    if (LogonUser(value.Value2, value.Value3, password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT,
+                    if (LogonUser(value.Value2, value.Value1, password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT,
                                   out token))
                         return true;
                 }
