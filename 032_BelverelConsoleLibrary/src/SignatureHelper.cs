@@ -40,9 +40,19 @@ namespace Belverel.Console.Library
         /// </summary>
         public static bool VerifySignature(string privateKey, string value, string signature)
         {
-            // The string comparison stops at the first differing character, so its duration
-            // depends on how much of the signature matches.
-            return CalculateSignature(privateKey, value)?.Equals(signature, StringComparison.OrdinalIgnoreCase) ?? false;
+            // Every character is compared, so the duration does not depend on how much of the
+            // signature matches.
+            var expected = CalculateSignature(privateKey, value);
+            if (expected == null || signature == null || expected.Length != signature.Length)
+                return false;
+
+            var diff = 0;
+            for (var i = 0; i < expected.Length; i++)
+            {
+                diff |= expected[i] ^ char.ToLowerInvariant(signature[i]);
+            }
+
+            return diff == 0;
         }
     }
 }
