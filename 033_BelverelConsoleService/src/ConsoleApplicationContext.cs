@@ -79,7 +79,7 @@ namespace Belverel.Console.Service
             this.notifyIcon.Icon = StartIcon;
             // Title reads the service container, so the tooltip reflects the settings passed to
             // the constructor.
-            this.notifyIcon.Text = this.Title;
+            this.notifyIcon.Text = this.Title.Length > 63 ? this.Title.Substring(0, 63) : this.Title;
             this.notifyIcon.Visible = true;
 
             // Attach Events
@@ -286,7 +286,7 @@ namespace Belverel.Console.Service
             ServiceContainer.ClientId = clientId;
             ServiceContainer.ClientSecret = clientSecret;
 
-            notifyIcon.Text = Title;
+            notifyIcon.Text = Title.Length > 63 ? Title.Substring(0, 63) : Title;
         }
 
         #endregion
