@@ -300,9 +300,9 @@ namespace Belverel.Console.Services
         {
             try
             {
-                // The name is placed inside single quotes in the filter expression as given. The
-                // whole expression is then escaped for the URL.
-                var query = $"/api/list/projects?filter={Uri.EscapeDataString($"[Name] eq '{projectName}'")}";
+                // The name is placed inside single quotes in the filter expression, with any single
+                // quote in it doubled. The whole expression is then escaped for the URL.
+                var query = $"/api/list/projects?filter={Uri.EscapeDataString($"[Name] eq '{projectName?.Replace("'", "''")}'")}";
                 var result = WebRequestHelper.GetRequestAsJson(WebRequestHelper.CombinePaths(ConnectionStringService.OuvviServiceUrl, query));
 
                 foreach (JToken item in result["data"])
