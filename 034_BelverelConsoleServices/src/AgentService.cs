@@ -126,7 +126,8 @@ namespace Belverel.Console.Services
         /// </summary>
         /// <param name="thread">Thread to Abort</param>
         /// <param name="instanceID">Instance ID</param>
-        private delegate void WatchdogDelegate(Thread thread, long instanceID);
+        /// <param name="ran">Run id of the step to watch</param>
+        private delegate void WatchdogDelegate(Thread thread, long instanceID, Guid ran);
 
         /// <summary>
         /// Execute the Polling Process for Step Execution
@@ -191,14 +192,15 @@ namespace Belverel.Console.Services
                                 handler.TriggerTime = result.TriggerTime;
                                 handler.Context = result.ActionContext;
                                 
-                                // A new run id is set before the watchdog starts, so the watchdog
-                                // reads this id and not one left over from a previous step.
-                                WatchDogRunId = Guid.NewGuid();
+                                // A new run id is set before the watchdog starts and handed to it,
+                                // so the watchdog polls for this id and not a later one.
+                                Guid runId = Guid.NewGuid();
+                                WatchDogRunId = runId;
                                 
                                 // The watchdog runs on a pool thread and is handed this thread so
                                 // it can abort the running step when the instance is flagged for
                                 // abort.
-                                new WatchdogDelegate(Watchdog).BeginInvoke(Thread.CurrentThread, result.InstanceID, null, null);
+                                new WatchdogDelegate(Watchdog).BeginInvoke(Thread.CurrentThread, result.InstanceID, runId, null, null);
 
                                 //Execute the Step Handler
                                 StepExecuteResult results = ExecuteStep(handler, result.ProjectCredentials);
@@ -438,10 +440,9 @@ namespace Belverel.Console.Services
         /// Polls the abort flag for one step run and stops when the run id changes or after
         /// aborting the step thread.
         /// </summary>
-        private void Watchdog(Thread thread, long instanceID)
+        private void Watchdog(Thread thread, long instanceID, Guid ran)
         {
-            // Captured once; a new id set by the polling thread ends this loop.
-            Guid ran = WatchDogRunId;
+            // Supplied by the caller; a new id set by the polling thread ends this loop.
 
             LogService.LogEvent(LogSeverity.Message, "StepService.Watchdog.Start", null, ran.ToString());
             
