@@ -257,8 +257,9 @@ namespace Belverel.Console.Web.Api
                         using (var xmlReader = new XmlTextReader(reader))
                         {
                             var xml = new XmlDocument();
-                            // Only the first node of the configuration is read, and its ProjectID
+                            // Only the root element of the configuration is read, and its ProjectID
                             // attribute is looked up on that node.
+                            xmlReader.MoveToContent();
                             var node = xml.ReadNode(xmlReader);
 
                             var projectid = node.Attributes["ProjectID"];
