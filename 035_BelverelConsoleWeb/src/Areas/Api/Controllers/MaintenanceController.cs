@@ -71,7 +71,7 @@ namespace Belverel.Console.Web.Areas.Api.Controllers
 
                     DynamicModels.Any(Container.ConnectionStringService).Execute(
                         "UPDATE [Queue] SET QID = NULL, PopTime = NULL, RetryCount = RetryCount + 1, Status = 0 WHERE [QueueName] IN ('TriggerStartQueue', 'TriggerQueue', 'TriggerEndQueue') AND PopTime < @0 AND Status <> 0",
-                        request.Startup ? DateTime.UtcNow : DateTime.UtcNow.AddMinutes(triggerQueueTimeout)
+                        request.Startup ? DateTime.UtcNow : DateTime.UtcNow.AddMinutes(-Math.Abs(triggerQueueTimeout))
                         );
 
 
