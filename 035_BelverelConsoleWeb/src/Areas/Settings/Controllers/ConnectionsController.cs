@@ -27,8 +27,8 @@ namespace Belverel.Console.Web.Areas.Settings.Controllers
         class Pkce // https://www.rfc-editor.org/rfc/rfc7636.html 
         {
             /// <summary>
-            /// With size 64 the verifier is 86 characters; with 128 it is 171, the maximum length
-            /// PKCE allows.
+            /// With size 64 the verifier is 86 characters; with 128 it is 171, above the 128
+            /// characters PKCE allows.
             /// </summary>
             public static void Generate(out string codeChallenge, out string codeVerifier, int size = 64)
             {
@@ -301,7 +301,7 @@ namespace Belverel.Console.Web.Areas.Settings.Controllers
                             // Out parameters here are named opposite to Generate's, so codeVerify
                             // holds the challenge and codeChallenge holds the verifier. The value
                             // stored below is the verifier.
-                            Pkce.Generate(out var codeVerify, out var codeChallenge, 128);
+                            Pkce.Generate(out var codeVerify, out var codeChallenge);
 
                             Container.DataService.SetSystemSetting(SystemSettingKey.AADCodeVerify, codeChallenge);
 
