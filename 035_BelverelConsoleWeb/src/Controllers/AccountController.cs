@@ -80,12 +80,12 @@ namespace Belverel.Console.Web.Controllers
 
                     if (user.SignInChangePassword > 0)
                     {
-                        // new Uri requires an absolute returnURL and throws on a relative one;
-                        // only its path and query are kept.
-                        return new RedirectResult(NavigateHelper.ToChangePassword(string.IsNullOrEmpty(returnURL) ? "/" : new Uri(returnURL).PathAndQuery));
+                        // An absolute returnURL keeps only its path and query; a relative one is
+                        // passed on as it is.
+                        return new RedirectResult(NavigateHelper.ToChangePassword(string.IsNullOrEmpty(returnURL) ? "/" : PathAndQueryOf(returnURL)));
                     }
 
-                    return new RedirectResult(string.IsNullOrEmpty(returnURL) ? "/" : LocalUrlOrRoot(new Uri(returnURL).PathAndQuery));
+                    return new RedirectResult(string.IsNullOrEmpty(returnURL) ? "/" : LocalUrlOrRoot(PathAndQueryOf(returnURL)));
 
                 }
 
@@ -228,6 +228,12 @@ namespace Belverel.Console.Web.Controllers
         private string LocalUrlOrRoot(string url)
         {
             return !string.IsNullOrEmpty(url) && Url.IsLocalUrl(url) ? url : "/";
+        }
+
+        private static string PathAndQueryOf(string url)
+        {
+            Uri uri;
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) ? uri.PathAndQuery : url;
         }
 
         [HttpPost]
