@@ -285,9 +285,12 @@ namespace Belverel.Console.Web.Controllers
 
             var i = 0;
             var depth = reader.Depth;
+            var advanced = false;
 
-            while (reader.Read())
+            while (advanced || reader.Read())
             {
+                advanced = false;
+
                 if (reader.Depth == depth)
                     break;
 
@@ -319,6 +322,7 @@ namespace Belverel.Console.Web.Controllers
                                     break;
                                 case "Belverel.DataSync.Date":
                                     var dsDatetime = reader.ReadElementContentAsString();
+                                    advanced = true;
 
                                     // An empty date leaves the cell null.
                                     if (string.IsNullOrEmpty(dsDatetime))
@@ -329,6 +333,7 @@ namespace Belverel.Console.Web.Controllers
                                     break;
                                 default:
                                     vm[i] = DataSchemaTypeConverter.ConvertTo(reader.ReadElementContentAsString(), DataTypeConverter.GetType(schema[i].Type));
+                                    advanced = true;
                                     break;
 
                             }
@@ -447,9 +452,12 @@ namespace Belverel.Console.Web.Controllers
             };
 
             var depth = reader.Depth;
+            var advanced = false;
 
-            while (reader.Read())
+            while (advanced || reader.Read())
             {
+                advanced = false;
+
                 if (reader.Depth == depth)
                     break;
 
@@ -496,6 +504,7 @@ namespace Belverel.Console.Web.Controllers
                     case "Belverel.DataSync.Date":
 
                         var dsDatetime = reader.ReadElementContentAsString();
+                        advanced = true;
                         // An empty date skips only this child element. Any remaining B or A
                         // children are still read.
                         if (string.IsNullOrEmpty(dsDatetime))
@@ -515,6 +524,7 @@ namespace Belverel.Console.Web.Controllers
                         if (afterValue)
                             vm.AfterValue = DataSchemaTypeConverter.ConvertTo(reader.ReadElementContentAsString(), DataTypeConverter.GetType(schemaitem.Type));
 
+                        advanced = true;
                         break;
                 }
             }
@@ -529,9 +539,12 @@ namespace Belverel.Console.Web.Controllers
             // Reading stops at the first node back at the array element's depth, so only the S
             // children inside it are collected.
             var depth = reader.Depth;
+            var advanced = false;
 
-            while (reader.Read())
+            while (advanced || reader.Read())
             {
+                advanced = false;
+
                 if (reader.Depth == depth)
                     break;
 
@@ -540,6 +553,7 @@ namespace Belverel.Console.Web.Controllers
                     if (reader.Name.Equals("S"))
                     {
                         list.Add(reader.ReadElementContentAsString());
+                        advanced = true;
                     }
                 }
             }
