@@ -124,6 +124,7 @@ namespace Belverel.Console.Web.Controllers
 
         [AdminAuthorize]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Add(ServiceAddViewModel model)
         {
             if (ModelState.IsValid)
@@ -161,6 +162,7 @@ namespace Belverel.Console.Web.Controllers
 
         [AdminAuthorize]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Edit(ServiceAddViewModel model)
         {
             if (ModelState.IsValid)
