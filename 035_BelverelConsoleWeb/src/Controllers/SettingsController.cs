@@ -636,6 +636,7 @@ namespace Belverel.Console.Web.Controllers
             var oAuthAuthoriseUrl = GetSetting(SettingKey.OAuthAuthoriseUrl);
             var oAuthTokenUrl = GetSetting(SettingKey.OAuthTokenUrl);
             var oAuthClientId = GetSetting(SettingKey.OAuthClientId);
+            var oAuthResource = GetSetting(SettingKey.OAuthResource);
             var oAuthRedirectUrl = GetSetting(SettingKey.OAuthRedirectUrl);
 
             var graphMailbox = GetSetting(SettingKey.GraphMailbox);
@@ -675,6 +676,7 @@ namespace Belverel.Console.Web.Controllers
                 OAuthAuthoriseUrl = oAuthAuthoriseUrl.Value,
                 OAuthTokenUrl = oAuthTokenUrl.Value,
                 OAuthClientId = oAuthClientId.Value,
+                OAuthResource = oAuthResource.Value,
                 OAuthRedirectUrl = oAuthRedirectUrl.Value,
                 GraphEmailMailbox = graphMailbox.Value,
                 GraphEmailTenantId = graphTenantId.Value,
