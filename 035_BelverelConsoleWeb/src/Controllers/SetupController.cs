@@ -288,6 +288,11 @@ namespace Belverel.Console.Web.Controllers
                         ModelState.AddModelError("Username", "Username is Required");
                     }
                 }
+                Uri redirectUri;
+                if (!Uri.TryCreate(model.RedirectUrl, UriKind.Absolute, out redirectUri) || !(redirectUri.IsLoopback || string.Equals(redirectUri.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase)))
+                {
+                    ModelState.AddModelError("RedirectUrl", "Invalid Redirect Url");
+                }
                 if (model.AuthMode == AuthMode.Forms)
                 {
                     if (string.IsNullOrEmpty(model.Password))
