@@ -28,7 +28,6 @@ namespace Belverel.Console.Web.Controllers
             var instanceViewModel = new LogInstanceViewModel(TimeZoneManager, logInstance);
             // A run with no end time is shown as ending now.
             instanceViewModel.EndTime = instanceViewModel.EndTime ?? TimeZoneManager.UtcNow;
-            instanceViewModel.Result = LogInstanceResult.Ok;
 
             // The project page gets the user access key setting along with the project.
             var projectViewModel = new ProjectViewModel(TimeZoneManager, Container.DataService.ProjectGet(instanceViewModel.ProjectID), Container.SettingsService.GetSetting<string>(SettingKey.Internal_Interaction_UserAccessKey));
@@ -45,18 +44,22 @@ namespace Belverel.Console.Web.Controllers
 
             var childInstances = Container.DataService.InstanceGetByParentInstance(id).Select(p => new LogInstanceViewModel(TimeZoneManager, p));
 
-            foreach (var v in stepStatisticViewModel)
+            // Only a successful run is marked as having changed data or warnings.
+            if (instanceViewModel.Result == LogInstanceResult.Ok)
             {
-                if (v.Result == StepStatus.Ok_Data_Changed)
+                foreach (var v in stepStatisticViewModel)
                 {
-                    logInstance.Result = LogInstanceResult.OkData;
-                    break;
-                }
+                    if (v.Result == StepStatus.Ok_Data_Changed)
+                    {
+                        logInstance.Result = LogInstanceResult.OkData;
+                        break;
+                    }
 
-                if (v.Result == StepStatus.Warning)
-                {
-                    logInstance.Result = LogInstanceResult.Warn;
-                    break;
+                    if (v.Result == StepStatus.Warning)
+                    {
+                        logInstance.Result = LogInstanceResult.Warn;
+                        break;
+                    }
                 }
             }
             
