@@ -489,7 +489,7 @@ namespace Belverel.Console.Web.Controllers
             var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty;
 
             //Create a new TriggerTypeConfigurationData Object
-            var datatype = DesignerHelper.GetDataTypeInstance(triggerType, handler, trigger.ConfigurationData);
+            var datatype = DesignerHelper.GetDataTypeInstance(triggerType, handler, currentConfiguration);
             var datatype2 = datatype.GetType();
 
             //Walk through our attribues and get the values from our fields
@@ -621,7 +621,7 @@ namespace Belverel.Console.Web.Controllers
                         if (isPost)
                         {
 
-                            if (!IsTokenValue(formValue) && !IsTimeSpanValue(formValue))
+                            if (!string.IsNullOrEmpty(formValue) && !IsTokenValue(formValue) && !IsTimeSpanValue(formValue))
                             {
                                 this.ModelState.AddModelError(propertyName, "Invalid Value");
                             }
