@@ -33,13 +33,36 @@ namespace Belverel.Console.Web
             var requestStream = new StreamReader(controllerContext.HttpContext.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrWhiteSpace(requestStream))
             {
-                // Deserialising into ExpandoObject yields nested dictionaries, so names like "a.b"
-                // or arrays can be resolved by the dictionary provider.
+                // Deserialising into ExpandoObject yields nested dictionaries, which are flattened
+                // into names like "a.b" or "a[0]" so the dictionary provider can resolve them.
                 object jsonData = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(requestStream, new ExpandoObjectConverter());
-                return new DictionaryValueProvider<object>((System.Collections.Generic.IDictionary<string, object>)jsonData, CultureInfo.CurrentCulture);
+                var backingStore = new System.Collections.Generic.Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                AddToBackingStore(backingStore, string.Empty, jsonData);
+                return new DictionaryValueProvider<object>(backingStore, CultureInfo.CurrentCulture);
             }
 
             return null;
+        }
+
+        private static void AddToBackingStore(System.Collections.Generic.IDictionary<string, object> backingStore, string prefix, object value)
+        {
+            var dictionary = value as System.Collections.Generic.IDictionary<string, object>;
+            if (dictionary != null)
+            {
+                foreach (var entry in dictionary)
+                    AddToBackingStore(backingStore, string.IsNullOrEmpty(prefix) ? entry.Key : prefix + "." + entry.Key, entry.Value);
+                return;
+            }
+
+            var list = value as System.Collections.IList;
+            if (list != null)
+            {
+                for (int i = 0; i < list.Count; i++)
+                    AddToBackingStore(backingStore, prefix + "[" + i.ToString(CultureInfo.InvariantCulture) + "]", list[i]);
+                return;
+            }
+
+            backingStore[prefix] = value;
         }
     }
 }
