@@ -507,6 +507,11 @@ namespace Belverel.Console.Web.Installer
                 if (f.ShowDialog(this) == DialogResult.OK)
                 {
                     f.UpdateConfiguration(conf);
+                    if (configurations.ContainsKey(conf.Name))
+                    {
+                        MessageBox.Show(this, "A configuration named " + conf.Name + " already exists.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return;
+                    }
                     configurations.Add(conf.Name, conf);
 
                     UpdateConfigurations();
@@ -983,6 +988,11 @@ namespace Belverel.Console.Web.Installer
                 {
                     f.UpdateConfiguration(conf);
                     
+                    if (configurations.ContainsKey(conf.Name))
+                    {
+                        MessageBox.Show(this, "A configuration named " + conf.Name + " already exists.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return;
+                    }
                     configurations.Add(conf.Name, conf);
 
                     UpdateConfigurations();
