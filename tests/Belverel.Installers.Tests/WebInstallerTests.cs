@@ -131,7 +131,7 @@ namespace Belverel.Installers.Tests
         {
             var tenant = Tenant("T3");
             InstallFilesAndSite(tenant);
-            File.WriteAllText(Path.Combine(tenant.WebPath, "Web.config"), File.ReadAllText(Path.Combine(tenant.WebPath, "Web.config")).Replace("key=\"AppID\" value=\"\"", "key=\"AppID\" value=\"kept\""));
+            File.WriteAllText(Path.Combine(tenant.WebPath, "Web.config"), File.ReadAllText(Path.Combine(tenant.WebPath, "Web.config")).Replace("key=\"AppID\" value=\"\"", "key=\"AppID\" value=\"kept\"").Replace(" targetFramework=\"4.6.2\"", ""));
             File.WriteAllText(Path.Combine(environment.DataSyncPath, "Ouvvi", "Web", "new.js"), "new");
 
             var update = UpdateSetup.GetUpdateInstaller(environment, tenant, tenant.WebConfiguration, null, tenant.DatabaseConfiguration, Log);
@@ -141,6 +141,7 @@ namespace Belverel.Installers.Tests
             var webConfig = Load(Path.Combine(tenant.WebPath, "Web.config"));
             Assert.Equal("kept", webConfig.SelectSingleNode("/configuration/appSettings/add[@key='AppID']/@value").Value);
             Assert.Equal("4.8", webConfig.SelectSingleNode("/configuration/system.web/httpRuntime/@targetFramework").Value);
+            Assert.Equal("4.8", webConfig.SelectSingleNode("/configuration/system.web/compilation/@targetFramework").Value);
             Assert.Equal(ObjectState.Started, new ServerManager().ApplicationPools.Single(p => p.Name == "OuvviT3AppPool").State);
         }
 

@@ -65,9 +65,8 @@ namespace Belverel.Console.Web.Installer.Update
             var compilationNode = xDoc.SelectSingleNode("/configuration/system.web/compilation");
             if (compilationNode != null)
             {
-                // This expects a targetFramework attribute on compilation, because the attribute
-                // indexer returns null when it is absent.
-                compilationNode.Attributes["targetFramework"].Value = "4.8";
+                // The targetFramework attribute is added when compilation does not have it.
+                ((XmlElement)compilationNode).SetAttribute("targetFramework", "4.8");
 
                 // Get the compilation/assemblies node
                 var assembliesNode = compilationNode.SelectSingleNode("assemblies");
@@ -106,9 +105,8 @@ namespace Belverel.Console.Web.Installer.Update
             var httpNode = xDoc.SelectSingleNode("/configuration/system.web/httpRuntime");
             if (httpNode != null)
             {
-                // This needs a targetFramework attribute on httpRuntime, as compilation does
-                // above.
-                httpNode.Attributes["targetFramework"].Value = "4.8";
+                // The targetFramework attribute is added when httpRuntime does not have it.
+                ((XmlElement)httpNode).SetAttribute("targetFramework", "4.8");
             }
 
             xDoc.Save(TargetWebConfigPath);
