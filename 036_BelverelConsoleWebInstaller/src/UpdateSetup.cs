@@ -75,7 +75,7 @@ namespace Belverel.Console.Web.Installer
                 // service URL comes from the web settings.
                 if (service != null)
                 {
-                    var updateConfigureServiceStage = new UpdateConfigureServiceStage(updateIISAppStage, logCallback)
+                    var updateConfigureServiceStage = new UpdateConfigureServiceStage(updateFirstStage, logCallback)
                     {
                         SourceFolder = Path.Combine(webSourcePath, "Service"),
                         TargetFolder = tenant.ServicePath,
