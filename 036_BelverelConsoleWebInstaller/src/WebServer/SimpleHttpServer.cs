@@ -19,7 +19,7 @@ namespace Belverel.Console.Web.Installer.WebServer
         /// </summary>
         public static NameValueCollection GetFormFromWwwFormUrlencoded(this HttpListenerRequest request)
         {
-            if (String.Equals(request.ContentType, "application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(request.ContentType?.Split(';')[0].Trim(), "application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
             {
                 using (var reader = new StreamReader(request.InputStream))
                 {
@@ -109,7 +109,7 @@ namespace Belverel.Console.Web.Installer.WebServer
         /// </summary>
         public static void SendFile(this HttpListenerResponse response, string filename)
         {
-            using (Stream stream = new FileStream(filename, FileMode.Open))
+            using (Stream stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 response.KeepAlive = true;
                 response.StatusCode = (int)HttpStatusCode.OK;
