@@ -7,7 +7,7 @@ namespace Belverel.Console.Web.Installer.WebServer
 {
     /// <summary>
     /// Name/value collection parsed from a query string or full URL; keys may repeat, and values
-    /// are kept as they appear, not URL-decoded.
+    /// are URL-decoded.
     /// </summary>
     public class UrlEncodingParser : NameValueCollection
     {
@@ -66,7 +66,7 @@ namespace Belverel.Console.Web.Installer.WebServer
                 if (x > 0)
                 {
                     // Parse adds to what is already present, so parsing twice doubles the entries.
-                    this.Add(segment.Substring(0, x), segment.Substring(x + 1));
+                    this.Add(segment.Substring(0, x), Uri.UnescapeDataString(segment.Substring(x + 1).Replace('+', ' ')));
                 }
             }
 
