@@ -62,12 +62,17 @@ namespace Belverel.Console.Web.Library
 			public static Color Failed { get { return Color.FromArgb(228, 83, 83); } }
 		}
 
+		private static readonly Random SharedRandom = new Random();
+
 		public static Color RandomColor
 		{
 			get
 			{
-				var rand = new Random();
-				return Color.FromArgb(rand.Next(0, 256), rand.Next(0, 256), rand.Next(0, 256));
+				var rand = SharedRandom;
+				lock (rand)
+				{
+					return Color.FromArgb(rand.Next(0, 256), rand.Next(0, 256), rand.Next(0, 256));
+				}
 			}
 		}
 	}
