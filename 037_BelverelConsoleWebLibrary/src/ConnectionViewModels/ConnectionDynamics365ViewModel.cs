@@ -249,7 +249,7 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
 
             var parms = new Dictionary<string, string>
             {
-                ["grant_type"] = "authorization_code",
+                ["grant_type"] = GrantType,
                 ["client_id"] = ClientId,
                 ["scope"] = GetOauthScope(Scope)
             };
@@ -285,6 +285,10 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
                 // value.
                 AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(accessTokenValue));
             }
+            else
+            {
+                return false;
+            }
 
             if (result.TryGetValue("refresh_token", out object refreshTokenValue))
             {
@@ -302,8 +306,7 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
                 Expires = DateTime.UtcNow.AddMinutes(60);
             }
 
-            // Returns true whether or not a token came back; callers cannot detect failure from
-            // the result.
+            // Returns true only when a token came back; a response without one returns false above.
             return true;
         }
 
