@@ -64,8 +64,8 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
         }
 
         /// <summary>
-        /// Unknown parameter names are ignored. EndpointType is not set here and keeps its default
-        /// of OAuth2.
+        /// Unknown parameter names are ignored. EndpointType keeps its default of OAuth2 when no
+        /// value is stored.
         /// </summary>
         public ConnectionODataViewModel(RegistryItemViewModel model, ConnectionRegistryItem connection)
         {
@@ -79,6 +79,12 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
                 {
                     case "ServiceUrl":
                         ServiceUrl = p.Value;
+                        break;
+                    case "EndpointType":
+                        if (Enum.TryParse(p.Value, out EndpointTypeEnum endpointType))
+                        {
+                            EndpointType = endpointType;
+                        }
                         break;
                     case "OAuth_AuthoriseUrl":
                         AuthoriseUrl = p.Value;
@@ -138,6 +144,7 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
         public override Dictionary<string, string> GetConnectionParameters(Dictionary<string, string> parameters, ISecurityService securityService)
         {
             parameters["ServiceUrl"] = ServiceUrl;
+            parameters["EndpointType"] = EndpointType.ToString();
 
             // Keys from the other endpoint type are not removed, so a switch of type keeps the old
             // values stored.
