@@ -45,11 +45,11 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
                     // AuthenticationType.NotSpecified is a special case for legacy connection strings, detect from IntegratedSecurity and UserID
                     if (AuthenticationType == SqlAuthenticationMethod.NotSpecified)
                     {
-                        // If neither applies, AuthenticationType stays NotSpecified, which
-                        // GetAuthenticationTypeOptions does not offer.
+                        // Integrated security keeps NotSpecified, which GetAuthenticationTypeOptions
+                        // offers as Windows Integrated Security.
                         if (builder.IntegratedSecurity)
                         {
-                            AuthenticationType = SqlAuthenticationMethod.ActiveDirectoryIntegrated;
+                            AuthenticationType = SqlAuthenticationMethod.NotSpecified;
                         }
                         else if (!string.IsNullOrEmpty(Username))
                         {
@@ -86,6 +86,10 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
             connString.Encrypt = Encrypt ? SqlConnectionEncryptOption.Mandatory : SqlConnectionEncryptOption.Optional;
             connString.TrustServerCertificate = TrustServerCertificate;
             connString.Authentication = AuthenticationType;
+            if (AuthenticationType == SqlAuthenticationMethod.NotSpecified)
+            {
+                connString.IntegratedSecurity = true;
+            }
 
             parameters["ConnectionString"] = new SecureSqlConnectionString(securityService, connString.ConnectionString).SafeConnectionString;
 
@@ -119,7 +123,7 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
 
         public IEnumerable<SelectListItem> GetAuthenticationTypeOptions()
         {
-            yield return new SelectListItem { Text = "Windows Integrated Security", Value = SqlAuthenticationMethod.ActiveDirectoryIntegrated.ToString() };
+            yield return new SelectListItem { Text = "Windows Integrated Security", Value = SqlAuthenticationMethod.NotSpecified.ToString() };
             yield return new SelectListItem { Text = "SQL Server Authentication", Value = SqlAuthenticationMethod.SqlPassword.ToString() };
             yield return new SelectListItem { Text = "Azure Active Directory - Password", Value = SqlAuthenticationMethod.ActiveDirectoryPassword.ToString() };
             yield return new SelectListItem { Text = "Azure Active Directory - Integrated", Value = SqlAuthenticationMethod.ActiveDirectoryIntegrated.ToString() };
