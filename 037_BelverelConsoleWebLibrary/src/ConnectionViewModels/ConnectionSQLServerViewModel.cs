@@ -35,8 +35,8 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
             {
                 if (parameter.Name == "ConnectionString")
                 {
-                    // Values are split on every ';', quoted or not, and empty items are dropped.
-                    var parts = (from x in parameter.Value.Split(new string[] { ";" }, StringSplitOptions.None)
+                    // Values are split on each ';' outside a quoted value, and empty items are dropped.
+                    var parts = (from x in SplitOnUnquotedSemicolons(parameter.Value)
                                  where !string.IsNullOrEmpty(x) // Ignore empty items
                                  select new StringSplit(x, '=')).ToList();
 
@@ -207,6 +207,45 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
         public string Password { get; set; }
         public bool TrustServerCertificate { get; set; }
         public bool Encrypt { get; set; }
+
+        /// <summary>
+        /// Splits a connection string on ';' characters that are not inside a quoted value.
+        /// </summary>
+        private static List<string> SplitOnUnquotedSemicolons(string value)
+        {
+            var items = new List<string>();
+            var start = 0;
+            var quote = '\0';
+            var atValueStart = false;
+            for (var i = 0; i < value.Length; i++)
+            {
+                var c = value[i];
+                if (quote != '\0')
+                {
+                    if (c == quote)
+                    {
+                        if (i + 1 < value.Length && value[i + 1] == quote) i++;
+                        else quote = '\0';
+                    }
+                    continue;
+                }
+                if (c == ';')
+                {
+                    items.Add(value.Substring(start, i - start));
+                    start = i + 1;
+                    atValueStart = false;
+                }
+                else if (c == '=') atValueStart = true;
+                else if (atValueStart && (c == '"' || c == '\''))
+                {
+                    quote = c;
+                    atValueStart = false;
+                }
+                else if (!char.IsWhiteSpace(c)) atValueStart = false;
+            }
+            items.Add(value.Substring(start));
+            return items;
+        }
 
         /// <summary>
         /// Returns false if the key is absent or reading it is denied. Only SecurityException is
