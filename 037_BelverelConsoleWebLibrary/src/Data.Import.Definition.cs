@@ -128,8 +128,10 @@ namespace Belverel.Console.Web.Library
                                 // reads below advance both.
                                 using (var child = reader.ReadSubtree())
                                 {
-                                    while (child.Read())
+                                    var advanced = false;
+                                    while (advanced || child.Read())
                                     {
+                                        advanced = false;
                                         // Every node is checked, not only elements; text and end
                                         // nodes fall through the switch.
                                         var name = reader.Name;
@@ -139,7 +141,8 @@ namespace Belverel.Console.Web.Library
                                             case "Description":
                                                 // Reading content moves past the element, so the
                                                 // next node is taken without another Read.
-                                                definition.Description = reader.ReadElementContentAsString();
+                                                definition.Description = child.ReadElementContentAsString();
+                                                advanced = true;
                                                 break;
                                             case "Column":
                                                 var column = new AppColumnDefinition()
