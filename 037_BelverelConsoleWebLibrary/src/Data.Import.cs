@@ -160,15 +160,19 @@ namespace Belverel.Console.Web.Library
 
                             using (var child = reader.ReadSubtree())
                             {
-                                while (child.Read())
+                                while (!child.EOF)
                                 {
                                     // Elements with no matching column are ignored, so a row may
                                     // hold only some columns.
-                                    if (reader.NodeType == XmlNodeType.Element && encodedColumns.TryGetValue(reader.Name, out var name) && columns.TryGetValue(name, out var column))
+                                    if (child.NodeType == XmlNodeType.Element && encodedColumns.TryGetValue(child.Name, out var name) && columns.TryGetValue(name, out var column))
                                     {
                                         // A row repeating the same column element throws here,
                                         // because Add rejects duplicate keys.
-                                        item.Add(column.Name, DataSchemaTypeConverter.ConvertTo(reader.ReadElementContentAsString(), DataTypeConverter.GetType(column.DataType)));
+                                        item.Add(column.Name, DataSchemaTypeConverter.ConvertTo(child.ReadElementContentAsString(), DataTypeConverter.GetType(column.DataType)));
+                                    }
+                                    else
+                                    {
+                                        child.Read();
                                     }
                                 }
                             }
