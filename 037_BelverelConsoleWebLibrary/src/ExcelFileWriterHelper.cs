@@ -56,7 +56,7 @@ namespace Belverel.Console.Web.Library
                             new FontScheme { Val = FontSchemeValues.Minor })
                     ) { Count = (uint)1 };
 
-                    ss.Fills = new Fills(new Fill { PatternFill = new PatternFill { PatternType = PatternValues.None } }) { Count = 2 };
+                    ss.Fills = new Fills(new Fill { PatternFill = new PatternFill { PatternType = PatternValues.None } }, new Fill { PatternFill = new PatternFill { PatternType = PatternValues.Gray125 } }) { Count = 2 };
 
                     ss.Borders = new Borders(new Border(new LeftBorder(), new RightBorder(), new TopBorder(), new BottomBorder(), new DiagonalBorder())) { Count = 1 };
 
