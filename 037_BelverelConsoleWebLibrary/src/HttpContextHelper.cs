@@ -64,7 +64,7 @@ namespace Belverel.Console.Web.Library
 
             if (typeof(T) == typeof(bool))
             {
-                object x = value;
+                object x = defaultValue;
 
                 if (bool.TryParse(value, out bool boolVal))
                 {
