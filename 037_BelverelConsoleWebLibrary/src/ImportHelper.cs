@@ -54,8 +54,10 @@ namespace Belverel.Console.Web.Library
 								// Enabled value that parses.
 								var project = new Project { Enabled = true };
 								
-								while (xmlProject.Read())
+								xmlProject.Read();
+								while (!xmlProject.EOF)
 								{
+									if (xmlProject.NodeType != XmlNodeType.Element) { xmlProject.Read(); continue; }
 									switch (xml.Name)
 									{
 										case "Group": project.Group = xmlProject.ReadElementContentAsString(); break;
@@ -88,8 +90,10 @@ namespace Belverel.Console.Web.Library
 
 															using (var xmlStep = xmlSteps.ReadSubtree())
 															{
-																while (xmlStep.Read())
+																xmlStep.Read();
+																while (!xmlStep.EOF)
 																{
+																	if (xmlStep.NodeType != XmlNodeType.Element) { xmlStep.Read(); continue; }
 																	switch (xmlStep.Name)
 																	{
 
@@ -117,8 +121,9 @@ namespace Belverel.Console.Web.Library
 																		case "Enabled": step.Enabled = bool.Parse(xmlStep.ReadElementContentAsString()); break;
 																		case "Created": step.Created = DateTime.Parse(xmlStep.ReadElementContentAsString()); break;
 																		case "CreatedBy": step.CreatedBy = xmlStep.ReadElementContentAsString(); break;
-																		case "Updated": var stepTs = xmlProject.ReadElementContentAsString(); if(!string.IsNullOrEmpty(stepTs)) step.Updated = DateTime.Parse(stepTs); break;
-																		case "UpdatedBy": project.UpdatedBy = xmlProject.ReadElementContentAsString(); break;
+																		case "Updated": var stepTs = xmlStep.ReadElementContentAsString(); if(!string.IsNullOrEmpty(stepTs)) step.Updated = DateTime.Parse(stepTs); break;
+																		case "UpdatedBy": step.UpdatedBy = xmlStep.ReadElementContentAsString(); break;
+																		default: xmlStep.Read(); break;
 																	}
 																}
 															}
@@ -131,12 +136,14 @@ namespace Belverel.Console.Web.Library
 													}
 												}
 											}
+											xmlProject.Read();
 											break;
 										case "Triggers":
 											{
 												using (var xmlTriggers = xmlProject.ReadSubtree())
 												{
-													while (xmlTriggers.Read())
+													xmlTriggers.Read();
+													while (!xmlTriggers.EOF)
 													{
 														if (xmlTriggers.NodeType == XmlNodeType.Element && xmlTriggers.Name == "Trigger")
 														{
@@ -147,10 +154,13 @@ namespace Belverel.Console.Web.Library
 																projectImportViewModel.Triggers.Add(checkTrigger);
 															}
 														}
+														else xmlTriggers.Read();
 													}
 												}
 											}
+											xmlProject.Read();
 											break;
+										default: xmlProject.Read(); break;
 									}
 								}
 
