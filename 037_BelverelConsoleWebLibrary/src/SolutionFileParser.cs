@@ -127,7 +127,11 @@ namespace Belverel.Console.Web.Library
 
                                 reader.MoveToContent();
 
-                                setting.Value = reader.ReadElementContentAsString();
+                                using (var settingSubtree = reader.ReadSubtree())
+                                {
+                                    settingSubtree.MoveToContent();
+                                    setting.Value = settingSubtree.ReadElementContentAsString();
+                                }
 
                                 Settings.Add(setting);
                             }
@@ -286,7 +290,7 @@ namespace Belverel.Console.Web.Library
                                                                             case "Description": step.Description = stepSubTree.ReadElementContentAsString(); break;
                                                                             case "Type": step.Type = stepSubTree.ReadElementContentAsString(); break;
                                                                             case "RunCondition":
-                                                                                step.RunCondition = (RunCondition)Enum.Parse(typeof(RunCondition), subtree.ReadElementContentAsString(), true);
+                                                                                step.RunCondition = (RunCondition)Enum.Parse(typeof(RunCondition), stepSubTree.ReadElementContentAsString(), true);
                                                                                 break;
                                                                             case "ConfigurationData":
                                                                                 var localProjectFile = stepSubTree.ReadInnerXml()?.Trim();
