@@ -50,6 +50,7 @@ namespace Belverel.Console.Web.Library.ViewModels
 			parameters["OAuth_TokenUrl"] = this.TokenUrl;
 			parameters["OAuth_Resource"] = this.Resource;
 			parameters["OAuth_Scope"] = this.Scope;
+			parameters["OAuth_State"] = this.State;
 			parameters["OAuth_ClientId"] = this.ClientID;
 			// When the form posts back the placeholder unchanged, the stored secret is kept
 			// instead of being replaced.
@@ -174,7 +175,7 @@ namespace Belverel.Console.Web.Library.ViewModels
 			var result = JToken.Parse(new HttpWebRequestHelper().PostRequestAsString(postdata, "application/x-www-form-urlencoded", TokenUrl));
 
 			AccessToken = result["access_token"].ToObject<string>();
-			RefreshToken = result["refresh_token"].ToObject<string>();
+			RefreshToken = result["refresh_token"]?.ToObject<string>();
 			TokenType = result["token_type"].ToObject<string>();
 			// The expiry is stored in local time. For example, expires_in 3600 received at
 			// 10:00:00 gives an expiry of 11:00:00 on the same day.
