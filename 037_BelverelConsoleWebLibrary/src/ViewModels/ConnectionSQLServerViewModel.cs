@@ -183,12 +183,12 @@ namespace Belverel.Console.Web.Library.ViewModels
                         {"Network Library", NetworkLibrary}
                     };
 
-                // Encrypt always turns on "Trust Server Certificate" as well; the separate
-                // TrustServerCertificate setting is not used here.
+                // With Encrypt on, "Trust Server Certificate" follows the TrustServerCertificate
+                // setting.
                 if (Encrypt)
                 {
                     attributes["Use Encryption for Data"] = true.ToString();
-                    attributes["Trust Server Certificate"] = true.ToString();
+                    attributes["Trust Server Certificate"] = TrustServerCertificate.ToString();
                 }
 
                 parameters["ConnectionString"] = new SecureSqlConnectionString(securityService, attributes).SafeConnectionString;
@@ -210,7 +210,7 @@ namespace Belverel.Console.Web.Library.ViewModels
                 if (Encrypt)
                 {
                     attributes["Use Encryption for Data"] = true.ToString();
-                    attributes["Trust Server Certificate"] = true.ToString();
+                    attributes["Trust Server Certificate"] = TrustServerCertificate.ToString();
                 }
 
                 parameters["ConnectionString"] = new SecureSqlConnectionString(securityService, attributes).SafeConnectionString;
