@@ -23,7 +23,7 @@ namespace ASP
     using System.Web.Routing;
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("RazorGenerator", "2.0.0.0")]
-    [System.Web.WebPages.PageVirtualPathAttribute("~/Projects/Index.cshtml")]
+    [System.Web.WebPages.PageVirtualPathAttribute("~/Views/Projects/Index.cshtml")]
     public partial class _Page_Views_Projects_Index_cshtml : System.Web.Mvc.WebViewPage<Belverel.Console.Web.Library.ViewModels.ProjectsPageViewModel>
     {
         public _Page_Views_Projects_Index_cshtml()
