@@ -61,6 +61,9 @@ namespace Belverel.DataSync.ConnectionRegistry
         /// </summary>
         private void LoadAll()
         {
+            if (RegistryPath == null)
+                return;
+
             DirectoryInfo directoryInfo = new DirectoryInfo(RegistryPath);
 
             foreach (FileInfo fileInfo in directoryInfo.GetFiles("*.dsreg"))
