@@ -109,8 +109,12 @@ namespace Belverel.DataSync
                 // registry files.
                 reader = new XmlTextReader(source) { XmlResolver = null };
 
-                while (reader.Read())
+                bool skipRead = false;
+
+                while (skipRead || reader.Read())
                 {
+                    skipRead = false;
+
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         switch (reader.Name)
@@ -137,6 +141,7 @@ namespace Belverel.DataSync
                                     {
                                         item.Parameters.Add(new ProviderParameter(reader.GetAttribute("name"),
                                             reader.ReadInnerXml().Trim()));
+                                        skipRead = true;
                                     }
                                 }
                                 break;
