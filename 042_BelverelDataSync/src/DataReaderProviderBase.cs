@@ -365,10 +365,10 @@ namespace Belverel.DataSync
 		/// </summary>
 		/// <param name="item"></param>
 		/// <returns></returns>
-		public Int32 GetBlobDataCount(DataCompareItem item)
+		public virtual Int32 GetBlobDataCount(DataCompareItem item)
 		{
-			// This is not virtual, so every provider reports zero blob items through this method
-			// even when it overrides GetBlobData.
+			// The base provider reports zero blob items; providers that support blob data
+			// override this method.
 			return 0;
 		}
 
