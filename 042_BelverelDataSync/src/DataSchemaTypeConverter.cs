@@ -12,10 +12,9 @@ namespace Belverel.DataSync
         /// </summary>
         private static readonly string[] _datasyncTrue = new string[] { "y", "t", "true", "yes", "on", "1" };
         /// <summary>
-        /// "0" is not in this list. It falls through to Convert.ToBoolean, which throws for "0" and
-        /// any other unlisted text.
+        /// Any unlisted text falls through to Convert.ToBoolean, which throws for it.
         /// </summary>
-        private static readonly string[] _datasyncFalse = new string[] { "n", "f", "false", "no", "off" };
+        private static readonly string[] _datasyncFalse = new string[] { "n", "f", "false", "no", "off", "0" };
 
         private static bool StringIsBoolean(string value)
         {
