@@ -312,6 +312,8 @@ namespace Belverel.DataSync
         /// <param name="index">The index.</param>
         public void RemoveAt(int index)
         {
+            var columnName = base[index].ColumnName;
+
             base.RemoveAt(index);
 
             // Every later column shifts down by one, so the whole name lookup is rebuilt.
@@ -323,9 +325,24 @@ namespace Belverel.DataSync
                 this[i].Index = i;
             }
 
-            // View columns and file store columns are left as they were; only key columns are
-            // rebuilt.
+            // View columns, key columns and file store columns are brought in line with the list.
+            if (this.Table.ViewColumns.Contains(columnName))
+                this.Table.ViewColumns.Remove(columnName);
+
+            foreach (var viewColumn in this.Table.ViewColumns)
+            {
+                if (viewColumn.Index > index)
+                    viewColumn.Index--;
+            }
+
             this.Table.BuildMapping();
+
+            this.Table.FileStore.Columns.Clear();
+
+            foreach (var item in this)
+            {
+                this.Table.FileStore.Columns.Add(item.DataType.ToStoreEngineColumn());
+            }
         }
     }
 }
