@@ -319,6 +319,10 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
                 // Tokens are stored encrypted.
                 AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(value1));
             }
+            else
+            {
+                return false;
+            }
             if (dict.TryGetValue("refresh_token", out object value2))
             {
                 RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(value2));

@@ -310,6 +310,8 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
             //Dump the squirrelly OAuth into our variables:
             if (data.TryGetValue("access_token", out var v))
                 AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(v));
+            else
+                return false;
 
             if (data.TryGetValue("refresh_token", out var r))
                 RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(r));

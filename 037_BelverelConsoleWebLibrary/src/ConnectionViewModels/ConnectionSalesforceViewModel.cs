@@ -190,6 +190,10 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
             {
                 AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(value1));
             }
+            else
+            {
+                return false;
+            }
 
             if (data.TryGetValue("refresh_token", out var value2))
             {
