@@ -120,7 +120,8 @@ namespace Belverel.Console.Web.Library
                 // With no resolver, external DTDs and entities are not fetched while reading the
                 // file.
                 reader.XmlResolver = null;
-                while (reader.Read())
+                reader.Read();
+                while (!reader.EOF)
                 {
                     if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals("Provider", StringComparison.OrdinalIgnoreCase))
                     {
@@ -131,7 +132,11 @@ namespace Belverel.Console.Web.Library
                         {
                             store.Providers.Add(provider.Type, provider);
                         }
+
+                        continue;
                     }
+
+                    reader.Read();
                 }
             }
         }
@@ -151,7 +156,8 @@ namespace Belverel.Console.Web.Library
             using (System.IO.StringReader sr = new System.IO.StringReader(xmlfragment))
             {
                 XmlTextReader reader = new XmlTextReader(sr);
-                while (reader.Read())
+                reader.Read();
+                while (!reader.EOF)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -170,6 +176,7 @@ namespace Belverel.Console.Web.Library
                                 When = Belverel.Console.Library.XmlHelper.GetAttributeVal<string>(reader, "When"),
                                 Name = reader.ReadElementContentAsString()
                             });
+                            continue;
                         }
                         else if (reader.Name.Equals("TransformParameter", StringComparison.OrdinalIgnoreCase))
                         {
@@ -178,8 +185,11 @@ namespace Belverel.Console.Web.Library
                                 Transform = Belverel.Console.Library.XmlHelper.GetAttributeVal<string>(reader, "Transform"),
                                 Name = reader.ReadElementContentAsString()
                             });
+                            continue;
                         }
                     }
+
+                    reader.Read();
                 }
             }
 
