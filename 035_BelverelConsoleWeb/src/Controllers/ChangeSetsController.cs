@@ -357,9 +357,12 @@ namespace Belverel.Console.Web.Controllers
 
             var i = 0;
             var depth = reader.Depth;
+            var advanced = false;
 
-            while (reader.Read())
+            while (advanced || reader.Read())
             {
+                advanced = false;
+
                 if (reader.Depth == depth)
                     break;
 
@@ -401,6 +404,7 @@ namespace Belverel.Console.Web.Controllers
                                     break;
                                 case "Belverel.DataSync.Date":
                                     var dsDatetime = reader.ReadElementContentAsString();
+                                    advanced = true;
 
                                     // For an empty date, the index is still advanced after the
                                     // switch, but the cell is left null.
@@ -418,6 +422,7 @@ namespace Belverel.Console.Web.Controllers
                                     {
                                         BeforeValue = DataSchemaTypeConverter.ConvertTo(reader.ReadElementContentAsString(), DataTypeConverter.GetType(schema[i].Type))
                                     };
+                                    advanced = true;
                                     break;
                             }
 
@@ -566,9 +571,12 @@ namespace Belverel.Console.Web.Controllers
             var list = new List<int>();
 
             var depth = reader.Depth;
+            var advanced = false;
 
-            while (reader.Read())
+            while (advanced || reader.Read())
             {
+                advanced = false;
+
                 if (reader.Depth == depth)
                     break;
 
@@ -577,6 +585,7 @@ namespace Belverel.Console.Web.Controllers
                     if (reader.Name.Equals("I"))
                     {
                         list.Add(reader.ReadElementContentAsInt());
+                        advanced = true;
                     }
                 }
             }
