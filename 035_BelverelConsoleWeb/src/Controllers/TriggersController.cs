@@ -444,9 +444,7 @@ namespace Belverel.Console.Web.Controllers
                                 {
                                     this.ModelState.AddModelError(propertyName, "Required Field");
                                 }
-                                // An empty value fails both checks, so a required empty field gets
-                                // both errors.
-                                if (!IsTokenValue(configurationItemViewModel.Value) && !IsTimeSpanValue(configurationItemViewModel.Value))
+                                if (!string.IsNullOrEmpty(configurationItemViewModel.Value) && !IsTokenValue(configurationItemViewModel.Value) && !IsTimeSpanValue(configurationItemViewModel.Value))
                                 {
                                     this.ModelState.AddModelError(propertyName, "Invalid Value");
                                 }
