@@ -233,8 +233,9 @@ namespace Belverel.Console.Web.Areas.Api.Controllers
                         using (var s = new StringReader(item.ConfigurationData))
                         using (var r = new XmlTextReader(s) { XmlResolver = null })
                         {
-                            // Only the first node of the step XML is read, and only its ProjectID
+                            // Only the root element of the step XML is read, and only its ProjectID
                             // attribute.
+                            r.MoveToContent();
                             var attr = new XmlDocument().ReadNode(r).Attributes["ProjectID"];
                             if (attr != null)
                             {
