@@ -137,12 +137,16 @@ namespace Belverel.DataSync.Providers.Salesforce
 
             var data = client.Query(soql);
 
+            var aborted = false;
             foreach (var itemRow in data["records"])
             {
                 // Each row is added with its Salesforce Id as the row identifier. When the store
                 // returns ABORT, no further records from this page are added.
                 if (dt.Rows.AddWithIdentifier(mapping, columns, (item, columnName) => ConvertToDataType(itemRow[columnName], item), DataSchemaTypeConverter.ConvertTo<string>(itemRow["Id"])) == DataTableStore.ABORT)
+                {
+                    aborted = true;
                     break;
+                }
             }
 
             {
@@ -151,14 +155,17 @@ namespace Belverel.DataSync.Providers.Salesforce
                 // data with the next page.
                 var next = data["nextRecordsUrl"]?.ToObject<string>();
 
-                while (!string.IsNullOrEmpty(next))
+                while (!aborted && !string.IsNullOrEmpty(next))
                 {
                     data = client.QueryContinuation(next);
 
                     foreach (var itemRow in data["records"])
                     {
                         if (dt.Rows.AddWithIdentifier(mapping, columns, (item, columnName) => ConvertToDataType(itemRow[columnName], item), DataSchemaTypeConverter.ConvertTo<string>(itemRow["Id"])) == DataTableStore.ABORT)
+                        {
+                            aborted = true;
                             break;
+                        }
                     }
 
                     next = data["nextRecordsUrl"]?.ToObject<string>();
@@ -219,8 +226,12 @@ namespace Belverel.DataSync.Providers.Salesforce
             // Keys are queried in chunks of ReadBatchSize, so the IN list stays bounded. For
             // example, 250 keys with a batch size of 100 give three queries of 100, 100 and 50
             // keys. KeyValues must be a List<object> for this cast to succeed.
+            var aborted = false;
             foreach (var keys in ((List<object>)keyset.KeyValues).ChunkList(ReadBatchSize))
             {
+                if (aborted)
+                    break;
+
                 var block = new StringBuilder(sb.ToString());
                 var keyBlock = new StringBuilder();
 
@@ -253,7 +264,10 @@ namespace Belverel.DataSync.Providers.Salesforce
                 foreach (var itemRow in data["records"])
                 {
                     if (dt.Rows.AddWithIdentifier(mapping, columns, (item, columnName) => ConvertToDataType(itemRow[columnName], item), DataSchemaTypeConverter.ConvertTo<string>(itemRow["Id"])) == DataTableStore.ABORT)
+                    {
+                        aborted = true;
                         break;
+                    }
                 }
             }
 
