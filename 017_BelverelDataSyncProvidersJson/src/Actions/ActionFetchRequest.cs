@@ -58,7 +58,8 @@ namespace Belverel.DataSync.Providers.Json.Actions
 
                     // Child elements are read inside the same callback so Headers, Body and
                     // BodyContent belong to this Fetch; an unknown child stops the inner read.
-                    while (reader.Read())
+                    reader.Read();
+                    while (!reader.EOF)
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
@@ -81,6 +82,8 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                 return false;
                             }
                         }
+                        else
+                            reader.Read();
                     }
 
                     return true;
