@@ -384,6 +384,11 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Csv
                                         if (status.FailOnError == false)
                                         {
                                             status.LogMessage(ex.Message);
+
+                                            if (shouldSeperatorInsert)
+                                            {
+                                                sw.Write(newLine);
+                                            }
                                         }
 
                                         if (status.FailOnError)
