@@ -17,7 +17,7 @@ internal sealed class ExcelExporter2 : ActionBase
     /// Matches runs of characters outside the listed ranges so SafeString can strip them before
     /// text is written into the shared string XML.
     /// </summary>
-    private static readonly Regex XmlInvalidCharRegex = new Regex(@"[^\x09\x0A\x0D\x20-\xD7FF\xE000-\xFFFD\x10000-x10FFFF]+", RegexOptions.Multiline | RegexOptions.Compiled);
+    private static readonly Regex XmlInvalidCharRegex = new Regex(@"[^\x09\x0A\x0D\u0020-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]+", RegexOptions.Multiline | RegexOptions.Compiled);
 
     public override ActionResult2 Execute(IUIContext context)
     {
