@@ -336,10 +336,10 @@ namespace Belverel.DataSync.Providers.OpenXML
                     if (nf.NumberFormatId == null || nf.NumberFormatId.Value == 0)
                         continue;
 
-                    // Any custom format code containing a date or time letter outside bracketed
+                    // Any custom format code containing a date or time letter outside quoted text and bracketed
                     // colour or locale tags counts as a date.
                     // Such codes come back from GetCellValue as DateTime or TimeSpan values.
-                    var code = Regex.Replace(nf.FormatCode.Value, @"\[(?![hms]+\])[^\]]*\]", string.Empty, RegexOptions.IgnoreCase);
+                    var code = Regex.Replace(nf.FormatCode.Value, @"""[^""]*""|\[(?![hms]+\])[^\]]*\]", string.Empty, RegexOptions.IgnoreCase);
                     if (code.Contains('d') || code.Contains('m') || code.Contains('y') ||
                         code.Contains('h') || code.Contains('m') || code.Contains('s'))
                     {
