@@ -85,6 +85,9 @@ namespace Belverel.DataSync
             if (dataTypeName.EndsWith("XDocument", StringComparison.Ordinal))
                 return typeof(XElement);
 
+            if (dataTypeName.EndsWith("XElement", StringComparison.Ordinal))
+                return typeof(XElement);
+
             // Names with no known suffix go to Type.GetType, which returns null when the type
             // cannot be found. A null dataTypeName throws at the first EndsWith call.
             return Type.GetType(dataTypeName);

@@ -17,8 +17,7 @@ namespace Belverel.DataSync
         public static List<string> GetDataTypeList()
         {
             // Each entry's FullName ends with a suffix that DataTypeConverter.GetType matches, so
-            // the names round-trip. XElement is listed, but GetType only maps a name ending in
-            // "XDocument" to it, so XElement itself goes through Type.GetType.
+            // the names round-trip.
             return new List<string>
             {
                 typeof(byte).FullName,
