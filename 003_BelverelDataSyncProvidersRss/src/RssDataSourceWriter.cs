@@ -48,7 +48,7 @@ namespace Belverel.DataSync.Providers.Rss
             // element; otherwise the element is left out.
             bool emptyStringAndNullMatch = (DataCompare.TableA.EmptyStringAndNullAreEqual || DataCompare.TableB.EmptyStringAndNullAreEqual);
 
-            string path = _reader.XmlDocumentUrl;
+            string path = new Uri(_reader.XmlDocumentUrl).LocalPath;
 
             // ToDictionary throws if two items share the same key.
             Dictionary<object, DataCompareItem> deleteKeysDict = deleteItems == null ? new Dictionary<object, DataCompareItem>() : deleteItems.ToDictionary(k => (object)k.Key);
