@@ -448,7 +448,7 @@ namespace Belverel.Console.Web.Installer
                 stream.Close();
             }
             
-            Process.Start(new ProcessStartInfo("Powershell.exe", @"-ExecutionPolicy Bypass """ + file + @""""));
+            Process.Start(new ProcessStartInfo("Powershell.exe", @"-ExecutionPolicy Bypass -File """ + file + @""""));
         }
         
         private void menuInstallSQLExpress_Click(object sender, EventArgs e)
