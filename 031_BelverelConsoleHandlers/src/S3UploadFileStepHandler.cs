@@ -53,7 +53,9 @@ namespace Belverel.Console.Handlers
                 // ToFileName is used as the target base, and its file-name part is ignored.
                 if (IsWildCardMatch(data.ToFileName) || IsWildCardMatch(data.FromFileName))
                 {
-                    RecursiveFileCopy(data.FromFileName, Path.GetDirectoryName(data.FromFileName), Path.GetDirectoryName(data.ToFileName), client, data.BucketName, data.Prefix, overwrite, recursive);
+                    var directoryName = Path.GetDirectoryName(data.FromFileName);
+                    var basePath = Path.GetFullPath(string.IsNullOrEmpty(directoryName) ? "." : directoryName);
+                    RecursiveFileCopy(Path.Combine(basePath, Path.GetFileName(data.FromFileName)), basePath, Path.GetDirectoryName(data.ToFileName), client, data.BucketName, data.Prefix, overwrite, recursive);
                     return Result;
                 }
 
