@@ -183,7 +183,7 @@ namespace Belverel.Console.Handlers
         {
             foreach (var folder in folders.Keys)
             {
-                if (Path.GetDirectoryName(fromFileName) == folder || recursive)
+                if (Path.GetDirectoryName(GetAzurePath(fromFileName)) == folder || recursive)
                 {
                     // The blob folder path is rebuilt under basePath. For example, basePath
                     // "C:\in" and folder "2024\jan" give "C:\in\2024\jan".
