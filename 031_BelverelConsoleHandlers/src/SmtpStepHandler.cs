@@ -98,7 +98,7 @@ namespace Belverel.Console.Handlers
 
                 if(!string.IsNullOrEmpty(message.Cc))
                 {
-                    foreach (string toValue in message.Cc.Split(';'))
+                    foreach (string toValue in message.Cc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         mmsg.CC.Add(new MailAddress(toValue));
                     }
@@ -106,7 +106,7 @@ namespace Belverel.Console.Handlers
 
                 if (!string.IsNullOrEmpty(message.Bcc))
                 {
-                    foreach (string toValue in message.Bcc.Split(';'))
+                    foreach (string toValue in message.Bcc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         mmsg.Bcc.Add(new MailAddress(toValue));
                     }
