@@ -2,6 +2,7 @@ using Belverel.Console.Library;
 using Belverel.Console.Library.Designer;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Library.Handlers;
+using System;
 using System.Net.Mail;
 
 namespace Belverel.Console.Handlers
@@ -45,9 +46,9 @@ namespace Belverel.Console.Handlers
 
                 if (!string.IsNullOrEmpty(data.To))
                 {
-                    // Address lists are separated by semicolons. An empty entry or an address with
-                    // padding around it makes MailAddress throw, so "a@x;" fails.
-                    var toList = data.To.Split(';');
+                    // Address lists are separated by semicolons. An empty entry, as in "a@x;", is
+                    // skipped; an address with padding around it makes MailAddress throw.
+                    var toList = data.To.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var to in toList)
                     {
                         message.To.Add(new MailAddress(to));
@@ -56,7 +57,7 @@ namespace Belverel.Console.Handlers
 
                 if (!string.IsNullOrEmpty(data.Cc))
                 {
-                    var ccList = data.Cc.Split(';');
+                    var ccList = data.Cc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var to in ccList)
                     {
                         message.CC.Add(new MailAddress(to));
@@ -65,7 +66,7 @@ namespace Belverel.Console.Handlers
 
                 if (!string.IsNullOrEmpty(data.Bcc))
                 {
-                    var bccList = data.Bcc.Split(';');
+                    var bccList = data.Bcc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var to in bccList)
                     {
                         message.Bcc.Add(new MailAddress(to));
