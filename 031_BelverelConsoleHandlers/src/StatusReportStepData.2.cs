@@ -51,7 +51,7 @@ namespace Belverel.Console.Handlers
                 
                 if (!String.IsNullOrEmpty(data.To))
                 {
-                    foreach (var to in data.To.Split(';'))
+                    foreach (var to in data.To.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         message.To.Add(new MailAddress(to));
                     }
@@ -59,7 +59,7 @@ namespace Belverel.Console.Handlers
                     
                 if (!String.IsNullOrEmpty(data.Cc))
                 {
-                    foreach (var cc in data.Cc.Split(';'))
+                    foreach (var cc in data.Cc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         message.CC.Add(new MailAddress(cc));
                     }
@@ -67,7 +67,7 @@ namespace Belverel.Console.Handlers
                 
                 if (!String.IsNullOrEmpty(data.Bcc))
                 {
-                    foreach (var bcc in data.Bcc.Split(';'))
+                    foreach (var bcc in data.Bcc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         message.Bcc.Add(new MailAddress(bcc));
                     }
