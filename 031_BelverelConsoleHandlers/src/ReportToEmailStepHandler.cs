@@ -40,10 +40,10 @@ namespace Belverel.Console.Handlers
                 message.Subject = data.Subject;
 
                 // To, Cc and Bcc are semicolon-separated lists; an empty entry, such as one left
-                // by a trailing semicolon, makes the MailAddress constructor throw.
+                // by a trailing semicolon, is skipped.
                 if (!string.IsNullOrEmpty(data.To))
                 {
-                    var toAddresses = data.To.Split(';');
+                    var toAddresses = data.To.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var mailTo in toAddresses)
                     {
                         message.To.Add(new MailAddress(mailTo));
@@ -52,7 +52,7 @@ namespace Belverel.Console.Handlers
 
                 if (!string.IsNullOrEmpty(data.Cc))
                 {
-                    var addresses = data.Cc.Split(';');
+                    var addresses = data.Cc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var mailTo in addresses)
                     {
                         message.CC.Add(new MailAddress(mailTo));
@@ -61,7 +61,7 @@ namespace Belverel.Console.Handlers
 
                 if (!string.IsNullOrEmpty(data.Bcc))
                 {
-                    var addresses = data.Bcc.Split(';');
+                    var addresses = data.Bcc.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var mailTo in addresses)
                     {
                         message.Bcc.Add(new MailAddress(mailTo));
@@ -72,7 +72,7 @@ namespace Belverel.Console.Handlers
                 // disk, any other scheme is downloaded and attached from the response stream.
                 if (!string.IsNullOrWhiteSpace(data.AttachFile))
                 {
-                    var uriList = data.AttachFile.Split(';');
+                    var uriList = data.AttachFile.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var attachmentUri in uriList)
                     {
                         var fileAttachment = new Uri(attachmentUri);
