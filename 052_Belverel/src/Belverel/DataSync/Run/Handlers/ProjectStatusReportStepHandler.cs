@@ -84,8 +84,8 @@ namespace Belverel.DataSync.Run.Handlers
                     if (!String.IsNullOrEmpty(this.To))
                     {
                         // Addresses are separated by semicolons; an empty segment, such as one
-                        // left by a trailing ';', makes MailAddress throw.
-                        foreach (var address in ExecutionContext.Tokeniser.Expand(this.To).Split(';'))
+                        // left by a trailing ';', is skipped.
+                        foreach (var address in ExecutionContext.Tokeniser.Expand(this.To).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                         {
                             mail.To.Add(new MailAddress(address));
                         }
@@ -93,7 +93,7 @@ namespace Belverel.DataSync.Run.Handlers
 
                     if (!String.IsNullOrEmpty(this.Cc))
                     {
-                        foreach (var address in ExecutionContext.Tokeniser.Expand(this.Cc).Split(';'))
+                        foreach (var address in ExecutionContext.Tokeniser.Expand(this.Cc).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                         {
                             mail.CC.Add(new MailAddress(address));
                         }
@@ -101,7 +101,7 @@ namespace Belverel.DataSync.Run.Handlers
 
                     if (!String.IsNullOrEmpty(this.Bcc))
                     {
-                        foreach (var address in ExecutionContext.Tokeniser.Expand(this.Bcc).Split(';'))
+                        foreach (var address in ExecutionContext.Tokeniser.Expand(this.Bcc).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                         {
                             mail.Bcc.Add(new MailAddress(address));
                         }
