@@ -44,9 +44,8 @@ namespace Belverel.DataSync.Run.Handlers
             var version = new Version(setting.Value);
             var major = version.Major;
             var minor = version.Minor;
-            // A two-part value gives Build -1, so a Build offset of 0 leaves -1 and the Version
-            // constructor throws.
-            var build = version.Build; 
+            // A two-part value gives Build -1, which counts as 0.
+            var build = version.Build < 0 ? 0 : version.Build; 
 
             // Offsets are added, not assigned: "1.2.3" with Major 0, Minor 1, Build 0 gives
             // "1.3.3". Non-numeric offsets are ignored.
