@@ -357,15 +357,19 @@ namespace Belverel.DataSync.Providers.ChangeSet
             var items = new List<string>();
 
             var depth = reader.Depth;
+            var consumed = false;
 
-            while (reader.Read())
+            while (consumed || reader.Read())
             {
+                consumed = false;
+
                 if (reader.Depth == depth)
                     break;
 
                 if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals("S"))
                 {
                     items.Add(reader.ReadElementContentAsString());
+                    consumed = true;
                 }
             }
 
@@ -377,15 +381,19 @@ namespace Belverel.DataSync.Providers.ChangeSet
             var items = new List<int>();
 
             var depth = reader.Depth;
+            var consumed = false;
 
-            while (reader.Read())
+            while (consumed || reader.Read())
             {
+                consumed = false;
+
                 if (reader.Depth == depth)
                     break;
 
                 if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals("I"))
                 {
                     items.Add(reader.ReadElementContentAsInt());
+                    consumed = true;
                 }
             }
 
