@@ -616,9 +616,9 @@ namespace Belverel.DataSync.Providers.Odbc
             var sourceTable = source.Config.ContainsKey("SourceTable") ? source.Config["SourceTable"] : source.Name;
             var commandTimeout = CommandTimeout;
 
-            // The table name is quoted as one identifier here, unlike in GetDataTable. conditions
+            // As in GetDataTable, the table name is used as stored, already quoted. conditions
             // must hold at least one entry to complete the WHERE clause.
-            var query = $"SELECT {StartQuoteChar}{column}{EndQuoteChar} FROM {StartQuoteChar}{sourceTable}{EndQuoteChar} WHERE ";
+            var query = $"SELECT {StartQuoteChar}{column}{EndQuoteChar} FROM {sourceTable} WHERE ";
             var count = 0;
 
             foreach (var item in conditions.Keys)
