@@ -323,7 +323,7 @@ namespace Belverel.DataSync.Providers.Odbc
                     // be a statement that can take a trailing WHERE clause.
                     if (!string.IsNullOrEmpty(CommandWhere))
                     {
-                        qry.AppendFormat(" WHERE {0}", CommandWhere);
+                        qry.AppendFormat(" WHERE ({0})", CommandWhere);
                         qry.AppendFormat(" AND {0}{1}{2} IN ({3})", StartQuoteChar, mappedColumn, EndQuoteChar, inString);
                     }
                     else
