@@ -963,7 +963,7 @@ namespace Belverel.DataSync.Providers.SqlAzure
                         // The user filter and the key IN list are combined with AND.
                         if (!string.IsNullOrEmpty(CommandWhere))
                         {
-                            query.AppendFormat(" WHERE {0}", CommandWhere);
+                            query.AppendFormat(" WHERE ({0})", CommandWhere);
                             query.AppendFormat(" AND [{0}] IN ({1})", keycolumn, sbKeys);
                         }
                         else
@@ -1097,7 +1097,7 @@ namespace Belverel.DataSync.Providers.SqlAzure
                         // The OR chain is put in brackets so it cannot bind to the AND of the user
                         // filter.
                         if (!string.IsNullOrEmpty(CommandWhere))
-                            query.Append(" WHERE " + CommandWhere + " AND (" + inClause + ")");
+                            query.Append(" WHERE (" + CommandWhere + ") AND (" + inClause + ")");
                         else
                             query.Append(" WHERE " + inClause);
 
