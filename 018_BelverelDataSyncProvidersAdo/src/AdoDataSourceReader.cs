@@ -309,7 +309,7 @@ namespace Belverel.DataSync.Providers.Ado
 
                                      if (!string.IsNullOrEmpty(CommandWhere))
                                      {
-                                         localSql.AppendFormat(" WHERE {0}", CommandWhere);
+                                         localSql.AppendFormat(" WHERE ({0})", CommandWhere);
                                          // SqlInClause produces "key IN (p0,p1,...)"; any other
                                          // mode produces "(key = p0 OR key = p1 ...)". Both bind
                                          // the same parameters.
@@ -487,7 +487,7 @@ namespace Belverel.DataSync.Providers.Ado
                                      {
                                          // innerClause is wrapped in parentheses so that its ORs
                                          // stay inside the AND with CommandWhere.
-                                         localSql.Append(" WHERE " + CommandWhere + " AND (" + innerClause + ")");
+                                         localSql.Append(" WHERE (" + CommandWhere + ") AND (" + innerClause + ")");
                                      }
                                      else
                                      {
