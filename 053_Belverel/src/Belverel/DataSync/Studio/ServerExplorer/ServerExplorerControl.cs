@@ -1324,22 +1324,26 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                 connStr.Append("Provider=Microsoft.ACE.OLEDB.12.0;");
                 connStr.AppendFormat("Data Source='{0}';", filename);
 
-                // With a workgroup file and a username, ACE writes the user as Jet OLEDB:Database
-                // User ID and Jet OLEDB:Database Password. Without a workgroup file, ACE adds
-                // Persist Security Info=False and no password.
+                // With a workgroup file and a username, ACE writes the user as User ID and
+                // Password. Without a workgroup file, ACE adds Persist Security Info=False and
+                // Jet OLEDB:Database Password when a password is saved.
                 if (!string.IsNullOrEmpty(workgroupFileName))
                 {
                     connStr.AppendFormat("Jet OLEDB:System Database='{0}';", workgroupFileName);
 
                     if (!string.IsNullOrEmpty(username))
                     {
-                        connStr.AppendFormat("Jet OLEDB:Database User ID={0};", username);
-                        connStr.AppendFormat("Jet OLEDB:Database Password={0};", password);
+                        connStr.AppendFormat("User ID={0};", username);
+                        connStr.AppendFormat("Password={0};", password);
                     }
                 }
                 else
                 {
                     connStr.Append("Persist Security Info=False;");
+                    if (!string.IsNullOrEmpty(password))
+                    {
+                        connStr.AppendFormat("Jet OLEDB:Database Password={0};", password);
+                    }
                 }
             }
             else
