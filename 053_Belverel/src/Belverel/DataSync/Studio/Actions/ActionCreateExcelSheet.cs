@@ -102,7 +102,7 @@ namespace Belverel.DataSync.Studio.Actions
                                     command.Parameters.Add(colName, OleDbType.Single);
                                     break;
                                 case "byte":
-                                    command.Parameters.Add(colName, OleDbType.TinyInt);
+                                    command.Parameters.Add(colName, OleDbType.UnsignedTinyInt);
                                     break;
                                 case "decimal":
                                 case "numeric":
