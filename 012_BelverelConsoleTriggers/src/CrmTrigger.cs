@@ -244,7 +244,7 @@ namespace Belverel.Console.Triggers
                             result.Domain = HttpUtility.HtmlDecode(XmlHelper.GetAttributeVal<string>(reader, "Domain"));
                             // The filter is the element body; ReadElementString moves the reader
                             // past the element, so every attribute must be read before this call.
-                            result.EntityFilter = HttpUtility.HtmlDecode(reader.ReadElementString());
+                            result.EntityFilter = reader.ReadElementString();
 
                             break;
                         }
