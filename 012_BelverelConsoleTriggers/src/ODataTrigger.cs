@@ -124,10 +124,9 @@ namespace Belverel.Console.Triggers
 
                     service.GetData(entity, dt, new Uri(url), credentials, timeout);
 
-                    // The result never goes below the last run time, or 2000-01-01 when the
-                    // trigger has never run. A feed with no newer dates gives back the same value
-                    // each pulse.
-                    DateTime maxDate = Trigger.LastRun ?? DateTime.Parse("2000-01-01");
+                    // The result never goes below 2000-01-01. A feed with no newer dates gives
+                    // back the same value each pulse.
+                    DateTime maxDate = DateTime.Parse("2000-01-01");
 
                     foreach (DataRow dr in dt.Rows)
                     {
