@@ -69,7 +69,7 @@ namespace Belverel.Console.Triggers
             return string.Format(CultureInfo.InvariantCulture, "<Trigger Months=\"{0}\" Occurrence=\"{1}\" StartTime=\"{2}\"></Trigger>",
                     message.Months,
                     message.Occurrence,
-                    message.StartTime);
+                    System.Security.SecurityElement.Escape(message.StartTime));
         }
 
         public DateTriggerData TransformMessage(string message)
