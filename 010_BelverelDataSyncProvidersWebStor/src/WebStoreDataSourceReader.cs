@@ -464,8 +464,7 @@ namespace Belverel.DataSync.Providers.WebStore
                     helper.Credentials = new System.Net.NetworkCredential(Username, SecurityService.DecyptValue(Password));
                 }
             }
-
-            if (AuthenticationType == WebStoreAuthenticationType.Oauth)
+            else if (AuthenticationType == WebStoreAuthenticationType.Oauth)
             {
                 // OAuth must be started before AuthorizeOrRefreshToken. The token it returns,
                 // refreshed if needed, goes in as the authorization header.
@@ -478,8 +477,7 @@ namespace Belverel.DataSync.Providers.WebStore
             }
             else
             {
-                // Every mode other than OAuth also gets a Basic header built from Username and the
-                // decrypted Password.
+                // BasicAuth gets a Basic header built from Username and the decrypted Password.
                 helper.SetBasicAuthHeader(Username, SecurityService.DecyptValue(Password));
             }
         }
