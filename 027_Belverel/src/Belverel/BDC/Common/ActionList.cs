@@ -75,7 +75,7 @@ namespace Belverel.BDC.Common
         {
             // Reference comparison: the same instance set back raises no event and no renumbering.
             if (oldValue != newValue)
-                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
         }
 
 
