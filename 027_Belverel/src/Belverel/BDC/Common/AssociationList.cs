@@ -71,9 +71,9 @@ namespace Belverel.BDC.Common
         protected override void OnSetComplete(int index, object oldValue, object newValue)
         {
             // Compares references, so putting the same instance back raises no event. A
-            // replacement is reported as ItemAdded, not ItemChanged.
+            // replacement is reported as ItemChanged.
             if (oldValue != newValue)
-                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
         }
 
 
