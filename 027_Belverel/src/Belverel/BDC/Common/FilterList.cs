@@ -68,9 +68,9 @@ namespace Belverel.BDC.Common
         protected override void OnSetComplete(int index, object oldValue, object newValue)
         {
             // This is a reference comparison. Replacing an item with a different object is
-            // reported as ItemAdded at that index.
+            // reported as ItemChanged at that index.
             if (oldValue != newValue)
-                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
         }
 
 
