@@ -194,9 +194,9 @@ namespace Belverel.SQLTools.Common.TemplateEngine
 
                 CompilerResults result = compiler.CompileAssemblyFromFile( compilerParameters, tempFile );
 
-                // Any entry in Errors, warnings included, fails the compile. The generated source
+                // Only real errors fail the compile; warnings also sit in Errors. The generated source
                 // is attached to the exception so reported line numbers can be matched to it.
-                if( ( result == null ) || ( result.Errors.Count > 0 ) )
+                if( ( result == null ) || ( result.Errors.HasErrors ) )
                 {
                     if( result != null ) 
                     {
