@@ -118,11 +118,11 @@ namespace Belverel.SQLTools.Common.TemplateEngine
                     // Include bodies are written before the method starts, so they land inside the
                     // class as members. They are removed from the template before block parsing so
                     // they are not emitted twice.
-                    foreach (Match m in Regex.Matches(template, @"<include>([-\]\\!""£$%^&*()_+=|{}[#';:@~.,<>/?+\w\s]+)</include>", RegexOptions.Multiline | RegexOptions.IgnoreCase) )
+                    foreach (Match m in Regex.Matches(template, @"<include>([-\]\\!""£$%^&*()_+=|{}[#';:@~.,<>/?+\w\s]+?)</include>", RegexOptions.Multiline | RegexOptions.IgnoreCase) )
                     {
                         sw.WriteLine(m.Result("$1"));
                     }
-                    template = Regex.Replace(template,@"<include>([-\]\\!""£$%^&*()_+=|{}[#';:@~.,<>/?+\w\s]+)</include>",
+                    template = Regex.Replace(template,@"<include>([-\]\\!""£$%^&*()_+=|{}[#';:@~.,<>/?+\w\s]+?)</include>",
                         string.Empty,RegexOptions.IgnoreCase |RegexOptions.Multiline);
 
                     this.WriteMethodStart( sw, objectNameSpace, objectClassName, baseClass );
