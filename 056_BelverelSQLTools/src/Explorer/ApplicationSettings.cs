@@ -195,7 +195,13 @@ namespace Belverel.SQLTools.Explorer
         public ApplicationSettings(string settingsPath)
         {
             _fileName = Path.Combine(settingsPath, "{2BF0F4EA-1510-4143-82FB-968692943ECE}.xml");
-            Load();
+            try
+            {
+                Load();
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>
@@ -209,6 +215,8 @@ namespace Belverel.SQLTools.Explorer
                 // With no resolver, external entities and DTDs in the file are not fetched.
                 XmlReader reader = new XmlTextReader(_fileName) { XmlResolver = null };
 
+                try
+                {
                 while (reader.Read())
                 {
                     if (reader.NodeType == XmlNodeType.Element)
@@ -222,8 +230,8 @@ namespace Belverel.SQLTools.Explorer
                             case "Author": Author = reader.ReadElementString(); break;
                             case "DateTimeFormat": DateTimeFormat = reader.ReadElementString(); break;
                             case "VisualStyle": VisualStyle = reader.ReadElementString(); break;
-                            // A non-numeric value throws FormatException and is not caught, so
-                            // loading, and the constructor, fail.
+                            // A non-numeric value throws FormatException; the reader is still
+                            // closed and the constructor keeps the defaults.
                             case "ColumnWidth": ColumnWidth = Convert.ToInt32(reader.ReadElementString()); break;
                             case "FormWindowState":
                             {
@@ -247,8 +255,11 @@ namespace Belverel.SQLTools.Explorer
                         }
                     }
                 }
-
-                reader.Close();
+                }
+                finally
+                {
+                    reader.Close();
+                }
             }
         }
 
