@@ -42,7 +42,13 @@ namespace Belverel.DataSync.Run
             LogEventsToWindowsApplicationLog = true;
 
             // Loading in the constructor means every new instance reflects the files on disk.
-            Load();
+            try
+            {
+                Load();
+            }
+            catch
+            {
+            }
         }
 
         public Size Size
@@ -81,6 +87,8 @@ namespace Belverel.DataSync.Run
 					// named in the file.
 					XmlReader reader = new XmlTextReader(Global.Instance.UserSettingsFileName) { XmlResolver = null };
 
+					try
+					{
 					while (reader.Read())
 					{
 						if (reader.NodeType == XmlNodeType.Element)
@@ -113,8 +121,11 @@ namespace Belverel.DataSync.Run
 							}
 						}
 					}
-
-					reader.Close();
+					}
+					finally
+					{
+						reader.Close();
+					}
 				}
 			}));
 
@@ -124,6 +135,8 @@ namespace Belverel.DataSync.Run
 				{
 					XmlReader reader = new XmlTextReader(Global.Instance.AppSettingsFileName) { XmlResolver = null };
 
+					try
+					{
 					while (reader.Read())
 					{
 						if (reader.NodeType == XmlNodeType.Element)
@@ -164,8 +177,11 @@ namespace Belverel.DataSync.Run
 							}
 						}
 					}
-
-					reader.Close();
+					}
+					finally
+					{
+						reader.Close();
+					}
 				}
 			}));
 			
