@@ -393,6 +393,10 @@ namespace Belverel.SQLTools.Explorer
 				{
 					return true;
 				}
+				else if (ApplicationDirectory.StartsWith(@"\\"))
+				{
+					return false;
+				}
 				else
 				{
 					DriveInfo drive = new DriveInfo(ApplicationDirectory.Substring(0, 2));
