@@ -85,6 +85,7 @@ namespace Belverel.DataSync.Run {
         /// </summary>
         public bool UsbInstall {
             get { return File.Exists(Path.Combine(ApplicationDirectory, @"portable.txt")) ||
+                         !ApplicationDirectory.StartsWith(@"\\") &&
                          new DriveInfo(ApplicationDirectory.Substring(0, 2)).DriveType == DriveType.Removable; }
         }
 
