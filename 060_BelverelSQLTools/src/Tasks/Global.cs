@@ -125,6 +125,10 @@ namespace Belverel.SQLTools.Tasks
                 if (File.Exists(Path.Combine(ApplicationDirectory, "portable.txt")))
                     return true;
 
+                // A network share path has no drive letter and is never a removable device.
+                if (ApplicationDirectory.StartsWith(@"\\"))
+                    return false;
+
                 // The first two characters of the path, e.g. "E:", give the drive. This assumes a
                 // drive-letter path.
                 DriveInfo d = new DriveInfo(ApplicationDirectory.Substring(0, 2));
