@@ -223,6 +223,8 @@ namespace Belverel.DataSync.Providers.Ado
                 return;
 
             var recordID = 0;
+            var committedRecordID = 0;
+            var pendingClears = new List<Action>();
 
             // Begin Transaction
             Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
@@ -328,13 +330,20 @@ namespace Belverel.DataSync.Providers.Ado
                             cmd.CommandType = CommandType.Text;
                             cmd.CommandTimeout = CommandTimeout;
 
-                            cmd.ExecuteNonQuery();
+                            if (sq.Length > 0)
+                                cmd.ExecuteNonQuery();
+
+                            if (Transaction != null)
+                                pendingClears.Add(() => ClearSyncStatus(compareItemBatch));
 
                             // Same exact-multiple commit rule as in AddItems.
                             if (TransactionSize > 0 && recordID % TransactionSize == 0)
                             {
                                 // Commit the Batch
                                 Transaction?.Commit();
+                                committedRecordID = recordID;
+                                pendingClears.ForEach(p => p());
+                                pendingClears.Clear();
                                 Transaction?.Dispose();
 
                                 // Begin a new transaction
@@ -348,12 +357,18 @@ namespace Belverel.DataSync.Providers.Ado
                                     Automation?.AfterUpdateItem(this, item, null);
                             }
 
-                            // Runs only after a successful execute.
-                            ClearSyncStatus(compareItemBatch);
+                            // Runs only after a successful execute; inside a transaction it waits
+                            // for the commit.
+                            if (Transaction == null)
+                                ClearSyncStatus(compareItemBatch);
                         }
                     }
                     catch (Exception e)
                     {
+                        if (Transaction != null)
+                            recordID = committedRecordID;
+                        pendingClears.Clear();
+
                         try
                         {
                             Transaction?.Rollback();
@@ -377,6 +392,7 @@ namespace Belverel.DataSync.Providers.Ado
             {
                 // Ensure final transaction is committed
                 Transaction?.Commit();
+                pendingClears.ForEach(p => p());
                 Transaction?.Dispose();
             }
         }
@@ -391,6 +407,8 @@ namespace Belverel.DataSync.Providers.Ado
                 return;
 
             var recordID = 0;
+            var committedRecordID = 0;
+            var pendingClears = new List<Action>();
 
             // Columns
             var columns = SchemaMap.GetUniqueColumns();
@@ -444,13 +462,20 @@ namespace Belverel.DataSync.Providers.Ado
                             }
 
                             cmd.CommandText = sq.ToString();
-                            cmd.ExecuteNonQuery();
+                            if (sq.Length > 0)
+                                cmd.ExecuteNonQuery();
+
+                            if (Transaction != null)
+                                pendingClears.Add(() => ClearSyncStatus(compareItemBatch));
 
                             // Same exact-multiple commit rule as in AddItems.
                             if (TransactionSize > 0 && recordID % TransactionSize == 0)
                             {
                                 // Commit the Batch
                                 Transaction?.Commit();
+                                committedRecordID = recordID;
+                                pendingClears.ForEach(p => p());
+                                pendingClears.Clear();
                                 Transaction?.Dispose();
 
                                 // Begin a new transaction
@@ -464,12 +489,18 @@ namespace Belverel.DataSync.Providers.Ado
                                     Automation?.AfterDeleteItem(this, item, null);
                             }
 
-                            // Runs only after a successful execute.
-                            ClearSyncStatus(compareItemBatch);
+                            // Runs only after a successful execute; inside a transaction it waits
+                            // for the commit.
+                            if (Transaction == null)
+                                ClearSyncStatus(compareItemBatch);
                         }
                     }
                     catch (Exception e)
                     {
+                        if (Transaction != null)
+                            recordID = committedRecordID;
+                        pendingClears.Clear();
+
                         try
                         {
                             Transaction?.Rollback();
@@ -493,6 +524,7 @@ namespace Belverel.DataSync.Providers.Ado
             {
                 // Ensure final transaction is committed
                 Transaction?.Commit();
+                pendingClears.ForEach(p => p());
                 Transaction?.Dispose();
             }
         }
