@@ -167,6 +167,7 @@ namespace Belverel.DataSync.Providers.Ado
             if (items?.Count > 0)
             {
                 var c = 0;
+                var pending = new List<DataCompareItemInvariant>();
 
                 Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
 
@@ -255,16 +256,20 @@ namespace Belverel.DataSync.Providers.Ado
 
                                     cmd.ExecuteNonQuery();
 
+                                    pending.Add(item);
+
                                     if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
                                     {
                                         Transaction?.Commit();
+                                        ClearPendingSyncStatus(pending);
                                         Transaction?.Dispose();
                                         Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
                                     }
 
                                     Automation?.AfterUpdateItem(this, item, null);
 
-                                    ClearSyncStatus(item.ToDataCompareItem());
+                                    if (Transaction == null)
+                                        ClearPendingSyncStatus(pending);
                                 }
                             }
                         }
@@ -284,6 +289,11 @@ namespace Belverel.DataSync.Providers.Ado
                                 Transaction = null;
                             }
 
+                            foreach (var p in pending)
+                                status.LogMessage(string.Format("[{0}] {1}", p.Key, "Rolled back with the failed batch"));
+
+                            pending.Clear();
+
                             Automation?.ErrorItem(this, item, null, ex);
 
                             HandleError(status, ex, item);
@@ -297,6 +307,7 @@ namespace Belverel.DataSync.Providers.Ado
                 finally
                 {
                     Transaction?.Commit();
+                    ClearPendingSyncStatus(pending);
                     Transaction?.Dispose();
                 }
             }
@@ -310,6 +321,7 @@ namespace Belverel.DataSync.Providers.Ado
                 // The statement text is built once and reused for every row. Its parameter order
                 // comes from GetUniqueColumns, which the per-row binding below must follow.
                 var sqlCommand = GetDeleteSqlCommandText();
+                var pending = new List<DataCompareItemInvariant>();
 
                 Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
 
@@ -339,16 +351,20 @@ namespace Belverel.DataSync.Providers.Ado
 
                                     cmd.ExecuteNonQuery();
 
+                                    pending.Add(item);
+
                                     if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
                                     {
                                         Transaction?.Commit();
+                                        ClearPendingSyncStatus(pending);
                                         Transaction?.Dispose();
                                         Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
                                     }
 
                                     Automation?.AfterDeleteItem(this, item, null);
 
-                                    ClearSyncStatus(item.ToDataCompareItem());
+                                    if (Transaction == null)
+                                        ClearPendingSyncStatus(pending);
                                 }
                             }
                         }
@@ -368,6 +384,11 @@ namespace Belverel.DataSync.Providers.Ado
                                 Transaction = null;
                             }
 
+                            foreach (var p in pending)
+                                status.LogMessage(string.Format("[{0}] {1}", p.Key, "Rolled back with the failed batch"));
+
+                            pending.Clear();
+
                             Automation?.ErrorItem(this, item, null, ex);
 
                             HandleError(status, ex, item);
@@ -381,6 +402,7 @@ namespace Belverel.DataSync.Providers.Ado
                 finally
                 {
                     Transaction?.Commit();
+                    ClearPendingSyncStatus(pending);
                     Transaction?.Dispose();
                 }
             }
