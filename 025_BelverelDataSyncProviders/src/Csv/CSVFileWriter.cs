@@ -55,6 +55,7 @@ namespace Belverel.DataSync.Providers.Csv
             var count = 0;
 
             var tempFileName = file + ".tmp";
+            var completed = false;
 
             try
             {
@@ -169,9 +170,17 @@ namespace Belverel.DataSync.Providers.Csv
                         }
                     }
                 }
+
+                completed = true;
             }
             finally
             {
+                // A partly written temporary file never replaces the original.
+                if (!completed)
+                {
+                    File.Delete(tempFileName);
+                }
+
                 if (File.Exists(tempFileName))
                 {
                     // The original is moved aside first, so it can be put back if the swap fails.
