@@ -360,9 +360,9 @@ namespace Belverel.DataSync.Providers.Access
                                             if (dt.Rows.Add(dataRow) == DataTableStore.ABORT)
                                             {
                                                 command.Cancel();
-                                                // The break leaves only this batch's read loop;
-                                                // later batches still run.
-                                                break;
+                                                // ABORT stops the read entirely; no later
+                                                // batches run.
+                                                return dt;
                                             }
                                         }
                                     }
