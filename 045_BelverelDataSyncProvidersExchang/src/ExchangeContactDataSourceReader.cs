@@ -216,10 +216,10 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                                         }
                                     }
 
-                                    // The break leaves only this mailbox's item loop. Any
-                                    // remaining mailboxes are still read.
+                                    // ABORT stops the read entirely; no remaining mailboxes
+                                    // are read.
                                     if (dt.Rows.Add(r) == DataTableStore.ABORT)
-                                        break;
+                                        return dt;
                                 }
                             }
                         }
