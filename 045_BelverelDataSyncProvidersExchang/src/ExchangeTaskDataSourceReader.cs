@@ -149,10 +149,10 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                                         }
                                     }
 
-                                    // The break ends only this mailbox's items. Later mailboxes
-                                    // are still read.
+                                    // ABORT stops the read entirely; later mailboxes are not
+                                    // read.
                                     if (dt.Rows.Add(r) == DataTableStore.ABORT)
-                                        break;
+                                        return dt;
                                 }
                             }
                         }
