@@ -4,6 +4,7 @@ namespace Belverel.DataSync.ADProvider
     using System.Collections.Generic;
     using System.DirectoryServices;
     using System.Linq;
+    using System.Text.RegularExpressions;
     using Belverel.DataSync.Engine;
     using Belverel.DataSync.Interfaces;
 
@@ -95,14 +96,14 @@ namespace Belverel.DataSync.ADProvider
 
         /// <summary>
         /// The relative name of a new object: SchemaItemFormat with each {Column} replaced by the
-        /// row's value.
+        /// row's value, its relative-name special characters escaped.
         /// </summary>
         private string SchemaItemName(Dictionary<string, object> values)
         {
             var name = DataSourceReader.SchemaItemFormat;
             foreach (var value in values)
             {
-                name = name.Replace("{" + value.Key + "}", DataSchemaTypeConverter.ConvertTo<string>(value.Value));
+                name = name.Replace("{" + value.Key + "}", Regex.Replace(DataSchemaTypeConverter.ConvertTo<string>(value.Value) ?? string.Empty, @"[,+""\\<>;=]|^[ #]| \z", @"\$0"));
             }
             return name;
         }
