@@ -59,7 +59,8 @@ namespace Belverel.DataSync.Run.Handlers
         /// </summary>
         private static void RecursiveFileCopy(string fromFileName, string toFileName, bool overwrite, bool recursive, ref int count)
         {
-            var fromDirectory = new DirectoryInfo(Path.GetDirectoryName(fromFileName));
+            var fromDirectoryName = Path.GetDirectoryName(fromFileName);
+            var fromDirectory = new DirectoryInfo(string.IsNullOrEmpty(fromDirectoryName) ? "." : fromDirectoryName);
             var toDirectory = new DirectoryInfo(Path.GetDirectoryName(toFileName));
 
             // Only the file-name part is used as the pattern; wildcards in the directory part
