@@ -30,9 +30,9 @@ namespace Belverel.SQLTools.MsSql
             }
             else
             {
-                // User ID and Password are inserted as given, so a value containing a semicolon or
-                // equals sign changes how the string is parsed.
-                return String.Format("Provider=SQLNCLI;Server={0};{1}Database=;Trusted_Connection=No;User ID={2};Password={3}{4};", this._serverName, NetworkLibrary.Length > 0 ? string.Format("Network Library={0};", NetworkLibrary) : string.Empty, this.UserName, this.Password, GetPoolingStatus());
+                // A User ID or Password containing a semicolon, equals sign, quote or outer blanks
+                // is put in double quotes, so it is parsed as one value.
+                return String.Format("Provider=SQLNCLI;Server={0};{1}Database=;Trusted_Connection=No;User ID={2};Password={3}{4};", this._serverName, NetworkLibrary.Length > 0 ? string.Format("Network Library={0};", NetworkLibrary) : string.Empty, QuoteValue(this.UserName), QuoteValue(this.Password), GetPoolingStatus());
             }
         }
 
@@ -50,8 +50,17 @@ namespace Belverel.SQLTools.MsSql
             }
             else
             {
-                return String.Format("Provider=SQLNCLI;Server={0};Database={1};Trusted_Connection=No;User ID={2};Password={3}{4};", this._serverName, databaseName, this.UserName, this.Password, GetPoolingStatus());
+                return String.Format("Provider=SQLNCLI;Server={0};Database={1};Trusted_Connection=No;User ID={2};Password={3}{4};", this._serverName, databaseName, QuoteValue(this.UserName), QuoteValue(this.Password), GetPoolingStatus());
             }
+        }
+
+        private static string QuoteValue(string value)
+        {
+            if (string.IsNullOrEmpty(value) || (value.IndexOfAny(new[] { ';', '=', '"', '\'' }) < 0 && value.Trim() == value))
+            {
+                return value;
+            }
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
     }
 }
