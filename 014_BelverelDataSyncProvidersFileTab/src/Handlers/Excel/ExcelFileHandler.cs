@@ -70,10 +70,10 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
 					}
 
 					// Get the Style Codes for the Cell Formats
-					IList<uint> styleCodes = GetStyles(workbookPart.WorkbookStylesPart.Stylesheet.CellFormats);
+					IList<uint> styleCodes = GetStyles(workbookPart.WorkbookStylesPart?.Stylesheet?.CellFormats);
 
 					// Get the Date/Time Style Codes
-					IList<uint> dateTimeFormats = GetDateTimeFormats(workbookPart.WorkbookStylesPart.Stylesheet, styleCodes);
+					IList<uint> dateTimeFormats = GetDateTimeFormats(workbookPart.WorkbookStylesPart?.Stylesheet, styleCodes);
 
 					// A Map of the columns by the Column Name -> DataSchemaItem;
 					Dictionary<string, DataSchemaItem> columnsMap = new Dictionary<string, DataSchemaItem>();
@@ -176,10 +176,10 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
 					}
 
 					// Get the Style Codes for the Cell Formats
-					IList<uint> styleCodes = GetStyles(workbookPart.WorkbookStylesPart.Stylesheet.CellFormats);
+					IList<uint> styleCodes = GetStyles(workbookPart.WorkbookStylesPart?.Stylesheet?.CellFormats);
 
 					// Get the Date/Time Style Codes
-					IList<uint> dateTimeStyles = GetDateTimeFormats(workbookPart.WorkbookStylesPart.Stylesheet, styleCodes);
+					IList<uint> dateTimeStyles = GetDateTimeFormats(workbookPart.WorkbookStylesPart?.Stylesheet, styleCodes);
 
 					var columnHeaders = data.Elements<Row>().First(r => r.RowIndex == reader.ExcelFileOptions.HeaderRowIndex);
 
@@ -355,6 +355,9 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
 		internal static IList<uint> GetStyles(CellFormats cellFormats)
 		{
 			var result = new List<uint>();
+
+			if (cellFormats == null)
+				return result;
 
 			foreach (OpenXmlElement cellFormat in cellFormats)
 			{
