@@ -47,11 +47,7 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
                     {
                         // Integrated security keeps NotSpecified, which GetAuthenticationTypeOptions
                         // offers as Windows Integrated Security.
-                        if (builder.IntegratedSecurity)
-                        {
-                            AuthenticationType = SqlAuthenticationMethod.NotSpecified;
-                        }
-                        else if (!string.IsNullOrEmpty(Username))
+                        if (!builder.IntegratedSecurity && !string.IsNullOrEmpty(Username))
                         {
                             AuthenticationType = SqlAuthenticationMethod.SqlPassword;
                         }
