@@ -87,6 +87,8 @@ namespace Belverel.DataSync
 
             set
             {
+                EnsureLoaded();
+
                 // DBNull is stored as null, so null is the only missing-value marker inside the
                 // store.
                 this.ItemArray[index] = value == DBNull.Value ? null : this.ItemArray[index] = value;
@@ -221,7 +223,7 @@ namespace Belverel.DataSync
         /// </summary>
         internal void EnsureLoaded()
         {
-            // A null ItemArray means the row was made by index only; the first read loads both
+            // A null ItemArray means the row was made by index only; the first access loads both
             // values and identifiers from the file store.
             if (ItemArray == null)
             {
