@@ -457,9 +457,11 @@ namespace Belverel.DataSync
         private void OnUpdateRowCount(object state)
         {
             // Runs on the timer thread and can race with Dispose, which clears Table.
-            if (this.Table.RowCountUpdate != null)
+            var table = this.Table;
+
+            if (table != null && table.RowCountUpdate != null)
             {
-                this.Table.RowCountUpdate(this.Count);
+                table.RowCountUpdate(this.Count);
             }
         }
 
