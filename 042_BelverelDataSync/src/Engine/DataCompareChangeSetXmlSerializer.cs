@@ -421,7 +421,7 @@ namespace Belverel.DataSync.Engine
                             // 2020-01-02 03:04:05.678 becomes "2020-01-02T03:04:05.678". Writing
                             // through ToString with a fixed pattern keeps the text independent of
                             // the current culture.
-                            writer.WriteElementString(XmlConvert.EncodeName(columnName), ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss.fff"));
+                            writer.WriteElementString(XmlConvert.EncodeName(columnName), ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
                             return;
                         }
                         break;
@@ -469,17 +469,17 @@ namespace Belverel.DataSync.Engine
                     case 21:
                         if (columnTypeInfo == "System.DateTimeOffset")
                         {
-                            // The offset is dropped here, so two values that differ only in offset
-                            // write the same text.
-                            writer.WriteElementString(XmlConvert.EncodeName(columnName), ((DateTimeOffset)value).ToString("yyyy-MM-ddTHH:mm:ss.fff"));
+                            // The offset is written after the time, so two values that differ only
+                            // in offset write different text.
+                            writer.WriteElementString(XmlConvert.EncodeName(columnName), ((DateTimeOffset)value).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz", CultureInfo.InvariantCulture));
                             return;
                         }
                         break;
-                    case 20:
+                    case 22:
                         if (columnTypeInfo == "Belverel.DataSync.Date")
                         {
                             // The date is written with no time part, for example "2020-01-02".
-                            writer.WriteElementString(XmlConvert.EncodeName(columnName), ((Date)value).ToString("yyyy-MM-dd"));
+                            writer.WriteElementString(XmlConvert.EncodeName(columnName), ((Date)value).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                             return;
                         }
                         break;
