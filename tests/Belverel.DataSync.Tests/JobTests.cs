@@ -160,6 +160,16 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
+        public void Job4_DynamicColumns_FunctionsKeepTheirContracts()
+        {
+            var f = new DataSourceRowInternalBase();
+
+            Assert.Equal("lice", f.MID("Alice", 2, 10));
+            Assert.Equal(1, f.NETWORKDAYS(new DateTime(2024, 1, 3), new DateTime(2024, 1, 3)));   // one Wednesday
+            Assert.Equal(~12, f.BITWISECOMPLEMENT(12));
+        }
+
+        [Fact]
         public void Job5_ProjectAutomation_IsCompiledAndItsHooksAreCalled()
         {
             var key = "hooks-" + Guid.NewGuid().ToString("N");

@@ -395,7 +395,7 @@ namespace Belverel.DataSync.Engine
             foreach (var value in values)
                 result = result ^ value;
 
-            return result;
+            return ~result;
         }
 
         public double? SQRT(double? value)
@@ -775,6 +775,9 @@ namespace Belverel.DataSync.Engine
             {
                 if ((value.Length) >= (start - 1 + num))
                     return value.Substring(start - 1, num);
+
+                if ((value.Length) >= (start - 1))
+                    return value.Substring(start - 1);
 
                 return value;
             }
@@ -1757,8 +1760,8 @@ namespace Belverel.DataSync.Engine
             if (!startDate.HasValue || !enddate.HasValue)
                 return null;
 
-            // Equal dates take the else branch. They give -1 on a weekday and 0 on a weekend.
-            if (startDate.Value < enddate.Value)
+            // Equal dates take the first branch. They give 1 on a weekday and 0 on a weekend.
+            if (startDate.Value <= enddate.Value)
             {
                 for (var date = startDate.Value; date <= enddate.Value; date = date.AddDays(1))
                 {
