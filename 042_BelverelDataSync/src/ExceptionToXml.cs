@@ -414,8 +414,8 @@ namespace Belverel.DataSync
             if (t == typeof(Belverel.DataSync.DataTableStore)) return false;
             if (t == typeof(System.Data.DataTable)) return false;
             if (t == typeof(System.Xml.XmlQualifiedName)) return false;
-            // This is an exact type match, so subclasses such as JObject still count as objects.
-            if (t == typeof(Newtonsoft.Json.Linq.JToken)) return false;
+            // Any JToken, including subclasses such as JObject and JValue, is written as text.
+            if (typeof(Newtonsoft.Json.Linq.JToken).IsAssignableFrom(t)) return false;
             if (t == typeof(Newtonsoft.Json.Linq.JArray)) return false;
             if (t.FullName == "System.RuntimeType") return false;
 
