@@ -154,10 +154,10 @@ namespace Belverel.DataSync
                     if (propValue == null)
                         return false;
 
-                    // Strings compare ordinally ignoring case; int and bool values parse Value
+                    // Strings and enums compare ordinally ignoring case; int and bool values parse Value
                     // with Convert, which throws on text that does not parse. Any other property
                     // type fails.
-                    if (prop.PropertyType == typeof (string) || prop.PropertyType == typeof (System.Enum))
+                    if (prop.PropertyType == typeof (string) || prop.PropertyType.IsEnum)
                     {
                         if (!propValue.ToString().Equals(condition.Value, StringComparison.OrdinalIgnoreCase))
                             return false;
