@@ -167,6 +167,7 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                         // The window is queried in chunks of at most 90 days. For example, 100
                         // days back and 100 forward gives 200 days, read as 90, 90 and then 20.
                         DateTime iterationEndDate = startDate.AddDays(90);
+                        var seenItemIds = new HashSet<string>();
 
                         while (true)
                         {
@@ -179,7 +180,7 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                             {
                                 for (int i = 0; i < items.Count; i++)
                                 {
-                                    if (items[i] is Appointment)
+                                    if (items[i] is Appointment && seenItemIds.Add(items[i].ItemId.Id))
                                     {
                                         var newRow = tempTable.NewRow();
 
