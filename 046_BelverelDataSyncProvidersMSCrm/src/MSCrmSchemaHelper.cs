@@ -70,9 +70,10 @@ namespace Belverel.DataSync.Providers.MSCrm
                 var crmTypeName = entityAttributes[fieldName].AttributeType.Value.ToString();
                 var isNullable = false;
 
-                // A column allows nulls only when the required level is "None". Any other level
-                // makes it non-nullable.
-                if (entityAttributes[fieldName].RequiredLevel.Value.ToString().Equals("None", StringComparison.OrdinalIgnoreCase))
+                // A column allows nulls only when the required level is "None" or "Recommended".
+                // Any other level makes it non-nullable.
+                if (entityAttributes[fieldName].RequiredLevel.Value.ToString().Equals("None", StringComparison.OrdinalIgnoreCase) ||
+                    entityAttributes[fieldName].RequiredLevel.Value.ToString().Equals("Recommended", StringComparison.OrdinalIgnoreCase))
                 {
                     isNullable = true;
                 }
