@@ -190,7 +190,8 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline.UI
                     Scope = _reader.SharePointUrl + "/.default offline_access"
                 });
 
-                // Appends without clearing, so each authorisation adds the lists again.
+                // Clears first, so only the lists of the current site are offered.
+                listName.Items.Clear();
                 listName.Items.AddRange(_reader.GetLists().ToArray());
 
                 // Selecting raises SelectedIndexChanged, which stores ListName; with no lists the
@@ -229,6 +230,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline.UI
                     Prompt = properties.Prompt
                 });
 
+                listName.Items.Clear();
                 listName.Items.AddRange(_reader.GetLists().ToArray());
 
                 if (listName.Items.Count > 0)
@@ -256,6 +258,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline.UI
                     Mode = OAuth2ConnectionModeEnum.Acs
                 });
 
+                listName.Items.Clear();
                 listName.Items.AddRange(_reader.GetLists().ToArray());
 
                 if (listName.Items.Count > 0)
@@ -279,6 +282,7 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline.UI
                 _reader.Username = username;
                 _reader.Password = password;
 
+                listName.Items.Clear();
                 listName.Items.AddRange(_reader.GetLists().ToArray());
 
                 if (listName.Items.Count > 0)
