@@ -40,6 +40,8 @@ namespace Belverel.DataSync.Providers.OData
                                                            ExpandServiceAppendUrl(DataSourceReader.ServiceAppendUrl, DataSourceReader.Entity)
                                                        });
 
+            var entityIdUrl = targetUrl;
+
             // The additional URI parameter is appended as a query string only when it is enabled
             // for writes and non-empty.
             if (DataSourceReader.IncludeUriAdditionalParameterInWrite &&
@@ -122,7 +124,7 @@ namespace Belverel.DataSync.Providers.OData
                             if (RequestHelper.ResponseHeaders.TryGetValue("OData-EntityId", out var possibleKey))
                             {
                                 //OData-EntityId gives us the Generated ID Does not work for compound keys.
-                                generatedKey = DataSchemaTypeConverter.ConvertTo(ParseEntityIdValue(targetUrl, possibleKey), DataTypeConverter.GetType(DataSourceReader.EntityKeyTypeName));
+                                generatedKey = DataSchemaTypeConverter.ConvertTo(ParseEntityIdValue(entityIdUrl, possibleKey), DataTypeConverter.GetType(DataSourceReader.EntityKeyTypeName));
                             }
 
                             Automation?.AfterAddItem(this, current, generatedKey);
@@ -212,6 +214,7 @@ namespace Belverel.DataSync.Providers.OData
                                 // sent, so the link stays removed even if the PATCH fails.
                                 if (value == null)
                                 {
+                                    RequestHelper.RemoveRequestHeader(ETAG_IF_MATCH);
                                     DeleteRelationship(key,targetPropertyName);
                                     return;
                                 }

@@ -81,6 +81,27 @@ namespace Belverel.DataSync.ServiceProviders.Tests
         }
     
         [Fact]
+        public void ODataWriter_AddWithTheAdditionalUriParameterReadsTheGeneratedKey()
+        {
+            using (var service = Service())
+            {
+                var root = JobRunner.TempFolder();
+                var source = Path.Combine(root, "contacts.csv");
+                File.WriteAllText(source, "Id,FullName,Age,AccountId\r\n1,Alice,30,1\r\n");
+                var parameters = ODataParameters(service.BaseUrl);
+                parameters["UriAdditionalParameter"] = "tenant=contoso";
+                parameters["IncludeUriAdditionalParameterInWrite"] = "true";
+
+                var result = JobRunner.Run(JobRunner.WriteProject(root,
+                    Csv, new Dictionary<string, string> { { "FileName", source } }, OData, parameters, ContactMap));
+
+                Assert.Equal(1, result.Added);
+                Assert.Empty(result.Messages);
+                Assert.Equal(new[] { 1 }, service.Keys("Contacts"));
+            }
+        }
+    
+        [Fact]
         public void ODataWriter_StaleETagKeepsTheOtherChange()
         {
             using (var service = Service())
