@@ -120,9 +120,9 @@ namespace Belverel.DataSync.Providers.Ouvvi
                 foreach (var col in SchemaMap.GetIncludedColumns())
                 {
                     var otherSideName = schemaMapping.MapColumnToDestination(col);
-                    // The indexer throws KeyNotFoundException when a mapped name has no column, so
-                    // the null test below is reached only for a null entry.
-                    var xmlColumn = columnMappings[otherSideName];
+                    // A mapped name with no configured column, or a null entry, is skipped below.
+                    XmlColumnProperty xmlColumn;
+                    columnMappings.TryGetValue(otherSideName, out xmlColumn);
 
                     if (xmlColumn == null) continue;
 

@@ -25,5 +25,26 @@ namespace Belverel.DataSync.LocalProviders.Tests
             Assert.Equal(2, result.Added);
             Assert.Equal(new[] { "1|First", "2|Second" }, SqliteJobTests.Query(dst, "SELECT ID, Name FROM Queue ORDER BY ID"));
         }
+
+        [Fact]
+        public void OuvviQueue_MappedColumnWithNoXmlColumnIsLeftEmpty()
+        {
+            var dir = JobRunner.TempFolder();
+            var dst = SqliteJobTests.CreateDatabase(dir, "b.sqlite", "CREATE TABLE Queue (ID INTEGER PRIMARY KEY, Name TEXT)");
+
+            // Name stays in the map after its XML column was removed.
+            var project = JobRunner.WriteProject(dir,
+                "Belverel.DataSync.Providers.Ouvvi.OuvviQueueDataSourceReader, Belverel.DataSync.Providers.Ouvvi",
+                JobRunner.P("XmlItemElementXPath", "//item", "Column", "ID;id;System.Int32"),
+                "Belverel.DataSync.Providers.SQLite.SqliteDataSourceReader, Belverel.DataSync.Providers.SQLite",
+                JobRunner.P("ConnectionString", dst, "SourceTable", "Queue"),
+                new[] { new MapColumn("ID", typeof(int), true), new MapColumn("Name", typeof(string)) },
+                "<queue><item><id>1</id></item></queue>");
+
+            var result = JobRunner.Run(project);
+
+            Assert.Equal(1, result.Added);
+            Assert.Equal(new[] { "1|" }, SqliteJobTests.Query(dst, "SELECT ID, Name FROM Queue"));
+        }
     }
 }
