@@ -56,10 +56,9 @@ namespace Belverel.DataSync.Run.Actions
                                     var tableName = string.Format("[{0}].[{1}]", sqlTable.Schema, sqlTable.Name);
                                     if (table.Equals(tableName))
                                     {
-                                        // The file name uses only the table name, so two schemas
-                                        // that share a table name write to the same path and the
-                                        // later project replaces the earlier.
-                                        var projectPath = Path.Combine(runPath, sqlTable.Name + ".dsprj");
+                                        // The file name uses the schema and the table name, so two
+                                        // schemas that share a table name write to separate paths.
+                                        var projectPath = Path.Combine(runPath, sqlTable.Schema + "." + sqlTable.Name + ".dsprj");
                                         GenerateDataSyncProjectFile(projectPath,
                                             sync.Source_GetConnectionString(sync.Source_DatabaseName),
                                             sync.Destination_GetConnectionString(sync.Destination_DatabaseName),
@@ -118,8 +117,8 @@ namespace Belverel.DataSync.Run.Actions
                     xmlProjectWriter.WriteStartElement("Step");
 
                     xmlProjectWriter.WriteAttributeString("Type", "Belverel.DataSync.Run.Handlers.DataSyncStepHandler, Belverel.DataSync.Run");
-                    // Step name is the project file name without ".dsprj", which is the table
-                    // name.
+                    // Step name is the project file name without ".dsprj", which is the schema
+                    // and table name.
                     xmlProjectWriter.WriteAttributeString("Name", Path.GetFileNameWithoutExtension(projectFile));
                     xmlProjectWriter.WriteAttributeString("RunCondition", RunCondition.Success.ToString());
 
@@ -137,6 +136,7 @@ namespace Belverel.DataSync.Run.Actions
             }
             catch
             {
+                throw;
             }
             finally
             {
@@ -296,6 +296,7 @@ namespace Belverel.DataSync.Run.Actions
             }
             catch
             {
+                throw;
             }
             finally
             {
