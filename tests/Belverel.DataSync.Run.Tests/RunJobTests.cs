@@ -97,6 +97,20 @@ namespace Belverel.DataSync.Run.Tests
         }
 
         [Fact]
+        public void OpenSolutionWithoutWhitespaceBetweenStepsKeepsEveryStep()
+        {
+            var host = NewHost();
+            Insert<FileCopyStepHandler>(host, "Insert.CopyFile");
+            Insert<FileDeleteStepHandler>(host, "Insert.DeleteFile");
+            Assert.Equal(UIActionResult.Success, ActionFactory.GetAction("File.Save").ExecuteAppAction(host));
+            var file = Path.Combine(dir, "test.dsrun");
+            File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @">\s+<", "><"));
+
+            new ActionFileOpen().OpenFile(host, file);
+            Assert.Equal(2, host.Solution.Steps.Count);
+        }
+
+        [Fact]
         public void SaveBeforeAnyRunEncryptsTheUploadPasswordAndKeepsEveryStep()
         {
             var host = NewHost();

@@ -25,8 +25,10 @@ namespace Belverel.DataSync.Run.Factories
             {
                 using (var reader = new XmlTextReader(fileName) { XmlResolver = null })
                 {
-                    while (reader.Read())
+                    var advanced = false;
+                    while (advanced || reader.Read())
                     {
+                        advanced = false;
                         if (reader.NodeType == XmlNodeType.Element)
                         {
                             if (reader.Name.Equals("DataSyncSolution"))
@@ -58,6 +60,7 @@ namespace Belverel.DataSync.Run.Factories
                                     // ReadInnerXml advances the reader past the Step content, so
                                     // nested elements are never seen by this loop.
                                     step.PutConfig(solution, reader.ReadInnerXml());
+                                    advanced = true;
                                     solution.Steps.Add(step);
                                 }
                             }
