@@ -86,7 +86,8 @@ namespace Belverel.DataSync.Run {
         public bool UsbInstall {
             get { return File.Exists(Path.Combine(ApplicationDirectory, @"portable.txt")) ||
                          !ApplicationDirectory.StartsWith(@"\\") &&
-                         new DriveInfo(ApplicationDirectory.Substring(0, 2)).DriveType == DriveType.Removable; }
+                         (ApplicationDirectory.Length > 1 && ApplicationDirectory[1] == ':' &&
+                          new DriveInfo(ApplicationDirectory.Substring(0, 2)).DriveType == DriveType.Removable); }
         }
 
 	    public string UsbCommonDirectory {
