@@ -83,6 +83,9 @@ namespace Belverel.DataSync.Run.Handlers
                     if (!ExecutionContext.ContinueProcessing) return StepExecuteResult.UserAbort;
                 }
 
+                // The process has exited; this waits for the async readers to finish.
+                process.WaitForExit();
+
                 if (outLog.Length > 0)
                 {
                     ExecutionContext.LogEvent(LogSeverity.Info, "CmdStepHandler", "Info", outLog.ToString());
