@@ -123,7 +123,13 @@ namespace Belverel.DataSync.Run.Handlers
 
 
             // A missing project file gives an error result before any XML is loaded.
-            if (!File.Exists(ConfigurationData))
+            var configFile = ConfigurationData;
+            if (!string.IsNullOrEmpty(configFile) && !File.Exists(configFile) && string.IsNullOrEmpty(Path.GetDirectoryName(configFile)) && !string.IsNullOrEmpty(ExecutionContext.Solution.SolutionPath))
+            {
+                configFile = Path.Combine(ExecutionContext.Solution.SolutionPath, configFile);
+            }
+
+            if (!File.Exists(configFile))
             {
                 return StepExecuteResult.ErrorResult("Synchronisation", $"File: {ConfigurationData} Not Found.", null);
             }
@@ -133,7 +139,7 @@ namespace Belverel.DataSync.Run.Handlers
             // resolved during Load.
             var projectXML = new XmlDocument {XmlResolver = null};
 
-            projectXML.Load(ConfigurationData);
+            projectXML.Load(configFile);
 
             var configurationRootNode = projectXML.SelectSingleNode("//Configuration");
             var parametersNode = projectXML.SelectSingleNode("//Configuration/Parameters");
@@ -192,7 +198,7 @@ namespace Belverel.DataSync.Run.Handlers
 
             // Opens the project from the edited XML rather than from the file, so the injected
             // values are used. Passing this handler supplies the value store.
-            var project = SynchronisationProject.Open(projectXML.OuterXml, ConfigurationData, null, this);
+            var project = SynchronisationProject.Open(projectXML.OuterXml, configFile, null, this);
 
             // A project with either side unset is logged as a warning but still counts as success,
             // so the job carries on.
