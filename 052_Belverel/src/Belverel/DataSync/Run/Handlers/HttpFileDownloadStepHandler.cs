@@ -51,7 +51,7 @@ namespace Belverel.DataSync.Run.Handlers
                 using (var localStream = File.Create(tempFilename))
                     remoteStream.CopyTo(localStream);
 
-                if (!Directory.Exists(Path.GetDirectoryName(destination)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(destination)) && !Directory.Exists(Path.GetDirectoryName(destination)))
                     Directory.CreateDirectory(Path.GetDirectoryName(destination));
 
                 // File.Move fails if the destination exists, so an earlier file is deleted first.
