@@ -87,6 +87,14 @@ namespace Belverel.DataSync.Run.Handlers
                         throw new ApplicationException(obj["message"]);
                     }
                 }
+                else
+                {
+                    throw new ApplicationException("Error");
+                }
+            }
+            else
+            {
+                throw new ApplicationException("Error");
             }
         }
 
