@@ -133,9 +133,10 @@ namespace Belverel.DataSync.Run.Handlers
                     OuvviUrl = XmlHelpers.GetAttributeOrDefault<string>(reader, nameof(OuvviUrl));
                     ProjectName = XmlHelpers.GetAttributeOrDefault<string>(reader, nameof(ProjectName));
                     Username = XmlHelpers.GetAttributeOrDefault<string>(reader, nameof(Username));
-                    // The password is always decrypted on load, so it must have been encrypted by
-                    // GetConfig. Unlike the HTTP download step, this ignores the solution version.
-                    Password = ExecutionContext.SecurityService.DecyptValue(XmlHelpers.GetAttributeOrDefault<string>(reader, nameof(Password)));
+                    // A delimited token is kept as saved; any other password is decrypted on load,
+                    // as GetConfig encrypted it. Unlike the HTTP download step, this ignores the solution version.
+                    var password = XmlHelpers.GetAttributeOrDefault<string>(reader, nameof(Password));
+                    Password = DelimitedText.IsDelimited(password) ? password : ExecutionContext.SecurityService.DecyptValue(password);
                     Context = XmlHelpers.GetAttributeOrDefault<string>(reader, nameof(Context));
                 }
             });
