@@ -135,7 +135,7 @@ namespace Belverel.DataSync.Run.Models
 
             // Example: steps A,B,C,D, moving A to index 2 removes A, then inserts at 1 giving
             // B,A,C,D.
-            if (origin <= index)
+            if (origin < index)
             {
                 Steps.Insert(index - 1, step);
             }
