@@ -114,9 +114,9 @@ namespace Belverel.DataSync.Run
                     try
                     {
                         Assembly dll = Assembly.LoadFile(dllPath);
-                        // args.Name is compared whole against the simple name, so a request
-                        // carrying version or culture does not match here.
-                        if (dll.GetName().Name.Equals(args.Name))
+                        // Only the simple name part of args.Name is compared, so a request
+                        // carrying version or culture still matches here.
+                        if (dll.GetName().Name.Equals(new AssemblyName(args.Name).Name))
                         {
                             return dll;
                         }
