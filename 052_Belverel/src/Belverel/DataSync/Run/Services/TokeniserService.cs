@@ -123,8 +123,8 @@ namespace Belverel.DataSync.Run.Services
             tokeniser.Tokens.Add("ApplicationPath", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
             tokeniser.Tokens.Add("SpecialFolder.Personal", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             tokeniser.Tokens.Add("SpecialFolder.LocalApplicationData", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-            tokeniser.Tokens.Add("SpecialFolder.CommonApplicationData", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
-            tokeniser.Tokens.Add("SpecialFolder.CommonProgramFiles", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            tokeniser.Tokens.Add("SpecialFolder.CommonApplicationData", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            tokeniser.Tokens.Add("SpecialFolder.CommonProgramFiles", Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles));
             tokeniser.Tokens.Add("SpecialFolder.ProgramFiles", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
             tokeniser.Tokens.Add("SpecialFolder.ProgramFilesX86", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86));
             tokeniser.Tokens.Add("SpecialFolder.System", Environment.GetFolderPath(Environment.SpecialFolder.System));
