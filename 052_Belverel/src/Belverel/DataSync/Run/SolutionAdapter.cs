@@ -25,7 +25,9 @@ namespace Belverel.DataSync.Run {
 
 				XmlReader xmlReader = new XmlTextReader(fileName) { XmlResolver = null };
 
-				while (xmlReader.Read()) {
+				bool advanced = false;
+				while (advanced || xmlReader.Read()) {
+					advanced = false;
 					if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name.Equals("Step")) {
 						string type = xmlReader.GetAttribute("Type");
 						string name = xmlReader.GetAttribute("Name");
@@ -53,6 +55,7 @@ namespace Belverel.DataSync.Run {
                             // ReadInnerXml moves the reader past this Step, so its children are
                             // never read as further Steps.
                             stephandler.PutConfig(xmlReader.ReadInnerXml());
+                            advanced = true;
 
 						    solution.Steps.Add(stephandler);
 						}
