@@ -27,8 +27,8 @@ namespace Belverel.DataSync.Run.TypeEditors
                 }
             }
 
-            // Cancelling returns an empty string, so the property's old value is cleared.
-            return string.Empty;
+            // Cancelling returns the incoming value, so the property's old value is kept.
+            return value;
         }
     }
 }
