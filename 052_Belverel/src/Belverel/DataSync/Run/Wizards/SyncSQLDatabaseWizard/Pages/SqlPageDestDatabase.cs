@@ -108,7 +108,7 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages {
         /// </summary>
         public override void OnWizardNext(WizardPageEventArgs e) {
             SharedData.Destination_DatabaseName = listDatabases.Text;
-            base.OnWizardBack(e);
+            base.OnWizardNext(e);
         }
 
 
