@@ -389,25 +389,31 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
         }
 
         /// <summary>
-        /// Network browse on a pool thread; an exception here is unhandled on that thread.
+        /// Network browse on a pool thread; any failure is silently ignored.
         /// </summary>
         private void FindSqlServers2(object o)
         {
-            System.Data.Sql.SqlDataSourceEnumerator instance = System.Data.Sql.SqlDataSourceEnumerator.Instance;
-            DataTable table = instance.GetDataSources();
-
-            foreach (DataRow row in table.Rows)
+            try
             {
-                string serverName = row["ServerName"] as string;
-                string instanceName = row["InstanceName"] as string;
-                if (!string.IsNullOrEmpty(serverName) && !string.IsNullOrEmpty(instanceName))
+                System.Data.Sql.SqlDataSourceEnumerator instance = System.Data.Sql.SqlDataSourceEnumerator.Instance;
+                DataTable table = instance.GetDataSources();
+
+                foreach (DataRow row in table.Rows)
                 {
-                    AddToServerList(string.Format("{0}\\{1}", serverName, instanceName));
+                    string serverName = row["ServerName"] as string;
+                    string instanceName = row["InstanceName"] as string;
+                    if (!string.IsNullOrEmpty(serverName) && !string.IsNullOrEmpty(instanceName))
+                    {
+                        AddToServerList(string.Format("{0}\\{1}", serverName, instanceName));
+                    }
+                    else if (!string.IsNullOrEmpty(serverName))
+                    {
+                        AddToServerList(serverName);
+                    }
                 }
-                else if (!string.IsNullOrEmpty(serverName))
-                {
-                    AddToServerList(serverName);
-                }
+            }
+            catch
+            {
             }
         }
 
