@@ -28,6 +28,12 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
             // combo items so the index maps to the matching library code.
             listLibraryList.SelectedIndex = 1;
             UpdateDisplay();
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            // The scans post their results to this handle, so they start once it exists.
             UpdateServerList();
         }
 
@@ -164,28 +170,34 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
         }
 
         /// <summary>
-        /// Browses the network for SQL Server instances. It has no try/catch, so an exception here
-        /// is thrown on the pool thread.
+        /// Browses the network for SQL Server instances. Any failure is swallowed and adds
+        /// nothing further.
         /// </summary>
         private void FindSqlServers2(object o)
         {
-            System.Data.Sql.SqlDataSourceEnumerator instance = System.Data.Sql.SqlDataSourceEnumerator.Instance;
-            DataTable table = instance.GetDataSources();
-
-            foreach (DataRow row in table.Rows)
+            try
             {
-                string serverName = row["ServerName"] as string;
-                string instanceName = row["InstanceName"] as string;
-                // Rows without an instance name are default instances and are added by server name
-                // alone; rows with an empty server name are skipped.
-                if (!string.IsNullOrEmpty(serverName) && !string.IsNullOrEmpty(instanceName))
+                System.Data.Sql.SqlDataSourceEnumerator instance = System.Data.Sql.SqlDataSourceEnumerator.Instance;
+                DataTable table = instance.GetDataSources();
+
+                foreach (DataRow row in table.Rows)
                 {
-                    AddToServerList(string.Format("{0}\\{1}", serverName, instanceName));
+                    string serverName = row["ServerName"] as string;
+                    string instanceName = row["InstanceName"] as string;
+                    // Rows without an instance name are default instances and are added by server name
+                    // alone; rows with an empty server name are skipped.
+                    if (!string.IsNullOrEmpty(serverName) && !string.IsNullOrEmpty(instanceName))
+                    {
+                        AddToServerList(string.Format("{0}\\{1}", serverName, instanceName));
+                    }
+                    else if (!string.IsNullOrEmpty(serverName))
+                    {
+                        AddToServerList(serverName);
+                    }
                 }
-                else if (!string.IsNullOrEmpty(serverName))
-                {
-                    AddToServerList(serverName);
-                }
+            }
+            catch
+            {
             }
         }
 
