@@ -147,19 +147,22 @@ public sealed class ConnectionPage : BaseUserControl {
     }
 
     private void UpdateSqlAnywhereDataSources(object ignore) {
-        Microsoft.Data.Sql.SqlDataSourceEnumerator instance = Microsoft.Data.Sql.SqlDataSourceEnumerator.Instance;
-        DataTable dataSources = instance.GetDataSources();
-        foreach (DataRow row in dataSources.Rows) {
-            string Name = row[ResourceStrings.GetString(-1051509091)] as string;
-            string Instance = row[ResourceStrings.GetString(-1051509108)] as string;
+        try {
+            Microsoft.Data.Sql.SqlDataSourceEnumerator instance = Microsoft.Data.Sql.SqlDataSourceEnumerator.Instance;
+            DataTable dataSources = instance.GetDataSources();
+            foreach (DataRow row in dataSources.Rows) {
+                string Name = row[ResourceStrings.GetString(-1051509091)] as string;
+                string Instance = row[ResourceStrings.GetString(-1051509108)] as string;
 
-            // Rows with a name but no instance are added as the bare name. Rows without a name are
-            // skipped.
-            if (!string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Instance))
-                AddServerName(string.Format(ResourceStrings.GetString(-1051497393), Name, Instance));
-            else if (!String.IsNullOrEmpty(Name))
-                AddServerName(Name);
+                // Rows with a name but no instance are added as the bare name. Rows without a name are
+                // skipped.
+                if (!string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Instance))
+                    AddServerName(string.Format(ResourceStrings.GetString(-1051497393), Name, Instance));
+                else if (!String.IsNullOrEmpty(Name))
+                    AddServerName(Name);
+            }
         }
+        catch (SystemException) { }
     }
 
     private void RefreshListBtn_Click(object sender, EventArgs e) {
@@ -316,6 +319,7 @@ public sealed class ConnectionPage : BaseUserControl {
 		this.ServerComboBox.Size = new System.Drawing.Size(258, 21);
 		this.ServerComboBox.TabIndex = 29;
 		this.ServerComboBox.SelectedIndexChanged += new EventHandler(InstanceCbox_TextChanged);
+		this.ServerComboBox.TextChanged += new EventHandler(InstanceCbox_TextChanged);
 		// 
 		// RefreshButton
 		// 
