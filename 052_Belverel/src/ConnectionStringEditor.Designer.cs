@@ -54,7 +54,14 @@ internal sealed partial class ConnectionStringEditor
 
         if (builder != null)
         {
-            builder.ConnectionString = textBoxText.Text;
+            try
+            {
+                builder.ConnectionString = textBoxText.Text;
+            }
+            catch (ArgumentException)
+            {
+                // Text is not yet a complete connection string; keep the builder as it is.
+            }
         }
     }
 
