@@ -42,16 +42,12 @@ internal sealed class CreateScheduledTaskAction : UiAction
                             // A replaced task is re-registered at its existing path, not the
                             // default folder.
                             path = exitingTask.Path;
+                            // Deletion waits until the credentials dialog is confirmed, so
+                            // cancelling it leaves the existing task in place.
                             if (MessageBox.Show(context.MainForm,
                                                 @"Scheduled Task already exists, do you want to replace it?",
-                                                AppEnvironment.Current().GetProductCode(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) ==
+                                                AppEnvironment.Current().GetProductCode(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) !=
                                 DialogResult.Yes)
-                            {
-                                // Deletion happens before the password is asked for, so cancelling
-                                // the credentials dialog afterwards leaves no task at all.
-                                exitingTask.Folder.DeleteTask(exitingTask.Name, true);
-                            }
-                            else
                                 return ActionResult.Cancel;
                         }
 
@@ -113,6 +109,8 @@ internal sealed class CreateScheduledTaskAction : UiAction
                         {
                             if (td2.ShowDialog(context.MainForm) == DialogResult.OK)
                             {
+                                if (exitingTask != null)
+                                    exitingTask.Folder.DeleteTask(exitingTask.Name, true);
                                 //Register the new task in the Belverel directory
                                 ts.RootFolder.RegisterTaskDefinition(path, td, TaskCreation.Create, Environment.UserDomainName + "\\" + Environment.UserName, td2.GetPassword(), TaskLogonType.Password, null);
                                 MessageBox.Show(context.MainForm, "Scheduled Task Created", AppEnvironment.Current().GetProductCode(), MessageBoxButtons.OK, MessageBoxIcon.Information);
