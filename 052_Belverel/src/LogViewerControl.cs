@@ -209,7 +209,7 @@ public sealed class LogViewerControl : UserControl
         // 
         // listMessages
         // 
-        this.listMessages.Columns.AddRange(new[] { this.clmType, this.clmSource, this.clmTime, this.clmMessage });
+        this.listMessages.Columns.AddRange(new[] { this.clmType, this.clmMessage, this.clmTime, this.clmSource });
         this.listMessages.Dock = DockStyle.Fill;
         this.listMessages.FullRowSelect = true;
         this.listMessages.HeaderStyle = ColumnHeaderStyle.Nonclickable;
