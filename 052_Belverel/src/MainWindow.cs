@@ -64,6 +64,7 @@ internal sealed class MainWindow : Form, IUIContext
     {
         InitializeComponent();
         SetApplicationFormSettings();
+        _autoRun = silent;
 
         if (silent)
         {
