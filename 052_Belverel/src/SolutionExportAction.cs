@@ -16,8 +16,8 @@ internal sealed class SolutionExportAction : UiAction
     }
 
     /// <summary>
-    /// Writes the solution's sync steps to an XML file the user picks. DataUpdated is returned even
-    /// if writing fails, because export_XML swallows its errors.
+    /// Writes the solution's sync steps to an XML file the user picks. DataUpdated is returned only
+    /// if writing succeeds, because export_XML passes its errors on to the caller.
     /// </summary>
     public override ActionResult Execute(IUIContext context)
     {
@@ -110,6 +110,7 @@ internal sealed class SolutionExportAction : UiAction
         }
         catch (SystemException)
         {
+            throw;
         }
         finally
         {
