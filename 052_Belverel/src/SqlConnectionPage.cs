@@ -34,6 +34,12 @@ public sealed class SqlConnectionPage : BaseUserControl
 	{
 		InitializeComponent();
 		UpdateFieldStates();
+	}
+
+	protected override void OnHandleCreated(EventArgs e)
+	{
+		base.OnHandleCreated(e);
+		// The lookups start once the handle exists, so AddServerName can marshal to the UI thread.
 		RefreshAvailableServers();
 	}
 
@@ -141,18 +147,22 @@ public sealed class SqlConnectionPage : BaseUserControl
 	/// </summary>
 	private void EnumerateDatabaseServers(object _)
 	{
-		DataTable table = SqlDataSourceEnumerator.Instance.GetDataSources();
-		foreach (DataRow row in table.Rows)
+		try
 		{
-			var ServerName = row["ServerName"] as string;
-			var InstanceName = row["InstanceName"] as string;
-			// Rows with an empty instance name are default instances and are added by server name
-			// only.
-			if (!string.IsNullOrEmpty(ServerName) && !string.IsNullOrEmpty(InstanceName))
-				AddServerName($@"{ServerName}\{InstanceName}");
-			else if (!string.IsNullOrEmpty(ServerName))
-				AddServerName(ServerName);
+			DataTable table = SqlDataSourceEnumerator.Instance.GetDataSources();
+			foreach (DataRow row in table.Rows)
+			{
+				var ServerName = row["ServerName"] as string;
+				var InstanceName = row["InstanceName"] as string;
+				// Rows with an empty instance name are default instances and are added by server name
+				// only.
+				if (!string.IsNullOrEmpty(ServerName) && !string.IsNullOrEmpty(InstanceName))
+					AddServerName($@"{ServerName}\{InstanceName}");
+				else if (!string.IsNullOrEmpty(ServerName))
+					AddServerName(ServerName);
+			}
 		}
+		catch (SystemException) { }
 	}
 
 	private void RefreshServers_Click(object sender, EventArgs e)
