@@ -43,9 +43,11 @@ internal sealed class EditStepAction : UiAction
                         if (handlerInstance.IsDataSyncHandler)
                         {
                             // Relative to the current working directory, e.g. a new name "Nightly"
-                            // gives "Nightly.dsync.job". File.Copy without overwrite throws if
-                            // that file already exists.
+                            // gives "Nightly.dsync.job". If that file already exists, the action
+                            // is cancelled.
                             string configFile = editor.GetName() + ".dsync.job";
+                            if (System.IO.File.Exists(configFile))
+                                return ActionResult.CancelAction;
                             System.IO.File.Copy(stepHandler.ConfigurationData, configFile);
                             handlerInstance.PutConfig(context.Solution, configFile);
 
