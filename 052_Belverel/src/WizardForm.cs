@@ -177,6 +177,9 @@ public class WizardForm : Form
         step.OnBeforeNext(args);
         if (args.Cancel)
             SetCurrentStep(previous);
+        // With no page shown, the navigation buttons have nothing to act on.
+        if (GetCurrentStep() == null)
+            SetButtonStates(0);
 
         // Display the page
         // ReSharper disable once PossibleUnintendedReferenceComparison
@@ -194,9 +197,9 @@ public class WizardForm : Form
         var target = current + offset;
         // A target past either end falls back to the current index, so Back on the first page and
         // Next on the last page stay where they are; with no current page and a negative target
-        // this index stays -1.
+        // the first page is used.
         if (target < 0 || target >= steps.Count)
-            target = current;
+            target = current < 0 ? 0 : current;
 
         var step = this.GetSteps()[target];
         var context = new ApplyContext();
@@ -301,7 +304,7 @@ public class WizardForm : Form
             Cursor = Cursors.WaitCursor;
             var context = GetNavigationContext(-1);
             // The page sees the context before navigation and may cancel it or change its target.
-            currentStep.OnAfterNext(context);
+            currentStep?.OnAfterNext(context);
             this.ApplyNavigation(context);
         }
         finally
