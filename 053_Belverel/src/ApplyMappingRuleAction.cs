@@ -42,7 +42,7 @@ internal sealed class ApplyMappingRuleAction : ActionBase
                 picker.GetItemList().SelectedIndex = 0;
             }
 
-            if (picker.ShowDialog(context.MainForm) == DialogResult.OK)
+            if (picker.ShowDialog(context.MainForm) == DialogResult.OK && picker.GetItemList().SelectedIndex >= 0)
             {
                 var selected = rules[picker.GetItemList().SelectedIndex];
 
