@@ -138,7 +138,7 @@ namespace Belverel.DataSync.Studio.Actions
 
                     // Rethrows the worker's exception on the UI thread with its original stack
                     // trace.
-                    LastError.Throw();
+                    LastError?.Throw();
 				}
 			}
 			finally
@@ -156,6 +156,11 @@ namespace Belverel.DataSync.Studio.Actions
         {
             // Runs on the UI thread; any captured error closes the dialog with Abort, so DoCompare
             // takes the failure path.
+            if (e.Error != null && LastError == null)
+            {
+                LastError = ExceptionDispatchInfo.Capture(e.Error);
+            }
+
             fCompare.Complete( LastError == null ? DialogResult.OK : DialogResult.Abort );
         }
 
