@@ -124,9 +124,9 @@ namespace Belverel.DataSync.Studio.Actions
                                     command.Parameters.Add(colName, OleDbType.Integer);
                                     break;
                                 case "datetime":
-                                    // Date values are sent as DBDate, which carries only the date,
-                                    // so any time of day is not written.
-                                    command.Parameters.Add(colName, OleDbType.DBDate);
+                                    // Date values are sent as Date, which carries both the date
+                                    // and the time of day.
+                                    command.Parameters.Add(colName, OleDbType.Date);
                                     break;
                                 case "guid":
                                     command.Parameters.Add(colName, OleDbType.Guid);
@@ -240,7 +240,7 @@ namespace Belverel.DataSync.Studio.Actions
             private string GetConnectionString(string fileName)
             {
                 // The ACE provider is used whenever the process is 64-bit, even if ACE is not
-                // detected; otherwise a 32-bit process falls back to the Excel ODBC driver.
+                // detected; otherwise a 32-bit process falls back to the Jet Excel provider.
                 if (Environment.Is64BitProcess || Ace12Installed.IsInstalled)
                 {
                     // Default Office 64Bit Provider
@@ -248,7 +248,7 @@ namespace Belverel.DataSync.Studio.Actions
                 }
                 
                 // Fall back Office 32Bit Provider
-                return string.Format(@"DRIVER={{Microsoft Excel Driver (*.xls)}};DSN='';FIRSTROWHASNAMES=1;READONLY=FALSE;CREATE_DB=""{0}"";DBQ={0}", fileName);
+                return string.Format(@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=""Excel 8.0;HDR=YES""", fileName);
             }
         }
     }
