@@ -54,7 +54,14 @@ namespace Belverel.DataSync.Studio.Actions
 
             if (Directory.Exists(connectorPath))
             {
-                Directory.Move(connectorPath, Path.Combine(ProductInfo.ConnectorPath, "__" + fileNameWithoutExtension));
+                string backupPath = Path.Combine(ProductInfo.ConnectorPath, "__" + fileNameWithoutExtension);
+
+                if (Directory.Exists(backupPath))
+                {
+                    Directory.Delete(backupPath, true);
+                }
+
+                Directory.Move(connectorPath, backupPath);
             }
             
             ZipFile.ExtractToDirectory(path, ProductInfo.ConnectorPath);
