@@ -49,7 +49,7 @@ namespace Belverel.DataSync.Studio.Actions
             // any other result rethrows that error on the UI thread with its original stack.
             if (fCompare.ShowDialog(state.MainForm) != DialogResult.OK)
             {
-                LastError.Throw(); // Rethrow Error
+                LastError?.Throw(); // Rethrow Error
                 return UIActionResult.Failure;
             }
 
