@@ -72,6 +72,10 @@ namespace Belverel.DataSync.Studio.Actions
             {
 
             }
+            catch (ApplicationException)
+            {
+
+            }
             return null;
         }
 
