@@ -35,7 +35,7 @@ namespace Belverel.DataSync.Studio.Actions
                 // The Environment collection is used only when UseShellExecute is false, which is
                 // why that is set.
                 if (!string.IsNullOrEmpty(registryPath))
-                    info.Environment.Add("DATASYNCREGISTRYPATH", registryPath);
+                    info.Environment["DATASYNCREGISTRYPATH"] = registryPath;
 
                 Process.Start(info);
             }
@@ -46,7 +46,7 @@ namespace Belverel.DataSync.Studio.Actions
                 };
 
                 if (!string.IsNullOrEmpty(registryPath))
-                    info.Environment.Add("DATASYNCREGISTRYPATH", registryPath);
+                    info.Environment["DATASYNCREGISTRYPATH"] = registryPath;
 
                 Process.Start(info);
             }
