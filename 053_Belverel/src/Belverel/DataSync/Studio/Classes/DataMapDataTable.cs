@@ -63,8 +63,8 @@ namespace Belverel.DataSync.Studio.Classes
                 // name keeps it and later rows with the same name get the error.
                 foreach (DataRow row in Rows)
                 {
-                    //We don't want to be comparing the changed row
-                    if (row != e.Row)
+                    //We don't want to be comparing the changed row, or rows deleted earlier
+                    if (row != e.Row && row.RowState != DataRowState.Deleted)
                     {
                         //Clear up any old error messages
                         row.ClearErrors();
@@ -131,7 +131,7 @@ namespace Belverel.DataSync.Studio.Classes
                 {
                     // The type check avoids a cast failure when the cell holds DBNull rather than
                     // a string.
-                    if (row["Data Type"].GetType() == typeof(string) && (string)row["Data Type"] == NotSet)
+                    if (row.RowState != DataRowState.Deleted && row["Data Type"].GetType() == typeof(string) && (string)row["Data Type"] == NotSet)
                     {
                         row.SetColumnError("Data Type", "Data Type not defined.");
                     }
