@@ -89,6 +89,9 @@ namespace Belverel.DataSync.Studio.Controls
                     dotNetProjectResolver.SourceProjectContent.LoadForCode((CSharpSyntaxLanguage)sourceEditor.Document.Language, "AutomationBase.cs", ProjectAutomationGenerator.GetAutomationBaseClass(Project.Current.SourceData, Project.Current.DestData));
                 }
 
+                foreach (BarCommand c in barManager1.Commands) {
+                    c.Enabled = true;
+                }
                 enableCtrl.Visible = false;
             }
         }
