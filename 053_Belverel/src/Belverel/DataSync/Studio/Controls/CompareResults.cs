@@ -72,14 +72,16 @@ namespace Belverel.DataSync.Studio.Controls
             get { return _dataCompare; }
             set
             {
-                // The grid is disabled until a tree node is selected again, because its rows still
-                // refer to the old compare's lists.
+                // The grid is disabled until a tree node is selected again; rows from a replaced
+                // compare are cleared with its lists.
                 DataGrid.Enabled = false;
 
                 compareResultsStatistics1.Visible = true;
 
                 if (_dataCompare != null && _dataCompare != value)
                 {
+                    syncItems = null;
+                    DataGrid.RowCount = 0;
                     _dataCompare.Dispose();
                 }
 
