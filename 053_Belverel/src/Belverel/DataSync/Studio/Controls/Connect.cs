@@ -189,6 +189,14 @@ namespace Belverel.DataSync.Studio.Controls
                     {
                         Program.LogApplicationException(exception);
                     }
+                    catch (FileLoadException exception)
+                    {
+                        Program.LogApplicationException(exception);
+                    }
+                    catch (System.Security.SecurityException exception)
+                    {
+                        Program.LogApplicationException(exception);
+                    }
                 }
             }
 
@@ -445,7 +453,7 @@ namespace Belverel.DataSync.Studio.Controls
                 textBox1.Clear();
 
             // This builds a regular-style copy of the italic placeholder font.
-            using (var newfont = new Font(textBox1.Font.FontFamily, textBox1.Font.Size))
+            var newfont = new Font(textBox1.Font.FontFamily, textBox1.Font.Size);
             {
                 textBox1.Font = newfont;
                 textBox1.ForeColor = Color.Black;
@@ -463,7 +471,7 @@ namespace Belverel.DataSync.Studio.Controls
 
         private void ResetSerchBox()
         {
-            using (var newfont = new Font(textBox1.Font.FontFamily, textBox1.Font.Size, FontStyle.Italic))
+            var newfont = new Font(textBox1.Font.FontFamily, textBox1.Font.Size, FontStyle.Italic);
             {
                 // Focus moves away first so that the placeholder is not left inside a box the user
                 // is typing in.
