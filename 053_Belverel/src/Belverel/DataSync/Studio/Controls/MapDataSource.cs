@@ -120,7 +120,7 @@ namespace Belverel.DataSync.Studio.Controls
                 // This relies on grid row i being table row i, which FormatGrid keeps by making
                 // columns not sortable. After any cell edit, the hidden Dynamic and Lookup fields
                 // are reset from the source column that has exactly this name.
-                var column = SourceDataSchema.Map.Find(c => c.ColumnDisplayNameA == (string)DataTable.Rows[e.RowIndex]["Source Column"]);
+                var column = SourceDataSchema.Map.Find(c => c.ColumnDisplayNameA == DataTable.Rows[e.RowIndex]["Source Column"] as string);
                 if (column != null)
                 {
                     DataTable.Rows[e.RowIndex]["Dynamic"] = column.Dynamic;
@@ -666,7 +666,7 @@ namespace Belverel.DataSync.Studio.Controls
                                     if (itemB != null)
                                     {
                                         columnNameB = itemB.ColumnNameA;
-                                        columnDisplayNameB = itemB.ColumnDisplayNameB;
+                                        columnDisplayNameB = itemB.ColumnDisplayNameA;
                                     }
                                 }
                                 else
@@ -867,11 +867,11 @@ namespace Belverel.DataSync.Studio.Controls
         
         /// <summary>
         /// Returns the first candidate in schema order, tried in four tiers of decreasing
-        /// strictness. Returns null when schema is null or nothing matches.
+        /// strictness. Returns null when schema or name is null or nothing matches.
         /// </summary>
         private DataSchemaItem MatchColumn(string name, string typeName, DataSchema schema, DataSchema existingSchema)
         {
-            if(schema != null)
+            if(schema != null && name != null)
             {
                 DataSchema dataSchema = new DataSchema();
 
