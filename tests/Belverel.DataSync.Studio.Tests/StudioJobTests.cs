@@ -326,6 +326,23 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
+        // Data Target (B): a CSV file that is gone shows its error in the panel and raises no DataSourceLoaded, so no map is built from a missing schema.
+        [Fact]
+        public void ConnectMissingFile_ShowsErrorAndLoadsNothing()
+        {
+            using (var form = new Form())
+            {
+                var panel = new Belverel.DataSync.Studio.Controls.SelectDataSource(null, null, DataSchemaSide.B) { Dock = DockStyle.Fill };
+                form.Controls.Add(panel);
+                form.Show();
+                var loaded = false;
+                panel.DataSourceLoaded += (s, e) => loaded = true;
+                panel.OpenDataSource(CsvReader(Path.Combine(dir, "gone.csv"), DataSchemaSide.B), false);
+                Assert.False(loaded);
+                Assert.Equal("CSV File not found.", ((Label)panel.GetType().GetField("labelError", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel)).Text);
+            }
+        }
+
         // Issue 8 job 7: File > Install Data Connector unzips a local connector into the connector folder; a reinstall moves the old one aside.
         [Fact]
         public void InstallConnector_FromLocalZip()

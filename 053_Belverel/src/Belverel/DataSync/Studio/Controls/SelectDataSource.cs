@@ -1602,7 +1602,7 @@ namespace Belverel.DataSync.Studio.Controls
 
         /// <summary>
         /// Replaces the source, collections and schema in one step, then rebuilds the view.
-        /// DataSourceLoaded fires only when a non-null source was passed.
+        /// DataSourceLoaded fires only when a non-null source was passed and a schema is set.
         /// </summary>
         public void OpenDataSource(IDataSourceReader datasource, ICollection<DataCalculatedColumn> calculatedColumns, ICollection<DataLookup> lookups, DataSchema map, DataSchema preCompiledSchema, bool fromCache)
         {
@@ -1651,7 +1651,7 @@ namespace Belverel.DataSync.Studio.Controls
             UpdateView(calculatedColumns, lookups, map, preCompiledSchema, fromCache);
 
             //Fire Event
-            if (DataSource != null)
+            if (DataSource != null && Schema != null)
             {
                 OnDataSourceLoaded(EventArgs.Empty);
             }
@@ -1846,9 +1846,10 @@ namespace Belverel.DataSync.Studio.Controls
                     treeWithMenu1.TreeView.Nodes.Clear();
                 }
             }
-            catch (SystemException)
+            catch (SystemException ex)
             {
                 // Schema loading was cancelled or failed
+                SetErrorDisplay(null, ex.Message);
             }
             finally
             {
