@@ -478,6 +478,9 @@ namespace Belverel.DataSync.Studio
 		/// <param name="compilationUnit">The compilation unit being processed (may be <see langword="null" />.</param>
 		public void Process(ICompilationUnit compilationUnit)
 		{
+			if (compilationUnit == null)
+				return;
+
 			// The unit is passed both as the current compilation unit and as the root node to
 			// walk.
 			ProcessNode(compilationUnit, compilationUnit);
