@@ -107,6 +107,10 @@ namespace Belverel.DataSync.Studio
 			{
 				this.ValidateForm();
 			};
+			this.textSite.TextChanged += delegate(object sender, global::System.EventArgs e)
+			{
+				this.ValidateForm();
+			};
 			this.listConnections.SelectedIndexChanged += delegate(object sender, global::System.EventArgs e)
 			{
 				foreach (ConnectionRegistryItem connectionRegistryItem2 in connections)
