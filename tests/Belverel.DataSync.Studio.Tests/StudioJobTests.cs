@@ -74,6 +74,16 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
+        // Recent provider settings: a save in a new session keeps what an earlier session stored.
+        [Fact]
+        public void RecentSettings_SaveKeepsStoredValues()
+        {
+            var file = Path.Combine(dir, "RecentProviderSettings.xml");
+            new RecentSettingsManager(file).SaveSetting("Server", "db1");
+            new RecentSettingsManager(file).SaveSetting("Database", "Sales");
+            Assert.Equal("db1", new RecentSettingsManager(file).GetSetting("Server", typeof(string)));
+        }
+
         // Job 2: File > Save writes what File > Open (ProjectLoader) reads.
         [Fact]
         public void Project_SaveThenOpen_RoundTrips()

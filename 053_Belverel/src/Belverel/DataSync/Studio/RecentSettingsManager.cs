@@ -89,8 +89,8 @@ namespace Belverel.DataSync.Studio
             if (value == null)
                 return;
 
-            // Saving before any read leaves the cache non-empty, so values already in the file are
-            // never loaded and the next write replaces the whole file.
+            // Values already in the file are loaded first, so the write keeps them.
+            GetSetting(name, typeof(string));
             settings[name] = value;
 
             XmlTextWriter xtw = null;
