@@ -2263,7 +2263,7 @@ namespace Belverel.DataSync.Studio.ServerExplorer
 
                     if (p.Name.Equals("ConnectionString", StringComparison.OrdinalIgnoreCase))
                     {
-                        connStr = new DataSyncSqlConnectionString(_UIContext.GetSecurityService(), p.Value, providerName.Equals("System.Data.Odbc", StringComparison.OrdinalIgnoreCase)).GetConnectionString();
+                        connStr = new DataSyncSqlConnectionString(_UIContext.GetSecurityService(), p.Value, string.Equals(providerName, "System.Data.Odbc", StringComparison.OrdinalIgnoreCase)).GetConnectionString();
                     }
 
                     if (p.Name.Equals("StartQuoteChar", StringComparison.OrdinalIgnoreCase))
@@ -2322,11 +2322,13 @@ namespace Belverel.DataSync.Studio.ServerExplorer
         /// <summary>
         /// Gives tooltip text for a connection with no description. Parameter names match
         /// case-sensitively here, unlike GetValue. A null result leaves the tooltip empty. This
-        /// runs inside SetUp, where the connection-string builders and new Uri throw on malformed
-        /// values.
+        /// runs inside SetUp, so a malformed connection string or URL gives null rather than
+        /// throwing.
         /// </summary>
         private string GetProviderToolTip(ConnectionRegistryItem item)
         {
+            try
+            {
             switch (item.DataType)
             {
                 case "Belverel.DataSync.Providers.SQL.SqlDataSourceReader, Belverel.DataSync.Providers":
@@ -2479,6 +2481,15 @@ namespace Belverel.DataSync.Studio.ServerExplorer
             }
 
             return null;
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
