@@ -188,7 +188,7 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
 
             if (SELECT > -1 && FROM > SELECT && JOIN == -1)
             {
-                Regex regex = new Regex(@"(from)\s+(?<table>\S+)", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+                Regex regex = new Regex(@"\b(from)\s+(?<table>[^\s;,]+)", RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
                 Match match = regex.Match(sql);
                 if (match.Success)
