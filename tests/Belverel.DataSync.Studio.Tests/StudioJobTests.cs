@@ -464,6 +464,21 @@ namespace Belverel.DataSync.Studio.Tests
             });
         }
 
+        // SQL Query Tool on a table with no key: deleting ('A', 'Ann') leaves (NULL, 'Ann'), which the row's columns do not match.
+        [Fact]
+        public void SqlQueryTool_DeleteKeepsRowsWithNull()
+        {
+            WithMariaDb("CREATE TABLE Codes (Code varchar(5), Name varchar(20)); INSERT INTO Codes VALUES ('A', 'Ann'), (NULL, 'Ann')", cs =>
+            {
+                var factory = new AdoDbProviderFactory("MySqlConnector", MySqlConnector.MySqlConnectorFactory.Instance);
+                var set = new GenericClientDataSet(factory, cs, factory.QuotePrefix(), factory.QuoteSuffix(), factory.ParameterMarkerFormat());
+                using (var cn = factory.GetConnection(cs)) { cn.Open(); set.Execute(cn, "SELECT * FROM Codes"); }
+                set.Table.Select("Code = 'A'")[0].Delete();
+                using (var cn = factory.GetConnection(cs))
+                using (var cmd = factory.CreateCommand("SELECT COUNT(*) FROM Codes WHERE Code IS NULL", cn)) { cn.Open(); Assert.Equal(1L, Convert.ToInt64(cmd.ExecuteScalar())); }
+            });
+        }
+
         // Tools > Create Data Provider VS Project: the Template folder beside the exe becomes a project named after the assembly.
         [Fact]
         public void CreateDataProviderProject_FromTemplate()

@@ -138,11 +138,10 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                 for (int i = 0; i < UniqueColumns.Count; i++)
                 {
                     DataColumn c = UniqueColumns[i];
-                    if (c.AllowDBNull)
+                    if (c.AllowDBNull && Row[c.ColumnName, DataRowVersion.Original] is DBNull)
                     {
-                        // A nullable key column also matches NULL rows, so the statement can
-                        // affect more than the one row.
-                        sql.AppendFormat("({0} = {1} OR {0} IS NULL)", EscapeObject(c.ColumnName), string.Format(ParameterMarker, SqlParameterName(i + 1)));
+                        // A NULL key value is matched with IS NULL and takes no parameter.
+                        sql.AppendFormat("{0} IS NULL", EscapeObject(c.ColumnName));
                     }
                     else
                     {
@@ -158,9 +157,9 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                 for (int i = 0; i < CompareColumns.Count; i++)
                 {
                     DataColumn c = CompareColumns[i];
-                    if (c.AllowDBNull)
+                    if (c.AllowDBNull && Row[c.ColumnName, DataRowVersion.Original] is DBNull)
                     {
-                        sql.AppendFormat("({0} = {1} OR {0} IS NULL)", EscapeObject(c.ColumnName), string.Format(ParameterMarker, SqlParameterName(i + 1)));
+                        sql.AppendFormat("({0} IS NULL)", EscapeObject(c.ColumnName));
                     }
                     else
                     {
@@ -186,7 +185,8 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                         {
                             DataColumn c = UniqueColumns[i];
                             // Original values are used because the row is being deleted.
-                            cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
+                            if (!(Row[c.ColumnName, DataRowVersion.Original] is DBNull))
+                                cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
                         }
                     }
                     else
@@ -194,7 +194,8 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                         for (int i = 0; i < CompareColumns.Count; i++)
                         {
                             DataColumn c = CompareColumns[i];
-                            cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
+                            if (!(Row[c.ColumnName, DataRowVersion.Original] is DBNull))
+                                cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
                         }
                     }
 
@@ -229,14 +230,15 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                 for (int i = 0; i < UniqueColumns.Count; i++)
                 {
                     DataColumn c = UniqueColumns[i];
-                    if (c.AllowDBNull)
+                    if (c.AllowDBNull && Row[c.ColumnName, DataRowVersion.Original] is DBNull)
                     {
-                        // Key parameters are numbered after the SET ones: with 2 edited columns
-                        // the first key is p3.
-                        sql.AppendFormat("({0} = {1} OR {0} IS NULL)", EscapeObject(c.ColumnName), string.Format(ParameterMarker, SqlParameterName(i + columns_edit.Count + 1)));
+                        // A NULL key value is matched with IS NULL and takes no parameter.
+                        sql.AppendFormat("{0} IS NULL", EscapeObject(c.ColumnName));
                     }
                     else
                     {
+                        // Key parameters are numbered after the SET ones: with 2 edited columns
+                        // the first key is p3.
                         sql.AppendFormat("{0} = {1}", EscapeObject(c.ColumnName), string.Format(ParameterMarker, SqlParameterName(i + columns_edit.Count + 1)));
                     }
                     if (i < (UniqueColumns.Count - 1))
@@ -248,9 +250,9 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                 for (int i = 0; i < CompareColumns.Count; i++)
                 {
                     DataColumn c = CompareColumns[i];
-                    if (c.AllowDBNull)
+                    if (c.AllowDBNull && Row[c.ColumnName, DataRowVersion.Original] is DBNull)
                     {
-                        sql.AppendFormat("({0} = {1} OR {0} IS NULL)", EscapeObject(c.ColumnName), string.Format(ParameterMarker, SqlParameterName(i + columns_edit.Count + 1)));
+                        sql.AppendFormat("({0} IS NULL)", EscapeObject(c.ColumnName));
                     }
                     else
                     {
@@ -283,7 +285,8 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                         for (int i = 0; i < UniqueColumns.Count; i++)
                         {
                             DataColumn c = UniqueColumns[i];
-                            cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + columns_edit.Count + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
+                            if (!(Row[c.ColumnName, DataRowVersion.Original] is DBNull))
+                                cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + columns_edit.Count + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
                         }
                     }
                     else
@@ -291,7 +294,8 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                         for (int i = 0; i < CompareColumns.Count; i++)
                         {
                             DataColumn c = CompareColumns[i];
-                            cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + columns_edit.Count + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
+                            if (!(Row[c.ColumnName, DataRowVersion.Original] is DBNull))
+                                cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(i + columns_edit.Count + 1), GetColumnValue(Row[c.ColumnName, DataRowVersion.Original])));
                         }
                     }
 
