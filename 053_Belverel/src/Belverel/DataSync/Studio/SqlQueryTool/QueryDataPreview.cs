@@ -82,6 +82,8 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                 toolStripStatusLabel2.Text = string.Empty;
             }
 
+            DataGrid.DataSource = null;
+            DataGrid.Columns.Clear();
             DataGrid.DataSource = DataSource;
             FormatGrid(DataSource, DataGrid, ReadOnly);
         }
@@ -95,8 +97,8 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
 
             // Column width is the setting multiplied by the first scale factor seen, so a setting
             // of 100 at a factor of 1.5 gives 150 pixels. If the control was never scaled, scaleX
-            // is still -1 and the width comes out negative.
-            int colWidth = (int)(Convert.ToDouble(Global.Instance.ApplicationSettings.ColumnWidth) * scaleX);
+            // is still -1 and a factor of 1 is used.
+            int colWidth = (int)(Convert.ToDouble(Global.Instance.ApplicationSettings.ColumnWidth) * (scaleX == -1f ? 1f : scaleX));
 
             for (var i = 0; i < dt.Columns.Count; i++)
             {
