@@ -51,6 +51,8 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
 
         private List<KeyValuePair<string, string>> ColumnNames { get; } = new List<KeyValuePair<string, string>>();
 
+        private readonly object namesLoadLock = new object();
+
         public QueryWindow()
         {
             InitializeComponent();
@@ -103,14 +105,17 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
             ConnectionCommand.Text = Utility.CombineString(null, dataSource, string.IsNullOrEmpty(catalog) ? null : "[" + catalog + "]");
 
             // Without a factory the query can be edited but not run.
-            ExecuteQueryCommand.Enabled = ProviderFactory != null;
+            ExecuteQueryCommand.Enabled = ProviderFactory != null && !backgroundWorker.IsBusy;
 
             // Names are reloaded on a new worker at every call, so completion uses partly filled
             // lists until it ends.
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += new DoWorkEventHandler((sender, e) =>
             {
-                QueryDBTableNames();
+                lock (namesLoadLock)
+                {
+                    QueryDBTableNames();
+                }
             });
             bw.RunWorkerAsync();
         }
@@ -386,13 +391,17 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
 
                 // TableNames and ColumnNames are filled by the worker that Setup starts, so they
                 // are copied before enumerating.
-                foreach (var tableName in TableNames.ToArray() /*Clone the container */ )
+                string[] tableNames;
+                lock (TableNames) tableNames = TableNames.ToArray(); /*Clone the container */
+                foreach (var tableName in tableNames)
                 {
                     if (tableName.StartsWith(typedWord, StringComparison.OrdinalIgnoreCase))
                         intelli.Add(new IntelliPromptMemberListItem(tableName, 2 /* Table */));
                 }
 
-                foreach (var fieldKvp in ColumnNames.ToArray() /*Clone the container */ )
+                KeyValuePair<string, string>[] columnNames;
+                lock (ColumnNames) columnNames = ColumnNames.ToArray(); /*Clone the container */
+                foreach (var fieldKvp in columnNames)
                 {
                     // Each column item carries the comma-joined names of the tables holding it, or
                     // null once that text passed 255 characters.
@@ -417,7 +426,7 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
         {
             // The list is cleared first, so completion offers no tables until the reload finishes.
             // An exception leaves whatever was read so far.
-            TableNames.Clear();
+            lock (TableNames) TableNames.Clear();
 
             if (ProviderFactory != null)
             {
@@ -452,12 +461,12 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                             {
                                 if (("TABLE".Equals((string)row["TABLE_TYPE"])) || ("BASE TABLE".Equals((string)row["TABLE_TYPE"])) || ("VIEW".Equals((string)row["TABLE_TYPE"])))
                                 {
-                                    TableNames.Add((string)row[colName]);
+                                    lock (TableNames) TableNames.Add((string)row[colName]);
                                 }
                             }
                             else
                             {
-                                TableNames.Add((string)row[colName]);
+                                lock (TableNames) TableNames.Add((string)row[colName]);
                             }
                         }
                         
@@ -477,7 +486,7 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
 
         private void QueryDBColumnNames(DbConnection connection)
         {
-            ColumnNames.Clear();
+            lock (ColumnNames) ColumnNames.Clear();
 
             if (ProviderFactory != null)
             {
@@ -518,7 +527,7 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                         
                         // Published in one AddRange, so completion sees no columns until the whole
                         // schema has been read.
-                        ColumnNames.AddRange(fields);
+                        lock (ColumnNames) ColumnNames.AddRange(fields);
                     }
                 }
                 catch (Exception)
