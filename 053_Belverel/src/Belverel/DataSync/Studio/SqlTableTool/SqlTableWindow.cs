@@ -157,9 +157,9 @@ namespace Belverel.DataSync.Studio.SqlTableTool
 
         private void FormatGrid(DataTable dt, System.Windows.Forms.DataGridView dg)
         {
-            // Column width is 150 times the first horizontal scale factor seen by ScaleControl, so
-            // a factor of 1.25 gives 187 pixels.
-            var width = (int)(150 * scaleX);
+            // Column width is 150 times the first horizontal scale factor seen by ScaleControl (or 1
+            // if none has been seen yet), so a factor of 1.25 gives 187 pixels.
+            var width = (int)(150 * (scaleX == -1 ? 1 : scaleX));
 
             for (var i = 0; i < dg.ColumnCount; i++)
             {
