@@ -56,6 +56,9 @@ internal sealed class CertificateManager
     catch (SystemException)
     {
     }
+    catch (ApplicationException)
+    {
+    }
     return (string) null;
   }
 
