@@ -53,11 +53,11 @@ internal sealed class ConnectionDialogAction : ActionBase
                     string instProp = type.InvokeMember(ProviderStrings.ProviderParamDefaultDatabase, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, inst, null) as string;
                     // When the form's value differs from the reader's default database, ignoring
                     // case, the connection name is cleared and the default database is set from
-                    // the form's Site.
+                    // the form's value.
                     if (!connectForm.GetParameterValue().Equals(instProp, StringComparison.OrdinalIgnoreCase))
                     {
                         type.InvokeMember(ProviderStrings.ParamConnectionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, inst, new object[] { null });
-                        type.InvokeMember(ProviderStrings.ProviderParamDefaultDatabase, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, inst, new object[] { connectForm.Site });
+                        type.InvokeMember(ProviderStrings.ProviderParamDefaultDatabase, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, inst, new object[] { connectForm.GetParameterValue() });
                     }
 
                     // Calls the provider method by name with the selected key, a DataSchemaItem
@@ -108,7 +108,7 @@ internal sealed class ConnectionDialogAction : ActionBase
         if (!form.GetParameterValue().Equals(instProp, StringComparison.OrdinalIgnoreCase))
         {
             type.InvokeMember(ProviderStrings.ParamConnectionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, inst, new object[] { null });
-            type.InvokeMember(ProviderStrings.ProviderParamDefaultDatabase, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, inst, new object[] { form.Site });
+            type.InvokeMember(ProviderStrings.ProviderParamDefaultDatabase, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, inst, new object[] { form.GetParameterValue() });
         }
 
         return type.InvokeMember(ProviderStrings.MethodGetDataSetVersusOleDbSchemaTable, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, inst, null) as IList<string>;
