@@ -66,6 +66,7 @@ internal sealed class ConnectionPickerDialog : Form
         if (dataDirection.Items.Count > 0) dataDirection.SelectedIndex = 0;
 
         fileName.TextChanged += new EventHandler(this.FormDataChanged);
+        configFile.TextChanged += new EventHandler(this.FormDataChanged);
         // The lambda keeps the registry sequence, so it is enumerated again on every selection
         // change.
         connections.SelectedIndexChanged += (sender, e) => OnConnectionChanged(registeredConnections);
