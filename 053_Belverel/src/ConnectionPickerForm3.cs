@@ -138,11 +138,13 @@ internal sealed class ConnectionPickerForm3 : Form
                 if (p.Name.Equals("ConnectionString"))
                 {
                     // Only the Data Source part of a registered connection string is copied; if
-                    // that key is absent the indexer throws rather than returning null.
+                    // that key is absent the connection string box is cleared.
                     System.Data.Common.DbConnectionStringBuilder builder = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = p.Value };
 
                     // Fill out the connection string with the data source
-                    textBox2.Text = builder["Data Source"] as string;
+                    object dataSource;
+                    builder.TryGetValue("Data Source", out dataSource);
+                    textBox2.Text = dataSource as string;
                 }
             }
         }
