@@ -59,7 +59,7 @@ internal sealed class ConnectionStringPanel : UserControl
             SetProviderFactory(new AdoDbProviderFactory(name));
         }
 
-        cboFactory.Text = factory?.ProviderName;
+        cboFactory.Text = ProviderFactory?.ProviderName;
         txtConnectionString.Text = connectionString;
         this.cboFactory.Enabled = factory == null;
         ShowFormBuilder();
