@@ -74,7 +74,12 @@ internal sealed class ConnectorInstaller : ActionBase
 
             if (Directory.Exists(destination))
             {
-                Directory.Move(destination, Path.Combine(ProductInfo.ConnectorPath, "Upgrading_" + connectorName));
+                var backup = Path.Combine(ProductInfo.ConnectorPath, "Upgrading_" + connectorName);
+                if (Directory.Exists(backup))
+                {
+                    Directory.Delete(backup, true);
+                }
+                Directory.Move(destination, backup);
             }
 
             ZipFile.ExtractToDirectory(zipFile, ProductInfo.ConnectorPath);
