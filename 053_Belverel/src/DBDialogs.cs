@@ -277,11 +277,10 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
             // Run stays disabled until the worker completes, which also prevents starting the busy
             // worker a second time.
             RunButton.Enabled = false;
-            // Only the selection runs when text is selected. GO must be followed by a line break,
-            // so a trailing GO on the last line stays in that batch, and the pattern also matches
-            // GO inside a word at a line end.
+            // Only the selection runs when text is selected. GO must stand alone on its line,
+            // including the last line.
             var queries = Regex.Split(
-                string.IsNullOrEmpty(_input.ActiveView.SelectedText) ? _input.Text : _input.ActiveView.SelectedText, @"\s*GO\s*\r?\n",
+                string.IsNullOrEmpty(_input.ActiveView.SelectedText) ? _input.Text : _input.ActiveView.SelectedText, @"^\s*GO\s*$",
                 RegexOptions.Multiline | RegexOptions.IgnoreCase);
             // Splitting happens on the UI thread because the editor must not be read from the
             // worker.
@@ -335,7 +334,7 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
                     bool isCommand = Regex.IsMatch(query.Trim(), @"^(INSERT|UPDATE|DELETE|EXEC|EXECUTE)\b", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                     // A USE batch switches the open connection's database with brackets stripped
                     // instead of being executed; "USE [Sales]" gives Sales.
-                    Match useMatch = Regex.Match(query.Trim(), @"^USE\s+(.+)$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                    Match useMatch = Regex.Match(query.Trim(), @"^USE\s+(.+)$", RegexOptions.IgnoreCase);
                     if (useMatch.Success)
                     {
                         string databaseName = useMatch.Result("$1").Replace("[", string.Empty).Replace("]", string.Empty);
