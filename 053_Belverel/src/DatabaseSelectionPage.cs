@@ -76,6 +76,9 @@ internal sealed class DatabaseSelectionPage : ChildFormBase
     public override void RaiseWizardNext(ConnectionSettings e)
     {
         // Next on this page finishes the wizard.
+        base.GetParentWizard().DatabaseName = databaseComboBox.Text;
+        base.GetParentWizard().ConnectionString = connectionStringTextBox.Text;
+        base.GetParentWizard().ApplySettings();
         base.RaiseWizardFinish(e);
     }
 
