@@ -39,7 +39,7 @@ internal static class ErrorReporter
                     // Prefers the SOAP fault detail text and falls back to Message when it is
                     // empty. This text also starts the inner-exception chain built in the final
                     // else branch.
-                    errorMessage = ((SoapException)exception).Detail.InnerText;
+                    errorMessage = ((SoapException)exception).Detail != null ? ((SoapException)exception).Detail.InnerText : null;
 
                     if (string.IsNullOrEmpty(errorMessage))
                     {
@@ -119,7 +119,7 @@ internal static class ErrorReporter
                     {
                         if (innerException is SoapException)
                         {
-                            errorMessage = string.Format(Resources.EXSHDL_EX_APPEND, errorMessage, ((SoapException)innerException).Detail.InnerText);
+                            errorMessage = string.Format(Resources.EXSHDL_EX_APPEND, errorMessage, ((SoapException)innerException).Detail != null ? ((SoapException)innerException).Detail.InnerText : innerException.Message);
                             innerException = innerException.InnerException;
                         }
                         else if (innerException is FileNotFoundException)
