@@ -46,7 +46,20 @@ internal sealed class FilePathPage : HeaderPanel
  {
   // Next needs a non-empty path whose directory already exists and a non-empty name; the file
   // itself may not exist yet.
-  if (!string.IsNullOrEmpty(fileTextBox.Text) && System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileTextBox.Text)) && !string.IsNullOrEmpty(this.nameTextBox.Text))
+  bool directoryExists;
+  try
+  {
+   directoryExists = !string.IsNullOrEmpty(fileTextBox.Text) && System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileTextBox.Text));
+  }
+  catch (ArgumentException)
+  {
+   directoryExists = false;
+  }
+  catch (PathTooLongException)
+  {
+   directoryExists = false;
+  }
+  if (directoryExists && !string.IsNullOrEmpty(this.nameTextBox.Text))
   {
    this.SetPageButtons(FormCloseReason.NextEnabled);
    return;
