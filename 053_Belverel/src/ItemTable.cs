@@ -65,7 +65,7 @@ internal sealed class ItemTable : DataTable
 
         foreach (var row in Rows)
         {
-            if (row != args.Row)
+            if (row != args.Row && ((DataRow)row).RowState != DataRowState.Deleted)
             {
                 ((DataRow)row).ClearErrors();
 
@@ -123,7 +123,7 @@ internal sealed class ItemTable : DataTable
         foreach (var row in Rows)
         {
             // The type check skips DBNull values before the string cast.
-            if (((DataRow)row)["DataType"].GetType() == typeof(String) && (String)((DataRow)row)["DataType"] == "-na-")
+            if (((DataRow)row).RowState != DataRowState.Deleted && ((DataRow)row)["DataType"].GetType() == typeof(String) && (String)((DataRow)row)["DataType"] == "-na-")
             {
                 ((DataRow)row).SetColumnError("DataType", "Compare mode must not equal -na-");
             }
