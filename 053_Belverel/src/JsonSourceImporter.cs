@@ -53,6 +53,8 @@ sealed class JsonSourceImporter : SchemaXmlBuilder
             if (!string.IsNullOrEmpty(dialog.GetComment()))
             {
                 token = token.SelectToken(dialog.GetComment());
+                if (token == null)
+                    return ActionResult.Failed;
                 path = dialog.GetComment();
             }
 
