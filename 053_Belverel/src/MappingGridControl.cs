@@ -282,7 +282,7 @@ internal sealed class MappingGridControl : UserControl
                             {
                                 // Writing only when the value differs avoids raising a change
                                 // notice for a drop that changes nothing.
-                                if (cmbColumn.Items[i].ToString() == column.ColumnDisplayNameA && (string)(this.GetMappingGrid().Rows[hitTest.RowIndex].Cells[hitTest.ColumnIndex].Value) != column.ColumnDisplayNameA)
+                                if (cmbColumn.Items[i].ToString() == column.ColumnDisplayNameA && (this.GetMappingGrid().Rows[hitTest.RowIndex].Cells[hitTest.ColumnIndex].Value as string) != column.ColumnDisplayNameA)
                                 {
                                     this.GetMappingGrid().Rows[hitTest.RowIndex].Cells[hitTest.ColumnIndex].Value = column.ColumnDisplayNameA;
                                     ContentsCheckedChangedHandler?.Invoke(this, EventArgs.Empty);
@@ -327,7 +327,7 @@ internal sealed class MappingGridControl : UserControl
                         {
                             for (int i = 0; i < cmbColumn.Items.Count; i++)
                             {
-                                if (cmbColumn.Items[i].ToString() == column.Name && (string)(this.GetMappingGrid().Rows[hitTest.RowIndex].Cells[hitTest.ColumnIndex].Value) != column.Name)
+                                if (cmbColumn.Items[i].ToString() == column.Name && (this.GetMappingGrid().Rows[hitTest.RowIndex].Cells[hitTest.ColumnIndex].Value as string) != column.Name)
                                 {
                                     this.GetMappingGrid().Rows[hitTest.RowIndex].Cells[hitTest.ColumnIndex].Value = column.Name;
                                     ContentsCheckedChangedHandler?.Invoke(this, EventArgs.Empty);
