@@ -71,7 +71,7 @@ class MenuBuilder
         // ignored.
         if (e.ClickedItem?.Tag != null)
         {
-            (e.ClickedItem as ToolStripMenuItem)?.Owner.Hide();
+            ((e.ClickedItem as ToolStripMenuItem)?.Owner as ToolStripDropDown)?.Hide();
 
             var args = new MenuBuilder.MenuItemClickedEventArgs();
             args.SetClickedItem(e.ClickedItem);
