@@ -37,6 +37,11 @@ internal sealed class OpenRegistryFileCommand : ActionBase
 				// The file is opened before the dirty flag is cleared and the path is added to the
 				// recent list.
 				this.OpenRegistryFile(context, openFileDialog1.FileName);
+				var ext = Path.GetExtension(openFileDialog1.FileName).ToLowerInvariant();
+				if (ext != ".dstask" && ext != ".syncconfig")
+				{
+					return ActionResult2.Cancel;
+				}
 				context.Dirty(false);
 				context.RecentManager.y(openFileDialog1.FileName);
 				return ActionResult2.OK;
