@@ -29,7 +29,7 @@ internal static class ErrorHandling
                
                 if (e.Exception is SoapException)
                 {
-                    strMessage = ((SoapException)e.Exception).Detail.InnerText;
+                    strMessage = ((SoapException)e.Exception).Detail != null ? ((SoapException)e.Exception).Detail.InnerText : null;
                     if (String.IsNullOrEmpty(strMessage))
                         strMessage = e.Exception.Message;
                 }
@@ -90,7 +90,7 @@ internal static class ErrorHandling
                     {
                         if (ex is SoapException)
                         {
-                            strMessage = String.Format("{0} - Error: {1}", strMessage, ((SoapException)ex).Detail.InnerText);
+                            strMessage = String.Format("{0} - Error: {1}", strMessage, ((SoapException)ex).Detail != null ? ((SoapException)ex).Detail.InnerText : ex.Message);
                             ex = ex.InnerException;
                             continue;
                         }
