@@ -29,7 +29,7 @@ internal sealed partial class ProjectLoader
             var projectNode = document.SelectSingleNode("DataSync/Project");
             if (projectNode != null)
             {
-                ServerUrl = ReadValue(projectNode, "Name");
+                ServerUrl = ReadValue(projectNode, "ServerUrl");
                 Description = ReadValue(projectNode, "Description");
                 GeneratedBy = ReadValue(projectNode, "GeneratedBy");
                 HostMode = ReadValue(projectNode, "ExtendedProperties");
