@@ -203,7 +203,7 @@ internal sealed partial class ProjectLoader
 
                         XmlNodeList providerSettings = xmlDoc.SelectNodes("/Project/DataSources/DataSourceA/Provider/Setting");
                         
-                        schemaMap = xmlDoc.SelectSingleNode("/Project/SchemaMap");
+                        schemaMap = xmlDoc.SelectSingleNode("/Project/DataSources/DataSourceA/SchemaMap");
                         XmlNode schemaFilter = xmlDoc.SelectSingleNode("/Project/SchemaFilter");
 
                         if (schemaFilter != null && !String.IsNullOrWhiteSpace(schemaFilter.InnerText))
