@@ -82,7 +82,7 @@ internal sealed class RecentFileManager : IDisposable
                                 // appearing twice.
                                 while (entries.Exists((string entry) => entry.Equals(line, StringComparison.OrdinalIgnoreCase)))
                                 {
-                                    entries.Remove(line);
+                                    entries.RemoveAll((string entry) => entry.Equals(line, StringComparison.OrdinalIgnoreCase));
                                 }
 
                                 // This check is case-sensitive; the write loop below also drops

@@ -84,6 +84,17 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal("db1", new RecentSettingsManager(file).GetSetting("Server", typeof(string)));
         }
 
+        // Job 2: removing a recent file while the list holds two paths that differ only in case ends (it spun forever).
+        [Fact]
+        public void RecentFiles_RemoveWithPathsDifferingInCase()
+        {
+            var a = Csv("A.dsprj", "x");
+            var list = Path.Combine(dir, "RecentFiles.txt");
+            File.WriteAllLines(list, new[] { a, Path.Combine(dir, "a.dsprj") });
+            using (var m = new RecentFileManager(list, l => { }))
+                Assert.True(System.Threading.Tasks.Task.Run(() => m.RemoveProjectFile(Path.Combine(dir, "b.dsprj"))).Wait(10000));
+        }
+
         // Job 2: File > Save writes what File > Open (ProjectLoader) reads.
         [Fact]
         public void Project_SaveThenOpen_RoundTrips()
