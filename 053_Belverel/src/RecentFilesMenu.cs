@@ -30,8 +30,9 @@ internal sealed class RecentFilesMenu : MenuBuilder
     public void PopulateRecentFiles(string[] files)
     {
         this.FirstMenuItem().DropDownItems.Clear();
-        // Each call adds the click handler again, so after n calls one click runs
-        // OnRecentFileClicked n times.
+        // The click handler is removed before it is added, so one click runs
+        // OnRecentFileClicked once however many times this is called.
+        this.FirstMenuItem().DropDownItemClicked -= new ToolStripItemClickedEventHandler(this.OnRecentFileClicked);
         this.FirstMenuItem().DropDownItemClicked += new ToolStripItemClickedEventHandler(this.OnRecentFileClicked);
         foreach (string text in files)
         {
