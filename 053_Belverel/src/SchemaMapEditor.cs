@@ -277,7 +277,7 @@ internal sealed partial class SchemaMapEditor : UserControl
         {
             DataSchemaItem leftItem = left.Map.Find(leftitem =>
             {
-                return leftitem.ColumnDisplayNameA == (string)GetGridTable().Rows[e.RowIndex][DataMapHeader.DataTableHeaderLeftColumn];
+                return leftitem.ColumnDisplayNameA == GetGridTable().Rows[e.RowIndex][DataMapHeader.DataTableHeaderLeftColumn] as string;
             });
 
             if (leftItem != null)
@@ -706,7 +706,7 @@ internal sealed partial class SchemaMapEditor : UserControl
                     schemaColumnNameA = row[DataMapHeader.DataTableHeaderRightColumn] as string;
                 }
 
-                var item = FindSchemaItem(schemaColumnNameA, schemaColumnNameB, enriched, BuildSchemaFromTable(false, false, enriched, right, GetGridTable()));
+                var item = schemaColumnNameA == null ? null : FindSchemaItem(schemaColumnNameA, schemaColumnNameB, enriched, BuildSchemaFromTable(false, false, enriched, right, GetGridTable()));
 
                 if (schemaColumnNameA != null && item != null)
                 {
@@ -764,7 +764,7 @@ internal sealed partial class SchemaMapEditor : UserControl
             if (schemaColumnNameA == DataMapHeader.DataTableColumnEmptyText)
                 schemaColumnNameA = row[DataMapHeader.DataTableHeaderLeftColumn] as string;
 
-            var item = FindSchemaItem(schemaColumnNameA, schemaColumnNameB, enriched, BuildSchemaFromTable(false, false, left, enriched, GetGridTable()));
+            var item = schemaColumnNameA == null ? null : FindSchemaItem(schemaColumnNameA, schemaColumnNameB, enriched, BuildSchemaFromTable(false, false, left, enriched, GetGridTable()));
 
             if (schemaColumnNameA != null && item != null)
             {
