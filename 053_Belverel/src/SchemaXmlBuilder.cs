@@ -101,8 +101,7 @@ internal class SchemaXmlBuilder : ExecutionStep
 	}
 
 	/// <summary>
-	/// When the node is missing it is appended to the document's first child, so that child must be
-	/// able to hold elements.
+	/// When the node is missing it is appended to the document's root element.
 	/// </summary>
 	protected XmlNode GetOrCreateChild(XmlDocument document, string nodeName)
 	{
@@ -112,7 +111,7 @@ internal class SchemaXmlBuilder : ExecutionStep
 			return xmlNode;
 		}
 		xmlNode = document.CreateElement(nodeName);
-		document.FirstChild.AppendChild(xmlNode);
+		document.DocumentElement.AppendChild(xmlNode);
 		return xmlNode;
 	}
 
@@ -190,7 +189,7 @@ internal class SchemaXmlBuilder : ExecutionStep
 						flag3 = false;
 					}
 					DateTime dateTime2;
-					if (flag4 && !DateTime.TryParse(text, out dateTime2))
+					if (flag4 && !(obj is DateTime || DateTime.TryParse(text, out dateTime2)))
 					{
 						flag4 = false;
 					}
