@@ -26,8 +26,8 @@ internal sealed class ScriptEditorPanel : UserControl {
     }
 
     /// <summary>
-    /// Only this constructor sets the writer; with the parameterless one, a debounced change finds
-    /// settingsWriter null.
+    /// Only this constructor sets the writer; with the parameterless one, a debounced change is not
+    /// passed on.
     /// </summary>
     public ScriptEditorPanel(ISettingsWriter writer) {
         settingsWriter = writer;
@@ -50,7 +50,7 @@ internal sealed class ScriptEditorPanel : UserControl {
     /// tolerate being called off the UI thread.
     /// </summary>
     private void OnDebouncedChange(object sender, EventArgs e) {
-        settingsWriter.SetFilter(GetText());
+        settingsWriter?.SetFilter(GetText());
     }
 
     private void OnDocumentTextChanged(object sender, EditorSnapshotChangedEventArgs e) {
