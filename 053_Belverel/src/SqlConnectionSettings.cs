@@ -144,7 +144,7 @@ internal sealed class SqlConnectionSettings
         if (UseWindowsAuth())
         {
             // Integrated authentication sets no user ID or password.
-            builder.Authentication = SqlAuthenticationMethod.ActiveDirectoryIntegrated;
+            builder.IntegratedSecurity = true;
         }
         else
         {
@@ -181,8 +181,8 @@ internal sealed class SqlConnectionSettings
 
         if (m.Success)
         {
-            server = m.Result(@"$2");
-            instance = m.Result(@"$1");
+            server = m.Result(@"$1");
+            instance = m.Result(@"$2");
             return;
         }
 
@@ -205,17 +205,18 @@ internal sealed class SqlConnectionSettings
             // list inside the parentheses is never empty.
             if (GetSchema().GetIncludedColumns().FindAll(column => column.Unique).Count > 0)
             {
-                RunNonQuery(connection, CreateUniqueIndex());
+                RunNonQuery(connection, CreateUniqueIndex(), new SqlParameter("@table", "[" + EscapeIdentifier(GetServer()) + "].[" + EscapeIdentifier(GetInstance()) + "]"), new SqlParameter("@index", "AK_" + GetServer() + "_" + GetInstance()));
             }
         }
     }
 
-    private void RunNonQuery(SqlConnection connection, string sql)
+    private void RunNonQuery(SqlConnection connection, string sql, params SqlParameter[] parameters)
     {
         try
         {
             using (SqlCommand command = new SqlCommand(sql, connection))
             {
+                command.Parameters.AddRange(parameters);
                 command.ExecuteNonQuery();
             }
         }
@@ -236,7 +237,7 @@ internal sealed class SqlConnectionSettings
         // column except the first.
         bool first = false;
         StringBuilder sb = new StringBuilder();
-        sb.AppendFormat(@"CREATE UNIQUE INDEX [AK_{0}_{1}] on [{0}].[{1}] (", EscapeName(GetServer()), EscapeName(GetInstance()), uniqueName);
+        sb.AppendFormat(@"IF NOT EXISTS(SELECT * FROM sys.indexes WHERE object_id = OBJECT_ID(@table) AND name = @index) CREATE UNIQUE INDEX [AK_{0}_{1}] on [{0}].[{1}] (", EscapeName(GetServer()), EscapeName(GetInstance()), uniqueName);
         foreach (var column in GetSchema().GetIncludedColumns())
         {
             if (column.Unique)
@@ -258,9 +259,9 @@ internal sealed class SqlConnectionSettings
     {
         StringBuilder sb = new StringBuilder();
         // The server and instance values name the schema and table. EscapeName doubles both ] and
-        // ' because the first value is placed inside a bracketed identifier and also inside a
+        // ' because each value is placed inside a bracketed identifier and also inside a
         // quoted string literal.
-        sb.AppendFormat(@"IF NOT EXISTS(SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME='{0}') CREATE TABLE [{0}].[{1}] (", EscapeName(GetServer()), EscapeName(GetInstance()));
+        sb.AppendFormat(@"IF NOT EXISTS(SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE' AND TABLE_SCHEMA='{0}' AND TABLE_NAME='{1}') CREATE TABLE [{0}].[{1}] (", EscapeName(GetServer()), EscapeName(GetInstance()));
         bool first = false;
 
         foreach (var column in GetSchema().GetIncludedColumns())
