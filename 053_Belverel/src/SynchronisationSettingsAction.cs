@@ -62,10 +62,11 @@ internal sealed class SynchronisationSettingsAction : ActionBase
                     SyncSettings.GetInstance().SetDryRun(statisticsForm.GetSelectedObject().EmptyStringAndNullAreEqual);
                     SyncSettings.GetInstance().SetDuplicateKeyMode(statisticsForm.GetSelectedObject().DuplicateKeyMode);
 
-                    // Project properties are replaced wholesale, but ignored columns are appended
-                    // to the existing list since only calculated columns are reset.
+                    // Project properties and ignored columns are replaced wholesale, and
+                    // calculated columns are reset.
                     SyncSettings.GetInstance().SetProjectProperties(new List<ProjectProperty>());
                     SyncSettings.GetInstance().SetCalculatedColumns(new List<string>());
+                    SyncSettings.GetInstance().GetIgnoredColumns().Clear();
 
                     foreach (var prop in statisticsForm.GetSelectedObject().Properties)
                     {
