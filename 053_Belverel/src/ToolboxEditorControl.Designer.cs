@@ -108,7 +108,8 @@ partial class ToolboxEditorControl
         FormStyler.o(this);
 
         this.appContext = uiContext;
-        this.tabStrip1.Renderer = (ITabStripRenderer)AppContext.o().amz().o(uiContext.MainForm);
+        if (uiContext != null)
+            this.tabStrip1.Renderer = (ITabStripRenderer)AppContext.o().amz().o(uiContext.MainForm);
         this.toolStrip1.Renderer = AppContext.o().amz().aox();
 
         this.actionManager = new ToolbarButtons(toolStrip1);
