@@ -21,8 +21,7 @@ using Belverel.DataSync.Studio.Actions;
 internal sealed class TransformEditor : UserControl
 {
     /// <summary>
-    /// SetContext dereferences context.MainForm, so this constructor throws when it reaches that
-    /// line with a null context.
+    /// SetContext leaves the tab strip with its default renderer when the context is null.
     /// </summary>
     public TransformEditor()
     {
@@ -118,7 +117,13 @@ internal sealed class TransformEditor : UserControl
         this.scriptEditor.Document.Language = syntaxLanguage;
 
         this.helpScreen.Visible = false;
-        this.helpScreen.Visible = false;
+        this._actionControl.GetSettings.Enabled = true;
+        this._actionControl.RunButton.Enabled = true;
+        this._actionControl.CommentButton.Enabled = true;
+        this._actionControl.UncommentButton.Enabled = true;
+        this._actionControl.OutdentButton.Enabled = true;
+        this._actionControl.IndentButton.Enabled = true;
+        this._actionControl.SearchButton.Enabled = true;
     }
 
     /// <summary>
@@ -135,7 +140,8 @@ internal sealed class TransformEditor : UserControl
         this._context = context;
         this.ActAsControlBox();
         this.toolbar.Renderer = AppContext.Current.Theme.ToolStripRenderer;
-        this.tabStrip.Renderer = AppContext.Current.Theme.TabStripRenderer(context.MainForm);
+        if (context != null)
+            this.tabStrip.Renderer = AppContext.Current.Theme.TabStripRenderer(context.MainForm);
 
         this._actionControl = new EditorToolbar(toolbar);
         // Scale factor is the control's DPI over the 96 DPI baseline, e.g. 144 DPI gives 1.5.
