@@ -137,8 +137,10 @@ internal sealed class XmlModelReader
 
     private static void ReadNodes(ProjectNode parent, XmlReader reader)
     {
-        while (reader.Read())
+        bool advanced = false;
+        while (advanced || reader.Read())
         {
+            advanced = false;
             if (reader.NodeType == XmlNodeType.Element)
             {
                 // Unknown element names give null and are skipped together with their contents.
@@ -155,6 +157,7 @@ internal sealed class XmlModelReader
                         // Child elements are parsed recursively from the inner XML of their
                         // parent.
                         ReadNodes(node, reader.ReadInnerXml());
+                        advanced = true;
                     }
                 }
             }
