@@ -92,6 +92,8 @@ internal sealed class XmlSettingsStore
         {
             return;
         }
+        // Values already in the file are loaded first, so the rewrite keeps them.
+        this.GetValue(key, typeof(object));
         this.values[key] = value;
         XmlTextWriter writer = null;
         try
