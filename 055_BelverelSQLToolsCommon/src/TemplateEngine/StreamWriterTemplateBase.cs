@@ -85,7 +85,7 @@ namespace Belverel.SQLTools.Common.TemplateEngine
 					}
 					else
 					{
-						output.Append(row[i].ToString());
+						output.Append(Convert.ToString(row[i], System.Globalization.CultureInfo.InvariantCulture));
 						output.Append(", ");
 					}
 					
@@ -274,7 +274,6 @@ namespace Belverel.SQLTools.Common.TemplateEngine
 				case "text":
 					return "string";
 				case "float":
-				case "timestamp":
 				case "smallmoney":
 				case "real":
 				case "numeric":
@@ -298,6 +297,7 @@ namespace Belverel.SQLTools.Common.TemplateEngine
 					return "DateTime";
 				case "uniqueidentifier":
 					return "Guid";
+				case "timestamp":
 				case "binary":
 				case "varbinary":
 				case "image":
