@@ -314,12 +314,20 @@ namespace Belverel.SQLTools.Controls
                 }
             }
 
-            // With no unique index every column becomes part of the key, so a row counts as
-            // matched only when all values are equal.
+            // With no unique index every comparable column becomes part of the key, so a row
+            // counts as matched only when all those values are equal.
             b = false;
 
             foreach (SqlColumn c in t.Columns)
             {
+                string dataTypeName = c.DataTypeName.ToLower();
+                if (dataTypeName == "timestamp" ||
+                    dataTypeName == "image" ||
+                    dataTypeName == "binary" ||
+                    dataTypeName == "varbinary" ||
+                    dataTypeName == "byte []")
+                    continue;
+
                 if (b)
                 {
                     uniqueColumns += ", ";
