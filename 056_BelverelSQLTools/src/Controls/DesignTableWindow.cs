@@ -1518,7 +1518,7 @@ namespace Belverel.SQLTools.Controls
         {
             if (row["OriginalColumnName"] == DBNull.Value)
             {
-                RowOptions.ColumnName = (string)row["Column Name"];
+                RowOptions.ColumnName = GetStringVal(row["Column Name"]);
             }
             else
             {
