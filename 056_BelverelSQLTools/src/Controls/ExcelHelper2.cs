@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using Belverel.SQLTools.Explorer;
@@ -48,6 +49,7 @@ namespace Belverel.SQLTools.Controls
                     }
                 }
 
+                retVal = true;
             }
 
             return retVal;
@@ -145,9 +147,10 @@ namespace Belverel.SQLTools.Controls
                         case "int16":
                         case "float":
                         case "int32":
+                        case "int64":
                         case "double":
                         case "int":
-                            builder.AppendFormat("{0}", row[i].ToString());
+                            builder.AppendFormat("{0}", Convert.ToString(row[i], CultureInfo.InvariantCulture));
                             break;
                         case "datetime":
                             // The inner Format builds a pattern such as "{0:fmt}" from the
