@@ -564,10 +564,10 @@ namespace Belverel.SQLTools.Controls
                         var fProgress = new FExportProgress("Export to Excel");
                         var del = new ThreadExportDelegate(this.ThreadExportExcel);
                         // The export runs on a thread-pool thread through the delegate's
-                        // BeginInvoke. EndInvoke is never called, so an exception on the worker
-                        // does not reach this method. The worker always calls Completed in its
-                        // finally, whether or not writing succeeded.
-                        del.BeginInvoke(dt, fileName, fProgress, null, null);
+                        // BeginInvoke. EndInvoke is called after the progress form closes, so an
+                        // exception on the worker reaches this method. The worker always calls
+                        // Completed in its finally, whether or not writing succeeded.
+                        var ar = del.BeginInvoke(dt, fileName, fProgress, null, null);
                         try
                         {
                             // ShowDialog blocks here until the progress form is closed. Only then
@@ -575,6 +575,7 @@ namespace Belverel.SQLTools.Controls
                             fProgress.ShowDialog(this);
                         }
                         catch { }
+                        del.EndInvoke(ar);
 
                         try
                         {
@@ -639,12 +640,13 @@ namespace Belverel.SQLTools.Controls
                         var fileName = dlg.FileName;
                         var fProgress = new FExportProgress("Export to Csv");
                         var del = new ThreadExportDelegate(this.ThreadExportToCsv);
-                        del.BeginInvoke(dt, fileName, fProgress, null, null);
+                        var ar = del.BeginInvoke(dt, fileName, fProgress, null, null);
                         try
                         {
                             fProgress.ShowDialog(this);
                         }
                         catch { }
+                        del.EndInvoke(ar);
                     }
                 }
             }
@@ -708,8 +710,10 @@ namespace Belverel.SQLTools.Controls
                                 // still written, so the later columns stay aligned.
                                 case "byte[]":
                                     break;
+                                // Numbers keep '.' as the decimal separator, so a decimal comma
+                                // never splits a value into two fields.
                                 default:
-                                    sw.Write(row1[column.ColumnName]);
+                                    sw.Write(Convert.ToString(row1[column.ColumnName], System.Globalization.CultureInfo.InvariantCulture));
                                     break;
                             }
 
@@ -813,13 +817,14 @@ namespace Belverel.SQLTools.Controls
                         var fProgress = new FExportProgress("Export to SQL");
 
                         var del = new ThreadExportToSQLDelegate(this.ThreadExportToSQL);
-                        del.BeginInvoke(dt, mySql, msAccess, fileName, fProgress, null, null);
+                        var ar = del.BeginInvoke(dt, mySql, msAccess, fileName, fProgress, null, null);
 
                         try
                         {
                             fProgress.ShowDialog(this);
                         }
                         catch { }
+                        del.EndInvoke(ar);
 
                         // The host form is cast to FMain. On any other form type this throws, and
                         // the error reaches the caller. A null result, meaning no form, skips the
@@ -946,10 +951,10 @@ namespace Belverel.SQLTools.Controls
                                     case "datetime":
                                         sw.Write(string.Format("'{0:" + Global.ApplicationSettings.DateTimeFormat + "}'", row1[column.ColumnName]));
                                         break;
-                                    // All other types are written with their default ToString,
-                                    // without quotes.
+                                    // All other types are written with their invariant-culture
+                                    // text, without quotes.
                                     default:
-                                        sw.Write(row1[column.ColumnName]);
+                                        sw.Write(Convert.ToString(row1[column.ColumnName], System.Globalization.CultureInfo.InvariantCulture));
                                         break;
                                 }
                             }
