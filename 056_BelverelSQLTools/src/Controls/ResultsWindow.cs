@@ -240,19 +240,18 @@ namespace Belverel.SQLTools.Controls
                 return;
             }
 
-            // The Messages tab is created on demand. It only becomes tab 0 if a message arrives
-            // before any result tab is added.
-            if (tabControl.TabPages.Count == 0)
+            // The Messages tab is created on demand and is always placed at tab 0, ahead of any
+            // result tabs already added.
+            if (tabControl.TabPages.Count == 0 || !(tabControl.TabPages[0].Control is MessagesWindow))
             {
                 MessagesWindow messageWindow = new MessagesWindow();
                 TabPage msgPage = new TabPage("Messages", messageWindow);
-                tabControl.TabPages.Add(msgPage);
+                tabControl.TabPages.Insert(0, msgPage);
             }
 
             if (tabControl.TabPages.Count > 0)
             {
-                // Text is appended only when tab 0 is the Messages tab. Otherwise the message is
-                // dropped.
+                // The text goes to the Messages tab at tab 0.
                 if (tabControl.TabPages[0].Control is MessagesWindow) 
                 {
                     MessagesWindow messageWindow = (MessagesWindow)tabControl.TabPages[0].Control;
