@@ -95,19 +95,20 @@ namespace Belverel.SQLTools.Controls
         }
 
         /// <summary>
-        /// Paints the row whose first column matches the stored session id; the row index bound
-        /// guards against the grid holding fewer rows than the table.
+        /// Paints each grid row whose bound data row has a first column matching the stored
+        /// session id.
         /// </summary>
         private void SelectCurrentProcessId()
         {
             DataTable dataSource = gridProcesses.DataSource as DataTable;
             if (dataSource != null)
             {
-                for (int i = 0; i < dataSource.Rows.Count; i++)
+                for (int i = 0; i < gridProcesses.Rows.Count; i++)
                 {
+                    DataRowView rowView = gridProcesses.Rows[i].DataBoundItem as DataRowView;
                     // The first column must convert to an integer; a non-numeric value throws
                     // here.
-                    if (Convert.ToInt32(dataSource.Rows[i][0]) == processId && i < gridProcesses.Rows.Count)
+                    if (rowView != null && Convert.ToInt32(rowView[0]) == processId)
                     {
                         gridProcesses.Rows[i].DefaultCellStyle.BackColor = Color.Yellow;
                     }
