@@ -248,12 +248,21 @@ namespace Belverel.SQLTools.Explorer.Connection
 
         private void radioWindows_CheckedChanged(object sender, System.EventArgs e)
         {
-            UpdateDisplay();
+            UpdateLogonFields();
         }
 
         private void radioSQL_CheckedChanged(object sender, System.EventArgs e)
         {
-            UpdateDisplay();
+            UpdateLogonFields();
+        }
+
+        private void UpdateLogonFields()
+        {
+            bool sqlLogon = !radioWindows.Checked;
+            labelUserName.Enabled = sqlLogon;
+            labelPassword.Enabled = sqlLogon;
+            textUserName.Enabled = sqlLogon;
+            textPassword.Enabled = sqlLogon;
         }
 
         public override void UpdateDisplay()
@@ -283,8 +292,7 @@ namespace Belverel.SQLTools.Explorer.Connection
                 {
                     radioSQL.Enabled = true;
                     // Checking radioSQL unchecks radioWindows in the same group and raises
-                    // CheckedChanged. That runs UpdateDisplay again, and the nested pass is what
-                    // enables the user and password fields.
+                    // CheckedChanged. That handler is what enables the user and password fields.
                     radioSQL.Checked = true;
                 }
 
