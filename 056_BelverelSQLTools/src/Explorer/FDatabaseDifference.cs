@@ -674,8 +674,11 @@ namespace Belverel.SQLTools.Explorer
 				// For every table being altered, foreign keys in B that name it as ForeignKeyTable
 				// are dropped first and recreated after all changes. The recreate goes into
 				// postfix.
-				foreach (SqlTable table in TableChanges())
+				foreach (object changed in TableChanges())
 				{
+					SqlTable table = changed as SqlTable;
+					if (table == null)
+						continue;
 					foreach (SqlTable t in serverBDatabase.UserTables)
 					{
 						foreach (SqlForeignKey foreignKey in t.Relationships)
