@@ -583,12 +583,12 @@ namespace Belverel.SQLTools.Explorer
                                     // later row of the same table. Its check is switched off for
                                     // the copy and switched back on afterwards. The enable script
                                     // is queued before the disable runs, so every disabled key is
-                                    // re-enabled. This also happens for rows whose Import box is
-                                    // unchecked.
+                                    // re-enabled. Rows whose Import box is unchecked are
+                                    // skipped.
                                     foreach (SqlForeignKey fk in table.Relationships)
                                     {
                                         // Only table names are compared here, not owners.
-                                        if (fk.PrimaryKeyTable == fk.ForeignKeyTable)
+                                        if ((bool)row["Import"] && fk.PrimaryKeyTable == fk.ForeignKeyTable)
                                         {
                                             cascadeFKs.Add(ScriptFKEnable(fk));
                                             using (OleDbCommand command = new OleDbCommand(ScriptFKDisable(fk), oConnection, t))
@@ -880,7 +880,7 @@ namespace Belverel.SQLTools.Explorer
                         if (first)
                             sb.Append(", ");
 
-                        sb.Append(col.Name);
+                        sb.AppendFormat("[{0}]", col.Name);
                         first = true;
                     }
                 }
