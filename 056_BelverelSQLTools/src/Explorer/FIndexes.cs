@@ -458,7 +458,7 @@ namespace Belverel.SQLTools.Explorer
 					radioIndex.Checked = ( indy.KeyType == SqlIndex.SqlKeyType.Index );
 					checkIgnoreDupKey.Checked = indy.IgnoreDuplicateKey;
 					textFillFactor.Text = indy.FillFactor.ToString();
-					checkRecompute.Checked = indy.AutoComputeStats;
+					checkRecompute.Checked = !indy.AutoComputeStats;
 					checkPadIndex.Checked = indy.PadIndex;
 
 					// A primary key cannot drop UNIQUE. Disabling the box raises EnabledChanged,
@@ -630,7 +630,7 @@ namespace Belverel.SQLTools.Explorer
 						if( !checkClustred.Checked )
 							sb.Append( "NONCLUSTERED " );
 
-						sb.AppendFormat( "INDEX [{0}] ON [{1}] ", QuoteName( comboIndexes.Text ), QuoteName( _sqlTable.Name ) );
+						sb.AppendFormat( "INDEX [{0}] ON {1} ", QuoteName( comboIndexes.Text ), _sqlTable.GetQualifiedName( _sqlTable.Name ) );
 						sb.Append( "(" );
 
 						bool comma = false;
