@@ -338,6 +338,9 @@ namespace Belverel.SQLTools.Explorer
                 IsFunction = true;
             }
 
+            // The menus are rebuilt from the current SqlServer before their states are set.
+            SetupDefaultMenus();
+
             System.Windows.Forms.ToolStripMenuItem m = FindMenu(this.mainMenu.Items, MenuActionCommand.TemplateNewTemplate);
             if (m != null)
             {
@@ -424,8 +427,6 @@ namespace Belverel.SQLTools.Explorer
                 refresh.Enabled = (this.schemaWindow.Server != null);
             }
 
-            // The menus are rebuilt from the current SqlServer after the toolbar state is set.
-            SetupDefaultMenus();
             base.schemaWindow_OnClick(sender, nodeInfo, e);
         }
         #endregion
@@ -645,13 +646,13 @@ namespace Belverel.SQLTools.Explorer
         {
             if (keyData == (Keys.Control | Keys.Shift | Keys.C))
             {
-                // Closes the selected page of the active tab group, where ActiveLeaf is
-                // dereferenced without a null check. The page is taken out of its tab control
+                // Closes the selected page of the active tab group, if there is one. The page is
+                // taken out of its tab control
                 // first, and then a StdControl page is asked to close. The loop stops after one
                 // page because the collection has just been changed.
                 TabGroupLeaf leaf = this.tabbedGroups.ActiveLeaf;
 
-                if ((leaf.TabControl != null))
+                if ((leaf != null) && (leaf.TabControl != null))
                 {
                     foreach (Crownwood.DotNetMagic.Controls.TabPage p in leaf.TabControl.TabPages)
                     {
