@@ -91,7 +91,12 @@ namespace Belverel.SQLTools.Explorer.TaskSchedulerInterop
         /// page shown first.
         /// </summary>
         public uint nPages; 
-        public uint nStartPage; 
+        private IntPtr startPageUnion;
+        public uint nStartPage
+        {
+            get { return unchecked((uint)startPageUnion.ToInt64()); }
+            set { startPageUnion = new IntPtr(unchecked((int)value)); }
+        }
         public IntPtr phpage;
         public IntPtr pfnCallback; 
         public IntPtr hbmWatermark;
