@@ -279,9 +279,22 @@ namespace Belverel.SQLTools.Explorer
                 // The cast assumes the script window sits straight inside a TabControl; any other
                 // parent throws.
                 TabControl tabs = (TabControl)w.Parent;
-                // The fixed name means FindWindow returns any open "Results" window, which may
-                // belong to a different script window.
-                w.ResultsWindow = GetNewResultsWindow(state, tabs, "Results");
+                // Each script window gets its own results window; it is not looked up by the
+                // shared "Results" name, which another script's results window may also have.
+                ResultsWindow rw = new ResultsWindow("Results");
+                rw.OnResultsComplete += state.MainForm.resultsWindow_OnResultsComplete;
+
+                TabPage page = new TabPage(rw.ShortName, rw, Global.DefaultImageList, (int)Global.DefaultImageIndex.NewResultsWindow);
+                page.ToolTip = rw.FullName;
+
+                if (tabs != null)
+                {
+                    tabs.ToolTips = true;
+                    tabs.TabPages.Add(page);
+                    tabs.SelectedTab = page;
+                }
+
+                w.ResultsWindow = rw;
             }
 
             return w.ResultsWindow;
