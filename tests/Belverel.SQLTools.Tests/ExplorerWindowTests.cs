@@ -174,5 +174,20 @@ namespace Belverel.SQLTools.Tests
                 MariaDb.Drop(db);
             }
         }
+
+        [Fact]
+        public void QueryDesigner_KeepsAnUnjoinedTable_AndJoinsTheConditionsOfTwoRows()
+        {
+            Canvas canvas = new Canvas();
+            foreach (string table in new[] { "a", "b", "c" })
+                canvas.DatabaseObjects.Add(new TableObject("db", table));
+            canvas.JoinObjects.Add(new JoinObject("a", "b", "INNER JOIN", "id", "a_id"));
+            canvas.ColumnTable.Rows.Add("id", "", "a", true, DBNull.Value, "> 1", DBNull.Value, DBNull.Value, DBNull.Value);
+            canvas.ColumnTable.Rows.Add("n", "", "c", true, DBNull.Value, DBNull.Value, "= 2", DBNull.Value, DBNull.Value);
+
+            string sql = canvas.SQLText;
+            Assert.Contains("FROM [a]\r\nINNER JOIN [b] ON [a].[id] = [b].[a_id], [c]\r\n", sql);
+            Assert.Contains("([a].[id] > 1) AND\r\n\t\t([c].[n] = 2)", sql);
+        }
     }
 }

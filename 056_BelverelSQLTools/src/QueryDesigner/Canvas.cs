@@ -385,7 +385,7 @@ namespace Belverel.SQLTools.QueryDesigner {
 			// table on the far side of that clause. Further joins between the same pair of tables
 			// are appended as extra " AND" conditions instead of new clauses. Joins are taken from
 			// a copy and removed once used, so each join is emitted at most once, and JoinObjects
-			// itself is left untouched.
+			// itself is left untouched. Tables that no join touches follow, comma-separated.
 			if( DatabaseObjects.Count > 0 && JoinObjects.Count > 0 ) {
 
 				JoinObjectCollection workingJoin = new JoinObjectCollection();
@@ -430,13 +430,23 @@ namespace Belverel.SQLTools.QueryDesigner {
 						} while( found );
 					}
 				}
+
+				foreach( TableObject t in DatabaseObjects ) {
+					bool joined = t.Table == GetOtherItem( JoinObjects[0].TableSrc, JoinObjects[0].TableDst, JoinObjects[0].TableDst );
+					foreach( JoinObject j in JoinObjects ) {
+						if( t.Table == j.TableSrc || t.Table == j.TableDst )
+							joined = true;
+					}
+					if( !joined )
+						SQL.AppendFormat( ", [{0}]", t.Table );
+				}
 			}
 
 
 			// Within one row, Criteria, Or1, Or2 and Or3 are each wrapped in parentheses and
-			// joined with " OR ". A row whose Criteria is set starts with " AND" after an earlier
-			// condition, so rows are ANDed together. previousCriteria is reset for each row so
-			// that OR never carries across rows.
+			// joined with " OR ". A row's first condition (Criteria or Or1) starts with " AND" after
+			// an earlier condition, so rows are ANDed together. previousCriteria is reset for each
+			// row so that OR never carries across rows.
 			SQL.Append( "\r\n" );
 			previous = false;
 			previousCriteria = false;
@@ -471,6 +481,9 @@ namespace Belverel.SQLTools.QueryDesigner {
 					if( tObject.Or1 != null && tObject.Or1.Length > 0 ) {
 						if( !criteriaMarker )
 							SQL.Append( "WHERE   " );
+
+						if( previous && !previousCriteria )
+							SQL.Append( " AND\r\n\t\t" );
 
 						if( previousCriteria )
 							SQL.Append( " OR " );
@@ -636,6 +649,16 @@ namespace Belverel.SQLTools.QueryDesigner {
 						} while( found );
 					}
 				}
+
+				foreach( TableObject t in DatabaseObjects ) {
+					bool joined = t.Table == GetOtherItem( JoinObjects[0].TableSrc, JoinObjects[0].TableDst, JoinObjects[0].TableDst );
+					foreach( JoinObject j in JoinObjects ) {
+						if( t.Table == j.TableSrc || t.Table == j.TableDst )
+							joined = true;
+					}
+					if( !joined )
+						SQL.AppendFormat( ", `{0}`", t.Table );
+				}
 			}
 
 
@@ -669,6 +692,9 @@ namespace Belverel.SQLTools.QueryDesigner {
 					if( tObject.Or1 != null && tObject.Or1.Length > 0 ) {
 						if( !criteriaMarker )
 							SQL.Append( "WHERE   " );
+
+						if( previous && !previousCriteria )
+							SQL.Append( " AND\r\n\t\t" );
 
 						if( previousCriteria )
 							SQL.Append( " OR " );
