@@ -63,6 +63,7 @@ namespace Belverel.SQLTools.QueryDesigner
             this.buttonDown.TabIndex = 6;
             this.buttonDown.Click += new EventHandler(this.buttonDown_Click);
             this.Grid.AllowDrop = true;
+            this.Grid.AllowSorting = false;
             this.Grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.Grid.CaptionVisible = false;
             this.Grid.DataMember = "";
