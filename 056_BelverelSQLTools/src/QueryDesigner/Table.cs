@@ -246,10 +246,10 @@ namespace Belverel.SQLTools.QueryDesigner
 			// A drag starts only once per press; the drop or a leave clears the flag again.
 			if (e.Button == MouseButtons.Left && _DragControl == null)
 			{
-				_DragControl = this;
 				int itemSelected = listColumns.IndexFromPoint(new Point(e.X, e.Y));
 				if (itemSelected != -1)
 				{
+					_DragControl = this;
 					TableObject t = new TableObject(this.Database, this.TableName, this.listColumns.Items[itemSelected].ToString());
 					// Carries a TableObject with the column under the pointer; the Link effect
 					// must match what the DragOver handler allows.
@@ -296,15 +296,15 @@ namespace Belverel.SQLTools.QueryDesigner
 		}
 
 		/// <summary>
-		/// The target column is the selected row, so a drop where no row was selected throws on
-		/// index -1; a drop on the same table makes no join.
+		/// The target column is the selected row, so a drop where no row was selected makes no
+		/// join; a drop on the same table makes no join.
 		/// </summary>
 		private void listColumns_DragDrop(object sender, DragEventArgs e)
 		{
 			if (OnJoinAdded != null)
 			{
 				TableObject t = (TableObject)e.Data.GetData(typeof(TableObject));
-				if (t.Table != this.TableName)
+				if (t.Table != this.TableName && listColumns.SelectedIndex != -1)
 					OnJoinAdded (t.Table, TableName, t.Column, listColumns.Items[listColumns.SelectedIndex].ToString());
 			}
 			_DragControl = null;
