@@ -84,7 +84,7 @@ namespace Belverel.SQLTools.MsAccess
                         started = true;
                     }
 
-                    if (AutoComputeStats)
+                    if (!AutoComputeStats)
                     {
                         if (!started)
                             sb.Append("WITH ");

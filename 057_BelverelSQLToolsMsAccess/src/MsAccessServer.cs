@@ -206,6 +206,8 @@ namespace Belverel.SQLTools.MsAccess
                         index.Unique = Convert.ToBoolean(row["UNIQUE"]);
                         index.Clustered = Convert.ToBoolean(row["CLUSTERED"]);
                         index.KeyType = index.PrimaryKey ? SqlIndex.SqlKeyType.Primary : SqlIndex.SqlKeyType.Index;
+                        // Access keeps an index's statistics itself and has no option to stop that.
+                        index.AutoComputeStats = true;
                         indexes.Add(index);
                     }
                     SqlKeyColumn keyColumn = new SqlKeyColumn(table.Database, -1, Convert.ToString(row["COLUMN_NAME"]), string.Empty, 0, 0);
