@@ -192,7 +192,7 @@ namespace Belverel.SQLTools.MsAccess
                         {
                             queryText.Append(", ");
                         }
-                        queryText.Append(column.Name);
+                        queryText.AppendFormat("[{0}]", column.Name);
                         comma = true;
                     }
                 }
@@ -219,7 +219,7 @@ namespace Belverel.SQLTools.MsAccess
                         queryText.AppendFormat(" INDEX [IX_{0}] ON [{1}] (", ((SqlIndex)index).Name, Name);
                         for (int i = 0; i < index.KeyColumns.Count; i++)
                         {
-                            queryText.Append(index.KeyColumns[i].Name);
+                            queryText.AppendFormat("[{0}]", index.KeyColumns[i].Name);
                             if (((SqlKeyColumn)index.KeyColumns[i]).Sort == SqlKeyColumn.SortOrder.Desc)
                             {
                                 queryText.Append(" DESC");
