@@ -128,9 +128,9 @@ namespace Belverel.SQLTools.MsAccess
             for (int i = 0; i < CompareColumns.Count; i++)
             {
                 DataColumn dc = (DataColumn)CompareColumns[i];
-                if (dc.AllowDBNull)
+                if (dc.AllowDBNull && Convert.IsDBNull(Row[dc.ColumnName, DataRowVersion.Original]))
                 {
-                    // A nullable column matches either its original value or NULL. There is still
+                    // A nullable column whose original value is NULL matches NULL. There is still
                     // only one "?", so the parameter count equals CompareColumns.Count.
                     sb.AppendFormat("({0} = ? OR {0} IS NULL)", EscapeObject(dc.ColumnName), i + 1);
                 }
@@ -183,7 +183,7 @@ namespace Belverel.SQLTools.MsAccess
             for (int i = 0; i < CompareColumns.Count; i++)
             {
                 DataColumn dc = (DataColumn)CompareColumns[i];
-                if (dc.AllowDBNull)
+                if (dc.AllowDBNull && Convert.IsDBNull(Row[dc.ColumnName, DataRowVersion.Original]))
                 {
                     // WHERE placeholders follow the SET ones, e.g. 3 edited and 2 compare columns
                     // give SET parameters 1–3 and WHERE parameters 4–5. The two add loops below
@@ -214,7 +214,10 @@ namespace Belverel.SQLTools.MsAccess
                         DataColumn dc = (DataColumn)CompareColumns[i];
                         cmd.Parameters.AddWithValue(string.Format("@p{0}", i + columns_edit.Count + 1), Row[dc.ColumnName, DataRowVersion.Original]);
                     }
-                    cmd.ExecuteNonQuery();
+                    if (cmd.ExecuteNonQuery() == 0)
+                    {
+                        throw new Exception("No rows updated!");
+                    }
                 }
             }
 
