@@ -516,7 +516,7 @@ namespace Belverel.SQLTools.MsSql
             {
                 using (SqlConnection conn = (SqlConnection) server.Connection.GetConnection())
                 {
-                    using (SqlCommand cmd = new SqlCommand(string.Format("create database {0}", name), conn))
+                    using (SqlCommand cmd = new SqlCommand(string.Format("create database [{0}]", EscapeIdentifier(name)), conn))
                     {
                         cmd.CommandType = CommandType.Text;
                         cmd.ExecuteNonQuery();
@@ -533,7 +533,7 @@ namespace Belverel.SQLTools.MsSql
 
         /// <summary>
         /// On Azure the catalog views are filtered by user name in SQL. Elsewhere sp_helpuser lists
-        /// every user and rows are kept when column 2 equals the user name, ignoring case. Roles
+        /// every user and rows are kept when column 0 equals the user name, ignoring case. Roles
         /// get id -1 since no id is read.
         /// </summary>
         public static SqlObjectCollection GetUserRoles(SqlDatabase database, SqlUser user)
@@ -572,7 +572,7 @@ namespace Belverel.SQLTools.MsSql
                                 if (result != null && result.HasRows)
                                     while (result.Read())
                                     {
-                                        if (String.Compare(MsSqlServer.GetVal(result, 2), user.Name, true) == 0)
+                                        if (String.Compare(MsSqlServer.GetVal(result, 0), user.Name, true) == 0)
                                             roleCollection.Add(new MsSqlRole(database, -1, MsSqlServer.GetVal(result, 1)));
                                     }
                                 result.Close();
