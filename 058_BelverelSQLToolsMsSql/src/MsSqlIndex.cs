@@ -196,7 +196,7 @@ namespace Belverel.SQLTools.MsSql
                         appendedWithText = true;
                     }
 
-                    if (AutoComputeStats)
+                    if (!AutoComputeStats)
                     {
                         if (!appendedWithText)
                         {
