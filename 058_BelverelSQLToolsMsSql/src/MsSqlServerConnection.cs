@@ -34,6 +34,7 @@ namespace Belverel.SQLTools.MsSql
         private SqlServerType _sqlServerType;
         private MsSqlServer _sqlServer;
         AutoResetEvent signal_event;
+        private bool _detectingServerType;
 
         public override SqlServerType ServerType
         {
@@ -113,7 +114,7 @@ namespace Belverel.SQLTools.MsSql
 
                     // Other SqlExceptions are retried only when the server is Azure. Every other
                     // server type rethrows on the first failure.
-                    if (ex.ErrorCode != -2147467259 && this.ServerType == SqlServerType.SQLAzure)
+                    if (ex.ErrorCode != -2147467259 && !_detectingServerType && this.ServerType == SqlServerType.SQLAzure)
                     {
                         // On the fourth attempt (tryCount 1) the exception is rethrown instead of
                         // retried.
@@ -228,19 +229,27 @@ namespace Belverel.SQLTools.MsSql
 
         private SqlServerType GetServerType()
         {
-            using (var conn = (SqlConnection)GetConnection("master"))
+            _detectingServerType = true;
+            try
             {
-                using (SqlCommand cmd = new SqlCommand("SELECT @@VERSION", conn))
+                using (var conn = (SqlConnection)GetConnection("master"))
                 {
-                    cmd.CommandType = CommandType.Text;
-                    var result = Convert.ToString(cmd.ExecuteScalar());
-                    // A version string starting with "Microsoft SQL Azure", in any case, means
-                    // Azure. Everything else is treated as Standard.
-                    if (result.StartsWith("Microsoft SQL Azure", StringComparison.OrdinalIgnoreCase))
-                        return SqlServerType.SQLAzure;
+                    using (SqlCommand cmd = new SqlCommand("SELECT @@VERSION", conn))
+                    {
+                        cmd.CommandType = CommandType.Text;
+                        var result = Convert.ToString(cmd.ExecuteScalar());
+                        // A version string starting with "Microsoft SQL Azure", in any case, means
+                        // Azure. Everything else is treated as Standard.
+                        if (result.StartsWith("Microsoft SQL Azure", StringComparison.OrdinalIgnoreCase))
+                            return SqlServerType.SQLAzure;
+                    }
                 }
+                return SqlServerType.Standard;
             }
-            return SqlServerType.Standard;
+            finally
+            {
+                _detectingServerType = false;
+            }
         }
 
         public override IDataAdapter CreateDataAdapter(IDbConnection connection, string cmdText)
