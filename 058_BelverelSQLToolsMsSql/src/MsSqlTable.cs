@@ -245,7 +245,7 @@ namespace Belverel.SQLTools.MsSql
                     if (column.PrimaryKey)
                     {
                         if (first) sb.Append(", ");
-                        sb.Append(column.Name);
+                        sb.AppendFormat("[{0}]", column.Name);
                         first = true;
                     }
                 }
@@ -269,11 +269,11 @@ namespace Belverel.SQLTools.MsSql
                             sb.Append(" UNIQUE");
                         }
 
-                        sb.AppendFormat(" INDEX [IX_{0}] ON {1} (", index.Name, GetQualifiedName(base.Name));
+                        sb.AppendFormat(" INDEX [{0}] ON {1} (", index.Name, GetQualifiedName(base.Name));
 
                         for (int i = 0; i < index.KeyColumns.Count; i++)
                         {
-                            sb.Append(index.KeyColumns[i].Name);
+                            sb.AppendFormat("[{0}]", index.KeyColumns[i].Name);
 
                             if (((SqlKeyColumn)index.KeyColumns[i]).Sort == SqlKeyColumn.SortOrder.Desc)
                             {
