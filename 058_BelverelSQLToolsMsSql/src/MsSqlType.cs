@@ -7,8 +7,8 @@ using Belverel.SQLTools.Common;
 namespace Belverel.SQLTools.MsSql
 {
     /// <summary>
-    /// SQL Server user-defined data type. Name decides the GUID and precision/scale flags, compared
-    /// case-insensitively.
+    /// SQL Server user-defined data type. Name decides the GUID flag and BaseType the precision/scale
+    /// flag, compared case-insensitively.
     /// </summary>
     public class MsSqlType : SqlType
     {
@@ -37,10 +37,10 @@ namespace Belverel.SQLTools.MsSql
         {
             get
             {
-                if (String.Compare(Name, "decimal", true) == 0)
+                if (String.Compare(BaseType, "decimal", true) == 0)
                     return true;
 
-                if (String.Compare(Name, "numeric", true) == 0)
+                if (String.Compare(BaseType, "numeric", true) == 0)
                     return true;
 
                 return false;
