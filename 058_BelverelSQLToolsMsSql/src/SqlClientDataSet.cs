@@ -127,13 +127,13 @@ namespace Belverel.SQLTools.MsSql
             sb.AppendFormat("DELETE FROM {0} ", GetTableQualifiedName(Table.TableName));
             // This must use ONLY the key columns unique index if available!
             sb.Append(" WHERE ");
-            // The WHERE clause matches on original values. For nullable columns, NULL rows also
-            // match, so one delete can remove more than one row.
+            // The WHERE clause matches on original values. For nullable columns, NULL matches
+            // only when the original value is NULL too.
             for (int i = 0; i < CompareColumns.Count; i++)
             {
                 DataColumn c = (DataColumn)CompareColumns[i];
                 if (c.AllowDBNull)
-                    sb.AppendFormat("({0} = @p{1} OR {0} IS NULL)", EscapeObject(c.ColumnName), i + 1);
+                    sb.AppendFormat("({0} = @p{1} OR ({0} IS NULL AND @p{1} IS NULL))", EscapeObject(c.ColumnName), i + 1);
                 else
                     sb.AppendFormat("({0} = @p{1})", EscapeObject(c.ColumnName), i + 1);
 
@@ -193,7 +193,7 @@ namespace Belverel.SQLTools.MsSql
             {
                 DataColumn c = (DataColumn)CompareColumns[i];
                 if (c.AllowDBNull)
-                    sb.AppendFormat("({0} = @p{1} OR {0} IS NULL)", EscapeObject(c.ColumnName), i + columns_edit.Count + 1);
+                    sb.AppendFormat("({0} = @p{1} OR ({0} IS NULL AND @p{1} IS NULL))", EscapeObject(c.ColumnName), i + columns_edit.Count + 1);
                 else
                     sb.AppendFormat("({0} = @p{1})", EscapeObject(c.ColumnName), i + columns_edit.Count + 1);
 
