@@ -132,9 +132,9 @@ namespace Belverel.SQLTools.MySql
                 DataColumn column = (DataColumn)CompareColumns[x];
                 if (column.AllowDBNull)
                 {
-                    // A plain "= ?" never matches NULL, so nullable columns also accept NULL. This
-                    // lets rows whose original value was NULL still be found.
-                    sb.AppendFormat("({0} = ? OR {0} IS NULL)", EscapeObject(column.ColumnName));
+                    // A plain "= ?" never matches NULL, so nullable columns use the null-safe <=>
+                    // operator. This lets rows whose original value was NULL still be found.
+                    sb.AppendFormat("({0} <=> ?)", EscapeObject(column.ColumnName));
                 }
                 else
                 {
@@ -189,7 +189,7 @@ namespace Belverel.SQLTools.MySql
                 DataColumn column = (DataColumn)CompareColumns[x];
                 if (column.AllowDBNull)
                 {
-                    sb.AppendFormat("({0} = ? OR {0} IS NULL)", EscapeObject(column.ColumnName));
+                    sb.AppendFormat("({0} <=> ?)", EscapeObject(column.ColumnName));
                 }
                 else
                 {

@@ -93,6 +93,28 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void DeletedRow_OfTableWithoutKey_LeavesRowsWithNullAlone()
+        {
+            string db = MariaDb.NewDatabase("sqlt_del");
+            try
+            {
+                MariaDb.Execute(db, "CREATE TABLE visits (name VARCHAR(20) NOT NULL, city VARCHAR(20) NULL); INSERT INTO visits VALUES ('Ann', 'Paris'), ('Ann', NULL);");
+                SqlDatabase database = MariaDb.Connection("maria").GetServer().Databases[db];
+                DataTable visits = null;
+                database.ExecuteSql(60, "select name, city from visits", (text, table, ro) => visits = table, (message, severity) => { });
+
+                visits.Rows[0].Delete();
+
+                Assert.Equal(1L, Convert.ToInt64(MariaDb.Scalar(db, "select count(*) from visits where city is null")));
+                Assert.Equal(0L, Convert.ToInt64(MariaDb.Scalar(db, "select count(*) from visits where city = 'Paris'")));
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
         public void ExecuteSql_ReportsFailedBatchAndRunsTheRest()
         {
             string db = MariaDb.NewDatabase("sqlt_err");
