@@ -50,7 +50,7 @@ namespace Belverel.SQLTools.MySql
 						{
 							sb.Append(", ");
 						}
-						sb.Append(column.Name);
+						sb.AppendFormat("`{0}`", column.Name);
 
 						// Any sort other than Asending is scripted as DESC.
 						if(column.Sort != SqlKeyColumn.SortOrder.Asending) 
@@ -85,7 +85,7 @@ namespace Belverel.SQLTools.MySql
 						{
 							sb.Append(", ");
 						}
-						sb.Append(column.Name);
+						sb.AppendFormat("`{0}`", column.Name);
 
 						if(column.Sort != SqlKeyColumn.SortOrder.Asending) 
 						{
