@@ -332,11 +332,17 @@ namespace Belverel.SQLTools.MySql
                                         column.Nullable = (!(reader["IS_NULLABLE"].ToString().Equals("NO", StringComparison.OrdinalIgnoreCase)));
                                     }
                                     // A DATA_TYPE missing from the type list gives no SqlType
-                                    // here. The following dereference then throws, and the catch
-                                    // below ends the whole read.
+                                    // here, so the server's type name is used as it is.
                                     SqlType sqlType = (SqlType)sqlTypes[(string)reader["DATA_TYPE"]];
-                                    column.DataTypeName = sqlType.Name;
-                                    column.Length = sqlType.Length;
+                                    if (sqlType != null)
+                                    {
+                                        column.DataTypeName = sqlType.Name;
+                                        column.Length = sqlType.Length;
+                                    }
+                                    else
+                                    {
+                                        column.DataTypeName = (string)reader["DATA_TYPE"];
+                                    }
                                     if ((reader["CHARACTER_MAXIMUM_LENGTH"] != DBNull.Value))
                                     {
                                         // A length reported by the server replaces the default
@@ -439,7 +445,7 @@ namespace Belverel.SQLTools.MySql
                                         keyColumn = new MySqlKeyColumn(table.Database, -1, reader.GetString(4), string.Empty, 0, 0);
                                         // Column 5 is Collation. A is ascending, and any other
                                         // value, including null, is treated as descending.
-                                        if ((reader.GetString(5).CompareTo("A") == 0))
+                                        if ((!reader.IsDBNull(5)) && (reader.GetString(5).CompareTo("A") == 0))
                                         {
                                             keyColumn.Sort = SqlKeyColumn.SortOrder.Ascending;
                                         }

@@ -179,8 +179,9 @@ namespace Belverel.SQLTools.MySql
             {
                 SqlColumn column = (SqlColumn)Columns[x];
                 // Database.Types is looked up by type name. Variable types get their length, e.g.
-                // varchar with Length 50 gives `name` varchar(50).
-                if (Database.Types[column.DataTypeName].Variable)
+                // varchar with Length 50 gives `name` varchar(50); a type not in the list gets none.
+                SqlType type = Database.Types[column.DataTypeName] as SqlType;
+                if (type != null && type.Variable)
                 {
                     sb.AppendFormat("\t`{0}` {1}({2})", column.Name, column.DataTypeName, column.Length);
                 }
@@ -235,7 +236,8 @@ namespace Belverel.SQLTools.MySql
             for (int x = 0; x < Columns.Count; x++)
             {
                 SqlColumn column = (SqlColumn)Columns[x];
-                if (Database.Types[column.DataTypeName].Variable)
+                SqlType type = Database.Types[column.DataTypeName] as SqlType;
+                if (type != null && type.Variable)
                 {
                     sb.AppendFormat("\t`{0}` {1}({2})", column.Name, column.DataTypeName, column.Length);
                 }
