@@ -165,8 +165,8 @@ namespace Belverel.SQLTools.MySql
         }
 
         /// <summary>
-        /// Unlike ScriptCreate, this marks each key column inline with PRIMARY KEY and writes no
-        /// DEFAULT and no ENGINE clause.
+        /// Unlike ScriptCreate, this marks a single key column inline with PRIMARY KEY (a composite
+        /// key gets one table-level clause) and writes no DEFAULT and no ENGINE clause.
         /// </summary>
         public override string Script()
         {
@@ -175,6 +175,14 @@ namespace Belverel.SQLTools.MySql
             sb.Append("GO\n");
             sb.Append("\n");
             sb.AppendFormat("CREATE TABLE IF NOT EXISTS `{0}` (\n", Name);
+            int keyCount = 0;
+            for (int x = 0; x < Columns.Count; x++)
+            {
+                if (((SqlColumn)Columns[x]).PrimaryKey)
+                {
+                    keyCount++;
+                }
+            }
             for (int x = 0; x < Columns.Count; x++)
             {
                 SqlColumn column = (SqlColumn)Columns[x];
@@ -189,7 +197,7 @@ namespace Belverel.SQLTools.MySql
                 {
                     sb.AppendFormat("\t`{0}` {1}", column.Name, column.DataTypeName);
                 }
-                if (((SqlColumn)Columns[x]).PrimaryKey)
+                if (((SqlColumn)Columns[x]).PrimaryKey && keyCount == 1)
                 {
                     sb.Append(" PRIMARY KEY");
                 }
@@ -205,11 +213,29 @@ namespace Belverel.SQLTools.MySql
                 {
                     sb.Append(" NOT NULL");
                 }
-                if (x < (Columns.Count - 1))
+                if (x < (Columns.Count - 1) || keyCount > 1)
                 {
                     sb.Append(",");
                 }
                 sb.Append("\n");
+            }
+            if (keyCount > 1)
+            {
+                bool firstkey = true;
+                sb.Append("\tPRIMARY KEY(");
+                for (int x = 0; x < Columns.Count; x++)
+                {
+                    if (((SqlColumn)Columns[x]).PrimaryKey)
+                    {
+                        if (!firstkey)
+                        {
+                            sb.Append(",");
+                        }
+                        sb.AppendFormat("`{0}`", Columns[x].Name);
+                        firstkey = false;
+                    }
+                }
+                sb.Append(")\n");
             }
             sb.Append(")\n");
             return AppendGo(sb.ToString());
