@@ -122,11 +122,11 @@ namespace Belverel.SQLTools.MySql
             {
                 DataColumn col = (DataColumn)CompareColumns[i];
 
-                // A nullable column matches either the stored value or NULL, because "= NULL" is
+                // A nullable column uses the null-safe comparison, because "= NULL" is
                 // never true in SQL.
                 if (col.AllowDBNull)
                 {
-                    sql.AppendFormat("({0} = ? OR {0} IS NULL)", EscapeObject(col.ColumnName), i + 1);
+                    sql.AppendFormat("({0} <=> ?)", EscapeObject(col.ColumnName), i + 1);
                 }
                 else
                 {
@@ -191,7 +191,7 @@ namespace Belverel.SQLTools.MySql
                 {
                     // The WHERE markers follow the SET markers, so the parameters for the compare
                     // columns are numbered after all the edit columns.
-                    sql.AppendFormat("({0} = ? OR {0} IS NULL)", EscapeObject(col.ColumnName), (i + columns_edit.Count) + 1);
+                    sql.AppendFormat("({0} <=> ?)", EscapeObject(col.ColumnName), (i + columns_edit.Count) + 1);
                 }
                 else
                 {
