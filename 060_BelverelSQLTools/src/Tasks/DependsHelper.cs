@@ -69,11 +69,27 @@ namespace Belverel.SQLTools.Tasks
 
             // The two groups are sorted in parallel on delegate threads. Each sort works on its
             // own array in place, and both are awaited before the arrays are read.
-            IAsyncResult x = new ProccessTablesDelegate<SqlTable>(ProccessTables).BeginInvoke(tableObjects, null, null);
-            IAsyncResult y = new ProccessTablesDelegate<SqlObject>(ProccessOther).BeginInvoke(otherObjects, null, null);
+            ProccessTablesDelegate<SqlTable> dx = new ProccessTablesDelegate<SqlTable>(ProccessTables);
+            ProccessTablesDelegate<SqlObject> dy = new ProccessTablesDelegate<SqlObject>(ProccessOther);
+            IAsyncResult x = dx.BeginInvoke(tableObjects, null, null);
+            IAsyncResult y = dy.BeginInvoke(otherObjects, null, null);
 
-            x.AsyncWaitHandle.WaitOne();
-            y.AsyncWaitHandle.WaitOne();
+            try
+            {
+                dx.EndInvoke(x);
+            }
+            finally
+            {
+                try
+                {
+                    dy.EndInvoke(y);
+                }
+                finally
+                {
+                    x.AsyncWaitHandle.Close();
+                    y.AsyncWaitHandle.Close();
+                }
+            }
 
             SqlObjectCollection col = new SqlObjectCollection();
 
@@ -145,12 +161,12 @@ namespace Belverel.SQLTools.Tasks
 
             foreach (SqlObject o in objects)
             {
-                if (DatabaseDifference.ObjectValidForDepends(o))
+                // The name is escaped for the regex. Objects that share a name (a procedure and a
+                // function, or two schemas) share one entry.
+                if (DatabaseDifference.ObjectValidForDepends(o) && !regx.ContainsKey(o.Name))
                 {
                     names.Add(o.Name);
-                    // The name is inserted into the regex unescaped, and Hashtable.Add throws if
-                    // two objects share a name.
-                    regx.Add(o.Name, new Regex(string.Format(@"\b{0}\b", o.Name)));
+                    regx.Add(o.Name, new Regex(string.Format(@"\b{0}\b", Regex.Escape(o.Name))));
                 }
             }
 
@@ -179,7 +195,7 @@ namespace Belverel.SQLTools.Tasks
                             }
                         }
 
-                        conv.Add(o.Name, obj);
+                        conv[o.Name] = obj;
                     }
                 }
             }
