@@ -353,9 +353,9 @@ namespace Belverel.SQLTools.Tasks
             {
               sql.Append(", ");
             }
-            // Key columns are written unquoted and in table column order, which may differ from
+            // Key columns are written quoted and in table column order, which may differ from
             // the source key order.
-            sql.Append(column.Name);
+            sql.AppendFormat("[{0}]", QuoteIdentifier(column.Name));
             doComma = true;
           }
         }
