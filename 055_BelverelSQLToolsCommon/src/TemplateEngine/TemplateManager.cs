@@ -129,7 +129,7 @@ namespace Belverel.SQLTools.Common.TemplateEngine
                     int last = 0;
                     int index = 0;
                     // Scans for each "<%" and pairs it with the next "%>". An opener with no
-                    // closer leaves index unchanged; that text falls through to the trailing
+                    // closer ends the scan; that text falls through to the trailing
                     // literal write after the loop.
                     while( ( index = template.IndexOf( "<%", index ) ) > -1 )
                     {
@@ -139,10 +139,9 @@ namespace Belverel.SQLTools.Common.TemplateEngine
                         {
                             if ( (index - last ) > 0 )
                             {
-                                // Text between blocks becomes a string literal. CR is dropped, LF
-                                // and tab are escaped, but quotes and backslashes are not, so a
-                                // template literal containing " or \ changes the generated source.
-                                sw.WriteLine( string.Format("\t\t\twriter.Write(\"{0}\");", template.Substring( last, index - last).Replace("\r","").Replace("\n","\\n").Replace("\t", "\\t") ) );
+                                // Text between blocks becomes a string literal. CR is dropped;
+                                // backslashes, quotes, LF and tab are escaped.
+                                sw.WriteLine( string.Format("\t\t\twriter.Write(\"{0}\");", template.Substring( last, index - last).Replace("\r","").Replace("\\","\\\\").Replace("\"","\\\"").Replace("\n","\\n").Replace("\t", "\\t") ) );
                             }
                             string outString = template.Substring( index + 2, close - index - 2 ).Trim();
                             // "<%= expr %>" writes the expression's value. Any other block is
@@ -160,11 +159,13 @@ namespace Belverel.SQLTools.Common.TemplateEngine
                             // write emits "b".
                             index = close + 2;
                         }
+                        else
+                            break;
                         last = index;
                     }
                     // The trailing write is always emitted, even when empty, so a template with no
                     // blocks still yields one Write call.
-                    sw.WriteLine( string.Format("\t\t\twriter.Write(\"{0}\");", template.Substring( last, template.Length - last).Replace("\r","").Replace("\n","\\n").Replace("\t", "\\t"))  );
+                    sw.WriteLine( string.Format("\t\t\twriter.Write(\"{0}\");", template.Substring( last, template.Length - last).Replace("\r","").Replace("\\","\\\\").Replace("\"","\\\"").Replace("\n","\\n").Replace("\t", "\\t"))  );
                     this.WriteMethodEnd( sw, objectNameSpace, objectClassName, baseClass );
 
                     this.WriteClassEnd( sw, objectNameSpace, objectClassName, baseClass );
