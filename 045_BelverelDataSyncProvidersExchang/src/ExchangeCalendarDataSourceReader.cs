@@ -139,8 +139,12 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
             // Rows from all mailboxes are gathered here first, so RowFilter and Sort work on the
             // combined set before anything is copied into dt.
             DataTable tempTable = dt.AsDataTableSchema(false);
+            var loadStopped = false;
             foreach (string mailbox in Mailboxes)
             {
+                if (loadStopped)
+                    break;
+
                 // Under OAuth2 each mailbox is read by impersonation. The service object is
                 // shared, so the impersonated identity and routing headers are overwritten for
                 // every mailbox.
@@ -310,21 +314,23 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
 
                                         tempTable.Rows.Add(newRow);
 
-                                        // When ContinueLoad returns false, the break ends only
-                                        // this chunk's item loop. Later chunks and later mailboxes
-                                        // are still read.
+                                        // When ContinueLoad returns false, reading stops: no
+                                        // later chunks or mailboxes are read.
                                         if (dt.ContinueLoad != null)
                                         {
                                             if (dt.ContinueLoad(tempTable.Rows.Count) == false)
+                                            {
+                                                loadStopped = true;
                                                 break;
+                                            }
                                         }
                                     }
                                 }
                             }
 
-                            // The loop stops once a chunk reaches endDate. Otherwise the next
-                            // chunk starts where this one ended.
-                            if (iterationEndDate >= endDate)
+                            // The loop stops once a chunk reaches endDate or the load was
+                            // stopped. Otherwise the next chunk starts where this one ended.
+                            if (loadStopped || iterationEndDate >= endDate)
                                 break;
 
                             startDate = iterationEndDate;
