@@ -399,7 +399,7 @@ namespace Belverel.Console.Library
                 return false;
             if (type == typeof(XmlQualifiedName))
                 return false;
-            if (type == typeof(JToken))
+            if (typeof(JToken).IsAssignableFrom(type))
                 return false;
             if (type == typeof(JArray))
                 return false;
