@@ -194,9 +194,9 @@ namespace Belverel.DataSync.Providers.Rss
                         {
                             var colName = mapping.MapColumnToDestination(m);
 
-                            // The mapped destination name must match a configured column Name, or
-                            // this lookup throws KeyNotFoundException.
-                            var prop = propertyDic[colName];
+                            // A mapped name with no configured column is skipped.
+                            if (!propertyDic.TryGetValue(colName, out var prop))
+                                continue;
 
                             // XElement columns get the node's markup; all other types get its
                             // text.
