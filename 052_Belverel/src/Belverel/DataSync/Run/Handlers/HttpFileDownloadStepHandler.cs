@@ -105,9 +105,10 @@ namespace Belverel.DataSync.Run.Handlers
                     Username = XmlHelpers.GetAttributeOrDefault<string>(reader, "username");
                     Password = XmlHelpers.GetAttributeOrDefault<string>(reader, "password");
 
-                    // Only Decrypt if the solution has been upgraded from the ancient version
+                    // Only Decrypt if the solution has been upgraded from the ancient version; a
+                    // delimited token is kept as GetConfig saved it.
                     if (ExecutionContext.Solution.Version > Solution.OriginalVersion)
-                        Password = ExecutionContext.SecurityService.DecyptValue(Password);
+                        Password = DelimitedText.IsDelimited(Password) ? Password : ExecutionContext.SecurityService.DecyptValue(Password);
                     else
                         Password = FromBase64String(Password);
                 }
