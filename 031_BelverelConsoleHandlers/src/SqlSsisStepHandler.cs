@@ -127,6 +127,9 @@ namespace Belverel.Console.Handlers
                     throw;
                 }
 
+                // The process has exited; this waits for the async readers to finish.
+                dtExecProcess.WaitForExit();
+
                 //Check if we have anything to log from console out.
                 if (stdOutput.Length > 0)
                     this.LogService.LogEvent(this.InstanceID, this.ProjectID, this.StepID, Library.Entities.LogSeverity.Information, "SqlSsisStepHandler.Execute", "StandardOutput", stdOutput.ToString());
