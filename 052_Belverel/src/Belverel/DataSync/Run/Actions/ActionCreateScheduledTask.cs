@@ -28,7 +28,9 @@ namespace Belverel.DataSync.Run.Actions
                         {
                             // Only the root folder is searched; an existing task here must be
                             // deleted first because registration uses TaskCreation.Create, not
-                            // update.
+                            // update. It is deleted only once the password is confirmed, so
+                            // cancelling that dialog leaves it in place.
+                            var replace = false;
                             foreach (var task in ts.RootFolder.Tasks)
                             {
                                 if (task.Name.Equals(taskName))
@@ -37,7 +39,7 @@ namespace Belverel.DataSync.Run.Actions
                                         "There is already a Scheduled Task with the same name\n\nDo you wish to delete the existing task and create a new one?", Global.Instance.ApplicationName,
                                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                                     {
-                                        ts.RootFolder.DeleteTask(taskName);
+                                        replace = true;
                                     }
                                     else
                                     {
@@ -80,6 +82,7 @@ namespace Belverel.DataSync.Run.Actions
                             {
                                 if (p.ShowDialog(state.MainForm) == DialogResult.OK)
                                 {
+                                    if (replace) ts.RootFolder.DeleteTask(taskName);
                                     ts.RootFolder.RegisterTaskDefinition(taskName, td, TaskCreation.Create,
                                                                          String.Format("{0}\\{1}", Environment.UserDomainName, Environment.UserName), p.Password,
                                                                          TaskLogonType.Password);
