@@ -34,7 +34,9 @@ namespace Belverel.DataSync.Studio.Actions
                         {
                             // Only the root task folder is searched, and the comparison is
                             // case-sensitive. Declining the replacement returns Failure before
-                            // anything is created.
+                            // anything is created; an accepted one deletes the old task only once
+                            // the password is confirmed.
+                            bool replace = false;
                             foreach (Microsoft.Win32.TaskScheduler.Task bTask in ts.RootFolder.Tasks)
                             {
                                 if (bTask.Name.Equals(sTaskName))
@@ -45,7 +47,7 @@ namespace Belverel.DataSync.Studio.Actions
                                         MessageBoxButtons.YesNo,
                                         MessageBoxIcon.Question) == DialogResult.Yes)
                                     {
-                                        ts.RootFolder.DeleteTask(sTaskName);
+                                        replace = true;
                                     }
                                     else
                                     {
@@ -92,6 +94,7 @@ namespace Belverel.DataSync.Studio.Actions
                             {
                                 if (fp.ShowDialog(state.MainForm) == DialogResult.OK)
                                 {
+                                    if (replace) ts.RootFolder.DeleteTask(sTaskName);
                                     ts.RootFolder.RegisterTaskDefinition(sTaskName, td,
                                         TaskCreation.Create,
                                         String.Format("{0}\\{1}", Environment.UserDomainName, Environment.UserName),
