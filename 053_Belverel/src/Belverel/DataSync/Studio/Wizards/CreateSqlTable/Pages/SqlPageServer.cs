@@ -23,6 +23,12 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
             // not a string.
             listServers.Text = RecentSettings.GetSetting("SqlDataSourceReader.ServerName", typeof(string)) as string;
             UpdateDisplay();
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            // The scans post their results to this handle, so they start once it exists.
             UpdateServerList();
         }
 
@@ -164,28 +170,35 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
 
         private void FindSqlServers2(object o)
         {
-            // Mono has no SQL Server browser query: GetDataSources throws NotImplementedException on
-            // this pool thread, which would end the Studio.
+            // Mono has no SQL Server browser query (GetDataSources throws NotImplementedException),
+            // so the browse is skipped there.
             if (Type.GetType("Mono.Runtime") != null) return;
-            SqlDataSourceEnumerator enumerator = SqlDataSourceEnumerator.Instance;
-            // This network query blocks until servers reply or it times out.
-            System.Data.DataTable table = enumerator.GetDataSources();
-            foreach (System.Data.DataRow row in table.Rows)
+            try
             {
-                string serverName = row["ServerName"] as string;
-
-                string instanceName = row["InstanceName"] as string;
-
-                // A row without an instance name is a default instance and is listed by server
-                // name only. Rows with no server name are skipped.
-                if (!string.IsNullOrEmpty(serverName) && !string.IsNullOrEmpty(instanceName))
+                SqlDataSourceEnumerator enumerator = SqlDataSourceEnumerator.Instance;
+                // This network query blocks until servers reply or it times out.
+                System.Data.DataTable table = enumerator.GetDataSources();
+                foreach (System.Data.DataRow row in table.Rows)
                 {
-                    AddToServerList(string.Format("{0}\\{1}", serverName, instanceName));
+                    string serverName = row["ServerName"] as string;
+
+                    string instanceName = row["InstanceName"] as string;
+
+                    // A row without an instance name is a default instance and is listed by server
+                    // name only. Rows with no server name are skipped.
+                    if (!string.IsNullOrEmpty(serverName) && !string.IsNullOrEmpty(instanceName))
+                    {
+                        AddToServerList(string.Format("{0}\\{1}", serverName, instanceName));
+                    }
+                    else if (!string.IsNullOrEmpty(serverName))
+                    {
+                        AddToServerList(serverName);
+                    }
                 }
-                else if (!string.IsNullOrEmpty(serverName))
-                {
-                    AddToServerList(serverName);
-                }
+            }
+            catch (SystemException)
+            {
+                // A failed browse, e.g. a blocked browser service or no network, adds nothing.
             }
         }
 
