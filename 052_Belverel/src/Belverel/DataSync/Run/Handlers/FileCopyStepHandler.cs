@@ -39,7 +39,7 @@ namespace Belverel.DataSync.Run.Handlers
             else if (File.Exists(fromFileName))
             {
                 // File.Copy does not create folders, so the target directory is made first.
-                if (!Directory.Exists(Path.GetDirectoryName(toFileName)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(toFileName)) && !Directory.Exists(Path.GetDirectoryName(toFileName)))
                     Directory.CreateDirectory(Path.GetDirectoryName(toFileName));
                 File.Copy(fromFileName, toFileName, Overwrite);
 
