@@ -63,7 +63,7 @@ namespace Belverel.Console.Handlers
 
                 // File.Move does not overwrite, so the directory is ensured and any existing
                 // destination deleted first.
-                if (!Directory.Exists(Path.GetDirectoryName(data.Filename)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(data.Filename)) && !Directory.Exists(Path.GetDirectoryName(data.Filename)))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(data.Filename));
                 }
