@@ -106,7 +106,7 @@ namespace Belverel.Console.Handlers
 
                 // The destination directory is created on demand, and an existing destination file
                 // is deleted because File.Move does not overwrite.
-                if (!Directory.Exists(Path.GetDirectoryName(data.Filename)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(data.Filename)) && !Directory.Exists(Path.GetDirectoryName(data.Filename)))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(data.Filename));
                 }
