@@ -27,7 +27,7 @@ namespace Belverel.Console.Handlers
             {
                 // BACKUP writes to the path as the SQL Server service sees it, so this folder only
                 // helps when the server shares this machine's file system.
-                if (!Directory.Exists(Path.GetDirectoryName(data.BackupToFileName)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(data.BackupToFileName)) && !Directory.Exists(Path.GetDirectoryName(data.BackupToFileName)))
                     Directory.CreateDirectory(Path.GetDirectoryName(data.BackupToFileName));
             }
 
