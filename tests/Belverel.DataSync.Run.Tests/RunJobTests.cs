@@ -199,6 +199,17 @@ namespace Belverel.DataSync.Run.Tests
         }
 
         [Fact]
+        public void CopyStepToABareFileNameWritesBesideTheSolution()
+        {
+            var host = NewHost();
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "hello");
+            host.Solution.AddStep(new FileCopyStepHandler { Name = "copy", FromFileName = "a.txt", ToFileName = "b.txt" });
+
+            Assert.Equal(RunCondition.Success, host.Run());
+            Assert.Equal("hello", File.ReadAllText(Path.Combine(dir, "b.txt")));
+        }
+
+        [Fact]
         public void EnvironmentVariableStepsSetAndReadTokens()
         {
             var host = NewHost();
