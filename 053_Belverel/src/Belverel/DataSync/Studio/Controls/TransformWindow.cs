@@ -28,8 +28,8 @@ namespace Belverel.DataSync.Studio.Controls
         {
             sourceEditor.Document.Text = code;
             // Blank or whitespace-only code disables every toolbar command and covers the editor
-            // with the enable overlay. Non-blank code loads the generated base class into the
-            // resolver so member lists can see its members.
+            // with the enable overlay. Non-blank code enables them again and loads the generated
+            // base class into the resolver so member lists can see its members.
             if (string.IsNullOrWhiteSpace(code))
             {
                 foreach (ActiproSoftware.UIStudio.Bar.BarCommand c in barManager1.Commands)
@@ -42,6 +42,8 @@ namespace Belverel.DataSync.Studio.Controls
                 if (dotNetProjectResolver != null)
                     dotNetProjectResolver.SourceProjectContent.LoadForCode((ActiproSoftware.SyntaxEditor.Addons.CSharp.CSharpSyntaxLanguage)sourceEditor.Document.Language,
                         "DynamicColumnBase.cs", Engine.DataTransform.GetTransformBaseClass(UIState.SourceSchema, Project.Current.SourceData, Project.Current.DestData, Project.Current.CalculatedColumns));
+                foreach (ActiproSoftware.UIStudio.Bar.BarCommand c in barManager1.Commands)
+                    c.Enabled = true;
                 enableCtrl.Visible = false;
             }
         }
