@@ -58,9 +58,9 @@ namespace Belverel.DataSync.Studio.Actions
                         }
                         else
                         {
-                            // Rethrows the worker's exception with its original stack trace on the
-                            // UI thread.
-                            LastError.Throw();
+                            // Rethrows the worker's exception, if any, with its original stack
+                            // trace on the UI thread.
+                            LastError?.Throw();
                         }
                     }                       
                 }
