@@ -150,7 +150,7 @@ sealed class ExportToAccessAction : ActionBase
                         }
                         else if (typeName == StringLookup.Get(-85461665))
                         {
-                            cmd.Parameters.Add(columnName, OleDbType.DBDate);
+                            cmd.Parameters.Add(columnName, OleDbType.Date);
                         }
                         else if (typeName == StringLookup.Get(-85461848))
                         {
