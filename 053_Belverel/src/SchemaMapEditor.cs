@@ -1025,11 +1025,10 @@ internal sealed partial class SchemaMapEditor : UserControl
                                 var item = sb.Map.Find(sbitem => sbitem.ColumnDisplayNameA.Equals(row[DataMapHeader.DataTableHeaderRightColumn].ToString(), StringComparison.OrdinalIgnoreCase));
                                 if (item != null)
                                 {
-                                    // The right-hand real name is taken from the item's
-                                    // ColumnNameA; the display name comes from its
-                                    // ColumnDisplayNameB.
+                                    // The right-hand real name and display name are both
+                                    // taken from the item's A side, the field it was found by.
                                     columnB = item.ColumnNameA;
-                                    columnDisplayNameB = item.ColumnDisplayNameB;
+                                    columnDisplayNameB = item.ColumnDisplayNameA;
                                 }
                             }
                             else if (allownull)
