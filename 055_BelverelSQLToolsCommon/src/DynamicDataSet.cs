@@ -191,7 +191,7 @@ public class DynamicDataSet:DataSet
 					return m.Result("$2");
 				}
 
-				regex=new Regex("FROM[] [\\\"`\\t\\r\\n]+(\\w+)",RegexOptions.IgnoreCase | RegexOptions.Multiline);
+				regex=new Regex("\\bFROM[] [\\\"`\\t\\r\\n]+(\\w+)",RegexOptions.IgnoreCase | RegexOptions.Multiline);
 				m=regex.Match(sql);
 				if(m.Success==true){
 					return m.Result("$1");
