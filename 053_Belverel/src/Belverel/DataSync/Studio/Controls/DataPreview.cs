@@ -173,9 +173,9 @@ namespace Belverel.DataSync.Studio.Controls
             if (dg == null) return;
 
             var dateTimeFormat = Global.Instance.ApplicationSettings.DateTimeFormat;
-            // The configured width is multiplied by the recorded scale factor. For example, a
-            // setting of 100 with a factor of 1.5 gives 150 pixels.
-            var columnWidth = (int)(Convert.ToDouble(Global.Instance.ApplicationSettings.ColumnWidth) * scaleX);
+            // The configured width is multiplied by the recorded scale factor (1 when none has
+            // been recorded). For example, a setting of 100 with a factor of 1.5 gives 150 pixels.
+            var columnWidth = (int)(Convert.ToDouble(Global.Instance.ApplicationSettings.ColumnWidth) * (scaleX == -1 ? 1 : scaleX));
 
             for (var i = 0; i < dt.ViewColumns.Count; i++)
             {
