@@ -491,9 +491,9 @@ namespace Belverel.DataSync.Studio.Controls
 
         private void FormatGrid(DataTable dt, DataGridView dg, DataSchema source, DataSchema dest)
         {
-            // The first scale factor recorded is used. For example, a factor of 1.5 gives 225
-            // pixels.
-            int defaultColumnWidth = (int)(150 * scaleX);
+            // The first scale factor recorded is used (1 when none has been recorded). For
+            // example, a factor of 1.5 gives 225 pixels.
+            int defaultColumnWidth = (int)(150 * (scaleX == -1 ? 1 : scaleX));
 
             //Format the Columns
             for (int i = 0; i < dg.ColumnCount; i++)
