@@ -386,8 +386,8 @@ namespace Belverel.DataSync.Studio.Controls
         /// </summary>
         void FormatGrid(DataTableStore dt, DataGridView dg, bool readOnly)
         {
-            // Scale based on how big the UI scales.
-            int widthScale = (int)(Convert.ToDouble(Global.Instance.ApplicationSettings.ColumnWidth) * scaleX);
+            // Scale based on how big the UI scales (1 when it was never scaled).
+            int widthScale = (int)(Convert.ToDouble(Global.Instance.ApplicationSettings.ColumnWidth) * (scaleX == -1 ? 1 : scaleX));
 
             for (int index = 0; index < dt.ViewColumns.Count; index++)
             {
