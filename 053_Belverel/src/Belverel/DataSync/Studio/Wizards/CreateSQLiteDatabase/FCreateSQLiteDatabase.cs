@@ -134,8 +134,10 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSQLiteDatabase
                 if (c.Name.Equals("ConnectionString"))
                 {
                     DbConnectionStringBuilder conn = new DbConnectionStringBuilder { ConnectionString = c.Value };
-                    // Setting Text raises TextChanged, which validates the form again.
-                    textDatabaseFileName.Text = conn["Data Source"] as string;
+                    // Setting Text raises TextChanged, which validates the form again. A
+                    // connection string without Data Source clears the box.
+                    conn.TryGetValue("Data Source", out var dataSource);
+                    textDatabaseFileName.Text = dataSource as string;
                 }
             }
 
