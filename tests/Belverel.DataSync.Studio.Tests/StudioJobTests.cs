@@ -490,6 +490,20 @@ namespace Belverel.DataSync.Studio.Tests
             });
         }
 
+        // SQL Query Tool: a batch that starts with USE runs the statements after it too (they were dropped).
+        [Fact]
+        public void SqlQueryTool_UseBatchRunsTheRest()
+        {
+            WithMariaDb("CREATE TABLE Orders (ID int PRIMARY KEY)", cs =>
+            {
+                var factory = new AdoDbProviderFactory("MySqlConnector", MySqlConnector.MySqlConnectorFactory.Instance);
+                using (var w = new QueryWindow(factory, cs, "`", "`", "?"))
+                    typeof(QueryWindow).GetMethod("OnExecute", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { new[] { "USE " + new MySqlConnector.MySqlConnectionStringBuilder(cs).Database + ";\r\nINSERT INTO Orders VALUES (1);" } });
+                using (var cn = factory.GetConnection(cs))
+                using (var cmd = factory.CreateCommand("SELECT COUNT(*) FROM Orders", cn)) { cn.Open(); Assert.Equal(1L, Convert.ToInt64(cmd.ExecuteScalar())); }
+            });
+        }
+
         // Tools > Create Data Provider VS Project: the Template folder beside the exe becomes a project named after the assembly.
         [Fact]
         public void CreateDataProviderProject_FromTemplate()

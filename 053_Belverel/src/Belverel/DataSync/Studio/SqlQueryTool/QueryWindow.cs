@@ -257,12 +257,12 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                         // Is this exec optionally output dataset
                         bool optionalDataSet = Regex.IsMatch(cmd.Trim(), @"exec [\w]+|execute [\w]+", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
-                        // With Multiline, ^ matches at any line start, so USE on any line turns
-                        // the whole batch into a database switch and nothing else in it is sent.
+                        // Only a batch that is a lone USE switches the database here; a USE
+                        // followed by other statements is sent whole, so none of it is lost.
                         // Brackets are stripped, so "USE [Sales]" switches to "Sales".
                         // Whitespace-only batches, such as the empty piece after a trailing GO,
                         // are skipped.
-                        Match match = Regex.Match(cmd.Trim(), @"^USE ([][\w]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                        Match match = Regex.Match(cmd.Trim(), @"^USE ([][\w]+);?$", RegexOptions.IgnoreCase);
                         
                         if (match.Success)
                         {
