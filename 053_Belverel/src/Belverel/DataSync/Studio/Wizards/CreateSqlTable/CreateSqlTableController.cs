@@ -52,11 +52,11 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable
                 TrustServerCertificate = TrustCertificate
             };
 
-            // Windows auth uses integrated Active Directory authentication, so the username and
-            // password are left out of the string.
+            // Windows auth uses integrated security, so the username and password are left out of
+            // the string.
             if (WindowsAuth)
             {
-                builder.Authentication = SqlAuthenticationMethod.ActiveDirectoryIntegrated;
+                builder.IntegratedSecurity = true;
             }
             else
             {
