@@ -37,7 +37,8 @@ namespace Belverel.SQLTools.Compiler
         protected override void WriteLiteral(StreamWriter writer, string literalText)
         {
             // The literal text is emitted unquoted, so it must already be a valid C# expression.
-            writer.WriteLine("\t\t\t{0}.Write({1});", WRITER, literalText);
+            // A backslash can only come from the template text, so it is doubled to stay literal.
+            writer.WriteLine("\t\t\t{0}.Write({1});", WRITER, literalText.Replace("\\", "\\\\"));
         }
 
         protected override void WriteMethodStart(CodeCompiler codeCompiler, StreamWriter writer)
