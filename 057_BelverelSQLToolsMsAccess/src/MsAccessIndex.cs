@@ -50,14 +50,13 @@ namespace Belverel.SQLTools.MsAccess
 
                     bool comma = false;
 
-                    // Column names are written exactly as stored, without brackets. An empty
-                    // KeyColumns gives "()".
+                    // Column names are written in brackets. An empty KeyColumns gives "()".
                     foreach (SqlKeyColumn keyColumn in KeyColumns)
                     {
                         if (comma)
                             sb.Append(", ");
 
-                        sb.Append(keyColumn.Name);
+                        sb.AppendFormat("[{0}]", keyColumn.Name);
 
                         // Any sort order other than Ascending is written as DESC.
                         if (keyColumn.Sort != SqlKeyColumn.SortOrder.Ascending)
@@ -152,7 +151,7 @@ namespace Belverel.SQLTools.MsAccess
                         if (comma)
                             sb.Append(", ");
 
-                        sb.Append(keyColumn.Name);
+                        sb.AppendFormat("[{0}]", keyColumn.Name);
 
                         if (keyColumn.Sort != SqlKeyColumn.SortOrder.Ascending)
                             sb.Append(" DESC");
