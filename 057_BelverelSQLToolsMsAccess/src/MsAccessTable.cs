@@ -215,8 +215,7 @@ namespace Belverel.SQLTools.MsAccess
                         if (index.Unique)
                             queryText.Append(" UNIQUE");
 
-                        // The stored index name gets an IX_ prefix.
-                        queryText.AppendFormat(" INDEX [IX_{0}] ON [{1}] (", ((SqlIndex)index).Name, Name);
+                        queryText.AppendFormat(" INDEX [{0}] ON [{1}] (", ((SqlIndex)index).Name, Name);
                         for (int i = 0; i < index.KeyColumns.Count; i++)
                         {
                             queryText.AppendFormat("[{0}]", index.KeyColumns[i].Name);
