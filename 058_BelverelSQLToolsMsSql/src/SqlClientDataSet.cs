@@ -233,8 +233,10 @@ namespace Belverel.SQLTools.MsSql
                                 Row[f.ColumnName, DataRowVersion.Original]);
                     }
 
-                    // The affected count is not checked here, unlike insert and delete.
-                    cmd.ExecuteNonQuery();
+                    // As for insert and delete, no affected row means the row was changed or
+                    // removed meanwhile, so the edit is not accepted.
+                    if (cmd.ExecuteNonQuery() == 0)
+                        throw new System.Exception("No rows updated!");
 
                     DoGetRowCurrentValues(Row);
 
