@@ -216,9 +216,12 @@ namespace Belverel.SQLTools.MySql
                         DataColumn column = (DataColumn)CompareColumns[x];
                         cmd.Parameters.AddWithValue(String.Format("@p{0}", x + columns_edit.Count + 1), GetColumnValue(Row[column.ColumnName, DataRowVersion.Original]));
                     }
-                    // The affected-row count is not checked, so an update matching no row does not
-                    // raise.
-                    cmd.ExecuteNonQuery();
+                    // As for insert and delete, no affected row means the row was changed or
+                    // removed meanwhile, so the edit is not accepted.
+                    if (cmd.ExecuteNonQuery() == 0)
+                    {
+                        throw new Exception("No rows updated!");
+                    }
                 }
             }
             DoGetRowCurrentValues(Row);
