@@ -115,6 +115,30 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void TableScript_RecreatesCompositeKeyAndIndexOnReservedWordColumn()
+        {
+            string source = MariaDb.NewDatabase("sqlt_tsrc");
+            string target = MariaDb.NewDatabase("sqlt_tdst");
+            try
+            {
+                MariaDb.Execute(source, "CREATE TABLE parts (order_id INT, line INT, `order` VARCHAR(10), PRIMARY KEY (order_id, line), KEY ix_order (`order`));");
+                SqlTable table = (SqlTable)MariaDb.Connection("maria").GetServer().Databases[source].UserTables["parts"];
+                string script = table.Script() + string.Concat(table.Indexes.Cast<SqlIndex>().Where(i => !i.PrimaryKey).Select(i => i.ScriptCreate()));
+
+                foreach (string batch in System.Text.RegularExpressions.Regex.Split(script, @"^GO\r?$", System.Text.RegularExpressions.RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
+                    MariaDb.Execute(target, batch);
+
+                Assert.Equal(2L, Convert.ToInt64(MariaDb.Scalar(target, "select count(*) from information_schema.key_column_usage where table_schema = database() and table_name = 'parts' and constraint_name = 'PRIMARY'")));
+                Assert.Equal("order", MariaDb.Scalar(target, "select column_name from information_schema.statistics where table_schema = database() and index_name = 'ix_order'"));
+            }
+            finally
+            {
+                MariaDb.Drop(source);
+                MariaDb.Drop(target);
+            }
+        }
+
+        [Fact]
         public void ExecuteSql_ReportsFailedBatchAndRunsTheRest()
         {
             string db = MariaDb.NewDatabase("sqlt_err");
