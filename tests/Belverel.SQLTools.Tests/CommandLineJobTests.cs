@@ -41,6 +41,33 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void ScriptDatabase_KeepsColumnsAfterAnEnum_AndObjectsSharingAName()
+        {
+            string db = MariaDb.NewDatabase("sqlt_enum");
+            try
+            {
+                MariaDb.Execute(db, "CREATE TABLE tickets (id INT PRIMARY KEY, state ENUM('open','closed') NOT NULL, title VARCHAR(30) NULL);" +
+                    "CREATE PROCEDURE tally() SELECT COUNT(*) FROM tickets; CREATE FUNCTION tally() RETURNS INT RETURN 1;");
+                using (Explorer explorer = new Explorer())
+                {
+                    explorer.SaveConnections(MariaDb.Connection("maria"));
+                    string outFile = Path.Combine(explorer.Home, "script.sql");
+
+                    explorer.Run("-a", "scriptdatabase", "-s", "maria", "-d", db, "-o", outFile);
+
+                    string script = File.ReadAllText(outFile);
+                    Assert.Contains("`state`", script);
+                    Assert.Contains("`title` varchar(30) NULL", script);
+                    Assert.Contains("tally", script);
+                }
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
         public void CompareDatabase_WritesChangeScriptThatDropsFirstThenCreates()
         {
             string original = MariaDb.NewDatabase("sqlt_orig");
