@@ -42,7 +42,7 @@ namespace Belverel.SQLTools.MySql
 					sb.Append("(");
 					
 					// The flag stays false until one column is written, so the comma goes only
-					// before later columns: A and B give "A, B".
+					// before later columns: A and B give "`A`, `B`".
 					bool first= false;
 					foreach(SqlKeyColumn column in this.KeyColumns) 
 					{
