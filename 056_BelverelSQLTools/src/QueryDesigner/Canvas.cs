@@ -432,7 +432,7 @@ namespace Belverel.SQLTools.QueryDesigner {
 				}
 
 				foreach( TableObject t in DatabaseObjects ) {
-					bool joined = t.Table == GetOtherItem( JoinObjects[0].TableSrc, JoinObjects[0].TableDst, JoinObjects[0].TableDst );
+					bool joined = false;
 					foreach( JoinObject j in JoinObjects ) {
 						if( t.Table == j.TableSrc || t.Table == j.TableDst )
 							joined = true;
@@ -651,7 +651,7 @@ namespace Belverel.SQLTools.QueryDesigner {
 				}
 
 				foreach( TableObject t in DatabaseObjects ) {
-					bool joined = t.Table == GetOtherItem( JoinObjects[0].TableSrc, JoinObjects[0].TableDst, JoinObjects[0].TableDst );
+					bool joined = false;
 					foreach( JoinObject j in JoinObjects ) {
 						if( t.Table == j.TableSrc || t.Table == j.TableDst )
 							joined = true;
