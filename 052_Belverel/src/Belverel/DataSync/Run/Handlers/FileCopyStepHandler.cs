@@ -61,7 +61,8 @@ namespace Belverel.DataSync.Run.Handlers
         {
             var fromDirectoryName = Path.GetDirectoryName(fromFileName);
             var fromDirectory = new DirectoryInfo(string.IsNullOrEmpty(fromDirectoryName) ? "." : fromDirectoryName);
-            var toDirectory = new DirectoryInfo(Path.GetDirectoryName(toFileName));
+            var toDirectoryName = Path.GetDirectoryName(toFileName);
+            var toDirectory = new DirectoryInfo(string.IsNullOrEmpty(toDirectoryName) ? "." : toDirectoryName);
 
             // Only the file-name part is used as the pattern; wildcards in the directory part
             // reach DirectoryInfo unexpanded.
@@ -85,7 +86,7 @@ namespace Belverel.DataSync.Run.Handlers
             var fromDirectories = fromDirectory.GetDirectories();
             foreach (var from in fromDirectories)
             {
-                var toDirectoryRecursive = new DirectoryInfo(Path.GetDirectoryName(toFileName));
+                var toDirectoryRecursive = toDirectory;
                 // Only the file-name part of the target is kept at each level; the target
                 // directory gains the source subfolder name.
                 RecursiveFileCopy(Path.Combine(from.FullName, Path.GetFileName(fromFileName)), Path.Combine(Path.Combine(toDirectoryRecursive.FullName, from.Name), Path.GetFileName(toFileName)), overwrite, recursive, ref count);
