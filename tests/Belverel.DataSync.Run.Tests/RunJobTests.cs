@@ -210,6 +210,20 @@ namespace Belverel.DataSync.Run.Tests
         }
 
         [Fact]
+        public void WildcardCopyStepToABareFileNameWritesBesideTheSolution()
+        {
+            var host = NewHost();
+            Directory.CreateDirectory(Path.Combine(dir, "in", "sub"));
+            File.WriteAllText(Path.Combine(dir, "in", "a.txt"), "hello");
+            File.WriteAllText(Path.Combine(dir, "in", "sub", "c.txt"), "deep");
+            host.Solution.AddStep(new FileCopyStepHandler { Name = "copy", FromFileName = Path.Combine(dir, "in", "*.txt"), ToFileName = "*.txt", Recursive = true });
+
+            Assert.Equal(RunCondition.Success, host.Run());
+            Assert.Equal("hello", File.ReadAllText(Path.Combine(dir, "a.txt")));
+            Assert.Equal("deep", File.ReadAllText(Path.Combine(dir, "sub", "c.txt")));
+        }
+
+        [Fact]
         public void EnvironmentVariableStepsSetAndReadTokens()
         {
             var host = NewHost();
