@@ -416,7 +416,6 @@ namespace Belverel.DataSync
             if (t == typeof(System.Xml.XmlQualifiedName)) return false;
             // Any JToken, including subclasses such as JObject and JValue, is written as text.
             if (typeof(Newtonsoft.Json.Linq.JToken).IsAssignableFrom(t)) return false;
-            if (t == typeof(Newtonsoft.Json.Linq.JArray)) return false;
             if (t.FullName == "System.RuntimeType") return false;
 
             if (t.IsEnum)
