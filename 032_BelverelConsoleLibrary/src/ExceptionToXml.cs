@@ -401,8 +401,6 @@ namespace Belverel.Console.Library
                 return false;
             if (typeof(JToken).IsAssignableFrom(type))
                 return false;
-            if (type == typeof(JArray))
-                return false;
             // Type objects are RuntimeType at run time and are written as their name rather than
             // reflected into.
             if (type.FullName == "System.RuntimeType")
