@@ -1647,7 +1647,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
         /// </summary>
         public string GetFetchFilterXmlForModifiedSince(DateTime datetime, string op)
         {
-            return string.Format("<filter type=\"and\"><condition attribute=\"modifiedon\" operator=\"{0}\" value=\"{1}\" /></filter>", op, datetime.ToString("yyyy-MM-ddTHH:mm:ssK"));
+            return string.Format("<filter type=\"and\"><condition attribute=\"modifiedon\" operator=\"{0}\" value=\"{1}\" /></filter>", op, datetime.ToString("yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
