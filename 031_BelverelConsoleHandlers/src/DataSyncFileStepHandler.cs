@@ -130,8 +130,8 @@ namespace Belverel.Console.Handlers
 
                 // The format is fixed and 24-hour, with no culture separators, so projects can
                 // parse these values the same way on any server.
-                AppendProperty(props, "Auto_LastSuccessfulRun", lastdt.ToString("yyyy-MM-dd HH:mm:ss"));
-                AppendProperty(props, "Auto_TriggerTime", triggerDt.ToString("yyyy-MM-dd HH:mm:ss"));
+                AppendProperty(props, "Auto_LastSuccessfulRun", lastdt.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+                AppendProperty(props, "Auto_TriggerTime", triggerDt.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 
                 AppendProperty(props, "Auto_InstanceID", InstanceID.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 AppendProperty(props, "Auto_ProjectID", ProjectID.ToString(System.Globalization.CultureInfo.InvariantCulture));
