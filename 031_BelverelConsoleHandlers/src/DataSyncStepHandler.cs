@@ -133,8 +133,8 @@ namespace Belverel.Console.Handlers
 
 				// Dates are written as "yyyy-MM-dd HH:mm:ss", for example 2021-03-04 05:06:07,
 				// with no time zone.
-				AppendProperty(propertiesNode, "Auto_LastSuccessfulRun", lastSuccessfulRun.ToString("yyyy-MM-dd HH:mm:ss"));
-				AppendProperty(propertiesNode, "Auto_TriggerTime", triggerTime.ToString("yyyy-MM-dd HH:mm:ss"));
+				AppendProperty(propertiesNode, "Auto_LastSuccessfulRun", lastSuccessfulRun.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+				AppendProperty(propertiesNode, "Auto_TriggerTime", triggerTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 				// Ids are written with the invariant culture so project expressions parse the same
 				// on every server.
 				AppendProperty(propertiesNode, "Auto_InstanceID", InstanceID.ToString(System.Globalization.CultureInfo.InvariantCulture));
