@@ -284,7 +284,7 @@ namespace Belverel.DataSync
                                             writer.WriteAttributeString("Value", cookie.Value);
                                             // Expires is formatted as local time with a literal
                                             // 'Z' appended, and no conversion to UTC is done.
-                                            writer.WriteAttributeString("Expires", cookie.Expires.ToString("yyyy-MM-ddTHH:mmZ"));
+                                            writer.WriteAttributeString("Expires", cookie.Expires.ToString("yyyy-MM-ddTHH:mmZ", System.Globalization.CultureInfo.InvariantCulture));
                                             writer.WriteEndElement();
                                         }
 
