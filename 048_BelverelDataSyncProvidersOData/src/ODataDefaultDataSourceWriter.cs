@@ -96,7 +96,7 @@ namespace Belverel.DataSync.Providers.OData
                             {
                                 // Date values are sent as date-only strings in the form
                                 // "yyyy-MM-dd".
-                                currentItemObject[columnName] = date.ToString("yyyy-MM-dd");
+                                currentItemObject[columnName] = date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 return;
                             }
 
@@ -229,7 +229,7 @@ namespace Belverel.DataSync.Providers.OData
 
                             if (value != null && value is Date date)
                             {
-                                currentItemObject[columnName] = date.ToString("yyyy-MM-dd");
+                                currentItemObject[columnName] = date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 return;
                             }
 
