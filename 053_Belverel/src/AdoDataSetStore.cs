@@ -348,7 +348,7 @@ internal sealed class AdoDataSetStore : DataSetStoreBase
         else if (t == typeof(Date))
         {
             // Dates are sent as ISO text such as 2024-03-05 instead of as a typed value.
-            return DataSchemaTypeConverter.ConvertTo<Date>(value).ToString("yyyy-MM-dd");
+            return DataSchemaTypeConverter.ConvertTo<Date>(value).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
         }
         else if (t == typeof(DateTime))
         {
