@@ -335,7 +335,7 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
                 // Drop the 'Z' Kind specifier to make the time publish local to the SQL Server.
                 // If the 'Z' specifier is present then it's going to publish the UTC time.
                 // Also drop 'Z' from the seconds to ensure SQL doesn't mess up the milliseconds
-                return DataSchemaTypeConverter.ConvertTo<DateTime>(value).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                return DataSchemaTypeConverter.ConvertTo<DateTime>(value).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
             }
             if (DataTypeConverter.IsJsonOrXmlType(t))
             {
