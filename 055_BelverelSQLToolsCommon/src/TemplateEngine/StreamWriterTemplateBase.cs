@@ -118,7 +118,7 @@ namespace Belverel.SQLTools.Common.TemplateEngine
 						output.Append("'");
 						// A fixed invariant format independent of culture; fractions of a second
 						// are dropped.
-						output.Append(((DateTime)row[i]).ToString("yyyy-MM-dd HH:mm:ss"));
+						output.Append(((DateTime)row[i]).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 						output.Append("'");
 						output.Append(", ");
 					}
