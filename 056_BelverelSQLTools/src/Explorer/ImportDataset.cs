@@ -726,7 +726,7 @@ namespace Belverel.SQLTools.Explorer
                                     {
                                         if (r[i] != System.DBNull.Value)
                                         {
-                                            cmd.Parameters[string.Format("@p{0}", i)].Value = ((DateTime)r[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss");
+                                            cmd.Parameters[string.Format("@p{0}", i)].Value = ((DateTime)r[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                                         }
                                         else
                                         {
