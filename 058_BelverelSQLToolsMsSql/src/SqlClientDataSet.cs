@@ -102,7 +102,7 @@ namespace Belverel.SQLTools.MsSql
                         // DateTime values.
                         if (val is DateTime)
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + 1),
-                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
                         else
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + 1), val);
                     }
@@ -157,7 +157,7 @@ namespace Belverel.SQLTools.MsSql
                         Object val = Row[f.ColumnName, DataRowVersion.Original];
                         if (val is DateTime)
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + 1),
-                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
                         else
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + 1),
                                 Row[f.ColumnName, DataRowVersion.Original]);
@@ -215,7 +215,7 @@ namespace Belverel.SQLTools.MsSql
                         Object val = Row[(string)columns_edit[i], DataRowVersion.Current];
                         if (val is DateTime)
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + 1),
-                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
                         else
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + 1), val);
                     }
@@ -227,7 +227,7 @@ namespace Belverel.SQLTools.MsSql
                         Object val = Row[f.ColumnName, DataRowVersion.Original];
                         if (val is DateTime)
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + columns_edit.Count + 1),
-                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                                Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
                         else
                             cmd.Parameters.AddWithValue(String.Format("@p{0}", i + columns_edit.Count + 1),
                                 Row[f.ColumnName, DataRowVersion.Original]);
