@@ -2329,52 +2329,140 @@ namespace Belverel.DataSync.Studio.ServerExplorer
         {
             try
             {
-            switch (item.DataType)
-            {
-                case "Belverel.DataSync.Providers.SQL.SqlDataSourceReader, Belverel.DataSync.Providers":
-                case "Belverel.DataSync.Providers.OleDb.OleDbDataSourceReader, Belverel.DataSync.Providers":
+                switch (item.DataType)
+                {
+                    case "Belverel.DataSync.Providers.SQL.SqlDataSourceReader, Belverel.DataSync.Providers":
+                    case "Belverel.DataSync.Providers.OleDb.OleDbDataSourceReader, Belverel.DataSync.Providers":
+                        var csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(csParam))
+                        {
+                            // The generic builder reads the same keys (Mono's OleDbConnectionStringBuilder
+                            // throws NotImplementedException).
+                            var builder = new DbConnectionStringBuilder { ConnectionString = csParam };
+                            builder.TryGetValue("Data Source", out var dataSource);
+                            // Initial Catalog is tried before Database. For example, "Data
+                            // Source=db1;Initial Catalog=Sales" gives "db1/Sales", and with neither
+                            // key the result is just "db1".
+                            if (builder.ContainsKey("Initial Catalog")) return string.Format("{0}/{1}", dataSource, builder["Initial Catalog"]);
+                            if (builder.ContainsKey("Database")) return string.Format("{0}/{1}", dataSource, builder["Database"]);
+                            return dataSource?.ToString() ?? "";
+                        }
+                        break;
+                    case "Belverel.DataSync.Providers.SQLClient.SqlDataSourceReader, Belverel.DataSync.Providers":
+                        csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(csParam))
+                        {
+                            var builder = new SqlConnectionStringBuilder(csParam);
+                            // SqlConnectionStringBuilder maps Server and Database onto DataSource and
+                            // InitialCatalog, so "Server=db1;Database=Sales" also gives "db1/Sales".
+                            return builder.DataSource + "/" + builder.InitialCatalog;
+                        }
+                        break;
+                    case "Belverel.DataSync.Providers.Odbc.OdbcDataSourceReader, Belverel.DataSync.Providers":
+                        csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(csParam))
+                        {
+                            var builder = new System.Data.Odbc.OdbcConnectionStringBuilder(csParam);
+                            if (builder.ContainsKey("Database")) return string.Format("{0}/{1}", builder.Dsn, builder["Database"]);
+                            return builder.Dsn ?? "";
+                        }
+                        break;
+                    case "Belverel.DataSync.Providers.Ado.AdoDataSourceReader, Belverel.DataSync.Providers.Ado":
+                        csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(csParam))
+                        {
+                            var builder = new DbConnectionStringBuilder { ConnectionString = csParam };
+
+                            // The first pair needs a key spelt DataSource with no space; Data Source
+                            // does not match it. The pairs are tried in this order.
+                            if (builder.ContainsKey("DataSource") && builder.ContainsKey("Initial Catalog"))
+                            {
+                                return string.Format("{0}/{1}", builder["DataSource"], builder["Initial Catalog"]);
+                            }
+
+                            if (builder.ContainsKey("Host") && builder.ContainsKey("Database"))
+                            {
+                                return string.Format("{0}/{1}", builder["Host"], builder["Database"]);
+                            }
+
+                            if (builder.ContainsKey("Server") && builder.ContainsKey("Database"))
+                            {
+                                return string.Format("{0}/{1}", builder["Server"], builder["Database"]);
+                            }
+                        }
+                        // Falling out of the switch reaches the BaseType test below, which repeats
+                        // these checks for readers derived from the ADO reader.
+                        break;
+
+                    case "Belverel.DataSync.Providers.MSCrm2011.MSCrmDataSourceReader, Belverel.DataSync.Providers.MSCrm2011":
+                        var urlParam = item.Parameters.Where(p => p.Name == "OrganisationServiceUrl")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(urlParam))
+                        {
+                            // Only scheme, host and port are shown, and the path is dropped.
+                            return (new Uri(urlParam).GetLeftPart(UriPartial.Authority));
+                        }
+                        break;
+                    case "Belverel.DataSync.Providers.WebStore.WebStoreDataSourceReader, Belverel.DataSync.Providers.WebStore":
+                        urlParam = item.Parameters.Where(p => p.Name == "Url")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(urlParam))
+                        {
+                            // GetLeftPart with Path keeps the path and drops the query and fragment.
+                            return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
+                        }
+                        break;
+                    case "Belverel.DataSync.Providers.MSSharePoint.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint":
+                        urlParam = item.Parameters.Where(p => p.Name == "ListUrl")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(urlParam))
+                        {
+                            return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
+                        }
+                        break;
+                    case "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010":
+                    case "Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline":
+                        urlParam = item.Parameters.Where(p => p.Name == "SharePointUrl")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(urlParam))
+                        {
+                            return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
+                        }
+                        break;
+                    case "Belverel.DataSync.Providers.OData.ODataDataSourceReader, Belverel.DataSync.Providers.OData":
+                        urlParam = item.Parameters.Where(p => p.Name == "ServiceUrl")?.FirstOrDefault()?.Value;
+                        if (!String.IsNullOrEmpty(urlParam))
+                        {
+                            return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
+                        }
+                        break;
+                    case "Belverel.DataSync.ADProvider.ActiveDirectoryUsersDataSourceReader, Belverel.DataSync.ADProvider":
+                    case ACTIVE_DIRECTORY:
+                        return item.Parameters.Where(p => p.Name == "LDAPPath")?.FirstOrDefault()?.Value;
+                    case "Belverel.DataSync.Providers.Azure.AzureTableDataSourceReader, Belverel.DataSync.Providers.Azure":
+                    case "Belverel.DataSync.Providers.Azure.AzureBlobDataSourceReader, Belverel.DataSync.Providers.Azure":
+                        return item.Parameters.Where(p => p.Name == "AccountName")?.FirstOrDefault()?.Value;
+                    case "Belverel.DataSync.Providers.AmazonS3.AmazonS3DataSourceReader, Belverel.DataSync.Providers.AmazonS3":
+                    case "Belverel.DataSync.Providers.AmazonS3.AmazonSimpleDbDataSourceReader, Belverel.DataSync.Providers.AmazonS3":
+                        return item.Parameters.Where(p => p.Name == "AccessKeyID")?.FirstOrDefault()?.Value;
+                    case MONGO_DB:
+                    case MONGO_DB_PODIO:
+                        var connStrParma = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
+                        Uri uri;
+
+                        if (!string.IsNullOrEmpty(connStrParma) && Uri.TryCreate(connStrParma, UriKind.Absolute, out uri))
+                        {
+                            // Only a connection string that parses as an absolute URI gives a tooltip,
+                            // and it shows the host alone.
+                            return uri.Host ?? "";
+                        }
+                        break;
+                }
+
+                if (item.BaseType == "Belverel.DataSync.Providers.Ado.AdoDataSourceReader, Belverel.DataSync.Providers.Ado")
+                {
                     var csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(csParam))
-                    {
-                        // The generic builder reads the same keys (Mono's OleDbConnectionStringBuilder
-                        // throws NotImplementedException).
-                        var builder = new DbConnectionStringBuilder { ConnectionString = csParam };
-                        builder.TryGetValue("Data Source", out var dataSource);
-                        // Initial Catalog is tried before Database. For example, "Data
-                        // Source=db1;Initial Catalog=Sales" gives "db1/Sales", and with neither
-                        // key the result is just "db1".
-                        if (builder.ContainsKey("Initial Catalog")) return string.Format("{0}/{1}", dataSource, builder["Initial Catalog"]);
-                        if (builder.ContainsKey("Database")) return string.Format("{0}/{1}", dataSource, builder["Database"]);
-                        return dataSource?.ToString() ?? "";
-                    }
-                    break;
-                case "Belverel.DataSync.Providers.SQLClient.SqlDataSourceReader, Belverel.DataSync.Providers":
-                    csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(csParam))
-                    {
-                        var builder = new SqlConnectionStringBuilder(csParam);
-                        // SqlConnectionStringBuilder maps Server and Database onto DataSource and
-                        // InitialCatalog, so "Server=db1;Database=Sales" also gives "db1/Sales".
-                        return builder.DataSource + "/" + builder.InitialCatalog;
-                    }
-                    break;
-                case "Belverel.DataSync.Providers.Odbc.OdbcDataSourceReader, Belverel.DataSync.Providers":
-                    csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(csParam))
-                    {
-                        var builder = new System.Data.Odbc.OdbcConnectionStringBuilder(csParam);
-                        if (builder.ContainsKey("Database")) return string.Format("{0}/{1}", builder.Dsn, builder["Database"]);
-                        return builder.Dsn ?? "";
-                    }
-                    break;
-                case "Belverel.DataSync.Providers.Ado.AdoDataSourceReader, Belverel.DataSync.Providers.Ado":
-                    csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
+
                     if (!String.IsNullOrEmpty(csParam))
                     {
                         var builder = new DbConnectionStringBuilder { ConnectionString = csParam };
 
-                        // The first pair needs a key spelt DataSource with no space; Data Source
-                        // does not match it. The pairs are tried in this order.
                         if (builder.ContainsKey("DataSource") && builder.ContainsKey("Initial Catalog"))
                         {
                             return string.Format("{0}/{1}", builder["DataSource"], builder["Initial Catalog"]);
@@ -2390,97 +2478,9 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                             return string.Format("{0}/{1}", builder["Server"], builder["Database"]);
                         }
                     }
-                    // Falling out of the switch reaches the BaseType test below, which repeats
-                    // these checks for readers derived from the ADO reader.
-                    break;
-
-                case "Belverel.DataSync.Providers.MSCrm2011.MSCrmDataSourceReader, Belverel.DataSync.Providers.MSCrm2011":
-                    var urlParam = item.Parameters.Where(p => p.Name == "OrganisationServiceUrl")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(urlParam))
-                    {
-                        // Only scheme, host and port are shown, and the path is dropped.
-                        return (new Uri(urlParam).GetLeftPart(UriPartial.Authority));
-                    }
-                    break;
-                case "Belverel.DataSync.Providers.WebStore.WebStoreDataSourceReader, Belverel.DataSync.Providers.WebStore":
-                    urlParam = item.Parameters.Where(p => p.Name == "Url")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(urlParam))
-                    {
-                        // GetLeftPart with Path keeps the path and drops the query and fragment.
-                        return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
-                    }
-                    break;
-                case "Belverel.DataSync.Providers.MSSharePoint.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint":
-                    urlParam = item.Parameters.Where(p => p.Name == "ListUrl")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(urlParam))
-                    {
-                        return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
-                    }
-                    break;
-                case "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010":
-                case "Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline":
-                    urlParam = item.Parameters.Where(p => p.Name == "SharePointUrl")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(urlParam))
-                    {
-                        return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
-                    }
-                    break;
-                case "Belverel.DataSync.Providers.OData.ODataDataSourceReader, Belverel.DataSync.Providers.OData":
-                    urlParam = item.Parameters.Where(p => p.Name == "ServiceUrl")?.FirstOrDefault()?.Value;
-                    if (!String.IsNullOrEmpty(urlParam))
-                    {
-                        return (new Uri(urlParam).GetLeftPart(UriPartial.Path));
-                    }
-                    break;
-                case "Belverel.DataSync.ADProvider.ActiveDirectoryUsersDataSourceReader, Belverel.DataSync.ADProvider":
-                case ACTIVE_DIRECTORY:
-                    return item.Parameters.Where(p => p.Name == "LDAPPath")?.FirstOrDefault()?.Value;
-                case "Belverel.DataSync.Providers.Azure.AzureTableDataSourceReader, Belverel.DataSync.Providers.Azure":
-                case "Belverel.DataSync.Providers.Azure.AzureBlobDataSourceReader, Belverel.DataSync.Providers.Azure":
-                    return item.Parameters.Where(p => p.Name == "AccountName")?.FirstOrDefault()?.Value;
-                case "Belverel.DataSync.Providers.AmazonS3.AmazonS3DataSourceReader, Belverel.DataSync.Providers.AmazonS3":
-                case "Belverel.DataSync.Providers.AmazonS3.AmazonSimpleDbDataSourceReader, Belverel.DataSync.Providers.AmazonS3":
-                    return item.Parameters.Where(p => p.Name == "AccessKeyID")?.FirstOrDefault()?.Value;
-                case MONGO_DB:
-                case MONGO_DB_PODIO:
-                    var connStrParma = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
-                    Uri uri;
-
-                    if (!string.IsNullOrEmpty(connStrParma) && Uri.TryCreate(connStrParma, UriKind.Absolute, out uri))
-                    {
-                        // Only a connection string that parses as an absolute URI gives a tooltip,
-                        // and it shows the host alone.
-                        return uri.Host ?? "";
-                    }
-                    break;
-            }
-
-            if (item.BaseType == "Belverel.DataSync.Providers.Ado.AdoDataSourceReader, Belverel.DataSync.Providers.Ado")
-            {
-                var csParam = item.Parameters.Where(p => p.Name == "ConnectionString")?.FirstOrDefault()?.Value;
-
-                if (!String.IsNullOrEmpty(csParam))
-                {
-                    var builder = new DbConnectionStringBuilder { ConnectionString = csParam };
-
-                    if (builder.ContainsKey("DataSource") && builder.ContainsKey("Initial Catalog"))
-                    {
-                        return string.Format("{0}/{1}", builder["DataSource"], builder["Initial Catalog"]);
-                    }
-
-                    if (builder.ContainsKey("Host") && builder.ContainsKey("Database"))
-                    {
-                        return string.Format("{0}/{1}", builder["Host"], builder["Database"]);
-                    }
-
-                    if (builder.ContainsKey("Server") && builder.ContainsKey("Database"))
-                    {
-                        return string.Format("{0}/{1}", builder["Server"], builder["Database"]);
-                    }
                 }
-            }
 
-            return null;
+                return null;
             }
             catch (ArgumentException)
             {
