@@ -166,13 +166,6 @@ internal class SchemaXmlBuilder : ExecutionStep
 				if (obj != null)
 				{
 					string text = obj.ToString();
-					if (obj is DateTime)
-					{
-						DateTime dateTime = (DateTime)obj;
-						// DateTime values are first turned into a fixed month/day/year text so
-						// that the parse below sees one layout.
-						text = dateTime.ToString("MM/dd/yyyy HH:mm:ss");
-					}
 					int num;
 					if (flag && !int.TryParse(text, out num))
 					{
