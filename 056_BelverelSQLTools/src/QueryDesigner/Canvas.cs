@@ -431,15 +431,7 @@ namespace Belverel.SQLTools.QueryDesigner {
 					}
 				}
 
-				foreach( TableObject t in DatabaseObjects ) {
-					bool joined = false;
-					foreach( JoinObject j in JoinObjects ) {
-						if( t.Table == j.TableSrc || t.Table == j.TableDst )
-							joined = true;
-					}
-					if( !joined )
-						SQL.AppendFormat( ", [{0}]", t.Table );
-				}
+				AppendUnjoinedTables( SQL, ", [{0}]" );
 			}
 
 
@@ -650,15 +642,7 @@ namespace Belverel.SQLTools.QueryDesigner {
 					}
 				}
 
-				foreach( TableObject t in DatabaseObjects ) {
-					bool joined = false;
-					foreach( JoinObject j in JoinObjects ) {
-						if( t.Table == j.TableSrc || t.Table == j.TableDst )
-							joined = true;
-					}
-					if( !joined )
-						SQL.AppendFormat( ", `{0}`", t.Table );
-				}
+				AppendUnjoinedTables( SQL, ", `{0}`" );
 			}
 
 
@@ -922,6 +906,21 @@ namespace Belverel.SQLTools.QueryDesigner {
 
 		private void _joinTable_ColumnChanged( object sender, DataColumnChangeEventArgs e ) {
 			WriteSQL();
+		}
+
+		/// <summary>
+		/// Appends each table that no join touches, in the given quoted format, after the joins.
+		/// </summary>
+		private void AppendUnjoinedTables( StringBuilder SQL, string format ) {
+			foreach( TableObject t in DatabaseObjects ) {
+				bool joined = false;
+				foreach( JoinObject j in JoinObjects ) {
+					if( t.Table == j.TableSrc || t.Table == j.TableDst )
+						joined = true;
+				}
+				if( !joined )
+					SQL.AppendFormat( format, t.Table );
+			}
 		}
 
 		/// <summary>
