@@ -160,20 +160,12 @@ internal sealed class TransformEditor : UserControl
     }
 
     /// <summary>
-    /// Double-clicking the help screen re-enables the toolbar and loads the bundled example, which
-    /// then goes through SetTransformCode like any other code.
+    /// Double-clicking the help screen loads the bundled example, which then goes through
+    /// SetTransformCode like any other code; that re-enables the toolbar.
     /// </summary>
     private void helpScreen_DoubleClickExample(object sender, EventArgs e)
     {
         ((Control)sender).Visible = false;
-
-        this._actionControl.GetSettings.Enabled = true;
-        this._actionControl.RunButton.Enabled = true;
-        this._actionControl.CommentButton.Enabled = true;
-        this._actionControl.UncommentButton.Enabled = true;
-        this._actionControl.OutdentButton.Enabled = true;
-        this._actionControl.IndentButton.Enabled = true;
-        this._actionControl.SearchButton.Enabled = true;
 
         SetTransformCode(ResourceResolver.GetResourceAsString(AppContext.Current.DataTransformHelp));
     }

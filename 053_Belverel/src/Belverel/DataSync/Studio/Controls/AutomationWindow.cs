@@ -150,17 +150,13 @@ namespace Belverel.DataSync.Studio.Controls
         }
 
         /// <summary>
-        /// Turning automation on hides the overlay, re-enables every command and loads the default
-        /// automation code. If that resource were blank, SetCode would disable the commands again
-        /// and show the overlay once more.
+        /// Turning automation on hides the overlay and loads the default automation code; SetCode
+        /// re-enables every command. If that resource were blank, SetCode would disable the commands
+        /// again and show the overlay once more.
         /// </summary>
         private void enableCtrl_Enable(Object sender, EventArgs e)
         {
             ((Control)sender).Visible = false;
-
-            foreach (BarCommand c in barManager1.Commands) {
-                c.Enabled = true;
-            }
 
             SetCode(InternalResourceResolver.GetResourceAsString(Global.Instance.CSharpDefaultAutomationCodeFile));
         }

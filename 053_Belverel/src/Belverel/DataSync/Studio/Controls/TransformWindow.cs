@@ -145,9 +145,7 @@ namespace Belverel.DataSync.Studio.Controls
         private void enableCtrl_Enable(object sender, EventArgs e)
         {
             ((Control)sender).Visible = false;
-            foreach (ActiproSoftware.UIStudio.Bar.BarCommand c in barManager1.Commands)
-                c.Enabled = true;
-            // Commands are re-enabled before the default code is loaded. If that resource came
+            // SetCode re-enables the commands for the default code. If that resource came
             // back blank, SetCode would disable them again and bring the overlay back.
             SetCode(InternalResourceResolver.GetResourceAsString(Global.Instance.CSharpDefaultCodeFile));
         }
