@@ -281,20 +281,7 @@ namespace Belverel.SQLTools.Explorer
                 TabControl tabs = (TabControl)w.Parent;
                 // Each script window gets its own results window; it is not looked up by the
                 // shared "Results" name, which another script's results window may also have.
-                ResultsWindow rw = new ResultsWindow("Results");
-                rw.OnResultsComplete += state.MainForm.resultsWindow_OnResultsComplete;
-
-                TabPage page = new TabPage(rw.ShortName, rw, Global.DefaultImageList, (int)Global.DefaultImageIndex.NewResultsWindow);
-                page.ToolTip = rw.FullName;
-
-                if (tabs != null)
-                {
-                    tabs.ToolTips = true;
-                    tabs.TabPages.Add(page);
-                    tabs.SelectedTab = page;
-                }
-
-                w.ResultsWindow = rw;
+                w.ResultsWindow = AddResultsWindow(state, tabs, "Results");
             }
 
             return w.ResultsWindow;
@@ -313,7 +300,12 @@ namespace Belverel.SQLTools.Explorer
             if (wnd != null)
                 return wnd;
 
-            wnd = new ResultsWindow(name);
+            return AddResultsWindow(state, tabs, name);
+        }
+
+        private ResultsWindow AddResultsWindow(UIState state, TabControl tabs, string name)
+        {
+            ResultsWindow wnd = new ResultsWindow(name);
             // Reports finished results to the main form; subscribed only when the window is
             // created, so a reused window keeps its first handler.
             wnd.OnResultsComplete += state.MainForm.resultsWindow_OnResultsComplete;
