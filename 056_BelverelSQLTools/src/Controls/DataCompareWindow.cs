@@ -320,12 +320,7 @@ namespace Belverel.SQLTools.Controls
 
             foreach (SqlColumn c in t.Columns)
             {
-                string dataTypeName = c.DataTypeName.ToLower();
-                if (dataTypeName == "timestamp" ||
-                    dataTypeName == "image" ||
-                    dataTypeName == "binary" ||
-                    dataTypeName == "varbinary" ||
-                    dataTypeName == "byte []")
+                if (IsIgnoredType(c))
                     continue;
 
                 if (b)
@@ -349,16 +344,7 @@ namespace Belverel.SQLTools.Controls
 
             foreach (SqlColumn c in t.Columns)
             {
-                // Type names are lower-cased so the checks below ignore case; "byte []" is matched
-                // as written.
-                string dataTypeName = c.DataTypeName.ToLower();
-
-                // Skip these types, they are difficult to compare.
-                if (dataTypeName == "timestamp" ||
-                    dataTypeName == "image" ||
-                    dataTypeName == "binary" ||
-                    dataTypeName == "varbinary" ||
-                    dataTypeName == "byte []")
+                if (IsIgnoredType(c))
                 {
                     if (b)
                     {
@@ -371,6 +357,20 @@ namespace Belverel.SQLTools.Controls
             }
 
             return uniqueColumns;
+        }
+
+        /// <summary>
+        /// Skip these types, they are difficult to compare. Type names are lower-cased so the checks
+        /// ignore case; "byte []" is matched as written.
+        /// </summary>
+        private static bool IsIgnoredType(SqlColumn c)
+        {
+            string dataTypeName = c.DataTypeName.ToLower();
+            return dataTypeName == "timestamp" ||
+                dataTypeName == "image" ||
+                dataTypeName == "binary" ||
+                dataTypeName == "varbinary" ||
+                dataTypeName == "byte []";
         }
 
         private void FormatDataGrid(DataGridView dg)
