@@ -80,13 +80,7 @@ internal sealed class TransformEditor : UserControl
 
         if (string.IsNullOrWhiteSpace(newValue))
         {
-            this._actionControl.CommentButton.Enabled = false;
-            this._actionControl.IndentButton.Enabled = false;
-            this._actionControl.OutdentButton.Enabled = false;
-            this._actionControl.UncommentButton.Enabled = false;
-            this._actionControl.SearchButton.Enabled = false;
-            this._actionControl.GetSettings.Enabled = false;
-            this._actionControl.RunButton.Enabled = false;
+            SetCommandsEnabled(false);
 
             this.helpScreen.Visible = true;
             this.helpScreen.BringToFront();
@@ -117,13 +111,18 @@ internal sealed class TransformEditor : UserControl
         this.scriptEditor.Document.Language = syntaxLanguage;
 
         this.helpScreen.Visible = false;
-        this._actionControl.GetSettings.Enabled = true;
-        this._actionControl.RunButton.Enabled = true;
-        this._actionControl.CommentButton.Enabled = true;
-        this._actionControl.UncommentButton.Enabled = true;
-        this._actionControl.OutdentButton.Enabled = true;
-        this._actionControl.IndentButton.Enabled = true;
-        this._actionControl.SearchButton.Enabled = true;
+        SetCommandsEnabled(true);
+    }
+
+    private void SetCommandsEnabled(bool enabled)
+    {
+        this._actionControl.CommentButton.Enabled = enabled;
+        this._actionControl.IndentButton.Enabled = enabled;
+        this._actionControl.OutdentButton.Enabled = enabled;
+        this._actionControl.UncommentButton.Enabled = enabled;
+        this._actionControl.SearchButton.Enabled = enabled;
+        this._actionControl.GetSettings.Enabled = enabled;
+        this._actionControl.RunButton.Enabled = enabled;
     }
 
     /// <summary>
