@@ -44,7 +44,7 @@ namespace Belverel.DataSync.Studio.Tests
             return r;
         }
 
-        // Job 1 (start): the -registry / -debug switches as Main reads them.
+        // Start: the -registry / -debug switches as Main reads them.
         [Fact]
         public void CommandLine_ReadsSwitchValues()
         {
@@ -54,7 +54,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Null(CommandLineParser.GetCommandLineValue(new[] { "Studio.exe" }, "debug", "d", "CWD", null));
         }
 
-        // Job 2: recent files (newest first, missing files dropped, remove).
+        // Recent files (newest first, missing files dropped, remove).
         [Fact]
         public void RecentFiles_AddAndRemove()
         {
@@ -84,7 +84,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal("db1", new RecentSettingsManager(file).GetSetting("Server", typeof(string)));
         }
 
-        // Job 2: removing a recent file while the list holds two paths that differ only in case ends (it spun forever).
+        // Removing a recent file while the list holds two paths that differ only in case ends (it spun forever).
         [Fact]
         public void RecentFiles_RemoveWithPathsDifferingInCase()
         {
@@ -95,7 +95,7 @@ namespace Belverel.DataSync.Studio.Tests
                 Assert.True(System.Threading.Tasks.Task.Run(() => m.RemoveProjectFile(Path.Combine(dir, "b.dsprj"))).Wait(10000));
         }
 
-        // Job 2: File > Save writes what File > Open (ProjectLoader) reads.
+        // File > Save writes what File > Open (ProjectLoader) reads.
         [Fact]
         public void Project_SaveThenOpen_RoundTrips()
         {
@@ -181,7 +181,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal(new[] { "1,Ann", "2,Bob", "3,Cy" }, rows);
         }
 
-        // Issue 8 job 3: CREATE TABLE from the schema map, per engine.
+        // CREATE TABLE from the schema map, per engine.
         [Fact]
         public void TableScript_PerEngine()
         {
@@ -201,7 +201,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Contains("CREATE TABLE `Orders`", g.ScriptTable(DbSchemaGenerator.DbEngineType.MySql, table));
         }
 
-        // Issue 7 job 4: a user mapping rule, saved and read back as the Studio does, matches the A/B pair and its action sets B's property.
+        // A user mapping rule, saved and read back as the Studio does, matches the A/B pair and its action sets B's property.
         [Fact]
         public void MappingRule_SavedRuleMatchesAndApplies()
         {
@@ -228,7 +228,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal(";", ((CSVFileReader)b).CsvSeperator);
         }
 
-        // Issue 7 job 5: Dynamic Columns > Build compiles the Studio's default code against the providers; a slip is reported as an error.
+        // Dynamic Columns > Build compiles the Studio's default code against the providers; a slip is reported as an error.
         [Fact]
         public void DynamicColumns_BuildReportsErrors()
         {
@@ -246,7 +246,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.NotEmpty(bad.Errors);
         }
 
-        // Issue 8 job 1: Tools > Create Sqlite Database Table makes B from A's schema (the calls ActionCreateSqliteDatabase makes), and B then reads that schema.
+        // Tools > Create Sqlite Database Table makes B from A's schema (the calls ActionCreateSqliteDatabase makes), and B then reads that schema.
         [Fact]
         public void CreateTarget_SqliteTableFromSourceSchema()
         {
@@ -259,7 +259,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal(new[] { "ID", "Name" }, b.GetDefaultDataSchema().Map.Select(m => m.ColumnNameB ?? m.ColumnName).ToArray());
         }
 
-        // Issue 8 job 3: the MySQL table script runs on MariaDB (127.0.0.1:3306, root over the local socket; own database, dropped after).
+        // The MySQL table script runs on MariaDB (127.0.0.1:3306, root over the local socket; own database, dropped after).
         [Fact]
         public void TableScript_RunsOnMariaDb()
         {
@@ -313,7 +313,7 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
-        // Issue 7 job 3: the Connect dialog lists the readers found beside the Studio by their ProviderInfo, grouped.
+        // The Connect dialog lists the readers found beside the Studio by their ProviderInfo, grouped.
         [Fact]
         public void Connect_ListsProvidersByGroup()
         {
@@ -364,7 +364,7 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
-        // Issue 8 job 7: File > Install Data Connector unzips a local connector into the connector folder; a reinstall moves the old one aside.
+        // File > Install Data Connector unzips a local connector into the connector folder; a reinstall moves the old one aside.
         [Fact]
         public void InstallConnector_FromLocalZip()
         {
@@ -518,7 +518,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Contains("<HintPath>" + Path.Combine(Global.Instance.ApplicationDirectory, "Belverel.DataSync.dll") + "</HintPath>", project);
         }
 
-        // Job 7: Preview > Export Xml DataSet writes a file that a DataSet (and so the Xml DataSet reader) reads back.
+        // Preview > Export Xml DataSet writes a file that a DataSet (and so the Xml DataSet reader) reads back.
         [Fact]
         public void ExportXmlDataSet_ReadsBack()
         {
@@ -533,7 +533,7 @@ namespace Belverel.DataSync.Studio.Tests
             Assert.Equal("Bob", ds.Tables[0].Rows[1]["Name"]);
         }
 
-        // Job 3: an SQLite REAL column (a Single in Mono.Data.Sqlite's schema table) is mapped and read as a Double, without loss.
+        // An SQLite REAL column (a Single in Mono.Data.Sqlite's schema table) is mapped and read as a Double, without loss.
         [Fact]
         public void SqliteSource_RealColumnKeepsFractions()
         {

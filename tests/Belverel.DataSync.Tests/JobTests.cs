@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Belverel.DataSync.Tests
 {
-    /// <summary>One test per job of the core engine (issue 2), each started where the program starts it.</summary>
+    /// <summary>One test per job of the core engine, each started where the program starts it.</summary>
     public class JobTests
     {
         public JobTests()
@@ -30,7 +30,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job1_OpenProject_CreatesDataSourcesAndInitialisesThemInOrder()
+        public void OpenProject_CreatesDataSourcesAndInitialisesThemInOrder()
         {
             var project = Projects.Open(Projects.Project(Projects.Rows((1, "Alice")), Projects.Rows()));
 
@@ -48,7 +48,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job2_Compare_FindsRowsToAddUpdateAndDeleteByKey()
+        public void Compare_FindsRowsToAddUpdateAndDeleteByKey()
         {
             var project = Projects.Open(Projects.Project(
                 Projects.Rows((1, "Alice"), (2, "Bob"), (3, "Carol")),
@@ -66,7 +66,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job3_Apply_LicenceCheckRefusesTheWriteOnThisMachine()
+        public void Apply_LicenceCheckRefusesTheWriteOnThisMachine()
         {
             var project = Projects.Open(Projects.Project(Projects.Rows((1, "Alice")), Projects.Rows()));
             var log = new TestLog();
@@ -79,7 +79,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job3_Apply_WriterReceivesTheCompareResult()
+        public void Apply_WriterReceivesTheCompareResult()
         {
             var project = Projects.Open(Projects.Project(
                 Projects.Rows((1, "Alice"), (2, "Bob")),
@@ -99,7 +99,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job4_DynamicColumns_CalculatedColumnFilterAndLookupAreApplied()
+        public void DynamicColumns_CalculatedColumnFilterAndLookupAreApplied()
         {
             var lookup = @"<Lookups><Lookup Name=""Dept"" FromColumn=""ID"" FromColumnDisplayName=""ID"" ToColumn=""ID"" ToColumnDisplayName=""ID"" DataType=""System.Int32"">
                 <DataSource Type=""" + Projects.ReaderType + @"""><InitializationData>" + Projects.Rows((2, "Sales"), (3, "Support")) + @"</InitializationData></DataSource></Lookup></Lookups>
@@ -133,7 +133,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job4_DynamicColumns_TargetColumnWithASpaceInItsNameGetsTheValue()
+        public void DynamicColumns_TargetColumnWithASpaceInItsNameGetsTheValue()
         {
             var xml = Projects.Project(Projects.Rows((1, "Alice")), Projects.Rows(),
                     sourceExtra: @"<CalculatedColumns><CalculatedColumn Name=""UpperName"" DataType=""System.String"">Name.ToUpper()</CalculatedColumn></CalculatedColumns>")
@@ -160,7 +160,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job4_DynamicColumns_FunctionsKeepTheirContracts()
+        public void DynamicColumns_FunctionsKeepTheirContracts()
         {
             var f = new DataSourceRowInternalBase();
 
@@ -170,7 +170,7 @@ namespace Belverel.DataSync.Tests
         }
 
         [Fact]
-        public void Job5_ProjectAutomation_IsCompiledAndItsHooksAreCalled()
+        public void ProjectAutomation_IsCompiledAndItsHooksAreCalled()
         {
             var key = "hooks-" + Guid.NewGuid().ToString("N");
             var code = @"using Belverel.DataSync;
@@ -192,7 +192,7 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
         }
 
         [Fact]
-        public void Job6_HeadlessRun_PrintsJsonLinesAndDeletesTheProject()
+        public void HeadlessRun_PrintsJsonLinesAndDeletesTheProject()
         {
             var folder = TestEnvironment.NewFolder();
             var projectFile = Path.Combine(folder, "run.dsprj");
@@ -215,7 +215,7 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
         }
 
         [Fact]
-        public void Job6_HeadlessRun_LoadsAProviderFromBesideTheExe()
+        public void HeadlessRun_LoadsAProviderFromBesideTheExe()
         {
             // The Connectors folder under the test's settings folder is empty: the CSV provider must come with the exe.
             var folder = TestEnvironment.NewFolder();
@@ -237,7 +237,7 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
         }
 
         [Fact]
-        public void Job6_HeadlessRun_ReadsAnAdoNetProjectOnMariaDbThroughMySqlConnector()
+        public void HeadlessRun_ReadsAnAdoNetProjectOnMariaDbThroughMySqlConnector()
         {
             // ProviderName=MySqlConnector is found through the DbProviderFactories entry in the exe's config.
             const string root = "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root;";
@@ -268,7 +268,7 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
         }
 
         [Fact]
-        public void Job6_HeadlessRun_CountsAFailedSqlServerConnectionAndIsNotKilledAfterIt()
+        public void HeadlessRun_CountsAFailedSqlServerConnectionAndIsNotKilledAfterIt()
         {
             // Under Mono, Microsoft.Data.SqlClient throws again on another thread after the failed connection.
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -309,7 +309,7 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
         }
 
         [Fact]
-        public void Job7_ConnectionLibrary_SavesListsReadsAndDeletesConnections()
+        public void ConnectionLibrary_SavesListsReadsAndDeletesConnections()
         {
             var registry = new ConnectionRegistryFileSystemProvider();
             var item = new ConnectionRegistryItem
@@ -331,7 +331,7 @@ public class ProjectAutomationOverride : Belverel.DataSync.Automation.ProjectAut
         }
 
         [Fact]
-        public void Job8_CredentialEncryption_DecryptGivesTheValueBack()
+        public void CredentialEncryption_DecryptGivesTheValueBack()
         {
             var security = new DefaultSecurityService();
 
