@@ -4243,7 +4243,7 @@ namespace Belverel.Console.Library
             // null. String parsing uses the current culture.
             if (value == null) return null;
             if (value is DateTime time) return time;
-            if (value is string obj) return DateTime.Parse(obj);
+            if (value is string text) return DateTime.Parse(text);
             return null;
         }
 
@@ -4251,7 +4251,7 @@ namespace Belverel.Console.Library
         {
             // Unlike the nullable form, unknown values give DateTime.MinValue.
             if (value is DateTime time) return time;
-            if (value is string obj) return DateTime.Parse(obj);
+            if (value is string text) return DateTime.Parse(text);
             return DateTime.MinValue;
         }
 
@@ -4259,14 +4259,14 @@ namespace Belverel.Console.Library
         {
             if (value == null) return null;
             if (value is Guid guid) return guid;
-            if (value is string obj) return Guid.Parse(obj);
+            if (value is string text) return Guid.Parse(text);
             return null;
         }
 
         private static Guid ToGuid(object value)
         {
             if (value is Guid guid) return guid;
-            if (value is string obj) return Guid.Parse(obj);
+            if (value is string text) return Guid.Parse(text);
             return Guid.Empty;
         }
 
