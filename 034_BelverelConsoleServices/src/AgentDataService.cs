@@ -163,8 +163,7 @@ namespace Belverel.Console.Services
 
                 foreach (JToken item in result["data"])
                 {
-                    var logInstance = item.ToObject<LogInstance>();
-                    return logInstance;
+                    return item.ToObject<LogInstance>();
                 }
             }
             catch (SystemException ex)
@@ -307,8 +306,7 @@ namespace Belverel.Console.Services
 
                 foreach (JToken item in result["data"])
                 {
-                    var project = item.ToObject<Project>();
-                    return project;
+                    return item.ToObject<Project>();
                 }
             }
             catch (SystemException ex)
@@ -333,8 +331,7 @@ namespace Belverel.Console.Services
 
                 foreach (JToken item in result["data"])
                 {
-                    var project = item.ToObject<Project>();
-                    return project;
+                    return item.ToObject<Project>();
                 }
             }
             catch (SystemException ex)
@@ -780,8 +777,7 @@ namespace Belverel.Console.Services
 
                 foreach (JToken item in result["data"])
                 {
-                    var step = item.ToObject<ProjectStep>();
-                    return step;
+                    return item.ToObject<ProjectStep>();
                 }
             }
             catch (SystemException ex)
@@ -856,8 +852,7 @@ namespace Belverel.Console.Services
 
                 foreach (JToken item in result["data"])
                 {
-                    var data = Convert.FromBase64String(item["AssemblyData"].AsString());
-                    return data;
+                    return Convert.FromBase64String(item["AssemblyData"].AsString());
                 }
             }
             catch (SystemException ex)
@@ -1060,8 +1055,7 @@ namespace Belverel.Console.Services
 
                 foreach (JToken item in result["data"])
                 {
-                    var trigger = item.ToObject<Trigger>();
-                    return trigger;
+                    return item.ToObject<Trigger>();
                 }
             }
             catch (SystemException ex)
