@@ -162,8 +162,7 @@ namespace Belverel.Console.Handlers
             message = UpdateConnectionLibrarySettings(ConnectionLibrary, message);
 
             // The timeout and both flags are written without encoding, unlike the other values.
-            string xmlData = $"<Command RegistryKey=\"{(message.ConnectionLibrary == "[NotSet]" ? string.Empty : HttpUtility.HtmlEncode(message.ConnectionLibrary))}\" ConnectionProvider=\"{HttpUtility.HtmlEncode(message.ConnectionProvider)}\" ConnectionString=\"{HttpUtility.HtmlEncode(message.ConnectionString)}\" CommandTimeOut=\"{message.CommandTimeOut}\" UseTransaction=\"{message.UseTransaction}\" LogEachStatement=\"{message.LogEachStatement}\" BatchFileName=\"{HttpUtility.HtmlEncode(message.BatchFileName)}\">{HttpUtility.HtmlEncode(message.Batch)}</Command>";
-            return xmlData;
+            return $"<Command RegistryKey=\"{(message.ConnectionLibrary == "[NotSet]" ? string.Empty : HttpUtility.HtmlEncode(message.ConnectionLibrary))}\" ConnectionProvider=\"{HttpUtility.HtmlEncode(message.ConnectionProvider)}\" ConnectionString=\"{HttpUtility.HtmlEncode(message.ConnectionString)}\" CommandTimeOut=\"{message.CommandTimeOut}\" UseTransaction=\"{message.UseTransaction}\" LogEachStatement=\"{message.LogEachStatement}\" BatchFileName=\"{HttpUtility.HtmlEncode(message.BatchFileName)}\">{HttpUtility.HtmlEncode(message.Batch)}</Command>";
         }
 
         /// <summary>
