@@ -174,8 +174,7 @@ namespace Belverel.Console.Library
                 {
                     if (item != null)
                     {
-                        var result = ToQueueMessage(item);
-                        return result;
+                        return ToQueueMessage(item);
                     }
                 }
             }
