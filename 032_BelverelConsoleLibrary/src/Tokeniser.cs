@@ -74,19 +74,19 @@ namespace Belverel.Console.Library
 
                 foreach (Match match in TOKEN_REGEX.Matches(text))
                 {
-                    string match1 = match.Result("$1");
+                    string tokenName = match.Result("$1");
 
                     // Supplied tokens take priority over settings. Names found in neither are
                     // removed.
-                    if (tokens.ContainsKey(match1))
+                    if (tokens.ContainsKey(tokenName))
                     {
                         // Replacement ignores case, so every spelling of the token is replaced at
                         // once.
-                        text = StringHelper.Replace(text, String.Format(System.Globalization.CultureInfo.CurrentCulture, TOKEN_EXPRESSION, match1), tokens[match1], StringComparison.OrdinalIgnoreCase);
+                        text = StringHelper.Replace(text, String.Format(System.Globalization.CultureInfo.CurrentCulture, TOKEN_EXPRESSION, tokenName), tokens[tokenName], StringComparison.OrdinalIgnoreCase);
                     }
                     else if (SettingsDataService != null && SettingsDataService.IsConfigured)
                     {
-                        Setting setting = SettingsDataService.GetSettingObject(match1);
+                        Setting setting = SettingsDataService.GetSettingObject(tokenName);
 
                         if (setting != null)
                         {
@@ -110,12 +110,12 @@ namespace Belverel.Console.Library
                         {
                             // Unknown names become empty so they cannot match again on the next
                             // pass.
-                            text = StringHelper.Replace(text, String.Format(System.Globalization.CultureInfo.CurrentCulture, TOKEN_EXPRESSION, match1), string.Empty, StringComparison.OrdinalIgnoreCase);
+                            text = StringHelper.Replace(text, String.Format(System.Globalization.CultureInfo.CurrentCulture, TOKEN_EXPRESSION, tokenName), string.Empty, StringComparison.OrdinalIgnoreCase);
                         }
                     }
                     else
                     {
-                        text = StringHelper.Replace(text, String.Format(System.Globalization.CultureInfo.CurrentCulture, TOKEN_EXPRESSION, match1), string.Empty, StringComparison.OrdinalIgnoreCase);
+                        text = StringHelper.Replace(text, String.Format(System.Globalization.CultureInfo.CurrentCulture, TOKEN_EXPRESSION, tokenName), string.Empty, StringComparison.OrdinalIgnoreCase);
                     }
                 }
             }
