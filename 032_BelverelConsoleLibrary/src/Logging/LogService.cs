@@ -81,7 +81,7 @@ namespace Belverel.Console.Library.Logging
         {
             // An empty or null trace adds nothing, so the message ends with a trailing space
             // rather than "()".
-            var message1 = category + " " + message + " " + (string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")");
+            var traceLine = category + " " + message + " " + (string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")");
 
             switch (severity)
             {
@@ -90,20 +90,20 @@ namespace Belverel.Console.Library.Logging
                     // of the log level is set; the other severities always do.
                     if (_settings.IsInteractive || (_logLevel & 1) == 1)
                     {
-                        Trace.TraceInformation(message1);
+                        Trace.TraceInformation(traceLine);
                     }
                     break;
                 case LogSeverity.Information:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 case LogSeverity.Warning:
-                    Trace.TraceWarning(message1);
+                    Trace.TraceWarning(traceLine);
                     break;
                 case LogSeverity.Error:
-                    Trace.TraceError(message1);
+                    Trace.TraceError(traceLine);
                     break;
                 case LogSeverity.Audit:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 // A combined Trace|Information value matches this case and writes no trace output,
                 // but can still reach the database below.
@@ -149,27 +149,27 @@ namespace Belverel.Console.Library.Logging
         /// </summary>
         public async Task LogEventAsync(Entities.LogSeverity severity, String category, String message, String trace, DateTime startTime, DateTime endTime)
         {
-            var message1 = category + " " + message + " " + (string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")");
+            var traceLine = category + " " + message + " " + (string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")");
 
             switch (severity)
             {
                 case LogSeverity.Trace:
                     if (_settings.IsInteractive || (_logLevel & 1) == 1)
                     {
-                        Trace.TraceInformation(message1);
+                        Trace.TraceInformation(traceLine);
                     }
                     break;
                 case LogSeverity.Information:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 case LogSeverity.Warning:
-                    Trace.TraceWarning(message1);
+                    Trace.TraceWarning(traceLine);
                     break;
                 case LogSeverity.Error:
-                    Trace.TraceError(message1);
+                    Trace.TraceError(traceLine);
                     break;
                 case LogSeverity.Audit:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 case LogSeverity.Trace | LogSeverity.Information:
                     break;
@@ -208,27 +208,27 @@ namespace Belverel.Console.Library.Logging
         {
             // Prefixes the identifiers so trace lines can be matched to a run, for example
             // "InstanceID:12, ProjectID:3, StepID:7, Copy done ".
-            var message1 = string.Format(@"InstanceID:{0}, ProjectID:{1}, StepID:{2}, {3} {4} {5}", instanceID, projectID, stepID, category, message, string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")");
+            var traceLine = string.Format(@"InstanceID:{0}, ProjectID:{1}, StepID:{2}, {3} {4} {5}", instanceID, projectID, stepID, category, message, string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")");
 
             switch (severity)
             {
                 case LogSeverity.Trace:
                     if (_settings.IsInteractive || (_logLevel & 1) == 1)
                     {
-                        Trace.TraceInformation(message1);
+                        Trace.TraceInformation(traceLine);
                     }
                     break;
                 case LogSeverity.Information:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 case LogSeverity.Warning:
-                    Trace.TraceWarning(message1);
+                    Trace.TraceWarning(traceLine);
                     break;
                 case LogSeverity.Error:
-                    Trace.TraceError(message1);
+                    Trace.TraceError(traceLine);
                     break;
                 case LogSeverity.Audit:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 case LogSeverity.Trace | LogSeverity.Information:
                     break;
@@ -251,27 +251,27 @@ namespace Belverel.Console.Library.Logging
         public async Task LogEventAsync(Int64 instanceID, Int32 projectID, Int32 stepID, Entities.LogSeverity severity, String category, String message, String trace, DateTime startTime, DateTime endTime)
         {
             // Must stay in the same format as the synchronous version so trace lines read alike.
-            var message1 = $@"InstanceID:{instanceID}, ProjectID:{projectID}, StepID:{stepID}, {category} {message} {(string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")")}";
+            var traceLine = $@"InstanceID:{instanceID}, ProjectID:{projectID}, StepID:{stepID}, {category} {message} {(string.IsNullOrEmpty(trace) ? string.Empty : "(" + trace + ")")}";
 
             switch (severity)
             {
                 case LogSeverity.Trace:
                     if (_settings.IsInteractive || (_logLevel & 1) == 1)
                     {
-                        Trace.TraceInformation(message1);
+                        Trace.TraceInformation(traceLine);
                     }
                     break;
                 case LogSeverity.Information:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 case LogSeverity.Warning:
-                    Trace.TraceWarning(message1);
+                    Trace.TraceWarning(traceLine);
                     break;
                 case LogSeverity.Error:
-                    Trace.TraceError(message1);
+                    Trace.TraceError(traceLine);
                     break;
                 case LogSeverity.Audit:
-                    Trace.TraceInformation(message1);
+                    Trace.TraceInformation(traceLine);
                     break;
                 case LogSeverity.Trace | LogSeverity.Information:
                     break;
