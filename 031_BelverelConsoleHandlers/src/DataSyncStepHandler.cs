@@ -399,12 +399,12 @@ namespace Belverel.Console.Handlers
 						// If the Initialization element has no RegistryKey parameter, one is added
 						// with the message value, which may be empty.
 						param = doc.CreateElement("Parameter");
-						var newAtt = doc.CreateAttribute("Name");
-						newAtt.Value = "RegistryKey";
-						var newAtt2 = doc.CreateAttribute("Value");
-						newAtt2.Value = message.DataSourceA.RegistryKey;
-						param.Attributes.Append(newAtt);
-						param.Attributes.Append(newAtt2);
+						var nameAttribute = doc.CreateAttribute("Name");
+						nameAttribute.Value = "RegistryKey";
+						var valueAttribute = doc.CreateAttribute("Value");
+						valueAttribute.Value = message.DataSourceA.RegistryKey;
+						param.Attributes.Append(nameAttribute);
+						param.Attributes.Append(valueAttribute);
 						sourceNode.AppendChild(param);
 					}
 				}
@@ -423,12 +423,12 @@ namespace Belverel.Console.Handlers
 					else
 					{
 						param = doc.CreateElement("Parameter");
-						var newAtt = doc.CreateAttribute("Name");
-						newAtt.Value = "RegistryKey";
-						var newAtt2 = doc.CreateAttribute("Value");
-						newAtt2.Value = message.DataSourceB.RegistryKey;
-						param.Attributes.Append(newAtt);
-						param.Attributes.Append(newAtt2);
+						var nameAttribute = doc.CreateAttribute("Name");
+						nameAttribute.Value = "RegistryKey";
+						var valueAttribute = doc.CreateAttribute("Value");
+						valueAttribute.Value = message.DataSourceB.RegistryKey;
+						param.Attributes.Append(nameAttribute);
+						param.Attributes.Append(valueAttribute);
 						destNode.AppendChild(param);
 					}
 				}
@@ -453,12 +453,12 @@ namespace Belverel.Console.Handlers
 							else
 							{
 								param = doc.CreateElement("Parameter");
-								var newAtt = doc.CreateAttribute("Name");
-								newAtt.Value = "RegistryKey";
-								var newAtt2 = doc.CreateAttribute("Value");
-								newAtt2.Value = item.RegistryKey;
-								param.Attributes.Append(newAtt);
-								param.Attributes.Append(newAtt2);
+								var nameAttribute = doc.CreateAttribute("Name");
+								nameAttribute.Value = "RegistryKey";
+								var valueAttribute = doc.CreateAttribute("Value");
+								valueAttribute.Value = item.RegistryKey;
+								param.Attributes.Append(nameAttribute);
+								param.Attributes.Append(valueAttribute);
 								lookupNode.SelectSingleNode("DataSource/Initialization").AppendChild(param);
 							}
 						}
