@@ -120,11 +120,11 @@ namespace Belverel.Console.Triggers
             var trigger = new SharePointOnlineTriggerData();
             if (!string.IsNullOrEmpty(message))
             {
-                using (var s1 = new StringReader(message))
+                using (var stringReader = new StringReader(message))
                 {
                     // DTDs are prohibited and no resolver is set, so the stored text cannot pull
                     // in external entities.
-                    XmlReader reader = new XmlTextReader(s1) { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+                    XmlReader reader = new XmlTextReader(stringReader) { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                     while (reader.Read())
                         if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals("Trigger", StringComparison.OrdinalIgnoreCase))
                         {
