@@ -99,14 +99,14 @@ namespace Belverel.Console.Library
             {
                 // The call is made by reflection so that this library needs no compile-time
                 // reference to the core assembly.
-                var a = type.InvokeMember("ResolveAssembly",
+                var resolved = type.InvokeMember("ResolveAssembly",
                     BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static,
                     null,
                     type,
                     new object[] { name }) as Assembly;
 
-                if (a != null)
-                    return a;
+                if (resolved != null)
+                    return resolved;
             }
 
             return null;

@@ -128,16 +128,16 @@ namespace Belverel.Console.Library
                             // name is already marked as tried, so that nested call returns null.
                             if (type != null)
                             {
-                                var a = type.InvokeMember("ResolveAssembly",
+                                var resolved = type.InvokeMember("ResolveAssembly",
                                     BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static,
                                     null,
                                     type,
                                     new object[] { name }) as Assembly;
 
-                                if (a != null)
+                                if (resolved != null)
                                 {
-                                    _cache[assemblyName] = a;
-                                    return a;
+                                    _cache[assemblyName] = resolved;
+                                    return resolved;
                                 }
                             }
                         }
@@ -178,9 +178,9 @@ namespace Belverel.Console.Library
                 // install path used for other assemblies.
                 var installPath = Path.GetDirectoryName(typeof(Initialization).Assembly.Location);
 
-                var a = container.DataService.StepHandlerAssemblyGetList();
+                var assemblies = container.DataService.StepHandlerAssemblyGetList();
 
-                foreach (var assembly in a)
+                foreach (var assembly in assemblies)
                 {
                     var assemblyInstallPath = Path.Combine(installPath, assembly.FileName);
 
