@@ -3271,9 +3271,9 @@ namespace Belverel.Console.Library
                 // The new version is one above the current maximum. With no history yet, MAX
                 // returns NULL and the first stored version is 2. With a maximum of 3, the new row
                 // is 4. The read and the insert are separate calls.
-                var d = DynamicModels.StepHistoryModel(ConnectionStringService).Scalar("SELECT MAX([Version]) FROM [StepHistory] WHERE [StepID] = @0", history.StepID);
-                if (d != null && d != DBNull.Value)
-                    version = Convert.ToInt32(d);
+                var maxVersion = DynamicModels.StepHistoryModel(ConnectionStringService).Scalar("SELECT MAX([Version]) FROM [StepHistory] WHERE [StepID] = @0", history.StepID);
+                if (maxVersion != null && maxVersion != DBNull.Value)
+                    version = Convert.ToInt32(maxVersion);
 
                 var result = DynamicModels.StepHistoryModel(ConnectionStringService).Insert(new
                 {
