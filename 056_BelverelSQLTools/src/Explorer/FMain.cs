@@ -341,22 +341,22 @@ namespace Belverel.SQLTools.Explorer
             // The menus are rebuilt from the current SqlServer before their states are set.
             SetupDefaultMenus();
 
-            System.Windows.Forms.ToolStripMenuItem m = FindMenu(this.mainMenu.Items, MenuActionCommand.TemplateNewTemplate);
-            if (m != null)
+            System.Windows.Forms.ToolStripMenuItem newTemplateMenu = FindMenu(this.mainMenu.Items, MenuActionCommand.TemplateNewTemplate);
+            if (newTemplateMenu != null)
             {
-                m.Enabled = (this.SqlServer != null);
+                newTemplateMenu.Enabled = (this.SqlServer != null);
             }
 
-            System.Windows.Forms.ToolStripMenuItem m2 = FindMenu(this.mainMenu.Items, MenuActionCommand.TemplateNewFolder);
-            if (m2 != null)
+            System.Windows.Forms.ToolStripMenuItem newFolderMenu = FindMenu(this.mainMenu.Items, MenuActionCommand.TemplateNewFolder);
+            if (newFolderMenu != null)
             {
-                m2.Enabled = nodeInfo != null && nodeInfo.Database != null;
+                newFolderMenu.Enabled = nodeInfo != null && nodeInfo.Database != null;
             }
 
-            System.Windows.Forms.ToolStripMenuItem m3 = FindMenu(this.mainMenu.Items, MenuActionCommand.QueryNewWindow);
-            if (m3 != null)
+            System.Windows.Forms.ToolStripMenuItem newWindowMenu = FindMenu(this.mainMenu.Items, MenuActionCommand.QueryNewWindow);
+            if (newWindowMenu != null)
             {
-                m3.Enabled = (this.SqlServer != null);
+                newWindowMenu.Enabled = (this.SqlServer != null);
             }
 
             newWindow = FindButton(MenuActionCommand.QueryNewWindow);
@@ -854,66 +854,66 @@ namespace Belverel.SQLTools.Explorer
                 }
             }
 
-            System.Windows.Forms.ToolStripButton m = FindButton(MenuActionCommand.QueryExecute);
-            if ((m != null))
+            System.Windows.Forms.ToolStripButton executeButton = FindButton(MenuActionCommand.QueryExecute);
+            if ((executeButton != null))
             {
                 // Execute is enabled for a results window and for a script window that is not a
                 // template; for any other sender it is disabled.
-                if ((m != null) && ((sender is ScriptWindow) | (sender is ResultsWindow)))
+                if ((executeButton != null) && ((sender is ScriptWindow) | (sender is ResultsWindow)))
                 {
                     if ((sender is ScriptWindow))
                     {
-                        m.Enabled = !((ScriptWindow)sender).IsTemplate;
+                        executeButton.Enabled = !((ScriptWindow)sender).IsTemplate;
                     }
                     else
                     {
-                        m.Enabled = true;
+                        executeButton.Enabled = true;
                     }
                 }
                 else
                 {
-                    m.Enabled = false;
+                    executeButton.Enabled = false;
                 }
             }
 
-            System.Windows.Forms.ToolStripMenuItem mmi = FindMenu(this.mainMenu.Items, MenuActionCommand.QueryExecute);
+            System.Windows.Forms.ToolStripMenuItem executeMenu = FindMenu(this.mainMenu.Items, MenuActionCommand.QueryExecute);
             // The Execute menu item follows the toolbar button and is left unchanged when the
             // button is missing.
-            if (((mmi != null)) && ((m != null)))
+            if (((executeMenu != null)) && ((executeButton != null)))
             {
-                mmi.Enabled = m.Enabled;
+                executeMenu.Enabled = executeButton.Enabled;
             }
 
             bool isScriptWindow = (sender is ScriptWindow);
 
-            System.Windows.Forms.ToolStripMenuItem m2 = FindMenu(this.mainMenu.Items, MenuActionCommand.FileSaveAs);
-            if ((m2 != null))
+            System.Windows.Forms.ToolStripMenuItem saveAsMenu = FindMenu(this.mainMenu.Items, MenuActionCommand.FileSaveAs);
+            if ((saveAsMenu != null))
             {
-                m2.Enabled = isScriptWindow;
+                saveAsMenu.Enabled = isScriptWindow;
             }
 
-            System.Windows.Forms.ToolStripMenuItem m3 = FindMenu(this.mainMenu.Items, MenuActionCommand.FilePrint);
-            if ((m3 != null))
+            System.Windows.Forms.ToolStripMenuItem printMenu = FindMenu(this.mainMenu.Items, MenuActionCommand.FilePrint);
+            if ((printMenu != null))
             {
-                m3.Enabled = isScriptWindow;
+                printMenu.Enabled = isScriptWindow;
             }
 
-            System.Windows.Forms.ToolStripMenuItem m4 = FindMenu(this.mainMenu.Items, MenuActionCommand.FileSaveAll);
-            if ((m4 != null))
+            System.Windows.Forms.ToolStripMenuItem saveAllMenu = FindMenu(this.mainMenu.Items, MenuActionCommand.FileSaveAll);
+            if ((saveAllMenu != null))
             {
-                m4.Enabled = isScriptWindow;
+                saveAllMenu.Enabled = isScriptWindow;
             }
 
-            System.Windows.Forms.ToolStripButton b = FindButton(MenuActionCommand.FileSaveAs);
-            if ((b != null))
+            System.Windows.Forms.ToolStripButton saveAsButton = FindButton(MenuActionCommand.FileSaveAs);
+            if ((saveAsButton != null))
             {
-                b.Enabled = isScriptWindow;
+                saveAsButton.Enabled = isScriptWindow;
             }
 
-            System.Windows.Forms.ToolStripButton b2 = FindButton(MenuActionCommand.FileSaveAll);
-            if ((b2 != null))
+            System.Windows.Forms.ToolStripButton saveAllButton = FindButton(MenuActionCommand.FileSaveAll);
+            if ((saveAllButton != null))
             {
-                b2.Enabled = isScriptWindow;
+                saveAllButton.Enabled = isScriptWindow;
             }
         }
 
