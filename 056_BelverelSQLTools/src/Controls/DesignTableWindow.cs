@@ -199,20 +199,20 @@ namespace Belverel.SQLTools.Controls
                         dg.Columns[i].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                         break;
                     case "Data Type":
-                        DataGridViewComboBoxColumn o = new DataGridViewComboBoxColumn
+                        DataGridViewComboBoxColumn typeColumn = new DataGridViewComboBoxColumn
                         {
                             DataPropertyName = dt.Columns[i].ColumnName,
                             HeaderText = dt.Columns[i].ColumnName
                         };
                         foreach (SqlType type in _database.Types)
                         {
-                            o.Items.Add(type.Name);
+                            typeColumn.Items.Add(type.Name);
                         }
 
                         // Replaces the generated text column with a combo box bound to the same
                         // field at the same index, so dt.Columns[i] still lines up with
                         // dg.Columns[i] for the rest of the loop.
-                        dg.Columns.Insert(i, o);
+                        dg.Columns.Insert(i, typeColumn);
                         dg.Columns.RemoveAt(i + 1);
                         break;
                 }
@@ -528,7 +528,7 @@ namespace Belverel.SQLTools.Controls
 
                             foreach (DataRow r in ((DataTable) dataGrid.DataSource).Rows)
                             {
-                                string o = (string) r["Column Name"];
+                                string columnName = (string) r["Column Name"];
 
                                 if (r["OriginalColumnName"] != DBNull.Value)
                                 {
@@ -541,7 +541,7 @@ namespace Belverel.SQLTools.Controls
                                     }
                                 }
 
-                                SqlColumn c = t.CreateNewColumn(_database, -1, o, GetStringVal(r["Data Type"]),
+                                SqlColumn c = t.CreateNewColumn(_database, -1, columnName, GetStringVal(r["Data Type"]),
                                     Convert.ToInt32(r["Allow Nulls"]), GetIntVal(r["Length"]), (bool) r["Identity"]);
 
                                 c.PrimaryKey = (bool) r["Primary Key"];
@@ -660,18 +660,18 @@ namespace Belverel.SQLTools.Controls
 
                             foreach (DataRow r in ((DataTable) dataGrid.DataSource).Rows)
                             {
-                                string c = (string) r["Column Name"];
+                                string columnName = (string) r["Column Name"];
 
-                                SqlColumn n = scriptTable.CreateNewColumn(_database, -1, c, GetStringVal(r["Data Type"]),
+                                SqlColumn newColumn = scriptTable.CreateNewColumn(_database, -1, columnName, GetStringVal(r["Data Type"]),
                                     Convert.ToInt32(r["Allow Nulls"]), GetIntVal(r["Length"]), (bool) r["Identity"]);
 
-                                n.PrimaryKey = (bool) r["Primary Key"];
-                                n.Default = new SqlDefault(_database, -1, String.Empty, GetStringVal(r["Default"]));
-                                n.IsGuidColumn = (bool)r["Is Guid Col"];
-                                n.Precision = (int)r["Precision"];
-                                n.Scale = (int)r["Scale"];
+                                newColumn.PrimaryKey = (bool) r["Primary Key"];
+                                newColumn.Default = new SqlDefault(_database, -1, String.Empty, GetStringVal(r["Default"]));
+                                newColumn.IsGuidColumn = (bool)r["Is Guid Col"];
+                                newColumn.Precision = (int)r["Precision"];
+                                newColumn.Scale = (int)r["Scale"];
 
-                                scriptTable.Columns.Add(n);
+                                scriptTable.Columns.Add(newColumn);
                             }
 
                             try

@@ -93,18 +93,18 @@ namespace Belverel.SQLTools.QueryDesigner
             {
                 if (dt != null)
                 {
-                    object[] objArray = new object[dt.Rows.Count];
+                    object[] rowValues = new object[dt.Rows.Count];
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        objArray[i] = dt.Rows[i].ItemArray;
+                        rowValues[i] = dt.Rows[i].ItemArray;
                     }
-                    object obj2 = objArray[index];
-                    objArray[index] = objArray[index + direction];
-                    objArray[index + direction] = obj2;
+                    object movedRow = rowValues[index];
+                    rowValues[index] = rowValues[index + direction];
+                    rowValues[index + direction] = movedRow;
                     dt.Rows.Clear();
-                    foreach (object[] objArray2 in objArray)
+                    foreach (object[] itemArray in rowValues)
                     {
-                        dt.Rows.Add(objArray2);
+                        dt.Rows.Add(itemArray);
                     }
                     return (index + direction);
                 }
