@@ -339,7 +339,7 @@ namespace Belverel.SQLTools.Controls
         {
             // Starts as null, not empty, so a table with no such columns yields a null cell shown
             // as "<None>"; appending to null in C# works like appending to an empty string.
-            string uniqueColumns = null;
+            string ignoredColumns = null;
             bool b = false;
 
             foreach (SqlColumn c in t.Columns)
@@ -348,15 +348,15 @@ namespace Belverel.SQLTools.Controls
                 {
                     if (b)
                     {
-                        uniqueColumns += ", ";
+                        ignoredColumns += ", ";
                     }
 
-                    uniqueColumns += c.Name;
+                    ignoredColumns += c.Name;
                     b = true;
                 }
             }
 
-            return uniqueColumns;
+            return ignoredColumns;
         }
 
         /// <summary>

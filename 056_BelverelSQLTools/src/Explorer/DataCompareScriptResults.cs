@@ -27,20 +27,20 @@ namespace Belverel.SQLTools.Explorer
 
         public void ScriptChanges(TextWriter sw, ScriptObjectsDelegate callback)
         {
-            int c = 0;
+            int statementCount = 0;
             sw.WriteLine("--Table Changes for {0}", DataCompare.SourceTable.GetQualifiedName(DataCompare.SourceTable.Name));
             // The callback decides whether each section is scripted. When it returns false, that
             // list is skipped entirely, including its GO lines.
             if (callback(DataCompare, DataCompare.Changed))
             {
-                c = 0;
+                statementCount = 0;
                 foreach (DataCompareItem di in DataCompare.Changed)
                 {
-                    c++;
+                    statementCount++;
                     // The counter is incremented before this check, so the first GO comes before
                     // the 1000th statement. Batches therefore hold 999 statements, then 1000 each
                     // after that.
-                    if (c % 1000 == 0)
+                    if (statementCount % 1000 == 0)
                     {
                         sw.Write("GO\r\n");
                     }
@@ -54,11 +54,11 @@ namespace Belverel.SQLTools.Explorer
             // Rows in the Added list are scripted as deletes.
             if (callback(DataCompare, DataCompare.Added))
             {
-                c = 0;
+                statementCount = 0;
                 foreach (DataCompareItem di in DataCompare.Added)
                 {
-                    c++;
-                    if (c % 1000 == 0)
+                    statementCount++;
+                    if (statementCount % 1000 == 0)
                     {
                         sw.Write("GO\r\n");
                     }
@@ -78,11 +78,11 @@ namespace Belverel.SQLTools.Explorer
                         sw.Write("SET IDENTITY_INSERT {0} ON\r\nGO\r\n", DataCompare.SourceTable.GetQualifiedName(DataCompare.SourceTable.Name));
                     }
 
-                    c = 0;
+                    statementCount = 0;
                     foreach (DataCompareItem di in DataCompare.Missing)
                     {
-                        c++;
-                        if (c % 1000 == 0)
+                        statementCount++;
+                        if (statementCount % 1000 == 0)
                         {
                             sw.Write("GO\r\n");
                         }
@@ -102,7 +102,7 @@ namespace Belverel.SQLTools.Explorer
         {
             sw.Write("UPDATE {0} SET ", DataCompare.SourceTable.GetQualifiedName(DataCompare.SourceTable.Name));
 
-            bool c = false;
+            bool separatorNeeded = false;
             foreach (DataCompareColumnItem change in item.Row)
             {
                 // Key columns go only in the WHERE clause, and timestamp columns are never
@@ -110,24 +110,24 @@ namespace Belverel.SQLTools.Explorer
                 // column name.
                 if (!change.IsKey && !DataCompare.TimestampColumns.Exists(delegate(string s) { return s == change.ColumnName; }))
                 {
-                    if (c) sw.Write(", ");
+                    if (separatorNeeded) sw.Write(", ");
                     sw.Write("[{0}] = ", change.ColumnName);
                     WriteValue(sw, item.SourceRow.Find(delegate(DataCompareColumnItem di) { return di.ColumnName == change.ColumnName; }));
 
-                    c = true;
+                    separatorNeeded = true;
                 }
             }
             sw.Write(" WHERE ");
 
-            bool c2 = false;
+            bool andNeeded = false;
             foreach (DataCompareColumnItem change in item.SourceRow)
             {
                 if (change.IsKey)
                 {
-                    if (c2) sw.Write(" AND ");
+                    if (andNeeded) sw.Write(" AND ");
                     sw.Write("[{0}] = ", change.ColumnName);
                     WriteValue(sw, change);
-                    c2 = true;
+                    andNeeded = true;
                 }
             }
             sw.Write("\r\n");
@@ -137,7 +137,7 @@ namespace Belverel.SQLTools.Explorer
         {
             sw.Write("INSERT INTO {0} ", DataCompare.SourceTable.GetQualifiedName(DataCompare.SourceTable.Name));
 
-            bool c = false;
+            bool separatorNeeded = false;
             sw.Write('(');
             foreach (DataCompareColumnItem change in item.SourceRow)
             {
@@ -145,20 +145,20 @@ namespace Belverel.SQLTools.Explorer
                 // the value list fall out of step.
                 if (!DataCompare.TimestampColumns.Exists(delegate(string s) { return s == change.ColumnName; }))
                 {
-                    if (c) sw.Write(", ");
+                    if (separatorNeeded) sw.Write(", ");
                     sw.Write("[{0}]", change.ColumnName);
-                    c = true;
+                    separatorNeeded = true;
                 }
             }
             sw.Write(") VALUES (");
-            c = false;
+            separatorNeeded = false;
             foreach (DataCompareColumnItem change in item.SourceRow)
             {
                 if (!DataCompare.TimestampColumns.Exists(delegate(string s) { return s == change.ColumnName; }))
                 {
-                    if (c) sw.Write(", ");
+                    if (separatorNeeded) sw.Write(", ");
                     WriteValue(sw, change);
-                    c = true;
+                    separatorNeeded = true;
                 }
             }
             sw.Write(")\r\n");
@@ -169,15 +169,15 @@ namespace Belverel.SQLTools.Explorer
             sw.Write("DELETE FROM {0}", DataCompare.SourceTable.GetQualifiedName(DataCompare.SourceTable.Name));
             sw.Write(" WHERE ");
 
-            bool c2 = false;
+            bool andNeeded = false;
             foreach (DataCompareColumnItem change in item.SourceRow)
             {
                 if (change.IsKey)
                 {
-                    if (c2) sw.Write(" AND ");
+                    if (andNeeded) sw.Write(" AND ");
                     sw.Write("[{0}] = ", change.ColumnName);
                     WriteValue(sw, change);
-                    c2 = true;
+                    andNeeded = true;
                 }
             }
             sw.Write("\r\n");

@@ -923,32 +923,32 @@ namespace Belverel.SQLTools.Explorer
 
 		private void AppendToDataTable(DatabaseDifference.DatabaseDifferenceObject o)
 		{
-			string r = string.Empty;
-			string a = string.Empty;
+			string result = string.Empty;
+			string action = string.Empty;
 			int sortKey = 0;
 			switch (o.TheDifference)
 			{
 				case DatabaseDifference.DIFFERENCE.DIFF:
-					r = "DIFFERENT(A)";
-					a = "ALTER";
+					result = "DIFFERENT(A)";
+					action = "ALTER";
 					break;
 				case DatabaseDifference.DIFFERENCE.MISSING_A:
-					r = "MISSING(A)";
-					a = "DROP";
+					result = "MISSING(A)";
+					action = "DROP";
 					break;
 				case DatabaseDifference.DIFFERENCE.MISSING_B:
-					r = "MISSING(B)";
-					a = "CREATE";
+					result = "MISSING(B)";
+					action = "CREATE";
 					break;
 				// EQUAL rows get an empty Action, so TableChanges and TableDrops never pick them
 				// up.
 				case DatabaseDifference.DIFFERENCE.EQUAL:
-					r = "EQUAL";
+					result = "EQUAL";
 					break;
 			}
 			
 			// Sort groups: Table 0, View 1, Procedure 2, Function 3, everything else 99. For
-			// example, a view sorts after every table, whatever its name.
+			// example, action view sorts after every table, whatever its name.
 			switch (o.TheObject.Type)
 			{
 				case SqlObject.SqlObjectType.Table:
@@ -970,7 +970,7 @@ namespace Belverel.SQLTools.Explorer
 			
 			// Values must follow the column order of GetDefaultDataTable. New rows start ticked.
 			// ObjectType is stored as an int and cast back in TableChanges and TableDrops.
-			TheDataTable.Rows.Add( new object[] {true, o.TheObject.TypeName, o.TheObject.GetQualifiedName(o.TheObject.Name), r, a, o.TheObject.Key(), sortKey, o.TheObject.Type});
+			TheDataTable.Rows.Add( new object[] {true, o.TheObject.TypeName, o.TheObject.GetQualifiedName(o.TheObject.Name), result, action, o.TheObject.Key(), sortKey, o.TheObject.Type});
 		}
 
 		private void ClearDataTable()
