@@ -36,58 +36,58 @@ namespace Belverel.SQLTools.Tasks
 
         public SqlObjectCollection GetOrderedCollection(SqlObject[] objects)
         {
-            int count = 0;
-            int count2 = 0;
+            int tableCount = 0;
+            int otherCount = 0;
 
             foreach (SqlObject o in objects)
             {
                 if (o is SqlTable)
-                    count++;
+                    tableCount++;
                 else
-                    count2++;
+                    otherCount++;
             }
 
-            SqlTable[] tableObjects = new SqlTable[count];
-            SqlObject[] otherObjects = new SqlObject[count2];
+            SqlTable[] tableObjects = new SqlTable[tableCount];
+            SqlObject[] otherObjects = new SqlObject[otherCount];
 
-            int l = 0;
-            int m = 0;
+            int tableIndex = 0;
+            int otherIndex = 0;
 
             foreach (SqlObject o in objects)
             {
                 if (o is SqlTable)
                 {
-                    tableObjects[l] = (SqlTable) o;
-                    l++;
+                    tableObjects[tableIndex] = (SqlTable) o;
+                    tableIndex++;
                 }
                 else
                 {
-                    otherObjects[m] = o;
-                    m++;
+                    otherObjects[otherIndex] = o;
+                    otherIndex++;
                 }
             }
 
             // The two groups are sorted in parallel on delegate threads. Each sort works on its
             // own array in place, and both are awaited before the arrays are read.
-            ProccessTablesDelegate<SqlTable> dx = new ProccessTablesDelegate<SqlTable>(ProccessTables);
-            ProccessTablesDelegate<SqlObject> dy = new ProccessTablesDelegate<SqlObject>(ProccessOther);
-            IAsyncResult x = dx.BeginInvoke(tableObjects, null, null);
-            IAsyncResult y = dy.BeginInvoke(otherObjects, null, null);
+            ProccessTablesDelegate<SqlTable> sortTables = new ProccessTablesDelegate<SqlTable>(ProccessTables);
+            ProccessTablesDelegate<SqlObject> sortOthers = new ProccessTablesDelegate<SqlObject>(ProccessOther);
+            IAsyncResult tablesSorted = sortTables.BeginInvoke(tableObjects, null, null);
+            IAsyncResult othersSorted = sortOthers.BeginInvoke(otherObjects, null, null);
 
             try
             {
-                dx.EndInvoke(x);
+                sortTables.EndInvoke(tablesSorted);
             }
             finally
             {
                 try
                 {
-                    dy.EndInvoke(y);
+                    sortOthers.EndInvoke(othersSorted);
                 }
                 finally
                 {
-                    x.AsyncWaitHandle.Close();
-                    y.AsyncWaitHandle.Close();
+                    tablesSorted.AsyncWaitHandle.Close();
+                    othersSorted.AsyncWaitHandle.Close();
                 }
             }
 
@@ -114,11 +114,11 @@ namespace Belverel.SQLTools.Tasks
         private void ProccessTables(SqlTable[] objects)
         {
             bool swapAgain = false;
-            int v = 100;
+            int passesLeft = 100;
 
             do
             {
-                v--;
+                passesLeft--;
                 swapAgain = false;
 
                 for (int i = 0; i < (objects.Length - 1); i++)
@@ -146,7 +146,7 @@ namespace Belverel.SQLTools.Tasks
                         }
                     }
                 }
-            } while (swapAgain && v > 0);
+            } while (swapAgain && passesLeft > 0);
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace Belverel.SQLTools.Tasks
                 {
                     if (DatabaseDifference.ObjectValidForDepends(o))
                     {
-                        DependsIndex obj = new DependsIndex(o.Name);
+                        DependsIndex dependsIndex = new DependsIndex(o.Name);
 
                         string s = o.ScriptCreate();
 
@@ -190,12 +190,12 @@ namespace Belverel.SQLTools.Tasks
 
                                 if (r.IsMatch(s))
                                 {
-                                    obj.Indexes.Add(n);
+                                    dependsIndex.Indexes.Add(n);
                                 }
                             }
                         }
 
-                        conv[o.Name] = obj;
+                        conv[o.Name] = dependsIndex;
                     }
                 }
             }
@@ -216,13 +216,13 @@ namespace Belverel.SQLTools.Tasks
                 {
                     if (DatabaseDifference.ObjectValidForDepends(objects[i]))
                     {
-                        DependsIndex obj = (DependsIndex)conv[objects[i].Name];
+                        DependsIndex dependsIndex = (DependsIndex)conv[objects[i].Name];
 
-                        if (obj != null && obj.Indexes.Count > 0)
+                        if (dependsIndex != null && dependsIndex.Indexes.Count > 0)
                         {
                             int highestIndex = -1;
 
-                            foreach (string s in obj.Indexes)
+                            foreach (string s in dependsIndex.Indexes)
                             {
                                 int t = GetIndexOfObject(objects, s);
 
