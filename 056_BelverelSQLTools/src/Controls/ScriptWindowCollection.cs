@@ -76,13 +76,12 @@ namespace Belverel.SQLTools.Controls
 
         public bool Exists(string title)
         {
-            bool flag = false;
             foreach (ScriptWindow t in List)
             {
                 // Case-insensitive compare, so "Query1" and "QUERY1" count as the same title.
                 if (string.Compare(t.Title, title, true) == 0) return true;
             }
-            return flag;
+            return false;
         }
     }
 }

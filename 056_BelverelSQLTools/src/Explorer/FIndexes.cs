@@ -363,8 +363,7 @@ namespace Belverel.SQLTools.Explorer
 		{
 			// The column names "Column Name" and "Order" are read back by name when scripting and
 			// in dt_ColumnChanged, so they must stay in step.
-			DataTable dt = new DataTable() { Columns = { { "Column Name", typeof( string ) }, { "Order", typeof( string ) } } };
-			return dt;
+			return new DataTable() { Columns = { { "Column Name", typeof( string ) }, { "Order", typeof( string ) } } };
 		}
 
 		// --------------------------------------------------------------
