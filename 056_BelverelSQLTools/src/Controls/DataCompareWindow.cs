@@ -648,7 +648,7 @@ namespace Belverel.SQLTools.Controls
 
                     if (MessageBox.Show(this, "Would you like to Open the Script File? \n\nWarning If the file is large it could take some time to open.", Global.ApplicationName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
-                        ((FMain)(object)Global.MainForm).OpenFile(filename);
+                        ((FMain)Global.MainForm).OpenFile(filename);
                     }
                 }
             }

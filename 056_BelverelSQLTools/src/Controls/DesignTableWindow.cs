@@ -242,12 +242,12 @@ namespace Belverel.SQLTools.Controls
                         case "varchar":
                             // The variable-length text types start at 255 and the fixed ones at
                             // 50. Every other type takes the length its type definition reports.
-                            e.Row["Length"] = (int) 255;
+                            e.Row["Length"] = 255;
                             break;
 
                         case "char":
                         case "nchar":
-                            e.Row["Length"] = (int) 50;
+                            e.Row["Length"] = 50;
                             break;
 
                         default:
