@@ -310,12 +310,12 @@ namespace Belverel.SQLTools.Tasks
                             try
                             {
                                 // find existing dump device
-                                using (OleDbCommand c = new System.Data.OleDb.OleDbCommand(String.Format("SELECT name FROM sysdevices WHERE phyname = N'{0}'", EscapeString(FileName)), cn))
+                                using (OleDbCommand findDeviceCommand = new System.Data.OleDb.OleDbCommand(String.Format("SELECT name FROM sysdevices WHERE phyname = N'{0}'", EscapeString(FileName)), cn))
                                 {
-                                    c.CommandType = CommandType.Text;
+                                    findDeviceCommand.CommandType = CommandType.Text;
                                     // ExecuteScalar returns null when no device has this physical
                                     // name, and the generated name is kept.
-                                    string strDumpDevice = (string)c.ExecuteScalar();
+                                    string strDumpDevice = (string)findDeviceCommand.ExecuteScalar();
                                     if (strDumpDevice != null)
                                     {
                                         dumpDevice = strDumpDevice;
@@ -333,10 +333,10 @@ namespace Belverel.SQLTools.Tasks
                             {
                                 try
                                 {
-                                    using (OleDbCommand c2 = new System.Data.OleDb.OleDbCommand(String.Format("sp_addumpdevice 'disk', N'{0}', N'{1}'", EscapeString(dumpDevice), EscapeString(FileName)), cn))
+                                    using (OleDbCommand addDeviceCommand = new System.Data.OleDb.OleDbCommand(String.Format("sp_addumpdevice 'disk', N'{0}', N'{1}'", EscapeString(dumpDevice), EscapeString(FileName)), cn))
                                     {
-                                        c2.CommandType = CommandType.Text;
-                                        c2.ExecuteNonQuery();
+                                        addDeviceCommand.CommandType = CommandType.Text;
+                                        addDeviceCommand.ExecuteNonQuery();
                                     }
                                 }
                                 catch

@@ -258,10 +258,10 @@ namespace Belverel.SQLTools.Tasks
                             try
                             {
                                 // find existing dump device
-                                using (OleDbCommand c = new System.Data.OleDb.OleDbCommand(String.Format("SELECT name FROM sysdevices WHERE phyname = N'{0}'", EscapeString(FileName)), cn))
+                                using (OleDbCommand findDeviceCommand = new System.Data.OleDb.OleDbCommand(String.Format("SELECT name FROM sysdevices WHERE phyname = N'{0}'", EscapeString(FileName)), cn))
                                 {
-                                    c.CommandType = CommandType.Text;
-                                    string strDumpDevice = (string)c.ExecuteScalar();
+                                    findDeviceCommand.CommandType = CommandType.Text;
+                                    string strDumpDevice = (string)findDeviceCommand.ExecuteScalar();
                                     if (strDumpDevice != null)
                                     {
                                         dumpDevice = strDumpDevice;
@@ -279,10 +279,10 @@ namespace Belverel.SQLTools.Tasks
                             {
                                 try
                                 {
-                                    using (OleDbCommand c2 = new System.Data.OleDb.OleDbCommand(String.Format("sp_addumpdevice 'disk', N'{0}', N'{1}'", EscapeString(dumpDevice), EscapeString(FileName)), cn))
+                                    using (OleDbCommand addDeviceCommand = new System.Data.OleDb.OleDbCommand(String.Format("sp_addumpdevice 'disk', N'{0}', N'{1}'", EscapeString(dumpDevice), EscapeString(FileName)), cn))
                                     {
-                                        c2.CommandType = CommandType.Text;
-                                        c2.ExecuteNonQuery();
+                                        addDeviceCommand.CommandType = CommandType.Text;
+                                        addDeviceCommand.ExecuteNonQuery();
                                     }
                                 }
                                 catch
@@ -302,24 +302,24 @@ namespace Belverel.SQLTools.Tasks
 
                             // Only the files of the last backup set are listed, the same set that
                             // is restored.
-                            using (OleDbCommand cmd3 = new System.Data.OleDb.OleDbCommand(String.Format("RESTORE FILELISTONLY FROM {0} WITH FILE= {1}", dumpDevice, lastBackupSetNo), cn))
+                            using (OleDbCommand fileListCommand = new System.Data.OleDb.OleDbCommand(String.Format("RESTORE FILELISTONLY FROM {0} WITH FILE= {1}", dumpDevice, lastBackupSetNo), cn))
                             {
-                                cmd3.CommandType = CommandType.Text;
-                                using (OleDbDataReader r3 = cmd3.ExecuteReader())
+                                fileListCommand.CommandType = CommandType.Text;
+                                using (OleDbDataReader fileList = fileListCommand.ExecuteReader())
                                 {
-                                    if (r3.HasRows == true)
+                                    if (fileList.HasRows == true)
                                     {
-                                        while (r3.Read() == true)
+                                        while (fileList.Read() == true)
                                         {
                                             // Column 0 is the logical name and column 1 the
                                             // physical path. The new name swaps the source
                                             // database name for the target name, case-sensitively
                                             // and at every occurrence: Sales_Data.mdf from Sales
                                             // restored as Test becomes Test_Data.mdf.
-                                            strRestore += System.String.Format(" MOVE N'{0}' TO N'{1}', ", EscapeString(r3.GetString(0)), EscapeString(Path.Combine(GetDatabaseDataPath(cn, this.SrcDatabaseName, r3.GetString(1)), Path.GetFileName(r3.GetString(1)).Replace(databaseName, SrcDatabaseName))));
+                                            strRestore += System.String.Format(" MOVE N'{0}' TO N'{1}', ", EscapeString(fileList.GetString(0)), EscapeString(Path.Combine(GetDatabaseDataPath(cn, this.SrcDatabaseName, fileList.GetString(1)), Path.GetFileName(fileList.GetString(1)).Replace(databaseName, SrcDatabaseName))));
                                         }
                                     }
-                                    r3.Close();
+                                    fileList.Close();
                                 }
                             }
 
@@ -542,10 +542,10 @@ namespace Belverel.SQLTools.Tasks
                 try
                 {
                     // find existing dump device
-                    using (OleDbCommand c = new System.Data.OleDb.OleDbCommand(String.Format("SELECT name FROM sysdevices WHERE phyname = N'{0}'", EscapeString(fileName)), theDatabase))
+                    using (OleDbCommand findDeviceCommand = new System.Data.OleDb.OleDbCommand(String.Format("SELECT name FROM sysdevices WHERE phyname = N'{0}'", EscapeString(fileName)), theDatabase))
                     {
-                        c.CommandType = CommandType.Text;
-                        string strDumpDevice = (string)c.ExecuteScalar();
+                        findDeviceCommand.CommandType = CommandType.Text;
+                        string strDumpDevice = (string)findDeviceCommand.ExecuteScalar();
                         if (strDumpDevice != null)
                         {
                             dumpDevice = strDumpDevice;
@@ -560,10 +560,10 @@ namespace Belverel.SQLTools.Tasks
                 {
                     try
                     {
-                        using (OleDbCommand c2 = new System.Data.OleDb.OleDbCommand(String.Format("sp_addumpdevice 'disk', N'{0}', N'{1}'", EscapeString(dumpDevice), EscapeString(fileName)), theDatabase))
+                        using (OleDbCommand addDeviceCommand = new System.Data.OleDb.OleDbCommand(String.Format("sp_addumpdevice 'disk', N'{0}', N'{1}'", EscapeString(dumpDevice), EscapeString(fileName)), theDatabase))
                         {
-                            c2.CommandType = CommandType.Text;
-                            c2.ExecuteNonQuery();
+                            addDeviceCommand.CommandType = CommandType.Text;
+                            addDeviceCommand.ExecuteNonQuery();
                         }
                     }
                     catch
