@@ -30,8 +30,8 @@ namespace SQLServerQuickStart
 
                 // Appends each inner exception's message on its own line, outermost first, so
                 // nested causes stay visible.
-                for(var i = excep.InnerException; i != null; i = i.InnerException)
-                    msg = string.Format("{0}\r\n{1}", msg, i.Message);
+                for(var inner = excep.InnerException; inner != null; inner = inner.InnerException)
+                    msg = string.Format("{0}\r\n{1}", msg, inner.Message);
 
                 // The box is shown only in an interactive session; otherwise the error is dropped
                 // without notice.
