@@ -15,8 +15,8 @@ namespace Belverel.SQLTools.Common.TemplateEngine
 	/// </summary>
 	public abstract class TemplateManager : IDisposable
 	{
-		protected Hashtable m_reportEngines = new Hashtable();
-		public Hashtable TemplateEngines { get { return( m_reportEngines ); } }	
+		protected Hashtable m_templateEngines = new Hashtable();
+		public Hashtable TemplateEngines { get { return( m_templateEngines ); } }	
 
 		protected TemplateManager() 
 		{
