@@ -37,7 +37,6 @@ namespace SQLServerQuickStart
                         unique = true;
                 }
 
-                string ssType = dc.DataType.Name;
                 // Ignore always starts false here; the column name is used for the plain, A and B
                 // names alike.
                 DataSchemaItem dsi = new DataSchemaItem(dc.ColumnName, dc.DataType, unique, false, dc.AllowDBNull, dc.MaxLength);
