@@ -193,23 +193,23 @@ namespace Belverel.SQLTools.Explorer
 		{
 			get
 			{
-				var wd = TemplatesDirectory;
+				var directory = TemplatesDirectory;
 
-				if (!Directory.Exists(wd))
-					Directory.CreateDirectory(wd); // first time ever
+				if (!Directory.Exists(directory))
+					Directory.CreateDirectory(directory); // first time ever
 
-				var wtd = Path.Combine(wd, Assembly.GetExecutingAssembly().GetName().Version.ToString(3));
+				var versionMarkerFile = Path.Combine(directory, Assembly.GetExecutingAssembly().GetName().Version.ToString(3));
 
 				// File.Exists, not Directory.Exists, because the marker is an empty file. If the
 				// install has no Templates folder, no marker is written and the check repeats on
 				// every access.
-				if (!File.Exists(wtd) && Directory.Exists(Path.Combine(ApplicationDirectory, "Templates")))
+				if (!File.Exists(versionMarkerFile) && Directory.Exists(Path.Combine(ApplicationDirectory, "Templates")))
 				{
-					CopyDirectory(Path.Combine(ApplicationDirectory, "Templates"), wd);
-					using (File.Create(wtd)) { }
+					CopyDirectory(Path.Combine(ApplicationDirectory, "Templates"), directory);
+					using (File.Create(versionMarkerFile)) { }
 				}
 
-				return wd;
+				return directory;
 			}
 		}
 
