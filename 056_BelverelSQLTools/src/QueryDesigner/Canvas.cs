@@ -980,11 +980,11 @@ namespace Belverel.SQLTools.QueryDesigner {
 		/// Hit test for a join line. Both points come from the last DrawJoin call, so a join that
 		/// was never painted has no usable line yet. "length" is the squared length of the segment.
 		/// "nr" is the squared distance from the start point to the mouse projected onto the line,
-		/// and "nr2" is the same measured from the end point. "ret" is the perpendicular distance
+		/// and "nr2" is the same measured from the end point. "distance" is the perpendicular distance
 		/// from Pythagoras. A point counts as a hit when it lies within 3 pixels of the line and
 		/// both projections are shorter than the segment, which keeps the hit inside the two ends.
 		/// Example: line (0,0)-(10,0), mouse (5,2): length=100, nr=50²/100=25, nr2=25,
-		/// ret=√(25+4−25)=2, so it is a hit. A zero-length line gives 0/0 = NaN, every comparison
+		/// distance=√(25+4−25)=2, so it is a hit. A zero-length line gives 0/0 = NaN, every comparison
 		/// fails, and it never matches.
 		/// </summary>
 		private bool CheckJoinMousePosition( JoinObject j, Point p ) {
@@ -996,19 +996,19 @@ namespace Belverel.SQLTools.QueryDesigner {
 			double mouseX = p.X;
 			double mouseY = p.Y;
 
-			double add1 = mouseX - x1;
-			double add2 = mouseY - y1;
-			double add3 = x2 - x1;
-			double add4 = y2 - y1;
+			double mouseDeltaX = mouseX - x1;
+			double mouseDeltaY = mouseY - y1;
+			double lineDeltaX = x2 - x1;
+			double lineDeltaY = y2 - y1;
 
-			double length = Math.Pow( add3, 2 ) + Math.Pow( add4, 2 );
-			double nr = Math.Pow( add1 * add3 + add2 * add4, 2 ) / length;
+			double length = Math.Pow( lineDeltaX, 2 ) + Math.Pow( lineDeltaY, 2 );
+			double nr = Math.Pow( mouseDeltaX * lineDeltaX + mouseDeltaY * lineDeltaY, 2 ) / length;
 			double nr2 = Math.Pow( ( p.X - x2 ) * ( x1 - x2 ) + ( p.Y - y2 ) * ( y1 - y2 ), 2 ) / length;
-			double ret = Math.Sqrt( Math.Pow( add1, 2 ) + Math.Pow( add2, 2 ) - nr ); //distance
+			double distance = Math.Sqrt( Math.Pow( mouseDeltaX, 2 ) + Math.Pow( mouseDeltaY, 2 ) - nr ); //distance
 
 			// Both projection tests use strict "<", so a click exactly in line with an end point
 			// is rejected.
-			if( ret <= 3 && nr < length && nr2 < length ) {
+			if( distance <= 3 && nr < length && nr2 < length ) {
 				//if near line then catch
 				return true;
 			}
