@@ -685,7 +685,7 @@ namespace Belverel.SQLTools.Controls
                     }
                     sw.Write("\r\n");
 
-                    foreach (DataRow row1 in dt.Rows)
+                    foreach (DataRow dataRow in dt.Rows)
                     {
                         // row starts at 1 and is incremented before each data row, so row - 1
                         // equals the number of data rows already written. After the fifth row,
@@ -699,12 +699,12 @@ namespace Belverel.SQLTools.Controls
                                 case "string":
                                     // Text is always quoted, and embedded quotes are doubled, so
                                     // a"b becomes "a""b".
-                                    sw.Write(string.Format("\"{0}\"", Convert.ToString(row1[column.ColumnName]).Replace("\"", "\"\"")));
+                                    sw.Write(string.Format("\"{0}\"", Convert.ToString(dataRow[column.ColumnName]).Replace("\"", "\"\"")));
                                     break;
                                 case "datetime":
                                     // Date values are quoted and formatted with the application's
                                     // configured date-time format.
-                                    sw.Write(string.Format("\"{0:" + Global.ApplicationSettings.DateTimeFormat + "}\"", row1[column.ColumnName]));
+                                    sw.Write(string.Format("\"{0:" + Global.ApplicationSettings.DateTimeFormat + "}\"", dataRow[column.ColumnName]));
                                     break;
                                 // Binary columns produce an empty field. The separator below is
                                 // still written, so the later columns stay aligned.
@@ -713,7 +713,7 @@ namespace Belverel.SQLTools.Controls
                                 // Numbers keep '.' as the decimal separator, so a decimal comma
                                 // never splits a value into two fields.
                                 default:
-                                    sw.Write(Convert.ToString(row1[column.ColumnName], System.Globalization.CultureInfo.InvariantCulture));
+                                    sw.Write(Convert.ToString(dataRow[column.ColumnName], System.Globalization.CultureInfo.InvariantCulture));
                                     break;
                             }
 
@@ -883,7 +883,7 @@ namespace Belverel.SQLTools.Controls
                         sw.Write("GO\r\n");
                     }
 
-                    foreach (DataRow row1 in dt.Rows)
+                    foreach (DataRow dataRow in dt.Rows)
                     {
                         row++;
                         col = 1;
@@ -910,7 +910,7 @@ namespace Belverel.SQLTools.Controls
                         {
                             // DBNull is checked before the type switch, so a null value of any
                             // column type is written as NULL.
-                            if (row1[column.ColumnName] == DBNull.Value)
+                            if (dataRow[column.ColumnName] == DBNull.Value)
                             {
                                 sw.Write("NULL");
                             }
@@ -920,14 +920,14 @@ namespace Belverel.SQLTools.Controls
                                 {
                                     case "boolean":
                                         // Booleans are written as 1 or 0.
-                                        sw.Write(string.Format("{0}", Convert.ToInt32(row1[column.ColumnName])));
+                                        sw.Write(string.Format("{0}", Convert.ToInt32(dataRow[column.ColumnName])));
                                         break;
                                     case "byte[]":
                                         // Binary data is written as a hex literal. The bytes
                                         // {0x0A, 0xFF} become 0x0AFF, and an empty array becomes
                                         // just 0x.
                                         sw.Write("0x");
-                                        var arr = (byte[])row1[column.ColumnName];
+                                        var arr = (byte[])dataRow[column.ColumnName];
                                         for (var i = 0; i < arr.Length; i++)
                                         {
                                             var b = arr[i];
@@ -936,25 +936,25 @@ namespace Belverel.SQLTools.Controls
                                         break;
                                     // Guids are written as quoted text.
                                     case "guid":
-                                        sw.Write(string.Format("'{0}'", Convert.ToString(row1[column.ColumnName])));
+                                        sw.Write(string.Format("'{0}'", Convert.ToString(dataRow[column.ColumnName])));
                                         break;
                                     case "string":
                                         // Single quotes are doubled, so it's becomes 'it''s'. CRLF
                                         // is replaced before lone LF so that a CRLF pair is not
                                         // split into a CR plus CHAR(10). Line breaks become CHAR
                                         // concatenations, which keeps each INSERT on one line.
-                                        sw.Write(string.Format("'{0}'", Convert.ToString(row1[column.ColumnName])
+                                        sw.Write(string.Format("'{0}'", Convert.ToString(dataRow[column.ColumnName])
                                             .Replace("'", "''")
                                             .Replace("\r\n", "' + CHAR(13) + CHAR(10) + '")
                                             .Replace("\n", "' + CHAR(10) + '")));
                                         break;
                                     case "datetime":
-                                        sw.Write(string.Format("'{0:" + Global.ApplicationSettings.DateTimeFormat + "}'", row1[column.ColumnName]));
+                                        sw.Write(string.Format("'{0:" + Global.ApplicationSettings.DateTimeFormat + "}'", dataRow[column.ColumnName]));
                                         break;
                                     // All other types are written with their invariant-culture
                                     // text, without quotes.
                                     default:
-                                        sw.Write(Convert.ToString(row1[column.ColumnName], System.Globalization.CultureInfo.InvariantCulture));
+                                        sw.Write(Convert.ToString(dataRow[column.ColumnName], System.Globalization.CultureInfo.InvariantCulture));
                                         break;
                                 }
                             }
