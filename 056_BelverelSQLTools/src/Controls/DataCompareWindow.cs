@@ -391,44 +391,44 @@ namespace Belverel.SQLTools.Controls
                         break;
 
                     case "Unique Columns":
-                        DataGridViewLinkColumn cl = new DataGridViewLinkColumn();
-                        cl.DataPropertyName = dg.Columns[i].DataPropertyName;
-                        cl.UseColumnTextForLinkValue = false;
-                        cl.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-                        cl.HeaderText = dg.Columns[i].HeaderText;
-                        cl.Name = dg.Columns[i].Name;
+                        DataGridViewLinkColumn uniqueLinkColumn = new DataGridViewLinkColumn();
+                        uniqueLinkColumn.DataPropertyName = dg.Columns[i].DataPropertyName;
+                        uniqueLinkColumn.UseColumnTextForLinkValue = false;
+                        uniqueLinkColumn.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
+                        uniqueLinkColumn.HeaderText = dg.Columns[i].HeaderText;
+                        uniqueLinkColumn.Name = dg.Columns[i].Name;
                         // A null cell shows "<None>", which happens for Ignored Columns when
                         // GetIgnoredColumns found no difficult-type columns and returned null.
-                        cl.DefaultCellStyle.NullValue = "<None>";
+                        uniqueLinkColumn.DefaultCellStyle.NullValue = "<None>";
                         // The bound text column is swapped for a link column at the same index so
                         // the cell shows "Edit"-style links that raise CellContentClick;
                         // DataPropertyName and Name are copied first so binding and the name-based
                         // switch still match.
                         dg.Columns.RemoveAt(i);
-                        dg.Columns.Insert(i, cl);
+                        dg.Columns.Insert(i, uniqueLinkColumn);
                         // Mono sets the link style and text only on a column that is in a grid.
-                        cl.LinkBehavior = LinkBehavior.AlwaysUnderline;
-                        cl.VisitedLinkColor = cl.LinkColor;
-                        cl.Text = "Edit";
+                        uniqueLinkColumn.LinkBehavior = LinkBehavior.AlwaysUnderline;
+                        uniqueLinkColumn.VisitedLinkColor = uniqueLinkColumn.LinkColor;
+                        uniqueLinkColumn.Text = "Edit";
 
                         dg.Columns[i].Width = 120;
                         dg.Columns[i].ReadOnly = true;
                         break;
 
                     case "Ignored Columns":
-                        DataGridViewLinkColumn bl = new DataGridViewLinkColumn();
-                        bl.DataPropertyName = dg.Columns[i].DataPropertyName;
-                        bl.UseColumnTextForLinkValue = false;
-                        bl.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-                        bl.HeaderText = dg.Columns[i].HeaderText;
-                        bl.Name = dg.Columns[i].Name;
-                        bl.DefaultCellStyle.NullValue = "<None>";
+                        DataGridViewLinkColumn ignoredLinkColumn = new DataGridViewLinkColumn();
+                        ignoredLinkColumn.DataPropertyName = dg.Columns[i].DataPropertyName;
+                        ignoredLinkColumn.UseColumnTextForLinkValue = false;
+                        ignoredLinkColumn.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
+                        ignoredLinkColumn.HeaderText = dg.Columns[i].HeaderText;
+                        ignoredLinkColumn.Name = dg.Columns[i].Name;
+                        ignoredLinkColumn.DefaultCellStyle.NullValue = "<None>";
                         dg.Columns.RemoveAt(i);
-                        dg.Columns.Insert(i, bl);
+                        dg.Columns.Insert(i, ignoredLinkColumn);
                         // Mono sets the link style and text only on a column that is in a grid.
-                        bl.LinkBehavior = LinkBehavior.AlwaysUnderline;
-                        bl.VisitedLinkColor = bl.LinkColor;
-                        bl.Text = "Edit";
+                        ignoredLinkColumn.LinkBehavior = LinkBehavior.AlwaysUnderline;
+                        ignoredLinkColumn.VisitedLinkColor = ignoredLinkColumn.LinkColor;
+                        ignoredLinkColumn.Text = "Edit";
                         dg.Columns[i].Width = 120;
                         dg.Columns[i].ReadOnly = true;
                         break;
@@ -553,14 +553,14 @@ namespace Belverel.SQLTools.Controls
 
             // The comparison object is built from the destination table, as scripts and sync
             // target Database B.
-            DataCompare ck = new DataCompare(tableB);
-            ck.Compare(sourceTable, destTable, uniqueColumns, ignoreColumns);
+            DataCompare tableCompare = new DataCompare(tableB);
+            tableCompare.Compare(sourceTable, destTable, uniqueColumns, ignoreColumns);
 
             // Tables with no differences are left out of the list, so they appear in neither the
             // tree nor the scripts.
-            if (ck.HasChanges())
+            if (tableCompare.HasChanges())
             {
-                TableCompareList.Add(ck);
+                TableCompareList.Add(tableCompare);
             }
         }
 
