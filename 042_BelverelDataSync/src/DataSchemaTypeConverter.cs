@@ -18,16 +18,16 @@ namespace Belverel.DataSync
 
         private static bool StringIsBoolean(string value)
         {
-            foreach (string str in _datasyncTrue)
+            foreach (string trueText in _datasyncTrue)
             {
-                if (value.Equals(str, StringComparison.OrdinalIgnoreCase))
+                if (value.Equals(trueText, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
             }
-            foreach (string str2 in _datasyncFalse)
+            foreach (string falseText in _datasyncFalse)
             {
-                if (value.Equals(str2, StringComparison.OrdinalIgnoreCase))
+                if (value.Equals(falseText, StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
@@ -41,30 +41,30 @@ namespace Belverel.DataSync
         /// </summary>
         private static bool ObjectIsNull(object value)
         {
-            IEnumerable<string> enumerable = value as IEnumerable<string>;
-            if (enumerable != null)
+            IEnumerable<string> strings = value as IEnumerable<string>;
+            if (strings != null)
             {
-                return ObjectIsNull(enumerable);
+                return ObjectIsNull(strings);
             }
-            IEnumerable<byte> enumerable2 = value as IEnumerable<byte>;
-            if (enumerable2 != null)
+            IEnumerable<byte> bytes = value as IEnumerable<byte>;
+            if (bytes != null)
             {
-                return ObjectIsNull(enumerable2);
+                return ObjectIsNull(bytes);
             }
-            IEnumerable<int> enumerable3 = value as IEnumerable<int>;
-            if (enumerable3 != null)
+            IEnumerable<int> ints = value as IEnumerable<int>;
+            if (ints != null)
             {
-                return ObjectIsNull(enumerable3);
+                return ObjectIsNull(ints);
             }
-            IEnumerable<long> enumerable4 = value as IEnumerable<long>;
-            if (enumerable4 != null)
+            IEnumerable<long> longs = value as IEnumerable<long>;
+            if (longs != null)
             {
-                return ObjectIsNull(enumerable4);
+                return ObjectIsNull(longs);
             }
-            IEnumerable<object> enumerable5 = value as IEnumerable<object>;
-            if (enumerable5 != null)
+            IEnumerable<object> objects = value as IEnumerable<object>;
+            if (objects != null)
             {
-                return ObjectIsNull(enumerable5);
+                return ObjectIsNull(objects);
             }
             return true;
         }
@@ -113,9 +113,9 @@ namespace Belverel.DataSync
 
         private static bool ObjectIsNull(IEnumerable<object> values)
         {
-            foreach (object obj2 in values)
+            foreach (object item in values)
             {
-                if (obj2 != null)
+                if (item != null)
                 {
                     return false;
                 }
@@ -130,11 +130,11 @@ namespace Belverel.DataSync
         private static T[] ConvertArrayOfObjects<T>(IEnumerable<object> values)
         {
             List<T> list = new List<T>();
-            foreach (object obj2 in values)
+            foreach (object item in values)
             {
-                if (obj2 != null)
+                if (item != null)
                 {
-                    list.Add(ConvertTo<T>(obj2));
+                    list.Add(ConvertTo<T>(item));
                 }
             }
             if (list.Count != 0)

@@ -40,30 +40,30 @@ namespace Belverel.DataSync
 
         private bool IsOdbcConnectionString(string connection)
         {
-            DbConnectionStringBuilder builder1 = new DbConnectionStringBuilder(true);
-            builder1.ConnectionString = connection;
-            object obj2;
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder(true);
+            builder.ConnectionString = connection;
+            object driver;
             // A connection string counts as ODBC only when it has a non-empty Driver key.
-            return (builder1.TryGetValue("Driver", out obj2) && !string.IsNullOrEmpty(obj2 as string));
+            return (builder.TryGetValue("Driver", out driver) && !string.IsNullOrEmpty(driver as string));
         }
 
         private void ParseConnectionString(string connection)
         {
-            DbConnectionStringBuilder builder1 = new DbConnectionStringBuilder(this.UseOdbcRules);
-            builder1.ConnectionString = connection;
-            object obj2;
-            if (builder1.TryGetValue("Password", out obj2))
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder(this.UseOdbcRules);
+            builder.ConnectionString = connection;
+            object password;
+            if (builder.TryGetValue("Password", out password))
             {
                 // Both key spellings are handled, Password and PWD. A string that holds both has
                 // each encrypted on its own.
-                builder1["Password"] = this._encryptionService.EncryptValue(obj2 as string);
+                builder["Password"] = this._encryptionService.EncryptValue(password as string);
             }
-            object obj3;
-            if (builder1.TryGetValue("PWD", out obj3))
+            object pwd;
+            if (builder.TryGetValue("PWD", out pwd))
             {
-                builder1["PWD"] = this._encryptionService.EncryptValue(obj3 as string);
+                builder["PWD"] = this._encryptionService.EncryptValue(pwd as string);
             }
-            this.SafeConnectionString = builder1.ConnectionString;
+            this.SafeConnectionString = builder.ConnectionString;
         }
 
         /// <summary>
@@ -72,37 +72,37 @@ namespace Belverel.DataSync
         /// </summary>
         public string GetConnectionString()
         {
-            DbConnectionStringBuilder builder1 = new DbConnectionStringBuilder(this.UseOdbcRules);
-            builder1.ConnectionString = this.SafeConnectionString;
-            object obj2;
-            if (builder1.TryGetValue("Password", out obj2))
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder(this.UseOdbcRules);
+            builder.ConnectionString = this.SafeConnectionString;
+            object password;
+            if (builder.TryGetValue("Password", out password))
             {
-                builder1["Password"] = this._encryptionService.DecyptValue(obj2 as string);
+                builder["Password"] = this._encryptionService.DecyptValue(password as string);
             }
-            object obj3;
-            if (builder1.TryGetValue("PWD", out obj3))
+            object pwd;
+            if (builder.TryGetValue("PWD", out pwd))
             {
-                builder1["PWD"] = this._encryptionService.DecyptValue(obj3 as string);
+                builder["PWD"] = this._encryptionService.DecyptValue(pwd as string);
             }
-            return builder1.ConnectionString;
+            return builder.ConnectionString;
         }
 
         public override string ToString()
         {
             // Replaces any password with a fixed mask, so the output is safe to show and does not
             // hint at the password length.
-            DbConnectionStringBuilder builder1 = new DbConnectionStringBuilder(this.UseOdbcRules) { ConnectionString = this.SafeConnectionString };
-            object obj2;
-            if (builder1.TryGetValue("Password", out obj2))
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder(this.UseOdbcRules) { ConnectionString = this.SafeConnectionString };
+            object password;
+            if (builder.TryGetValue("Password", out password))
             {
-                builder1["Password"] = "******";
+                builder["Password"] = "******";
             }
-            object obj3;
-            if (builder1.TryGetValue("PWD", out obj3))
+            object pwd;
+            if (builder.TryGetValue("PWD", out pwd))
             {
-                builder1["PWD"] = "******";
+                builder["PWD"] = "******";
             }
-            return builder1.ConnectionString;
+            return builder.ConnectionString;
         }
 
         /// <summary>
