@@ -35,19 +35,19 @@ namespace Belverel.DataSync.Engine
         /// Key columns come from the schema's unique columns, keyed by column name, so two unique
         /// columns with the same name throw in ToDictionary.
         /// </summary>
-        public void Compare(DataTableStore t1, DataTableStore t2, DataSchema schema, DataCompareSettings settings)
+        public void Compare(DataTableStore tableA, DataTableStore tableB, DataSchema schema, DataCompareSettings settings)
         {
-            Compare(t1, t2, schema.GetUniqueColumns().ToDictionary(c => c.ColumnName), schema, settings);
+            Compare(tableA, tableB, schema.GetUniqueColumns().ToDictionary(c => c.ColumnName), schema, settings);
         }
 
-        public void Compare(DataTableStore t1, DataTableStore t2, IDictionary<string, DataSchemaItem> uniqueCols, DataSchema schema, DataCompareSettings settings)
+        public void Compare(DataTableStore tableA, DataTableStore tableB, IDictionary<string, DataSchemaItem> uniqueCols, DataSchema schema, DataCompareSettings settings)
         {
             // A null settings argument falls back to the shared default instance, which the lines
             // below then modify in place.
             Settings = settings ?? DataCompareSettings.Default;
             Schema = schema;
-            TableA = t1;
-            TableB = t2;
+            TableA = tableA;
+            TableB = tableB;
 
             // The empty-equals-null option is only ever switched on here, never off; either table
             // asking for it turns it on for the whole compare.
@@ -205,18 +205,18 @@ namespace Belverel.DataSync.Engine
                     // schema map and TableA's view columns must have the same count and order.
                     for (var i = 0; i < tUpdated.Columns.Count; i = i + 2)
                     {
-                        // col1 is only found for columns that differed or are ignored; for equal
+                        // changedColumn is only found for columns that differed or are ignored; for equal
                         // columns the source value fills both cells.
-                        var col1 = item.Row.Find(c => c.ColumnName.Equals(SourceIndex[i / 2].ColumnName));
+                        var changedColumn = item.Row.Find(c => c.ColumnName.Equals(SourceIndex[i / 2].ColumnName));
 
                         if (SourceObject.Side == UpdateSide.SideA)
                         {
                             newrow[i] = item.SourceRow[SourceIndex[i / 2].ColumnIndexA].BeforeColumnValue;
-                            newrow[i + 1] = col1 == null ? item.SourceRow[SourceIndex[i / 2].ColumnIndexA].BeforeColumnValue : col1.BeforeColumnValue;
+                            newrow[i + 1] = changedColumn == null ? item.SourceRow[SourceIndex[i / 2].ColumnIndexA].BeforeColumnValue : changedColumn.BeforeColumnValue;
                         }
                         else
                         {
-                            newrow[i] = col1 == null ? item.SourceRow[SourceIndex[i / 2].ColumnIndexB].BeforeColumnValue : col1.BeforeColumnValue;
+                            newrow[i] = changedColumn == null ? item.SourceRow[SourceIndex[i / 2].ColumnIndexB].BeforeColumnValue : changedColumn.BeforeColumnValue;
                             newrow[i + 1] = item.SourceRow[SourceIndex[i / 2].ColumnIndexB].BeforeColumnValue;
                         }
 
@@ -246,16 +246,16 @@ namespace Belverel.DataSync.Engine
 
             // Rows are matched only by key; a target key with no source match is recorded as
             // added, using the target row index for both sides.
-            foreach (var row1 in b.KeyIndex)
-                if (a.KeyIndex.TryGetValue(row1.Key, out rowIndexA))
+            foreach (var keyEntry in b.KeyIndex)
+                if (a.KeyIndex.TryGetValue(keyEntry.Key, out rowIndexA))
                 {
-                    rowIndexB = row1.Value;
+                    rowIndexB = keyEntry.Value;
 
-                    var rowA1 = a.Rows[rowIndexA];
-                    var rowB1 = b.Rows[rowIndexB];
+                    var rowA = a.Rows[rowIndexA];
+                    var rowB = b.Rows[rowIndexB];
 
                     foreach (var col in CompareIndex)
-                        if (col.IsValidForCompare &&  ! Compare(rowA1[col.ColumnIndexA], rowB1[col.ColumnIndexB], col.Mode))
+                        if (col.IsValidForCompare &&  ! Compare(rowA[col.ColumnIndexA], rowB[col.ColumnIndexB], col.Mode))
                         {
                             // The report is built lazily through the deferred data, so the
                             // per-column detail is only worked out when it is read.
@@ -264,7 +264,7 @@ namespace Belverel.DataSync.Engine
                         }
                 }
                 else
-                    Added.Add(new DataCompareItem(row1.Value, row1.Value, dataCompareItemAdd));
+                    Added.Add(new DataCompareItem(keyEntry.Value, keyEntry.Value, dataCompareItemAdd));
         }
 
         private DataCompareColumnItemList GetReport(int rowIndexA, int rowIndexB)

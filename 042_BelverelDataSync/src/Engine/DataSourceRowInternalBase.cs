@@ -2788,17 +2788,17 @@ namespace Belverel.DataSync.Engine
         /// Builds a row's key by reading the columns named by each KVAL.Key and joining their
         /// values with "::". Each Key must be a string, because the cast throws otherwise.
         /// </summary>
-        private static string GetKey(IEnumerable<KVAL> a, DataTableStoreRow b)
+        private static string GetKey(IEnumerable<KVAL> keyValues, DataTableStoreRow row)
         {
             var value = string.Empty;
-            object bKey;
+            object columnValue;
 
-            foreach (var keyValue in a)
+            foreach (var keyValue in keyValues)
             {
-                bKey = b[(string)keyValue.Key];
+                columnValue = row[(string)keyValue.Key];
                 // Null column values are skipped, not written as empty. So a row with (null, "x")
                 // gets the key "x", the same as a row keyed only on "x".
-                if (bKey != null)
+                if (columnValue != null)
                 {
                     if (value.Length > 0)
                         value += "::";
@@ -2808,14 +2808,14 @@ namespace Belverel.DataSync.Engine
                     // unspecified value the machine's time zone affects the number. The row side
                     // and the call side must give the same .NET type, or the keys will not match;
                     // for example, a DateTime row value against a string call value never matches.
-                    if (bKey.GetType() == typeof(DateTime))
-                        value += ((DateTime)bKey).ToFileTimeUtc();
-                    else if (bKey.GetType() == typeof(DateTimeOffset))
-                        value += ((DateTimeOffset)bKey).ToFileTime();
-                    else if (bKey.GetType() == typeof(Date))
-                        value += ((Date)bKey).ToBinary();
+                    if (columnValue.GetType() == typeof(DateTime))
+                        value += ((DateTime)columnValue).ToFileTimeUtc();
+                    else if (columnValue.GetType() == typeof(DateTimeOffset))
+                        value += ((DateTimeOffset)columnValue).ToFileTime();
+                    else if (columnValue.GetType() == typeof(Date))
+                        value += ((Date)columnValue).ToBinary();
                     else
-                        value += bKey;
+                        value += columnValue;
                 }
             }
 
@@ -2826,11 +2826,11 @@ namespace Belverel.DataSync.Engine
         /// Builds the key for one call from the KVAL values in the order given. The rules are those
         /// of the row-side GetKey above: nulls skipped, "::" separators, and dates as numbers.
         /// </summary>
-        private static string GetKey(KVAL[] a)
+        private static string GetKey(KVAL[] keyValues)
         {
             var value = string.Empty;
 
-            foreach (var keyValue in a)
+            foreach (var keyValue in keyValues)
             {
                 if (keyValue.Value != null)
                 {
