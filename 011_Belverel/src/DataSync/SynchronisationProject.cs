@@ -441,7 +441,7 @@ namespace Belverel.DataSync
                 CertificateValidation.SetCertificateMode(overrideSSLCheck);
 
                 // Get Source Provider Info
-                string type2 = String.Empty;
+                string providerType = String.Empty;
                 XmlNodeList parameters = null;
                 XmlNode initializationXml = null;
 
@@ -449,7 +449,7 @@ namespace Belverel.DataSync
                 var sourceDataSourceNode = theProject.SelectSingleNode("/Project/DataSource[@Direction='Source']");
                 if (sourceDataSourceNode != null)
                 {
-                    type2 = GetAttributeValue(sourceDataSourceNode, "Type");
+                    providerType = GetAttributeValue(sourceDataSourceNode, "Type");
                     parameters = theProject.SelectNodes("/Project/DataSource[@Direction='Source']/Initialization/Parameter");
                     initializationXml = theProject.SelectSingleNode("/Project/DataSource[@Direction='Source']/InitializationData");
                     XmlNode transformNode = theProject.SelectSingleNode("/Project/DataSource[@Direction='Source']/Transform");
@@ -457,7 +457,7 @@ namespace Belverel.DataSync
                     {
                         sourceTransform = transformNode.InnerText;
                     }
-                    projectSource = GetInstanceOf(type2, parameters, initializationXml, fileName, provider, securityService, tokenStoreService, valueStoreService, properties);
+                    projectSource = GetInstanceOf(providerType, parameters, initializationXml, fileName, provider, securityService, tokenStoreService, valueStoreService, properties);
                     UpdateSynchronisationProperties(projectSource, sourceDataSourceNode);
 
                     XmlNode filterExpression = theProject.SelectSingleNode("/Project/DataSource[@Direction='Source']/FilterExpression");
@@ -473,11 +473,11 @@ namespace Belverel.DataSync
                 var destinationDataSourceNode = theProject.SelectSingleNode("/Project/DataSource[@Direction='Destination']");
                 if (destinationDataSourceNode != null)
                 {
-                    type2 = GetAttributeValue(destinationDataSourceNode, "Type");
+                    providerType = GetAttributeValue(destinationDataSourceNode, "Type");
                     parameters = theProject.SelectNodes("/Project/DataSource[@Direction='Destination']/Initialization/Parameter");
                     initializationXml = theProject.SelectSingleNode("/Project/DataSource[@Direction='Destination']/InitializationData");
 
-                    projectDest = GetInstanceOf(type2, parameters, initializationXml, fileName, provider, securityService, tokenStoreService, valueStoreService, properties);
+                    projectDest = GetInstanceOf(providerType, parameters, initializationXml, fileName, provider, securityService, tokenStoreService, valueStoreService, properties);
                     UpdateSynchronisationProperties(projectDest, destinationDataSourceNode);
 
                     XmlNode filterExpression = theProject.SelectSingleNode("/Project/DataSource[@Direction='Destination']/FilterExpression");
@@ -500,10 +500,10 @@ namespace Belverel.DataSync
                         var dataLookupDataSourceNode = lookup.SelectSingleNode("DataSource");
                         if (dataLookupDataSourceNode != null)
                         {
-                            type2 = GetAttributeValue(dataLookupDataSourceNode, "Type");
+                            providerType = GetAttributeValue(dataLookupDataSourceNode, "Type");
                             parameters = dataLookupDataSourceNode.SelectNodes("Initialization/Parameter");
                             initializationXml = dataLookupDataSourceNode.SelectSingleNode("InitializationData");
-                            dataLookup.DataSource = GetInstanceOf(type2, parameters, initializationXml, fileName, provider, securityService, tokenStoreService, valueStoreService, properties);
+                            dataLookup.DataSource = GetInstanceOf(providerType, parameters, initializationXml, fileName, provider, securityService, tokenStoreService, valueStoreService, properties);
                         }
 
                         dataLookup.Name = GetAttributeValue(lookup, "Name");
