@@ -13,11 +13,11 @@ namespace Belverel.DataSync.Engine
     /// </summary>
     public class DataCompareChangeSetOuvviXmlSerializer
     {
-        private readonly DataCompare td;
+        private readonly DataCompare _dataCompare;
 
-        public DataCompareChangeSetOuvviXmlSerializer(DataCompare dc)
+        public DataCompareChangeSetOuvviXmlSerializer(DataCompare dataCompare)
         {
-            td = dc;
+            _dataCompare = dataCompare;
         }
 
         public void WriteXml(string path)
@@ -36,10 +36,10 @@ namespace Belverel.DataSync.Engine
             writer.WriteStartElement("ChangeSet");
             writer.WriteAttributeString("Created", DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
 
-            var dest = td.DestObject;
-            WriteItems(writer, "Add", dest == null || dest.EnableAdd ? td.Missing : null, false);
-            WriteItems(writer, "Update", dest == null || dest.EnableUpdate ? td.Changed : null, true);
-            WriteItems(writer, "Delete", dest == null || dest.EnableDelete ? td.Added : null, false);
+            var dest = _dataCompare.DestObject;
+            WriteItems(writer, "Add", dest == null || dest.EnableAdd ? _dataCompare.Missing : null, false);
+            WriteItems(writer, "Update", dest == null || dest.EnableUpdate ? _dataCompare.Changed : null, true);
+            WriteItems(writer, "Delete", dest == null || dest.EnableDelete ? _dataCompare.Added : null, false);
 
             writer.WriteEndElement();
             writer.WriteEndDocument();

@@ -8,11 +8,11 @@ namespace Belverel.DataSync.Engine
 {
     public class DataCompareChangeSetXmlSerializer
     {
-        private readonly DataCompare td;
+        private readonly DataCompare _dataCompare;
 
-        public DataCompareChangeSetXmlSerializer(DataCompare dc)
+        public DataCompareChangeSetXmlSerializer(DataCompare dataCompare)
         {
-            td = dc;
+            _dataCompare = dataCompare;
         }
 
         public void WriteXml(string path)
@@ -28,7 +28,7 @@ namespace Belverel.DataSync.Engine
             var dataName = "DataSync";
             var rootName = "RootElement";
 
-            var mapping = new DataSchemaMapping(td.Schema, td.SourceObject.Side);
+            var mapping = new DataSchemaMapping(_dataCompare.Schema, _dataCompare.SourceObject.Side);
 
             var writer = new XmlTextWriter(stream, new UTF8Encoding());
             writer.Formatting = Formatting.Indented;
@@ -71,7 +71,7 @@ namespace Belverel.DataSync.Engine
 
             // Each mapped column becomes an optional element (minOccurs 0) because null values are
             // skipped entirely in the row output rather than written as empty elements.
-            foreach (var schemaItem in td.Schema.Map)
+            foreach (var schemaItem in _dataCompare.Schema.Map)
             {
                 writer.WriteStartElement("xs:element");
                 writer.WriteAttributeString("name", XmlConvert.EncodeName(mapping.MapColumnToDestination(schemaItem)));
@@ -101,7 +101,7 @@ namespace Belverel.DataSync.Engine
             writer.WriteStartElement("xs:complexType");
             writer.WriteStartElement("xs:all");
 
-            foreach (var schemaItem in td.Schema.Map)
+            foreach (var schemaItem in _dataCompare.Schema.Map)
             {
                 writer.WriteStartElement("xs:element");
                 writer.WriteAttributeString("name", XmlConvert.EncodeName(mapping.MapColumnToDestination(schemaItem)));
@@ -132,7 +132,7 @@ namespace Belverel.DataSync.Engine
             writer.WriteStartElement("xs:complexType");
             writer.WriteStartElement("xs:all");
 
-            foreach (var schemaItem in td.Schema.Map)
+            foreach (var schemaItem in _dataCompare.Schema.Map)
             {
                 writer.WriteStartElement("xs:element");
                 writer.WriteAttributeString("name", XmlConvert.EncodeName(mapping.MapColumnToDestination(schemaItem)));
@@ -162,7 +162,7 @@ namespace Belverel.DataSync.Engine
             writer.WriteStartElement("xs:complexType");
             writer.WriteStartElement("xs:all");
 
-            foreach (var schemaItem in td.Schema.Map)
+            foreach (var schemaItem in _dataCompare.Schema.Map)
             {
                 writer.WriteStartElement("xs:element");
                 writer.WriteAttributeString("name", XmlConvert.EncodeName(mapping.MapColumnToDestination(schemaItem)));
@@ -197,10 +197,10 @@ namespace Belverel.DataSync.Engine
 
             // Rows from Missing (present only on the source side) are written as additions, and
             // only when the destination allows adds and the row is marked for sync.
-            if (td.DestObject.EnableAdd)
+            if (_dataCompare.DestObject.EnableAdd)
             {
                 //Additions
-                foreach (var additions in td.Missing)
+                foreach (var additions in _dataCompare.Missing)
                 {
                     if (!additions.Sync)
                         continue;
@@ -223,10 +223,10 @@ namespace Belverel.DataSync.Engine
                 }
             }
 
-            if (td.DestObject.EnableUpdate)
+            if (_dataCompare.DestObject.EnableUpdate)
             {
                 //Before
-                foreach (DataCompareItem changed in td.Changed)
+                foreach (DataCompareItem changed in _dataCompare.Changed)
                 {
                     if (!changed.Sync)
                         continue;
@@ -254,7 +254,7 @@ namespace Belverel.DataSync.Engine
                 }
 
                 //After
-                foreach (DataCompareItem changed in td.Changed)
+                foreach (DataCompareItem changed in _dataCompare.Changed)
                 {
                     if (!changed.Sync)
                         continue;
@@ -284,10 +284,10 @@ namespace Belverel.DataSync.Engine
 
             // Rows from Added (present only on the destination side) are written as deletions, and
             // only when the destination allows deletes.
-            if (td.DestObject.EnableDelete)
+            if (_dataCompare.DestObject.EnableDelete)
             {
                 //Delete
-                foreach (var additions in td.Added)
+                foreach (var additions in _dataCompare.Added)
                 {
                     if (!additions.Sync)
                         continue;

@@ -11,7 +11,7 @@ namespace Belverel.DataSync.Engine
         private readonly int _index;
         private readonly int _targetIndex;
 
-        private Accessor _a;
+        private Accessor _accessor;
         private bool _sync;
 
         internal DataCompareItem(int row, Accessor accessor)
@@ -20,7 +20,7 @@ namespace Belverel.DataSync.Engine
             _index = row;
             // -1 marks a row with no matching target row, as for an insert.
             _targetIndex = -1;
-            _a = accessor;
+            _accessor = accessor;
         }
 
         internal DataCompareItem(int sourceRow, int destinationRow, Accessor accessor)
@@ -28,7 +28,7 @@ namespace Belverel.DataSync.Engine
             Sync = true;
             _index = sourceRow;
             _targetIndex = destinationRow;
-            _a = accessor;
+            _accessor = accessor;
         }
 
         public bool Sync
@@ -39,24 +39,24 @@ namespace Belverel.DataSync.Engine
 
         public DataCompareColumnItemList SourceRow
         {
-            get { return _a.GetSourceRow(_index, -1); }
+            get { return _accessor.GetSourceRow(_index, -1); }
         }
 
         public DataCompareColumnItemList Row
         {
             // With no target-row reader, this returns an empty list instead of throwing, so
             // callers can always enumerate Row.
-            get { return _a.GetTargetRow == null ? new DataCompareColumnItemList(0) : _a.GetTargetRow(_index, _targetIndex); }
+            get { return _accessor.GetTargetRow == null ? new DataCompareColumnItemList(0) : _accessor.GetTargetRow(_index, _targetIndex); }
         }
 
         public object Key
         {
-            get { return _a.GetKeyFunction(_index); }
+            get { return _accessor.GetKeyFunction(_index); }
         }
 
         internal Func<int, int, object> GetTargetRowFn()
         {
-            return _a.GetTargetRowDirect;
+            return _accessor.GetTargetRowDirect;
         }
 
         /// <summary>
@@ -65,12 +65,12 @@ namespace Belverel.DataSync.Engine
         /// </summary>
         internal void SetTargetRowFn(Func<int, int, object> accessor)
         {
-            _a = new Accessor() 
+            _accessor = new Accessor() 
             {
-                GetSourceRowDirect = _a.GetSourceRowDirect,
-                GetSourceRow = _a.GetSourceRow,
-                GetKeyFunction = _a.GetKeyFunction, 
-                GetTargetRow = _a.GetTargetRow,
+                GetSourceRowDirect = _accessor.GetSourceRowDirect,
+                GetSourceRow = _accessor.GetSourceRow,
+                GetKeyFunction = _accessor.GetKeyFunction, 
+                GetTargetRow = _accessor.GetTargetRow,
                 GetTargetRowDirect = accessor 
             };
         }
@@ -79,7 +79,7 @@ namespace Belverel.DataSync.Engine
         {
             // The copy shares the same Accessor and indexes, so it reads the same underlying rows;
             // only Sync is carried across explicitly.
-            return new DataCompareItem(_index, _targetIndex, _a) {Sync = Sync};
+            return new DataCompareItem(_index, _targetIndex, _accessor) {Sync = Sync};
         }
 
         public T GetSourceIdentifier<T>()
@@ -89,7 +89,7 @@ namespace Belverel.DataSync.Engine
 
         public T GetSourceIdentifier<T>(int index)
         {
-            return DataSchemaTypeConverter.ConvertTo<T>(_a.GetSourceRowDirect(_index, index));
+            return DataSchemaTypeConverter.ConvertTo<T>(_accessor.GetSourceRowDirect(_index, index));
         }
 
         public T GetTargetIdentifier<T>()
@@ -100,7 +100,7 @@ namespace Belverel.DataSync.Engine
         public T GetTargetIdentifier<T>(int index)
         {
             // With _targetIndex still -1, the target reader is called with -1.
-            return DataSchemaTypeConverter.ConvertTo<T>(_a.GetTargetRowDirect(_targetIndex, index));
+            return DataSchemaTypeConverter.ConvertTo<T>(_accessor.GetTargetRowDirect(_targetIndex, index));
         }
     }
 }
