@@ -550,20 +550,20 @@ namespace Belverel.DataSync
                 projectMap.DuplicateKeyMode = duplicateKeyMode;
                 projectMap.IgnoreCase = ignoreCase;
 
-                var propertyDictionary = typeof(DataSchemaItem).GetProperties(BindingFlags.Instance | BindingFlags.Public);
+                var mapItemProperties = typeof(DataSchemaItem).GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
                 foreach (XmlNode dataSourceMap in theProject.SelectNodes("/Project/DataSourceMap/Map"))
                 {
                     DataSchemaItem mapItem = new DataSchemaItem();
 
-                    foreach (var __PropInfo in propertyDictionary)
+                    foreach (var mapItemProperty in mapItemProperties)
                     {
-                        string value = GetAttributeValue(dataSourceMap, __PropInfo.Name);
+                        string value = GetAttributeValue(dataSourceMap, mapItemProperty.Name);
 
-                        switch (__PropInfo.PropertyType.FullName)
+                        switch (mapItemProperty.PropertyType.FullName)
                         {
                             case "System.Type":
-                                __PropInfo.SetValue(mapItem, DataTypeConverter.GetType(value), null);
+                                mapItemProperty.SetValue(mapItem, DataTypeConverter.GetType(value), null);
                                 break;
                             case "System.Int32":
                                 if (String.IsNullOrEmpty(value))
@@ -571,22 +571,22 @@ namespace Belverel.DataSync
                                     value = "-1";
                                 }
 
-                                __PropInfo.SetValue(mapItem, Convert.ToInt32(value, CultureInfo.InvariantCulture), null);
+                                mapItemProperty.SetValue(mapItem, Convert.ToInt32(value, CultureInfo.InvariantCulture), null);
                                 break;
                             case "System.Boolean":
                                 if (String.IsNullOrEmpty(value))
                                 {
-                                    value = __PropInfo.Name.Equals("TriggerUpdate") ? "true" : "false"; // Default this property to true for new projects wihtout it specified
+                                    value = mapItemProperty.Name.Equals("TriggerUpdate") ? "true" : "false"; // Default this property to true for new projects wihtout it specified
                                 }
 
-                                __PropInfo.SetValue(mapItem, Convert.ToBoolean(value, CultureInfo.InvariantCulture), null);
+                                mapItemProperty.SetValue(mapItem, Convert.ToBoolean(value, CultureInfo.InvariantCulture), null);
                                 break;
                             case "System.Guid":
                                 if (String.IsNullOrEmpty(value))
                                 {
                                     value = Guid.Empty.ToString();
                                 }
-                                __PropInfo.SetValue(mapItem, new Guid(value), null);
+                                mapItemProperty.SetValue(mapItem, new Guid(value), null);
 
                                 break;
                             case "Belverel.DataSync.DataSchemaCompareMode":
@@ -596,10 +596,10 @@ namespace Belverel.DataSync
                                     continue;
                                 }
 
-                                __PropInfo.SetValue(mapItem, compareModeTemp, null);
+                                mapItemProperty.SetValue(mapItem, compareModeTemp, null);
                                 break;
                             default:
-                                __PropInfo.SetValue(mapItem, value, null);
+                                mapItemProperty.SetValue(mapItem, value, null);
                                 break;
                         }
                     }
