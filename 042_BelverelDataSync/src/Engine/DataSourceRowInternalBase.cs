@@ -30,17 +30,17 @@ namespace Belverel.DataSync.Engine
         /// Seeded from the tick count, so instances created in the same tick give the same
         /// sequence.
         /// </summary>
-        private readonly Random _rt = new Random(Environment.TickCount);
+        private readonly Random _random = new Random(Environment.TickCount);
 
         /// <summary>
         /// Backs ISDUPLICATE and ignores case.
         /// </summary>
-        private readonly HashSet<string> _rndUuIds =
+        private readonly HashSet<string> _seenValues =
             new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         private Dictionary<string, string> _properties;
-        private HashHelper _hashHelper;
-        private HashHelper _hashHelper2;
+        private HashHelper _md5Helper;
+        private HashHelper _sha1Helper;
         private DataTransformSource _sourceA;
         private DataTransformSource _sourceB;
 
@@ -81,12 +81,12 @@ namespace Belverel.DataSync.Engine
         /// </summary>
         private HashHelper GetMD5()
         {
-            return _hashHelper ?? (_hashHelper = new HashHelper(HashHelper.HashType.MD5));
+            return _md5Helper ?? (_md5Helper = new HashHelper(HashHelper.HashType.MD5));
         }
 
         private HashHelper GetSha1()
         {
-            return _hashHelper2 ?? (_hashHelper2 = new HashHelper(HashHelper.HashType.SHA1));
+            return _sha1Helper ?? (_sha1Helper = new HashHelper(HashHelper.HashType.SHA1));
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -1806,7 +1806,7 @@ namespace Belverel.DataSync.Engine
 
         public int RND()
         {
-            return _rt.Next();
+            return _random.Next();
         }
 
         /// <summary>
@@ -1814,12 +1814,12 @@ namespace Belverel.DataSync.Engine
         /// </summary>
         public int RND(int min, int max)
         {
-            return _rt.Next(min, max);
+            return _random.Next(min, max);
         }
 
         public double RNDDOUBLE()
         {
-            return _rt.NextDouble();
+            return _random.NextDouble();
         }
 
         #endregion
@@ -2417,10 +2417,10 @@ namespace Belverel.DataSync.Engine
             if (string.IsNullOrEmpty(value))
                 return false;
 
-            if (_rndUuIds.Contains(value))
+            if (_seenValues.Contains(value))
                 return true;
 
-            _rndUuIds.Add(value);
+            _seenValues.Add(value);
             return false;
         }
 
@@ -2453,16 +2453,16 @@ namespace Belverel.DataSync.Engine
         /// </summary>
         void IDisposable.Dispose()
         {
-            if (_hashHelper != null)
+            if (_md5Helper != null)
             {
-                _hashHelper.Dispose();
-                _hashHelper = null;
+                _md5Helper.Dispose();
+                _md5Helper = null;
             }
 
-            if (_hashHelper2 != null)
+            if (_sha1Helper != null)
             {
-                _hashHelper2.Dispose();
-                _hashHelper2 = null;
+                _sha1Helper.Dispose();
+                _sha1Helper = null;
             }
         }
 
