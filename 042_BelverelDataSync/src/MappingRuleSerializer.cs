@@ -90,7 +90,7 @@ namespace Belverel.DataSync
 
 		private static MappingCondition ReadRuleCondition(string xml)
 		{
-			MappingCondition s = new MappingCondition();
+			MappingCondition condition = new MappingCondition();
 
 			XmlReader r = new XmlTextReader(new StringReader(xml));
 			try
@@ -101,12 +101,12 @@ namespace Belverel.DataSync
 					{
 						// Enum.Parse ignores case here, but it throws when Target or Operator is
 						// missing or holds a name the enum does not define.
-						s.Target = (MappingTarget)Enum.Parse(typeof(MappingTarget), r.GetAttribute("Target"), true);
-						s.Operation = (MappingOperator)Enum.Parse(typeof(MappingOperator), r.GetAttribute("Operator"), true);
-						s.Property = r.GetAttribute("Property");
+						condition.Target = (MappingTarget)Enum.Parse(typeof(MappingTarget), r.GetAttribute("Target"), true);
+						condition.Operation = (MappingOperator)Enum.Parse(typeof(MappingOperator), r.GetAttribute("Operator"), true);
+						condition.Property = r.GetAttribute("Property");
 						// ReadElementContentAsString takes the element's text as the value and
 						// moves the reader past the element.
-						s.Value = r.ReadElementContentAsString();
+						condition.Value = r.ReadElementContentAsString();
 					}
 				}
 			}
@@ -115,12 +115,12 @@ namespace Belverel.DataSync
 				r.Close();
 			}
 
-			return s;
+			return condition;
 		}
 
 		private static DataSchemaItem ReadRuleSchemaMapItem(string xml)
 		{
-			DataSchemaItem i = new DataSchemaItem();
+			DataSchemaItem mapItem = new DataSchemaItem();
 
 			XmlReader r = new XmlTextReader(new StringReader(xml));
 			try
@@ -129,23 +129,23 @@ namespace Belverel.DataSync
 				{
 					if (r.NodeType == XmlNodeType.Element && r.Name.Equals("Map"))
 					{
-						i.ColumnName = r.GetAttribute("ColumnName");
-						i.ColumnNameA = r.GetAttribute("ColumnNameA");
-						i.ColumnNameB = r.GetAttribute("ColumnNameB");
-						i.ColumnDisplayNameA = r.GetAttribute("DisplayNameA");
-						i.ColumnDisplayNameB = r.GetAttribute("DisplayNameB");
+						mapItem.ColumnName = r.GetAttribute("ColumnName");
+						mapItem.ColumnNameA = r.GetAttribute("ColumnNameA");
+						mapItem.ColumnNameB = r.GetAttribute("ColumnNameB");
+						mapItem.ColumnDisplayNameA = r.GetAttribute("DisplayNameA");
+						mapItem.ColumnDisplayNameB = r.GetAttribute("DisplayNameB");
 						// Convert.ToBoolean and Convert.ToInt32 return false and 0 for a missing
 						// attribute, so older files without these attributes still load.
-						i.AllowNull = Convert.ToBoolean(r.GetAttribute("AllowNull"));
-						i.DataType = DataTypeConverter.GetType(r.GetAttribute("DataType"));
-						i.Ignore = Convert.ToBoolean(r.GetAttribute("Ignore"));
-						i.Unique = Convert.ToBoolean(r.GetAttribute("Unique"));
-						i.Length = Convert.ToInt32(r.GetAttribute("MaxLength"));
-						i.ReadOnly = Convert.ToBoolean(r.GetAttribute("ReadOnly"));
-						i.Dynamic = Convert.ToBoolean(r.GetAttribute("Dynamic"));
-						i.Lookup = Convert.ToBoolean(r.GetAttribute("Lookup"));
-						i.LookupName = r.GetAttribute("LookupName");
-						i.LookupColumnName = r.GetAttribute("LookupColumnName");
+						mapItem.AllowNull = Convert.ToBoolean(r.GetAttribute("AllowNull"));
+						mapItem.DataType = DataTypeConverter.GetType(r.GetAttribute("DataType"));
+						mapItem.Ignore = Convert.ToBoolean(r.GetAttribute("Ignore"));
+						mapItem.Unique = Convert.ToBoolean(r.GetAttribute("Unique"));
+						mapItem.Length = Convert.ToInt32(r.GetAttribute("MaxLength"));
+						mapItem.ReadOnly = Convert.ToBoolean(r.GetAttribute("ReadOnly"));
+						mapItem.Dynamic = Convert.ToBoolean(r.GetAttribute("Dynamic"));
+						mapItem.Lookup = Convert.ToBoolean(r.GetAttribute("Lookup"));
+						mapItem.LookupName = r.GetAttribute("LookupName");
+						mapItem.LookupColumnName = r.GetAttribute("LookupColumnName");
 					}
 				}
 			}
@@ -154,12 +154,12 @@ namespace Belverel.DataSync
 				r.Close();
 			}
 
-			return i;
+			return mapItem;
 		}
 
 		private static MappingAction ReadRuleAction(string xml)
 		{
-			MappingAction v = new MappingAction();
+			MappingAction action = new MappingAction();
 
 			XmlReader r = new XmlTextReader(new StringReader(xml));
 			try
@@ -168,11 +168,11 @@ namespace Belverel.DataSync
 				{
 					if (r.NodeType == XmlNodeType.Element && r.Name.Equals("Action"))
 					{
-						v.Target = (MappingTarget)Enum.Parse(typeof(MappingTarget), r.GetAttribute("Target"), true);
-						v.Operation = (MappingActionOperator)Enum.Parse(typeof(MappingActionOperator), r.GetAttribute("Operator"), true);
-						v.DataType = r.GetAttribute("DataType");
-						v.Property = r.GetAttribute("Property");
-						v.Value = r.ReadElementContentAsString();
+						action.Target = (MappingTarget)Enum.Parse(typeof(MappingTarget), r.GetAttribute("Target"), true);
+						action.Operation = (MappingActionOperator)Enum.Parse(typeof(MappingActionOperator), r.GetAttribute("Operator"), true);
+						action.DataType = r.GetAttribute("DataType");
+						action.Property = r.GetAttribute("Property");
+						action.Value = r.ReadElementContentAsString();
 					}
 				}
 			}
@@ -181,7 +181,7 @@ namespace Belverel.DataSync
 				r.Close();
 			}
 
-			return v;
+			return action;
 		}
 
 		/// <summary>
