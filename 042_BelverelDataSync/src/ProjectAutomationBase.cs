@@ -430,17 +430,17 @@ namespace Belverel.DataSync
                         columns.AddRange(keyValues.Where(x => _dataSourceA.SchemaMap.Map.FindIndex(m => m.ColumnDisplayNameA == (string)x.Key) == -1)
                             .Select(x => (string)x.Key));
 
-                        var l = new DataLookupSource() { Name = from.Name };
+                        var lookupSource = new DataLookupSource() { Name = from.Name };
                         foreach (var k in from.Config.Keys)
                         {
-                            l.Config.Add(k, from.Config[k]);
+                            lookupSource.Config.Add(k, from.Config[k]);
                         }
 
                         // Row keys match case-insensitively. For duplicate keys the first row
                         // wins, since later ones are skipped.
-                        Dictionary<string, object> r = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                        Dictionary<string, object> lookupValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                         
-                        using (var table = schemaMappingLookup.GetLookupTable(l, columns))
+                        using (var table = schemaMappingLookup.GetLookupTable(lookupSource, columns))
                         {
                             if (table != null)
                             {
@@ -452,9 +452,9 @@ namespace Belverel.DataSync
                                     {
                                         var indexKey = ProjectAutomationBase.BuildKey(keyValues, row);
 
-                                        if (!r.ContainsKey(indexKey))
+                                        if (!lookupValues.ContainsKey(indexKey))
                                         {
-                                            r.Add(indexKey, row[valueColumn]);
+                                            lookupValues.Add(indexKey, row[valueColumn]);
                                         }
                                     }
                                 }    
@@ -463,7 +463,7 @@ namespace Belverel.DataSync
                             // The table is cached even when it is null or lacks the value column.
                             // Such a lookup then returns null for the rest of the run without
                             // querying again.
-                            _lookupCache.Add(cacheKey, r);
+                            _lookupCache.Add(cacheKey, lookupValues);
                         }
                     }
                     else
@@ -480,17 +480,17 @@ namespace Belverel.DataSync
 
             if (_lookupCache.ContainsKey(cacheKey))
             {
-                var cd = _lookupCache[cacheKey];
+                var cachedValues = _lookupCache[cacheKey];
 
-                if (cd != null)
+                if (cachedValues != null)
                 {
                     // Built from the caller's values the same way BuildKey(keyValues, row) builds
                     // keys from table rows. Both sides must agree on type and order for a match.
                     var key = ProjectAutomationBase.BuildKey(keyValues);
 
-                    if(cd.ContainsKey(key))
+                    if(cachedValues.ContainsKey(key))
                     {
-                        return cd[key];
+                        return cachedValues[key];
                     }
                 }
             }
@@ -534,14 +534,14 @@ namespace Belverel.DataSync
                         columns.AddRange(keyValues.Where(x => _dataSourceB.SchemaMap.Map.FindIndex(m => m.ColumnDisplayNameB == (string)x.Key) == -1)
                             .Select(x => (string)x.Key));
 
-                        var l = new DataLookupSource() { Name = from.Name };
+                        var lookupSource = new DataLookupSource() { Name = from.Name };
                         foreach (var k in from.Config.Keys)
                         {
-                            l.Config.Add(k, from.Config[k]);
+                            lookupSource.Config.Add(k, from.Config[k]);
                         }
-                        Dictionary<string, object> r = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                        Dictionary<string, object> lookupValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
-                        using (var table = schemaMappingLookup.GetLookupTable(l, columns))
+                        using (var table = schemaMappingLookup.GetLookupTable(lookupSource, columns))
                         {
                             if (table != null)
                             {
@@ -553,15 +553,15 @@ namespace Belverel.DataSync
                                     {
                                         var indexKey = ProjectAutomationBase.BuildKey(keyValues, row);
 
-                                        if (!r.ContainsKey(indexKey))
+                                        if (!lookupValues.ContainsKey(indexKey))
                                         {
-                                            r.Add(indexKey, row[valueColumn]);
+                                            lookupValues.Add(indexKey, row[valueColumn]);
                                         }
                                     }
                                 }
                             }
 
-                            _lookupCache.Add(cacheKey, r);
+                            _lookupCache.Add(cacheKey, lookupValues);
                         }
                     }
                     else
@@ -577,15 +577,15 @@ namespace Belverel.DataSync
 
             if (_lookupCache.ContainsKey(cacheKey))
             {
-                var cd = _lookupCache[cacheKey];
+                var cachedValues = _lookupCache[cacheKey];
 
-                if (cd != null)
+                if (cachedValues != null)
                 {
                     var key = ProjectAutomationBase.BuildKey(keyValues);
 
-                    if (cd.ContainsKey(key))
+                    if (cachedValues.ContainsKey(key))
                     {
-                        return cd[key];
+                        return cachedValues[key];
                     }
                 }
             }
@@ -631,21 +631,21 @@ namespace Belverel.DataSync
 
                 if (dataSourceReaderSourceA != null)
                 {
-                    var l = new DataLookupSource() { Name = from.Name };
+                    var lookupSource = new DataLookupSource() { Name = from.Name };
                     foreach (var k in from.Config.Keys)
                     {
-                        l.Config.Add(k, from.Config[k]);
+                        lookupSource.Config.Add(k, from.Config[k]);
                     }
 
-                    Dictionary<string, object> r = new Dictionary<string, object>();
+                    Dictionary<string, object> conditions = new Dictionary<string, object>();
 
                     foreach (var kv in keyValues)
                     {
                         // Later pairs with the same key string overwrite earlier ones.
-                        r[kv.Key.ToString()] = kv.Value;
+                        conditions[kv.Key.ToString()] = kv.Value;
                     }
 
-                    var value = dataSourceReaderSourceA.GetLookupValue(l, columnName, r);
+                    var value = dataSourceReaderSourceA.GetLookupValue(lookupSource, columnName, conditions);
 
                     _lookupCacheIncremental[key] = value;
 
@@ -695,20 +695,20 @@ namespace Belverel.DataSync
 
                 if (dataSourceReaderSourceB != null)
                 {
-                    var l = new DataLookupSource() { Name = from.Name };
+                    var lookupSource = new DataLookupSource() { Name = from.Name };
                     foreach (var k in from.Config.Keys)
                     {
-                        l.Config.Add(k, from.Config[k]);
+                        lookupSource.Config.Add(k, from.Config[k]);
                     }
 
-                    Dictionary<string, object> r = new Dictionary<string, object>();
+                    Dictionary<string, object> conditions = new Dictionary<string, object>();
 
                     foreach (var kv in keyValues)
                     {
-                        r[kv.Key.ToString()] = kv.Value;
+                        conditions[kv.Key.ToString()] = kv.Value;
                     }
 
-                    var value = dataSourceReaderSourceB.GetLookupValue(l, columnName, r);
+                    var value = dataSourceReaderSourceB.GetLookupValue(lookupSource, columnName, conditions);
 
                     _lookupCacheIncremental[key] = value;
 
