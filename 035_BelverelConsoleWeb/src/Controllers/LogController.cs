@@ -136,10 +136,10 @@ namespace Belverel.Console.Web.Controllers
 
         public ContentResult StackTrace(long id)
         {
-            var p = Container.DataService.LogGet(id);
+            var logEntry = Container.DataService.LogGet(id);
             return new ContentResult
             {
-                Content = p != null ? "<textarea rows=\"15\">" + HttpUtility.HtmlEncode(p.Trace) + "</textarea>" : string.Empty,
+                Content = logEntry != null ? "<textarea rows=\"15\">" + HttpUtility.HtmlEncode(logEntry.Trace) + "</textarea>" : string.Empty,
                 ContentType = "text/html"
             };
         }

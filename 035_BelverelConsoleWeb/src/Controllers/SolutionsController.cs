@@ -36,8 +36,8 @@ namespace Belverel.Console.Web.Controllers
         public ActionResult Export(string group)
         {
             //Site Wide Setting for Non Admin to Export
-            var v = Container.SettingsService.GetSetting<bool>(SettingKey.NonAdminExport);
-            if (!v)
+            var nonAdminExport = Container.SettingsService.GetSetting<bool>(SettingKey.NonAdminExport);
+            if (!nonAdminExport)
             {
                 HttpContextHelper.AssertAdminPermissionCheck();
             }
@@ -67,8 +67,8 @@ namespace Belverel.Console.Web.Controllers
         public ActionResult Export(int[] projectid, bool IncludeUserSettings, bool IncludeConnections)
         {
             //Site Wide Setting for Non Admin to Export
-            var v = Container.SettingsService.GetSetting<bool>(SettingKey.NonAdminExport);
-            if (!v)
+            var nonAdminExport = Container.SettingsService.GetSetting<bool>(SettingKey.NonAdminExport);
+            if (!nonAdminExport)
             {
                 HttpContextHelper.AssertAdminPermissionCheck();
             }

@@ -234,13 +234,13 @@ namespace Belverel.Console.Web.Controllers
                 var handlerType = Type.GetType(step.Type); // TypeName
                 var handler = StepHandlerFactory.GetHandler(Container, step.Type);
                 var property = BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty;
-                var stepType = DesignerHelper.GetDataTypeInstance(handlerType, handler, step.ConfigurationData);
-                var stepInstancetype = stepType.GetType();
+                var stepData = DesignerHelper.GetDataTypeInstance(handlerType, handler, step.ConfigurationData);
+                var stepDataType = stepData.GetType();
 
-                var fields = DesignerHelper.GetDesignerFields(stepType.GetType());
+                var fields = DesignerHelper.GetDesignerFields(stepData.GetType());
                 if (fields.ContainsKey(name))
                 {
-                    var value = stepInstancetype.InvokeMember(name, property, null, stepType, null) as string;
+                    var value = stepDataType.InvokeMember(name, property, null, stepData, null) as string;
                     return new ContentResult { ContentType = "text/html", Content = value };
                 }
             }
@@ -327,8 +327,8 @@ namespace Belverel.Console.Web.Controllers
 
                 // Extract Extention From The Dynamic Code Block Field
                 var handler = StepHandlerFactory.GetHandler(Container, step.Type);
-                var fields = DesignerHelper.GetDataTypeInstance(stepType, handler, step.ConfigurationData);
-                var dynamicCodeBlock = DesignerHelper.GetDesignerFields(fields.GetType()).Values.FirstOrDefault(f => f.ControlType == DesignerControlType.SqlDataTypeAdapter || f.ControlType == DesignerControlType.XmlDataTypeAdapter || f.ControlType == DesignerControlType.FileRead);
+                var stepData = DesignerHelper.GetDataTypeInstance(stepType, handler, step.ConfigurationData);
+                var dynamicCodeBlock = DesignerHelper.GetDesignerFields(stepData.GetType()).Values.FirstOrDefault(f => f.ControlType == DesignerControlType.SqlDataTypeAdapter || f.ControlType == DesignerControlType.XmlDataTypeAdapter || f.ControlType == DesignerControlType.FileRead);
 
                 if (dynamicCodeBlock != null)
                 {
@@ -618,9 +618,9 @@ namespace Belverel.Console.Web.Controllers
 
                 // Transform If Required
                 var handler = StepHandlerFactory.GetHandler(Container, step.Type);
-                var fields = DesignerHelper.GetDataTypeInstance(stepType, handler, step.ConfigurationData);
+                var stepData = DesignerHelper.GetDataTypeInstance(stepType, handler, step.ConfigurationData);
 
-                var method = stepType.InvokeMember("TransformMessage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, handler, new object[] { fields }, CultureInfo.InvariantCulture) as string;
+                var method = stepType.InvokeMember("TransformMessage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, handler, new object[] { stepData }, CultureInfo.InvariantCulture) as string;
 
                 if (step.Type == "Belverel.Console.Handlers.DataSyncStepHandler, Belverel.Console.Handlers")
                 {
@@ -670,11 +670,11 @@ namespace Belverel.Console.Web.Controllers
             }
 
             var handler = StepHandlerFactory.GetHandler(Container, step.Type);
-            var stepType = DesignerHelper.GetDataTypeInstance(handlerType, handler, step.ConfigurationData);
+            var stepData = DesignerHelper.GetDataTypeInstance(handlerType, handler, step.ConfigurationData);
 
             DynamicLayoutGroupList groupList;
 
-            var layout = stepType as IStepDataLayout;
+            var layout = stepData as IStepDataLayout;
             if (layout != null)
             {
                 groupList = layout.GetLayout(Container.DataService, options);
@@ -683,7 +683,7 @@ namespace Belverel.Console.Web.Controllers
             {
                 groupList = DynamicLayoutGroupList.FromStephandlerDataObject(Container.DataService,
                     DesignerHelper.GetDisplayName(handlerType),
-                    DesignerHelper.GetDescription(handlerType), stepType);
+                    DesignerHelper.GetDescription(handlerType), stepData);
             }
 
             if (post)
@@ -731,12 +731,12 @@ namespace Belverel.Console.Web.Controllers
             var property = BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty;
 
             // Set The Configuration Data, Bind to the Posted Form
-            var stepType = DesignerHelper.GetDataTypeInstance(handlerType, handler, step.ConfigurationData);
-            var stepInstancetype = stepType.GetType();
+            var stepData = DesignerHelper.GetDataTypeInstance(handlerType, handler, step.ConfigurationData);
+            var stepDataType = stepData.GetType();
 
-            BindModel(stepType, "ConfigurationData");
+            BindModel(stepData, "ConfigurationData");
 
-            var fields = DesignerHelper.GetDesignerFields(stepType.GetType());
+            var fields = DesignerHelper.GetDesignerFields(stepData.GetType());
 
             ValidateStepModel(fields, null);
 
@@ -781,8 +781,8 @@ namespace Belverel.Console.Web.Controllers
                                 }
                             }
                             
-                            stepInstancetype.InvokeMember("IsNewUpload", property, null, stepType, new object[] { true });
-                            stepInstancetype.InvokeMember(designerFieldName, property, null, stepType, new object[] { XmlHelper.FormatXmlDocument(importDoc.DocumentElement, new UTF8Encoding()) });
+                            stepDataType.InvokeMember("IsNewUpload", property, null, stepData, new object[] { true });
+                            stepDataType.InvokeMember(designerFieldName, property, null, stepData, new object[] { XmlHelper.FormatXmlDocument(importDoc.DocumentElement, new UTF8Encoding()) });
                             ModelState.Remove(designerFieldName);
                         }
                         break;
@@ -799,7 +799,7 @@ namespace Belverel.Console.Web.Controllers
                                     {
                                         if (xmlReader.NodeType == XmlNodeType.Element)
                                         {
-                                            stepInstancetype.InvokeMember(designerFieldName, property, null, stepType, new object[] { xmlReader.ReadOuterXml() });
+                                            stepDataType.InvokeMember(designerFieldName, property, null, stepData, new object[] { xmlReader.ReadOuterXml() });
                                             break;
                                         }
                                     }
@@ -819,30 +819,30 @@ namespace Belverel.Console.Web.Controllers
                         {
                             using (StreamReader reader = new StreamReader(Request.Files[0].InputStream, new UTF8Encoding()))
                             {
-                                stepInstancetype.InvokeMember(designerFieldName, property, null, stepType, new object[] { reader.ReadToEnd() });
+                                stepDataType.InvokeMember(designerFieldName, property, null, stepData, new object[] { reader.ReadToEnd() });
                             }
                         }
                         break;
                     case DesignerControlType.DropDownList:
-                        stepInstancetype.InvokeMember(designerFieldName, property, null, stepType, new object[] { value });
+                        stepDataType.InvokeMember(designerFieldName, property, null, stepData, new object[] { value });
                         break;
                     case DesignerControlType.Checkbox:
-                        stepInstancetype.InvokeMember(designerFieldName, property, null, stepType, new object[] { BooleanHelper.GetBoolString(BooleanHelper.GetBoolValue(value)) });
+                        stepDataType.InvokeMember(designerFieldName, property, null, stepData, new object[] { BooleanHelper.GetBoolString(BooleanHelper.GetBoolValue(value)) });
                         break;
                     case DesignerControlType.Password:
                         if (string.Compare(Request.Form[designerFieldName], "********", false) != 0)
                         {
-                            stepInstancetype.InvokeMember(designerFieldName, property, null, stepType, new object[] { value });
+                            stepDataType.InvokeMember(designerFieldName, property, null, stepData, new object[] { value });
                         }
                         break;
                     default:
-                        stepInstancetype.InvokeMember(designerFieldName, property, null, stepType, new object[] { value });
+                        stepDataType.InvokeMember(designerFieldName, property, null, stepData, new object[] { value });
                         break;
                 }
             }
 
             // Transform If Required
-            return handlerType.InvokeMember("TransformMessage", BindingFlags.Instance | BindingFlags .Public| BindingFlags.InvokeMethod, null, handler, new object[] { stepType }, CultureInfo.InvariantCulture) as string;
+            return handlerType.InvokeMember("TransformMessage", BindingFlags.Instance | BindingFlags .Public| BindingFlags.InvokeMethod, null, handler, new object[] { stepData }, CultureInfo.InvariantCulture) as string;
         }
 
         // http://stackoverflow.com/questions/5277038/bind-arbitrary-action-parameters-with-asp-net-mvc-3

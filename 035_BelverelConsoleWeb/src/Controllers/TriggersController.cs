@@ -44,11 +44,11 @@ namespace Belverel.Console.Web.Controllers
         {
             this.ViewData["MenuItem"] = TabPage.Triggers.ToString();
 
-            var o = Container.DataService.TriggerGet(id);
+            var storedTrigger = Container.DataService.TriggerGet(id);
 
-            if (o != null)
+            if (storedTrigger != null)
             {
-                var trigger = new TriggerViewModel(this.TimeZoneManager, o);
+                var trigger = new TriggerViewModel(this.TimeZoneManager, storedTrigger);
                 trigger.DependencyList = new SelectList(Container.DataService.ServiceGetDependencyList());
 
                 return this.View(trigger);
@@ -100,11 +100,11 @@ namespace Belverel.Console.Web.Controllers
         {
             this.ViewData["MenuItem"] = TabPage.Triggers.ToString();
 
-            var o = Container.DataService.TriggerGet(id);
+            var storedTrigger = Container.DataService.TriggerGet(id);
 
-            if (o != null)
+            if (storedTrigger != null)
             {
-                var trigger = new TriggerViewModel(this.TimeZoneManager, o);
+                var trigger = new TriggerViewModel(this.TimeZoneManager, storedTrigger);
                 trigger.DependencyList = new SelectList(Container.DataService.ServiceGetDependencyList());
 
                 return this.View(trigger);
@@ -362,7 +362,7 @@ namespace Belverel.Console.Web.Controllers
                 var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty;
 
                 var datatype = DesignerHelper.GetDataTypeInstance(triggerType, handler, trigger.ConfigurationData);
-                var datatype2 = datatype.GetType();
+                var datatypeType = datatype.GetType();
 
                 var dictDesigner = DesignerHelper.GetDesignerFields(datatype.GetType());
                 var formValues = new System.Collections.Generic.Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -385,7 +385,7 @@ namespace Belverel.Console.Web.Controllers
                         case DesignerControlType.SelectList:
                             // A posted value takes precedence over the stored property, so a form
                             // redisplayed after an error keeps what the user entered.
-                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : datatype2.InvokeMember(propertyName, flags, null, datatype, null) as string;
+                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : datatypeType.InvokeMember(propertyName, flags, null, datatype, null) as string;
                             Type listValuesSource = designerAttribute.ListValuesDataSource;
 
                             if (listValuesSource != null)
@@ -418,7 +418,7 @@ namespace Belverel.Console.Web.Controllers
 
                             break;
                         case DesignerControlType.ConnectionProperties:
-                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : Convert.ToString(datatype2.InvokeMember(propertyName, flags, null, datatype, null));
+                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : Convert.ToString(datatypeType.InvokeMember(propertyName, flags, null, datatype, null));
 
                             if (isPost && designerAttribute.RequiredField && string.IsNullOrEmpty(configurationItemViewModel.Value))
                             {
@@ -435,7 +435,7 @@ namespace Belverel.Console.Web.Controllers
                             break;
 
                         case DesignerControlType.TimeSpanTokenProperty:
-                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : Convert.ToString(datatype2.InvokeMember(propertyName, flags, null, datatype, null));
+                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : Convert.ToString(datatypeType.InvokeMember(propertyName, flags, null, datatype, null));
 
                             if (isPost)
                             {
@@ -453,7 +453,7 @@ namespace Belverel.Console.Web.Controllers
                             break;
 
                         default:
-                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : Convert.ToString(datatype2.InvokeMember(propertyName, flags, null, datatype, null));
+                            configurationItemViewModel.Value = formValues.ContainsKey(configurationItemViewModel.Name) ? formValues[configurationItemViewModel.Name] as string : Convert.ToString(datatypeType.InvokeMember(propertyName, flags, null, datatype, null));
 
                             if (isPost && designerAttribute.RequiredField && string.IsNullOrEmpty(configurationItemViewModel.Value))
                             {
@@ -488,7 +488,7 @@ namespace Belverel.Console.Web.Controllers
 
             //Create a new TriggerTypeConfigurationData Object
             var datatype = DesignerHelper.GetDataTypeInstance(triggerType, handler, currentConfiguration);
-            var datatype2 = datatype.GetType();
+            var datatypeType = datatype.GetType();
 
             //Walk through our attribues and get the values from our fields
             var dictDesigner = DesignerHelper.GetDesignerFields(datatype.GetType());
@@ -506,11 +506,11 @@ namespace Belverel.Console.Web.Controllers
                 switch (designerAttribute.ControlType)
                 {
                     case DesignerControlType.SelectList:
-                        datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
+                        datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
                         break;
 
                     case DesignerControlType.CheckBox:
-                        datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { BooleanHelper.GetBoolString(BooleanHelper.GetBoolValue(formValue)) });
+                        datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { BooleanHelper.GetBoolString(BooleanHelper.GetBoolValue(formValue)) });
                         break;
 
                     case DesignerControlType.PasswordEntry:
@@ -518,7 +518,7 @@ namespace Belverel.Console.Web.Controllers
                         // stored value is kept.
                         if (string.Compare(this.Request.Form[propertyName], "********", false) != 0)
                         {
-                            datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
+                            datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
                         }
 
                         break;
@@ -551,7 +551,7 @@ namespace Belverel.Console.Web.Controllers
                         if (CheckBoxValue(this.Request.Form[propertyName + "_6"]))
                             checkBoxList = checkBoxList | 1;
 
-                        datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { checkBoxList });
+                        datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { checkBoxList });
                         break;
 
                     case DesignerControlType.CheckBoxList_n:
@@ -596,11 +596,11 @@ namespace Belverel.Console.Web.Controllers
                         if (CheckBoxValue(this.Request.Form[propertyName + "_11"]))
                             checkBoxList_n = checkBoxList_n | 2048;
 
-                        datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { checkBoxList_n });
+                        datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { checkBoxList_n });
                         break;
 
                     case DesignerControlType.ConnectionProperties:
-                        datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
+                        datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
 
                         if (isPost && designerAttribute.RequiredField && string.IsNullOrEmpty(formValue))
                         {
@@ -615,7 +615,7 @@ namespace Belverel.Console.Web.Controllers
 
                     case DesignerControlType.TimeSpanTokenProperty:
                         //validate for time span or token property
-                        datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
+                        datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
                         if (isPost)
                         {
 
@@ -632,7 +632,7 @@ namespace Belverel.Console.Web.Controllers
                         break;
 
                     default:
-                        datatype2.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
+                        datatypeType.InvokeMember(propertyName, flags, null, datatype, new object[] { formValue });
 
                         if (isPost && designerAttribute.RequiredField && string.IsNullOrEmpty(formValue))
                         {
