@@ -79,17 +79,17 @@ namespace Belverel.Console.Web.Api
                 return new FileStreamResult(stream, "text/xml");
             }
 
-            var connection2 = Container.DataService.ConnectionRegistryItemGet(id);
+            var requestedConnection = Container.DataService.ConnectionRegistryItemGet(id);
 
-            if (connection2 != null)
+            if (requestedConnection != null)
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Connection");
-                writer.WriteAttributeString("Key", connection2.Key);
-                writer.WriteAttributeString("Description", connection2.Description);
-                writer.WriteAttributeString("DataType", connection2.DataType);
+                writer.WriteAttributeString("Key", requestedConnection.Key);
+                writer.WriteAttributeString("Description", requestedConnection.Description);
+                writer.WriteAttributeString("DataType", requestedConnection.DataType);
 
-                foreach (var parameter in connection2.Parameters)
+                foreach (var parameter in requestedConnection.Parameters)
                 {
                     writer.WriteStartElement("Parameter");
                     writer.WriteAttributeString("Name", parameter.Name);

@@ -244,8 +244,8 @@ namespace Belverel.Console.Web.Areas.Api.Controllers
                                 // element is written.
                                 if (int.TryParse(attr.Value, out int projectId))
                                 {
-                                    var project2 = this.Container.DataService.ProjectGet(projectId);
-                                    item.ConfigurationData = project2?.Name;
+                                    var targetProject = this.Container.DataService.ProjectGet(projectId);
+                                    item.ConfigurationData = targetProject?.Name;
                                 }
                             }
                             else

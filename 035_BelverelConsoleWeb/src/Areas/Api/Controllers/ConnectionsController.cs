@@ -91,20 +91,20 @@ namespace Belverel.Console.Web.Areas.Api.Controllers
                 return new FileStreamResult(output, "text/xml");
             }
 
-            var item2 = Container.DataService.ConnectionRegistryItemGet(id);
-            if (item2 != null)
+            var connection = Container.DataService.ConnectionRegistryItemGet(id);
+            if (connection != null)
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Connection");
-                writer.WriteAttributeString("Key", item2.Key);
-                writer.WriteAttributeString("Description", item2.Description);
-                writer.WriteAttributeString("DataType", item2.DataType);
-                if (!string.IsNullOrEmpty(item2.BaseType))
+                writer.WriteAttributeString("Key", connection.Key);
+                writer.WriteAttributeString("Description", connection.Description);
+                writer.WriteAttributeString("DataType", connection.DataType);
+                if (!string.IsNullOrEmpty(connection.BaseType))
                 {
-                    writer.WriteAttributeString("BaseType", item2.BaseType);
+                    writer.WriteAttributeString("BaseType", connection.BaseType);
                 }
 
-                foreach (var p in item2.Parameters)
+                foreach (var p in connection.Parameters)
                 {
                     writer.WriteStartElement("Parameter");
                     writer.WriteAttributeString("Name", p.Name);

@@ -52,10 +52,10 @@ namespace Belverel.Console.Web.Areas.Api.Controllers
                 // The body is parsed as any JSON value and stored by its ToString, so an object is
                 // kept as its JSON text and an empty body stores null. The value parameter is
                 // ignored.
-                var obj = JsonConvert.DeserializeObject(sr.ReadToEnd());
+                var jsonValue = JsonConvert.DeserializeObject(sr.ReadToEnd());
 
-                var str = obj?.ToString();
-                this.Container.SettingsService.SetSetting(SettingType.User, key, str);
+                var storedValue = jsonValue?.ToString();
+                this.Container.SettingsService.SetSetting(SettingType.User, key, storedValue);
 
                 return new JsonResult();
             }
