@@ -94,7 +94,7 @@ namespace Belverel.Console.Web.Library
                     {
                         Cell headerCell = new Cell() { CellReference = ColumnRefLookup[col.Name] + RowNumber }; 
 
-                        headerCell.CellValue = new CellValue(InsertSharedStringItem(((object)col.Name).ConvertTo<string>(), dict, sharedStringTable));
+                        headerCell.CellValue = new CellValue(InsertSharedStringItem(col.Name.ConvertTo<string>(), dict, sharedStringTable));
                         headerCell.DataType = new EnumValue<CellValues>(CellValues.SharedString);
                         headerRow.AppendChild(headerCell);
                     }

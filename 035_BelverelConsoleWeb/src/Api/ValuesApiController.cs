@@ -56,7 +56,7 @@ namespace Belverel.Console.Web.Api
             {
                 // A JSON null body stores a null value. Settings written here are always of the
                 // Secure type.
-                Container.SettingsService.SetSetting(SettingType.Secure, key, (string)JsonConvert.DeserializeObject(reader.ReadToEnd())?.ToString());
+                Container.SettingsService.SetSetting(SettingType.Secure, key, JsonConvert.DeserializeObject(reader.ReadToEnd())?.ToString());
                 
                 return new JsonResult();
             }

@@ -175,8 +175,8 @@ namespace Belverel.Console.Web.Controllers
                 //Add Existing To Version History
                 Container.DataService.StepHistoryAdd(new ProjectStepHistory
                 {
-                    ProjectID = (int)existingStep.ProjectID,
-                    StepID = (int)existingStep.ID,
+                    ProjectID = existingStep.ProjectID,
+                    StepID = existingStep.ID,
                     Index = existingStep.Index,
                     Name = existingStep.Name,
                     Content1 = existingStep.Content1,
