@@ -314,29 +314,29 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
             var resp = webRequestHelper.PostRequestAsString(formparams, "application/x-www-form-urlencoded", TokenUrl);
 
             var dict = HttpWebRequestHelper.FromJsonToDictionary(resp);
-            if (dict.TryGetValue("access_token", out object value1))
+            if (dict.TryGetValue("access_token", out object accessTokenValue))
             {
                 // Tokens are stored encrypted.
-                AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(value1));
+                AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(accessTokenValue));
             }
             else
             {
                 return false;
             }
-            if (dict.TryGetValue("refresh_token", out object value2))
+            if (dict.TryGetValue("refresh_token", out object refreshTokenValue))
             {
-                RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(value2));
+                RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(refreshTokenValue));
             }
-            if (dict.TryGetValue("token_type", out object value3))
+            if (dict.TryGetValue("token_type", out object tokenTypeValue))
             {
-                TokenType = DataSchemaTypeConverter.ConvertTo<string>(value3);
+                TokenType = DataSchemaTypeConverter.ConvertTo<string>(tokenTypeValue);
             }
 
-            if (dict.TryGetValue("expires_in", out object value4))
+            if (dict.TryGetValue("expires_in", out object expiresValue))
             {
                 // A non-numeric expires_in converts to zero seconds, which makes the token expire
                 // at once.
-                Expires = DateTime.UtcNow.AddSeconds(DataSchemaTypeConverter.ConvertTo<int?>(value4).GetValueOrDefault());
+                Expires = DateTime.UtcNow.AddSeconds(DataSchemaTypeConverter.ConvertTo<int?>(expiresValue).GetValueOrDefault());
             }
             else
             {

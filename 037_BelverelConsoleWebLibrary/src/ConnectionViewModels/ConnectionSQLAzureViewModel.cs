@@ -308,18 +308,18 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
             var data = HttpWebRequestHelper.FromJsonToDictionary(responseJson);
 
             //Dump the squirrelly OAuth into our variables:
-            if (data.TryGetValue("access_token", out var v))
-                AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(v));
+            if (data.TryGetValue("access_token", out var accessTokenValue))
+                AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(accessTokenValue));
             else
                 return false;
 
-            if (data.TryGetValue("refresh_token", out var r))
-                RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(r));
+            if (data.TryGetValue("refresh_token", out var refreshTokenValue))
+                RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(refreshTokenValue));
 
             //Calculate the expire dates...
 
-            if (data.TryGetValue("expires_in", out var e))
-                TokenExpires = DateTime.UtcNow.AddSeconds(DataSchemaTypeConverter.ConvertTo<int?>(e) ?? 0);
+            if (data.TryGetValue("expires_in", out var expiresValue))
+                TokenExpires = DateTime.UtcNow.AddSeconds(DataSchemaTypeConverter.ConvertTo<int?>(expiresValue) ?? 0);
             else
                 TokenExpires = DateTime.UtcNow.AddMinutes(60); // Default to 60 if not returned
 

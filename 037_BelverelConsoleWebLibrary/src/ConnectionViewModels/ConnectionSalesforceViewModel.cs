@@ -186,25 +186,25 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
             var httpRequest = new HttpWebRequestHelper();
             var data = HttpWebRequestHelper.FromJsonToDictionary(httpRequest.PostRequestAsString(body, "application/x-www-form-urlencoded", TokenUrl));
 
-            if (data.TryGetValue("access_token", out var value1))
+            if (data.TryGetValue("access_token", out var accessTokenValue))
             {
-                AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(value1));
+                AccessToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(accessTokenValue));
             }
             else
             {
                 return false;
             }
 
-            if (data.TryGetValue("refresh_token", out var value2))
+            if (data.TryGetValue("refresh_token", out var refreshTokenValue))
             {
-                RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(value2));
+                RefreshToken = securityService.EncryptString(DataSchemaTypeConverter.ConvertTo<string>(refreshTokenValue));
             }
 
-            if (data.TryGetValue("expires_in", out var value3))
+            if (data.TryGetValue("expires_in", out var expiresValue))
             {
                 // If expires_in does not convert, the offset is 0 and the token reads as already
                 // expired.
-                Expires = DateTime.UtcNow.AddSeconds(DataSchemaTypeConverter.ConvertTo<int?>(value3) ?? 0);
+                Expires = DateTime.UtcNow.AddSeconds(DataSchemaTypeConverter.ConvertTo<int?>(expiresValue) ?? 0);
             }
             else
             {
@@ -212,9 +212,9 @@ namespace Belverel.Console.Web.Library.ConnectionViewModels
                  Expires = DateTime.UtcNow.AddMinutes(60);
             }
 
-            if (data.TryGetValue("instance_url", out var value4))
+            if (data.TryGetValue("instance_url", out var instanceUrlValue))
             {
-                InstanceUrl = DataSchemaTypeConverter.ConvertTo<string>(value4);
+                InstanceUrl = DataSchemaTypeConverter.ConvertTo<string>(instanceUrlValue);
 
                 // Request OAuth API
                 var apiVersions = httpRequest.GetRequestAsJson($"{InstanceUrl}/services/data");
