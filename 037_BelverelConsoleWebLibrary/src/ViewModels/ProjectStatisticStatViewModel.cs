@@ -61,8 +61,8 @@ namespace Belverel.Console.Web.Library.ViewModels
                     var ts = _Model.EndTime.Value.Subtract(_Model.StartTime);
                     return String.Format(CultureInfo.InvariantCulture, "+{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
                 }
-                var ts2 = _TimeZoneManager.UtcNow.Subtract(_Model.StartTime);
-                return String.Format(CultureInfo.InvariantCulture, "+{0:D2}:{1:D2}:{2:D2}", ts2.Hours, ts2.Minutes, ts2.Seconds);
+                var elapsed = _TimeZoneManager.UtcNow.Subtract(_Model.StartTime);
+                return String.Format(CultureInfo.InvariantCulture, "+{0:D2}:{1:D2}:{2:D2}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
             }
         }
 

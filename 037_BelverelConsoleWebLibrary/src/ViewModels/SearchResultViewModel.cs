@@ -76,9 +76,9 @@ namespace Belverel.Console.Web.Library.ViewModels {
                     }
 
                     if (xmlReader.NodeType == XmlNodeType.Text) {
-                        var content2 = xmlReader.ReadContentAsString();
-                        if (content2 != null) {
-                            if (content2.IndexOf(SearchTerm.Text, System.StringComparison.OrdinalIgnoreCase) != -1) {
+                        var nodeText = xmlReader.ReadContentAsString();
+                        if (nodeText != null) {
+                            if (nodeText.IndexOf(SearchTerm.Text, System.StringComparison.OrdinalIgnoreCase) != -1) {
                                 return true;
                             }
                         }
