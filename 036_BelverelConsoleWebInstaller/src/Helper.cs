@@ -311,8 +311,8 @@ namespace Belverel.Console.Web.Installer
             // tenant's service exe.
             foreach (var service in GetServices())
             {
-                var path2 = "SYSTEM\\CurrentControlSet\\Services\\" + service.ServiceName;
-                var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2);
+                var serviceKeyPath = "SYSTEM\\CurrentControlSet\\Services\\" + service.ServiceName;
+                var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(serviceKeyPath);
 
                 try
                 {

@@ -75,12 +75,12 @@ namespace Belverel.Console.Web.Installer.Install
                 using (SqlCommand sqlCommand = new SqlCommand("SELECT database_id FROM sys.databases WHERE name = @name", connection))
                 {
                     sqlCommand.Parameters.AddWithValue("@name", this.DatabaseName ?? string.Empty);
-                    object obj = sqlCommand.ExecuteScalar();
+                    object databaseIdValue = sqlCommand.ExecuteScalar();
                     // ExecuteScalar returns null, not DBNull, when no row matches, and
                     // Convert.ToInt32(null) is 0, so both mean "not found".
-                    if (obj != DBNull.Value)
+                    if (databaseIdValue != DBNull.Value)
                     {
-                        databaseID = Convert.ToInt32(obj);
+                        databaseID = Convert.ToInt32(databaseIdValue);
                     }
                 }
 

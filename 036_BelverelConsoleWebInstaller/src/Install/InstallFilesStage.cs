@@ -86,8 +86,8 @@ namespace Belverel.Console.Web.Installer.Install {
 
             if (recursive) {
                 foreach (DirectoryInfo dir in from.GetDirectories()) {
-                    DirectoryInfo to2 = new DirectoryInfo(Path.GetDirectoryName(toFileName));
-                    this.RecursiveFileCopy(Path.Combine(dir.FullName, Path.GetFileName(fromFileName)), Path.Combine(Path.Combine(to2.FullName, dir.Name), Path.GetFileName(toFileName)), overwrite, recursive, delete);
+                    DirectoryInfo toDirectory = new DirectoryInfo(Path.GetDirectoryName(toFileName));
+                    this.RecursiveFileCopy(Path.Combine(dir.FullName, Path.GetFileName(fromFileName)), Path.Combine(Path.Combine(toDirectory.FullName, dir.Name), Path.GetFileName(toFileName)), overwrite, recursive, delete);
                 }
             }
         }
