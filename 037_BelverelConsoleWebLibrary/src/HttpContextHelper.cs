@@ -64,14 +64,14 @@ namespace Belverel.Console.Web.Library
 
             if (typeof(T) == typeof(bool))
             {
-                object x = defaultValue;
+                object result = defaultValue;
 
                 if (bool.TryParse(value, out bool boolVal))
                 {
-                    x = boolVal;
+                    result = boolVal;
                 }
 
-                return (T)x;
+                return (T)result;
             }
 
             if (typeof(T) == typeof(int))
