@@ -56,17 +56,17 @@ namespace Belverel.Console.Web.Installer.WebServer
                 query = query.Substring(i + 1);
             }
 
-            var vp = query.Split('&');
+            var segments = query.Split('&');
 
-            foreach (string segment in vp)
+            foreach (string segment in segments)
             {
-                var x = segment.IndexOf('=');
+                var equalsIndex = segment.IndexOf('=');
 
                 // Segments without '=' or with an empty key ("=v") are skipped.
-                if (x > 0)
+                if (equalsIndex > 0)
                 {
                     // Parse adds to what is already present, so parsing twice doubles the entries.
-                    this.Add(segment.Substring(0, x), Uri.UnescapeDataString(segment.Substring(x + 1).Replace('+', ' ')));
+                    this.Add(segment.Substring(0, equalsIndex), Uri.UnescapeDataString(segment.Substring(equalsIndex + 1).Replace('+', ' ')));
                 }
             }
 
