@@ -150,8 +150,8 @@ namespace Belverel.OuvviOnline.Installer
 
 			try
 			{
-				var b = ProtectedData.Unprotect(Convert.FromBase64String(cipher), null, DataProtectionScope.LocalMachine);
-				return Encoding.Unicode.GetString(b);
+				var plainTextAsBytes = ProtectedData.Unprotect(Convert.FromBase64String(cipher), null, DataProtectionScope.LocalMachine);
+				return Encoding.Unicode.GetString(plainTextAsBytes);
 			}
 			catch (Exception)
 			{
