@@ -190,7 +190,7 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
 
                                         // Fetches the mapped properties for this appointment,
                                         // because the FindItem result carries only its ItemId.
-                                        var res = this.ExchangeRetryAction(() => service.GetAppointment(items[i].ItemId, propertyCol));
+                                        var appointment = this.ExchangeRetryAction(() => service.GetAppointment(items[i].ItemId, propertyCol));
 
                                         foreach (DataSchemaItem dataSchemaItem in SchemaMap.GetIncludedColumns())
                                         {
@@ -206,19 +206,19 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                                                 // Both ids arrive as base64. They are decoded to
                                                 // bytes and then turned into text with ToString
                                                 // before conversion.
-                                                byte[] bytes = Convert.FromBase64String(res.EntryId);
+                                                byte[] bytes = Convert.FromBase64String(appointment.EntryId);
                                                 newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(ToString(bytes), dataSchemaItem.DataType);
                                                 continue;
                                             }
                                             else if (columnName.Equals("ItemId", StringComparison.OrdinalIgnoreCase))
                                             {
-                                                byte[] bytes = Convert.FromBase64String(res.ItemId.Id);
+                                                byte[] bytes = Convert.FromBase64String(appointment.ItemId.Id);
                                                 newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(ToString(bytes), dataSchemaItem.DataType);
                                                 continue;
                                             }
                                             else if (columnName.Equals("BodyHtmlText", StringComparison.OrdinalIgnoreCase))
                                             {
-                                                var extProp = res.ExtendedProperties[MapiPropertyTag.PR_HTML];
+                                                var extProp = appointment.ExtendedProperties[MapiPropertyTag.PR_HTML];
 
                                                 // When the extended property is absent, the column
                                                 // keeps its default value.
@@ -234,7 +234,7 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                                             }
                                             else if (columnName.Equals("BodyPlainText", StringComparison.OrdinalIgnoreCase))
                                             {
-                                                var extProp = res.ExtendedProperties[MapiPropertyTag.PR_BODY];
+                                                var extProp = appointment.ExtendedProperties[MapiPropertyTag.PR_BODY];
 
                                                 if (extProp != null)
                                                 {
@@ -247,41 +247,41 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                                             // Appointment property with the same name as the
                                             // destination column. A null result leaves the column
                                             // unset.
-                                            object obj = ValueOrDbNull(itemType.InvokeMember(columnName, bindingFlags, null, res, null));
+                                            object value = ValueOrDbNull(itemType.InvokeMember(columnName, bindingFlags, null, appointment, null));
 
-                                            if (obj == null)
+                                            if (value == null)
                                                 continue;
 
-                                            IList<string> array;
+                                            IList<string> strings;
                                             // The checks below turn each value into text. String
                                             // lists pass as arrays and a time zone becomes its Id.
                                             // Attendees and mailboxes become email addresses; in
                                             // lists, an entry without an address falls back to its
                                             // display name. An empty list leaves the column unset.
-                                            if ((array = obj as IList<string>) != null)
+                                            if ((strings = value as IList<string>) != null)
                                             {
-                                                newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(array.ToArray(), dataSchemaItem.DataType);
+                                                newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(strings.ToArray(), dataSchemaItem.DataType);
                                                 continue;
                                             }
 
-                                            TimeZoneDefinition def;
-                                            if ((def = obj as TimeZoneDefinition) != null)
+                                            TimeZoneDefinition timeZone;
+                                            if ((timeZone = value as TimeZoneDefinition) != null)
                                             {
-                                                newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(def.Id, dataSchemaItem.DataType);
+                                                newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(timeZone.Id, dataSchemaItem.DataType);
                                                 continue;
                                             }
 
                                             Attendee attendee;
-                                            if ((attendee = obj as Attendee) != null)
+                                            if ((attendee = value as Attendee) != null)
                                             {
                                                 newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(attendee.Mailbox.EmailAddress, dataSchemaItem.DataType);
                                                 continue;
                                             }
 
-                                            IList<Attendee> array2;
-                                            if ((array2 = obj as IList<Attendee>) != null)
+                                            IList<Attendee> attendees;
+                                            if ((attendees = value as IList<Attendee>) != null)
                                             {
-                                                string[] toCvt = array2.Select(p => p.Mailbox?.EmailAddress ?? p.Mailbox?.OriginalDisplayName).ToArray();
+                                                string[] toCvt = attendees.Select(p => p.Mailbox?.EmailAddress ?? p.Mailbox?.OriginalDisplayName).ToArray();
                                                 if (toCvt.Length > 0)
                                                 {
                                                     newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(toCvt, dataSchemaItem.DataType);
@@ -290,17 +290,17 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                                                 continue;
                                             }
 
-                                            Mailbox mailbox2;
-                                            if ((mailbox2 = (obj as Mailbox)) != null)
+                                            Mailbox mailboxValue;
+                                            if ((mailboxValue = (value as Mailbox)) != null)
                                             {
-                                                newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(mailbox2.EmailAddress, dataSchemaItem.DataType);
+                                                newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(mailboxValue.EmailAddress, dataSchemaItem.DataType);
                                                 continue;
                                             }
 
-                                            IList<Mailbox> array3;
-                                            if ((array3 = obj as IList<Mailbox>) != null)
+                                            IList<Mailbox> mailboxes;
+                                            if ((mailboxes = value as IList<Mailbox>) != null)
                                             {
-                                                string[] toCvt = array3.Select(p => p.EmailAddress ?? p.OriginalDisplayName).ToArray();
+                                                string[] toCvt = mailboxes.Select(p => p.EmailAddress ?? p.OriginalDisplayName).ToArray();
                                                 if (toCvt.Length > 0)
                                                 {
                                                     newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(toCvt, dataSchemaItem.DataType);
@@ -309,7 +309,7 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
                                                 continue;
                                             }
 
-                                            newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(obj, dataSchemaItem.DataType);
+                                            newRow[dataSchemaItem.ColumnName] = DataSchemaTypeConverter.ConvertTo(value, dataSchemaItem.DataType);
                                         }
 
                                         tempTable.Rows.Add(newRow);
