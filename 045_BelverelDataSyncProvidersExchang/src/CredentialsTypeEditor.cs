@@ -21,20 +21,20 @@ namespace Belverel.DataSync.Providers.ExchangeWebServices
         {
             using (FCredentials form = new FCredentials())
             {
-                PropertyInfo prop = context.Instance.GetType().GetProperty("Username");
-                PropertyInfo pass = context.Instance.GetType().GetProperty("Password");
-                PropertyInfo domn = context.Instance.GetType().GetProperty("Domain");
+                PropertyInfo usernameProperty = context.Instance.GetType().GetProperty("Username");
+                PropertyInfo passwordProperty = context.Instance.GetType().GetProperty("Password");
+                PropertyInfo domainProperty = context.Instance.GetType().GetProperty("Domain");
 
-                form.Username = (string)prop.GetValue(context.Instance, null);
-                form.Domain = (string)domn.GetValue(context.Instance, null);
+                form.Username = (string)usernameProperty.GetValue(context.Instance, null);
+                form.Domain = (string)domainProperty.GetValue(context.Instance, null);
 
                 // On cancel nothing is written. In both cases the returned user name is what the
                 // grid shows for Credentials.
                 if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    if (prop != null) prop.SetValue(context.Instance, form.Username, null);
-                    if (pass != null) pass.SetValue(context.Instance, form.Password, null);
-                    if (domn != null) domn.SetValue(context.Instance, form.Domain, null);
+                    if (usernameProperty != null) usernameProperty.SetValue(context.Instance, form.Username, null);
+                    if (passwordProperty != null) passwordProperty.SetValue(context.Instance, form.Password, null);
+                    if (domainProperty != null) domainProperty.SetValue(context.Instance, form.Domain, null);
                 }
 
                 return form.Username;

@@ -24,17 +24,17 @@ namespace Belverel.DataSync.Providers.MySql
                 {
                     // Properties are found by name, so any edited object works. A missing property
                     // is skipped.
-                    PropertyInfo p = context.Instance.GetType().GetProperty("Username");
-                    PropertyInfo p2 = context.Instance.GetType().GetProperty("Password");
+                    PropertyInfo usernameProperty = context.Instance.GetType().GetProperty("Username");
+                    PropertyInfo passwordProperty = context.Instance.GetType().GetProperty("Password");
 
-                    if (p != null)
+                    if (usernameProperty != null)
                     {
-                        p.SetValue(context.Instance, fe.Username, null);
+                        usernameProperty.SetValue(context.Instance, fe.Username, null);
                     }
 
-                    if (p2 != null)
+                    if (passwordProperty != null)
                     {
-                        p2.SetValue(context.Instance, fe.Password, null);
+                        passwordProperty.SetValue(context.Instance, fe.Password, null);
                     }
 
                     return fe.Username;

@@ -22,15 +22,15 @@ namespace Belverel.DataSync.Providers.Email.TypeEditors
         {
             using (var form = new CredentialsDialog())
             {
-                PropertyInfo prop = context.Instance.GetType().GetProperty("Username");
-                PropertyInfo pass = context.Instance.GetType().GetProperty("Password");
+                PropertyInfo usernameProperty = context.Instance.GetType().GetProperty("Username");
+                PropertyInfo passwordProperty = context.Instance.GetType().GetProperty("Password");
 
-                form.Username = (string)prop?.GetValue(context.Instance, null);
+                form.Username = (string)usernameProperty?.GetValue(context.Instance, null);
 
                 if (form.ShowDialog() == DialogResult.OK)
                 {
-                    if (prop != null) prop.SetValue(context.Instance, form.Username, null);
-                    if (pass != null) pass.SetValue(context.Instance, form.Password, null);
+                    if (usernameProperty != null) usernameProperty.SetValue(context.Instance, form.Username, null);
+                    if (passwordProperty != null) passwordProperty.SetValue(context.Instance, form.Password, null);
                 }
 
                 return form.Username;
