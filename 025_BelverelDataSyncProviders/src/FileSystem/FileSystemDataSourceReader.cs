@@ -134,9 +134,9 @@ namespace Belverel.DataSync.Providers.FileSystem
 
                     // Columns are matched on their mapped destination name. Names outside the
                     // switch leave the cell unset.
-                    foreach (var i in SchemaMap.GetIncludedColumns())
+                    foreach (var column in SchemaMap.GetIncludedColumns())
                     {
-                        var mappedColumn = mapping.MapColumnToDestination(i);
+                        var mappedColumn = mapping.MapColumnToDestination(column);
 
                         switch (mappedColumn)
                         {
@@ -144,17 +144,17 @@ namespace Belverel.DataSync.Providers.FileSystem
 
                                 // Relative path including the file name. This is the key column of
                                 // the default schema.
-                                var rtnValue = Utility.StripStartSlash(f.FullName.Substring(pathLength));
+                                var fullFileName = Utility.StripStartSlash(f.FullName.Substring(pathLength));
 
                                 // Only the column value changes. The row identifier stays the
                                 // native backslash path.
                                 if (WebFriendlyPaths)
                                 {
-                                    newRow[i.ColumnName] = rtnValue?.ConvertTo<String>().Replace(@"\", "/");
+                                    newRow[column.ColumnName] = fullFileName?.ConvertTo<String>().Replace(@"\", "/");
                                 }
                                 else
                                 {
-                                    newRow[i.ColumnName] = rtnValue.ConvertTo(i.DataType);
+                                    newRow[column.ColumnName] = fullFileName.ConvertTo(column.DataType);
                                 }
                                 break;
 
@@ -166,35 +166,35 @@ namespace Belverel.DataSync.Providers.FileSystem
 
                                 if (WebFriendlyPaths)
                                 {
-                                    newRow[i.ColumnName] = path?.ConvertTo<String>().Replace(@"\", "/");
+                                    newRow[column.ColumnName] = path?.ConvertTo<String>().Replace(@"\", "/");
                                 }
                                 else
                                 {
-                                    newRow[i.ColumnName] = path.ConvertTo(i.DataType);
+                                    newRow[column.ColumnName] = path.ConvertTo(column.DataType);
                                 }
                                 break;
 
                             case "FileName":
-                                newRow[i.ColumnName] = f.Name.ConvertTo(i.DataType);
+                                newRow[column.ColumnName] = f.Name.ConvertTo(column.DataType);
                                 break;
 
                             case "DateCreated":
-                                newRow[i.ColumnName] = f.CreationTimeUtc.ConvertTo(i.DataType);
+                                newRow[column.ColumnName] = f.CreationTimeUtc.ConvertTo(column.DataType);
                                 break;
 
                             case "DateModified":
-                                newRow[i.ColumnName] = f.LastWriteTimeUtc.ConvertTo(i.DataType);
+                                newRow[column.ColumnName] = f.LastWriteTimeUtc.ConvertTo(column.DataType);
                                 break;
 
                             case "Length":
-                                newRow[i.ColumnName] = f.Length.ConvertTo(i.DataType);
+                                newRow[column.ColumnName] = f.Length.ConvertTo(column.DataType);
                                 break;
 
                             case "Checksum":
                                 {
                                     // A file hash is computed for every row unless HashAlgorithm
                                     // is None.
-                                    newRow[i.ColumnName] = CalculateChecksum(f).ConvertTo(i.DataType);
+                                    newRow[column.ColumnName] = CalculateChecksum(f).ConvertTo(column.DataType);
                                     break;
                                 }
                         }
@@ -248,7 +248,7 @@ namespace Belverel.DataSync.Providers.FileSystem
                     // done is local to each chunk, so ABORT ends only this chunk's loop. Break
                     // stops chunks with a higher index from starting.
                     int done = 0;
-                    foreach (string i in chunk)
+                    foreach (string key in chunk)
                     {
                         if (done == DataTableStore.ABORT)
                         {
@@ -258,7 +258,7 @@ namespace Belverel.DataSync.Providers.FileSystem
 
                         try
                         {
-                            FileInfo f = new FileInfo(System.IO.Path.Combine(Utility.StripEndSlash(Path), i));
+                            FileInfo f = new FileInfo(System.IO.Path.Combine(Utility.StripEndSlash(Path), key));
 
                             // Keys such as "..\x" that resolve outside the base folder are
                             // dropped. A key whose file no longer exists gives no row and raises
@@ -267,9 +267,9 @@ namespace Belverel.DataSync.Providers.FileSystem
                             {
                                 DataTableStoreRow newRow = dt.NewRow();
 
-                                foreach (var i1 in SchemaMap.GetIncludedColumns())
+                                foreach (var column in SchemaMap.GetIncludedColumns())
                                 {
-                                    var mappedColumn = mapping.MapColumnToDestination(i1);
+                                    var mappedColumn = mapping.MapColumnToDestination(column);
 
                                     switch (mappedColumn)
                                     {
@@ -279,11 +279,11 @@ namespace Belverel.DataSync.Providers.FileSystem
 
                                             if (WebFriendlyPaths)
                                             {
-                                                newRow[i1.ColumnName] = fullfilename?.ConvertTo<String>().Replace(@"\", "/");
+                                                newRow[column.ColumnName] = fullfilename?.ConvertTo<String>().Replace(@"\", "/");
                                             }
                                             else
                                             {
-                                                newRow[i1.ColumnName] = fullfilename.ConvertTo(i1.DataType);
+                                                newRow[column.ColumnName] = fullfilename.ConvertTo(column.DataType);
                                             }
                                             break;
 
@@ -293,33 +293,33 @@ namespace Belverel.DataSync.Providers.FileSystem
 
                                             if (WebFriendlyPaths)
                                             {
-                                                newRow[i1.ColumnName] = path?.ConvertTo<String>().Replace(@"\", "/");
+                                                newRow[column.ColumnName] = path?.ConvertTo<String>().Replace(@"\", "/");
                                             }
                                             else
                                             {
-                                                newRow[i1.ColumnName] = path.ConvertTo(i1.DataType);
+                                                newRow[column.ColumnName] = path.ConvertTo(column.DataType);
                                             }
                                             break;
 
                                         case "FileName":
-                                            newRow[i1.ColumnName] = f.Name.ConvertTo(i1.DataType);
+                                            newRow[column.ColumnName] = f.Name.ConvertTo(column.DataType);
                                             break;
 
                                         case "DateCreated":
-                                            newRow[i1.ColumnName] = f.CreationTimeUtc.ConvertTo(i1.DataType);
+                                            newRow[column.ColumnName] = f.CreationTimeUtc.ConvertTo(column.DataType);
                                             break;
 
                                         case "DateModified":
-                                            newRow[i1.ColumnName] = f.LastWriteTimeUtc.ConvertTo(i1.DataType);
+                                            newRow[column.ColumnName] = f.LastWriteTimeUtc.ConvertTo(column.DataType);
                                             break;
 
                                         case "Length":
-                                            newRow[i1.ColumnName] = f.Length.ConvertTo(i1.DataType);
+                                            newRow[column.ColumnName] = f.Length.ConvertTo(column.DataType);
                                             break;
 
                                         case "Checksum":
                                             {
-                                                newRow[i1.ColumnName] = CalculateChecksum(f).ConvertTo(i1.DataType);
+                                                newRow[column.ColumnName] = CalculateChecksum(f).ConvertTo(column.DataType);
                                                 break;
                                             }
                                     }

@@ -280,9 +280,9 @@ namespace Belverel.DataSync.Providers.FileSystem
                 var total = items.Count;
                 int done = 0;
 
-                foreach (DataCompareItem i in items)
+                foreach (DataCompareItem compareItem in items)
                 {
-                    var item = new DataCompareItemInvariant(i);
+                    var item = new DataCompareItemInvariant(compareItem);
 
                     string fileName = item.GetTargetIdentifier<string>();
                     try
@@ -310,7 +310,7 @@ namespace Belverel.DataSync.Providers.FileSystem
                             }
                         }
 
-                        ClearSyncStatus(i);
+                        ClearSyncStatus(compareItem);
                     }
                     catch (Exception ex)
                     {
