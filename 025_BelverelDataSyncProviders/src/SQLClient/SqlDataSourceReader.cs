@@ -209,19 +209,19 @@ namespace Belverel.DataSync.Providers.SQLClient
 
                             if (reader != null)
                             {
-                                foreach (DataRow i in reader.GetSchemaTable().Rows)
+                                foreach (DataRow schemaRow in reader.GetSchemaTable().Rows)
                                 {
-                                    DataColumn column = new DataColumn((string)i["ColumnName"], (Type)i["DataType"]);
-                                    column.AllowDBNull =  (bool)i["AllowDBNull"];
+                                    DataColumn column = new DataColumn((string)schemaRow["ColumnName"], (Type)schemaRow["DataType"]);
+                                    column.AllowDBNull =  (bool)schemaRow["AllowDBNull"];
                                     // Depending on the query, IsKey can come back as DBNull, so it
                                     // is checked before the cast. IsUnique is cast directly.
-                                    column.Unique = (bool)i["IsUnique"] || (i["IsKey"] != DBNull.Value && (bool)i["IsKey"]);
+                                    column.Unique = (bool)schemaRow["IsUnique"] || (schemaRow["IsKey"] != DBNull.Value && (bool)schemaRow["IsKey"]);
                                     
                                     if (column.DataType == typeof(string))
                                     {
                                         // MaxLength is only set for string columns. ColumnSize
                                         // means something different for other types.
-                                        column.MaxLength = (int)i["ColumnSize"];
+                                        column.MaxLength = (int)schemaRow["ColumnSize"];
                                     }
                                     dataTable.Columns.Add(column);
                                 }
@@ -471,7 +471,7 @@ namespace Belverel.DataSync.Providers.SQLClient
 
             query.AppendFormat(" WHERE ");
             bool clause = false;
-            int index2 = 0;
+            int parameterIndex = 0;
 
             foreach (DataCompareColumnItem node in item.SourceRow)
             {
@@ -482,7 +482,7 @@ namespace Belverel.DataSync.Providers.SQLClient
 
                     // Placeholders are numbered only over key columns. The binding loop below must
                     // skip non-key columns in the same way to keep the @p indexes aligned.
-                    query.AppendFormat("[{0}] = {1}", schemaMap.MapColumnToDestination(node), string.Format("@p{0}", index2++));
+                    query.AppendFormat("[{0}] = {1}", schemaMap.MapColumnToDestination(node), string.Format("@p{0}", parameterIndex++));
 
                     clause = true;
                 }
@@ -498,12 +498,12 @@ namespace Belverel.DataSync.Providers.SQLClient
                     command.CommandType = CommandType.Text;
                     command.CommandTimeout = this.CommandTimeout;
 
-                    index2 = 0;
+                    parameterIndex = 0;
                     foreach (DataCompareColumnItem node in item.SourceRow)
                     {
                         if (node.IsKey)
                         {
-                            command.Parameters.AddWithValue(string.Format("@p{0}", index2++), node.BeforeColumnValue);
+                            command.Parameters.AddWithValue(string.Format("@p{0}", parameterIndex++), node.BeforeColumnValue);
                         }
                     }
 
