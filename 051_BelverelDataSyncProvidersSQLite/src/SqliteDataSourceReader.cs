@@ -81,15 +81,15 @@ namespace Belverel.DataSync.Providers.SQLite
             var selectQuery = new StringBuilder();
 
             selectQuery.Append("SELECT ");
-            var first = false;
+            var notFirst = false;
 
             foreach (var column in includedColumns)
             {
-                if (first) selectQuery.Append(", ");
+                if (notFirst) selectQuery.Append(", ");
 
                 selectQuery.AppendFormat("[{0}]", GetMappedSourceColumn(column.ColumnName));
 
-                first = true;
+                notFirst = true;
             }
 
             selectQuery.AppendFormat(" FROM {0}", SourceTable);

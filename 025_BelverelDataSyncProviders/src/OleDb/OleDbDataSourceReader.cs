@@ -169,13 +169,13 @@ namespace Belverel.DataSync.Providers.OleDb
             else
             {
                 select.Append("SELECT ");
-                // first turns true after the first column is written. A comma then goes before
+                // notFirst turns true after the first column is written. A comma then goes before
                 // every later column and never before the first.
-                var first = false;
+                var notFirst = false;
 
                 foreach (var item in includedColumns)
                 {
-                    if (first)
+                    if (notFirst)
                     {
                         select.Append(", ");
                     }
@@ -184,7 +184,7 @@ namespace Belverel.DataSync.Providers.OleDb
                     // Column names are wrapped in the quote characters. SourceTable is appended
                     // bare, so a qualified name such as schema.table passes through as it is.
                     select.AppendFormat("{0}{1}{2}", StartQuoteChar, mappedColumn, EndQuoteChar); 
-                    first = true;
+                    notFirst = true;
                 }
 
                 select.AppendFormat(" FROM {0}", SourceTable);
@@ -266,18 +266,18 @@ namespace Belverel.DataSync.Providers.OleDb
             else
             {
                 select.Append("SELECT ");
-                var first = false;
+                var notFirst = false;
 
                 foreach (var item in includedColumns)
                 {
-                    if (first)
+                    if (notFirst)
                     {
                         select.Append(", ");
                     }
 
                     var mappedColumn = GetMappedSourceColumn(item.ColumnName);
                     select.AppendFormat("{0}{1}{2}", StartQuoteChar, mappedColumn, EndQuoteChar);
-                    first = true;
+                    notFirst = true;
                 }
 
                 select.AppendFormat(" FROM {0}", SourceTable);

@@ -65,37 +65,37 @@ namespace Belverel.DataSync.Providers.SQL
 
             s.AppendFormat("INSERT INTO {0} ", TableName);
 
-            // Despite its name, firstLoop becomes true once a column has been written, and it
+            // notFirstColumn becomes true once a column has been written, and it
             // gates the ", " separator.
-            var firstLoop = false;
+            var notFirstColumn = false;
 
             s.Append("(");
 
             foreach (var column in columns)
             {
-                if (firstLoop) s.Append(", ");
+                if (notFirstColumn) s.Append(", ");
                 s.AppendFormat("[{0}]", Mapping.MapColumnToDestination(column));
-                firstLoop = true;
+                notFirstColumn = true;
             }
 
             if (!String.IsNullOrWhiteSpace(_tableBlobColumn))
             {
-                if (firstLoop) s.Append(", ");
+                if (notFirstColumn) s.Append(", ");
                 s.AppendFormat("[{0}]", _tableBlobColumn);
             }
 
             s.Append(") VALUES (");
-            firstLoop = false;
+            notFirstColumn = false;
             foreach (var column in columns)
             {
-                if (firstLoop) s.Append(", ");
+                if (notFirstColumn) s.Append(", ");
                 s.Append("?");
-                firstLoop = true;
+                notFirstColumn = true;
             }
 
             if (!String.IsNullOrWhiteSpace(_tableBlobColumn))
             {
-                if (firstLoop) s.Append(", ");
+                if (notFirstColumn) s.Append(", ");
                 s.Append("?");
             }
 
@@ -615,7 +615,7 @@ namespace Belverel.DataSync.Providers.SQL
 
                             var paramCounter = 0;
                             updateCommand.AppendFormat("UPDATE {0} SET ", TableName);
-                            var firstLoop = false;
+                            var notFirstColumn = false;
 
                             // The SET list takes the after values of non-key columns from Row. The
                             // WHERE clause below takes the before values of key columns from
@@ -626,14 +626,14 @@ namespace Belverel.DataSync.Providers.SQL
                                 if (!col.IsKey)
                                 {
                                     paramCounter++;
-                                    if (firstLoop) updateCommand.Append(", ");
+                                    if (notFirstColumn) updateCommand.Append(", ");
                                     updateCommand.AppendFormat("[{0}] = ?", Mapping.MapColumnToDestination(col));
 
                                     var param = new OleDbParameter("@p" + paramCounter, OleDbTypeConverter.ToOleDBType(col.ColumnDataType));
                                     param.Value = GetValue(col.ColumnDataType, col.AfterColumnValue);
                                     cmd.Parameters.Add(param);
 
-                                    firstLoop = true;
+                                    notFirstColumn = true;
                                 }
                             }
 
@@ -642,7 +642,7 @@ namespace Belverel.DataSync.Providers.SQL
                             if (!string.IsNullOrWhiteSpace(_tableBlobColumn))
                             {
                                 paramCounter++;
-                                if (firstLoop) updateCommand.Append(", ");
+                                if (notFirstColumn) updateCommand.Append(", ");
                                 updateCommand.AppendFormat("[{0}] = ?", _tableBlobColumn);
 
                                 var oledbParam = new OleDbParameter("@p" + paramCounter, OleDbType.Binary);
@@ -662,12 +662,12 @@ namespace Belverel.DataSync.Providers.SQL
                             }
 
                             updateCommand.Append(" WHERE ");
-                            var firstLoop2 = false;
+                            var notFirstKey = false;
                             foreach (DataCompareColumnItem col in itemInvariant.SourceRow)
                             {
                                 if (col.IsKey)
                                 {
-                                    if (firstLoop2) updateCommand.Append(" AND ");
+                                    if (notFirstKey) updateCommand.Append(" AND ");
                                     var colValue = GetValue(col.ColumnDataType, col.BeforeColumnValue);
 
                                     // A null key is matched with IS NULL and gets no parameter,
@@ -688,7 +688,7 @@ namespace Belverel.DataSync.Providers.SQL
                                         param.Value = colValue;
                                         cmd.Parameters.Add(param);
                                     }
-                                    firstLoop2 = true;
+                                    notFirstKey = true;
                                 }
                             }
 
@@ -799,28 +799,28 @@ namespace Belverel.DataSync.Providers.SQL
                             if (itemInvariant.Sync)
                             {
                                 sb.AppendFormat("UPDATE {0} SET ", TableName);
-                                var firstLoop = false;
+                                var notFirstColumn = false;
 
                                 foreach (DataCompareColumnItem col in itemInvariant.Row)
                                 {
                                     if (!col.IsKey)
                                     {
                                         paramCounter++;
-                                        if (firstLoop) sb.Append(", ");
+                                        if (notFirstColumn) sb.Append(", ");
                                         sb.AppendFormat("[{0}] = ?", Mapping.MapColumnToDestination(col));
 
                                         var param = new OleDbParameter("@p" + paramCounter, OleDbTypeConverter.ToOleDBType(col.ColumnDataType));
                                         param.Value = GetValue(col.ColumnDataType, col.AfterColumnValue);
                                         cmd.Parameters.Add(param);
 
-                                        firstLoop = true;
+                                        notFirstColumn = true;
                                     }
                                 }
 
                                 if (!string.IsNullOrWhiteSpace(_tableBlobColumn))
                                 {
                                     paramCounter++;
-                                    if (firstLoop) sb.Append(", ");
+                                    if (notFirstColumn) sb.Append(", ");
                                     sb.AppendFormat("[{0}] = ?", _tableBlobColumn);
 
                                     var oledbParam = new OleDbParameter("@p" + paramCounter, OleDbType.Binary);
@@ -840,12 +840,12 @@ namespace Belverel.DataSync.Providers.SQL
                                 }
 
                                 sb.Append(" WHERE ");
-                                var firstLoop2 = false;
+                                var notFirstKey = false;
                                 foreach (DataCompareColumnItem col in itemInvariant.SourceRow)
                                 {
                                     if (col.IsKey)
                                     {
-                                        if (firstLoop2) sb.Append(" AND ");
+                                        if (notFirstKey) sb.Append(" AND ");
                                         var colValue = GetValue(col.ColumnDataType, col.BeforeColumnValue);
 
                                         if (colValue == DBNull.Value)
@@ -861,7 +861,7 @@ namespace Belverel.DataSync.Providers.SQL
                                             param.Value = colValue;
                                             cmd.Parameters.Add(param);
                                         }
-                                        firstLoop2 = true;
+                                        notFirstKey = true;
                                     }
 
                                 }
@@ -1007,12 +1007,12 @@ namespace Belverel.DataSync.Providers.SQL
                             deleteCommand.AppendFormat("DELETE FROM {0} ", TableName);
 
                             deleteCommand.Append(" WHERE ");
-                            var firstLoop2 = false;
+                            var notFirstKey = false;
                             foreach (DataCompareColumnItem col in itemInvariant.SourceRow)
                             {
                                 if (col.IsKey)
                                 {
-                                    if (firstLoop2) deleteCommand.Append(" AND ");
+                                    if (notFirstKey) deleteCommand.Append(" AND ");
                                     var colValue = GetValue(col.ColumnDataType, col.BeforeColumnValue);
 
                                     if (colValue == DBNull.Value)
@@ -1028,7 +1028,7 @@ namespace Belverel.DataSync.Providers.SQL
                                         param.Value = colValue;
                                         cmd.Parameters.Add(param);
                                     }
-                                    firstLoop2 = true;
+                                    notFirstKey = true;
                                 }
                             }
 
@@ -1143,12 +1143,12 @@ namespace Belverel.DataSync.Providers.SQL
                                 sb.AppendFormat("DELETE FROM {0} ", TableName);
 
                                 sb.Append(" WHERE ");
-                                var firstLoop2 = false;
+                                var notFirstKey = false;
                                 foreach (DataCompareColumnItem col in itemInvariant.SourceRow)
                                 {
                                     if (col.IsKey)
                                     {
-                                        if (firstLoop2) sb.Append(" AND ");
+                                        if (notFirstKey) sb.Append(" AND ");
                                         var colValue = GetValue(col.ColumnDataType, col.BeforeColumnValue);
 
                                         if (colValue == DBNull.Value)
@@ -1164,7 +1164,7 @@ namespace Belverel.DataSync.Providers.SQL
                                             param.Value = colValue;
                                             cmd.Parameters.Add(param);
                                         }
-                                        firstLoop2 = true;
+                                        notFirstKey = true;
                                     }
                                 }
 
