@@ -426,8 +426,8 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
                         ListViewCamlQuery = p.Value;
                         break;
                     case "IsDocumentLibrary":
-                        if (bool.TryParse(p.Value, out var r1))
-                            IsDocumentLibrary = r1;
+                        if (bool.TryParse(p.Value, out var isDocumentLibrary))
+                            IsDocumentLibrary = isDocumentLibrary;
                         break;
                     case "RootFolder":
                         RootFolder = p.Value;
@@ -436,31 +436,31 @@ namespace Belverel.DataSync.Providers.MSSharePoint2010
                         ListFolder = p.Value;
                         break;
                     case "UpdateBatchSize":
-                        if (int.TryParse(p.Value, out var r4))
-                            UpdateBatchSize = r4;
+                        if (int.TryParse(p.Value, out var updateBatchSize))
+                            UpdateBatchSize = updateBatchSize;
                         break;
                     case "QueryLimit":
-                        if (int.TryParse(p.Value, out var r5))
-                            QueryLimit = r5;
+                        if (int.TryParse(p.Value, out var queryLimit))
+                            QueryLimit = queryLimit;
                         break;
                     case "TidyLookupData":
-                        if (bool.TryParse(p.Value, out var r6))
-                            TidyLookupData = r6;
+                        if (bool.TryParse(p.Value, out var tidyLookupData))
+                            TidyLookupData = tidyLookupData;
                         break;
                     case "DocumentLibraryUpdateBehaviour":
-                        if (Enum.TryParse<LibraryUpdateBehaviour>(p.Value, true, out var r7))
-                            DocumentLibraryUpdateBehaviour = r7;
+                        if (Enum.TryParse<LibraryUpdateBehaviour>(p.Value, true, out var documentLibraryUpdateBehaviour))
+                            DocumentLibraryUpdateBehaviour = documentLibraryUpdateBehaviour;
                         break;
                     case "DateTimeHandling":
                         DateTimeHandling = (DateTimeKind)Enum.Parse(typeof(DateTimeKind), p.Value, true);
                         break;
                     case "ShowAllColumns":
-                        if (bool.TryParse(p.Value, out var r8))
-                            ShowAllColumns = r8;
+                        if (bool.TryParse(p.Value, out var showAllColumns))
+                            ShowAllColumns = showAllColumns;
                         break;
                     case "Timeout":
-                        if (TimeSpan.TryParse(p.Value, CultureInfo.InvariantCulture, out var r9))
-                            Timeout = r9;
+                        if (TimeSpan.TryParse(p.Value, CultureInfo.InvariantCulture, out var timeout))
+                            Timeout = timeout;
                         break;
                     default:
                         InitializeConnectionParameter(p);

@@ -472,8 +472,8 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                         ListViewCamlQuery = p.Value;
                         break;
                     case "IsDocumentLibrary":
-                        if (bool.TryParse(p.Value, out var r1))
-                            IsDocumentLibrary = r1;
+                        if (bool.TryParse(p.Value, out var isDocumentLibrary))
+                            IsDocumentLibrary = isDocumentLibrary;
                         break;
                     case "RootFolder":
                         RootFolder = p.Value;
@@ -482,39 +482,39 @@ namespace Belverel.DataSync.Providers.MSSharePointOnline
                         ListFolder = p.Value;
                         break;
                     case "ListId":
-                        if (Guid.TryParse(p.Value, out var r2))
-                            ListId = r2;
+                        if (Guid.TryParse(p.Value, out var listId))
+                            ListId = listId;
                         break;
                     case "ListBaseTemplate":
-                        if (int.TryParse(p.Value, out var r3))
-                            ListBaseTemplate = r3;
+                        if (int.TryParse(p.Value, out var listBaseTemplate))
+                            ListBaseTemplate = listBaseTemplate;
                         break;
                     case "UpdateBatchSize":
-                        if (int.TryParse(p.Value, out var r4))
-                            UpdateBatchSize = r4;
+                        if (int.TryParse(p.Value, out var updateBatchSize))
+                            UpdateBatchSize = updateBatchSize;
                         break;
                     case "QueryLimit":
-                        if (int.TryParse(p.Value, out var r5))
-                            QueryLimit = r5;
+                        if (int.TryParse(p.Value, out var queryLimit))
+                            QueryLimit = queryLimit;
                         break;
                     case "TidyLookupData":
-                        if (bool.TryParse(p.Value, out var r6))
-                            TidyLookupData = r6;
+                        if (bool.TryParse(p.Value, out var tidyLookupData))
+                            TidyLookupData = tidyLookupData;
                         break;
                     case "DocumentLibraryUpdateBehaviour":
-                        if (Enum.TryParse<LibraryUpdateBehaviour>(p.Value, true, out var r7))
-                            DocumentLibraryUpdateBehaviour = r7;
+                        if (Enum.TryParse<LibraryUpdateBehaviour>(p.Value, true, out var documentLibraryUpdateBehaviour))
+                            DocumentLibraryUpdateBehaviour = documentLibraryUpdateBehaviour;
                         break;
                     case "DateTimeHandling":
                         DateTimeHandling = (DateTimeKind)Enum.Parse(typeof(DateTimeKind), p.Value, true);
                         break;
                     case "ShowAllColumns":
-                        if (bool.TryParse(p.Value, out var r8))
-                            ShowAllColumns = r8;
+                        if (bool.TryParse(p.Value, out var showAllColumns))
+                            ShowAllColumns = showAllColumns;
                         break;
                     case "Timeout":
-                        if (TimeSpan.TryParse(p.Value, CultureInfo.InvariantCulture, out var r9))
-                            Timeout = r9;
+                        if (TimeSpan.TryParse(p.Value, CultureInfo.InvariantCulture, out var timeout))
+                            Timeout = timeout;
                         break;
                     default:
                         InitializeConnectionParameter(p);
