@@ -61,7 +61,7 @@ namespace Belverel._37Signals.Provider
 
 			while (true)         
 			{
-				int num = 0;
+				int callbackResult = 0;
 
 				if(r.NodeType == XmlNodeType.Element)
 				{
@@ -73,7 +73,7 @@ namespace Belverel._37Signals.Provider
                         // a backslash, and it leaves out the current element. Entries from deeper
                         // levels stay in the array but are never included.
                         string path = String.Join("\\", tree, 0, r.Depth);
-                        num = callback(data, path, r.Name, r);
+                        callbackResult = callback(data, path, r.Name, r);
 					}
 				}
 
@@ -84,7 +84,7 @@ namespace Belverel._37Signals.Provider
 
 				// A nonzero return means the callback already moved the reader, so calling Read
 				// again here would skip a node.
-				if (num == 0)
+				if (callbackResult == 0)
 				{
                     r.Read();
 				}
@@ -100,13 +100,13 @@ namespace Belverel._37Signals.Provider
 
             while (true)
             {
-                int num = 0;
+                int callbackResult = 0;
 
                 if (r.NodeType == XmlNodeType.Element)
                 {
                     if (callback != null)
                     {
-                        num = callback(data, r.Name, r);
+                        callbackResult = callback(data, r.Name, r);
                     }
                 }
 
@@ -115,7 +115,7 @@ namespace Belverel._37Signals.Provider
                     return;
                 }
 
-                if (num == 0)
+                if (callbackResult == 0)
                 {
                     r.Read();
                 }
