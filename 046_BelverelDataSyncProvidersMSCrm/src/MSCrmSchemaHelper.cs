@@ -276,8 +276,7 @@ namespace Belverel.DataSync.Providers.MSCrm
                 service.PreAuthenticate = true;
                 // The response is returned from inside the using block, and the service is
                 // disposed after the call has completed.
-                var response =  (RetrieveAttributeResponse)service.Execute(request);
-                return response;
+                return (RetrieveAttributeResponse)service.Execute(request);
             }
         }
 
