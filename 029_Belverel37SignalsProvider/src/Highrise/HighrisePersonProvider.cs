@@ -96,7 +96,7 @@ namespace Belverel._37Signals.Provider.Highrise
         /// Handles one company element per callback. The return value 1 tells the walker the reader
         /// has already moved past the element.
         /// </summary>
-        private int ReadCompanies(Dictionary<int, CompanyModel> compaines, string Path, string Name, XmlReader r)
+        private int ReadCompanies(Dictionary<int, CompanyModel> companies, string Path, string Name, XmlReader r)
         {
             int ret = 0;
 
@@ -112,7 +112,7 @@ namespace Belverel._37Signals.Provider.Highrise
 
                 // Add throws if the same company id appears twice, for example across overlapping
                 // pages.
-                compaines.Add(company.ID, company);
+                companies.Add(company.ID, company);
 
                 ret++;
             }
