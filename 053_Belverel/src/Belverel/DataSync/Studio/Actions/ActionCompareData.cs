@@ -145,7 +145,7 @@ namespace Belverel.DataSync.Studio.Actions
 			{
 				if (fCompare != null)
 				{
-					((IDisposable)fCompare).Dispose();
+					fCompare.Dispose();
 				}
 			}
 

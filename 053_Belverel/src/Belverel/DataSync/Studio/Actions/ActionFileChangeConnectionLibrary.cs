@@ -14,7 +14,7 @@ namespace Belverel.DataSync.Studio.Actions
                 folderBrowserDialog.SelectedPath = ProductInfo.ConnectionRegistryPath;
                 UIActionResult uiActionResult;
 
-                if (folderBrowserDialog.ShowDialog((IWin32Window) state.MainForm) == DialogResult.OK)
+                if (folderBrowserDialog.ShowDialog(state.MainForm) == DialogResult.OK)
                 {
                     state.ChangeConnectionLibrary(folderBrowserDialog.SelectedPath);
                     uiActionResult = UIActionResult.Success;

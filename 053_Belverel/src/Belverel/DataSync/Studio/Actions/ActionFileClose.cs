@@ -19,7 +19,7 @@ namespace Belverel.DataSync.Studio.Actions
 
             if (state.IsDirty())
             {
-                DialogResult dialogResult = MessageBox.Show((IWin32Window) state.MainForm, $"Do you want to save your changes to [{filename}] ?", Resources.ApplicationName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+                DialogResult dialogResult = MessageBox.Show(state.MainForm, $"Do you want to save your changes to [{filename}] ?", Resources.ApplicationName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
                 
                 if (dialogResult == DialogResult.No)
                 {

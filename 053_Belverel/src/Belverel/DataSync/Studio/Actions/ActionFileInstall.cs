@@ -12,7 +12,7 @@ namespace Belverel.DataSync.Studio.Actions
 
             using (FInstall fInstall = new FInstall())
             {
-                if (fInstall.ShowDialog((IWin32Window) state.MainForm) == DialogResult.OK)
+                if (fInstall.ShowDialog(state.MainForm) == DialogResult.OK)
                 {
                     Process.Start(new ProcessStartInfo(Path.Combine(Global.Instance.ApplicationDirectory, "Belverel.Console.Web.Installer.exe"))
                     {

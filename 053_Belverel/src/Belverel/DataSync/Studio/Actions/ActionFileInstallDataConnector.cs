@@ -14,7 +14,7 @@ namespace Belverel.DataSync.Studio.Actions
         {
             using (FInstallDataConnector fInstallDataConnector = new FInstallDataConnector(this.GetConnectorList()))
             {
-                if (fInstallDataConnector.ShowDialog((IWin32Window) state.MainForm) == DialogResult.OK && Uri.TryCreate(fInstallDataConnector.ConnectorURL, UriKind.Absolute, out Uri result))
+                if (fInstallDataConnector.ShowDialog(state.MainForm) == DialogResult.OK && Uri.TryCreate(fInstallDataConnector.ConnectorURL, UriKind.Absolute, out Uri result))
                 {
                     if (result.IsFile)
                     {
@@ -39,7 +39,7 @@ namespace Belverel.DataSync.Studio.Actions
                         }
                     }
                     
-                    MessageBox.Show((IWin32Window) state.MainForm, "Connector installed successfully. Please re-start Data Synchronisation Studio for changes to take effect.", Resources.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    MessageBox.Show(state.MainForm, "Connector installed successfully. Please re-start Data Synchronisation Studio for changes to take effect.", Resources.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     return UIActionResult.Success;
                 }
             }

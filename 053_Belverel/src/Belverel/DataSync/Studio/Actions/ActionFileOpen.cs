@@ -23,7 +23,7 @@ namespace Belverel.DataSync.Studio.Actions
                 openFileDialog.CheckPathExists = true;
                 openFileDialog.Title = "Open Project";
 
-                if (openFileDialog.ShowDialog((IWin32Window) state.MainForm) == DialogResult.OK)
+                if (openFileDialog.ShowDialog(state.MainForm) == DialogResult.OK)
                 {
                     this.OpenFile(state, openFileDialog.FileName);
                     state.Dirty(false);
@@ -52,7 +52,7 @@ namespace Belverel.DataSync.Studio.Actions
                 }
                 else
                 {
-                    (new ProjectLoader((IProjectLoading) (object) state.MainForm, state.MainForm)).Load(fileName);
+                    (new ProjectLoader((IProjectLoading)state.MainForm, state.MainForm)).Load(fileName);
                     return;
                 }
 
@@ -69,7 +69,7 @@ namespace Belverel.DataSync.Studio.Actions
                         
                         if (DataSyncSession.IsInteractive)
                         {
-                            MessageBox.Show((IWin32Window) state.MainForm, string.Format(Resources.ImportConnectionMessage, connectionRegistryItem.Key), Resources.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                            MessageBox.Show(state.MainForm, string.Format(Resources.ImportConnectionMessage, connectionRegistryItem.Key), Resources.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         }
                     }
                 }

@@ -39,7 +39,7 @@ namespace Belverel.DataSync.Studio.Actions
             {
                 fProperties.TheProperties = projectProperties;
                 
-                if (fProperties.ShowDialog((IWin32Window) state.MainForm) == DialogResult.OK)
+                if (fProperties.ShowDialog(state.MainForm) == DialogResult.OK)
                 {
                     Project.Current.IgnoreCase = fProperties.TheProperties.IgnoreCase;
                     Project.Current.IgnoreWhiteSpace = fProperties.TheProperties.IgnoreWhiteSpace;
