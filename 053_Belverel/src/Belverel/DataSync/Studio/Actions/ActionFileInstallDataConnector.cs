@@ -22,19 +22,19 @@ namespace Belverel.DataSync.Studio.Actions
                     } 
                     else
                     {
-                        string str = Path.Combine(Path.GetTempPath(), Path.GetFileName(result.LocalPath));
-                        bool flag = false;
+                        string downloadPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(result.LocalPath));
+                        bool deleteDownload = false;
 
                         try
                         {
-                            new WebClient().DownloadFile(result.AbsoluteUri, str);
-                            this.InstallConnector(str);
+                            new WebClient().DownloadFile(result.AbsoluteUri, downloadPath);
+                            this.InstallConnector(downloadPath);
                         }
                         finally
                         {
-                            if (flag && File.Exists(str))
+                            if (deleteDownload && File.Exists(downloadPath))
                             {
-                                File.Delete(str);
+                                File.Delete(downloadPath);
                             }
                         }
                     }
@@ -76,11 +76,11 @@ namespace Belverel.DataSync.Studio.Actions
             {
                 using (StringReader stringReader = new StringReader(webRequestHelper.GetRequestAsString(Global.Instance.ApplicationSettings.ConnectorListUrl)))
                 {
-                    string str;
+                    string line;
 
-                    while ((str = stringReader.ReadLine()) != null)
+                    while ((line = stringReader.ReadLine()) != null)
                     {
-                        StringSplit stringSplit = new StringSplit(str, '|');
+                        StringSplit stringSplit = new StringSplit(line, '|');
                         list.Add(new Tuple<string, string>(stringSplit.Value1, stringSplit.Value2));
                     }
                 }

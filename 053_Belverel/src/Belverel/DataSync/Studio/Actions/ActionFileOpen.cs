@@ -41,11 +41,11 @@ namespace Belverel.DataSync.Studio.Actions
             
             if (File.Exists(fileName))
             {
-                string lower = Path.GetExtension(fileName).ToLowerInvariant();
+                string extension = Path.GetExtension(fileName).ToLowerInvariant();
 
-                if (!(lower == ".dsprj"))
+                if (!(extension == ".dsprj"))
                 {
-                    if (!(lower == ".dsconn"))
+                    if (!(extension == ".dsconn"))
                     {
                         return;
                     }
