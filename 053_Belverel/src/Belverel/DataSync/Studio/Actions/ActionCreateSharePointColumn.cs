@@ -42,9 +42,9 @@ namespace Belverel.DataSync.Studio.Actions
                     // this studio needs no compile-time reference to the SharePoint provider; an
                     // unknown type name gives null here and the failure is reported by the catch
                     // below.
-                    var t2 = Type.GetType(registry.Items[createSharePointDataSourceControl.Connection].DataType);
+                    var readerType = Type.GetType(registry.Items[createSharePointDataSourceControl.Connection].DataType);
 
-                    var sharepointDataReader = t2.InvokeMember(t2.Name, BindingFlags.CreateInstance |
+                    var sharepointDataReader = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance |
                                                     BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
 
                     sharepointDataReader.Initialize(state.GetSecurityService());
@@ -57,20 +57,20 @@ namespace Belverel.DataSync.Studio.Actions
                         regDataSource.InitializeFromRegistry(registry);
                     }
 
-                    var url = t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, sharepointDataReader, null) as string;
+                    var url = readerType.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, sharepointDataReader, null) as string;
 
                     // If the dialog's site differs from the registry's URL, the registry key is
                     // cleared before the URL is overridden, so later registry loads cannot put the
                     // stored URL back.
                     if (!createSharePointDataSourceControl.SharePointSite.Equals(url, StringComparison.OrdinalIgnoreCase))
                     {
-                        t2.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
-                        t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { createSharePointDataSourceControl.SharePointSite });
+                        readerType.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
+                        readerType.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { createSharePointDataSourceControl.SharePointSite });
                     }
 
                     // The new column is never a key or read-only, always has length 255, and takes
                     // nullability and hidden state from the dialog.
-                    t2.InvokeMember("CreateColumn", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, sharepointDataReader, new object[] { createSharePointDataSourceControl.ListName, new DataSchemaItem(createSharePointDataSourceControl.ColumnName, Type.GetType(createSharePointDataSourceControl.DataTypeName), false, false, createSharePointDataSourceControl.AllowNull, 255), createSharePointDataSourceControl.Hidden });
+                    readerType.InvokeMember("CreateColumn", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, sharepointDataReader, new object[] { createSharePointDataSourceControl.ListName, new DataSchemaItem(createSharePointDataSourceControl.ColumnName, Type.GetType(createSharePointDataSourceControl.DataTypeName), false, false, createSharePointDataSourceControl.AllowNull, 255), createSharePointDataSourceControl.Hidden });
 
                     MessageBox.Show($"SharePoint Column '{createSharePointDataSourceControl.ColumnName}' created successfully!", Resources.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
@@ -100,9 +100,9 @@ namespace Belverel.DataSync.Studio.Actions
             sharepointreaderParameters.Add(new ProviderParameter("RegistryKey", fCreateSharePointColumn.Connection));
             sharepointreaderParameters.Add(new ProviderParameter("ListName", fCreateSharePointColumn.ListName));
 
-            var t2 = Type.GetType(registry.Items[fCreateSharePointColumn.Connection].DataType);
+            var readerType = Type.GetType(registry.Items[fCreateSharePointColumn.Connection].DataType);
 
-            var sharepointDataReader = t2.InvokeMember(t2.Name, BindingFlags.CreateInstance |
+            var sharepointDataReader = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance |
                                              BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
 
             sharepointDataReader.Initialize(Project.Current.SecurityService);
@@ -113,16 +113,16 @@ namespace Belverel.DataSync.Studio.Actions
                 regDataSource.InitializeFromRegistry(registry);
             }
 
-            var url = t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, sharepointDataReader, null) as string;
+            var url = readerType.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, sharepointDataReader, null) as string;
 
             // Same site override as the create path: clear the key first, then set the URL.
             if (!fCreateSharePointColumn.SharePointSite.Equals(url, StringComparison.OrdinalIgnoreCase))
             {
-                t2.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
-                t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { fCreateSharePointColumn.SharePointSite });
+                readerType.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
+                readerType.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { fCreateSharePointColumn.SharePointSite });
             }
 
-            return t2.InvokeMember("GetLists", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, sharepointDataReader, null) as IList<string>;
+            return readerType.InvokeMember("GetLists", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, sharepointDataReader, null) as IList<string>;
         }
     }
 }

@@ -47,9 +47,9 @@ namespace Belverel.DataSync.Studio.Actions
 
                         // With no registry connection chosen, a fixed SharePoint provider type is
                         // used.
-                        var t2 = Type.GetType(frm.Connection != null ? registry.Items[frm.Connection].DataType : "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010");
+                        var readerType = Type.GetType(frm.Connection != null ? registry.Items[frm.Connection].DataType : "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010");
 
-                        var sharepointDataReader = t2.InvokeMember(t2.Name, BindingFlags.CreateInstance |
+                        var sharepointDataReader = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance |
                                                                          BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
                         
                         // Services are given before the provider parameters and registry settings,
@@ -66,17 +66,17 @@ namespace Belverel.DataSync.Studio.Actions
                             regDataSource.InitializeFromRegistry(registry);
                         }
 
-                        var url = t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, sharepointDataReader, null) as string;
+                        var url = readerType.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, sharepointDataReader, null) as string;
 
                         // A differing site clears the registry key before the URL is replaced, so
                         // the registry cannot restore the old URL.
                         if (!frm.SharePointSite.Equals(url, StringComparison.OrdinalIgnoreCase))
                         {
-                            t2.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
-                            t2.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { frm.SharePointSite });
+                            readerType.InvokeMember("RegistryKey", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { null });
+                            readerType.InvokeMember("SharePointUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sharepointDataReader, new object[] { frm.SharePointSite });
                         }
 
-                        t2.InvokeMember("CreateList", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, sharepointDataReader, new object[] { dataschema, frm.ListName, frm.TitleColumn, frm.ListType });
+                        readerType.InvokeMember("CreateList", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, sharepointDataReader, new object[] { dataschema, frm.ListName, frm.TitleColumn, frm.ListType });
 
                         // The destination is loaded before the map, so the B column names set next
                         // can match the new list's columns.

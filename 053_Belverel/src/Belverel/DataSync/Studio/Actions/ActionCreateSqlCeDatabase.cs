@@ -33,30 +33,30 @@ namespace Belverel.DataSync.Studio.Actions
                     // locale for sorting.
                     var connectionString = string.Format("Data Source='{0}';Persist Security Info=False;Lcid={1}", command.Location, CultureInfo.CurrentCulture.LCID);
 
-                    var t = Type.GetType(@"Belverel.DataSync.Providers.SqlCe.SqlCeDatabaseHelper, Belverel.DataSync.Providers.SqlCe");
+                    var helperType = Type.GetType(@"Belverel.DataSync.Providers.SqlCe.SqlCeDatabaseHelper, Belverel.DataSync.Providers.SqlCe");
 
-                    var sqlCeDbHelper = t.InvokeMember(t.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                    var sqlCeDbHelper = helperType.InvokeMember(helperType.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                                                null, null, null, CultureInfo.CurrentCulture);
 
                     // An existing file is reused; only the table is added to it.
                     if (!File.Exists(command.Location))
                     {
-                        t.InvokeMember("CreateDatabase", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlCeDbHelper, new object[] { connectionString });
+                        helperType.InvokeMember("CreateDatabase", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlCeDbHelper, new object[] { connectionString });
                     }
 
                     // The script is built from the wizard's chosen source and table name, not from
                     // the schema passed to the wizard.
-                    var script = t.InvokeMember("GetTableScript", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlCeDbHelper, new object[] { command.Datasource, command.TableName }) as string;
+                    var script = helperType.InvokeMember("GetTableScript", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlCeDbHelper, new object[] { command.Datasource, command.TableName }) as string;
 
-                    t.InvokeMember("ExecuteNonQuery", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlCeDbHelper, new object[] { connectionString, script });
+                    helperType.InvokeMember("ExecuteNonQuery", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlCeDbHelper, new object[] { connectionString, script });
 
-                    var t2 = Type.GetType(@"Belverel.DataSync.Providers.SqlCe.SqlCeDataSourceReader, Belverel.DataSync.Providers.SqlCe");
+                    var readerType = Type.GetType(@"Belverel.DataSync.Providers.SqlCe.SqlCeDataSourceReader, Belverel.DataSync.Providers.SqlCe");
 
-                    var sqlCeDataReader = t2.InvokeMember(t2.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                    var sqlCeDataReader = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                                                null, null, null, CultureInfo.CurrentCulture);
 
-                    t2.InvokeMember("FileName", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlCeDataReader, new object[] { command.Location });
-                    t2.InvokeMember("SourceTable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlCeDataReader, new object[] { command.TableName });
+                    readerType.InvokeMember("FileName", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlCeDataReader, new object[] { command.Location });
+                    readerType.InvokeMember("SourceTable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlCeDataReader, new object[] { command.TableName });
 
                     // A reader with no registry key offers to save the new connection; cancelling
                     // still loads the destination, just unregistered.

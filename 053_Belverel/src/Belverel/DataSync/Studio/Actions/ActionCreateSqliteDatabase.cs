@@ -33,8 +33,8 @@ namespace Belverel.DataSync.Studio.Actions
                     if (frm.ShowDialog(state.MainForm) == DialogResult.OK)
                     {
 
-                        var t2 = Type.GetType(@"Belverel.DataSync.Providers.SQLite.SqliteDataSourceReader, Belverel.DataSync.Providers.SQLite");
-                        IDataSourceReader sqlDataReader = t2.InvokeMember(t2.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
+                        var readerType = Type.GetType(@"Belverel.DataSync.Providers.SQLite.SqliteDataSourceReader, Belverel.DataSync.Providers.SQLite");
+                        IDataSourceReader sqlDataReader = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
 
                         // If the provider type cannot be made into a reader, nothing is created
                         // and Failure is returned.
@@ -53,17 +53,17 @@ namespace Belverel.DataSync.Studio.Actions
                             else
                             {
                                 var connectionString = $"Data Source=\"{frm.DatabaseFileName}\"";
-                                t2.InvokeMember("ConnectionString", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlDataReader, new object[] { connectionString });
+                                readerType.InvokeMember("ConnectionString", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlDataReader, new object[] { connectionString });
                             }
 
                             // The script is built from the live source schema, not from the copy
                             // the dialog saw.
-                            sql = t2.InvokeMember("GetTableScript", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlDataReader, new object[] { state.GetDataSchema(true), frm.TableName }) as string;
+                            sql = readerType.InvokeMember("GetTableScript", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlDataReader, new object[] { state.GetDataSchema(true), frm.TableName }) as string;
 
-                            t2.InvokeMember("ExecuteNonQuery", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlDataReader, new object[] { sql });
+                            readerType.InvokeMember("ExecuteNonQuery", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, sqlDataReader, new object[] { sql });
                             // SourceTable is set only after the table exists, so the reader points
                             // at the table the script just created.
-                            t2.InvokeMember("SourceTable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlDataReader, new object[] { frm.TableName });
+                            readerType.InvokeMember("SourceTable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, sqlDataReader, new object[] { frm.TableName });
 
                             state.LoadDataDestination(sqlDataReader);
 

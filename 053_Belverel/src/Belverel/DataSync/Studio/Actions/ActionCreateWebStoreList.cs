@@ -32,9 +32,9 @@ namespace Belverel.DataSync.Studio.Actions
                 if (createWebStoreList.ShowDialog(state.MainForm) != DialogResult.OK)
                     return UIActionResult.Failure;
                 
-                var t4 = Type.GetType("Belverel.DataSync.Providers.WebStore.WebStoreDataSourceReader, Belverel.DataSync.Providers.WebStore");
+                var readerType = Type.GetType("Belverel.DataSync.Providers.WebStore.WebStoreDataSourceReader, Belverel.DataSync.Providers.WebStore");
 
-                var webstoreDataReader = t4.InvokeMember(t4.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
+                var webstoreDataReader = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
 
                 var webstoreReaderParameters = new List<ProviderParameter>
                 {
@@ -58,7 +58,7 @@ namespace Belverel.DataSync.Studio.Actions
 
                 // Exceptions are not caught in this action, so a failed create goes to the caller
                 // before anything is loaded.
-                t4.InvokeMember("CreateList", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, webstoreDataReader, new object[] { createWebStoreList.ListName, dataschema });
+                readerType.InvokeMember("CreateList", BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, webstoreDataReader, new object[] { createWebStoreList.ListName, dataschema });
 
                 state.LoadDataDestination(webstoreDataReader);
 

@@ -27,11 +27,11 @@ namespace Belverel.DataSync.Studio.Actions
                 var dataType = Type.GetType(ConnectorDataType, true);
 
                 // Create Provider for Source
-                var obj = dataType.InvokeMember(dataType.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null, null, null, CultureInfo.CurrentCulture);
+                var provider = dataType.InvokeMember(dataType.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null, null, null, CultureInfo.CurrentCulture);
 
                 // Creates the provider factory through the connector's GetProviderFactory method,
                 // called by reflection.
-                var dbProviderFactory = dataType.InvokeMember("GetProviderFactory", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod, null, obj, new object[] { ProviderName }, CultureInfo.CurrentCulture) as AdoDbProviderFactory;
+                var dbProviderFactory = dataType.InvokeMember("GetProviderFactory", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod, null, provider, new object[] { ProviderName }, CultureInfo.CurrentCulture) as AdoDbProviderFactory;
 
                 // Identifier quotes as the provider's command builder reports them (` for
                 // MySqlConnector); the given ones stay where it reports none (OLE DB, ODBC).

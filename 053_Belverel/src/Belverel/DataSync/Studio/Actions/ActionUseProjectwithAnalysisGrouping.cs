@@ -50,26 +50,26 @@ namespace Belverel.DataSync.Studio.Actions
 
                         // Loaded by name through reflection, so the Analysis assembly is needed
                         // only at run time; a null type throws here.
-                        var t = Type.GetType("Belverel.DataSync.Providers.Analysis.AnalysisGroupByDataSourceReader, Belverel.DataSync.Providers.Analysis");
+                        var analysisProvider = Type.GetType("Belverel.DataSync.Providers.Analysis.AnalysisGroupByDataSourceReader, Belverel.DataSync.Providers.Analysis");
 
-                        var obj = t.InvokeMember(t.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null, null, null, CultureInfo.CurrentCulture);
+                        var instance = analysisProvider.InvokeMember(analysisProvider.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null, null, null, CultureInfo.CurrentCulture);
 
-                        t.InvokeMember("ImportProjectFile", DefaultMethodBinding, null, obj, new object[] { tempFileName });
+                        analysisProvider.InvokeMember("ImportProjectFile", DefaultMethodBinding, null, instance, new object[] { tempFileName });
 
                         foreach (var groupByColumn in fAnalysisOptions.GroupByList)
                         {
-                            t.InvokeMember("AddGroupByColumn", DefaultMethodBinding, null, obj, new object[] { groupByColumn });
+                            analysisProvider.InvokeMember("AddGroupByColumn", DefaultMethodBinding, null, instance, new object[] { groupByColumn });
                         }
 
-                        AddValueColumn(t, obj, fAnalysisOptions.AggregateFunction1List, fAnalysisOptions.AggregateFunctionName1, schema);
-                        AddValueColumn(t, obj, fAnalysisOptions.AggregateFunction2List, fAnalysisOptions.AggregateFunctionName2, schema);
-                        AddValueColumn(t, obj, fAnalysisOptions.AggregateFunction3List, fAnalysisOptions.AggregateFunctionName3, schema);
+                        AddValueColumn(analysisProvider, instance, fAnalysisOptions.AggregateFunction1List, fAnalysisOptions.AggregateFunctionName1, schema);
+                        AddValueColumn(analysisProvider, instance, fAnalysisOptions.AggregateFunction2List, fAnalysisOptions.AggregateFunctionName2, schema);
+                        AddValueColumn(analysisProvider, instance, fAnalysisOptions.AggregateFunction3List, fAnalysisOptions.AggregateFunctionName3, schema);
 
                         // Starts a new empty project, marks it as unchanged, then loads the
                         // analysis reader as its source.
                         state.NewProject(string.Empty, string.Empty, string.Empty, true, true, false, string.Empty, true, false, null, null, null);
                         state.Dirty(false);
-                        state.LoadDataSource(obj as IDataSourceReader);
+                        state.LoadDataSource(instance as IDataSourceReader);
                     }
                     finally
                     {

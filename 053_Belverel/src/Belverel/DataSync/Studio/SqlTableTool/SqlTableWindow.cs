@@ -99,15 +99,15 @@ namespace Belverel.DataSync.Studio.SqlTableTool
 
                                 // Passing true makes an unresolvable type name throw instead of
                                 // returning null.
-                                var t = Type.GetType(connection.DataType, true);
+                                var dataType = Type.GetType(connection.DataType, true);
 
                                 // With CreateInstance the member name is not used to find
                                 // anything, and the public or non-public parameterless constructor
                                 // is run.
-                                var o = t.InvokeMember(t.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.CreateInstance, null, null, null, System.Globalization.CultureInfo.CurrentCulture);
+                                var provider = dataType.InvokeMember(dataType.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.CreateInstance, null, null, null, System.Globalization.CultureInfo.CurrentCulture);
 
                                 // The "as" cast gives null if the factory is of another type.
-                                var providerFactory = t.InvokeMember("GetProviderFactory", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod, null, o, new object[] { name }, System.Globalization.CultureInfo.CurrentCulture) as Providers.Ado.AdoDbProviderFactory;
+                                var providerFactory = dataType.InvokeMember("GetProviderFactory", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod, null, provider, new object[] { name }, System.Globalization.CultureInfo.CurrentCulture) as Providers.Ado.AdoDbProviderFactory;
 
                                 queryWindow1.Connect(providerFactory, conn);
                             }
