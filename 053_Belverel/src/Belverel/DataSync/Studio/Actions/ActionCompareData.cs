@@ -45,8 +45,8 @@ namespace Belverel.DataSync.Studio.Actions
             public ICollection<DataLookup> Lookups;
             public IDataSourceReader DataSource;
             public IDataSourceReader DataTarget;
-            public string code_1;
-            public string code_2;
+            public string DataSourceTransformCode;
+            public string DataTargetTransformCode;
             public DataSchema Schema;
             public ITraceWriter Trace;
         }
@@ -56,7 +56,7 @@ namespace Belverel.DataSync.Studio.Actions
         /// on a worker while the progress dialog is modal, then shows the results only when the
         /// dialog closes with OK.
         /// </summary>
-        protected UIActionResult DoCompare(IUIContext state, DataSchema schema, ICollection<DataCalculatedColumn> calculatedColumns, ICollection<DataLookup> lookups, IDataSourceReader ds_1, IDataSourceReader ds_2, string code_1, string code_2, DataCompare dc, ITraceWriter trace)
+        protected UIActionResult DoCompare(IUIContext state, DataSchema schema, ICollection<DataCalculatedColumn> calculatedColumns, ICollection<DataLookup> lookups, IDataSourceReader ds_1, IDataSourceReader ds_2, string dataSourceTransformCode, string dataTargetTransformCode, DataCompare dc, ITraceWriter trace)
 		{
             trace.TraceInformation("========== Compare: Start ==========");
 
@@ -120,7 +120,7 @@ namespace Belverel.DataSync.Studio.Actions
 
                     // Started before ShowDialog so the worker runs while the modal dialog pumps
                     // messages; the completion handler closes the dialog.
-                    bgw.RunWorkerAsync(new ActionCompareDataState {UIContext = state, DataCompare = dc, EmptyStringAndNullAreEqual = Project.Current.EmptyStringAndNullAreEqual, AutomationInstance = automationInstance, CalculatedColumns = calculatedColumns, Lookups = lookups, DataSource = ds_1, DataTarget = ds_2, code_1 = code_1, code_2 = code_2, Schema = schema, Trace = trace });
+                    bgw.RunWorkerAsync(new ActionCompareDataState {UIContext = state, DataCompare = dc, EmptyStringAndNullAreEqual = Project.Current.EmptyStringAndNullAreEqual, AutomationInstance = automationInstance, CalculatedColumns = calculatedColumns, Lookups = lookups, DataSource = ds_1, DataTarget = ds_2, DataSourceTransformCode = dataSourceTransformCode, DataTargetTransformCode = dataTargetTransformCode, Schema = schema, Trace = trace });
 
                     if (fCompare.ShowDialog(state.MainForm) == DialogResult.OK)
                     {
@@ -197,7 +197,7 @@ namespace Belverel.DataSync.Studio.Actions
 
                 // Side A goes through calculated columns, lookups and the transform code; side B
                 // below gets none of those.
-                dt1 = GetDataTable(fCompare, state.CalculatedColumns, state.Lookups, state.DataSource, state.DataTarget, state.Schema, tSourceA, state.code_1, state.Trace, UpdateRowCountA);
+                dt1 = GetDataTable(fCompare, state.CalculatedColumns, state.Lookups, state.DataSource, state.DataTarget, state.Schema, tSourceA, state.DataSourceTransformCode, state.Trace, UpdateRowCountA);
 
                 // If DT1 is empty exit.
                 if (dt1.Rows.Count == 0 && !state.DataTarget.EnableDelete)
@@ -246,7 +246,7 @@ namespace Belverel.DataSync.Studio.Actions
                     }
                     else
                     {
-                        dt2 = GetDataTable(fCompare, null, null, state.DataTarget, state.DataSource, state.Schema, tSourceB, state.code_2, state.Trace, UpdateRowCountB);
+                        dt2 = GetDataTable(fCompare, null, null, state.DataTarget, state.DataSource, state.Schema, tSourceB, state.DataTargetTransformCode, state.Trace, UpdateRowCountB);
                     }
                 }
 
