@@ -1307,9 +1307,9 @@ namespace Belverel.DataSync.Studio
             return dataCompareResults;
         }
 
-        void IUIContext.ClearDataPreview(DataSchemaSide label)
+        void IUIContext.ClearDataPreview(DataSchemaSide side)
         {
-            var previewKey = label == DataSchemaSide.A ? "DataPreviewA" : "DataPreviewB";
+            var previewKey = side == DataSchemaSide.A ? "DataPreviewA" : "DataPreviewB";
 
             // Does nothing when no preview is open for that side.
             if (dockManager1.ActiveDocuments.Contains(previewKey))
@@ -1318,11 +1318,11 @@ namespace Belverel.DataSync.Studio
             } 
         }
 
-        void IUIContext.DisplayDataPreview(DataTableStore dt, DataSchemaSide label)
+        void IUIContext.DisplayDataPreview(DataTableStore dt, DataSchemaSide side)
         {
              DocumentWindow docWindow = null;
              // One preview document per side is kept, and later previews reuse it.
-             var previewKey = label == DataSchemaSide.A ? "DataPreviewA" : "DataPreviewB";
+             var previewKey = side == DataSchemaSide.A ? "DataPreviewA" : "DataPreviewB";
 
              if (dockManager1.ActiveDocuments.Contains(previewKey))
              {
@@ -1335,7 +1335,7 @@ namespace Belverel.DataSync.Studio
                  var previewCtrl = new DataPreview { DataSource = dt };
                  previewCtrl.FormatGrid();
 
-                 if(label == DataSchemaSide.A)
+                 if(side == DataSchemaSide.A)
                  {
                      docWindow = new DocumentWindow(dockManager1, previewKey, "Data Preview (A)", -1, previewCtrl);
                      docWindow.Closed += (e, args) => previewCtrl.DataSource = null;

@@ -71,9 +71,9 @@ namespace Belverel.DataSync.Studio.Actions
 
         ISyncChanges GetSyncChanges();
 
-        void ClearDataPreview(DataSchemaSide label);
+        void ClearDataPreview(DataSchemaSide side);
 
-        void DisplayDataPreview(DataTableStore dt, DataSchemaSide label);
+        void DisplayDataPreview(DataTableStore dt, DataSchemaSide side);
 
         void DisplaySqlQueryTool(AdoDbProviderFactory providerFactory, string connectionString, string startQuoteChar, string endQuoteChar, string parameterMarker);
 
