@@ -73,14 +73,12 @@ namespace Belverel.DataSync.Studio
 			this.listConnections.Items.Add("[Not Set]");
 			foreach (ConnectionRegistryItem connectionRegistryItem in connections)
 			{
-				bool flag = connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010" || connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline";
-				if (flag)
+				if (connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010" || connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline")
 				{
 					this.listConnections.Items.Add(connectionRegistryItem.Key);
 				}
 			}
-			bool flag2 = this.listConnections.Items.Count > 0;
-			if (flag2)
+			if (this.listConnections.Items.Count > 0)
 			{
 				this.listConnections.SelectedIndex = 0;
 			}
@@ -104,13 +102,11 @@ namespace Belverel.DataSync.Studio
 				this.listName.Items.Clear();
 				foreach (ConnectionRegistryItem connectionRegistryItem2 in connections)
 				{
-					bool flag4 = connectionRegistryItem2.Key.Equals(this.listConnections.Text, global::System.StringComparison.OrdinalIgnoreCase);
-					if (flag4)
+					if (connectionRegistryItem2.Key.Equals(this.listConnections.Text, global::System.StringComparison.OrdinalIgnoreCase))
 					{
 						foreach (global::Belverel.DataSync.Providers.ProviderParameter providerParameter in connectionRegistryItem2.Parameters)
 						{
-							bool flag5 = providerParameter.Name.Equals("SharePointUrl", global::System.StringComparison.OrdinalIgnoreCase);
-							if (flag5)
+							if (providerParameter.Name.Equals("SharePointUrl", global::System.StringComparison.OrdinalIgnoreCase))
 							{
 								this.textSite.Text = providerParameter.Value;
 								break;
@@ -131,8 +127,7 @@ namespace Belverel.DataSync.Studio
 					{
 						this.listName.Items.Add(item);
 					}
-					bool flag3 = this.listName.Items.Count > 0;
-					if (flag3)
+					if (this.listName.Items.Count > 0)
 					{
 						this.listName.SelectedIndex = 0;
 					}
@@ -170,8 +165,7 @@ namespace Belverel.DataSync.Studio
 
 		private void ValidateForm()
 		{
-			bool flag = !string.IsNullOrEmpty(this.textColumnName.Text) && !string.IsNullOrEmpty(this.textSite.Text) && this.listName.SelectedIndex > -1;
-			if (flag)
+			if (!string.IsNullOrEmpty(this.textColumnName.Text) && !string.IsNullOrEmpty(this.textSite.Text) && this.listName.SelectedIndex > -1)
 			{
 				this.buttonOK.Enabled = true;
 			}
@@ -183,8 +177,7 @@ namespace Belverel.DataSync.Studio
 
 		protected override void Dispose(bool disposing)
 		{
-			bool flag = disposing && this.components != null;
-			if (flag)
+			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
 			}

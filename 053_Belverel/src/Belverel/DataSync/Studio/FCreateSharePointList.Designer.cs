@@ -6,9 +6,8 @@ namespace Belverel.DataSync.Studio
 		{
 			get
 			{
-				bool flag = this.listConnections.SelectedIndex <= 0;
 				string text;
-				if (flag)
+				if (this.listConnections.SelectedIndex <= 0)
 				{
 					text = null;
 				}
@@ -48,9 +47,8 @@ namespace Belverel.DataSync.Studio
 		{
 			get
 			{
-				bool flag = this.listTitleColumn.SelectedIndex <= 0;
 				string text;
-				if (flag)
+				if (this.listTitleColumn.SelectedIndex <= 0)
 				{
 					text = null;
 				}
@@ -76,14 +74,12 @@ namespace Belverel.DataSync.Studio
 			this.listConnections.Items.Add("[Not Set]");
 			foreach (ConnectionRegistryItem connectionRegistryItem in connections)
 			{
-				bool flag = connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010" || connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline";
-				if (flag)
+				if (connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePoint2010.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePoint2010" || connectionRegistryItem.DataType == "Belverel.DataSync.Providers.MSSharePointOnline.SharePointDataSourceReader, Belverel.DataSync.Providers.MSSharePointOnline")
 				{
 					this.listConnections.Items.Add(connectionRegistryItem.Key);
 				}
 			}
-			bool flag2 = this.listConnections.Items.Count > 0;
-			if (flag2)
+			if (this.listConnections.Items.Count > 0)
 			{
 				this.listConnections.SelectedIndex = 0;
 			}
@@ -93,13 +89,11 @@ namespace Belverel.DataSync.Studio
             {
                 this.listTitleColumn.Items.Add(item.ColumnDisplayNameA);
             }
-			bool flag3 = this.listTitleColumn.Items.Count > 1;
-			if (flag3)
+			if (this.listTitleColumn.Items.Count > 1)
 			{
 				this.listTitleColumn.SelectedIndex = 1;
 			}
-			bool flag4 = this.listType.Items.Count > 0;
-			if (flag4)
+			if (this.listType.Items.Count > 0)
 			{
 				this.listType.SelectedIndex = 0;
 			}
@@ -115,13 +109,11 @@ namespace Belverel.DataSync.Studio
 			{
 				foreach (ConnectionRegistryItem connectionRegistryItem2 in connections)
 				{
-					bool flag6 = connectionRegistryItem2.Key.Equals(this.listConnections.Text, global::System.StringComparison.OrdinalIgnoreCase);
-					if (flag6)
+					if (connectionRegistryItem2.Key.Equals(this.listConnections.Text, global::System.StringComparison.OrdinalIgnoreCase))
 					{
 						foreach (global::Belverel.DataSync.Providers.ProviderParameter providerParameter in connectionRegistryItem2.Parameters)
 						{
-							bool flag7 = providerParameter.Name.Equals("SharePointUrl", global::System.StringComparison.OrdinalIgnoreCase);
-							if (flag7)
+							if (providerParameter.Name.Equals("SharePointUrl", global::System.StringComparison.OrdinalIgnoreCase))
 							{
 								this.textSite.Text = providerParameter.Value;
 								break;
@@ -156,8 +148,7 @@ namespace Belverel.DataSync.Studio
 
 		private void ValidateForm()
 		{
-			bool flag = !string.IsNullOrEmpty(this.textListName.Text) && !string.IsNullOrEmpty(this.textSite.Text);
-			if (flag)
+			if (!string.IsNullOrEmpty(this.textListName.Text) && !string.IsNullOrEmpty(this.textSite.Text))
 			{
 				this.buttonOK.Enabled = true;
 			}
@@ -169,8 +160,7 @@ namespace Belverel.DataSync.Studio
 
 		protected override void Dispose(bool disposing)
 		{
-			bool flag = disposing && this.components != null;
-			if (flag)
+			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
 			}
