@@ -107,11 +107,11 @@ namespace Belverel.DataSync.Studio
 			};
 			this.listConnections.SelectedIndexChanged += delegate(object sender, global::System.EventArgs e)
 			{
-				foreach (ConnectionRegistryItem connectionRegistryItem2 in connections)
+				foreach (ConnectionRegistryItem connection in connections)
 				{
-					if (connectionRegistryItem2.Key.Equals(this.listConnections.Text, global::System.StringComparison.OrdinalIgnoreCase))
+					if (connection.Key.Equals(this.listConnections.Text, global::System.StringComparison.OrdinalIgnoreCase))
 					{
-						foreach (global::Belverel.DataSync.Providers.ProviderParameter providerParameter in connectionRegistryItem2.Parameters)
+						foreach (global::Belverel.DataSync.Providers.ProviderParameter providerParameter in connection.Parameters)
 						{
 							if (providerParameter.Name.Equals("SharePointUrl", global::System.StringComparison.OrdinalIgnoreCase))
 							{
