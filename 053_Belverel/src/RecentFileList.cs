@@ -145,7 +145,7 @@ internal sealed class RecentFileManager : IDisposable
                         {
                             if (!string.IsNullOrEmpty(line))
                             {
-                                // Unlike RemoveEntry, duplicates here are matched
+                                // Unlike RemoveProjectFile, duplicates here are matched
                                 // case-sensitively, so paths differing only in case both survive.
                                 while (entries.Exists((string entry) => entry.Equals(line)))
                                 {
