@@ -38,8 +38,8 @@ namespace Belverel.DataSync.Studio
         /// </summary>
         public IDataSourceReader GetReader(ITokenStoreService tokenStoreService, IDataSourceSecurityService securityService, IDataSourceRegistryProvider registry, IValueStoreService valueStoreService, List<ProjectProperty> projectProperties)
         {
-            var declair = Item.DataType.Split(',');
-            var reader = (IDataSourceReader)Activator.CreateInstance(declair[1].Trim(), declair[0].Trim()).Unwrap();
+            var typeNameParts = Item.DataType.Split(',');
+            var reader = (IDataSourceReader)Activator.CreateInstance(typeNameParts[1].Trim(), typeNameParts[0].Trim()).Unwrap();
 
             var parameters = new List<ProviderParameter>();
             foreach (var p in Item.Parameters)

@@ -362,14 +362,14 @@ namespace Belverel.DataSync.Studio
                     lookupNodeList = xmlDoc.SelectNodes("/Project/DataSource[@Direction='Source']/Lookups/Lookup");
 
                     Schema = new DataSchema();
-                    var properties2 = typeof(DataSchemaItem).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+                    var schemaItemProperties = typeof(DataSchemaItem).GetProperties(BindingFlags.Public | BindingFlags.Instance);
                     var map = xmlDoc.SelectNodes("/Project/DataSourceMap/Map");
                     if (map != null)
                     {
                         foreach (XmlNode m in map)
                         {
                             var item = new DataSchemaItem();
-                            foreach (var p in properties2)
+                            foreach (var p in schemaItemProperties)
                             {
                                 var val = GetAttributeValue(m, p.Name);
                                 switch (p.PropertyType.FullName)
@@ -619,17 +619,17 @@ namespace Belverel.DataSync.Studio
 
         private IDataSourceReader GetInstanceOf(string typeName, XmlNodeList parameters, string projectFileName, IDataSourceSecurityService securityService, ITokenStoreService tokenStoreService, IValueStoreService valueStoreService, List<ProjectProperty> projectProperties)
         {
-            var declair = typeName.Split(',');
-            if ((declair.Length == 2))
+            var typeNameParts = typeName.Split(',');
+            if ((typeNameParts.Length == 2))
             {
-                var i = (IDataSourceReader)Activator.CreateInstance(declair[1].Trim(), declair[0].Trim()).Unwrap(); // Mono keeps the space after the comma in the assembly name
-                i.Initialize(tokenStoreService);
-                i.Initialize(securityService);
-                i.Initialize(valueStoreService);
-                i.Initialize(projectProperties);
-                i.Initialize(GetParameterList(parameters, projectFileName));
+                var reader = (IDataSourceReader)Activator.CreateInstance(typeNameParts[1].Trim(), typeNameParts[0].Trim()).Unwrap(); // Mono keeps the space after the comma in the assembly name
+                reader.Initialize(tokenStoreService);
+                reader.Initialize(securityService);
+                reader.Initialize(valueStoreService);
+                reader.Initialize(projectProperties);
+                reader.Initialize(GetParameterList(parameters, projectFileName));
 
-                return i;
+                return reader;
             }
             return null;
         }
