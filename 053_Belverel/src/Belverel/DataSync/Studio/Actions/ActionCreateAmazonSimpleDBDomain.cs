@@ -47,11 +47,11 @@ namespace Belverel.DataSync.Studio.Actions
                         }
 
                         // Use reflection to load Amazon provider code.
-                        var shell = Type.GetType("Belverel.DataSync.Providers.AmazonS3.AmazonSimpleDbDataSourceReader, Belverel.DataSync.Providers.AmazonS3");
+                        var readerType = Type.GetType("Belverel.DataSync.Providers.AmazonS3.AmazonSimpleDbDataSourceReader, Belverel.DataSync.Providers.AmazonS3");
                         // Built by reflection from a name looked up at run time; a missing
-                        // assembly makes shell null and the NullReferenceException lands in the
+                        // assembly makes readerType null and the NullReferenceException lands in the
                         // catch.
-                        var input = shell.InvokeMember(shell.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
+                        var input = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
 
                         // Required Initialization
                         input.Initialize(state.GetTokenStoreService());

@@ -44,8 +44,8 @@ namespace Belverel.DataSync.Studio.Actions
                         }
 
                         // Use reflection to load Azure provider code.
-                        var shell = Type.GetType("Belverel.DataSync.Providers.Azure.AzureTableDataSourceReader, Belverel.DataSync.Providers.Azure");
-                        var input = shell.InvokeMember(shell.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
+                        var readerType = Type.GetType("Belverel.DataSync.Providers.Azure.AzureTableDataSourceReader, Belverel.DataSync.Providers.Azure");
+                        var input = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture) as IDataSourceReader;
                         
                         // Required Initialization
                         input.Initialize(state.GetSecurityService());

@@ -36,15 +36,15 @@ namespace Belverel.DataSync.Studio.Actions
                             // a name holding a comma splits into two columns.
                             File.WriteAllText(sv.FileName, String.Join(",", dataTable.Columns.Select(p => p.DisplayName)));
 
-                            var shell = Type.GetType("Belverel.DataSync.Providers.Csv.CSVFileReader, Belverel.DataSync.Providers");
-                            var tval = shell.InvokeMember(shell.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture);
+                            var readerType = Type.GetType("Belverel.DataSync.Providers.Csv.CSVFileReader, Belverel.DataSync.Providers");
+                            var instance = readerType.InvokeMember(readerType.Name, BindingFlags.CreateInstance | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null, CultureInfo.CurrentCulture);
                             // The file name is set by reflection because the CSV reader type is
                             // only found by name at run time.
-                            shell.InvokeMember("FileName", BindingFlags.SetProperty | BindingFlags.Instance | BindingFlags.Public, null, tval, new object[] { sv.FileName });
+                            readerType.InvokeMember("FileName", BindingFlags.SetProperty | BindingFlags.Instance | BindingFlags.Public, null, instance, new object[] { sv.FileName });
                             
-                            var val = tval as IDataSourceReader;
+                            var reader = instance as IDataSourceReader;
 
-                            state.LoadDataDestination( val );
+                            state.LoadDataDestination( reader );
 
                             return UIActionResult.Success;
                         }
