@@ -535,19 +535,19 @@ namespace Belverel.DataSync.Studio
             {
                 if (datasourceParametersNode != null)
                 {
-                    var _ds = new DataSchema();
+                    var savedSchema = new DataSchema();
                     var columns = datasourceParametersNode.SelectNodes("Columns/Column");
                     if (columns != null)
                     {
                         foreach (XmlNode column in columns)
                         {
-                            _ds.Map.Add(FromXmlColumnNode(column));
+                            savedSchema.Map.Add(FromXmlColumnNode(column));
                         }
                     }
 
-                    if (_ds.Map.Count > 0)
+                    if (savedSchema.Map.Count > 0)
                     {
-                        ds = _ds;
+                        ds = savedSchema;
                     }
                 }
 

@@ -612,12 +612,12 @@ namespace Belverel.DataSync.Studio.ServerExplorer
                                 instance.Initialize(_UIContext.ProjectProperties);
                                 instance.Initialize(nc.Item.Parameters);
 
-                                var registyCompatition = instance as IDataSourceRegistry;
+                                var registryReader = instance as IDataSourceRegistry;
 
-                                if (registyCompatition != null)
+                                if (registryReader != null)
                                 {
-                                    registyCompatition.RegistryKey = nc.Item.Key;
-                                    registyCompatition.InitializeFromRegistry(this.registry);
+                                    registryReader.RegistryKey = nc.Item.Key;
+                                    registryReader.InitializeFromRegistry(this.registry);
                                 }
 
                                 using (var f = new FConnectionProperties(instance))
