@@ -31,7 +31,7 @@ namespace Belverel.DataSync.Studio
             Controls.Add(buttonCancel);
             buttonOK.Click += (s, e) =>
             {
-                var error = Validate_();
+                var error = GetValidationError();
                 if (error != null)
                 {
                     MessageBox.Show(this, error, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -46,7 +46,7 @@ namespace Belverel.DataSync.Studio
         /// <summary>
         /// Returns an error text that keeps the dialog open, or null.
         /// </summary>
-        protected virtual string Validate_() => null;
+        protected virtual string GetValidationError() => null;
 
         protected T AddRow<T>(string label, T control, int height = 0) where T : Control
         {

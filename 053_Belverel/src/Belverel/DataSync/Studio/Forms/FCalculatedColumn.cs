@@ -48,7 +48,7 @@ namespace Belverel.DataSync.Studio
             set { textExpression.Text = value; }
         }
 
-        protected override string Validate_()
+        protected override string GetValidationError()
         {
             if (CalculatedColumnName.Length == 0)
                 return "Enter a column name.";

@@ -60,7 +60,7 @@ namespace Belverel.DataSync.Studio
                 comboTarget.SelectedIndex = 0;
         }
 
-        protected override string Validate_()
+        protected override string GetValidationError()
         {
             if (LookupName.Length == 0)
                 return "Enter a lookup name.";

@@ -66,6 +66,6 @@ namespace Belverel.DataSync.Studio
         public List<string> SelectedDatasourceAPropertyActions => Checked(listAPropertyActions);
         public List<string> SelectedDatasourceBPropertyActions => Checked(listBPropertyActions);
 
-        protected override string Validate_() => RuleName.Length == 0 ? "Enter a name for the rule." : null;
+        protected override string GetValidationError() => RuleName.Length == 0 ? "Enter a name for the rule." : null;
     }
 }

@@ -21,6 +21,6 @@ namespace Belverel.DataSync.Studio
 
         public ListBox RulesList { get; }
 
-        protected override string Validate_() => RulesList.SelectedIndex < 0 ? "Choose a mapping rule." : null;
+        protected override string GetValidationError() => RulesList.SelectedIndex < 0 ? "Choose a mapping rule." : null;
     }
 }

@@ -22,7 +22,7 @@ namespace Belverel.DataSync.Studio
 
         public string Description => textDescription.Text;
 
-        protected override string Validate_()
+        protected override string GetValidationError()
         {
             if (Title.Length == 0)
                 return "Enter a name for the connection.";

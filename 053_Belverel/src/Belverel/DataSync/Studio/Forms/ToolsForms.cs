@@ -37,7 +37,7 @@ namespace Belverel.DataSync.Studio
             return combo;
         }
 
-        protected override string Validate_() => Connection == null ? "Choose a library connection (create one in the Connection Library first)." : null;
+        protected override string GetValidationError() => Connection == null ? "Choose a library connection (create one in the Connection Library first)." : null;
     }
 
     internal class FCreateSimpleDBDomain : ConnectionDialogBase
@@ -53,7 +53,7 @@ namespace Belverel.DataSync.Studio
 
         public string TableName => textDomain.Text.Trim();
         public string RowKey => comboRowKey.SelectedItem as string;
-        protected override string Validate_() => base.Validate_() ?? (TableName.Length == 0 ? "Enter a domain name." : null);
+        protected override string GetValidationError() => base.GetValidationError() ?? (TableName.Length == 0 ? "Enter a domain name." : null);
     }
 
     internal class FCreateAzureTable : ConnectionDialogBase
@@ -72,7 +72,7 @@ namespace Belverel.DataSync.Studio
         public string TableName => textTable.Text.Trim();
         public string PartitionKey => comboPartitionKey.SelectedItem as string;
         public string RowKey => comboRowKey.SelectedItem as string;
-        protected override string Validate_() => base.Validate_() ?? (TableName.Length == 0 ? "Enter a table name." : null);
+        protected override string GetValidationError() => base.GetValidationError() ?? (TableName.Length == 0 ? "Enter a table name." : null);
     }
 
     internal class FCreateWebStoreList : ConnectionDialogBase
@@ -85,7 +85,7 @@ namespace Belverel.DataSync.Studio
         }
 
         public string ListName => textList.Text.Trim();
-        protected override string Validate_() => base.Validate_() ?? (ListName.Length == 0 ? "Enter a list name." : null);
+        protected override string GetValidationError() => base.GetValidationError() ?? (ListName.Length == 0 ? "Enter a list name." : null);
     }
 
     internal class FCreateEmailDataset : ConnectionDialogBase
@@ -110,7 +110,7 @@ namespace Belverel.DataSync.Studio
         public string FooterText => footer.Text;
         public string Attachment => attachment.Text;
         public string AttachmentName => attachmentName.Text;
-        protected override string Validate_() => base.Validate_() ?? (ToAddress.Length == 0 ? "Enter the address to send to." : null);
+        protected override string GetValidationError() => base.GetValidationError() ?? (ToAddress.Length == 0 ? "Enter the address to send to." : null);
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ namespace Belverel.DataSync.Studio
         public string DatabaseType => comboType.SelectedItem as string;
         public string SchemaName => textSchema.Text.Trim();
         public string TableName => textTable.Text.Trim();
-        protected override string Validate_() => base.Validate_() ?? (TableName.Length == 0 ? "Enter a table name." : null);
+        protected override string GetValidationError() => base.GetValidationError() ?? (TableName.Length == 0 ? "Enter a table name." : null);
     }
 
     internal class FCreateDataProviderVSProject : DialogBase
@@ -151,7 +151,7 @@ namespace Belverel.DataSync.Studio
 
         public string AssemblyName => textName.Text.Trim();
         public string OutputPath => textPath.Text.Trim();
-        protected override string Validate_() =>
+        protected override string GetValidationError() =>
             AssemblyName.Length == 0 || AssemblyName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 ? "Enter a valid assembly name." :
             !Directory.Exists(OutputPath) ? "The output folder does not exist." : null;
     }
@@ -232,7 +232,7 @@ namespace Belverel.DataSync.Studio
         public List<string> AggregateFunction1List => Checked(values[0]);
         public List<string> AggregateFunction2List => Checked(values[1]);
         public List<string> AggregateFunction3List => Checked(values[2]);
-        protected override string Validate_() => GroupByList.Count == 0 ? "Choose at least one column to group by." : null;
+        protected override string GetValidationError() => GroupByList.Count == 0 ? "Choose at least one column to group by." : null;
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ namespace Belverel.DataSync.Studio.SqlQueryTool
 
         public AdoDbProviderFactory Factory { get; private set; }
 
-        protected override string Validate_()
+        protected override string GetValidationError()
         {
             if (ProviderName == null)
                 return "Choose a provider.";
