@@ -41,8 +41,8 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
 
             // Both scans can block for a while, so they run on pool threads; Refresh queues them
             // again, and names already listed are merged rather than repeated.
-            ThreadPool.QueueUserWorkItem(FindSqlServers1);
-            ThreadPool.QueueUserWorkItem(FindSqlServers2);
+            ThreadPool.QueueUserWorkItem(FindInstalledSqlServers);
+            ThreadPool.QueueUserWorkItem(FindNetworkSqlServers);
         }
 
         public override void OnSetActive(CancelEventArgs e)
@@ -83,7 +83,7 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
             UpdateDisplay();
         }
 
-        private void FindSqlServers1(object o)
+        private void FindInstalledSqlServers(object o)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
             }
         }
 
-        private void FindSqlServers2(object o)
+        private void FindNetworkSqlServers(object o)
         {
             // Mono has no SQL Server browser query (GetDataSources throws NotImplementedException),
             // so the browse is skipped there.
