@@ -156,19 +156,19 @@ namespace Belverel.DataSync.Providers.Ado
             else
             {
                 selectQuery.Append("SELECT ");
-                // The variable is named first, but it is true once a column has been written and
+                // columnWritten is true once a column has been written and
                 // controls whether the comma separator is added.
-                var first = false;
+                var columnWritten = false;
 
                 foreach (var column in includedColumns)
                 {
-                    if (first) selectQuery.Append(", ");
+                    if (columnWritten) selectQuery.Append(", ");
 
-                    var m = GetMappedSourceColumn(column.ColumnName);
+                    var sourceColumn = GetMappedSourceColumn(column.ColumnName);
 
-                    selectQuery.AppendFormat("{0}{1}{2}", StartQuoteChar, m, EndQuoteChar);
+                    selectQuery.AppendFormat("{0}{1}{2}", StartQuoteChar, sourceColumn, EndQuoteChar);
 
-                    first = true;
+                    columnWritten = true;
                 }
 
                 selectQuery.AppendFormat(" FROM {0}", SourceTable);
@@ -206,9 +206,9 @@ namespace Belverel.DataSync.Providers.Ado
                                 {
                                     // Values are read by the mapped source column name, while rows
                                     // are stored under the schema column name.
-                                    var m = mapping.MapColumnToDestination(column);
+                                    var sourceColumn = mapping.MapColumnToDestination(column);
 
-                                    row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(reader[m], column.DataType);
+                                    row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(reader[sourceColumn], column.DataType);
                                 }
 
                                 // The store can request a stop; the command is cancelled so that
@@ -254,17 +254,17 @@ namespace Belverel.DataSync.Providers.Ado
                 else
                 {
                     selectQuery.Append("SELECT ");
-                    var first = false;
+                    var columnWritten = false;
 
                     foreach (var column in includedColumns)
                     {
-                        if (first) selectQuery.Append(", ");
+                        if (columnWritten) selectQuery.Append(", ");
 
-                        var m = GetMappedSourceColumn(column.ColumnName);
+                        var sourceColumn = GetMappedSourceColumn(column.ColumnName);
 
-                        selectQuery.AppendFormat("{0}{1}{2}", StartQuoteChar, m, EndQuoteChar);
+                        selectQuery.AppendFormat("{0}{1}{2}", StartQuoteChar, sourceColumn, EndQuoteChar);
 
-                        first = true;
+                        columnWritten = true;
                     }
 
                     selectQuery.AppendFormat(" FROM {0}", SourceTable);
@@ -375,9 +375,9 @@ namespace Belverel.DataSync.Providers.Ado
                                                      var row = dt.NewRow();
                                                      foreach (var column in includedColumns)
                                                      {
-                                                         var m = mapping.MapColumnToDestination(column);
+                                                         var sourceColumn = mapping.MapColumnToDestination(column);
 
-                                                         row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(reader[m], column.DataType);
+                                                         row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(reader[sourceColumn], column.DataType);
                                                      }
 
                                                      // Rows from every chunk are added to the one shared
@@ -433,17 +433,17 @@ namespace Belverel.DataSync.Providers.Ado
                 else
                 {
                     selectQuery.Append("SELECT ");
-                    var first = false;
+                    var columnWritten = false;
 
                     foreach (var column in includedColumns)
                     {
-                        if (first) selectQuery.Append(", ");
+                        if (columnWritten) selectQuery.Append(", ");
 
-                        var m = GetMappedSourceColumn(column.ColumnName);
+                        var sourceColumn = GetMappedSourceColumn(column.ColumnName);
 
-                        selectQuery.AppendFormat("{0}{1}{2}", StartQuoteChar, m, EndQuoteChar);
+                        selectQuery.AppendFormat("{0}{1}{2}", StartQuoteChar, sourceColumn, EndQuoteChar);
 
-                        first = true;
+                        columnWritten = true;
                     }
 
                     selectQuery.AppendFormat(" FROM {0}", SourceTable);
@@ -465,12 +465,12 @@ namespace Belverel.DataSync.Providers.Ado
                                      var localSql = new StringBuilder(baseSql);
 
                                      var pIndex = 0;
-                                     var first = false;
+                                     var keySetWritten = false;
                                      var innerClause = string.Empty;
 
                                      foreach (var itemSet in valueset)
                                      {
-                                         if (first) innerClause += " OR ";
+                                         if (keySetWritten) innerClause += " OR ";
 
                                          // pIndex runs across all key sets in the chunk, so each
                                          // column of each set gets its own parameter. For 2 key
@@ -480,7 +480,7 @@ namespace Belverel.DataSync.Providers.Ado
 
                                          innerClause += "(" + innerClause2 + ")";
 
-                                         first = true;
+                                         keySetWritten = true;
                                      }
 
                                      if (!string.IsNullOrEmpty(CommandWhere))
@@ -526,9 +526,9 @@ namespace Belverel.DataSync.Providers.Ado
                                                      var row = dt.NewRow();
                                                      foreach (var column in includedColumns)
                                                      {
-                                                         var m = mapping.MapColumnToDestination(column);
+                                                         var sourceColumn = mapping.MapColumnToDestination(column);
 
-                                                         row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(reader[m], column.DataType);
+                                                         row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(reader[sourceColumn], column.DataType);
                                                      }
 
                                                      if (dt.Rows.Add(row) == DataTableStore.ABORT)

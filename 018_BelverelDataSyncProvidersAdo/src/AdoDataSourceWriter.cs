@@ -47,7 +47,7 @@ namespace Belverel.DataSync.Providers.Ado
         {
             if (items?.Count > 0)
             {
-                var c = 0;
+                var processedCount = 0;
                 var sqlCommand = GetInsertSqlCommandText();
                 var pending = new List<DataCompareItemInvariant>();
 
@@ -71,7 +71,7 @@ namespace Belverel.DataSync.Providers.Ado
 
                             if (item.Sync)
                             {
-                                var n = 0;
+                                var parameterIndex = 0;
 
                                 using (var cmd = ProviderFactory.CreateCommand(sqlCommand, Connection, Transaction))
                                 {
@@ -79,13 +79,13 @@ namespace Belverel.DataSync.Providers.Ado
 
                                     foreach (var dct in SchemaMap.GetIncludedColumns())
                                     {
-                                        n += 1;
+                                        parameterIndex += 1;
                                         // Parameter numbering follows the same GetIncludedColumns
                                         // order used to build the statement text in
                                         // GetInsertSqlCommandText. Both loops must walk the
                                         // columns in the same order, or values land in the wrong
                                         // columns.
-                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(dct.DataType), GetValue(dct.DataType, item.SourceRow[dct.ColumnName].BeforeColumnValue)));
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(parameterIndex), AdoDbTypeConverter.ToDbType(dct.DataType), GetValue(dct.DataType, item.SourceRow[dct.ColumnName].BeforeColumnValue)));
                                     }
 
                                     cmd.ExecuteNonQuery();
@@ -93,10 +93,10 @@ namespace Belverel.DataSync.Providers.Ado
                                     pending.Add(item);
 
                                     // The batch commits after every TransactionSize-th item
-                                    // counted by c, which also counts items skipped for Sync being
+                                    // counted by processedCount, which also counts items skipped for Sync being
                                     // false or failing. With a size of 100, the commit fires after
                                     // the 100th item in the list, even if fewer rows were written.
-                                    if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
+                                    if (TransactionSize > 0 && ((processedCount + 1) % TransactionSize) == 0)
                                     {
                                         Transaction?.Commit();
                                         ClearPendingSyncStatus(pending);
@@ -146,7 +146,7 @@ namespace Belverel.DataSync.Providers.Ado
                             // Progress is reported for every item, including skipped and failed
                             // ones, so the reported count always reaches items.Count unless
                             // processing stops early.
-                            status.Progress(items.Count, ++c);
+                            status.Progress(items.Count, ++processedCount);
                         }
                     }
                 }
@@ -166,7 +166,7 @@ namespace Belverel.DataSync.Providers.Ado
         {
             if (items?.Count > 0)
             {
-                var c = 0;
+                var processedCount = 0;
                 var pending = new List<DataCompareItemInvariant>();
 
                 Transaction = TransactionSize > 0 ? Connection.BeginTransaction() : null;
@@ -192,8 +192,8 @@ namespace Belverel.DataSync.Providers.Ado
                                     // later one wins.
                                     var dict = ToUpdateColumnItemDictionary(item, Mapping);
                                     var sb = new StringBuilder();
-                                    var n = 0;
-                                    var fs = false;
+                                    var parameterIndex = 0;
+                                    var separatorNeeded = false;
 
                                     sb.AppendFormat("UPDATE {0} SET ", TableName);
 
@@ -207,23 +207,23 @@ namespace Belverel.DataSync.Providers.Ado
                                         if (fItem.IsKey)
                                             continue;
 
-                                        n += 1;
+                                        parameterIndex += 1;
 
-                                        if (fs) sb.Append(", ");
+                                        if (separatorNeeded) sb.Append(", ");
 
                                         // ParameterMarker is used as a composite format string,
                                         // with {0} replaced by the parameter name. The default "?"
                                         // has no placeholder, so every parameter becomes a
                                         // positional "?" and only the order in which parameters
                                         // are added matters.
-                                        sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, key, EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(n)));
+                                        sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, key, EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(parameterIndex)));
 
-                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(fItem.ColumnDataType), GetValue(fItem.ColumnDataType, fItem.AfterColumnValue)));
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(parameterIndex), AdoDbTypeConverter.ToDbType(fItem.ColumnDataType), GetValue(fItem.ColumnDataType, fItem.AfterColumnValue)));
 
-                                        fs = true;
+                                        separatorNeeded = true;
                                     }
 
-                                    var s = item.SourceRow;
+                                    var sourceRow = item.SourceRow;
 
                                     // If the source row has no key columns, the statement ends in
                                     // a bare WHERE and execution fails, which is then handled like
@@ -232,18 +232,18 @@ namespace Belverel.DataSync.Providers.Ado
 
                                     var sc = false;
 
-                                    foreach (var sItem in s.Where(p => p.IsKey))
+                                    foreach (var sItem in sourceRow.Where(p => p.IsKey))
                                     {
-                                        // n carries on from the SET loop, so WHERE parameters keep
+                                        // parameterIndex carries on from the SET loop, so WHERE parameters keep
                                         // counting upward. With three SET columns, the first key
                                         // becomes p4.
-                                        n += 1;
+                                        parameterIndex += 1;
 
                                         if (sc) sb.Append(" AND ");
 
-                                        sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, Mapping.MapColumnToDestination(sItem), EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(n)));
+                                        sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, Mapping.MapColumnToDestination(sItem), EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(parameterIndex)));
 
-                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(sItem.ColumnDataType), GetValue(sItem.ColumnDataType, sItem.BeforeColumnValue)));
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(parameterIndex), AdoDbTypeConverter.ToDbType(sItem.ColumnDataType), GetValue(sItem.ColumnDataType, sItem.BeforeColumnValue)));
 
                                         sc = true;
                                     }
@@ -258,7 +258,7 @@ namespace Belverel.DataSync.Providers.Ado
 
                                     pending.Add(item);
 
-                                    if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
+                                    if (TransactionSize > 0 && ((processedCount + 1) % TransactionSize) == 0)
                                     {
                                         Transaction?.Commit();
                                         ClearPendingSyncStatus(pending);
@@ -300,7 +300,7 @@ namespace Belverel.DataSync.Providers.Ado
                         }
                         finally
                         {
-                            status.Progress(items.Count, ++c);
+                            status.Progress(items.Count, ++processedCount);
                         }
                     }
                 }
@@ -317,7 +317,7 @@ namespace Belverel.DataSync.Providers.Ado
         {
             if (items?.Count > 0)
             {
-                var c = 0;
+                var processedCount = 0;
                 // The statement text is built once and reused for every row. Its parameter order
                 // comes from GetUniqueColumns, which the per-row binding below must follow.
                 var sqlCommand = GetDeleteSqlCommandText();
@@ -341,19 +341,19 @@ namespace Belverel.DataSync.Providers.Ado
                                 using (var cmd = ProviderFactory.CreateCommand(sqlCommand, Connection, Transaction))
                                 {
                                     cmd.CommandTimeout = CommandTimeout;
-                                    var n = 0;
+                                    var parameterIndex = 0;
 
                                     foreach (var dct in SchemaMap.GetUniqueColumns())
                                     {
-                                        n += 1;
-                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(n), AdoDbTypeConverter.ToDbType(dct.DataType), GetValue(dct.DataType, item.SourceRow[dct.ColumnName].BeforeColumnValue)));
+                                        parameterIndex += 1;
+                                        cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(parameterIndex), AdoDbTypeConverter.ToDbType(dct.DataType), GetValue(dct.DataType, item.SourceRow[dct.ColumnName].BeforeColumnValue)));
                                     }
 
                                     cmd.ExecuteNonQuery();
 
                                     pending.Add(item);
 
-                                    if (TransactionSize > 0 && ((c + 1) % TransactionSize) == 0)
+                                    if (TransactionSize > 0 && ((processedCount + 1) % TransactionSize) == 0)
                                     {
                                         Transaction?.Commit();
                                         ClearPendingSyncStatus(pending);
@@ -395,7 +395,7 @@ namespace Belverel.DataSync.Providers.Ado
                         }
                         finally
                         {
-                            status.Progress(items.Count, ++c);
+                            status.Progress(items.Count, ++processedCount);
                         }
                     }
                 }
@@ -415,33 +415,33 @@ namespace Belverel.DataSync.Providers.Ado
 
             sb.AppendFormat("INSERT INTO {0} (", TableName);
 
-            var fs = false;
-            var n = 0;
+            var separatorNeeded = false;
+            var parameterIndex = 0;
 
             foreach (var dct in mappedColumns)
             {
-                if (fs)
+                if (separatorNeeded)
                     sb.Append(", ");
 
                 sb.AppendFormat("{0}{1}{2}", StartQuoteChar, Mapping.MapColumnToDestination(dct), EndQuoteChar);
 
-                fs = true;
+                separatorNeeded = true;
             }
 
             sb.Append(") VALUES (");
 
-            fs = false;
+            separatorNeeded = false;
 
             foreach (var dct in mappedColumns)
             {
-                n++;
+                parameterIndex++;
 
-                if (fs)
+                if (separatorNeeded)
                     sb.Append(", ");
 
-                sb.AppendFormat(ParameterMarker, SqlParameterName(n));
+                sb.AppendFormat(ParameterMarker, SqlParameterName(parameterIndex));
 
-                fs = true;
+                separatorNeeded = true;
             }
 
             sb.Append(")");
@@ -451,8 +451,8 @@ namespace Belverel.DataSync.Providers.Ado
 
         private string GetDeleteSqlCommandText()
         {
-            var fs = false;
-            var n = 0;
+            var separatorNeeded = false;
+            var parameterIndex = 0;
 
             var sb = new StringBuilder();
 
@@ -462,14 +462,14 @@ namespace Belverel.DataSync.Providers.Ado
             // executed.
             foreach (var dct in SchemaMap.GetUniqueColumns())
             {
-                n++;
+                parameterIndex++;
 
-                if (fs)
+                if (separatorNeeded)
                     sb.Append(" AND ");
 
-                sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, Mapping.MapColumnToDestination(dct), EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(n)));
+                sb.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, Mapping.MapColumnToDestination(dct), EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(parameterIndex)));
 
-                fs = true;
+                separatorNeeded = true;
             }
 
             return sb.ToString();
@@ -477,27 +477,27 @@ namespace Belverel.DataSync.Providers.Ado
 
         public override void Execute(List<DataCompareItem> addItems, List<DataCompareItem> updateItems, List<DataCompareItem> deleteItems, IDataSourceReader reader, IDataSynchronizationStatus status)
         {
-            var r = reader as AdoDataSourceReader;
+            var adoReader = reader as AdoDataSourceReader;
 
-            // Only reader is checked for null, while r is what gets used. A reader of a different
-            // type makes r null.
+            // Only reader is checked for null, while adoReader is what gets used. A reader of a different
+            // type makes adoReader null.
             if (reader != null)
             {
                 // Connection settings, quoting, timeout and batch size all come from the reader.
                 // These properties must be set before AddItems, UpdateItems or DeleteItems run,
                 // because those methods read them directly.
-                ProviderFactory = r.GetProviderFactory(r.ProviderName);
-                StartQuoteChar = r.StartQuoteChar;
-                EndQuoteChar = r.EndQuoteChar;
-                CommandTimeout = r.CommandTimeout;
-                ParameterMarker = r.ParameterMarker;
-                TransactionSize = r.Transaction;
+                ProviderFactory = adoReader.GetProviderFactory(adoReader.ProviderName);
+                StartQuoteChar = adoReader.StartQuoteChar;
+                EndQuoteChar = adoReader.EndQuoteChar;
+                CommandTimeout = adoReader.CommandTimeout;
+                ParameterMarker = adoReader.ParameterMarker;
+                TransactionSize = adoReader.Transaction;
 
                 Mapping = new DataSchemaMapping(SchemaMap, DataCompare);
 
                 // The connection is disposed when this block ends, so the add, update and delete
                 // passes all share one open connection.
-                using (Connection = ProviderFactory.GetConnection(r.ConnectionString.GetConnectionString()))
+                using (Connection = ProviderFactory.GetConnection(adoReader.ConnectionString.GetConnectionString()))
                 {
                     if (Connection.State != ConnectionState.Open)
                         Connection.Open();

@@ -260,9 +260,9 @@ namespace Belverel.DataSync.Providers.Ado
                                 var columns = ToUpdateColumnItemDictionary(item, Mapping);
 
                                 var updateSql = new StringBuilder();
-                                // Despite its name, the flag is true once a column has been
+                                // The flag is true once a column has been
                                 // written and decides whether a separator comes first.
-                                var firstCol = false;
+                                var columnWritten = false;
 
                                 // The table name is inserted as given and is not wrapped in the
                                 // quote characters.
@@ -278,7 +278,7 @@ namespace Belverel.DataSync.Providers.Ado
 
                                     index++;
 
-                                    if (firstCol)
+                                    if (columnWritten)
                                         updateSql.Append(", ");
 
                                     // ParameterMarker is a format string whose {0} takes the
@@ -291,12 +291,12 @@ namespace Belverel.DataSync.Providers.Ado
                                         dbType: AdoDbTypeConverter.ToDbType(dataColumn.ColumnDataType), value: 
                                         GetValue(dataColumn.ColumnDataType, dataColumn.AfterColumnValue)));
 
-                                    firstCol = true;
+                                    columnWritten = true;
                                 }
 
                                 updateSql.Append(" WHERE ");
 
-                                var firstKey = false;
+                                var keyWritten = false;
 
                                 // Keys come from SourceRow and bind the before value, so a row
                                 // whose key changed is still found by its old key.
@@ -304,7 +304,7 @@ namespace Belverel.DataSync.Providers.Ado
                                 {
                                     index++;
 
-                                    if (firstKey)
+                                    if (keyWritten)
                                         updateSql.Append(" AND ");
 
                                     // If a row has no key columns, the statement ends in a bare
@@ -314,7 +314,7 @@ namespace Belverel.DataSync.Providers.Ado
                                     cmd.Parameters.Add(ProviderFactory.CreateParameterWithValue(SqlParameterName(index),
                                         dbType: AdoDbTypeConverter.ToDbType(column.ColumnDataType), value: GetValue(column.ColumnDataType, column.BeforeColumnValue)));
 
-                                    firstKey = true;
+                                    keyWritten = true;
                                 }
 
                                 recordID++;
@@ -536,7 +536,7 @@ namespace Belverel.DataSync.Providers.Ado
         {
             // Works on a copy; the caller advances its own index by the same column count.
             var index = i;
-            var firstParam = false;
+            var separatorNeeded = false;
 
             // Insert SQL
             var sq = new StringBuilder();
@@ -545,31 +545,31 @@ namespace Belverel.DataSync.Providers.Ado
 
             foreach (var column in columns)
             {
-                if (firstParam)
+                if (separatorNeeded)
                     sq.Append(", ");
 
                 // Column names are quoted, but the table name is not.
                 sq.AppendFormat("{0}{1}{2}", StartQuoteChar, Mapping.MapColumnToDestination(column), EndQuoteChar);
 
-                firstParam = true;
+                separatorNeeded = true;
             }
 
             sq.Append(") VALUES (");
 
-            firstParam = false;
+            separatorNeeded = false;
 
             foreach (var column in columns)
             {
                 index++;
 
-                if (firstParam)
+                if (separatorNeeded)
                     sq.Append(", ");
 
                 // With "?" the format has no {0}, so every placeholder is a bare ? and binding
                 // depends on parameter order.
                 sq.AppendFormat(ParameterMarker, SqlParameterName(index));
 
-                firstParam = true;
+                separatorNeeded = true;
             }
 
             sq.Append(")");
@@ -583,7 +583,7 @@ namespace Belverel.DataSync.Providers.Ado
         private string GetDeleteSqlCommandText(IList<DataSchemaItem> columns, int i)
         {
             var index = i;
-            var firstParam = false;
+            var separatorNeeded = false;
 
             // Delete SQL
             var sq = new StringBuilder();
@@ -594,14 +594,14 @@ namespace Belverel.DataSync.Providers.Ado
             {
                 index++;
 
-                if (firstParam)
+                if (separatorNeeded)
                     sq.Append(" AND ");
 
                 // Each unique column becomes an equality test joined by AND; a null value becomes
                 // "= NULL", which matches no row.
                 sq.AppendFormat("{0}{1}{2} = {3}", StartQuoteChar, Mapping.MapColumnToDestination(column), EndQuoteChar, string.Format(ParameterMarker, SqlParameterName(index)));
 
-                firstParam = true;
+                separatorNeeded = true;
             }
 
             return sq.ToString();
