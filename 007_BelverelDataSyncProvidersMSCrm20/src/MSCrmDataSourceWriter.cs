@@ -1234,11 +1234,11 @@ namespace Belverel.DataSync.Providers.MSCrm2011
             if (value is Entity[])
             {
                 var sb = new StringBuilder();
-                var flag = false;
+                var separatorNeeded = false;
 
                 foreach (var entity in (Entity[])value)
                 {
-                    if (flag)
+                    if (separatorNeeded)
                     {
                         sb.Append(", ");
                     }
@@ -1266,7 +1266,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                         sb.AppendFormat("{0}({1})", entity.LogicalName, entity.Id);
                     }
 
-                    flag = true;
+                    separatorNeeded = true;
                 }
 
                 return sb.ToString();

@@ -1189,10 +1189,10 @@ namespace Belverel.DataSync.Providers.MSCrm2011
 
                 // This flag is true once the first element has been written, and it adds the
                 // separator before every element after that.
-                var first = false;
+                var separatorNeeded = false;
                 foreach (var childValue in (Entity[])value)
                 {
-                    if (first)
+                    if (separatorNeeded)
                         builder.Append(", ");
 
                     // An activity party without a partyid or addressused adds nothing, which
@@ -1201,9 +1201,9 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     {
                         if (childValue.Attributes.ContainsKey("partyid"))
                         {
-                            var onValue = childValue.Attributes["partyid"] as EntityReference;
-                            if (onValue != null)
-                                builder.AppendFormat("{0}({1})", onValue.LogicalName, onValue.Id);
+                            var partyReference = childValue.Attributes["partyid"] as EntityReference;
+                            if (partyReference != null)
+                                builder.AppendFormat("{0}({1})", partyReference.LogicalName, partyReference.Id);
                         }
                         else if (childValue.Attributes.ContainsKey("addressused"))
                         {
@@ -1217,7 +1217,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     }
 
 
-                    first = true;
+                    separatorNeeded = true;
                 }
                 return builder.ToString();
             }

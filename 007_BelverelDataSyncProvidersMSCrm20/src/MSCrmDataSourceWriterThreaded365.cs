@@ -331,27 +331,27 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                         var partyLists = new List<Entity>();
 
                                         if (columnBValue != null)
-                                            foreach (string s in (string[])columnBValue)
+                                            foreach (string partyText in (string[])columnBValue)
                                             {
                                                 // Empty entries are skipped. A null array still
                                                 // produces an empty party list, which clears the
                                                 // field.
-                                                if (string.IsNullOrEmpty(s))
+                                                if (string.IsNullOrEmpty(partyText))
                                                     continue;
 
-                                                var c = new StringSplit(s, '|');
-                                                var e = new Entity("activityparty");
+                                                var partyData = new StringSplit(partyText, '|');
+                                                var party = new Entity("activityparty");
 
-                                                if (c.Value1.ToLowerInvariant() == "addressused")
+                                                if (partyData.Value1.ToLowerInvariant() == "addressused")
                                                 {
-                                                    e["addressused"] = DataSchemaTypeConverter.ConvertTo<string>(c.Value2);
+                                                    party["addressused"] = DataSchemaTypeConverter.ConvertTo<string>(partyData.Value2);
                                                 }
                                                 else
                                                 {
-                                                    e.Attributes["partyid"] = new EntityReference(c.Value1, DataSchemaTypeConverter.ConvertTo<Guid>(c.Value2));
+                                                    party.Attributes["partyid"] = new EntityReference(partyData.Value1, DataSchemaTypeConverter.ConvertTo<Guid>(partyData.Value2));
                                                 }
 
-                                                partyLists.Add(e);
+                                                partyLists.Add(party);
                                             }
 
                                         item.CrmItem.Properties.Add(columnB, partyLists.ToArray());
@@ -781,24 +781,24 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                         var partyLists = new List<Entity>();
 
                                         if (srcDataItem.AfterColumnValue != null)
-                                            foreach (string s in (string[])srcDataItem.AfterColumnValue)
+                                            foreach (string partyText in (string[])srcDataItem.AfterColumnValue)
                                             {
-                                                if (string.IsNullOrEmpty(s))
+                                                if (string.IsNullOrEmpty(partyText))
                                                     continue;
 
-                                                var c = new StringSplit(s, '|');
-                                                var e = new Entity("activityparty");
+                                                var partyData = new StringSplit(partyText, '|');
+                                                var party = new Entity("activityparty");
 
-                                                if (c.Value1.ToLowerInvariant() == "addressused")
+                                                if (partyData.Value1.ToLowerInvariant() == "addressused")
                                                 {
-                                                    e["addressused"] = DataSchemaTypeConverter.ConvertTo<string>(c.Value2);
+                                                    party["addressused"] = DataSchemaTypeConverter.ConvertTo<string>(partyData.Value2);
                                                 }
                                                 else
                                                 {
-                                                    e.Attributes["partyid"] = new EntityReference(c.Value1, DataSchemaTypeConverter.ConvertTo<Guid>(c.Value2));
+                                                    party.Attributes["partyid"] = new EntityReference(partyData.Value1, DataSchemaTypeConverter.ConvertTo<Guid>(partyData.Value2));
                                                 }
 
-                                                partyLists.Add(e);
+                                                partyLists.Add(party);
                                             }
 
                                         properties.Add(columnB, partyLists.ToArray());
@@ -1305,11 +1305,11 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                 var results = new StringBuilder();
                 // The flag is set after the first element so that separators go between items
                 // only. An empty array gives an empty string.
-                var first = false;
+                var separatorNeeded = false;
 
                 foreach (var item in (Entity[])value)
                 {
-                    if (first)
+                    if (separatorNeeded)
                         results.Append(", ");
 
                     // An activity party that has neither partyid nor addressused adds nothing, but
@@ -1333,7 +1333,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                         results.AppendFormat("{0}({1})", item.LogicalName, item.Id);
                     }
 
-                    first = true;
+                    separatorNeeded = true;
                 }
 
                 return results.ToString();
@@ -1359,15 +1359,15 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                 return $"{((DateTime)value).ToString("o")}";
             }
 
-            var s = value.ToString();
+            var text = value.ToString();
 
             // Long values are cut to 100 characters, so large fields do not flood the log.
-            if (s.Length > 100)
+            if (text.Length > 100)
             {
-                return s.Substring(0, 100) + " ... (value truncated)";
+                return text.Substring(0, 100) + " ... (value truncated)";
             }
 
-            return s;
+            return text;
         }
 
         /// <summary>

@@ -22,8 +22,8 @@ namespace Belverel.DataSync.Providers.MSCrm2011
         {
             // Range for decimal attributes: plus or minus 100,000,000,000, used as MaxValue and
             // MinValue below.
-            const long r = 100000000000;
-            const long m = -100000000000;
+            const long maxDecimalValue = 100000000000;
+            const long minDecimalValue = -100000000000;
 
             InitializeFromRegistryItem(connectionItem);
             
@@ -178,8 +178,8 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 RequiredLevel = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.None),
                                 IsAuditEnabled = new BooleanManagedProperty(false),
                                 // Set extended properties
-                                MaxValue = r,
-                                MinValue = m,
+                                MaxValue = maxDecimalValue,
+                                MinValue = minDecimalValue,
                                 Precision = 8
                             };
 

@@ -233,7 +233,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     foreach (var schemaItem in SchemaMap.GetIncludedColumns())
                     {
                         var sourceName = schemaMapping.MapColumnToDestination(schemaItem);
-                        var s = StringSplit.Split(sourceName, '.');
+                        var nameParts = StringSplit.Split(sourceName, '.');
                         // Every included mapped column must appear in attributePrefix. A mapped
                         // column that is not in the query throws KeyNotFoundException here,
                         // outside the FormatException handler.
@@ -241,7 +241,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                         // For "alias.attr" the attribute is the part after the dot; for a plain
                         // name it is the whole name. For example, "c.fullname" gives attribute
                         // "fullname" and "fullname" gives "fullname".
-                        var attributeName = string.IsNullOrEmpty(s.Value2) ? s.Value1 : s.Value2;
+                        var attributeName = string.IsNullOrEmpty(nameParts.Value2) ? nameParts.Value1 : nameParts.Value2;
 
                         try
                         {
@@ -254,14 +254,14 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 var valueAttributeName = entityCache[entityName].ContainsKey(attributeName) ? entityCache[entityName][attributeName].AttributeOf : attributeName;
                                 
                                 // Update the value attribute name if the name is prefixed with an entity.
-                                if (!string.IsNullOrEmpty(s.Value1) && !string.IsNullOrEmpty(s.Value2)) // We Have two Values.
+                                if (!string.IsNullOrEmpty(nameParts.Value1) && !string.IsNullOrEmpty(nameParts.Value2)) // We Have two Values.
                                 {                                    
                                     // Values from a linked entity come back keyed with the entity
                                     // alias as a prefix. The prefix is therefore put back in front
                                     // of the resolved name, falling back to the raw attribute when
                                     // AttributeOf is null. For example, "c.fullname" with no
                                     // AttributeOf becomes "c.fullname".
-                                    valueAttributeName = $"{s.Value1}.{valueAttributeName ?? s.Value2}";
+                                    valueAttributeName = $"{nameParts.Value1}.{valueAttributeName ?? nameParts.Value2}";
                                 }
                                 else if (string.IsNullOrEmpty(valueAttributeName))
                                 {
@@ -1124,9 +1124,9 @@ namespace Belverel.DataSync.Providers.MSCrm2011
         /// </summary>
         private static string GetAttributeValue(XmlNode node, string name)
         {
-            var o = node.Attributes[name];
-            if (o != null)
-                return o.Value;
+            var attribute = node.Attributes[name];
+            if (attribute != null)
+                return attribute.Value;
             return null;
         }
         
