@@ -46,8 +46,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011.TypeConverters
 
                     dynamic entities = Belverel.DataSync.Cache.GetCacheItem<object>(cacheKey, () =>
                     {
-                        var result = MSCrmSchemaHelper.GetManyToManyRelationships(reader.Connection);
-                        return result;
+                        return MSCrmSchemaHelper.GetManyToManyRelationships(reader.Connection);
                     });
 
                     // The cached value must enumerate strings. Otherwise binding fails at runtime

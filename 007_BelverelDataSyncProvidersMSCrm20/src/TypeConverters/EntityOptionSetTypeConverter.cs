@@ -46,8 +46,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011.TypeConverters
 
                     dynamic entities = Belverel.DataSync.Cache.GetCacheItem<object>(cacheKey, () =>
                     {
-                        var result = ((List<MSCrmSchemaOptionSetName>)MSCrmSchemaHelper.GetOptionSetNames(reader.Connection, (string)reader.Entity)).ConvertAll(p => p.Name);
-                        return result;
+                        return ((List<MSCrmSchemaOptionSetName>)MSCrmSchemaHelper.GetOptionSetNames(reader.Connection, (string)reader.Entity)).ConvertAll(p => p.Name);
                     });
 
                     // The cached value must enumerate strings. Otherwise binding fails at runtime
