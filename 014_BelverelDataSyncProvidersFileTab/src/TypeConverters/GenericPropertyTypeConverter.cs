@@ -17,9 +17,7 @@ namespace Belverel.DataSync.Providers.FileTable.TypeConverters
 
         public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object value, Attribute[] attributes)
         {
-            var items = TypeDescriptor.GetProperties(value, attributes);
-
-            return items;
+            return TypeDescriptor.GetProperties(value, attributes);
         }
     }
 }
