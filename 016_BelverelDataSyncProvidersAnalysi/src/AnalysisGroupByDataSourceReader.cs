@@ -595,14 +595,14 @@ namespace Belverel.DataSync.Providers.Analysis
 			// Several columns are joined with "-". For example "North" and "2020" give
 			// "North-2020".
 			string key = String.Empty;
-			bool first = false;
+			bool separatorNeeded = false;
 
 			foreach (var gc in groupBy)
 			{
-				if (first)
+				if (separatorNeeded)
 					key += "-";
 				key += DataSchemaTypeConverter.ConvertTo<string>(row[gc.ColumnName]);
-				first = true;
+				separatorNeeded = true;
 			}
 
 			return key;
