@@ -133,10 +133,10 @@ namespace Belverel.DataSync.Providers.Json
                                     dictionary[dstColumn] = column.AfterColumnValue;
                                 }
                             }
-                            var item2 = UpdateItemToDictionary(Mapping, item);
-                            foreach (var key in item2)
+                            var itemValues = UpdateItemToDictionary(Mapping, item);
+                            foreach (var pair in itemValues)
                             {
-                                dictionary[key.Key] = key.Value;
+                                dictionary[pair.Key] = pair.Value;
                             }
                             operationBatchInfo.Data.Add(dictionary);
                         }
@@ -154,10 +154,10 @@ namespace Belverel.DataSync.Providers.Json
                             {
                                 dictionary[JsonDatasource.UpdateItem.Identifiers[i]] = item.GetTargetIdentifier<object>(i);
                             }
-                            var item2 = UpdateItemToDictionary(Mapping, item);
-                            foreach (var key in item2)
+                            var itemValues = UpdateItemToDictionary(Mapping, item);
+                            foreach (var pair in itemValues)
                             {
-                                dictionary[key.Key] = key.Value;
+                                dictionary[pair.Key] = pair.Value;
                             }
                             operationBatchInfo.Data.Add(dictionary);
                         }

@@ -58,21 +58,21 @@ namespace Belverel.DataSync.Providers.Json
 
                         if (invariant.Sync)
                         {
-                            var d = AddItemToDictionary(Mapping, invariant);
+                            var itemValues = AddItemToDictionary(Mapping, invariant);
                             // The address is expanded with a null id, so any {Identifier0} in an
                             // add URL becomes an empty string.
-                            var r = new ProjectAutomationItemInfo()
+                            var itemInfo = new ProjectAutomationItemInfo()
                             {
                                 Target = ExpandUrl(this.JsonDatasource.AddItem, null),
                                 Item = invariant,
-                                Data = d
+                                Data = itemValues
                             };
 
-                            Callback.AddItemCallback(this.JsonDataContext.GetWebRequestHelper(), r);
+                            Callback.AddItemCallback(this.JsonDataContext.GetWebRequestHelper(), itemInfo);
 
-                            // The identity is read back from r after the callback, so the callback
-                            // can set the new record's identity on r for the after-add hook.
-                            Automation?.AfterAddItem(this, invariant, r.Identity);
+                            // The identity is read back from itemInfo after the callback, so the callback
+                            // can set the new record's identity on itemInfo for the after-add hook.
+                            Automation?.AfterAddItem(this, invariant, itemInfo.Identity);
                         }
 
                         // Reached only when nothing threw. A failed record keeps its sync status.
@@ -131,13 +131,13 @@ namespace Belverel.DataSync.Providers.Json
                             // every mapped column, just as an add does.
                             if (this.JsonDatasource.UpdateItem.Mode == JsonOperationMode.DirtyColumns)
                             {
-                                var d = UpdateItemToDictionary(Mapping, invariant);
+                                var itemValues = UpdateItemToDictionary(Mapping, invariant);
 
                                 Callback.UpdateItemCallback(this.JsonDataContext.GetWebRequestHelper(), new ProjectAutomationItemInfo()
                                 {
                                     Target = ExpandUrl(this.JsonDatasource.UpdateItem, invariantIdentity),
                                     Item = invariant,
-                                    Data = d,
+                                    Data = itemValues,
                                     Identity = invariantIdentity
                                 });
 
@@ -145,13 +145,13 @@ namespace Belverel.DataSync.Providers.Json
                             }
                             else if (this.JsonDatasource.UpdateItem.Mode == JsonOperationMode.AllColumns)
                             {
-                                var d = AddItemToDictionary(Mapping, invariant);
+                                var itemValues = AddItemToDictionary(Mapping, invariant);
 
                                 Callback.UpdateItemCallback(this.JsonDataContext.GetWebRequestHelper(), new ProjectAutomationItemInfo()
                                 {
                                     Target = ExpandUrl(this.JsonDatasource.UpdateItem, invariantIdentity),
                                     Item = invariant,
-                                    Data = d,
+                                    Data = itemValues,
                                     Identity = invariantIdentity
                                 });
 
@@ -178,11 +178,11 @@ namespace Belverel.DataSync.Providers.Json
                                     }
                                 }
 
-                                var d = UpdateItemToDictionary(Mapping, invariant);
+                                var itemValues = UpdateItemToDictionary(Mapping, invariant);
 
-                                foreach (var u in d)
+                                foreach (var pair in itemValues)
                                 {
-                                    dictionary[u.Key] = u.Value;
+                                    dictionary[pair.Key] = pair.Value;
                                 }
 
                                 Callback.UpdateItemCallback(this.JsonDataContext.GetWebRequestHelper(), new ProjectAutomationItemInfo()
@@ -208,11 +208,11 @@ namespace Belverel.DataSync.Providers.Json
                                     dictionary[this.JsonDatasource.UpdateItem.Identifiers[i]] = item.GetTargetIdentifier<object>(i);
                                 }
 
-                                var d = UpdateItemToDictionary(Mapping, invariant);
+                                var itemValues = UpdateItemToDictionary(Mapping, invariant);
 
-                                foreach (var u in d)
+                                foreach (var pair in itemValues)
                                 {
-                                    dictionary[u.Key] = u.Value;
+                                    dictionary[pair.Key] = pair.Value;
                                 }
 
                                 Callback.UpdateItemCallback(this.JsonDataContext.GetWebRequestHelper(), new ProjectAutomationItemInfo()
@@ -286,13 +286,13 @@ namespace Belverel.DataSync.Providers.Json
                             }
                             else if (this.JsonDatasource.DeleteItem.Mode == JsonOperationMode.AllColumns)
                             {
-                                var d = AddItemToDictionary(Mapping, invariant);
+                                var itemValues = AddItemToDictionary(Mapping, invariant);
 
                                 Callback.DeleteItemCallback(this.JsonDataContext.GetWebRequestHelper(), new ProjectAutomationItemInfo()
                                 {
                                     Target = ExpandUrl(this.JsonDatasource.DeleteItem, invariantIdentity),
                                     Item = invariant,
-                                    Data = d,
+                                    Data = itemValues,
                                     Identity = invariantIdentity
                                 });
 

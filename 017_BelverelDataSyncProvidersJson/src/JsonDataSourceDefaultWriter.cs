@@ -41,11 +41,11 @@ namespace Belverel.DataSync.Providers.Json
 
                         if (invariant.Sync)
                         {
-                            var d = AddItemToDictionary(Mapping, invariant);
+                            var itemValues = AddItemToDictionary(Mapping, invariant);
 
                             // The response is ignored and the identity passed on is null, so the
                             // after-add hook never gets an identity for the new record.
-                            ExecuteRequest(this.JsonDatasource.AddItem, d, null);
+                            ExecuteRequest(this.JsonDatasource.AddItem, itemValues, null);
 
                             Automation?.AfterAddItem(this, invariant, null);
                         }
@@ -89,19 +89,19 @@ namespace Belverel.DataSync.Providers.Json
                         {
                             if (this.JsonDatasource.UpdateItem.Mode == JsonOperationMode.DirtyColumns)
                             {
-                                var d = UpdateItemToDictionary(Mapping, invariant);
+                                var itemValues = UpdateItemToDictionary(Mapping, invariant);
 
                                 // For each update mode the sent data matches the callback writer.
                                 // The request uses the identity in {Identifier0}.
-                                ExecuteRequest(this.JsonDatasource.UpdateItem, d, invariantIdentity);
+                                ExecuteRequest(this.JsonDatasource.UpdateItem, itemValues, invariantIdentity);
 
                                 Automation?.AfterUpdateItem(this, invariant, invariantIdentity);
                             }
                             else if (this.JsonDatasource.UpdateItem.Mode == JsonOperationMode.AllColumns)
                             {
-                                var d = AddItemToDictionary(Mapping, invariant);
+                                var itemValues = AddItemToDictionary(Mapping, invariant);
 
-                                ExecuteRequest(this.JsonDatasource.UpdateItem, d, invariantIdentity);
+                                ExecuteRequest(this.JsonDatasource.UpdateItem, itemValues, invariantIdentity);
 
                                 Automation?.AfterUpdateItem(this, invariant, invariantIdentity);
                             }
@@ -124,11 +124,11 @@ namespace Belverel.DataSync.Providers.Json
                                     }
                                 }
 
-                                var d = UpdateItemToDictionary(Mapping, invariant);
+                                var itemValues = UpdateItemToDictionary(Mapping, invariant);
 
-                                foreach (var u in d)
+                                foreach (var pair in itemValues)
                                 {
-                                    dictionary[u.Key] = u.Value;
+                                    dictionary[pair.Key] = pair.Value;
                                 }
 
                                 ExecuteRequest(this.JsonDatasource.UpdateItem, dictionary, invariantIdentity);
@@ -145,11 +145,11 @@ namespace Belverel.DataSync.Providers.Json
                                     dictionary[this.JsonDatasource.UpdateItem.Identifiers[i]] = item.GetTargetIdentifier<object>(i);
                                 }
 
-                                var d = UpdateItemToDictionary(Mapping, invariant);
+                                var itemValues = UpdateItemToDictionary(Mapping, invariant);
 
-                                foreach (var u in d)
+                                foreach (var pair in itemValues)
                                 {
-                                    dictionary[u.Key] = u.Value;
+                                    dictionary[pair.Key] = pair.Value;
                                 }
 
                                 ExecuteRequest(this.JsonDatasource.UpdateItem, dictionary, invariantIdentity);
@@ -207,9 +207,9 @@ namespace Belverel.DataSync.Providers.Json
                             }
                             else if (this.JsonDatasource.DeleteItem.Mode == JsonOperationMode.AllColumns)
                             {
-                                var d = AddItemToDictionary(Mapping, invariant);
+                                var itemValues = AddItemToDictionary(Mapping, invariant);
 
-                                ExecuteRequest(this.JsonDatasource.DeleteItem, d, invariantIdentity);
+                                ExecuteRequest(this.JsonDatasource.DeleteItem, itemValues, invariantIdentity);
 
                                 Automation?.AfterDeleteItem(this, invariant, invariantIdentity);
                             }

@@ -85,11 +85,11 @@ namespace Belverel.DataSync.Providers.Json.Actions
         {
             // The element is popped so this step works on it alone, and it is pushed back in the
             // finally block so later steps see the stack unchanged.
-            var e = context.Elements.Count > 0 ? context.Elements.Pop() : null;
+            var topElement = context.Elements.Count > 0 ? context.Elements.Pop() : null;
 
             try
             {
-                if (e != null)
+                if (topElement != null)
                 {
                     var tableInfo = new DataTableStoreCallbackInfo
                     {
@@ -106,7 +106,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
 
                         // With no path the element itself is used; a path that selects nothing
                         // yields null and no row is added.
-                        var results = string.IsNullOrEmpty(ElementPath) ? e : e.SelectToken(ElementPath);
+                        var results = string.IsNullOrEmpty(ElementPath) ? topElement : topElement.SelectToken(ElementPath);
 
                         if (results is JArray jArrayResults)
                         {
@@ -115,7 +115,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                 // Identifier values are converted to each column's declared type
                                 // before the row is written, so Path is read from the item and
                                 // ParentPath from the enclosing element.
-                                object[] values = IdentifierColumns.Select(p => DataSchemaTypeConverter.ConvertTo(GetIdentiferColumnValue(p, e, itemJson), p.DataType)).ToArray();
+                                object[] values = IdentifierColumns.Select(p => DataSchemaTypeConverter.ConvertTo(GetIdentiferColumnValue(p, topElement, itemJson), p.DataType)).ToArray();
 
                                 tableInfo.Store.Rows.AddWithIdentifier(tableInfo, (o, columnName) =>
                                 {
@@ -138,7 +138,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                             }
                                             else if (!string.IsNullOrEmpty(mapping.ParentPath))
                                             {
-                                                return MatchValue(mapping.Expression, e.SelectToken(mapping.ParentPath)?.ToObject<string>());
+                                                return MatchValue(mapping.Expression, topElement.SelectToken(mapping.ParentPath)?.ToObject<string>());
                                             }
                                             else
                                             {
@@ -148,7 +148,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                         if (!string.IsNullOrEmpty(mapping.Path))
                                             return itemJson.SelectToken(mapping.Path)?.ToObject<object>();
                                         else if (!string.IsNullOrEmpty(mapping.ParentPath))
-                                            return e.SelectToken(mapping.ParentPath)?.ToObject<object>();
+                                            return topElement.SelectToken(mapping.ParentPath)?.ToObject<object>();
                                     }
 
                                     // Also reached when a mapping has only an Expression-free
@@ -162,7 +162,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                         {
                             // A non-array result becomes exactly one row, using the same lookup
                             // rules as the array case.
-                            var values = IdentifierColumns.Select(p => DataSchemaTypeConverter.ConvertTo(GetIdentiferColumnValue(p, e, results), p.DataType)).ToArray();
+                            var values = IdentifierColumns.Select(p => DataSchemaTypeConverter.ConvertTo(GetIdentiferColumnValue(p, topElement, results), p.DataType)).ToArray();
 
                             tableInfo.Store.Rows.AddWithIdentifier(tableInfo, (o, columnName) =>
                             {
@@ -178,7 +178,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                         }
                                         else if (!string.IsNullOrEmpty(mapping.ParentPath))
                                         {
-                                            return MatchValue(mapping.Expression, e.SelectToken(mapping.ParentPath)?.ToObject<string>());
+                                            return MatchValue(mapping.Expression, topElement.SelectToken(mapping.ParentPath)?.ToObject<string>());
                                         }
                                         else
                                         {
@@ -189,7 +189,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                     if (!string.IsNullOrEmpty(mapping.Path))
                                         return results.SelectToken(mapping.Path)?.ToObject<object>();
                                     else if (!string.IsNullOrEmpty(mapping.ParentPath))
-                                        return e.SelectToken(mapping.ParentPath)?.ToObject<object>();
+                                        return topElement.SelectToken(mapping.ParentPath)?.ToObject<object>();
                                 }
 
                                 return results[columnName]?.ToObject<object>();
@@ -200,7 +200,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                     {
                         // Without identifier columns regular expressions are not applied; only
                         // Value, Path and ParentPath mappings are honoured.
-                        var results = string.IsNullOrEmpty(ElementPath) ? e : e.SelectToken(ElementPath);
+                        var results = string.IsNullOrEmpty(ElementPath) ? topElement : topElement.SelectToken(ElementPath);
 
                         if (results is JArray jArrayResults)
                         {
@@ -216,7 +216,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                         if (!string.IsNullOrEmpty(mapping.Path))
                                             return itemJson.SelectToken(mapping.Path)?.ToObject<object>();
                                         else if (!string.IsNullOrEmpty(mapping.ParentPath))
-                                            return e.SelectToken(mapping.ParentPath)?.ToObject<object>();
+                                            return topElement.SelectToken(mapping.ParentPath)?.ToObject<object>();
                                     }
 
                                     return itemJson[columnName]?.ToObject<object>();
@@ -235,7 +235,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
                                     if (!string.IsNullOrEmpty(mapping.Path))
                                         return results.SelectToken(mapping.Path)?.ToObject<object>();
                                     else if (!string.IsNullOrEmpty(mapping.ParentPath))
-                                        return e.SelectToken(mapping.ParentPath)?.ToObject<object>();
+                                        return topElement.SelectToken(mapping.ParentPath)?.ToObject<object>();
                                 }
 
                                 return results[columnName]?.ToObject<object>();
@@ -246,8 +246,8 @@ namespace Belverel.DataSync.Providers.Json.Actions
             }
             finally
             {
-                if (e != null)
-                    context.Elements.Push(e);
+                if (topElement != null)
+                    context.Elements.Push(topElement);
             }
 
             // Moves on to the following steps after the element has been restored to the stack.

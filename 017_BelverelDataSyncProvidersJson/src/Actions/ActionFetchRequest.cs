@@ -137,7 +137,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
 
         public override void Process(JsonDataContext context, Action next)
         {
-            var e = context.Elements.Count > 0 ? context.Elements.Pop() : null;
+            var topElement = context.Elements.Count > 0 ? context.Elements.Pop() : null;
 
             try
             {
@@ -146,13 +146,13 @@ namespace Belverel.DataSync.Providers.Json.Actions
                 var previousParameters = new Dictionary<string, string>(context.Parameters, StringComparer.OrdinalIgnoreCase);
                 var parameters = context.Parameters;
 
-                if (e != null)
+                if (topElement != null)
                 {
                     var prefix = context.Parameters.TryGetValue("ForEach.Prefix", out var p) ? p : null;
 
                     // Only scalar properties of the current element become parameters, named
                     // "$name", or "$prefix.name" when a ForEach prefix is set.
-                    foreach (var element in e.Children<Newtonsoft.Json.Linq.JProperty>().Where(o => o.Value.Type != Newtonsoft.Json.Linq.JTokenType.Object && o.Value.Type != Newtonsoft.Json.Linq.JTokenType.Array))
+                    foreach (var element in topElement.Children<Newtonsoft.Json.Linq.JProperty>().Where(o => o.Value.Type != Newtonsoft.Json.Linq.JTokenType.Object && o.Value.Type != Newtonsoft.Json.Linq.JTokenType.Array))
                     {
                         var parameterName = string.IsNullOrEmpty(prefix) ? $"${element.Name}" : $"${prefix}.{element.Name}";
                         parameters[parameterName] = element?.ToObject<string>();
@@ -297,8 +297,8 @@ namespace Belverel.DataSync.Providers.Json.Actions
             }
             finally
             {
-                if (e != null)
-                    context.Elements.Push(e);
+                if (topElement != null)
+                    context.Elements.Push(topElement);
             }
         }
 

@@ -30,13 +30,13 @@ namespace Belverel.DataSync.Providers.Json.Actions
 
         public override void Process(JsonDataContext context, Action next)
         {
-            var e = context.Elements.Count > 0 ? context.Elements.Pop() : null;
+            var topElement = context.Elements.Count > 0 ? context.Elements.Pop() : null;
 
             try
             {
-                if (e != null)
+                if (topElement != null)
                 {
-                    var results = string.IsNullOrEmpty(ElementPath) ? e : e.SelectToken(ElementPath);
+                    var results = string.IsNullOrEmpty(ElementPath) ? topElement : topElement.SelectToken(ElementPath);
 
                     foreach (var element in results ?? new JArray())
                     {
@@ -69,8 +69,8 @@ namespace Belverel.DataSync.Providers.Json.Actions
             }
             finally
             {
-                if (e != null)
-                    context.Elements.Push(e);
+                if (topElement != null)
+                    context.Elements.Push(topElement);
             }
 
             // Runs after all items, so later steps see the original element again.
