@@ -361,13 +361,13 @@ namespace Belverel.DataSync.Providers.Json
             switch (method.ToUpper())
             {
                 case "DELETE":
-                    return webRequestHelper.DeleteRequestAsJson((object)data, url);
+                    return webRequestHelper.DeleteRequestAsJson(data, url);
                 case "POST":
-                    return webRequestHelper.PostRequestAsJson((object)data, url);
+                    return webRequestHelper.PostRequestAsJson(data, url);
                 case "PUT":
-                    return webRequestHelper.PutRequestAsJson((object)data, url);
+                    return webRequestHelper.PutRequestAsJson(data, url);
                 case "PATCH":
-                    return webRequestHelper.PatchRequestAsJson((object)data, url);
+                    return webRequestHelper.PatchRequestAsJson(data, url);
                 default:
                     return webRequestHelper.GetRequestAsJson(url);
             }
