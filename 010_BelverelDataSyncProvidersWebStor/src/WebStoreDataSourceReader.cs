@@ -821,10 +821,10 @@ namespace Belverel.DataSync.Providers.WebStore
             {
                 SetCredentials(helper);
 
-                using (var s = helper.OpenReadStream(format))
+                using (var blobStream = helper.OpenReadStream(format))
                 using (var ms = new MemoryStream())
                 {
-                    s.CopyTo(ms);
+                    blobStream.CopyTo(ms);
                     return ms.ToArray();
                 }
             }
@@ -1079,7 +1079,7 @@ however we do not wish to support that scenario.
 
         public RegistryViewContainer GetRegistryViewContainer(string parent, string id, object state)
         {
-            var t = new RegistryFolderType()
+            var folderType = new RegistryFolderType()
             {
                 DataType = Core.InstanceHelper.GetTypeNameString(GetType()),
                 Image = RegistryImageEnum.Folder,
@@ -1089,9 +1089,9 @@ however we do not wish to support that scenario.
 
 
             // Each list name becomes a folder item that sets the ListName parameter when chosen.
-            t.AddFolderItems(GetSchemaTables());
+            folderType.AddFolderItems(GetSchemaTables());
 
-            return new RegistryViewContainer(t, null);
+            return new RegistryViewContainer(folderType, null);
         }
 
         public object GetRegistryViewConfigurationInterface()
