@@ -909,7 +909,7 @@ namespace Belverel.DataSync.Providers.WebStore
             SetCredentials(helper);
 
             //This call no longer requires the Schema details (Normally stored in an Offline List table)
-            var result = helper.PostRequestAsJson((string)null, Url + "/list/" + name + "/truncate");
+            var result = helper.PostRequestAsJson(null, Url + "/list/" + name + "/truncate");
 
             var jobj = result.ToObject<WebStoreDefaultListResponse>();
 
