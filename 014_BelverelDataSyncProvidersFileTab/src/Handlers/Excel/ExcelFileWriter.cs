@@ -264,15 +264,15 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
                                 // right.
                                 foreach (Cell rowCell in row)
                                 {
-                                    var c = rowCell.CellReference.Value;
+                                    var columnLetters = rowCell.CellReference.Value;
                                     // The row number is stripped from the end of the reference to
                                     // leave the column letters. For example, "AB12" in row 12
                                     // gives "AB".
-                                    c = c.Substring(0, c.Length - rowIndexString.Length);
+                                    columnLetters = columnLetters.Substring(0, columnLetters.Length - rowIndexString.Length);
 
                                     // A column missing from the header gives -1, so that cell
                                     // counts as lying to the left and is passed over.
-                                    var rowColumnIndex = ColumnPositionalIndex.IndexOf(c);
+                                    var rowColumnIndex = ColumnPositionalIndex.IndexOf(columnLetters);
 
                                     if (rowColumnIndex <= columnIndex)
                                     {
@@ -504,15 +504,15 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
 
                 foreach (var cell in headerRow.Elements<Cell>())
                 {
-                    var s = ExcelFileHandler.GetDataSchemaItem(SchemaMap, Mapping.Side,
+                    var schemaItem = ExcelFileHandler.GetDataSchemaItem(SchemaMap, Mapping.Side,
                         DataSchemaTypeConverter.ConvertTo<string>(ExcelFileHandler.GetCellValue(sharedStringItems,
                             dateTimeFormatIds, cell)));
 
-                    if (s != null)
+                    if (schemaItem != null)
                     {
                         // Only columns that map to the schema get a letter here. Every header cell
                         // still goes into the positional list, which is used for cell ordering.
-                        ColumnIndex[s.ColumnName] = ExcelFileHandler.GetCellColumn(cell.CellReference); 
+                        ColumnIndex[schemaItem.ColumnName] = ExcelFileHandler.GetCellColumn(cell.CellReference); 
                     }
 
                     ColumnPositionalIndex.Add(ExcelFileHandler.GetCellColumn(cell.CellReference));
