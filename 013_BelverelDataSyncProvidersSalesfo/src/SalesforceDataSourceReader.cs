@@ -558,7 +558,7 @@ namespace Belverel.DataSync.Providers.Salesforce
                 IsSandboxUser = this.IsSandboxUser,
                 ApiVersion = this.ApiVersion,
                 DateTimeHandling = source.Config.ContainsKey("DateTimeHandling") ? (DateTimeKind)Enum.Parse(typeof(DateTimeKind), source.Config["DateTimeHandling"]) : DateTimeHandling,
-                ReadBatchSize = source.Config.ContainsKey("ReadBatchSize") ? (int)DataSchemaTypeConverter.ConvertTo<int>(source.Config["ReadBatchSize"]) : ReadBatchSize,
+                ReadBatchSize = source.Config.ContainsKey("ReadBatchSize") ? DataSchemaTypeConverter.ConvertTo<int>(source.Config["ReadBatchSize"]) : ReadBatchSize,
                 ObjectName = source.Config.ContainsKey("ObjectName") ? source.Config["ObjectName"] : source.Name,
             };
 
