@@ -124,7 +124,7 @@ namespace Belverel.DataSync.Providers.FileTable.Handlers.Excel
                 // base-26 conversion would have no letter for 26.
                 var modulo = (dividend - 1) % 26;
                 name = Convert.ToChar(65 + modulo) + name;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return name;
