@@ -79,13 +79,13 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     {
 
                         // Up to four requests can come out of one row: the create built from
-                        // attributes, request2 (an early state move used only for quotes), request
-                        // (the state or close action), and attributes2 (a follow-up update for a
+                        // attributes, statusPostCreateRequest (an early state move used only for quotes), request
+                        // (the state or close action), and statusPostCreateUpdateCollection (a follow-up update for a
                         // status given without a state).
                         var attributes = new AttributeCollection();
                         OrganizationRequest request = null;
-                        OrganizationRequest request2 = null;
-                        AttributeCollection attributes2 = null;
+                        OrganizationRequest statusPostCreateRequest = null;
+                        AttributeCollection statusPostCreateUpdateCollection = null;
                         object primaryKeyValue = null;
 
                         foreach (var columnItem in compareItemInvariant.SourceRow)
@@ -164,9 +164,9 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 else if (DataSourceReader.Entity == "quote" && (string)GetPickListItem(rightName, columnOptionSetState, "InvariantName") == "Won")
                                 {
                                     // A quote has to be moved to state 1 with status 2 before it
-                                    // can be won or closed. This request2 runs between the create
+                                    // can be won or closed. This statusPostCreateRequest runs between the create
                                     // and the win or close request.
-                                    request2 = new SetStateRequest()
+                                    statusPostCreateRequest = new SetStateRequest()
                                     {
                                         State = new OptionSetValue(1),
                                         Status = new OptionSetValue(2)
@@ -181,7 +181,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 }
                                 else if (DataSourceReader.Entity == "quote" && (string)GetPickListItem(rightName, columnOptionSetState, "InvariantName") == "Closed")
                                 {
-                                    request2 = new SetStateRequest()
+                                    statusPostCreateRequest = new SetStateRequest()
                                     {
                                         State = new OptionSetValue(1),
                                         Status = new OptionSetValue(2)
@@ -265,10 +265,10 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 else
                                 {
                                     // Parameterless Action
-                                    attributes2 = new AttributeCollection();
+                                    statusPostCreateUpdateCollection = new AttributeCollection();
                                     // Only one status-only column is kept, because each one
-                                    // replaces attributes2 completely.
-                                    attributes2.Add(rightName, GetPropertyValue(status, rightName, columnItem.AfterColumnValue, GetEntityColumnMetaData(rightName), compareItemInvariant.SourceRow));
+                                    // replaces statusPostCreateUpdateCollection completely.
+                                    statusPostCreateUpdateCollection.Add(rightName, GetPropertyValue(status, rightName, columnItem.AfterColumnValue, GetEntityColumnMetaData(rightName), compareItemInvariant.SourceRow));
                                 }
                             }
                             else if (dataType == "partylist")
@@ -313,7 +313,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                             }
                         }
 
-                        var request4 = new CreateRequest()
+                        var createRequest = new CreateRequest()
                         {
                             Target = new Entity()
                             {
@@ -325,27 +325,27 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                         // the mapped primary key.
                         if (primaryKeyValue != null)
                         {
-                            request4.Target.Id = (Guid)primaryKeyValue;
+                            createRequest.Target.Id = (Guid)primaryKeyValue;
                         }
 
-                        request4.Target.Attributes = attributes;
+                        createRequest.Target.Attributes = attributes;
 
                         // Execute logs the failed request and rethrows, so the item ends up in the
                         // catch blocks below. A failed create means none of the later requests for
                         // this item are sent.
-                        var result = Execute(_serviceProxy, request4, status, DataSourceReader.OnErrorOutputRequestDetails) as CreateResponse;
+                        var result = Execute(_serviceProxy, createRequest, status, DataSourceReader.OnErrorOutputRequestDetails) as CreateResponse;
 
                         var primary = result.id;
 
                         // Order matters here. The quote is first moved to active, then won or
                         // closed, and any status-only update runs last.
-                        if (request2 != null)
+                        if (statusPostCreateRequest != null)
                         {
                             // Move to Active before closing.
-                            if (request2 is SetStateRequest)
-                                ((SetStateRequest)request2).EntityMoniker = new EntityReference(DataSourceReader.Entity, primary);
+                            if (statusPostCreateRequest is SetStateRequest)
+                                ((SetStateRequest)statusPostCreateRequest).EntityMoniker = new EntityReference(DataSourceReader.Entity, primary);
 
-                            Execute(_serviceProxy, request2, status, DataSourceReader.OnErrorOutputRequestDetails);
+                            Execute(_serviceProxy, statusPostCreateRequest, status, DataSourceReader.OnErrorOutputRequestDetails);
                         }
 
                         if (request != null)
@@ -376,7 +376,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                             Execute(_serviceProxy, request, status, DataSourceReader.OnErrorOutputRequestDetails);
                         }
 
-                        if (attributes2 != null)
+                        if (statusPostCreateUpdateCollection != null)
                         {
                             Execute(_serviceProxy, new UpdateRequest()
                             {
@@ -384,7 +384,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 {
                                     LogicalName = DataSourceReader.Entity,
                                     Id = primary,
-                                    Attributes = attributes2
+                                    Attributes = statusPostCreateUpdateCollection
                                 }
                             }, status,
                                 DataSourceReader.OnErrorOutputRequestDetails);
@@ -470,9 +470,9 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                     {
                         var attributes = new AttributeCollection();
                         OrganizationRequest request = null;
-                        AttributeCollection attributes2 = null;
-                        SetBusinessSystemUserRequest request22 = null;
-                        SetParentSystemUserRequest request33 = null;
+                        AttributeCollection statusPostCreateUpdateCollection = null;
+                        SetBusinessSystemUserRequest businessRequest = null;
+                        SetParentSystemUserRequest parentRequest = null;
                         foreach (var columnItem in itemInvariant.Row)
                         {
                             if (!Mapping.ColumnMapsToDestination(columnItem))
@@ -497,7 +497,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 if (columnItem.AfterColumnValue == null)
                                     throw new ArgumentException("'parentsystemuserid' cannot be set to null once it has a value.");
 
-                                request33 = new SetParentSystemUserRequest()
+                                parentRequest = new SetParentSystemUserRequest()
                                 {
                                     UserId = primaryKey,
                                     ParentId = DataSchemaTypeConverter.ConvertTo<Guid>(columnItem.AfterColumnValue),
@@ -506,7 +506,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                             }
                             else if (DataSourceReader.Entity == "systemuser" && rightName.Equals("businessunitid"))
                             {
-                                request22 = new SetBusinessSystemUserRequest()
+                                businessRequest = new SetBusinessSystemUserRequest()
                                 {
                                     BusinessId = DataSchemaTypeConverter.ConvertTo<Guid>(columnItem.AfterColumnValue),
                                     UserId = primaryKey,
@@ -656,8 +656,8 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 }
                                 else // Just a status no action
                                 {
-                                    attributes2 = new AttributeCollection();
-                                    attributes2.Add(rightName, GetPropertyValue(status, rightName, columnItem.AfterColumnValue, GetEntityColumnMetaData(rightName), itemInvariant.Row));
+                                    statusPostCreateUpdateCollection = new AttributeCollection();
+                                    statusPostCreateUpdateCollection.Add(rightName, GetPropertyValue(status, rightName, columnItem.AfterColumnValue, GetEntityColumnMetaData(rightName), itemInvariant.Row));
                                 }
                             }
                             else if (dataType == "partylist")
@@ -719,7 +719,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                         }
 
                         // Parameterless Action
-                        if (attributes2 != null)
+                        if (statusPostCreateUpdateCollection != null)
                         {
                             Execute(_serviceProxy, new UpdateRequest()
                             {
@@ -727,20 +727,20 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                 {
                                     LogicalName = DataSourceReader.Entity,
                                     Id = primaryKey,
-                                    Attributes = attributes2
+                                    Attributes = statusPostCreateUpdateCollection
                                 }
                             }, status,
                                 DataSourceReader.OnErrorOutputRequestDetails);
                         }
 
-                        if (request22 != null)
+                        if (businessRequest != null)
                         {
-                            Execute(_serviceProxy, request22, status, DataSourceReader.OnErrorOutputRequestDetails);
+                            Execute(_serviceProxy, businessRequest, status, DataSourceReader.OnErrorOutputRequestDetails);
                         }
 
-                        if (request33 != null)
+                        if (parentRequest != null)
                         {
-                            Execute(_serviceProxy, request33, status, DataSourceReader.OnErrorOutputRequestDetails);
+                            Execute(_serviceProxy, parentRequest, status, DataSourceReader.OnErrorOutputRequestDetails);
                         }
 
                         if (itemInvariant.Sync)
