@@ -957,7 +957,7 @@ namespace Belverel.DataSync.Providers.MSCrm2011
             }
 
             // Default to a Normal Reader with FetchXML.
-            var lookupDs2 = new MSCrmDataSourceReader
+            var entityLookupDs = new MSCrmDataSourceReader
             {
                 Configuration = Configuration,
                 OrganisationServiceUrl = source.Config.ContainsKey("OrganisationServiceUrl") ? source.Config["OrganisationServiceUrl"] : OrganisationServiceUrl,
@@ -966,26 +966,26 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                 Entity = source.Config.ContainsKey("Entity") ? source.Config["Entity"] : source.Name,
             };
 
-            lookupDs2.Initialize(TokenStoreService);
-            lookupDs2.Initialize(SecurityService);
+            entityLookupDs.Initialize(TokenStoreService);
+            entityLookupDs.Initialize(SecurityService);
 
-            var defaultSchema2 = lookupDs2.GetDefaultDataSchema();
+            var entityDefaultSchema = entityLookupDs.GetDefaultDataSchema();
 
             // Reduce the Schema to the Columns in the Lookup.
-            lookupDs2.SchemaMap = new DataSchema();
-            foreach (var schemaItem in defaultSchema2.Map)
+            entityLookupDs.SchemaMap = new DataSchema();
+            foreach (var schemaItem in entityDefaultSchema.Map)
             {
                 foreach (var column in columns)
                 {
                     if (schemaItem.ColumnName.Equals(column, StringComparison.OrdinalIgnoreCase))
                     {
-                        lookupDs2.SchemaMap.Map.Add(schemaItem.Copy());
+                        entityLookupDs.SchemaMap.Map.Add(schemaItem.Copy());
                     }
                 }
             }
             
             // Return the Result
-            return lookupDs2.GetDataTable();
+            return entityLookupDs.GetDataTable();
         }
 
         /// <summary>
