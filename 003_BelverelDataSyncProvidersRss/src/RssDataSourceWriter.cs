@@ -350,7 +350,7 @@ namespace Belverel.DataSync.Providers.Rss
                 if (completed && File.Exists(tempFile))
                 {
                     // Swap Files..
-                    var tempFile2 = path + ".copy";
+                    var backupFile = path + ".copy";
 
                     // File.Move fails when the destination exists. So the original is first moved
                     // aside to ".copy", then the temp file takes its name, and finally the copy is
@@ -358,22 +358,22 @@ namespace Belverel.DataSync.Providers.Rss
                     try
                     {
                         if (File.Exists(path))
-                            File.Move(path, tempFile2);
+                            File.Move(path, backupFile);
 
                         if (File.Exists(tempFile))
                             File.Move(tempFile, path);
 
-                        if (File.Exists(tempFile2))
-                            File.Delete(tempFile2);
+                        if (File.Exists(backupFile))
+                            File.Delete(backupFile);
                     }
                     catch (IOException)
                     {
                         //Rollback the File Swap
-                        if ((!File.Exists(path)) && File.Exists(tempFile2))
+                        if ((!File.Exists(path)) && File.Exists(backupFile))
                         {
                             // If the original was moved aside but not replaced, it is moved back
                             // before the error is rethrown.
-                            File.Move(tempFile2, path);
+                            File.Move(backupFile, path);
                         }
 
                         throw;
