@@ -476,9 +476,9 @@ namespace Belverel.DataSync.Providers.Ado
                                          // column of each set gets its own parameter. For 2 key
                                          // columns and 3 sets this gives p0..p5, in the form (a=p0
                                          // AND b=p1) OR (a=p2 AND b=p3) OR (a=p4 AND b=p5).
-                                         var innerClause2 = string.Join(" AND ", keyset.CompositeKeyColumns.Select(c => StartQuoteChar + mapping.MapColumnToDestination(c) + EndQuoteChar + "=" + string.Format(ParameterMarker, SqlParameterName(pIndex++))));
+                                         var keySetClause = string.Join(" AND ", keyset.CompositeKeyColumns.Select(c => StartQuoteChar + mapping.MapColumnToDestination(c) + EndQuoteChar + "=" + string.Format(ParameterMarker, SqlParameterName(pIndex++))));
 
-                                         innerClause += "(" + innerClause2 + ")";
+                                         innerClause += "(" + keySetClause + ")";
 
                                          keySetWritten = true;
                                      }

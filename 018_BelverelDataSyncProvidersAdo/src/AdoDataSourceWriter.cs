@@ -551,11 +551,11 @@ namespace Belverel.DataSync.Providers.Ado
 
             if (type == typeof(DateTime))
             {
-                var d1 = DataSchemaTypeConverter.ConvertTo<System.DateTime>(value);
+                var dateTime = DataSchemaTypeConverter.ConvertTo<System.DateTime>(value);
                 // Fractional seconds are dropped: 10:15:30.750 is sent as 10:15:30, with the
                 // original Kind kept, so the destination only ever receives whole-second
                 // timestamps.
-                return new DateTime(d1.Year, d1.Month, d1.Day, d1.Hour, d1.Minute, d1.Second, d1.Kind);
+                return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Kind);
             }
 
             if (type == typeof(DateTimeOffset))
@@ -563,8 +563,8 @@ namespace Belverel.DataSync.Providers.Ado
                 // Only the local DateTime part of the offset value is used and the offset itself
                 // is discarded; 2020-01-01T10:00+02:00 is written as 10:00 with Unspecified kind
                 // and is not converted to UTC.
-                var d2 = DataSchemaTypeConverter.ConvertTo<DateTimeOffset>(value).DateTime;
-                return new DateTime(d2.Year, d2.Month, d2.Day, d2.Hour, d2.Minute, d2.Second, d2.Kind);
+                var dateTime = DataSchemaTypeConverter.ConvertTo<DateTimeOffset>(value).DateTime;
+                return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Kind);
             }
 
             if (type == typeof(Date))

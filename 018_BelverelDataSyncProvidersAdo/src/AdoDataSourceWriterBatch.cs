@@ -689,18 +689,18 @@ namespace Belverel.DataSync.Providers.Ado
 
             if (type == typeof(DateTime))
             {
-                var v = value.ConvertTo<DateTime>();
+                var dateTime = value.ConvertTo<DateTime>();
                 // Rebuilding from parts drops fractions of a second, e.g. 10:15:30.789 becomes
                 // 10:15:30, while keeping Kind.
-                return new DateTime(v.Year, v.Month, v.Day, v.Hour, v.Minute, v.Second, v.Kind);
+                return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Kind);
             }
 
             if (type == typeof(DateTimeOffset))
             {
                 // Takes the clock time and drops the offset, giving a DateTime of Kind Unspecified
                 // with whole seconds.
-                var v = value.ConvertTo<DateTimeOffset>().DateTime;
-                return new DateTime(v.Year, v.Month, v.Day, v.Hour, v.Minute, v.Second, v.Kind);
+                var dateTime = value.ConvertTo<DateTimeOffset>().DateTime;
+                return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Kind);
             }
 
             if (type == typeof(Date))
