@@ -1207,9 +1207,9 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                         // parameter.attribute so their record links show up in the log.
                         if (attribute.Value is Entity)
                         {
-                            foreach (var attribute2 in ((Entity)attribute.Value).Attributes)
+                            foreach (var entityAttribute in ((Entity)attribute.Value).Attributes)
                             {
-                                sb.AppendFormat("\t{0}.{1}={2}{3}", attribute.Key, attribute2.Key, FormatRequestMessageValue(attribute2.Value), Environment.NewLine);
+                                sb.AppendFormat("\t{0}.{1}={2}{3}", attribute.Key, entityAttribute.Key, FormatRequestMessageValue(entityAttribute.Value), Environment.NewLine);
                             }
                         }
                         else
