@@ -135,17 +135,17 @@ namespace Belverel.DataSync.Providers.AmazonS3
                     if (response.S3Objects.Count == 0)
                         break;
 
-                    foreach (S3Object obj in response.S3Objects)
+                    foreach (S3Object s3Object in response.S3Objects)
                     {
                         // Ignore folder objects
-                        if (obj.Size == 0)
+                        if (s3Object.Size == 0)
                         {
                             // Every zero-length object is skipped, so empty files are left out
                             // along with folder markers.
                             continue;
                         }
 
-                        string entryName = obj.Key;
+                        string entryName = s3Object.Key;
 
                         // Remove the starting prefix if set and requested
                         if (PrefixPathRemove && !string.IsNullOrEmpty(request.Prefix))
@@ -160,14 +160,14 @@ namespace Belverel.DataSync.Providers.AmazonS3
 
                         // S3 keeps no creation time, so Created mirrors Modified. A missing
                         // LastModified becomes DateTime.MinValue.
-                        DateTime modifiedDate = obj.LastModified ?? DateTime.MinValue;
+                        DateTime modifiedDate = s3Object.LastModified ?? DateTime.MinValue;
                         DateTime createdDate = modifiedDate;
 
                         if (UseCustomMetaDataForDates && populateCustomMetaData)
                         {
                             // This costs one metadata request per listed object, on top of the
                             // list call.
-                            GetObjectMetaData(client, obj.Key, out modifiedDate, out createdDate);
+                            GetObjectMetaData(client, s3Object.Key, out modifiedDate, out createdDate);
                         }
 
                         DataTableStoreRow row = dt.NewRow();
@@ -218,18 +218,18 @@ namespace Belverel.DataSync.Providers.AmazonS3
                                     }
                                     break;
                                 case "Length":
-                                    row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(obj.Size, column.DataType);
+                                    row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(s3Object.Size, column.DataType);
                                     break;
                                 case "Checksum":
                                     // The ETag is stored without its surrounding quotes.
-                                    row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(FormatETag(obj.ETag), column.DataType);
+                                    row[column.ColumnName] = DataSchemaTypeConverter.ConvertTo(FormatETag(s3Object.ETag), column.DataType);
                                     break;
                             }
                         }
 
-                        // The identifier is obj.Key, not entryName, so it keeps the prefix even
+                        // The identifier is s3Object.Key, not entryName, so it keeps the prefix even
                         // when the displayed path drops it.
-                        if (dt.Rows.AddWithIdentifier(row, obj.Key) == DataTableStore.ABORT)
+                        if (dt.Rows.AddWithIdentifier(row, s3Object.Key) == DataTableStore.ABORT)
                         {
                             isTruncated = false;
                             break;
