@@ -313,7 +313,7 @@ namespace Belverel.DataSync.Providers.Azure
 
         public override List<ProviderParameter> GetInitializationParameters()
         {
-            var p = new List<ProviderParameter>
+            var parameters = new List<ProviderParameter>
             {
                 new ProviderParameter("RegistryKey", RegistryKey),
                 new ProviderParameter("AccountName", AccountName, GetConfigKey("AccountName")),
@@ -322,15 +322,15 @@ namespace Belverel.DataSync.Providers.Azure
                 new ProviderParameter("TableFilter", TableFilter, GetConfigKey("TableFilter"))
             };
 
-            p.Add(new ProviderParameter("RequestLimit", RequestLimit.ToString(CultureInfo.InvariantCulture), GetConfigKey("RequestLimit")));
-            p.Add(new ProviderParameter("UpdateBatchSize", UpdateBatchSize.ToString(CultureInfo.InvariantCulture), GetConfigKey("UpdateBatchSize")));
-            p.Add(new ProviderParameter("DefaultPartitionKey", DefaultPartitionKey, GetConfigKey("DefaultPartitionKey")));
+            parameters.Add(new ProviderParameter("RequestLimit", RequestLimit.ToString(CultureInfo.InvariantCulture), GetConfigKey("RequestLimit")));
+            parameters.Add(new ProviderParameter("UpdateBatchSize", UpdateBatchSize.ToString(CultureInfo.InvariantCulture), GetConfigKey("UpdateBatchSize")));
+            parameters.Add(new ProviderParameter("DefaultPartitionKey", DefaultPartitionKey, GetConfigKey("DefaultPartitionKey")));
 
             // Each column is saved as its own "Column" parameter in "Name;Type" form, read back by
             // FromConfigValue.
-            p.AddRange(Columns.Select(c => new ProviderParameter("Column", $"{c.Name};{c.DataType}")));
+            parameters.AddRange(Columns.Select(c => new ProviderParameter("Column", $"{c.Name};{c.DataType}")));
 
-            return p;
+            return parameters;
         }
 
         public override void Initialize(List<ProviderParameter> parameters)

@@ -56,13 +56,13 @@ namespace Belverel.DataSync.Providers.Azure
 
                         try
                         {
-                            foreach (var i in batch.Select(p => new DataCompareItemInvariant(p)))
+                            foreach (var invariantItem in batch.Select(p => new DataCompareItemInvariant(p)))
                             {
-                                var e = new TableEntity();
+                                var entity = new TableEntity();
 
-                                e.PartitionKey = i.SourceRow[partitionKeyColumn] == null ? this.Reader.DefaultPartitionKey : DataSchemaTypeConverter.ConvertTo<string>(i.SourceRow[partitionKeyColumn].BeforeColumnValue);
+                                entity.PartitionKey = invariantItem.SourceRow[partitionKeyColumn] == null ? this.Reader.DefaultPartitionKey : DataSchemaTypeConverter.ConvertTo<string>(invariantItem.SourceRow[partitionKeyColumn].BeforeColumnValue);
 
-                                foreach (var field in i.SourceRow)
+                                foreach (var field in invariantItem.SourceRow)
                                 {
                                     if (Mapping.ColumnMapsToDestination(field))
                                     {
@@ -82,10 +82,10 @@ namespace Belverel.DataSync.Providers.Azure
                                             case "timestamp":
                                                 continue;
                                             case "rowkey":
-                                                e.RowKey = DataSchemaTypeConverter.ConvertTo<string>(sourceValue);
+                                                entity.RowKey = DataSchemaTypeConverter.ConvertTo<string>(sourceValue);
                                                 break;
                                             default:
-                                                e.Add(targetColumnName, this.GetEntityPropertyValue(field.ColumnDataType, sourceValue));
+                                                entity.Add(targetColumnName, this.GetEntityPropertyValue(field.ColumnDataType, sourceValue));
                                                 break;
                                         }
                                     }
@@ -93,7 +93,7 @@ namespace Belverel.DataSync.Providers.Azure
 
                                 // If any entity in a batch already exists, the whole transaction
                                 // fails and none of its rows are written.
-                                actions.Add(new TableTransactionAction(TableTransactionActionType.Add, e));
+                                actions.Add(new TableTransactionAction(TableTransactionActionType.Add, entity));
 
                                 // Items are counted before submission, so progress also includes
                                 // items of batches that later fail.
@@ -162,14 +162,14 @@ namespace Belverel.DataSync.Providers.Azure
 
                         try
                         {
-                            foreach (var i in batch.Select(p => new DataCompareItemInvariant(p)))
+                            foreach (var invariantItem in batch.Select(p => new DataCompareItemInvariant(p)))
                             {
-                                var e = new TableEntity();
+                                var entity = new TableEntity();
 
-                                e.PartitionKey = i.GetTargetIdentifier<string>(0) ?? this.Reader.DefaultPartitionKey;
-                                e.RowKey = i.GetTargetIdentifier<string>(1);
+                                entity.PartitionKey = invariantItem.GetTargetIdentifier<string>(0) ?? this.Reader.DefaultPartitionKey;
+                                entity.RowKey = invariantItem.GetTargetIdentifier<string>(1);
 
-                                foreach (var field in i.SourceRow)
+                                foreach (var field in invariantItem.SourceRow)
                                 {
                                     if (Mapping.ColumnMapsToDestination(field))
                                     {
@@ -187,7 +187,7 @@ namespace Belverel.DataSync.Providers.Azure
                                             case "timestamp":
                                                 continue;
                                             default:
-                                                e.Add(targetColumnName, this.GetEntityPropertyValue(field.ColumnDataType, sourceValue));
+                                                entity.Add(targetColumnName, this.GetEntityPropertyValue(field.ColumnDataType, sourceValue));
                                                 break;
                                         }
                                     }
@@ -195,7 +195,7 @@ namespace Belverel.DataSync.Providers.Azure
 
                                 // A merge changes only the properties set here; other stored
                                 // properties keep their values.
-                                actions.Add(new TableTransactionAction(TableTransactionActionType.UpdateMerge, e));
+                                actions.Add(new TableTransactionAction(TableTransactionActionType.UpdateMerge, entity));
 
                                 System.Threading.Interlocked.Increment(ref current);
                             }
@@ -254,15 +254,15 @@ namespace Belverel.DataSync.Providers.Azure
 
                         try
                         {
-                            foreach (var i in batch.Select(p => new DataCompareItemInvariant(p)))
+                            foreach (var invariantItem in batch.Select(p => new DataCompareItemInvariant(p)))
                             {
-                                var e = new TableEntity();
+                                var entity = new TableEntity();
 
-                                e.PartitionKey = i.GetTargetIdentifier<string>(0) ?? this.Reader.DefaultPartitionKey;
-                                e.RowKey = i.GetTargetIdentifier<string>(1);
+                                entity.PartitionKey = invariantItem.GetTargetIdentifier<string>(0) ?? this.Reader.DefaultPartitionKey;
+                                entity.RowKey = invariantItem.GetTargetIdentifier<string>(1);
 
                                 // A delete needs only the keys, so no columns are mapped.
-                                actions.Add(new TableTransactionAction(TableTransactionActionType.Delete, e));
+                                actions.Add(new TableTransactionAction(TableTransactionActionType.Delete, entity));
 
                                 System.Threading.Interlocked.Increment(ref current);
                             }
