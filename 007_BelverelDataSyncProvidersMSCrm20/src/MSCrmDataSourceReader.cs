@@ -439,9 +439,9 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                             throw new ArgumentException("Cannot use a FetchXmlFilterExpression with Incremental Data Load.");
                         }
 
-                        var r = MsCrmRetry.RetrieveMultipleWithIncrementalRetry(proxy, new FetchExpression(fetch.OuterXml));
+                        var entities = MsCrmRetry.RetrieveMultipleWithIncrementalRetry(proxy, new FetchExpression(fetch.OuterXml));
 
-                        FillDataTable(info, dt, proxy, r);
+                        FillDataTable(info, dt, proxy, entities);
 
                         return proxy;
                     },
@@ -620,9 +620,9 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                             throw new ArgumentException("Cannot use a FetchXmlFilterExpression with Incremental Data Load.");
                         }
 
-                        var r = MsCrmRetry.RetrieveMultipleWithIncrementalRetry(proxy, new FetchExpression(fetch.OuterXml));
+                        var entities = MsCrmRetry.RetrieveMultipleWithIncrementalRetry(proxy, new FetchExpression(fetch.OuterXml));
 
-                        FillDataTable(info, dt, proxy, r);
+                        FillDataTable(info, dt, proxy, entities);
 
                         return proxy;
                     },
@@ -762,20 +762,20 @@ namespace Belverel.DataSync.Providers.MSCrm2011
                                     // each entry with only an address becomes "addressused|text".
                                     // Entries with neither are dropped, and an empty result
                                     // becomes null rather than an empty array.
-                                    foreach (var e in ((EntityCollection)value).Entities)
+                                    foreach (var party in ((EntityCollection)value).Entities)
                                     {
-                                        if (e.Attributes != null && e.Attributes.ContainsKey("partyid"))
+                                        if (party.Attributes != null && party.Attributes.ContainsKey("partyid"))
                                         {
-                                            var r = (EntityReference)e.Attributes["partyid"];
+                                            var partyReference = (EntityReference)party.Attributes["partyid"];
 
-                                            if (r != null)
+                                            if (partyReference != null)
                                             {
-                                                responses.Add(string.Format("{0}|{1}", r.LogicalName, r.Id));
+                                                responses.Add(string.Format("{0}|{1}", partyReference.LogicalName, partyReference.Id));
                                             }
                                         }
-                                        else if (e.Attributes != null && e.Attributes.ContainsKey("addressused"))
+                                        else if (party.Attributes != null && party.Attributes.ContainsKey("addressused"))
                                         {
-                                            responses.Add(string.Format("addressused|{0}", e.Attributes["addressused"]));
+                                            responses.Add(string.Format("addressused|{0}", party.Attributes["addressused"]));
                                         }
                                     }
 
@@ -1582,11 +1582,11 @@ namespace Belverel.DataSync.Providers.MSCrm2011
 
         public void PublishXmlRequest(string xml)
         {
-            var r = new PublishXmlRequest
+            var request = new PublishXmlRequest
             {
                 ParameterXml = xml
             };
-            MsCrmRetry.ExecuteQueryWithIncrementalRetry(Connection.GetProxy(), r);
+            MsCrmRetry.ExecuteQueryWithIncrementalRetry(Connection.GetProxy(), request);
         }
 
         public void SetState(Engine.DataCompareItem item, int stateCode, int statusCode)
