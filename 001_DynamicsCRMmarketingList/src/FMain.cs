@@ -376,39 +376,39 @@ namespace DynamicsCRMmarketingList
                                 files.Add(file);
                             }
 
-                            string file1 = Path.Combine(frmOutput.OutputPath, FMain.LISTSOURCEPROJETCNAME);
+                            string listSourceFile = Path.Combine(frmOutput.OutputPath, FMain.LISTSOURCEPROJETCNAME);
 
-                            if (File.Exists(file1))
-                                File.Delete(file1);
+                            if (File.Exists(listSourceFile))
+                                File.Delete(listSourceFile);
 
                             // This project is written to disk but not added to files, so the run
                             // file gets no step for it.
-                            File.AppendAllText(file1, this.GenerateSourceFile(this.txtMarketingListName.Text));
+                            File.AppendAllText(listSourceFile, this.GenerateSourceFile(this.txtMarketingListName.Text));
 
-                            string file2 = Path.Combine(frmOutput.OutputPath, FMain.CREATECONTACTSPROJETCNAME);
+                            string createContactsFile = Path.Combine(frmOutput.OutputPath, FMain.CREATECONTACTSPROJETCNAME);
 
-                            if (File.Exists(file2))
-                                File.Delete(file2);
+                            if (File.Exists(createContactsFile))
+                                File.Delete(createContactsFile);
 
-                            File.AppendAllText(file2, this.CreateContactSourceFile());
-                            files.Add(file2);
+                            File.AppendAllText(createContactsFile, this.CreateContactSourceFile());
+                            files.Add(createContactsFile);
 
-                            string file3 = Path.Combine(frmOutput.OutputPath, FMain.ADDCONTCTSASMEMBERSPROJETCNAME);
+                            string addMembersFile = Path.Combine(frmOutput.OutputPath, FMain.ADDCONTCTSASMEMBERSPROJETCNAME);
 
-                            if (File.Exists(file3))
-                                File.Delete(file3);
+                            if (File.Exists(addMembersFile))
+                                File.Delete(addMembersFile);
 
-                            File.AppendAllText(file3, this.AddmembersSourceFile());
-                            files.Add(file3);
+                            File.AppendAllText(addMembersFile, this.AddmembersSourceFile());
+                            files.Add(addMembersFile);
 
                             // The run file takes its name from the solution name given in the
                             // output dialog, with a ".dsrun" extension.
-                            string file4 = Path.Combine(frmOutput.OutputPath, string.Format("{0}.dsrun", frmOutput.SolutionName));
+                            string runFile = Path.Combine(frmOutput.OutputPath, string.Format("{0}.dsrun", frmOutput.SolutionName));
 
-                            if (File.Exists(file4))
-                                File.Delete(file4);
+                            if (File.Exists(runFile))
+                                File.Delete(runFile);
 
-                            this.GenerateDataSyncRunFile(file4, files);
+                            this.GenerateDataSyncRunFile(runFile, files);
 
                             // The message is reached only when every file was written without an
                             // exception.
