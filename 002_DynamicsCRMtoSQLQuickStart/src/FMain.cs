@@ -67,7 +67,7 @@ namespace DynamicsCRMtoSQLQuickStart
                             // to cut resource names down to file names, e.g.
                             // "DynamicsCRMtoSQLQuickStart.Templates.A.dsprj" becomes "A.dsprj".
                             // Every resource ending in dsprj is assumed to start with this prefix.
-                            var regex = "DynamicsCRMtoSQLQuickStart.Templates.";
+                            var resourcePrefix = "DynamicsCRMtoSQLQuickStart.Templates.";
                             var assembly = Assembly.GetExecutingAssembly();
                             var resources = assembly.GetManifestResourceNames();
 
@@ -113,9 +113,9 @@ namespace DynamicsCRMtoSQLQuickStart
 
                                     // Any file with the same name in the output folder is
                                     // replaced.
-                                    dataSyncProjectFile.Save(Path.Combine(fo.OutputPath, name.Substring(regex.Length)));
+                                    dataSyncProjectFile.Save(Path.Combine(fo.OutputPath, name.Substring(resourcePrefix.Length)));
 
-                                    projectFiles.Add(Path.Combine(fo.OutputPath, name.Substring(regex.Length)));
+                                    projectFiles.Add(Path.Combine(fo.OutputPath, name.Substring(resourcePrefix.Length)));
                                 }
                             }
 
@@ -126,7 +126,7 @@ namespace DynamicsCRMtoSQLQuickStart
                             {
                                 // If the script resource is absent, the stream is null and
                                 // StreamReader throws.
-                                using (var sr = new StreamReader(assembly.GetManifestResourceStream($"{regex}database.sql")))
+                                using (var sr = new StreamReader(assembly.GetManifestResourceStream($"{resourcePrefix}database.sql")))
                                 {
                                     var script = sr.ReadToEnd();
 
