@@ -79,16 +79,16 @@ namespace Belverel.Backup.Wizard
             WizardControl.WizardPages.Clear();
 
             // Add User Details Page
-            WizardPage p1 = new WizardPage();
-            p1.Control = new UserInformation();
-            p1.SubTitle = "Welcome";
-            WizardControl.WizardPages.Add(p1);
+            WizardPage pUserInformation = new WizardPage();
+            pUserInformation.Control = new UserInformation();
+            pUserInformation.SubTitle = "Welcome";
+            WizardControl.WizardPages.Add(pUserInformation);
 
             // Add Options Page
-            WizardPage p2 = new WizardPage();
-            p2.Control = new ChooseOption();
-            p2.SubTitle = "Options";
-            WizardControl.WizardPages.AddRange(new WizardPage[] { p2 });
+            WizardPage pOptions = new WizardPage();
+            pOptions.Control = new ChooseOption();
+            pOptions.SubTitle = "Options";
+            WizardControl.WizardPages.AddRange(new WizardPage[] { pOptions });
 
             // The backup pages are added here, right after the Options page. The restore jump in
             // OnNextClick counts on them starting at index 2.
@@ -140,14 +140,14 @@ namespace Belverel.Backup.Wizard
                 pFinish.SubTitle = "Finish";
 
                 WizardPage pRunNow = new WizardPage();
-                BackupNow b = new BackupNow();
-                pRunNow.Control = b;
+                BackupNow backupNowControl = new BackupNow();
+                pRunNow.Control = backupNowControl;
                 pRunNow.SubTitle = "Backup Database";
                 _BackupSteps++;
 
                 WizardPage pSchedule = new WizardPage();
-                ChooseSchedule s = new ChooseSchedule();
-                pSchedule.Control = s;
+                ChooseSchedule scheduleControl = new ChooseSchedule();
+                pSchedule.Control = scheduleControl;
                 pSchedule.SubTitle = "Create Schedule";
                 _BackupSteps++;
 
@@ -707,7 +707,7 @@ namespace Belverel.Backup.Wizard
 
                                 Belverel.Backup.Wizard.TaskScheduler.Scheduler scheduler = new Belverel.Backup.Wizard.TaskScheduler.Scheduler();
 
-                                Belverel.Backup.Wizard.TaskScheduler.Task t;
+                                Belverel.Backup.Wizard.TaskScheduler.Task scheduledTask;
 
                                 // The scheduled task name also comes from server and database, so
                                 // there is one scheduled task per database. Declining the
@@ -720,48 +720,48 @@ namespace Belverel.Backup.Wizard
                                     scheduler.Tasks.Delete(taskName);
                                 }
 
-                                t = scheduler.Tasks.NewTask(taskName);
+                                scheduledTask = scheduler.Tasks.NewTask(taskName);
 
                                 // An empty account with a null password is passed to the scheduler
                                 // library. What that means for the account is up to that library.
-                                t.SetAccountInformation(string.Empty, null);
-                                t.ApplicationName = this.GetType().Assembly.Location;
+                                scheduledTask.SetAccountInformation(string.Empty, null);
+                                scheduledTask.ApplicationName = this.GetType().Assembly.Location;
                                 // The scheduled run starts this program with the quoted task file
                                 // name. The working directory below is the tasks folder, so the
                                 // bare file name resolves there.
-                                t.Parameters = '\"' + Path.GetFileName(tasksFolder) + '\"';
-                                t.Comment = "Task Created by " + typeof(FMain).Assembly.GetName().Name;
-                                t.WorkingDirectory = Path.GetDirectoryName(tasksFolder);
+                                scheduledTask.Parameters = '\"' + Path.GetFileName(tasksFolder) + '\"';
+                                scheduledTask.Comment = "Task Created by " + typeof(FMain).Assembly.GetName().Name;
+                                scheduledTask.WorkingDirectory = Path.GetDirectoryName(tasksFolder);
 
                                 // Starts with no days set. Each ticked day is OR-ed in, and if
                                 // none are ticked the weekly trigger has an empty day set.
-                                DaysOfTheWeek taskOfttheWeek = new DaysOfTheWeek();
+                                DaysOfTheWeek scheduleDays = new DaysOfTheWeek();
                                 if (createschedule.Monday)
-                                    taskOfttheWeek |= DaysOfTheWeek.Monday;
+                                    scheduleDays |= DaysOfTheWeek.Monday;
                                 if (createschedule.Tuesday)
-                                    taskOfttheWeek |= DaysOfTheWeek.Tuesday;
+                                    scheduleDays |= DaysOfTheWeek.Tuesday;
                                 if (createschedule.Wendnesday)
-                                    taskOfttheWeek |= DaysOfTheWeek.Wednesday;
+                                    scheduleDays |= DaysOfTheWeek.Wednesday;
                                 if (createschedule.Thursday)
-                                    taskOfttheWeek |= DaysOfTheWeek.Thursday;
+                                    scheduleDays |= DaysOfTheWeek.Thursday;
                                 if (createschedule.Friday)
-                                    taskOfttheWeek |= DaysOfTheWeek.Friday;
+                                    scheduleDays |= DaysOfTheWeek.Friday;
                                 if (createschedule.Saturday)
-                                    taskOfttheWeek |= DaysOfTheWeek.Saturday;
+                                    scheduleDays |= DaysOfTheWeek.Saturday;
                                 if (createschedule.Sunday)
-                                    taskOfttheWeek |= DaysOfTheWeek.Sunday;
+                                    scheduleDays |= DaysOfTheWeek.Sunday;
 
                                 // Hour and minute are narrowed to short, as the WeeklyTrigger
                                 // constructor expects.
-                                Trigger t2 = new Belverel.Backup.Wizard.TaskScheduler.WeeklyTrigger ((short)createschedule.Hour, (short)createschedule.Min, taskOfttheWeek);
+                                Trigger weeklyTrigger = new Belverel.Backup.Wizard.TaskScheduler.WeeklyTrigger ((short)createschedule.Hour, (short)createschedule.Min, scheduleDays);
                                 
-                                t.Triggers.Add(t2);
+                                scheduledTask.Triggers.Add(weeklyTrigger);
 
                                 // The task is saved only if the user confirms the scheduler's
                                 // property sheet.
-                                if (t.DisplayPropertySheet())
+                                if (scheduledTask.DisplayPropertySheet())
                                 {
-                                    t.Save();
+                                    scheduledTask.Save();
                                 } 
                             }
                         }
@@ -769,17 +769,17 @@ namespace Belverel.Backup.Wizard
                 }
 
                 // write an event log entry once the copied files are done.
-                Task tt = FindTask(theTask, "CopyFiles");
-                if (tt != null)
+                Task copyFilesTask = FindTask(theTask, "CopyFiles");
+                if (copyFilesTask != null)
                 {
-                    tt.OnSuccess.Clear();
+                    copyFilesTask.OnSuccess.Clear();
 
                     Task newTask = new Task(theTask, theTask, "EventLog");
                     newTask.Values.Add("EventSource", "Belverel SQL Backup Wizard");
                     // $DATABASE$ is left unexpanded here, to be filled in when the task runs.
                     newTask.Values.Add("EventMessage", "Backup of Database $DATABASE$ Completed Successfully.");
 
-                    tt.OnSuccess.Add(newTask);
+                    copyFilesTask.OnSuccess.Add(newTask);
                 }
             }
             catch
@@ -831,15 +831,15 @@ namespace Belverel.Backup.Wizard
         {
             if (task != null)
             {
-                foreach (Task Tsk in task.OnSuccess)
+                foreach (Task child in task.OnSuccess)
                 {
-                    if (Tsk.Name == name)
+                    if (child.Name == name)
                     {
-                        return Tsk;
+                        return child;
                     }
                     else
                     {
-                        return FindTask(Tsk, name);
+                        return FindTask(child, name);
                     }
                 }
             }
