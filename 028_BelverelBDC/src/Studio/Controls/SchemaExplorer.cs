@@ -170,7 +170,7 @@ namespace Belverel.BDC.Studio.Controls
             // The command's full name must match the "Data.Refresh" case in ToolBar_CommandClick,
             // or the button does nothing.
             Bar.BarButtonCommand RefreshCommand = new Bar.BarButtonCommand("Data", "Refresh", "Refresh Schema", -1);
-            RefreshCommand.Image = ImageHelper.DefaultImageList.Images[15];
+            RefreshCommand.Image = ImageHelper.DefaultImageList.Images[(int)ImageIndex.Refresh];
             
             Bar.BarButtonLink refreshBtnLink = new Bar.BarButtonLink(RefreshCommand);
             refreshBtnLink.DisplayStyle = Bar.BarCommandLinkDisplayStyle.ImageTextAlways;
@@ -342,15 +342,15 @@ namespace Belverel.BDC.Studio.Controls
         private TreeNode CreateRootNode(DatabaseSchema.SqlSchemaNavigator.ISqlSchemaProvider svr)
         {
             TreeNode root = TreeView.Nodes.Add("Data Source");
-            root.ImageIndex = 0;
-            root.SelectedImageIndex = 0;
+            root.ImageIndex = (int)ImageIndex.Servers;
+            root.SelectedImageIndex = (int)ImageIndex.Servers;
             root.Tag = svr;
 
             SchemaNodeInfo nodeInfo = new SqlSchemaNodeInfo(svr);
             TreeNode serverNode = root.Nodes.Add(nodeInfo.Title);
 
-            serverNode.ImageIndex = 1;
-            serverNode.SelectedImageIndex = 1;
+            serverNode.ImageIndex = (int)ImageIndex.Server;
+            serverNode.SelectedImageIndex = (int)ImageIndex.Server;
             serverNode.Tag = nodeInfo;
             nodeInfo.LoadPlaceholder(serverNode);
             return root;
@@ -363,15 +363,15 @@ namespace Belverel.BDC.Studio.Controls
         private TreeNode CreateRootNode(DatabaseSchema.SqlSchemaNavigator.SqlDatabase database)
         {
             TreeNode root = TreeView.Nodes.Add("Data Source");
-            root.ImageIndex = 0;
-            root.SelectedImageIndex = 0;
+            root.ImageIndex = (int)ImageIndex.Servers;
+            root.SelectedImageIndex = (int)ImageIndex.Servers;
             root.Tag = null;
 
             SchemaNodeInfo nodeInfo = new SqlSchemaNodeInfo((object)database);
             TreeNode serverNode = root.Nodes.Add(database.Name);
 
-            serverNode.ImageIndex = 3;
-            serverNode.SelectedImageIndex = 3;
+            serverNode.ImageIndex = (int)ImageIndex.Folder;
+            serverNode.SelectedImageIndex = (int)ImageIndex.Folder;
             serverNode.Tag = nodeInfo;
             nodeInfo.LoadPlaceholder(serverNode);
             return root;
@@ -384,15 +384,15 @@ namespace Belverel.BDC.Studio.Controls
         private TreeNode CreateRootNode(Assembly assembly)
         {
             TreeNode root = TreeView.Nodes.Add("Data Source");
-            root.ImageIndex = 0;
-            root.SelectedImageIndex = 0;
+            root.ImageIndex = (int)ImageIndex.Servers;
+            root.SelectedImageIndex = (int)ImageIndex.Servers;
             root.Tag = new AssemblySchemaNodeInfo(root.Text, true);
 
             SchemaNodeInfo nodeInfo = new AssemblySchemaNodeInfo(assembly);
             TreeNode serverNode = root.Nodes.Add(nodeInfo.Title);
 
-            serverNode.ImageIndex = 3;
-            serverNode.SelectedImageIndex = 3;
+            serverNode.ImageIndex = (int)ImageIndex.Folder;
+            serverNode.SelectedImageIndex = (int)ImageIndex.Folder;
             serverNode.Tag = nodeInfo;
             nodeInfo.LoadPlaceholder(serverNode);
             return root;
