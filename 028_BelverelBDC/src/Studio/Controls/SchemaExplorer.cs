@@ -367,7 +367,7 @@ namespace Belverel.BDC.Studio.Controls
             root.SelectedImageIndex = (int)ImageIndex.Servers;
             root.Tag = null;
 
-            SchemaNodeInfo nodeInfo = new SqlSchemaNodeInfo((object)database);
+            SchemaNodeInfo nodeInfo = new SqlSchemaNodeInfo(database);
             TreeNode serverNode = root.Nodes.Add(database.Name);
 
             serverNode.ImageIndex = (int)ImageIndex.Folder;
