@@ -194,14 +194,14 @@ namespace Belverel.BDC.Studio
         }
 
         /// <summary>
-        /// The root uses image 3, Database in ImageIndex.
+        /// The root uses image 3, Folder in ImageIndex.
         /// </summary>
         public override int GetImageIndex()
         {
             switch (this.index)
             {
                 case 0:
-                    return 3;
+                    return (int)ImageIndex.Folder;
 
                 case 1:
                     return (int)ImageIndex.Class;
@@ -214,7 +214,7 @@ namespace Belverel.BDC.Studio
             }
 
             // Any other index falls back to image 0.
-            return 0;
+            return (int)ImageIndex.Servers;
         }
     }  
 }

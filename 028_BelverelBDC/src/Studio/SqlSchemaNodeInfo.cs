@@ -112,11 +112,11 @@ namespace Belverel.BDC.Studio
         {
             // Image index 3 is the group folder used for every "Tables", "Views", "Procedures",
             // "Columns" and "Parameters" node.
-            TreeNode t = new TreeNode("Tables", 3, 3);
+            TreeNode t = new TreeNode("Tables", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlTable tbl in database.Tables)
             {
-                TreeNode t2 = new TreeNode(tbl.DisplayName, 4, 4);
+                TreeNode t2 = new TreeNode(tbl.DisplayName, (int)ImageIndex.Table, (int)ImageIndex.Table);
                 t2.Tag = new SqlSchemaNodeInfo(tbl);
                 // Each table gets a placeholder child so the tree shows an expand marker before
                 // its columns are loaded.
@@ -129,13 +129,13 @@ namespace Belverel.BDC.Studio
 
         public void LoadTableColumns(TreeNode node, SqlTable table)
         {
-            TreeNode t = new TreeNode("Columns", 3, 3);
+            TreeNode t = new TreeNode("Columns", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlColumn col in table.Columns)
             {
                 // Columns and parameters get no placeholder because they are leaves and have no
                 // children to load.
-                TreeNode t2 = new TreeNode(col.ToString(), 7, 7);
+                TreeNode t2 = new TreeNode(col.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
                 t2.Tag = new SqlSchemaNodeInfo(col);
                 t.Nodes.Add(t2);
             }
@@ -145,11 +145,11 @@ namespace Belverel.BDC.Studio
 
         public void LoadViews(TreeNode node, SqlDatabase database)
         {
-            TreeNode t = new TreeNode("Views", 3, 3);
+            TreeNode t = new TreeNode("Views", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlView view in database.Views)
             {
-                TreeNode t2 = new TreeNode(view.DisplayName, 6, 6);
+                TreeNode t2 = new TreeNode(view.DisplayName, (int)ImageIndex.View, (int)ImageIndex.View);
                 t2.Tag = new SqlSchemaNodeInfo(view);
                 LoadPlaceholder(t2);
                 t.Nodes.Add(t2);
@@ -160,11 +160,11 @@ namespace Belverel.BDC.Studio
 
         public void LoadProcedures(TreeNode node, SqlDatabase database)
         {
-            TreeNode t = new TreeNode("Procedures", 3, 3);
+            TreeNode t = new TreeNode("Procedures", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlProcedure proc in database.Procedures)
             {
-                TreeNode t2 = new TreeNode(proc.DisplayName, 5, 5);
+                TreeNode t2 = new TreeNode(proc.DisplayName, (int)ImageIndex.Procedure, (int)ImageIndex.Procedure);
                 t2.Tag = new SqlSchemaNodeInfo(proc);
                 LoadPlaceholder(t2);
                 t.Nodes.Add(t2);
@@ -176,11 +176,11 @@ namespace Belverel.BDC.Studio
 
         public void LoadProcedureParameters(TreeNode node, SqlProcedure proc)
         {
-            TreeNode t = new TreeNode("Parameters", 3, 3);
+            TreeNode t = new TreeNode("Parameters", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlParameter p in proc.Parameters)
             {
-                TreeNode t2 = new TreeNode(p.ToString(), 7, 7);
+                TreeNode t2 = new TreeNode(p.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
                 t2.Tag = new SqlSchemaNodeInfo(p);
                 t.Nodes.Add(t2);
             }
@@ -190,11 +190,11 @@ namespace Belverel.BDC.Studio
 
         public void LoadViewColumns(TreeNode node, SqlView view)
         {
-            TreeNode t = new TreeNode("Columns", 3, 3);
+            TreeNode t = new TreeNode("Columns", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlColumn col in view.Columns)
             {
-                TreeNode t2 = new TreeNode(col.ToString(), 7, 7);
+                TreeNode t2 = new TreeNode(col.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
                 t2.Tag = new SqlSchemaNodeInfo(col);
                 t.Nodes.Add(t2);
             }
