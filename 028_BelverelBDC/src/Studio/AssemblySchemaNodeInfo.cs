@@ -184,13 +184,13 @@ namespace Belverel.BDC.Studio
         /// </summary>
         public TreeNode CreateNode(TreeNode node, SchemaNodeInfo info)
         {
-            TreeNode node2 = new TreeNode(info.Title);
-            node2.SelectedImageIndex = info.GetImageIndex();
-            node2.ImageIndex = node2.SelectedImageIndex;
-            node2.ContextMenuStrip = node.TreeView.ContextMenuStrip;
-            node2.Tag = info;
-            info.LoadPlaceholder(node2);
-            return node2;
+            TreeNode childNode = new TreeNode(info.Title);
+            childNode.SelectedImageIndex = info.GetImageIndex();
+            childNode.ImageIndex = childNode.SelectedImageIndex;
+            childNode.ContextMenuStrip = node.TreeView.ContextMenuStrip;
+            childNode.Tag = info;
+            info.LoadPlaceholder(childNode);
+            return childNode;
         }
 
         /// <summary>

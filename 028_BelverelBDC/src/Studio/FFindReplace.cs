@@ -44,18 +44,18 @@ namespace Belverel.BDC.Studio
             ClientSize = new Size(400, 150);
             UIHelper.SetDialogDefaults(this);
 
-            Label l1 = new Label();
-            l1.Text = "Find what:";
-            l1.Location = new Point(10, 14);
-            l1.Size = new Size(80, 16);
+            Label labelFind = new Label();
+            labelFind.Text = "Find what:";
+            labelFind.Location = new Point(10, 14);
+            labelFind.Size = new Size(80, 16);
             textFind = new TextBox();
             textFind.Location = new Point(92, 10);
             textFind.Size = new Size(200, 20);
 
-            Label l2 = new Label();
-            l2.Text = "Replace with:";
-            l2.Location = new Point(10, 42);
-            l2.Size = new Size(80, 16);
+            Label labelReplace = new Label();
+            labelReplace.Text = "Replace with:";
+            labelReplace.Location = new Point(10, 42);
+            labelReplace.Size = new Size(80, 16);
             textReplace = new TextBox();
             textReplace.Location = new Point(92, 38);
             textReplace.Size = new Size(200, 20);
@@ -78,7 +78,7 @@ namespace Belverel.BDC.Studio
             Button replaceAll = NewButton("Replace All", 66, delegate { ReplaceAll(); });
             Button close = NewButton("Close", 94, delegate { Hide(); });
 
-            Controls.AddRange(new Control[] { l1, textFind, l2, textReplace, checkMatchCase, checkWholeWord, labelStatus, find, replace, replaceAll, close });
+            Controls.AddRange(new Control[] { labelFind, textFind, labelReplace, textReplace, checkMatchCase, checkWholeWord, labelStatus, find, replace, replaceAll, close });
             AcceptButton = find;
             CancelButton = close;
         }

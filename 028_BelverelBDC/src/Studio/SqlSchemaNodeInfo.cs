@@ -112,94 +112,94 @@ namespace Belverel.BDC.Studio
         {
             // Image index 3 is the group folder used for every "Tables", "Views", "Procedures",
             // "Columns" and "Parameters" node.
-            TreeNode t = new TreeNode("Tables", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
+            TreeNode folderNode = new TreeNode("Tables", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlTable tbl in database.Tables)
             {
-                TreeNode t2 = new TreeNode(tbl.DisplayName, (int)ImageIndex.Table, (int)ImageIndex.Table);
-                t2.Tag = new SqlSchemaNodeInfo(tbl);
+                TreeNode tableNode = new TreeNode(tbl.DisplayName, (int)ImageIndex.Table, (int)ImageIndex.Table);
+                tableNode.Tag = new SqlSchemaNodeInfo(tbl);
                 // Each table gets a placeholder child so the tree shows an expand marker before
                 // its columns are loaded.
-                LoadPlaceholder(t2);
-                t.Nodes.Add(t2);
+                LoadPlaceholder(tableNode);
+                folderNode.Nodes.Add(tableNode);
             }
 
-            node.Nodes.Add(t);
+            node.Nodes.Add(folderNode);
         }
 
         public void LoadTableColumns(TreeNode node, SqlTable table)
         {
-            TreeNode t = new TreeNode("Columns", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
+            TreeNode folderNode = new TreeNode("Columns", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlColumn col in table.Columns)
             {
                 // Columns and parameters get no placeholder because they are leaves and have no
                 // children to load.
-                TreeNode t2 = new TreeNode(col.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
-                t2.Tag = new SqlSchemaNodeInfo(col);
-                t.Nodes.Add(t2);
+                TreeNode columnNode = new TreeNode(col.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
+                columnNode.Tag = new SqlSchemaNodeInfo(col);
+                folderNode.Nodes.Add(columnNode);
             }
 
-            node.Nodes.Add(t);
+            node.Nodes.Add(folderNode);
         }
 
         public void LoadViews(TreeNode node, SqlDatabase database)
         {
-            TreeNode t = new TreeNode("Views", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
+            TreeNode folderNode = new TreeNode("Views", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlView view in database.Views)
             {
-                TreeNode t2 = new TreeNode(view.DisplayName, (int)ImageIndex.View, (int)ImageIndex.View);
-                t2.Tag = new SqlSchemaNodeInfo(view);
-                LoadPlaceholder(t2);
-                t.Nodes.Add(t2);
+                TreeNode viewNode = new TreeNode(view.DisplayName, (int)ImageIndex.View, (int)ImageIndex.View);
+                viewNode.Tag = new SqlSchemaNodeInfo(view);
+                LoadPlaceholder(viewNode);
+                folderNode.Nodes.Add(viewNode);
             }
 
-            node.Nodes.Add(t);
+            node.Nodes.Add(folderNode);
         }
 
         public void LoadProcedures(TreeNode node, SqlDatabase database)
         {
-            TreeNode t = new TreeNode("Procedures", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
+            TreeNode folderNode = new TreeNode("Procedures", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlProcedure proc in database.Procedures)
             {
-                TreeNode t2 = new TreeNode(proc.DisplayName, (int)ImageIndex.Procedure, (int)ImageIndex.Procedure);
-                t2.Tag = new SqlSchemaNodeInfo(proc);
-                LoadPlaceholder(t2);
-                t.Nodes.Add(t2);
+                TreeNode procedureNode = new TreeNode(proc.DisplayName, (int)ImageIndex.Procedure, (int)ImageIndex.Procedure);
+                procedureNode.Tag = new SqlSchemaNodeInfo(proc);
+                LoadPlaceholder(procedureNode);
+                folderNode.Nodes.Add(procedureNode);
             }
 
-            node.Nodes.Add(t);
+            node.Nodes.Add(folderNode);
 
         }
 
         public void LoadProcedureParameters(TreeNode node, SqlProcedure proc)
         {
-            TreeNode t = new TreeNode("Parameters", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
+            TreeNode folderNode = new TreeNode("Parameters", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlParameter p in proc.Parameters)
             {
-                TreeNode t2 = new TreeNode(p.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
-                t2.Tag = new SqlSchemaNodeInfo(p);
-                t.Nodes.Add(t2);
+                TreeNode parameterNode = new TreeNode(p.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
+                parameterNode.Tag = new SqlSchemaNodeInfo(p);
+                folderNode.Nodes.Add(parameterNode);
             }
 
-            node.Nodes.Add(t);
+            node.Nodes.Add(folderNode);
         }
 
         public void LoadViewColumns(TreeNode node, SqlView view)
         {
-            TreeNode t = new TreeNode("Columns", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
+            TreeNode folderNode = new TreeNode("Columns", (int)ImageIndex.Folder, (int)ImageIndex.Folder);
 
             foreach (SqlColumn col in view.Columns)
             {
-                TreeNode t2 = new TreeNode(col.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
-                t2.Tag = new SqlSchemaNodeInfo(col);
-                t.Nodes.Add(t2);
+                TreeNode columnNode = new TreeNode(col.ToString(), (int)ImageIndex.Column, (int)ImageIndex.Column);
+                columnNode.Tag = new SqlSchemaNodeInfo(col);
+                folderNode.Nodes.Add(columnNode);
             }
 
-            node.Nodes.Add(t);
+            node.Nodes.Add(folderNode);
         }
 
     }
