@@ -258,9 +258,9 @@ namespace Belverel.SQLTools.Compiler
                     LoadDefaultDirectives();
                 }
 
-                using (StreamReader sr2 = new StreamReader(ms))
+                using (StreamReader codeReader = new StreamReader(ms))
                 {
-                    return sr2.ReadToEnd();
+                    return codeReader.ReadToEnd();
                 }
             }
         }

@@ -183,7 +183,7 @@ namespace Belverel.SQLTools.Compiler
 
             StringBuilder sb = new StringBuilder();
 
-            int t = 0;
+            int pieces = 0;
             int i = 0;
 
             // Collects the position of every special character; the end of the line is added as a
@@ -205,75 +205,75 @@ namespace Belverel.SQLTools.Compiler
 
                 for (int p = 0; p < list.Count; p++)
                 {
-                    string t2 = line.Substring(i, System.Convert.ToInt32(list[p]) - i);
+                    string run = line.Substring(i, System.Convert.ToInt32(list[p]) - i);
 
                     // Empty runs between adjacent special characters are skipped so no "" pieces
-                    // appear; the counter t decides whether a " +" separator is needed.
-                    if (list[p] != p && t2.Length > 0)
+                    // appear; the counter pieces decides whether a " +" separator is needed.
+                    if (list[p] != p && run.Length > 0)
                     {
-                        if (t > 0)
+                        if (pieces > 0)
                         {
                             sb.Append(" + ");
                         }
 
                         sb.Append("\"");
-                        sb.Append(t2);
+                        sb.Append(run);
                         sb.Append("\"");
 
-                        t++;
+                        pieces++;
                     }
 
                     if (list[p] < line.Length)
                     {
                         if (line.Substring(list[p], 1) == Chars.Cr)
                         {
-                            if (t > 0)
+                            if (pieces > 0)
                             {
                                 sb.Append(" +");
                             }
 
                             sb.Append(" Chars.Cr");
 
-                            t++;
+                            pieces++;
                         }
                         else
                         {
                             if (line.Substring(list[p], 1) == Chars.Lf)
                             {
-                                if (t > 0)
+                                if (pieces > 0)
                                 {
                                     sb.Append(" +");
                                 }
 
                                 sb.Append(" Chars.Lf");
 
-                                t++;
+                                pieces++;
                             }
                             else
                             {
                                 if (line.Substring(list[p], 1) == Chars.Tab)
                                 {
-                                    if (t > 0)
+                                    if (pieces > 0)
                                     {
                                         sb.Append(" +");
                                     }
 
                                     sb.Append(" Chars.Tab");
 
-                                    t++;
+                                    pieces++;
                                 }
                                 else
                                 {
                                     if (line.Substring(list[p], 1) == Chars.Quote)
                                     {
-                                        if (t > 0)
+                                        if (pieces > 0)
                                         {
                                             sb.Append(" +");
                                         }
 
                                         sb.Append(" Chars.Quote");
 
-                                        t++;
+                                        pieces++;
                                     }
                                 }
                             }
