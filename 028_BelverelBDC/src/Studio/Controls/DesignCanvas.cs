@@ -93,21 +93,21 @@ namespace Belverel.BDC.Studio.Controls {
             // SQL objects are checked before web service methods; only one kind is handled per
             // drop.
             if (e.Data.GetDataPresent(typeof(SqlObjectEntity))) {
-                var db = e.Data.GetData(typeof(SqlObjectEntity)) as SqlObjectEntity;
+                var sqlObject = e.Data.GetData(typeof(SqlObjectEntity)) as SqlObjectEntity;
 
-                if (db!=null) {
-                    using (var wiz = new AddEntityWizard(db)) {
+                if (sqlObject!=null) {
+                    using (var wiz = new AddEntityWizard(sqlObject)) {
                         if (wiz.ShowDialog(this)==DialogResult.OK) {
-                            var c = wiz.SharedData as AddEntityController;
+                            var controller = wiz.SharedData as AddEntityController;
 
-                            if (c!=null && c.Entity!=null) {
+                            if (controller!=null && controller.Entity!=null) {
                                 // The first entity added sets the system properties; later
                                 // entities leave them as they are.
                                 if (Project.Current.SystemProperties==null) {
-                                    Project.Current.SystemProperties = new SystemProperties(c.Entity);
+                                    Project.Current.SystemProperties = new SystemProperties(controller.Entity);
                                 }
 
-                                SchemaObject obj = new SchemaObject(c.Entity);
+                                SchemaObject obj = new SchemaObject(controller.Entity);
                                 // Drop coordinates are in screen pixels and must be converted to
                                 // place the object under the cursor.
                                 obj.Location = this.PointToClient(new Point(e.X,e.Y));
@@ -116,9 +116,9 @@ namespace Belverel.BDC.Studio.Controls {
 
                                 // The entity joins the project only after its control is on the
                                 // canvas, and the event is raised last.
-                                Project.Current.Entities.Add(c.Entity);
+                                Project.Current.Entities.Add(controller.Entity);
 
-                                OnEntityAdded(EventArgs.Empty,c.Entity);
+                                OnEntityAdded(EventArgs.Empty,controller.Entity);
                             }
                         }
                     }
@@ -130,21 +130,21 @@ namespace Belverel.BDC.Studio.Controls {
                 if (method!=null) {
                     using (var wiz = new AddEntityWizard(method)) {
                         if (wiz.ShowDialog(this)==DialogResult.OK) {
-                            var c = wiz.SharedData as AddEntityController;
+                            var controller = wiz.SharedData as AddEntityController;
 
-                            if (c!=null && c.Entity!=null) {
+                            if (controller!=null && controller.Entity!=null) {
                                 if (Project.Current.SystemProperties==null) {
-                                    Project.Current.SystemProperties = new SystemProperties(c.Entity);
+                                    Project.Current.SystemProperties = new SystemProperties(controller.Entity);
                                 }
 
-                                SchemaObject obj = new SchemaObject(c.Entity);
+                                SchemaObject obj = new SchemaObject(controller.Entity);
                                 obj.Location = this.PointToClient(new Point(e.X,e.Y));
                                 obj.Close+=new EventHandler(obj_Close);
                                 this.Controls.Add(obj);
 
-                                Project.Current.Entities.Add(c.Entity);
+                                Project.Current.Entities.Add(controller.Entity);
 
-                                OnEntityAdded(EventArgs.Empty,c.Entity);
+                                OnEntityAdded(EventArgs.Empty,controller.Entity);
                             }
                         }
                     }
@@ -215,15 +215,15 @@ namespace Belverel.BDC.Studio.Controls {
         public void Clear()
         {
             //Remove all the design canvas items
-            var e = this.Controls.GetEnumerator();
+            var controls = this.Controls.GetEnumerator();
             // Removing a control invalidates the enumerator, so it is reset after each removal;
             // the loop ends when a full pass finds no SchemaObject.
-            while (e.MoveNext()) {
-                var ctrl = e.Current as Control;
+            while (controls.MoveNext()) {
+                var ctrl = controls.Current as Control;
                 if (ctrl is SchemaObject) {
                     //Let's just fire this method as it will get the object to remove itself from the canvas
                     obj_Close(ctrl, EventArgs.Empty);
-                    e.Reset();
+                    controls.Reset();
                 }
             }
 
