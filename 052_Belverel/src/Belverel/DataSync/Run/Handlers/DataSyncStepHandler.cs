@@ -148,8 +148,8 @@ namespace Belverel.DataSync.Run.Handlers
             // below always have somewhere to go. This assumes a Configuration element exists.
             if (parametersNode == null)
             {
-                XmlNode p2 = configurationRootNode.OwnerDocument.CreateElement("Parameters");
-                configurationRootNode.AppendChild(p2);
+                XmlNode parametersElement = configurationRootNode.OwnerDocument.CreateElement("Parameters");
+                configurationRootNode.AppendChild(parametersElement);
                 parametersNode = projectXML.SelectSingleNode("//Configuration/Parameters");
             }
 
@@ -213,7 +213,7 @@ namespace Belverel.DataSync.Run.Handlers
             ErrorCount = 0;
             FailOnError = project.SyncFailOnError;
 
-            var s = new SynchronisationOperation
+            var operation = new SynchronisationOperation
             {
                 SolutionPath = ExecutionContext.Solution.SolutionPath,
                 SolutionName = ExecutionContext.Solution.SolutionName,
@@ -224,18 +224,18 @@ namespace Belverel.DataSync.Run.Handlers
 
             try
             {
-                s.Execute(project);
+                operation.Execute(project);
 
                 // Any error logged through LogEvent makes the step fail, even when the operation
                 // itself did not throw. The row counts are reported either way.
                 var result = new StepExecuteResult
                 {
                     Type = ErrorCount > 0 ? StepTaskResult.Failure : StepTaskResult.Success,
-                    SourceRowCount = s.OperationResult.SourceRowCount,
-                    TargetRowCount = s.OperationResult.TargetRowCount,
-                    AddCount = s.OperationResult.AddCount,
-                    UpdateCount = s.OperationResult.UpdateCount,
-                    DeleteCount = s.OperationResult.DeleteCount
+                    SourceRowCount = operation.OperationResult.SourceRowCount,
+                    TargetRowCount = operation.OperationResult.TargetRowCount,
+                    AddCount = operation.OperationResult.AddCount,
+                    UpdateCount = operation.OperationResult.UpdateCount,
+                    DeleteCount = operation.OperationResult.DeleteCount
                 };
 
                 if (result.Type == StepTaskResult.Failure)
@@ -300,22 +300,22 @@ namespace Belverel.DataSync.Run.Handlers
         /// </summary>
         private void AppendProperty(XmlNode propertiesNode, string name, string value)
         {
-            var tt = propertiesNode.SelectSingleNode(string.Format(@"Parameter[@name=""{0}""]", name));
+            var existingParameter = propertiesNode.SelectSingleNode(string.Format(@"Parameter[@name=""{0}""]", name));
 
-            if (tt != null)
+            if (existingParameter != null)
             {
-                tt.Attributes["value"].InnerText = value;
+                existingParameter.Attributes["value"].InnerText = value;
                 return;
             }
 
             var param = propertiesNode.OwnerDocument.CreateElement("Parameter");
-            var attribute = propertiesNode.OwnerDocument.CreateAttribute("name");
-            attribute.Value = name;
-            var attribute2 = propertiesNode.OwnerDocument.CreateAttribute("value");
-            attribute2.Value = value;
+            var nameAttribute = propertiesNode.OwnerDocument.CreateAttribute("name");
+            nameAttribute.Value = name;
+            var valueAttribute = propertiesNode.OwnerDocument.CreateAttribute("value");
+            valueAttribute.Value = value;
 
-            param.Attributes.Append(attribute);
-            param.Attributes.Append(attribute2);
+            param.Attributes.Append(nameAttribute);
+            param.Attributes.Append(valueAttribute);
 
             propertiesNode.AppendChild(param);
         }

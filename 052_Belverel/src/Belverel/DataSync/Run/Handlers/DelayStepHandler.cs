@@ -32,10 +32,10 @@ namespace Belverel.DataSync.Run.Handlers
             // error result instead of no delay.
             if (TimeSpan.TryParse(ExecutionContext.Tokeniser.Expand(Interval), out var duration))
             {
-                var s = DateTime.Now.Add(duration);
+                var deadline = DateTime.Now.Add(duration);
                 // Polls every 100 ms, so an abort is noticed within about 0.1 s. The wall-clock
                 // deadline means a system clock change moves the end time.
-                while (DateTime.Now < s)
+                while (DateTime.Now < deadline)
                 {
                     if (!ExecutionContext.ContinueProcessing)
                     {
