@@ -40,12 +40,12 @@ namespace Belverel.DataSync.Run
             // -execute takes no value; -window takes a value, e.g. -window:minimize as written by
             // the scheduled task. Unmatched arguments, such as the project file, come back as
             // extra.
-            var p = new OptionSet() {
+            var options = new OptionSet() {
                 { "e|execute",  v => execute = true },
                 { "w|window=",  v => windowState = v },
             };
 
-            List<string> extra = p.Parse(args);
+            List<string> extra = options.Parse(args);
 
             Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
             Application.EnableVisualStyles();
@@ -70,11 +70,11 @@ namespace Belverel.DataSync.Run
             if (ex != null)
             {
                 String txt = ex.Message;
-                var hexException = ex.InnerException;
-                while (hexException != null)
+                var innerException = ex.InnerException;
+                while (innerException != null)
                 {
-                    txt = String.Format("{0}\r\n{1}", txt, hexException.Message);
-                    hexException = hexException.InnerException;
+                    txt = String.Format("{0}\r\n{1}", txt, innerException.Message);
+                    innerException = innerException.InnerException;
                 }
 
                 // Mono's UserInteractive is always false: there an X display stands for the desktop.

@@ -50,12 +50,12 @@ namespace Belverel.DataSync.Run.Actions
                                 }
                             }
 
-                            var td = ts.NewTask();
-                            td.RegistrationInfo.Description = taskName;
+                            var taskDefinition = ts.NewTask();
+                            taskDefinition.RegistrationInfo.Description = taskName;
                             // The project is passed by file name only and the working directory is
                             // set to its folder, so the run resolves the project relative to that
                             // directory.
-                            td.Actions.Add(new ExecAction(String.Format("\"{0}\"", Path.Combine(Global.Instance.ApplicationDirectory, "Belverel.DataSync.Run.exe")), String.Format("\"{0}\" -execute -window:minimize", Path.GetFileName(f.ProjectFileName)), Path.GetDirectoryName(f.ProjectFileName)));
+                            taskDefinition.Actions.Add(new ExecAction(String.Format("\"{0}\"", Path.Combine(Global.Instance.ApplicationDirectory, "Belverel.DataSync.Run.exe")), String.Format("\"{0}\" -execute -window:minimize", Path.GetFileName(f.ProjectFileName)), Path.GetDirectoryName(f.ProjectFileName)));
                             // With no day ticked this stays zero, giving a weekly trigger with no
                             // days.
                             DaysOfTheWeek days = 0;
@@ -67,24 +67,24 @@ namespace Belverel.DataSync.Run.Actions
                             if (f.Saturday) days |= DaysOfTheWeek.Saturday;
                             if (f.Sunday) days |= DaysOfTheWeek.Sunday;
 
-                            WeeklyTrigger t = new WeeklyTrigger(days, 1);
+                            WeeklyTrigger trigger = new WeeklyTrigger(days, 1);
                             // Repetition lasts one day from the start boundary, so runs repeat
                             // every Interval minutes across each chosen day; for example an
                             // Interval of 30 gives 48 runs a day.
-                            t.Repetition.Duration = TimeSpan.FromDays(1);
-                            t.Repetition.Interval = TimeSpan.FromMinutes(f.Interval);
+                            trigger.Repetition.Duration = TimeSpan.FromDays(1);
+                            trigger.Repetition.Interval = TimeSpan.FromMinutes(f.Interval);
                             // Starting at midnight today means the first run falls on the next
                             // selected day at or after today.
-                            t.StartBoundary = DateTime.Today;
-                            td.Triggers.Add(t);
+                            trigger.StartBoundary = DateTime.Today;
+                            taskDefinition.Triggers.Add(trigger);
 
-                            using (var p = new FCreateScheduledTaskPassword())
+                            using (var passwordForm = new FCreateScheduledTaskPassword())
                             {
-                                if (p.ShowDialog(state.MainForm) == DialogResult.OK)
+                                if (passwordForm.ShowDialog(state.MainForm) == DialogResult.OK)
                                 {
                                     if (replace) ts.RootFolder.DeleteTask(taskName);
-                                    ts.RootFolder.RegisterTaskDefinition(taskName, td, TaskCreation.Create,
-                                                                         String.Format("{0}\\{1}", Environment.UserDomainName, Environment.UserName), p.Password,
+                                    ts.RootFolder.RegisterTaskDefinition(taskName, taskDefinition, TaskCreation.Create,
+                                                                         String.Format("{0}\\{1}", Environment.UserDomainName, Environment.UserName), passwordForm.Password,
                                                                          TaskLogonType.Password);
 
                                     MessageBox.Show(state.MainForm, "Scheduled Task Created Successfully.", Global.Instance.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Information);
