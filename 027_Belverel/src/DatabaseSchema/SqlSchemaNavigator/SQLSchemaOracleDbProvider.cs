@@ -280,9 +280,7 @@ namespace DatabaseSchema.SqlSchemaNavigator
             }
 
             // This provider never adds anything to the list.
-            SqlList<SqlProcedure> list = new SqlList<SqlProcedure>();
-
-            return list;
+            return new SqlList<SqlProcedure>();
         }
 
         /// <summary>

@@ -15,9 +15,7 @@ namespace Belverel.BDC.Common
         /// </summary>
         public EntityColumn CreateFrom(DataColumn column)
         {
-            EntityColumn entityColumn = new EntityColumn(column.ColumnName, column.DataType.ToString(), column.Unique);
-
-            return entityColumn;
+            return new EntityColumn(column.ColumnName, column.DataType.ToString(), column.Unique);
         }
 
         /// <summary>
@@ -25,9 +23,7 @@ namespace Belverel.BDC.Common
         /// </summary>
         public EntityColumn CreateFrom(SqlColumn column)
         {
-            EntityColumn entityColumn = new EntityColumn(column.Name, SqlTypeConverter.ToTypeName(column), column.PrimaryKey);
-
-            return entityColumn;
+            return new EntityColumn(column.Name, SqlTypeConverter.ToTypeName(column), column.PrimaryKey);
         }
     }
 }
