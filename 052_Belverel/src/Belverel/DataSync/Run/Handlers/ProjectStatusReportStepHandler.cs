@@ -144,8 +144,7 @@ namespace Belverel.DataSync.Run.Handlers
             using (var sr = new System.IO.StreamReader(typeof(ProjectStatusReportStepHandler).Assembly.GetManifestResourceStream("Belverel.DataSync.Run.Templates.ProjectReportNotifyMessage.htm")))
             {
                 var file = sr.ReadToEnd();
-                var outputMessage = tokeniser.Expand(file);
-                return outputMessage;
+                return tokeniser.Expand(file);
             }
         }
 
@@ -169,8 +168,7 @@ namespace Belverel.DataSync.Run.Handlers
             using (var sr = new System.IO.StreamReader(typeof(ProjectStatusReportStepHandler).Assembly.GetManifestResourceStream("Belverel.DataSync.Run.Templates.ProjectReport.htm")))
             {
                 var file = sr.ReadToEnd();
-                var outputMessage = tokeniser.Expand(file);
-                return outputMessage;
+                return tokeniser.Expand(file);
             }
         }
 
