@@ -969,28 +969,28 @@ namespace Belverel.BDC.Common
             // Handles the "[schema].[name]" form. For example, with quote characters "[" and "]",
             // "[dbo].[Orders]" becomes "[dbo].[Orders]", and with double quotes it becomes
             // "dbo"."Orders" with each part quoted.
-            Match result = Regex.Match(name, @"[[](\w+)[]][.][[](\w+)[]]", RegexOptions.IgnoreCase);
+            Match bracketedParts = Regex.Match(name, @"[[](\w+)[]][.][[](\w+)[]]", RegexOptions.IgnoreCase);
 
-            if (result.Success)
+            if (bracketedParts.Success)
             {
-                return string.Format("{0}{1}{2}.{0}{3}{2}", StartQuoteChar, result.Result("$1"), EndQuoteChar, result.Result("$2"));
+                return string.Format("{0}{1}{2}.{0}{3}{2}", StartQuoteChar, bracketedParts.Result("$1"), EndQuoteChar, bracketedParts.Result("$2"));
             }
 
             // Handles "schema.[name with spaces]", where the bracketed part may contain any
             // characters.
-            Match result1 = Regex.Match(name, @"(\w+)[.][[](.+)[]]", RegexOptions.IgnoreCase);
+            Match bracketedName = Regex.Match(name, @"(\w+)[.][[](.+)[]]", RegexOptions.IgnoreCase);
 
-            if (result1.Success)
+            if (bracketedName.Success)
             {
-                return string.Format("{0}{1}{2}.{0}{3}{2}", StartQuoteChar, result1.Result("$1"), EndQuoteChar, result1.Result("$2"));
+                return string.Format("{0}{1}{2}.{0}{3}{2}", StartQuoteChar, bracketedName.Result("$1"), EndQuoteChar, bracketedName.Result("$2"));
             }
 
             // Handles "schema.name"; everything after the first dot counts as the name.
-            Match result2 = Regex.Match(name, @"(\w+)[.](.+)", RegexOptions.IgnoreCase);
+            Match dottedName = Regex.Match(name, @"(\w+)[.](.+)", RegexOptions.IgnoreCase);
 
-            if (result2.Success)
+            if (dottedName.Success)
             {
-                return string.Format("{0}{1}{2}.{0}{3}{2}", StartQuoteChar, result2.Result("$1"), EndQuoteChar, result2.Result("$2"));
+                return string.Format("{0}{1}{2}.{0}{3}{2}", StartQuoteChar, dottedName.Result("$1"), EndQuoteChar, dottedName.Result("$2"));
             }
 
             // A single name is quoted only when it contains a space; otherwise it is returned as
