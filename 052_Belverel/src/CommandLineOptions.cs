@@ -105,7 +105,7 @@ internal sealed class CommandLineOptions
 	/// </summary>
 	public static CommandLineOptions Parse(string[] args)
 	{
-		CommandLineOptions lc = new CommandLineOptions();
+		CommandLineOptions options = new CommandLineOptions();
 
 		foreach (string arg in args)
 		{
@@ -117,31 +117,31 @@ internal sealed class CommandLineOptions
 		        if (key.Equals("help", StringComparison.OrdinalIgnoreCase) ||
 		            key.Equals("?", StringComparison.OrdinalIgnoreCase))
 		        {
-		            lc.SetShowHelp(true);
+		            options.SetShowHelp(true);
 		        }
 		        else if (key.Equals("version", StringComparison.OrdinalIgnoreCase) ||
 		                 key.Equals("v", StringComparison.OrdinalIgnoreCase))
 		        {
-		            lc.SetQuiet(true);
+		            options.SetQuiet(true);
 		        }
 		        else if (key.Equals("silent", StringComparison.OrdinalIgnoreCase) ||
 		                 key.Equals("s", StringComparison.OrdinalIgnoreCase))
 		        {
 		            // Both /silent and /silent:nologo set the interactive flag; the read-only flag
 		            // is set only when the value is "nl" or "nologo".
-		            lc.SetInteractive(true);
-		            lc.SetReadOnly(string.Equals(value, "nl", StringComparison.OrdinalIgnoreCase) ||
+		            options.SetInteractive(true);
+		            options.SetReadOnly(string.Equals(value, "nl", StringComparison.OrdinalIgnoreCase) ||
 		                           string.Equals(value, "nologo", StringComparison.OrdinalIgnoreCase));
 		        }
 		        else if (key.Equals("settings", StringComparison.OrdinalIgnoreCase) ||
 		                 key.Equals("sf", StringComparison.OrdinalIgnoreCase))
 		        {
-		            lc.SetInputPath(value);
+		            options.SetInputPath(value);
 		        }
                 else if (key.Equals("log", StringComparison.OrdinalIgnoreCase) ||
                          key.Equals("l", StringComparison.OrdinalIgnoreCase))
                 {
-                    lc.SetOutputPath(value);
+                    options.SetOutputPath(value);
                 }
 		        else if (key.Equals("property", StringComparison.OrdinalIgnoreCase) ||
 		                 key.Equals("p", StringComparison.OrdinalIgnoreCase))
@@ -149,15 +149,15 @@ internal sealed class CommandLineOptions
 		            // "/p:name=value" stores name to value. With no '=' the whole text becomes the
 		            // key and the value is null.
 		            Tuple<string, string> keyValue = GetKeyAndValue(value);
-		            lc.GetProperties()[keyValue.Item1] = keyValue.Item2;
+		            options.GetProperties()[keyValue.Item1] = keyValue.Item2;
 		        }
 		    }
 		    else
 		    {
-                lc.GetPositionalArguments().Add(arg);
+                options.GetPositionalArguments().Add(arg);
 		    }
 		}
-		return lc;
+		return options;
 	}
 
     /// <summary>
