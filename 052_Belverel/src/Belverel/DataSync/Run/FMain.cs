@@ -77,8 +77,8 @@ namespace Belverel.DataSync.Run
                 // title is not refreshed here.
                 dirty = false;
 
-                ActionProjectRun ap = new ActionProjectRun();
-                ap.ExecuteAppAction(this);
+                ActionProjectRun runAction = new ActionProjectRun();
+                runAction.ExecuteAppAction(this);
             }
         }
 
@@ -118,8 +118,8 @@ namespace Belverel.DataSync.Run
             // Does nothing unless a step is selected.
             if (Step != null)
             {
-                UIAction Action = ActionFactory.GetAction("File.OpenProject");
-                Action.ExecuteAppAction(this);
+                UIAction action = ActionFactory.GetAction("File.OpenProject");
+                action.ExecuteAppAction(this);
             }
         }
 
@@ -142,8 +142,8 @@ namespace Belverel.DataSync.Run
         {
             if (e.KeyCode == Keys.F1 )
             {
-                UIAction Action = new ActionHelpContents();
-                Action.ExecuteAppAction(this);
+                UIAction action = new ActionHelpContents();
+                action.ExecuteAppAction(this);
             }
         }
 
@@ -152,8 +152,8 @@ namespace Belverel.DataSync.Run
             switch (e.KeyCode)
             {
                 case Keys.Delete:
-                    UIAction Action = ActionFactory.GetAction("Project.Delete", null);
-                    Action.ExecuteAppAction(this);
+                    UIAction action = ActionFactory.GetAction("Project.Delete", null);
+                    action.ExecuteAppAction(this);
                     break;
             }
         }
@@ -170,9 +170,9 @@ namespace Belverel.DataSync.Run
 
         void FMain_FormClosing(object sender, FormClosingEventArgs e)
         {
-            UIAction Action = ActionFactory.GetAction("File.Close");
+            UIAction action = ActionFactory.GetAction("File.Close");
 
-            if (UIActionResult.Success == Action.ExecuteAppAction(this))
+            if (UIActionResult.Success == action.ExecuteAppAction(this))
             {
                 try
                 {
@@ -255,8 +255,8 @@ namespace Belverel.DataSync.Run
                     {
                         // Every other command is resolved by its full name, with the command Tag
                         // passed as a string parameter.
-                        UIAction Action = ActionFactory.GetAction(e.Command.FullName, e.Command.Tag as String);
-                        Action.ExecuteAppAction(this);
+                        UIAction action = ActionFactory.GetAction(e.Command.FullName, e.Command.Tag as String);
+                        action.ExecuteAppAction(this);
                     }
                     break;
             }
