@@ -205,7 +205,7 @@ namespace Belverel.SQLTools.Compiler
 
                 for (int p = 0; p < list.Count; p++)
                 {
-                    string run = line.Substring(i, System.Convert.ToInt32(list[p]) - i);
+                    string run = line.Substring(i, list[p] - i);
 
                     // Empty runs between adjacent special characters are skipped so no "" pieces
                     // appear; the counter pieces decides whether a " +" separator is needed.
