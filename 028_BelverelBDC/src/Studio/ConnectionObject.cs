@@ -162,8 +162,7 @@ namespace Belverel.BDC.Studio
                 {
                     StringBuilder sb = new StringBuilder();
                     WebServiceCompiler2 c = new WebServiceCompiler2();
-                    Assembly a = c.CompileService(this.WsdlUrl, this.DefaultNamespace, sb);
-                    TheAssembly = a;
+                    TheAssembly = c.CompileService(this.WsdlUrl, this.DefaultNamespace, sb);
                 }
             }
             catch (TargetInvocationException invExp) {
