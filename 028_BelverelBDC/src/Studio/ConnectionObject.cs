@@ -151,9 +151,9 @@ namespace Belverel.BDC.Studio
                     // Type.GetType needs the "Class, Assembly" form. The provider type must have a
                     // constructor taking the connection string and the schema.
                     Type connType = Type.GetType(String.Format("{0}, {1}", this.ServerClass, this.ServerAssembly));
-                    ISqlSchemaProvider p = (ISqlSchemaProvider)Activator.CreateInstance(connType, this.ServerData, this.ServerSchema);
+                    ISqlSchemaProvider provider = (ISqlSchemaProvider)Activator.CreateInstance(connType, this.ServerData, this.ServerSchema);
 
-                    SqlSchema schema = new SqlSchema(p);
+                    SqlSchema schema = new SqlSchema(provider);
                     // The field is set directly because the connection type is already Database
                     // here.
                     _theSqlServerConnection = schema.GetDatabase(this.ServerDatabase);
@@ -161,8 +161,8 @@ namespace Belverel.BDC.Studio
                 else
                 {
                     StringBuilder sb = new StringBuilder();
-                    WebServiceCompiler2 c = new WebServiceCompiler2();
-                    TheAssembly = c.CompileService(this.WsdlUrl, this.DefaultNamespace, sb);
+                    WebServiceCompiler2 compiler = new WebServiceCompiler2();
+                    TheAssembly = compiler.CompileService(this.WsdlUrl, this.DefaultNamespace, sb);
                 }
             }
             catch (TargetInvocationException invExp) {
@@ -218,8 +218,8 @@ namespace Belverel.BDC.Studio
                 sb.AppendFormat("Password={0};", Decrypt(connPassword));
             }
 
-            ISqlSchemaProvider p = new DatabaseSchema.SqlSchemaNavigator.SqlSchemaSqlClientProvider(sb.ToString(), null);
-            SqlSchema schema = new SqlSchema(p);
+            ISqlSchemaProvider provider = new DatabaseSchema.SqlSchemaNavigator.SqlSchemaSqlClientProvider(sb.ToString(), null);
+            SqlSchema schema = new SqlSchema(provider);
             _theSqlServerConnection = schema.GetDatabase(connDatabse);
         }
 
