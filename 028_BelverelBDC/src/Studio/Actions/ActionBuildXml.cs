@@ -20,17 +20,17 @@ namespace Belverel.BDC.Studio.Actions
             {
                 // The template path is relative to this assembly's folder; if the file is missing
                 // nothing is built, but the state still becomes Build.
-                String exePath = Path.Combine(Path.GetDirectoryName(this.GetType().Assembly.Location), Project.Current.SystemProperties.SchemaTemplate);
+                String templatePath = Path.Combine(Path.GetDirectoryName(this.GetType().Assembly.Location), Project.Current.SystemProperties.SchemaTemplate);
 
-                if (File.Exists(exePath) == true)
+                if (File.Exists(templatePath) == true)
                 {
-                    CodeCompiler cc = new CodeCompiler();
-                    string resolvedTemplate = cc.GenerateClass(exePath);
+                    CodeCompiler compiler = new CodeCompiler();
+                    string resolvedTemplate = compiler.GenerateClass(templatePath);
 
                     StringBuilder sb = new StringBuilder();
                     // Compiler errors collect in sb; a null assembly means compilation failed and
                     // those errors are shown instead.
-                    Assembly assembly = cc.CompileClass(resolvedTemplate, sb);
+                    Assembly assembly = compiler.CompileClass(resolvedTemplate, sb);
 
                     String outPut = String.Empty;
 
@@ -38,9 +38,9 @@ namespace Belverel.BDC.Studio.Actions
                     {
                         // If the instance is not a StreamWriterTemplateBase, nothing is shown and
                         // the tab does not change.
-                        StreamWriterTemplateBase t = cc.CreateInstance(assembly) as StreamWriterTemplateBase;
+                        StreamWriterTemplateBase template = compiler.CreateInstance(assembly) as StreamWriterTemplateBase;
 
-                        if (t != null)
+                        if (template != null)
                         {
                             try
                             {
@@ -56,7 +56,7 @@ namespace Belverel.BDC.Studio.Actions
                                 }
 
 
-                                outPut = t.RenderTemplate(Project.Current.Connection.TheSqlServerConnection,
+                                outPut = template.RenderTemplate(Project.Current.Connection.TheSqlServerConnection,
 									Project.Current.Connection.TheAssembly,
 									datasourceName,
                                     Project.Current.Connection.DefaultNamespace,
