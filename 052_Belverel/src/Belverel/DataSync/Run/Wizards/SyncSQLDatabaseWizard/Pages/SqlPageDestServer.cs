@@ -278,8 +278,8 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
 
         private void UpdateServerList()
         {
-            ThreadPool.QueueUserWorkItem(FindSqlServers1);
-            ThreadPool.QueueUserWorkItem(FindSqlServers2);
+            ThreadPool.QueueUserWorkItem(FindInstalledSqlServers);
+            ThreadPool.QueueUserWorkItem(FindNetworkSqlServers);
         }
 
         public void UpdateDisplay()
@@ -315,7 +315,7 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
         /// Adds instances from this machine's registry. Any failure, including a missing key, is
         /// silently ignored.
         /// </summary>
-        private void FindSqlServers1(object o)
+        private void FindInstalledSqlServers(object o)
         {
             try
             {
@@ -391,7 +391,7 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
         /// <summary>
         /// Network browse on a pool thread; any failure is silently ignored.
         /// </summary>
-        private void FindSqlServers2(object o)
+        private void FindNetworkSqlServers(object o)
         {
             try
             {

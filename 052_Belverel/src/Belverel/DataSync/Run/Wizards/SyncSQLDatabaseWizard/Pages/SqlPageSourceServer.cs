@@ -41,8 +41,8 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
         {
             // Both scans run on pool threads so the slow network browse does not block the UI;
             // results arrive in any order and are merged by AddToServerList.
-            ThreadPool.QueueUserWorkItem(FindSqlServers1);
-            ThreadPool.QueueUserWorkItem(FindSqlServers2);
+            ThreadPool.QueueUserWorkItem(FindInstalledSqlServers);
+            ThreadPool.QueueUserWorkItem(FindNetworkSqlServers);
         }
 
         public override void OnSetActive(System.ComponentModel.CancelEventArgs e)
@@ -89,7 +89,7 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
         /// Lists instances installed on this machine from the registry. Any failure, such as the
         /// key being absent so that sql is null, is swallowed and adds nothing.
         /// </summary>
-        private void FindSqlServers1(object o)
+        private void FindInstalledSqlServers(object o)
         {
             try
             {
@@ -173,7 +173,7 @@ namespace Belverel.DataSync.Run.Wizards.SyncSQLDatabaseWizard.Pages
         /// Browses the network for SQL Server instances. Any failure is swallowed and adds
         /// nothing further.
         /// </summary>
-        private void FindSqlServers2(object o)
+        private void FindNetworkSqlServers(object o)
         {
             try
             {
