@@ -283,7 +283,7 @@ namespace Belverel.DataSync.Studio.Actions
                 // zero letter.
                 modulo = (dividend - 1) % 26;
                 columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return columnName;
