@@ -50,7 +50,7 @@ namespace Belverel.Console.Tests
                 server.AddService(1, "agent1", "Agent Service", "Belverel.Console.Services.AgentService, Belverel.Console.Services");
                 var qid = server.EnqueueStep(Step("DataSyncFileStepHandler"), $"<Command ProjectFileName=\"{SecurityElement.Escape(project)}\" ChangeSetMode=\"Default\"><AppSettings /></Command>");
 
-                var exe = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../033_BelverelConsoleService/bin/Debug/Belverel.Console.Service.exe"));
+                var exe = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../Belverel.Console.Service/bin/Debug/Belverel.Console.Service.exe"));
                 using (var process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" /url {server.Url} /agent agent1 /instance t{Process.GetCurrentProcess().Id} /start") { UseShellExecute = false }))
                 {
                     try

@@ -24,7 +24,7 @@ namespace Belverel.Console.Web.Tests
             while (!File.Exists(Path.Combine(root, "Belverel.sln")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
 
-            var site = Path.Combine(root, "035_BelverelConsoleWeb");
+            var site = Path.Combine(root, "Belverel.Console.Web");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
