@@ -57,6 +57,6 @@ namespace ActiproSoftware.UIStudio
 
 namespace ActiproSoftware.UIStudio.Actions
 {
-    // Imported by BDC Studio's action.file.save.xml.cs; no type of it is used, the namespace only has to exist.
+    // Imported by BDC Studio's ActionFileSaveXml.cs; no type of it is used, the namespace only has to exist.
     internal static class NamespaceHolder { }
 }
