@@ -35,29 +35,29 @@ namespace Belverel.Console.Library.DbSchema
         {
             StringBuilder tableDefinition = new StringBuilder();
 
-            // Despite its name this flag is true once anything has been written; it decides
+            // This flag is true once anything has been written; it decides
             // whether a comma is needed before the next item.
-            bool isFirst = false;
+            bool notFirst = false;
 
             tableDefinition.AppendLine("CREATE TABLE " + this.GenerateTableName(table, schema) + " (");
 
             foreach (var column in table.Columns)
             {
-                if (isFirst)
+                if (notFirst)
                 {
                     tableDefinition.Append(",");
                     tableDefinition.AppendLine();
                 }
                 
                 tableDefinition.Append(GenerateTableColumn(schema, table, column));
-                isFirst = true;           
+                notFirst = true;           
             }
 
             // Constraints share the comma flag with columns, so a table with no columns would
             // still produce a valid list starting with the first constraint.
             foreach (var constraint in table.Indexes.Where(p => p.Type == DbSchemaTableColumnIndexType.Constraint))
             {
-                if (isFirst)
+                if (notFirst)
                 {
                     tableDefinition.Append(",");
                     tableDefinition.AppendLine();

@@ -185,9 +185,9 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable
 
             sb.AppendFormat("CREATE TABLE [{0}].[{1}] (\r\n", QuoteIdentifier(TableOwner), QuoteIdentifier(TableName));
 
-            // Despite its name, this flag becomes true once a column has been written, and from
+            // This flag becomes true once a column has been written, and from
             // then on a comma goes before each column.
-            var firstColumn = false;
+            var notFirstColumn = false;
 
             foreach (var item in Datasource.GetIncludedColumns())
             {
@@ -196,7 +196,7 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable
                 if (string.IsNullOrEmpty(item.ColumnDisplayNameA))
                     continue;
 
-                if (firstColumn)
+                if (notFirstColumn)
                 {
                     sb.Append(",\r\n");
                 }
@@ -265,7 +265,7 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable
                     sb.Append(" NOT NULL");
                 }
 
-                firstColumn = true;
+                notFirstColumn = true;
             }
 
             sb.Append(")\r\n");
