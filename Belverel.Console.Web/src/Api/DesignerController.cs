@@ -416,11 +416,10 @@ namespace Belverel.Console.Web.Api
         /// </summary>
         private void ValidateStepModel(System.Collections.Generic.IDictionary<string, DesignerAttribute> fields, string prefix)
         {
-            // Despite its name, the flag is true for POST; validation runs only on posted
-            // requests.
-            var isget = Request.HttpMethod.Equals("POST", StringComparison.OrdinalIgnoreCase);
+            // Validation runs only on posted requests.
+            var isPost = Request.HttpMethod.Equals("POST", StringComparison.OrdinalIgnoreCase);
 
-            if (!isget)
+            if (!isPost)
             {
                 return;
             }
@@ -440,7 +439,7 @@ namespace Belverel.Console.Web.Api
                 {
                     case DesignerControlType.DataSource:
                         {
-                            if (isget && attribute.RequiredField)
+                            if (isPost && attribute.RequiredField)
                             {
                                 if (string.IsNullOrEmpty(fieldValue))
                                 {
