@@ -1231,8 +1231,8 @@ internal sealed partial class SchemaMapEditor : UserControl
     /// </summary>
     private DataSchemaItem FindSchemaItem(string columnA, string columnType, DataSchema reader, DataSchema ignore)
     {
-        // Despite its name, this rule compares names only and never checks the type.
-        bool findByNameType(DataSchemaItem candidate) => string.Equals(candidate.ColumnDisplayNameA, columnA, StringComparison.OrdinalIgnoreCase);
+        // This rule compares names only and never checks the type.
+        bool findByName(DataSchemaItem candidate) => string.Equals(candidate.ColumnDisplayNameA, columnA, StringComparison.OrdinalIgnoreCase);
         bool findByMatchOnly(DataSchemaItem candidate) => string.Equals(StripSpecial(candidate.ColumnDisplayNameA), StripSpecial(columnA), StringComparison.OrdinalIgnoreCase);
         // If columnA strips to an empty string, Contains("") is true for every candidate, so this
         // rule returns the first candidate of the matching type.
@@ -1256,7 +1256,7 @@ internal sealed partial class SchemaMapEditor : UserControl
                 }
             }
 
-            var column = schema.Map.Find(findByNameType);
+            var column = schema.Map.Find(findByName);
             if (column != null)
                 return column;
 
