@@ -1,3 +1,4 @@
+using Belverel.Console.Library;
 using Belverel.Console.Library.Entities;
 using Belverel.Console.Web.Library.ViewModels;
 using System;
@@ -29,6 +30,23 @@ namespace Belverel.Console.Web.Tests
 
             Assert.Equal(70, item.RowsAffected);
             Assert.Equal(TimeSpan.FromSeconds(7), item.LastTime);
+        }
+
+        [Fact]
+        public void StepVersionShowsTheTimesOfItsStepAndHistory()
+        {
+            var zone = new TimeZoneManager(TimeZoneInfo.CreateCustomTimeZone("Plus2", TimeSpan.FromHours(2), "Plus2", "Plus2"));
+            var utc = new DateTime(2024, 5, 1, 10, 0, 0, DateTimeKind.Utc);
+            var step = new StepViewModel(zone, new ProjectStep { LastRun = utc, LastSuccessfulRun = utc });
+            var history = new StepHistoryItemViewModel(zone, new ProjectStepHistory { Created = utc, Updated = utc });
+
+            var model = new StepVersionViewModel(zone, history, new ProjectViewModel(zone, new Project()), step);
+
+            // The version shows the same local times (12:00) as the step and the history entry.
+            Assert.Equal(step.LastRun, model.Step.LastRun);
+            Assert.Equal(step.LastSuccessfulRun, model.Step.LastSuccessfulRun);
+            Assert.Equal(history.Created, model.Step.Created);
+            Assert.Equal(history.Updated, model.Step.Updated);
         }
     }
 }

@@ -32,9 +32,8 @@ namespace Belverel.Console.Web.Library.ViewModels
         {
             Item = history;
 
-            // Item.Created and Item.Updated are already local times. They are handed to
-            // StepViewModel, which treats the entity's dates as UTC, so they are converted again
-            // when displayed.
+            // Item and step give local times, and StepViewModel treats the entity's dates as UTC,
+            // so they are handed over in UTC.
             Step = new StepViewModel(timeZoneManager, new ProjectStep
             {
                 ID = Item.StepID,
@@ -50,12 +49,12 @@ namespace Belverel.Console.Web.Library.ViewModels
                 SaveQueueFailure = Item.SaveQueueFailure,
                 RetryCount = Item.RetryCount,
                 LastInstanceID = step.LastInstanceID,
-                LastRun = step.LastRun,
-                LastSuccessfulRun = step.LastSuccessfulRun,
+                LastRun = timeZoneManager.ToUtc(step.LastRun),
+                LastSuccessfulRun = timeZoneManager.ToUtc(step.LastSuccessfulRun),
                 Status = step.Status,
-                Created = Item.Created,
+                Created = timeZoneManager.ToUtc(Item.Created),
                 CreatedBy = Item.CreatedBy,
-                Updated = Item.Updated,
+                Updated = timeZoneManager.ToUtc(Item.Updated),
                 UpdatedBy = Item.UpdatedBy,
                 Enabled = Item.Enabled
             }, project.ToProject());
