@@ -50,9 +50,9 @@ namespace Belverel.Console.Web
 
         public void Configuration(IAppBuilder app)
         {
-            // SignalR is mapped before the authentication middleware is added.
-            app.MapSignalR();
+            // SignalR is mapped after the IP filter and authentication middleware, as its branch ends the pipeline.
             ConfigureAuth(app);
+            app.MapSignalR();
         }
     }
 }
