@@ -6,6 +6,7 @@ using System.Xml;
 using Belverel.Console.Web.Installer;
 using Belverel.Console.Web.Installer.Configuration;
 using Belverel.Console.Web.Installer.Install;
+using Belverel.Console.Web.Installer.Update;
 using Microsoft.Web.Administration;
 using Xunit;
 
@@ -143,6 +144,21 @@ namespace Belverel.Installers.Tests
             Assert.Equal("4.8", webConfig.SelectSingleNode("/configuration/system.web/httpRuntime/@targetFramework").Value);
             Assert.Equal("4.8", webConfig.SelectSingleNode("/configuration/system.web/compilation/@targetFramework").Value);
             Assert.Equal(ObjectState.Started, new ServerManager().ApplicationPools.Single(p => p.Name == "OuvviT3AppPool").State);
+        }
+
+        [Fact]
+        public void UpdateInstallFiles_KeepsFilesInSubfoldersOfAppData()
+        {
+            var tenant = Tenant("T6");
+            InstallFilesAndSite(tenant);
+            var data = Path.Combine(tenant.WebPath, "App_Data", "Logs", "log.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(data));
+            File.WriteAllText(data, "kept");
+
+            var stage = new UpdateInstallFilesStage(null, Log) { SourceFolder = Path.Combine(environment.DataSyncPath, "Ouvvi"), TargetFolder = tenant.TenantPath };
+
+            Assert.True(new Installer().Install(stage));
+            Assert.Equal("kept", File.ReadAllText(data));
         }
 
         [Fact]

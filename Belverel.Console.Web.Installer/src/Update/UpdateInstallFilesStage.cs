@@ -163,21 +163,18 @@ namespace Belverel.Console.Web.Installer.Update
         {
             DirectoryInfo dirinfo = new DirectoryInfo(path);
 
+            // Do not delete the App_Data, Connections or Snapshots folders, nor anything below them.
+            if (dirinfo.Name.Equals("Connections", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("Snapshots", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("App_Data", StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+
             if (recursive)
             {
-                // Subfolders are visited before the protection check. Folders inside App_Data,
-                // Connections or Snapshots are therefore still emptied, unless they carry a
-                // protected name themselves.
                 foreach (var subdir in dirinfo.GetDirectories())
                 {
                     this.RecursiveFileDelete(subdir.FullName, recursive);
                 }
-            }
-
-            // Do not delete the App_Data, Connections or Snapshots folders.
-            if (dirinfo.Name.Equals("Connections", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("Snapshots", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("App_Data", StringComparison.OrdinalIgnoreCase))
-            {
-                return;
             }
 
             var fileNames = dirinfo.GetFiles();
