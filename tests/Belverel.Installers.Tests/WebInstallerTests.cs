@@ -162,6 +162,21 @@ namespace Belverel.Installers.Tests
         }
 
         [Fact]
+        public void UpdateInstallServiceFiles_KeepsFilesInSubfoldersOfConnections()
+        {
+            var tenant = Tenant("T7");
+            TestUtil.CopyFolder(Path.Combine(environment.DataSyncPath, "Ouvvi", "Service"), tenant.ServicePath);
+            var data = Path.Combine(tenant.ServicePath, "Connections", "Sql", "connection.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(data));
+            File.WriteAllText(data, "kept");
+
+            var stage = new UpdateInstallServiceFilesStage(null, Log) { SourceFolder = Path.Combine(environment.DataSyncPath, "Ouvvi"), TargetFolder = tenant.TenantPath };
+
+            Assert.True(new Installer().Install(stage));
+            Assert.Equal("kept", File.ReadAllText(data));
+        }
+
+        [Fact]
         public void InstalledTenantWithAService_IsListedUpdatedAndUnInstalled_WhereNoServiceCanBeQueried()
         {
             var tenant = Tenant("T4");

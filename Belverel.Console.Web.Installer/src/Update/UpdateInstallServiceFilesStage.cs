@@ -122,21 +122,18 @@ namespace Belverel.Console.Web.Installer.Update
         {
             DirectoryInfo dirinfo = new DirectoryInfo(path);
 
+            // Do not delete the App_Data, Connections or Snapshots folders, nor anything below them.
+            if (dirinfo.Name.Equals("Connections", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("Snapshots", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("App_Data", StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+
             if (recursive)
             {
-                // Subfolders are processed before the name check. Contents below App_Data,
-                // Connections or Snapshots are therefore still deleted, unless they carry a
-                // protected name too.
                 foreach (var subdir in dirinfo.GetDirectories())
                 {
                     this.RecursiveFileDelete(subdir.FullName, recursive);
                 }
-            }
-
-            // Do not delete the App_Data, Connections or Snapshots folders.
-            if (dirinfo.Name.Equals("Connections", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("Snapshots", StringComparison.OrdinalIgnoreCase) || dirinfo.Name.Equals("App_Data", StringComparison.OrdinalIgnoreCase))
-            {
-                return;
             }
 
             var fileNames = dirinfo.GetFiles();
