@@ -33,6 +33,8 @@ namespace Belverel.Console.Web.Installer
         private SimpleHttpServer server;
         private readonly ServiceRepository repository = new ServiceRepository(CommonApplicationDirectory);
         private int port = 9000;
+        // Only the site this program sends the browser to learns this per-run path, so no other page or program can call back.
+        private readonly string apiPath = "/api/" + GetRandomString();
         
         public FInstaller()
         {
@@ -110,7 +112,7 @@ namespace Belverel.Console.Web.Installer
             port = new Random(Environment.TickCount).Next(10000, 50000);
             server = new SimpleHttpServer(port);
             server.UseUnhandledExceptionMiddleware();
-            server.UseGet("/api", (e, context) =>
+            server.UseGet(apiPath, (e, context) =>
             {
                 var config = context.Request.QueryString["config"];
                 var services = context.Request.QueryString["services"];
@@ -667,7 +669,7 @@ namespace Belverel.Console.Web.Installer
                         { "licenseKey", key },
                         { "operation", "start_service" },
                         { "state", config.Name },
-                        { "redirectUrl", String.Format("http://localhost:{0}/api", port) }
+                        { "redirectUrl", String.Format("http://localhost:{0}{1}", port, apiPath) }
                     });
 
                     return Task.Run(() =>
