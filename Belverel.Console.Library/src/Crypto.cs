@@ -11,11 +11,13 @@ namespace Belverel.Console.Library {
     /// Crypto for Hash Password Implementation of ASPNET Identity 2.0 Core
     /// https://github.com/aspnet/AspNetCore/blob/84220d72ed276afb15522a8bd49bd857b1e194ea/src/Identity/Extensions.Core/src/PasswordHasher.cs
     /// 
-    /// The class has been simplified use the SHA1 Algo for compatibility with older hashes
+    /// The class has been simplified: new hashes (version 0x01) use PBKDF2-SHA256 with 100000 iterations;
+    /// older hashes (version 0x00, PBKDF2-SHA1 with 1000 iterations) still verify
     /// </summary>
     public static class Crypto {
 
-        private const int PBKDF2IterCount = 1000; // default for Rfc2898DeriveBytes
+        private const int PBKDF2IterCount = 1000; // default for Rfc2898DeriveBytes, version 0x00 hashes
+        private const int PBKDF2V1IterCount = 100000; // version 0x01 hashes
         private const int PBKDF2SubkeyLength = 256 / 8; // 256 bits
         private const int SaltSize = 128 / 8; // 128 bits
 
@@ -41,19 +43,20 @@ namespace Belverel.Console.Library {
         }
 
         // Hash a password using the following format:
-        //   { 0x00, salt, CreateSubkey(password, salt) }
+        //   { 0x01, salt, CreateSubkey(password, salt) }
         public static string HashPassword(string password) {
             if (password == null) {
                 throw new ArgumentNullException(nameof(password));
             }
             byte[] salt;
             byte[] subkey;
-            using (var derivedBytes = new Rfc2898DeriveBytes(password, saltSize:SaltSize, iterations:PBKDF2IterCount, hashAlgorithm:HashAlgorithmName.SHA1)) {
+            using (var derivedBytes = new Rfc2898DeriveBytes(password, saltSize:SaltSize, iterations:PBKDF2V1IterCount, hashAlgorithm:HashAlgorithmName.SHA256)) {
                 salt = derivedBytes.Salt;
                 subkey = derivedBytes.GetBytes(PBKDF2SubkeyLength);
             }
 
             byte[] outputBytes = new byte[1 + SaltSize + PBKDF2SubkeyLength];
+            outputBytes[0] = 0x01;
             BlockCopy(salt, 0, outputBytes, 1, SaltSize);
             BlockCopy(subkey, 0, outputBytes, 1 + SaltSize, PBKDF2SubkeyLength);
             return System.Convert.ToBase64String(outputBytes);
@@ -71,7 +74,7 @@ namespace Belverel.Console.Library {
             byte[] hashedPasswordBytes = System.Convert.FromBase64String(hashedPassword);
 
             // Wrong length or version header.
-            if (hashedPasswordBytes.Length != (1 + SaltSize + PBKDF2SubkeyLength) || hashedPasswordBytes[0] != 0x00) {
+            if (hashedPasswordBytes.Length != (1 + SaltSize + PBKDF2SubkeyLength) || hashedPasswordBytes[0] > 0x01) {
                 return false;
             }
 
@@ -81,7 +84,8 @@ namespace Belverel.Console.Library {
             BlockCopy(hashedPasswordBytes, 1 + SaltSize, storedSubkey, 0, PBKDF2SubkeyLength);
 
             byte[] generatedSubkey;
-            using (var deriveBytes = new Rfc2898DeriveBytes(password, salt, iterations: PBKDF2IterCount, hashAlgorithm: HashAlgorithmName.SHA1)) {
+            bool v1 = hashedPasswordBytes[0] == 0x01;
+            using (var deriveBytes = new Rfc2898DeriveBytes(password, salt, iterations: v1 ? PBKDF2V1IterCount : PBKDF2IterCount, hashAlgorithm: v1 ? HashAlgorithmName.SHA256 : HashAlgorithmName.SHA1)) {
                 generatedSubkey = deriveBytes.GetBytes(PBKDF2SubkeyLength);
             }
             return ByteArraysEqual(storedSubkey, generatedSubkey);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using Belverel.Console.Library;
 using Belverel.Console.Library.Entities;
 using Xunit;
@@ -8,7 +9,8 @@ namespace Belverel.Console.Tests
 {
     /// <summary>
     /// The shared library's readers of stored XML (connection library items, project credentials,
-    /// provider metadata, designer layouts), given the compact text other writers produce.
+    /// provider metadata, designer layouts), given the compact text other writers produce, and its
+    /// stored password hashes.
     /// </summary>
     public class LibraryTests
     {
@@ -63,6 +65,19 @@ namespace Belverel.Console.Tests
             Assert.Equal("db1", control.Value);
             Assert.Equal("Server name", control.DisplayName);
             Assert.Equal("2", layout[0].RowData[0]["B"]);
+        }
+
+        [Fact]
+        public void PasswordHash_NewHashTakesMoreThanAThousandSha1RoundsAndOldHashesStillVerify()
+        {
+            var hash = System.Convert.FromBase64String(Crypto.HashPassword("Secret123"));
+            using (var weak = new Rfc2898DeriveBytes("Secret123", hash.Skip(1).Take(16).ToArray(), 1000, HashAlgorithmName.SHA1))
+                Assert.NotEqual(weak.GetBytes(32), hash.Skip(17).ToArray());
+
+            Assert.True(Crypto.VerifyHashedPassword(System.Convert.ToBase64String(hash), "Secret123"));
+            // a hash stored earlier: version 0x00, PBKDF2-SHA1 with 1000 iterations
+            Assert.True(Crypto.VerifyHashedPassword("AIudwaZSDjoXJjft6iH4tQT/IwvNGyza8S3Wl7fwgi8xlgqf824cOP+yGVRqts3wpQ==", "Secret123"));
+            Assert.False(Crypto.VerifyHashedPassword("AIudwaZSDjoXJjft6iH4tQT/IwvNGyza8S3Wl7fwgi8xlgqf824cOP+yGVRqts3wpQ==", "secret123"));
         }
     }
 }
