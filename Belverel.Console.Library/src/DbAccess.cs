@@ -129,7 +129,7 @@ namespace Belverel.Console.Library
             {
                 var currentTime = DateTime.UtcNow;
 
-                var value = await DynamicModels.QueueModel(ConnectionStringService).ScalarAsync(SqlQueryStatementService.QueueGetLength(currentTime), currentTime).ConfigureAwait(false);
+                var value = await DynamicModels.QueueModel(ConnectionStringService).ScalarAsync(SqlQueryStatementService.QueueGetLength(currentTime) + " AND [QueueName]=@1", currentTime, queueName).ConfigureAwait(false);
 
                 // Null or DBNull count as an empty queue and give 0.
                 if (value != null && value != DBNull.Value)
