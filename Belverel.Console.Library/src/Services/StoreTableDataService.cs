@@ -411,7 +411,7 @@ namespace Belverel.Console.Library.Services
 								break;
 							case "System.Single":
 								item.MaxLength = 0;
-								sql.Append("float");
+								sql.Append("real");
 								if (!item.AllowNull)
 								{
 									sql.Append(" DEFAULT(0)");
@@ -419,7 +419,7 @@ namespace Belverel.Console.Library.Services
 								break;
 							case "System.Double":
 								item.MaxLength = 0;
-								sql.Append("real");
+								sql.Append("float");
 								if (!item.AllowNull)
 								{
 									sql.Append(" DEFAULT(0)");
@@ -556,7 +556,7 @@ namespace Belverel.Console.Library.Services
 						Index = c_index++,
 						col.Name,
 						col.DataType,
-						col.MaxLength,
+						Length = col.MaxLength,
 						col.AllowNull,
 						col.Unique
 					}, false));
@@ -689,7 +689,7 @@ namespace Belverel.Console.Library.Services
 							break;
 						case "System.Single":
 							column.MaxLength = 0;
-							sql.Append("float");
+							sql.Append("real");
 							if (!column.AllowNull)
 							{
 								sql.Append(" DEFAULT(0)");
@@ -697,7 +697,7 @@ namespace Belverel.Console.Library.Services
 							break;
 						case "System.Double":
 							column.MaxLength = 0;
-							sql.Append("real");
+							sql.Append("float");
 							if (!column.AllowNull)
 							{
 								sql.Append(" DEFAULT(0)");
@@ -816,7 +816,7 @@ namespace Belverel.Console.Library.Services
 
 			var result = await dm.ScalarAsync($"SELECT MAX(LC) AS LC FROM (SELECT [WS_Created] AS LC FROM {st.TableName} UNION SELECT [WS_Updated] AS LC FROM {st.TableName}) T1").ConfigureAwait(false);
 
-			if (result != null)
+			if (result != null && result != DBNull.Value)
 			{
 				var dt = (DateTime)result;
 				return dt.Subtract(TimeSpan.FromMilliseconds(dt.Millisecond));
