@@ -23,8 +23,8 @@ namespace Belverel.Console.Handlers
         {
             var result = ControllerService.SynchroniseThreads(InstanceID, ProjectID, BranchName);
 
-            // Failures are returned only when FailIfError is set. Otherwise the step carries on
-            // and logs the synchronisation.
+            // Failures are returned only when FailIfError is set. Otherwise the step carries on,
+            // logs the synchronisation and succeeds.
             if (BooleanHelper.GetBoolValue(data.FailIfError) && result.Type == StepExecuteResultType.Failure)
             {
                 return result;
@@ -36,7 +36,7 @@ namespace Belverel.Console.Handlers
                 LogService.LogEvent(InstanceID, ProjectID, StepID, LogSeverity.Information, $"{GetType().Name}.Execute", "Project Synchronised", Name);
             }
 
-            return result;
+            return result.Type == StepExecuteResultType.Failure ? StepExecuteResult.Success : result;
         }
     }
 }

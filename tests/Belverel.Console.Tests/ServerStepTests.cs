@@ -138,5 +138,18 @@ namespace Belverel.Console.Tests
                 Assert.Equal((int)StepStatus.Success, Result(agent.Server.WaitForEnd(qid, TimeSpan.FromSeconds(10))));
             }
         }
+
+        [Fact]
+        public void ThreadSynchronise_IgnoresFailureWhenFailIfErrorIsOff()
+        {
+            using (var agent = new AgentHarness())
+            {
+                lock (agent.Server.InstanceResults)
+                    agent.Server.InstanceResults[7002] = (int)StepExecuteResultType.Failure;
+                var qid = agent.Server.EnqueueStep(Step("ProjectThreadSynchroniseStepHandler"), "<Command FailIfError=\"False\" />", instanceID: 7002);
+                agent.Service.Execute();
+                Assert.Equal((int)StepStatus.Success, Result(agent.Server.WaitForEnd(qid, TimeSpan.FromSeconds(10))));
+            }
+        }
     }
 }
