@@ -113,8 +113,10 @@ namespace Belverel.Console.Handlers
                 catch (OperationCanceledException)
                 {
                     // On cancellation the process is killed before the exception is passed on, so
-                    // the child does not outlive the step.
+                    // the child does not outlive the step. Kill only starts the end, so the wait lets
+                    // the finally below read ExitCode.
                     process.Kill();
+                    process.WaitForExit();
                     LogInformationMessage("CmdStepHandler.KillProcess", process.Id.ToString());
                     throw;
                 }
