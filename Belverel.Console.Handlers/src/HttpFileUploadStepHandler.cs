@@ -79,9 +79,10 @@ namespace Belverel.Console.Handlers
                                 // signal failure.
                                 using (http.WriteStreamData(fileStream, "PUT", null, null, HttpUtility.UrlPathEncode(serverPath))) { }
 
-                                // Deleted inside the using while the read stream is still open.
+                                // The read stream is closed first, as an open file cannot be deleted.
                                 if (BooleanHelper.GetBoolValue(data.DeleteFile))
                                 {
+                                    fileStream.Close();
                                     File.SetAttributes(file.FullName, FileAttributes.Normal);
                                     File.Delete(file.FullName);
                                 }
@@ -106,6 +107,7 @@ namespace Belverel.Console.Handlers
 
                         if (BooleanHelper.GetBoolValue(data.DeleteFile))
                         {
+                            fileStream.Close();
                             File.SetAttributes(data.Filename, FileAttributes.Normal);
                             File.Delete(data.Filename);
                         }
