@@ -276,23 +276,26 @@ namespace Belverel.DataSync.Providers.SQL
                             }
                             catch (Exception ex)
                             {
-                                // Rolling back discards every uncommitted statement since the last
-                                // commit, not just the failed one. Transaction is then left null,
-                                // so later statements run without a transaction until the next
-                                // multiple of TRANSACTION_SIZE begins a new one.
-                                try
+                                if (status.FailOnError)
                                 {
-                                    Transaction?.Rollback();
-                                }
-                                catch (OleDbException)
-                                {
-                                    // Probably a fatal exception, just ignore for now.
-                                    // This can occur on a failed connection.
-                                }
-                                finally
-                                {
-                                    Transaction?.Dispose();
-                                    Transaction = null;
+                                    // Only a failure that stops the run rolls back: that discards every
+                                    // uncommitted statement since the last commit, not just the failed
+                                    // one. Otherwise the open transaction goes on, so the items already
+                                    // written, hooked and cleared in it are still committed.
+                                    try
+                                    {
+                                        Transaction?.Rollback();
+                                    }
+                                    catch (OleDbException)
+                                    {
+                                        // Probably a fatal exception, just ignore for now.
+                                        // This can occur on a failed connection.
+                                    }
+                                    finally
+                                    {
+                                        Transaction?.Dispose();
+                                        Transaction = null;
+                                    }
                                 }
 
                                 Automation?.ErrorItem(this, itemInvariant, null, ex);
@@ -500,22 +503,25 @@ namespace Belverel.DataSync.Providers.SQL
                         }
                         catch (Exception ex)
                         {
-                            try
+                            if (status.FailOnError)
                             {
-                                // As in the single-row path, the rollback discards all uncommitted
-                                // chunks since the last commit, and Transaction stays null until
-                                // the next commit boundary.
-                                Transaction?.Rollback();
-                            }
-                            catch (OleDbException)
-                            {
-                                // Probably a fatal exception, just ignore for now.
-                                // This can occur on a failed connection.
-                            }
-                            finally
-                            {
-                                Transaction?.Dispose();
-                                Transaction = null;
+                                try
+                                {
+                                    // As in the single-row path, only a failure that stops the run
+                                    // rolls back, discarding all uncommitted chunks since the last
+                                    // commit.
+                                    Transaction?.Rollback();
+                                }
+                                catch (OleDbException)
+                                {
+                                    // Probably a fatal exception, just ignore for now.
+                                    // This can occur on a failed connection.
+                                }
+                                finally
+                                {
+                                    Transaction?.Dispose();
+                                    Transaction = null;
+                                }
                             }
 
                             if (!status.FailOnError)
@@ -718,19 +724,22 @@ namespace Belverel.DataSync.Providers.SQL
                             }
                             catch (Exception ex)
                             {
-                                try
+                                if (status.FailOnError)
                                 {
-                                    Transaction?.Rollback();
-                                }
-                                catch (OleDbException)
-                                {
-                                    // Probably a fatal exception, just ignore for now.
-                                    // This can occur on a failed connection.
-                                }
-                                finally
-                                {
-                                    Transaction?.Dispose();
-                                    Transaction = null;
+                                    try
+                                    {
+                                        Transaction?.Rollback();
+                                    }
+                                    catch (OleDbException)
+                                    {
+                                        // Probably a fatal exception, just ignore for now.
+                                        // This can occur on a failed connection.
+                                    }
+                                    finally
+                                    {
+                                        Transaction?.Dispose();
+                                        Transaction = null;
+                                    }
                                 }
 
                                 Automation?.ErrorItem(this, itemInvariant, null, ex);
@@ -908,19 +917,22 @@ namespace Belverel.DataSync.Providers.SQL
                         }
                         catch (Exception ex)
                         {
-                            try
+                            if (status.FailOnError)
                             {
-                                Transaction?.Rollback();
-                            }
-                            catch (OleDbException)
-                            {
-                                // Probably a fatal exception, just ignore for now.
-                                // This can occur on a failed connection.
-                            }
-                            finally
-                            {
-                                Transaction?.Dispose();
-                                Transaction = null;
+                                try
+                                {
+                                    Transaction?.Rollback();
+                                }
+                                catch (OleDbException)
+                                {
+                                    // Probably a fatal exception, just ignore for now.
+                                    // This can occur on a failed connection.
+                                }
+                                finally
+                                {
+                                    Transaction?.Dispose();
+                                    Transaction = null;
+                                }
                             }
 
                             if (!status.FailOnError)
@@ -1058,19 +1070,22 @@ namespace Belverel.DataSync.Providers.SQL
                             }
                             catch (Exception ex)
                             {
-                                try
+                                if (status.FailOnError)
                                 {
-                                    Transaction?.Rollback();
-                                }
-                                catch (OleDbException)
-                                {
-                                    // Probably a fatal exception, just ignore for now.
-                                    // This can occur on a failed connection.
-                                }
-                                finally
-                                {
-                                    Transaction?.Dispose();
-                                    Transaction = null;
+                                    try
+                                    {
+                                        Transaction?.Rollback();
+                                    }
+                                    catch (OleDbException)
+                                    {
+                                        // Probably a fatal exception, just ignore for now.
+                                        // This can occur on a failed connection.
+                                    }
+                                    finally
+                                    {
+                                        Transaction?.Dispose();
+                                        Transaction = null;
+                                    }
                                 }
 
                                 Automation?.ErrorItem(this, itemInvariant, null, ex);
@@ -1204,19 +1219,22 @@ namespace Belverel.DataSync.Providers.SQL
                         }
                         catch (Exception ex)
                         {
-                            try
+                            if (status.FailOnError)
                             {
-                                Transaction?.Rollback();
-                            }
-                            catch (OleDbException)
-                            {
-                                // Probably a fatal exception, just ignore for now.
-                                // This can occur on a failed connection.
-                            }
-                            finally
-                            {
-                                Transaction?.Dispose();
-                                Transaction = null;
+                                try
+                                {
+                                    Transaction?.Rollback();
+                                }
+                                catch (OleDbException)
+                                {
+                                    // Probably a fatal exception, just ignore for now.
+                                    // This can occur on a failed connection.
+                                }
+                                finally
+                                {
+                                    Transaction?.Dispose();
+                                    Transaction = null;
+                                }
                             }
 
                             if (!status.FailOnError)
