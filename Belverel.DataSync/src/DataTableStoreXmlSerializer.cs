@@ -268,7 +268,7 @@ namespace Belverel.DataSync
                     break;
 
                 case "System.DateTime":
-                    writer.WriteElementString(XmlConvert.EncodeName(columnName), ((DateTime)value).ToString(DataTableStoreXmlConstants.XmlRowDateTimeFormat));
+                    writer.WriteElementString(XmlConvert.EncodeName(columnName), ((DateTime)value).ToString(DataTableStoreXmlConstants.XmlRowDateTimeFormat, System.Globalization.CultureInfo.InvariantCulture));
                     break;
 
                 case "System.Byte[]":
@@ -281,9 +281,9 @@ namespace Belverel.DataSync
                     break;
 
                 default:
-                    // The default case uses ToString with the current culture, so doubles and
-                    // decimals can come out with a comma separator.
-                    writer.WriteElementString(XmlConvert.EncodeName(columnName), value.ToString());
+                    // Invariant culture keeps numbers in the schema's form, with a point as the
+                    // decimal separator whatever the machine's culture.
+                    writer.WriteElementString(XmlConvert.EncodeName(columnName), Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                     break;
             }
         }

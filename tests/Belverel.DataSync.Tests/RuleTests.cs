@@ -95,5 +95,36 @@ namespace Belverel.DataSync.Tests
             Assert.Equal(MappingTarget.DataSourceA, (MappingTarget)Enum.Parse(typeof(MappingTarget), "Source", true));
             Assert.Equal(DataSchemaSide.A, Projects.Open(Projects.Project(Projects.Rows(), Projects.Rows())).SourceData.Side);
         }
+
+        // A table written as XML on a machine with a comma culture is read back by a DataSet.
+        [Fact]
+        public void XmlExport_OnACommaCulture_ReadsBackNumbersAndDates()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var stream = new System.IO.MemoryStream();
+            using (var store = new DataTableStore())
+            {
+                store.Columns.Add("Amount", typeof(double));
+                store.Columns.Add("Price", typeof(decimal));
+                store.Columns.Add("When", typeof(DateTime));
+                store.Rows.Add(new object[] { 1.5, 2.25m, new DateTime(2024, 1, 2, 10, 20, 30) });
+                try
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+                    store.WriteXml(stream);
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                }
+            }
+
+            stream.Position = 0;
+            var ds = new System.Data.DataSet();
+            ds.ReadXml(stream, System.Data.XmlReadMode.ReadSchema);
+            Assert.Equal(1.5, ds.Tables[0].Rows[0]["Amount"]);
+            Assert.Equal(2.25m, ds.Tables[0].Rows[0]["Price"]);
+            Assert.Equal(new DateTime(2024, 1, 2, 10, 20, 30), ds.Tables[0].Rows[0]["When"]);
+        }
     }
 }
