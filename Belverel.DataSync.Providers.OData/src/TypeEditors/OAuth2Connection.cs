@@ -283,11 +283,10 @@ namespace Belverel.DataSync.Providers.OData.TypeEditors
                                             textClientId.Text = reader.ReadElementContentAsString();
                                             break;
                                         case "ClientSecret":
-                                            // The value is put in the box exactly as read and is
-                                            // not passed through the security service, so a file
-                                            // from Save As fills the box with the encrypted text
-                                            // that was written.
-                                            textClientSecret.Text = reader.ReadElementContentAsString();
+                                            // Save As wrote the value through the security service,
+                                            // so it is decrypted here; the default service passes a
+                                            // plain value through unchanged.
+                                            textClientSecret.Text = this._SecurityService.DecyptValue(reader.ReadElementContentAsString());
                                             break;
                                         case "Resource":
                                             textResource.Text = reader.ReadElementContentAsString();
