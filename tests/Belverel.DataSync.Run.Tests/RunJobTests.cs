@@ -129,6 +129,28 @@ namespace Belverel.DataSync.Run.Tests
         }
 
         [Fact]
+        public void SavedSettingsKeepTheMailPasswordEncrypted()
+        {
+            var files = new[] { Global.Instance.AppSettingsFileName, Global.Instance.UserSettingsFileName };
+            var before = files.Select(f => File.Exists(f) ? File.ReadAllBytes(f) : null).ToArray();
+            try
+            {
+                new ApplicationSettings { SMTPUsername = "mailer", SMTPPassword = "m4il-secret" }.Save();
+                Assert.DoesNotContain("m4il-secret", File.ReadAllText(files[0]));
+                Assert.Equal("m4il-secret", new ApplicationSettings().SMTPPassword);
+
+                // A password saved in clear text before still loads.
+                File.WriteAllText(files[0], "<ApplicaitonSettings><SMTPPassword>old-secret</SMTPPassword></ApplicaitonSettings>");
+                Assert.Equal("old-secret", new ApplicationSettings().SMTPPassword);
+            }
+            finally
+            {
+                for (int i = 0; i < files.Length; i++)
+                    if (before[i] != null) File.WriteAllBytes(files[i], before[i]); else File.Delete(files[i]);
+            }
+        }
+
+        [Fact]
         public void DeleteSelectedSteps()
         {
             var host = NewHost();

@@ -152,7 +152,8 @@ namespace Belverel.DataSync.Run
 									break;
 
 								case "SMTPPassword":
-									SMTPPassword = reader.ReadElementString();
+									// Stored encrypted; a plain value saved before passes through unchanged.
+									SMTPPassword = Factories.SecurityServiceFactory.GetService().DecyptValue(reader.ReadElementString());
 									break;
 
 								case "SMTPUseSSL":
@@ -232,8 +233,8 @@ namespace Belverel.DataSync.Run
 					w.WriteStartElement("ApplicaitonSettings");
 					w.WriteElementString("SMTPServer", this.SMTPServer);
 					w.WriteElementString("SMTPUsername", this.SMTPUsername);
-					// The password is written as plain text, exactly as held in memory.
-					w.WriteElementString("SMTPPassword", this.SMTPPassword);
+					// The password is written encrypted by the security service, as step passwords are.
+					w.WriteElementString("SMTPPassword", Factories.SecurityServiceFactory.GetService().EncryptValue(this.SMTPPassword));
 					w.WriteElementString("SMTPUseSSL", this.SMTPUseSSL.ToString());
 					w.WriteElementString("SMTPPort", this.SMTPPort.ToString());
 					w.WriteElementString("LogEventsToWindowsApplicationLog", this.LogEventsToWindowsApplicationLog.ToString());
