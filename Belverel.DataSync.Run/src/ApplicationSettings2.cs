@@ -424,7 +424,8 @@ public sealed class ApplicationSettings2 : IApplicationSettings
                                 SetSmtpUsername(xmlReader.ReadElementString());
                                 break;
                         case "SO_SMTPPassword":
-                                SetSmtpPassword(xmlReader.ReadElementString());
+                                // Stored encrypted; a plain value saved before passes through unchanged.
+                                SetSmtpPassword(Belverel.DataSync.Run.Factories.SecurityServiceFactory.GetService().DecyptValue(xmlReader.ReadElementString()));
                                 break;
                         case "SO_SMTPUseSSL":
                                 bool result;
@@ -509,7 +510,7 @@ public sealed class ApplicationSettings2 : IApplicationSettings
             // as an empty string rather than null.
             xmlTextWriter.WriteElementString("SO_SMPTServer", SMTPServer);
             xmlTextWriter.WriteElementString("SO_SMTPUsername", SMTPUsername);
-            xmlTextWriter.WriteElementString("SO_SMTPPassword", SMTPPassword);
+            xmlTextWriter.WriteElementString("SO_SMTPPassword", Belverel.DataSync.Run.Factories.SecurityServiceFactory.GetService().EncryptValue(SMTPPassword));
             xmlTextWriter.WriteElementString("SO_SMTPUseSSL", SMTPUseSSL.ToString());
             xmlTextWriter.WriteElementString("SO_SMTPPort", SMTPPort.ToString());
             xmlTextWriter.WriteElementString("SO_CheckForUpdates", GetRetryOnIoError().ToString());

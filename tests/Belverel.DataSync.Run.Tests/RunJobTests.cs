@@ -151,6 +151,30 @@ namespace Belverel.DataSync.Run.Tests
         }
 
         [Fact]
+        public void SavedMailSettingsKeepThePasswordEncrypted()
+        {
+            var folder = Path.Combine(ProductInfo.CommonApplicationDirectory, "Silverlight Live");
+            var made = !Directory.Exists(folder);
+            Directory.CreateDirectory(folder);
+            var files = new[] { AppEnvironment.Current().GetLicenseFilePath(), AppEnvironment.Current().GetUserSettingsPath() };
+            var before = files.Select(f => File.Exists(f) ? File.ReadAllBytes(f) : null).ToArray();
+            try
+            {
+                var settings = new ApplicationSettings2();
+                settings.SetSmtpPassword("m4il-secret");
+                settings.SaveSettings();
+                Assert.DoesNotContain("m4il-secret", File.ReadAllText(files[0]));
+                Assert.Equal("m4il-secret", new ApplicationSettings2().SMTPPassword);
+            }
+            finally
+            {
+                for (int i = 0; i < files.Length; i++)
+                    if (before[i] != null) File.WriteAllBytes(files[i], before[i]); else File.Delete(files[i]);
+                if (made) Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void DeleteSelectedSteps()
         {
             var host = NewHost();
