@@ -100,7 +100,7 @@ namespace Belverel.DataSync.Run.Handlers
 
         public override string GetConfig()
         {
-            return $@"<HandlerOnlineStep workstream_url=""{HttpUtility.HtmlEncode(WorkstreamUrl)}"" name=""{HttpUtility.HtmlEncode(ProjectName)}"" username=""{HttpUtility.HtmlEncode(Username)}"" password_base64=""{ToBase64String(Password)}"" context=""{HttpUtility.HtmlEncode(Context)}""/>";
+            return $@"<HandlerOnlineStep workstream_url=""{HttpUtility.HtmlEncode(WorkstreamUrl)}"" name=""{HttpUtility.HtmlEncode(ProjectName)}"" username=""{HttpUtility.HtmlEncode(Username)}"" password=""{ExecutionContext.SecurityService.EncryptValue(Password)}"" context=""{HttpUtility.HtmlEncode(Context)}""/>";
         }
 
         public override void PutConfig(string data)
@@ -119,7 +119,8 @@ namespace Belverel.DataSync.Run.Handlers
                             WorkstreamUrl = HttpUtility.HtmlDecode(XmlReaderHelper.GetAttributeValue<string>(reader, "workstream_url"));
                             ProjectName = HttpUtility.HtmlDecode(XmlReaderHelper.GetAttributeValue<string>(reader, "name"));
                             Username = HttpUtility.HtmlDecode(XmlReaderHelper.GetAttributeValue<string>(reader, "username"));
-                            Password = FromBase64String(XmlReaderHelper.GetAttributeValue<string>(reader, "password_base64"));
+                            // Files saved before hold the password only Base64-encoded, under password_base64.
+                            Password = reader.GetAttribute("password") != null ? ExecutionContext.SecurityService.DecyptValue(reader.GetAttribute("password")) : FromBase64String(XmlReaderHelper.GetAttributeValue<string>(reader, "password_base64"));
                             Context = HttpUtility.HtmlDecode(XmlReaderHelper.GetAttributeValue<string>(reader, "context"));
                             return;
                         }
