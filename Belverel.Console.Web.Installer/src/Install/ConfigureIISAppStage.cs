@@ -65,7 +65,7 @@ namespace Belverel.Console.Web.Installer.Install {
             var dataSyncNode = xmlDoc.SelectSingleNode($"/configuration/runtime/{prefix}:assemblyBinding/{prefix}:dependentAssembly/{prefix}:assemblyIdentity[@name='Belverel.DataSync']", nsmgr);
             if (dataSyncNode != null) {
                 var matchingNodes = dataSyncNode.ParentNode.SelectNodes($"{prefix}:bindingRedirect", nsmgr);
-                if (matchingNodes != null) {
+                if (matchingNodes.Count > 0) {
                     
                     matchingNodes[0].Attributes[0].InnerText = "0.0.0.0-" + DataSyncFileVersion.ToString(4);
                     matchingNodes[0].Attributes[1].InnerText = DataSyncFileVersion.ToString(4) ?? "";
