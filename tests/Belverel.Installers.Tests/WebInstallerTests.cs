@@ -100,11 +100,12 @@ namespace Belverel.Installers.Tests
         }
 
         [Fact]
-        public void ConfigureIISApp_WebConfigWithoutAppID_GetsAnAppIDEntry()
+        public void ConfigStages_ConfigsWithoutAppIDOrBindingRedirect_AreUpdated()
         {
             var web = Path.Combine(root, "web");
             Directory.CreateDirectory(web);
-            File.WriteAllText(Path.Combine(web, "Web.config"), File.ReadAllText(Path.Combine(TestUtil.DataFolder, "Ouvvi", "Web", "Web.config")).Replace("<add key=\"AppID\" value=\"\" />", ""));
+            File.WriteAllText(Path.Combine(web, "Web.config"), File.ReadAllText(Path.Combine(TestUtil.DataFolder, "Ouvvi", "Web", "Web.config")).Replace("<add key=\"AppID\" value=\"\" />", "")
+                .Replace("<bindingRedirect oldVersion=\"0.0.0.0-1.0.0.0\" newVersion=\"1.0.0.0\" />", ""));
             var stage = new ConfigureIISAppStage(null, Log) { TargetFolder = web, MessageSignatureKey = "k", DataSyncFileVersion = new Version(6, 0, 0, 0), AuthMode = AuthMode.Windows };
 
             Assert.True(new Installer().Install(stage));
@@ -112,6 +113,11 @@ namespace Belverel.Installers.Tests
             var webConfig = Load(Path.Combine(web, "Web.config"));
             Assert.Equal(8, webConfig.SelectSingleNode("/configuration/appSettings/add[@key='AppID']/@value").Value.Length);
             Assert.Equal("Windows", webConfig.SelectSingleNode("/configuration/system.web/authentication/@mode").Value);
+
+            // The agent's config stage, on a config without a binding redirect, goes on likewise.
+            File.WriteAllText(Path.Combine(web, "Belverel.Console.Service.exe.config"), File.ReadAllText(Path.Combine(TestUtil.DataFolder, "Ouvvi", "Service", "Belverel.Console.Service.exe.config"))
+                .Replace("<bindingRedirect oldVersion=\"0.0.0.0-1.0.0.0\" newVersion=\"1.0.0.0\" />", ""));
+            Assert.True(new Installer().Install(new ConfigureServiceStage(null, Log) { TargetFolder = web, MessageSignatureKey = "k", DataSyncFileVersion = new Version(6, 0, 0, 0), ServiceLocation = "http://127.0.0.1:8123/", AgentName = "Agent" }));
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace Belverel.Console.Web.Installer.Install {
             var dataSyncNode = xmlDoc.SelectSingleNode($"/configuration/runtime/{prefix}:assemblyBinding/{prefix}:dependentAssembly/{prefix}:assemblyIdentity[@name='Belverel.DataSync']", nsmgr);
             if (dataSyncNode != null) {
                 var matchingNodes = dataSyncNode.ParentNode.SelectNodes($"{prefix}:bindingRedirect", nsmgr);
-                if (matchingNodes != null) {
+                if (matchingNodes.Count > 0) {
                     // Assumes oldVersion and newVersion are the first two attributes of the first
                     // bindingRedirect, as in the Web.config stage.
                     matchingNodes[0].Attributes[0].InnerText = "0.0.0.0-" + DataSyncFileVersion.ToString(4);
