@@ -43,9 +43,9 @@ public sealed class ApplicationSettings2 : IApplicationSettings
     private int _mainwindowWidth;
 
     /// <summary>
-    /// RetryOnIoError
+    /// LogToSolution
     /// </summary>
-    private bool _retryOnIoError;
+    private bool _logToSolution;
 
     //SMPT Settings
 
@@ -88,7 +88,7 @@ public sealed class ApplicationSettings2 : IApplicationSettings
         SetSmtpServer("localhost");
         SetSmtpPort(25);
         SetSmtpUseSsl(false);
-        SetRetryOnIoError(true);
+        SetLogToSolution(true);
 
         // Loading happens in the constructor, so every new instance reflects the files on disk at
         // that moment.
@@ -279,21 +279,21 @@ public sealed class ApplicationSettings2 : IApplicationSettings
     }
 
     /// <summary>
-    /// RetryOnIoError
+    /// LogToSolution
     /// </summary>
     /// <returns></returns>
-    public bool GetRetryOnIoError()
+    public bool LogToSolution()
     {
-        return _retryOnIoError;
+        return _logToSolution;
     }
 
     /// <summary>
-    /// RetryOnIoError
+    /// LogToSolution
     /// </summary>
     /// <param name="value"></param>
-    public void SetRetryOnIoError(bool value)
+    public void SetLogToSolution(bool value)
     {
-        _retryOnIoError = value;
+        _logToSolution = value;
     }
     #endregion
 
@@ -441,11 +441,11 @@ public sealed class ApplicationSettings2 : IApplicationSettings
                                     break;
                                 SetSmtpPort(port);
                                 break;
-                        // The retry flag is stored under the SO_CheckForUpdates element.
+                        // The logging flag is stored under the SO_CheckForUpdates element.
                         case "SO_CheckForUpdates":
                                 bool check;
                                 if (bool.TryParse(xmlReader.ReadElementString(), out check))
-                                    SetRetryOnIoError(check);
+                                    SetLogToSolution(check);
                                 break;
                     }
                 }
@@ -513,7 +513,7 @@ public sealed class ApplicationSettings2 : IApplicationSettings
             xmlTextWriter.WriteElementString("SO_SMTPPassword", Belverel.DataSync.Run.Factories.SecurityServiceFactory.GetService().EncryptValue(SMTPPassword));
             xmlTextWriter.WriteElementString("SO_SMTPUseSSL", SMTPUseSSL.ToString());
             xmlTextWriter.WriteElementString("SO_SMTPPort", SMTPPort.ToString());
-            xmlTextWriter.WriteElementString("SO_CheckForUpdates", GetRetryOnIoError().ToString());
+            xmlTextWriter.WriteElementString("SO_CheckForUpdates", LogToSolution().ToString());
             // End SystemOptions
             xmlTextWriter.WriteEndElement();
         }
