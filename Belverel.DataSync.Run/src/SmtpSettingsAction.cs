@@ -34,9 +34,9 @@ internal sealed class SmtpSettingsAction : UiAction
             // SMTP Password
             dlg.SetPassword(AppEnvironment.Current().GetMailSettings().SMTPPassword);
 
-            // The dialog's logging checkbox is bound to the retry-on-IO-error setting, and line
-            // 187 reads it back into the same setting.
-            dlg.SetEnableLogging(AppEnvironment.Current().GetMailSettings().GetRetryOnIoError());
+            // The dialog's logging checkbox is bound to the logging setting, and is read back
+            // into it below.
+            dlg.SetEnableLogging(AppEnvironment.Current().GetMailSettings().LogToSolution());
 
             if (dlg.ShowDialog(context.MainForm) == DialogResult.OK)
             {
@@ -55,7 +55,7 @@ internal sealed class SmtpSettingsAction : UiAction
                 // SMTP Password
                 AppEnvironment.Current().GetMailSettings().SetSmtpPassword(dlg.GetPassword());
 
-                AppEnvironment.Current().GetMailSettings().SetRetryOnIoError(dlg.GetEnableLogging());
+                AppEnvironment.Current().GetMailSettings().SetLogToSolution(dlg.GetEnableLogging());
 
                 // Every setter runs before this single save, so a cancelled dialog leaves the
                 // stored settings untouched.
