@@ -139,6 +139,7 @@ internal sealed class SchemaExportAction : UiAction
         }
         catch (SystemException)
         {
+            throw;
         }
         finally
         {
@@ -284,7 +285,7 @@ internal sealed class SchemaExportAction : UiAction
             writer.WriteStartElement(ResourceStrings.GetString(-1051492543));
 
             // Reading the schema opens a live connection to the source; connection or query errors
-            // of type SystemException end up in the empty catch below, leaving a truncated file.
+            // are passed on to the caller, so no solution is written and opened.
             foreach (DataSchemaItem item in ReadTableSchema(sourceConnectionString, table.ToQualifiedName()).Map)
             {
                 writer.WriteStartElement(ResourceStrings.GetString(-1051492491));
@@ -310,7 +311,7 @@ internal sealed class SchemaExportAction : UiAction
         }
         catch (SystemException)
         {
-
+            throw;
         }
         finally
         {
