@@ -79,6 +79,7 @@ sealed class DataSourceSetupAction : ActionBase
                     }
 
                     context.LoadDataDestination(dataSourceReader);
+                    return ActionResult2.Success;
                 }
             }
         }
