@@ -253,7 +253,7 @@ namespace Belverel.SQLTools.Controls
 
         public void LoadChildren(TreeNode node, bool reload)
         {
-            loaded = !reload;
+            if (reload) loaded = false;
             LoadChildren(node);
         }
 
