@@ -238,6 +238,21 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void LoadChildren_WithoutReload_LoadsANodeNotLoadedYet()
+        {
+            TreeView tree = new TreeView();
+            TemplateNodeInfo info = new TemplateNodeInfo("Templates", string.Empty, TemplateNodeType.Root);
+            TreeNode templates = info.CreateNode(null, info);
+            tree.Nodes.Add(templates);
+            info.LoadChildren(templates, false);
+            Assert.Contains(templates.Nodes.Cast<TreeNode>(), n => n.Text == "MySql Server");
+
+            TreeNode server = new TreeNode("maria") { Tag = new NodeInfo(MariaDb.Connection("maria")) };
+            ((NodeInfo)server.Tag).LoadChildren(server, false);
+            Assert.NotEmpty(server.Nodes);
+        }
+
+        [Fact]
         public void DatabaseFolders_OfferTheDropOfSeveralObjects()
         {
             string db = MariaDb.NewDatabase("sqlt_drops");

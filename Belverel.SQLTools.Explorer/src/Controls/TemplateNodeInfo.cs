@@ -85,8 +85,9 @@ namespace Belverel.SQLTools.Controls
 
         public void LoadChildren(TreeNode node, bool reload)
         {
-            // With reload true, loaded becomes false and the children are always rebuilt.
-            loaded = !reload;
+            // With reload true, loaded becomes false and the children are always rebuilt; with
+            // false, they load only if they were not loaded yet.
+            if (reload) loaded = false;
             LoadChildren(node);
         }
 
