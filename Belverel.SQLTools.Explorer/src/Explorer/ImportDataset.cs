@@ -28,8 +28,8 @@ namespace Belverel.SQLTools.Explorer
         ResultsWindow _resultsWindow;
         /// <summary>
         /// ShowResults decides whether SendMessage shows anything. Append comes from the dialog for
-        /// each table. Identity becomes true while a CREATE TABLE script with an auto-increment
-        /// column is built.
+        /// each table. Identity is cleared for each table and becomes true while a CREATE TABLE
+        /// script with an auto-increment column is built.
         /// </summary>
         bool ShowResults = false;
         bool Append = false;
@@ -105,6 +105,7 @@ namespace Belverel.SQLTools.Explorer
                                 {
                                     this.ShowResults = frmImportDataset.ShowResults;
                                     this.Append = frmImportDataset.Append;
+                                    this.Identity = false;
 
                                     frmProgress.Cursor = Cursors.WaitCursor;
 
@@ -132,6 +133,8 @@ namespace Belverel.SQLTools.Explorer
                                     // appended to.
                                     if (_sqlDatabase.Objects[frmImportDataset.TableName] == null)
                                     {
+                                        sbCreateScript.Length = 0;
+
                                         //Build Table
                                         if (MySql)
                                         {
@@ -529,7 +532,7 @@ namespace Belverel.SQLTools.Explorer
 
                     foreach (DataColumn col in t.Columns)
                     {
-                        if (!Append || !Identity)
+                        if (!Append || !col.AutoIncrement)
                         {
                             if (notFirt)
                             {
@@ -553,7 +556,7 @@ namespace Belverel.SQLTools.Explorer
 
                     foreach (DataColumn col in t.Columns)
                     {
-                        if (!Append || !Identity)
+                        if (!Append || !col.AutoIncrement)
                         {
                             if (notFirt)
                             {
@@ -577,7 +580,7 @@ namespace Belverel.SQLTools.Explorer
 
                     foreach (DataColumn col in t.Columns)
                     {
-                        if (!Append || !Identity)
+                        if (!Append || !col.AutoIncrement)
                         {
                             if (notFirt)
                             {
@@ -647,7 +650,7 @@ namespace Belverel.SQLTools.Explorer
                                 i = 0;
                                 foreach (DataColumn col in t.Columns)
                                 {
-                                    if (!Append || !Identity)
+                                    if (!Append || !col.AutoIncrement)
                                     {
                                         cmd.Parameters[string.Format("@p{0}", i)].Value = r[col.ColumnName];
                                     }
@@ -707,7 +710,7 @@ namespace Belverel.SQLTools.Explorer
                         i = 0;
                         foreach (DataColumn col in t.Columns)
                         {
-                            if (!Append || !Identity)
+                            if (!Append || !col.AutoIncrement)
                             {
                                 cmd.Parameters.AddWithValue(string.Format("@p{0}", i), null);
                             }
@@ -720,7 +723,7 @@ namespace Belverel.SQLTools.Explorer
                             i = 0;
                             foreach (DataColumn col in t.Columns)
                             {
-                                if (!Append || !Identity)
+                                if (!Append || !col.AutoIncrement)
                                 {
                                     if (r[i] is DateTime)
                                     {
@@ -777,7 +780,7 @@ namespace Belverel.SQLTools.Explorer
                         i = 0;
                         foreach (DataColumn col in t.Columns)
                         {
-                            if (!Append || !Identity)
+                            if (!Append || !col.AutoIncrement)
                             {
 
                                 IDbDataParameter parameter = cmd.CreateParameter();
@@ -793,7 +796,7 @@ namespace Belverel.SQLTools.Explorer
                             i = 0;
                             foreach (DataColumn col in t.Columns)
                             {
-                                if (!Append || !Identity)
+                                if (!Append || !col.AutoIncrement)
                                 {
                                     if (r[i] is Guid)
                                     {
