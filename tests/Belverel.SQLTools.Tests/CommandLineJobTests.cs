@@ -41,6 +41,40 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void ScriptDatabase_OrdersALongChainOfViews_EachAfterTheViewItUses()
+        {
+            string db = MariaDb.NewDatabase("sqlt_chain");
+            try
+            {
+                // v01 uses v02, v02 uses v03 ... v16 uses the table: the database lists them in
+                // the reverse of the order they must be created in.
+                string sql = "CREATE TABLE base (id INT PRIMARY KEY); CREATE VIEW v16 AS SELECT id FROM base;";
+                for (int k = 15; k >= 1; k--)
+                    sql += string.Format("CREATE VIEW v{0:00} AS SELECT id FROM v{1:00};", k, k + 1);
+                MariaDb.Execute(db, sql);
+                using (Explorer explorer = new Explorer())
+                {
+                    explorer.SaveConnections(MariaDb.Connection("maria"));
+                    string outFile = Path.Combine(explorer.Home, "script.sql");
+
+                    explorer.Run("-a", "scriptdatabase", "-s", "maria", "-d", db, "-o", outFile);
+
+                    string script = File.ReadAllText(outFile);
+                    for (int k = 1; k <= 15; k++)
+                    {
+                        int view = script.IndexOf(string.Format("VIEW `v{0:00}`", k));
+                        int used = script.IndexOf(string.Format("VIEW `v{0:00}`", k + 1));
+                        Assert.True(used > 0 && view > used, script);
+                    }
+                }
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
         public void ScriptDatabase_KeepsColumnsAfterAnEnum_AndObjectsSharingAName()
         {
             string db = MariaDb.NewDatabase("sqlt_enum");

@@ -202,6 +202,7 @@ namespace Belverel.SQLTools.Tasks
 
             bool swapAgain = false;
             int count = 100;
+            int place = -1;
 
             do
             {
@@ -209,9 +210,9 @@ namespace Belverel.SQLTools.Tasks
                 swapAgain = false;
 
                 // Each pass moves the first object that has a dependency later in the array to the
-                // place of its furthest dependency, then starts the pass again. The number of
-                // passes is capped at 100, so cyclic references end unresolved rather than
-                // hanging.
+                // place of its furthest dependency, then starts the pass again. Without a cycle a
+                // place needs fewer swaps than there are objects, so each new place gets that many
+                // passes, and cyclic references end unresolved rather than hanging.
                 for (int i = 0; i < (objects.Length - 1); i++)
                 {
                     if (DatabaseDifference.ObjectValidForDepends(objects[i]))
@@ -233,6 +234,7 @@ namespace Belverel.SQLTools.Tasks
                             if (highestIndex > -1 && highestIndex > i)
                             {
                                 swapAgain = true;
+                                if (i != place) { place = i; count = objects.Length; }
 
                                 SqlObject s = objects[i];
                                 objects[i] = objects[highestIndex];
