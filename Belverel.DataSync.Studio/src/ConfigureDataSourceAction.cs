@@ -84,6 +84,7 @@ sealed class ConfigureDataSourceAction : ActionBase
                     }
 
                     context.LoadMap(schema);
+                    return ActionResult2.Success;
                 }
             }
         }
@@ -96,7 +97,7 @@ sealed class ConfigureDataSourceAction : ActionBase
             context.MainForm.Cursor = Cursors.Default;
         }
 
-        // Failed is returned even after a successful load, because no branch returns Success.
+        // Reached on a cancelled dialog or an error; a successful load returns Success above.
         return ActionResult2.Failed;
     }
 }
