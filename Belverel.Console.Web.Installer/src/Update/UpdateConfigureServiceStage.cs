@@ -86,7 +86,7 @@ namespace Belverel.Console.Web.Installer.Update
             if (assemblyIdentityNode != null)
             {
                 var redirectNodes = assemblyIdentityNode.ParentNode.SelectNodes("ns1:bindingRedirect", nsMgr);
-                if (redirectNodes != null)
+                if (redirectNodes.Count > 0)
                 {
                     redirectNodes[0].Attributes[0].InnerText = "0.0.0.0-" + DataSyncFileVersion.ToString(4);
                     redirectNodes[0].Attributes[1].InnerText = (DataSyncFileVersion.ToString(4) ?? "");
