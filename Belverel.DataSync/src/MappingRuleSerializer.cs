@@ -21,10 +21,10 @@ namespace Belverel.DataSync
 				// document yields an empty collection.
 				while (reader.Read())
 				{
-					if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals("Rule"))
+					while (reader.NodeType == XmlNodeType.Element && reader.Name.Equals("Rule"))
 					{
-						// ReadOuterXml moves the reader past the whole Rule element, so the loop
-						// continues at the next sibling without reading the rule's children again.
+						// ReadOuterXml moves the reader past the whole Rule element onto the next
+						// node, so a Rule that follows at once is read here before the loop's Read.
 						rules.Add(ReadRule(reader.ReadOuterXml()));
 					}
 				}
@@ -60,20 +60,21 @@ namespace Belverel.DataSync
 						}
 
 						// Condition, Action and Map elements are each read whole with
-						// ReadOuterXml, which moves this reader past their content.
-						if (r.Name.Equals("Condition"))
+						// ReadOuterXml, which moves this reader onto the next node, so one that
+						// follows at once is read by the same loop.
+						while (r.Name.Equals("Condition"))
 						{
 							rule.Conditions.Add(ReadRuleCondition(r.ReadOuterXml()));
 						}
 
-						if (r.Name.Equals("Action"))
+						while (r.Name.Equals("Action"))
 						{
 							rule.Actions.Add(ReadRuleAction(r.ReadOuterXml()));
 						}
 
 						// The container element written by ToXml is also named Map but has no
 						// ColumnName; it is stepped into, and each nested Map item is read whole.
-						if (r.Name.Equals("Map") && r.GetAttribute("ColumnName") != null)
+						while (r.Name.Equals("Map") && r.GetAttribute("ColumnName") != null)
 						{
 							rule.DataSourceMap.Map.Add(ReadRuleSchemaMapItem(r.ReadOuterXml()));
 						}

@@ -96,6 +96,31 @@ namespace Belverel.DataSync.Tests
             Assert.Equal(DataSchemaSide.A, Projects.Open(Projects.Project(Projects.Rows(), Projects.Rows())).SourceData.Side);
         }
 
+        // Mapping rules written without indentation are all read back, with every condition, action and map item.
+        [Fact]
+        public void MappingRules_WrittenWithoutIndentation_AreAllReadBack()
+        {
+            var rules = new System.Collections.Generic.List<MappingRule>();
+            foreach (var name in new[] { "one", "two" })
+            {
+                var rule = new MappingRule { Name = name };
+                foreach (var value in new[] { "A", "B" })
+                {
+                    rule.Conditions.Add(new MappingCondition { Target = MappingTarget.DataSourceA, Operation = MappingOperator.Equal, Value = value });
+                    rule.Actions.Add(new MappingAction { Target = MappingTarget.DataSourceB, Operation = MappingActionOperator.DatasourceProperty, Property = "P", Value = value });
+                    rule.DataSourceMap.Map.Add(new DataSchemaItem(value, typeof(string), false, false, true, -1));
+                }
+                rules.Add(rule);
+            }
+            var xml = new System.Text.StringBuilder();
+            using (var w = System.Xml.XmlWriter.Create(xml)) MappingRuleSerializer.ToXml(rules, w);
+
+            var loaded = MappingRuleSerializer.FromXml(System.Xml.XmlReader.Create(new System.IO.StringReader(xml.ToString())));
+
+            Assert.Equal(new[] { "one", "two" }, loaded.Select(r => r.Name));
+            Assert.All(loaded, r => Assert.Equal(new[] { 2, 2, 2 }, new[] { r.Conditions.Count, r.Actions.Count, r.DataSourceMap.Map.Count }));
+        }
+
         // A table written as XML on a machine with a comma culture is read back by a DataSet.
         [Fact]
         public void XmlExport_OnACommaCulture_ReadsBackNumbersAndDates()
