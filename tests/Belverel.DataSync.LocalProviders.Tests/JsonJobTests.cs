@@ -44,6 +44,25 @@ namespace Belverel.DataSync.LocalProviders.Tests
             Assert.Equal("1|Ann,2|Bob,3|Cy", Run(dir, config, "Folder", dir));
         }
 
+        [Fact]
+        public void ReadFile_PrefixOfAForEachEndsWithItsItems()
+        {
+            var dir = JobRunner.TempFolder();
+            File.WriteAllText(Path.Combine(dir, "index.json"), "{\"last\":\"c.json\",\"files\":[{\"file\":\"a.json\"}]}");
+            File.WriteAllText(Path.Combine(dir, "a.json"), "{\"parts\":[{\"file\":\"b.json\"}]}");
+            File.WriteAllText(Path.Combine(dir, "b.json"), "{\"people\":[{\"ID\":1,\"Name\":\"Ann\"}]}");
+            File.WriteAllText(Path.Combine(dir, "c.json"), "{\"people\":[{\"ID\":2,\"Name\":\"Bob\"}]}");
+
+            // The nested loop has no prefix, and the last step runs after the prefixed loop: both read plain "$name"s.
+            var config = "<Connector name=\"Files\"><Parameter name=\"Folder\" value=\"unset\" /><Datasource name=\"People\">" + SchemaAction
+                + "<Action name=\"GetDataTable\"><ReadFile path=\"{Folder}/index.json\"><ForEach path=\"files\" prefix=\"f\"><ReadFile path=\"{Folder}/{$f.file}\">"
+                + "<ForEach path=\"parts\"><ReadFile path=\"{Folder}/{$file}\"><DataTableTransform path=\"people\" /></ReadFile></ForEach></ReadFile></ForEach>"
+                + "<ReadFile path=\"{Folder}/{$last}\"><DataTableTransform path=\"people\" /></ReadFile></ReadFile></Action>"
+                + "</Datasource></Connector>";
+
+            Assert.Equal("1|Ann,2|Bob", Run(dir, config, "Folder", dir));
+        }
+
         /// <summary>A JSON web service on 127.0.0.1: each request is answered by the handler.</summary>
         private sealed class LocalServer : IDisposable
         {

@@ -31,6 +31,7 @@ namespace Belverel.DataSync.Providers.Json.Actions
         public override void Process(JsonDataContext context, Action next)
         {
             var topElement = context.Elements.Count > 0 ? context.Elements.Pop() : null;
+            var outerPrefix = context.Parameters.TryGetValue("ForEach.Prefix", out var p) ? p : null;
 
             try
             {
@@ -47,9 +48,11 @@ namespace Belverel.DataSync.Providers.Json.Actions
                             if (!string.IsNullOrEmpty(Prefix))
                             {
                                 // The prefix tells fetch steps to name parameters taken from this
-                                // item as "$prefix.name".
+                                // item as "$prefix.name"; without one they are named "$name".
                                 context.Parameters["ForEach.Prefix"] = Prefix;
                             }
+                            else
+                                context.Parameters.Remove("ForEach.Prefix");
 
                             InternalProcess(context, 0);
                         }
@@ -71,9 +74,15 @@ namespace Belverel.DataSync.Providers.Json.Actions
             {
                 if (topElement != null)
                     context.Elements.Push(topElement);
+
+                // The prefix of an enclosing loop, or none, holds again for the steps after this one.
+                if (outerPrefix != null)
+                    context.Parameters["ForEach.Prefix"] = outerPrefix;
+                else
+                    context.Parameters.Remove("ForEach.Prefix");
             }
 
-            // Runs after all items, so later steps see the original element again.
+            // Runs after all items, so later steps see the original element and prefix again.
             next();
         }
 
