@@ -251,8 +251,8 @@ namespace Belverel.DataSync.Providers.OData
         /// <summary>
         /// Returns the first segment of the expression that names a navigation property, or null.
         /// For "$['Country'].availableFormsOfAddress[0].parameter", splitting gives "$",
-        /// "'Country'", ... The quoted segment keeps its quotes, so only unquoted forms such as
-        /// "$.Country" match.
+        /// "'Country'", ... The quotes of a segment are dropped, so "$['Country']" matches as
+        /// "$.Country" does.
         /// </summary>
         public static string GetNavigationCandidateFromJsonPathExpression(IDictionary<string, DataSchemaItem> navigationColumnsDictionary, string expression)
         {
@@ -262,7 +262,7 @@ namespace Belverel.DataSync.Providers.OData
 
             if (!string.IsNullOrEmpty(expression))
             {
-                foreach (var s in expression.Split(new[] { '.', '[', ']' }))
+                foreach (var s in expression.Split(new[] { '.', '[', ']' }).Select(o => o.Trim('\'')))
                 {
                     // The "$" root segment is skipped. Empty segments, which come from adjacent
                     // separators, simply fail the lookup.

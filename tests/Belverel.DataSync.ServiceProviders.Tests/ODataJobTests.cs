@@ -77,6 +77,14 @@ namespace Belverel.DataSync.ServiceProviders.Tests
 
                 Assert.Equal(3, result.Added);
                 Assert.Contains("3,\"Carol\",52,2", File.ReadAllLines(target));
+
+                // The same binding in bracket-quoted JSONPath also expands the navigation property.
+                File.WriteAllText(target, "Id,FullName,Age,AccountId\r\n");
+                var parameters = ODataParameters(service.BaseUrl);
+                parameters["Binding"] = "AccountId;System.Int32;$['Account'].Id;Account;Accounts";
+                JobRunner.Run(JobRunner.WriteProject(Directory.CreateDirectory(Path.Combine(root, "quoted")).FullName,
+                    OData, parameters, Csv, new Dictionary<string, string> { { "FileName", target } }, ContactMap));
+                Assert.Contains("3,\"Carol\",52,2", File.ReadAllLines(target));
             }
         }
     
