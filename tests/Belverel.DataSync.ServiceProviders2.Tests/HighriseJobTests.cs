@@ -32,12 +32,14 @@ namespace Belverel.DataSync.ServiceProviders2.Tests
                 var acme = standIn.AddCompany("Acme", "1 High St", "Leeds", "West Yorkshire", "LS1 1AA", "UK");
                 standIn.AddPerson("Alice", "Smith", "CEO", acme, "alice@acme.test", "0113 000", new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc), 7);
                 standIn.AddPerson("Bob", "Jones", "Clerk", null, "bob@example.test", null, new DateTime(2024, 2, 1, 0, 0, 0, DateTimeKind.Utc));
+                standIn.AddPerson("Zoë", "Łukasz", "Clerk", null, null, null, new DateTime(2024, 3, 1, 0, 0, 0, DateTimeKind.Utc));
 
                 var provider = Provider(standIn, "key-1", null);
                 var dt = provider.GetDataTable(provider.SchemaMap.GetDataTable());
 
                 var rows = dt.Rows.Cast<DataTableStoreRow>().ToList();
-                Assert.Equal(2, rows.Count);
+                Assert.Equal(3, rows.Count);
+                Assert.Equal("Łukasz", rows.Single(r => (string)r["FirstName"] == "Zoë")["LastName"]);
                 var alice = rows.Single(r => (string)r["FirstName"] == "Alice");
                 Assert.Equal("Acme", alice["CompanyName"]);
                 Assert.Equal("Leeds", alice["AddressWorkCity"]);

@@ -641,8 +641,8 @@ namespace Belverel._37Signals.Provider.Highrise
             // Get the response object
             using (HttpWebResponse webResp = (HttpWebResponse)webRequest.GetResponse())
             {
-                // Fix the encoding
-                var enc = System.Text.Encoding.GetEncoding(1252);
+                // Highrise sends its XML in UTF-8
+                var enc = System.Text.Encoding.UTF8;
 
                 // Get the stream
                 using (var sr = new StreamReader(webResp.GetResponseStream(), enc))

@@ -103,7 +103,7 @@ namespace Belverel.ServiceStandIns
             }
 
             var document = new XElement(root, new XAttribute("type", "array"), records.Skip(offset).Take(PageSize));
-            var bytes = Encoding.GetEncoding(1252).GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + document.ToString(SaveOptions.DisableFormatting));
+            var bytes = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + document.ToString(SaveOptions.DisableFormatting));
             context.Response.StatusCode = 200;
             context.Response.ContentType = "application/xml; charset=utf-8";
             context.Response.ContentLength64 = bytes.Length;
