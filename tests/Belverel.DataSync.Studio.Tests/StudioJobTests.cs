@@ -313,6 +313,36 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
+        // Schema Map: a column or lookup column dropped on a combo cell that is still empty (DBNull) sets the cell.
+        [Fact]
+        public void MapGrid_DropOnEmptyComboCellSetsIt()
+        {
+            var dt = new System.Data.DataTable();
+            dt.Columns.Add("Dest Column");
+            dt.Rows.Add(DBNull.Value);
+            dt.Rows.Add(DBNull.Value);
+            var lookup = new DataLookupColumn("L", "Code", null, false, true, -1);
+            using (var form = new Form())
+            {
+                var nav = new Belverel.DataSync.Studio.Controls.NavDataGrid { Dock = DockStyle.Fill };
+                form.Controls.Add(nav);
+                nav.DataGrid.AutoGenerateColumns = false;
+                var combo = new DataGridViewComboBoxColumn { DataPropertyName = "Dest Column" };
+                combo.Items.AddRange("Name", lookup.Name);
+                nav.DataGrid.Columns.Add(combo);
+                nav.DataGrid.DataSource = dt;
+                form.Show();
+                var drop = nav.GetType().GetMethod("DataGrid_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (var row = 0; row < 2; row++)
+                {
+                    var at = nav.DataGrid.PointToScreen(nav.DataGrid.GetCellDisplayRectangle(0, row, true).Location + new System.Drawing.Size(5, 5));
+                    var data = new DataObject(row == 0 ? (object)new DataSchemaItem("Name", typeof(string), false, false, true, -1) : lookup);
+                    drop.Invoke(nav, new object[] { nav.DataGrid, new DragEventArgs(data, 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
+                }
+                Assert.Equal(new[] { "Name", "L.Code" }, dt.Rows.Cast<System.Data.DataRow>().Select(r => r[0] as string));
+            }
+        }
+
         // The Connect dialog lists the readers found beside the Studio by their ProviderInfo, grouped.
         [Fact]
         public void Connect_ListsProvidersByGroup()

@@ -86,7 +86,7 @@ namespace Belverel.DataSync.Studio.Controls
                                     // the cell does not already hold it, so MapChanged is not
                                     // raised for an unchanged value.
                                     if (cbColumn.Items[count].ToString() == data.ColumnDisplayNameA &&
-                                        (string)DataGrid.Rows[hit.RowIndex].Cells[hit.ColumnIndex].Value !=
+                                        DataGrid.Rows[hit.RowIndex].Cells[hit.ColumnIndex].Value as string !=
                                         data.ColumnDisplayNameA)
                                     {
                                         DataGrid.Rows[hit.RowIndex].Cells[hit.ColumnIndex].Value =
@@ -146,7 +146,7 @@ namespace Belverel.DataSync.Studio.Controls
                                 for (int count = 0; count < cbColumn.Items.Count; count++)
                                 {
                                     if (cbColumn.Items[count].ToString() == data.Name &&
-                                        (string)DataGrid.Rows[hit.RowIndex].Cells[hit.ColumnIndex].Value != data.Name)
+                                        DataGrid.Rows[hit.RowIndex].Cells[hit.ColumnIndex].Value as string != data.Name)
                                     {
                                         DataGrid.Rows[hit.RowIndex].Cells[hit.ColumnIndex].Value = data.Name;
                                         if (MapChanged != null)
