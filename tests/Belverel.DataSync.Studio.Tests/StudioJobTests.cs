@@ -343,6 +343,24 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
+        // Create Sql Table, database page: Finish is enabled once a database is picked and a table named, not before.
+        [Fact]
+        public void CreateSqlTable_FinishOnceDatabaseAndTableGiven()
+        {
+            using (var sheet = new Belverel.DataSync.Wizard.WizardSheet())
+            {
+                var page = new Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages.SqlPageDatabase();
+                sheet.Controls.Add(page);
+                Control Field(object o, string name) => (Control)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+                var list = (ComboBox)Field(page, "listDatabases");
+                list.Items.Add("Sales");
+                list.SelectedIndex = 0;
+                Assert.False(Field(sheet, "btnFinish").Enabled);
+                Field(page, "textTableName").Text = "Orders";
+                Assert.True(Field(sheet, "btnFinish").Enabled);
+            }
+        }
+
         // The Connect dialog lists the readers found beside the Studio by their ProviderInfo, grouped.
         [Fact]
         public void Connect_ListsProvidersByGroup()

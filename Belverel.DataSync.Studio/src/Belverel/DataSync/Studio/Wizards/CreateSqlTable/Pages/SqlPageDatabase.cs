@@ -52,11 +52,11 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
         {
             if (listDatabases.SelectedIndex != -1 && !string.IsNullOrEmpty(textTableName.Text))
             {
-                SetWizardButtons(WizardButtons.Back | WizardButtons.DisabledFinish);   
+                SetWizardButtons(WizardButtons.Back | WizardButtons.Finish);   
             }
             else
             {
-                SetWizardButtons(WizardButtons.Back | WizardButtons.Finish);
+                SetWizardButtons(WizardButtons.Back | WizardButtons.DisabledFinish);
             }
         }
 
