@@ -48,10 +48,12 @@ internal sealed class DpiAwareTabStrip : DpiAwareTabStripRenderer
 
 	/// <summary>
 	/// Calling ApplyDpi again with the stored scheme repeats the font and margin work above and
-	/// reapplies the colours; the base handler runs last so it sees the updated values.
+	/// reapplies the colours; the base handler runs first, so its regular menu fonts do not
+	/// replace the bold selected font set here.
 	/// </summary>
 	protected override void OnDpiChanged(object sender, DpiChangedEventArgs e)
 	{
+		base.OnDpiChanged(sender, e);
 		DpiScale = e.DeviceDpiNew / 96f;
 		this.TabStripTabSelectedFont = new Font(SystemInformation.GetMenuFontForDpi(e.DeviceDpiNew), FontStyle.Bold);
 		if (DpiScale > 1f)
@@ -59,6 +61,5 @@ internal sealed class DpiAwareTabStrip : DpiAwareTabStripRenderer
 			this.TabStripTabTextMargin = DpiScaler.ScaleInt(6, DpiScale);
 		}
 		this.ApplyDpi(e.DeviceDpiNew, colorScheme);
-		base.OnDpiChanged(sender, e);
 	}
 }
