@@ -343,21 +343,30 @@ namespace Belverel.DataSync.Studio.Tests
             }
         }
 
-        // Create Sql Table, database page: Finish is enabled once a database is picked and a table named, not before.
+        // Create Sql Table: the database page enables Finish once a database is picked and a table named, not before;
+        // the server page with no server offers neither Next nor Finish (Finish closed the wizard as done).
         [Fact]
-        public void CreateSqlTable_FinishOnceDatabaseAndTableGiven()
+        public void CreateSqlTable_NextAndFinishNeedTheirInput()
         {
+            Control Field(object o, string name) => (Control)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
             using (var sheet = new Belverel.DataSync.Wizard.WizardSheet())
             {
                 var page = new Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages.SqlPageDatabase();
                 sheet.Controls.Add(page);
-                Control Field(object o, string name) => (Control)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
                 var list = (ComboBox)Field(page, "listDatabases");
                 list.Items.Add("Sales");
                 list.SelectedIndex = 0;
                 Assert.False(Field(sheet, "btnFinish").Enabled);
                 Field(page, "textTableName").Text = "Orders";
                 Assert.True(Field(sheet, "btnFinish").Enabled);
+            }
+            using (var sheet = new Belverel.DataSync.Wizard.WizardSheet())
+            {
+                var page = new Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages.SqlPageServer();
+                sheet.Controls.Add(page);
+                Field(page, "listServers").Text = "db1";
+                Field(page, "listServers").Text = "";
+                Assert.False(Field(sheet, "btnFinish").Enabled || Field(sheet, "btnNext").Enabled);
             }
         }
 

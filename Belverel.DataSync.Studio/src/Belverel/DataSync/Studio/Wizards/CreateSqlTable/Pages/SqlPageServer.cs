@@ -239,7 +239,7 @@ namespace Belverel.DataSync.Studio.Wizards.CreateSqlTable.Pages
             }
             else
             {
-                SetWizardButtons(WizardButtons.Back | WizardButtons.Finish);
+                SetWizardButtons(WizardButtons.Back | WizardButtons.DisabledNext);
             }
         }
     }
