@@ -67,6 +67,7 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
     private TabStrip tabStrip1;
     readonly List<string> _requestedFields = new List<string>();
     readonly List<KeyValuePair<string, string>> _requestedLookupFields = new List<KeyValuePair<string, string>>();
+    readonly object _schemaLoadLock = new object();
 
     public QueryEditorPanel()
     {
@@ -183,8 +184,8 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
         // Running needs a factory to open the connection; the connection button stays usable so
         // one can be picked.
         RunButton.Enabled = Factory != null;
-        // Each call starts a new worker, so a quick reconfigure can run two schema loads at once
-        // that both clear and refill the same lists.
+        // Each call starts a new worker; the loads take turns, so a quick reconfigure refills the
+        // lists one load after the other.
         BackgroundWorker worker = new BackgroundWorker();
         worker.DoWork += SchemaWorker_DoWork;
         worker.RunWorkerAsync();
@@ -405,7 +406,7 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
     void LoadColumns()
     {
         // Cleared before the factory check, so losing the connection empties the completion list.
-        _requestedFields.Clear();
+        lock (_requestedFields) _requestedFields.Clear();
         if (Factory != null)
         {
             try
@@ -437,12 +438,12 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
                             // entries where the provider reports a type.
                             if ("BASE TABLE".Equals((string)row["TABLE_TYPE"]) || "TABLE".Equals((string)row["TABLE_TYPE"]) || "VIEW".Equals((string)row["TABLE_TYPE"]))
                             {
-                                _requestedFields.Add((string)row[nameColumn]);
+                                lock (_requestedFields) _requestedFields.Add((string)row[nameColumn]);
                             }
                         }
                         else
                         {
-                            _requestedFields.Add((string)row[nameColumn]);
+                            lock (_requestedFields) _requestedFields.Add((string)row[nameColumn]);
                         }
                     }
                     LoadLookupColumns(connection);
@@ -456,7 +457,7 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
 
     void LoadLookupColumns(DbConnection connection)
     {
-        _requestedLookupFields.Clear();
+        lock (_requestedLookupFields) _requestedLookupFields.Clear();
         if (Factory != null)
         {
             // Keys compare case-insensitively, so columns differing only in case share one entry.
@@ -492,7 +493,7 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
                             }
                         }
                     }
-                    _requestedLookupFields.AddRange(lookup);
+                    lock (_requestedLookupFields) _requestedLookupFields.AddRange(lookup);
                 }
             }
             catch (Exception)
@@ -544,16 +545,16 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
     }
 
     /// <summary>
-    /// Returns the live list that the schema worker rewrites, not a copy.
+    /// Returns a copy of the list that the schema worker rewrites.
     /// </summary>
     public IList<string> GetColumns()
     {
-        return _requestedFields;
+        lock (_requestedFields) return _requestedFields.ToArray();
     }
     
     public IList<KeyValuePair<string, string>> GetColumnMappings()
     {
-        return _requestedLookupFields;
+        lock (_requestedLookupFields) return _requestedLookupFields.ToArray();
     }
 
     protected override void Dispose(bool disposing)
@@ -644,7 +645,7 @@ internal sealed class QueryEditorPanel : UserControl, IDatabaseCommandControl
 
     void SchemaWorker_DoWork(object objSender, System.ComponentModel.DoWorkEventArgs eventArgs)
     {
-        LoadColumns();
+        lock (_schemaLoadLock) LoadColumns();
     }
 
     private sealed class ToolbarButtons : ToolStripBuilder2
