@@ -13,7 +13,7 @@ internal sealed class ConnectorInstaller : ActionBase
     {
     }
 
-    public override async System.Threading.Tasks.Task<ActionResult2> Execute(IUIContext context)
+    public override async System.Threading.Tasks.Task<ActionResult2> ExecuteAsync(IUIContext context)
     {
         var fileList = await GetPluginsList();
 
@@ -37,11 +37,11 @@ internal sealed class ConnectorInstaller : ActionBase
 
                     if (ExtractZipFile(zipFilePath))
                     {
-                        MessageBox.Show(context.MainForm, "Successfully installed package.", Resources2.ErrorTitle(), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        MessageBox.Show(context.MainForm, "Successfully installed package.", Resources2.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return ActionResult2.Successful;
                     }
 
-                    MessageBox.Show(context.MainForm, "Install package failed.", Resources2.ErrorTitle(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(context.MainForm, "Install package failed.", Resources2.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return ActionResult2.Successful;
                 }
             }
