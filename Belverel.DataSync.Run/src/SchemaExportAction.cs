@@ -54,11 +54,10 @@ internal sealed class SchemaExportAction : UiAction
 
                                 if (item.Equals(schemaName))
                                 {
-                                    // A project file is named after the table alone, without its
-                                    // schema, so two selected tables with the same name in
-                                    // different schemas write to the same path and the later one
-                                    // overwrites the earlier.
-                                    var outname = Path.Combine(directory, table.Name + ResourceStrings.GetString(-1051495312));
+                                    // A project file is named after the schema and the table, so
+                                    // two selected tables with the same name in different schemas
+                                    // write to separate paths.
+                                    var outname = Path.Combine(directory, table.Schema + "." + table.Name + ResourceStrings.GetString(-1051495312));
 
                                     CreateTransformDocument(outname, settings.BuildSourceConnectionString(settings.GetSourceDatabase()), settings.BuildTargetConnectionString(settings.GetTargetDatabase()), table);
 
