@@ -73,7 +73,7 @@ public sealed partial class DatabaseSelectionControl : BaseUserControl
 	    this.GetWizardForm().T(comboBox1.Text);
 
 	    // Continue
-	    base.OnAfterNext(context);
+	    base.OnSetActive(context);
 	}
 
 	/// <summary>
