@@ -346,6 +346,18 @@ namespace Belverel.DataSync.Run.Tests
         }
 
         [Fact]
+        public void SettingThatNamesItselfExpandsOnce()
+        {
+            var host = NewHost();
+            host.Solution.Settings.Add(new UserSetting { Name = "Out", Value = Path.Combine(dir, "#{Label}#.txt") });
+            host.Solution.Settings.Add(new UserSetting { Name = "Label", Value = "v#{Label}#" });
+            host.Solution.AddStep(new CreateTextFileStepHandler { Name = "create", FileName = "#{Out}#", Text = "x-#{Label}#" });
+
+            Assert.Equal(RunCondition.Success, host.Run(10));
+            Assert.Equal("x-v", File.ReadAllText(Path.Combine(dir, "v.txt")));
+        }
+
+        [Fact]
         public void CommandLineParameterStepFailsWhenParameterMissingUnlessAllowed()
         {
             var host = NewHost();

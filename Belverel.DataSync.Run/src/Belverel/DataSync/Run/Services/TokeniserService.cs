@@ -42,15 +42,19 @@ namespace Belverel.DataSync.Run.Services
             }
 
             // The loop runs again on the result, so a token value that itself contains "#{...}#"
-            // is expanded too; a value that produces its own token again never ends.
+            // is expanded too. Each expanded name is kept with the length of the text after its
+            // value, which expanding inside the value does not change; a token met again inside
+            // its own value is removed like an unknown one, so a value naming itself ends.
+            var expanded = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             while (GetNextPosition(input, out var start, out var length))
             {
                 // For "a#{X}#b", start is 1 and length is 2, so the name is "X" and the text after
                 // the match begins at start + 2 + length = 6.
                 var token = input.Substring(start + 2, length - 2);
 
-                if (Tokens.TryGetValue(token, out var value))
+                if (Tokens.TryGetValue(token, out var value) && !(expanded.TryGetValue(token, out var after) && start < input.Length - after))
                 {
+                    expanded[token] = input.Length - (start + 2 + length);
                     input = input.Substring(0, start) + value + input.Substring(start + 2 + length);
                 }
                 else
