@@ -6,7 +6,7 @@ using System.Web;
 
 namespace Belverel.DataSync.Run
 {
-    public static class TransformHelper
+    public static partial class TransformHelper
     {
       /// <summary>
       /// Despite the name, returns only public instance or static properties that also carry

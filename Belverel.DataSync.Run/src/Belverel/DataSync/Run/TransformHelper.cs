@@ -10,7 +10,7 @@ using Belverel.DataSync.Run.Handlers;
 
 namespace Belverel.DataSync.Run
 {
-    public static class TransformHelper
+    public static partial class TransformHelper
     {
         /// <summary>
         /// Only public writable instance properties marked with HandlerPropertyAttribute, including
