@@ -86,6 +86,24 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void ResultsWindow_ShowsADecimalZeroAndAllItsDecimals()
+        {
+            DataTable table = new DataTable("prices");
+            table.Columns.Add("amount", typeof(decimal));
+            table.Rows.Add(0m);
+            table.Rows.Add(3.456m);
+            // Bound and formatted as a result tab is, before it is shown (Mono rebuilds the
+            // columns when the grid's window is made).
+            ResultGrid grid = new ResultGrid(string.Empty);
+            grid.DataGrid.DataSource = table;
+            typeof(ResultsWindow).GetMethod("FormatGrid", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(DataTable), typeof(DataGridView), typeof(bool) }, null)
+                .Invoke(new ResultsWindow("Query"), new object[] { table, grid.DataGrid, true });
+
+            Assert.Equal("0", grid.DataGrid.Rows[0].Cells[0].FormattedValue);
+            Assert.Equal("3.456", grid.DataGrid.Rows[1].Cells[0].FormattedValue);
+        }
+
+        [Fact]
         public void DesignTable_KeepsTheTypeDropDown_AndSavesAChangedLength()
         {
             string db = MariaDb.NewDatabase("sqlt_design");

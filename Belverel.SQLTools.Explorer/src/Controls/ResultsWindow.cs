@@ -352,9 +352,9 @@ namespace Belverel.SQLTools.Controls
                 }
                 else if (dc.DataType == typeof(decimal)) 
                 {
-                    // With "#.##", 3.456 shows as "3.46" and 12.5 as "12.5". At most two decimals
-                    // are shown.
-                    dg.Columns[i].DefaultCellStyle.Format = "#.##";
+                    // With "G", 0 shows as "0" and 3.456 as "3.456". Every decimal the value
+                    // holds is shown.
+                    dg.Columns[i].DefaultCellStyle.Format = "G";
                 }
                 else if (dc.DataType == typeof(byte[]))
                 {
