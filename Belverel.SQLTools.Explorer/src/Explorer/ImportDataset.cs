@@ -217,7 +217,7 @@ namespace Belverel.SQLTools.Explorer
                                                     }
                                                     else
                                                     {
-                                                        sbCreateScript.Append("decimal");
+                                                        sbCreateScript.Append("decimal(28, 8)");
                                                     }
                                                     break;
                                                 case "double":
