@@ -472,10 +472,12 @@ namespace Belverel.DataSync
 				}
 			}
 
-			// The result takes default settings and not those of source, so IgnoreCase and
-			// DuplicateKeyMode are reset to their defaults.
+			// The result keeps the comparison and duplicate key settings of source.
 			return new DataSchema
 			{
+				EmptyStringAndNullAreEqual = source.EmptyStringAndNullAreEqual,
+				DuplicateKeyMode = source.DuplicateKeyMode,
+				IgnoreCase = source.IgnoreCase,
 				Map = columnDictionary.Values.ToList()
 			};
 		}

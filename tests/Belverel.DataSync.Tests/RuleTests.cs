@@ -96,6 +96,21 @@ namespace Belverel.DataSync.Tests
             Assert.Equal(DataSchemaSide.A, Projects.Open(Projects.Project(Projects.Rows(), Projects.Rows())).SourceData.Side);
         }
 
+        [Fact]
+        public void CrossApplyDataTypes_KeepsTheSourceCompareAndDuplicateKeySettings()
+        {
+            var source = new DataSchema { IgnoreCase = true, EmptyStringAndNullAreEqual = true, DuplicateKeyMode = DuplicateKeyMode.RemoveAll };
+            source.Map.Add(new DataSchemaItem("Name", typeof(string), false, false, true, 10));
+            var current = new DataSchema();
+            current.Map.Add(new DataSchemaItem("Name", typeof(string), false, false, false, 50));
+
+            var applied = DataSchema.CrossApplyDataTypes(source, current);
+
+            Assert.Equal(50, applied.Map.Single().Length);
+            Assert.True(applied.IgnoreCase && applied.EmptyStringAndNullAreEqual);
+            Assert.Equal(DuplicateKeyMode.RemoveAll, applied.DuplicateKeyMode);
+        }
+
         // Mapping rules written without indentation are all read back, with every condition, action and map item.
         [Fact]
         public void MappingRules_WrittenWithoutIndentation_AreAllReadBack()
