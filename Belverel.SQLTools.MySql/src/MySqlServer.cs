@@ -346,8 +346,9 @@ namespace Belverel.SQLTools.MySql
                                     if ((reader["CHARACTER_MAXIMUM_LENGTH"] != DBNull.Value))
                                     {
                                         // A length reported by the server replaces the default
-                                        // length taken from the type list.
-                                        column.Length = Convert.ToInt32(reader["CHARACTER_MAXIMUM_LENGTH"]);
+                                        // length taken from the type list. LONGTEXT and LONGBLOB
+                                        // report 4294967295, which is held as int.MaxValue.
+                                        column.Length = (int)Math.Min(Convert.ToInt64(reader["CHARACTER_MAXIMUM_LENGTH"]), int.MaxValue);
                                     }
                                     if ((reader["NUMERIC_PRECISION"] != DBNull.Value))
                                     {
@@ -399,6 +400,7 @@ namespace Belverel.SQLTools.MySql
                     }
                     catch
                     {
+                        throw;
                     }
                 }
             }
@@ -460,8 +462,9 @@ namespace Belverel.SQLTools.MySql
                             reader.Close();
                         }
                     }
-                    catch
+                    catch (MySqlException e) when (e.ErrorCode == MySqlErrorCode.NoSuchTable)
                     {
+                        // A table not made yet, such as one still in the designer, has no indexes.
                     }
                 }
             }

@@ -115,6 +115,23 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void TableColumns_AfterALongTextColumnAreRead()
+        {
+            string db = MariaDb.NewDatabase("sqlt_long");
+            try
+            {
+                MariaDb.Execute(db, "CREATE TABLE docs (id INT PRIMARY KEY, doc LONGTEXT, tail INT);");
+                SqlTable docs = (SqlTable)MariaDb.Connection("maria").GetServer().Databases[db].UserTables["docs"];
+
+                Assert.Equal(new[] { "id", "doc", "tail" }, docs.Columns.Cast<SqlColumn>().Select(c => c.Name));
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
         public void TableScript_RecreatesCompositeKeyAndIndexOnReservedWordColumn()
         {
             string source = MariaDb.NewDatabase("sqlt_tsrc");
