@@ -134,6 +134,40 @@ namespace Belverel.SQLTools.Tests
         }
 
         [Fact]
+        public void DesignTable_SavesAnAddedColumn_AndKeepsTheIndexes()
+        {
+            string db = MariaDb.NewDatabase("sqlt_design");
+            try
+            {
+                MariaDb.CreateSample(db);
+                MariaDb.Execute(db, "INSERT INTO orders (customer_id) VALUES (2);");
+                SqlDatabase database = MariaDb.Connection("maria").GetServer().Databases[db];
+                DesignTableWindow window = new DesignTableWindow(database, (SqlTable)database.UserTables["orders"]);
+                window.CreateControl();
+                ((DataTable)Find<DataGridView>(window).DataSource).Rows.Add(false, false, "note", "varchar", 20, true, false, null, DBNull.Value, 0, 0);
+
+                // A failed save shows a message box: it is closed and its title kept, so the test
+                // reports it and does not wait.
+                string box = null;
+                using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 2000 })
+                {
+                    closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => { box = f.Text; f.Close(); });
+                    closer.Start();
+                    Button(window, "Save Table").PerformClick();
+                }
+
+                Assert.Null(box);
+                Assert.Equal("ix_cust,PRIMARY", MariaDb.Scalar(db, "select group_concat(distinct index_name order by index_name) from information_schema.statistics where table_schema = database() and table_name = 'orders'"));
+                Assert.Equal(1L, Convert.ToInt64(MariaDb.Scalar(db, "select count(*) from information_schema.columns where table_schema = database() and table_name = 'orders' and column_name = 'note'")));
+                Assert.Equal(2, MariaDb.Scalar(db, "select customer_id from orders"));
+            }
+            finally
+            {
+                MariaDb.Drop(db);
+            }
+        }
+
+        [Fact]
         public void CompareData_ShowTables_ListsMatchingTablesAndEnablesCompare()
         {
             string source = MariaDb.NewDatabase("sqlt_csrc");

@@ -1095,9 +1095,9 @@ namespace Belverel.SQLTools.Controls
         }
 
         /// <summary>
-        /// Recreates the indexes, primary key, checks, triggers and relationships after the
-        /// rebuild. The original primary key's name and clustering are kept. A fresh name is used
-        /// only when the original had no primary key.
+        /// Recreates the indexes, primary key (not on MySQL, where the create script holds it),
+        /// checks, triggers and relationships after the rebuild. The original primary key's name
+        /// and clustering are kept. A fresh name is used only when the original had no primary key.
         /// </summary>
         private void ScriptCreates(SqlTable origTable, SqlTable newTable)
         {
@@ -1177,7 +1177,8 @@ namespace Belverel.SQLTools.Controls
 
             i = newTable.GetPrimaryKeyIndex(pkName);
 
-            if (i != null)
+            // A MySQL table's create script already declares its primary key.
+            if (i != null && !(newTable is MySql.MySqlTable))
             {
                 i.Clustered = cl;
                 // When another index is already clustered, the primary key must be nonclustered or
@@ -1252,9 +1253,9 @@ namespace Belverel.SQLTools.Controls
 
         /// <summary>
         /// MySQL rebuild, run step by step rather than as one script. The original is moved aside
-        /// under the suffixed name, the new layout is created under the real name, and the rows are
-        /// copied across. The three flags record how far this got, so the finally block can either
-        /// finish or undo the change.
+        /// under the suffixed name, the new layout is created under the real name, the rows are
+        /// copied across and the original's indexes are made again. The three flags record how far
+        /// this got, so the finally block can either finish or undo the change.
         /// </summary>
         private void ScriptAllMySQL(SqlDatabase database, SqlTable origTable, SqlTable newTable, string[,] renamed_cols)
         {
@@ -1265,6 +1266,10 @@ namespace Belverel.SQLTools.Controls
             new_script = new StringBuilder();
 
             origTable.Refresh();
+            // The rename below gives the name to the new table, so the original's columns and
+            // indexes are read now, while the name is still its own.
+            _ = origTable.Columns;
+            _ = origTable.Indexes;
 
             try
             {
@@ -1289,6 +1294,7 @@ namespace Belverel.SQLTools.Controls
                 NEW_CHANGES_EXECUTED = true;
 
                 new_script = new StringBuilder();
+                ScriptCreates(origTable, newTable);
 
                 database.ExecuteSqlInTransaction(Global.ApplicationSettings.QueryTimeout, new_script.ToString(), true, null, null);
 
